@@ -1,0 +1,1737 @@
+using Microsoft.Practices.Unity;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.Versioning;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Xml;
+using System.Xml.Linq;
+using System.Xml.Serialization;
+using Cymemex.Common.CentralError;
+using Cymemex.Common.Infrastructure;
+using Cymemex.Common.ResourceLibrary;
+using Cymemex.Common.ResourceLibrary.Translation;
+using Cymemex.Common.ResourceLibrary.FileParsers;
+using Cymemex.Common.ResourceLibrary.SVG;
+using Cymemex.Common.TracerScreen;
+
+#nullable disable
+namespace Cymemex.Common.ResourceLibrary;
+
+public static class CYMEMEX_HMI_ImgMngr
+{
+  /// <summary>
+  /// Optional renderer for Accessories SVG figures. Without it those references render as null.
+  /// </summary>
+  private static Func<string, Brush, Brush, bool, FrameworkElement> cbDrawSVGFromHMI = (Func<string, Brush, Brush, bool, FrameworkElement>) null;
+  private static byte[] BytesBMPRaw = new byte[0];
+  private static int[] espejo = new int[8]
+  {
+    7,
+    6,
+    5,
+    4,
+    3,
+    2,
+    1,
+    0
+  };
+  /// <summary>
+  /// Shared display canvas used by PasarBmpALst to keep earlier drawing across calls. It is not
+  /// synchronised.
+  /// </summary>
+  public static byte[,] bBase;
+
+  public static void SetDrawSVGCallback(Func<string, Brush, Brush, bool, FrameworkElement> DrawSVGFromHMIFunc)
+  {
+    CYMEMEX_HMI_ImgMngr.cbDrawSVGFromHMI = DrawSVGFromHMIFunc;
+  }
+
+  public static FrameworkElement GetFrameworkElementFromReference(string Ref)
+  {
+    return CYMEMEX_HMI_ImgMngr.GetFrameworkElementFromReference(Ref, (Brush) Brushes.Black, (Brush) Brushes.White, false);
+  }
+
+  /// <summary>
+  /// Returns null for a malformed reference and for SVG figures that resolve to nothing (the
+  /// Internal origin, or Accessories without a callback). Failed image files fall back to the
+  /// not-found picture.
+  /// </summary>
+  public static FrameworkElement GetFrameworkElementFromReference(
+    string Ref,
+    Brush bkColor,
+    Brush fgColor,
+    bool flgMono)
+  {
+    CYMEMEX_HMI_ImgMngr.imgOrigen origen;
+    CYMEMEX_HMI_ImgMngr.imgType type;
+    string valRef;
+    if (!CYMEMEX_HMI_ImgMngr.GetInfoFromRef(Ref, out type, out origen, out valRef))
+      return (FrameworkElement) null;
+    if (type != CYMEMEX_HMI_ImgMngr.imgType.Image)
+    {
+      if (type == CYMEMEX_HMI_ImgMngr.imgType.SVG)
+      {
+        FrameworkElement el = (FrameworkElement) null;
+        switch (origen)
+        {
+          case CYMEMEX_HMI_ImgMngr.imgOrigen.Accessories:
+            if (CYMEMEX_HMI_ImgMngr.cbDrawSVGFromHMI != null)
+            {
+              el = CYMEMEX_HMI_ImgMngr.cbDrawSVGFromHMI(Ref, bkColor, fgColor, flgMono);
+              break;
+            }
+            break;
+          case CYMEMEX_HMI_ImgMngr.imgOrigen.Catalog:
+            Catalog catalog = new Catalog();
+            if (!Catalog_Mngr.ReadCatalog(catalog, Constants.DefaultCatalogFullName))
+            {
+              CentralConsoleAndErrorManager.AddErrorDeveloper(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_ARGUMENT, "GetFrameworkElementFromReference: error loading catalog <" + origen.ToString() + ">", (object) null);
+              return (FrameworkElement) null;
+            }
+            el = CYMEMEX_HMI_ImgMngr.GetSVGAsFrameworkElement(catalog, origen, valRef, bkColor, fgColor, flgMono);
+            break;
+          case CYMEMEX_HMI_ImgMngr.imgOrigen.Internal:
+            break;
+        }
+        return el;
+      }
+    }
+    else
+    {
+      if (CYMEMEX_HMI_ImgMngr.IsSVGFile(valRef))
+      {
+        AnyFigure svgFile2AnyFig = SVG_Mngr.LoadSVGFile2AnyFig(valRef);
+        return svgFile2AnyFig != null ? (FrameworkElement) new AnyGraphFigure(svgFile2AnyFig) : (FrameworkElement) null;
+      }
+      // Relative file names are always resolved under the temp images folder.
+      FrameworkElement frameworkElement = CYMEMEX_HMI_ImgMngr.GetImageFileAsFrameworkElement(GlobalVariables.IToolTempImagesFolderPath + valRef, flgMono);
+      // Runs before the null check. A null element here would reach SetBitmapScalingMode.
+      RenderOptions.SetBitmapScalingMode((DependencyObject) frameworkElement, BitmapScalingMode.NearestNeighbor);
+      if (frameworkElement != null)
+        return frameworkElement;
+      CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_ARGUMENT, "GetFrameworkElementFromReference: <" + GlobalVariables.IToolTempImagesFolderPath + valRef + "> not found", (object) null);
+    }
+    return (FrameworkElement) CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
+  }
+
+  /// <summary>
+  /// True for every reference that is not an image file. An image file must exist in the temp
+  /// images folder.
+  /// </summary>
+  public static bool IsImageFileFoundOrNotFile(string Ref)
+  {
+    CYMEMEX_HMI_ImgMngr.imgOrigen origen;
+    CYMEMEX_HMI_ImgMngr.imgType type;
+    string valRef;
+    if (!CYMEMEX_HMI_ImgMngr.GetInfoFromRef(Ref, out type, out origen, out valRef))
+      return false;
+    if (type != CYMEMEX_HMI_ImgMngr.imgType.Image || origen != CYMEMEX_HMI_ImgMngr.imgOrigen.File)
+      return true;
+    if (File.Exists(GlobalVariables.IToolTempImagesFolderPath + valRef))
+      return true;
+    CentralConsoleAndErrorManager.ThrowErrorDeveloper("IsImageFileNotFound - image not found! <" + GlobalVariables.IToolTempImagesFolderPath + valRef + ">");
+    return false;
+  }
+
+  /// <summary>
+  /// Falls back to 50x50 when the size can't be read. Only File-origin images are handled.
+  /// </summary>
+  public static System.Windows.Size GetFrameworkElementSizeFromRef2File(string Ref)
+  {
+    System.Windows.Size size = new System.Windows.Size(50.0, 50.0);
+    CYMEMEX_HMI_ImgMngr.imgOrigen origen;
+    CYMEMEX_HMI_ImgMngr.imgType type;
+    string valRef;
+    if (!CYMEMEX_HMI_ImgMngr.GetInfoFromRef(Ref, out type, out origen, out valRef))
+    {
+      CentralConsoleAndErrorManager.ThrowErrorDeveloper("GetFrameworkElementSizeFromRef - image format error <" + Ref + ">");
+      return size;
+    }
+    if (origen != CYMEMEX_HMI_ImgMngr.imgOrigen.File)
+    {
+      CentralConsoleAndErrorManager.ThrowErrorDeveloper("GetFrameworkElementSizeFromRef - unhandled image source <" + Ref + ">");
+      return size;
+    }
+    if (type == CYMEMEX_HMI_ImgMngr.imgType.Image)
+    {
+      if (CYMEMEX_HMI_ImgMngr.IsSVGFile(Ref))
+        CYMEMEX_HMI_ImgMngr.ModifyViewportSizeInTempSVGFileIfNecessary(valRef, ref size);
+      else
+        size = CYMEMEX_HMI_ImgMngr.GetImageSizeFromImageFile(GlobalVariables.IToolTempImagesFolderPath + valRef);
+    }
+    else
+      CentralConsoleAndErrorManager.ThrowErrorDeveloper("GetFrameworkElementSizeFromRef - unhandled image format <" + Ref + ">");
+    return size;
+  }
+
+  public static string ModifyViewportSizeInSVGFileIfNecessary(string fullFile)
+  {
+    System.Windows.Size sz = new System.Windows.Size(0.0, 0.0);
+    string fileNameUpper = CYMEMEX_Path.ExtractFilenameFromFullPath(fullFile);
+    CYMEMEX_HMI_ImgMngr.ModifyViewportSizeInTempSVGFileIfNecessary(fileNameUpper, ref sz);
+    return GlobalVariables.IToolTempImagesFolderPath + fileNameUpper;
+  }
+
+  public static List<string> GetInternalImagesReference(string fileName)
+  {
+    List<string> imagesReference = new List<string>();
+    string str = CYMEMEX_Path.ExtractPathFromFullPath(fileName);
+    string fullName = null;
+    string Extension = null;
+    CYMEMEX_Path.SplitExtensionFromFilename(fileName, ref fullName, ref Extension);
+    try
+    {
+      AnyFigure svgFile2AnyFig = SVG_Mngr.LoadSVGFile2AnyFig(fullName + "." + Extension, str + "\\");
+      if (svgFile2AnyFig == null)
+      {
+        CentralConsoleAndErrorManager.ThrowErrorDeveloper("GetInternalImagesReference - error loading svg file <" + fileName + ">");
+        return imagesReference;
+      }
+      for (int index = 0; index < svgFile2AnyFig.ListaComponentes.Count; ++index)
+      {
+        if (svgFile2AnyFig.ListaComponentes[index] is Comp_Image && !CYMEMEX_HMI_ImgMngr.IsEmbeddedImage((svgFile2AnyFig.ListaComponentes[index] as Comp_Image).Source))
+          imagesReference.Add((svgFile2AnyFig.ListaComponentes[index] as Comp_Image).Source.ToLower());
+      }
+    }
+    catch (Exception ex)
+    {
+      CentralConsoleAndErrorManager.ThrowErrorDeveloper("GetInternalImagesReference -  <" + fileName + "> " + ex.Message);
+    }
+    return imagesReference;
+  }
+
+  /// <summary>
+  /// When the SVG wraps exactly one external raster image, the viewport is resized to that image's
+  /// pixel size and the SVG is rewritten in the temp folder. sz gets the image size in that case,
+  /// and the figure's own size otherwise. Embedded images and multi-part figures are left as they
+  /// are.
+  /// </summary>
+  public static void ModifyViewportSizeInTempSVGFileIfNecessary(
+    string fileName,
+    ref System.Windows.Size sz)
+  {
+    AnyFigure svgFile2AnyFig = SVG_Mngr.LoadSVGFile2AnyFig(fileName);
+    if (svgFile2AnyFig == null)
+    {
+      CentralConsoleAndErrorManager.ThrowErrorDeveloper("GetFrameworkElementSizeFromRef - error loading svg file <" + fileName + ">");
+    }
+    else
+    {
+      sz.Width = svgFile2AnyFig.Siz.Width;
+      sz.Height = svgFile2AnyFig.Siz.Height;
+      try
+      {
+        if (svgFile2AnyFig.ListaComponentes.Count != 1 || !(svgFile2AnyFig.ListaComponentes[0] is Comp_Image) || CYMEMEX_HMI_ImgMngr.IsEmbeddedImage((svgFile2AnyFig.ListaComponentes[0] as Comp_Image).Source))
+          return;
+        string imgFullPath = (svgFile2AnyFig.ListaComponentes[0] as Comp_Image).Source;
+        // A bare file name is taken to live in the temp images folder.
+        if (!imgFullPath.Contains("\\"))
+          imgFullPath = GlobalVariables.IToolTempImagesFolderPath + imgFullPath;
+        if (!File.Exists(imgFullPath))
+        {
+          CentralConsoleAndErrorManager.ThrowWarning(imgFullPath + " " + UITextLookupConverter.Traduccion("ErrorMsgFileNotFound"));
+        }
+        else
+        {
+          if (CYMEMEX_Path.CopyImageFile2TempDir(imgFullPath) != null)
+          {
+            System.Windows.Size imageSizeFromImageFile = CYMEMEX_HMI_ImgMngr.GetImageSizeFromImageFile(GlobalVariables.IToolTempImagesFolderPath + (svgFile2AnyFig.ListaComponentes[0] as Comp_Image).Source);
+            svgFile2AnyFig.SetViewBoxParam(imageSizeFromImageFile);
+            (svgFile2AnyFig.ListaComponentes[0] as Comp_Image).ImgSize = imageSizeFromImageFile;
+            SVG_Mngr.SaveAnyFig2SVGFile(GlobalVariables.IToolTempImagesFolderPath + fileName, svgFile2AnyFig);
+            sz.Width = imageSizeFromImageFile.Width;
+            sz.Height = imageSizeFromImageFile.Height;
+            return;
+          }
+          CentralConsoleAndErrorManager.ThrowWarning(imgFullPath + " " + UITextLookupConverter.Traduccion("ErrorMsgFileNotFound"));
+        }
+      }
+      catch (Exception ex)
+      {
+        CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.EXCEPTION, "ModifyViewportSizeInSVGFileIfNecessary exception: " + ex.Message, (object) null);
+      }
+    }
+  }
+
+  /// <summary>
+  /// fileRef must have three ':' parts. The image keeps its original name case inside the SVG, but
+  /// the file is read with an upper-cased name. The returned SVG name is upper case with a ".svg"
+  /// suffix, or empty on failure.
+  /// </summary>
+  public static string SaveBMPFile2SVGFile(string fileRef, string path)
+  {
+    try
+    {
+      string[] strArray = fileRef.ToString().Split(':');
+      string str1 = path + strArray[2].ToUpper();
+      string str2 = strArray[2];
+      string str3 = strArray[2].ToUpper().Replace(".BMP", ".svg");
+      string svgFilename = (str3.Replace(".PNG", ".svg").Replace(".GIF", ".svg")).Replace(".JPG", ".svg");
+      string filename = path + svgFilename;
+      System.Windows.Size imageSizeFromImageFile = CYMEMEX_HMI_ImgMngr.GetImageSizeFromImageFile(str1);
+      AnyFigure anyFig = new AnyFigure("", "");
+      anyFig.AddConstructorImage(new System.Windows.Point(0.0, 0.0), imageSizeFromImageFile, ref str2);
+      anyFig.SetViewBoxParam(imageSizeFromImageFile);
+      (anyFig.ListaComponentes[0] as Comp_Image).ImgSize = imageSizeFromImageFile;
+      SVG_Mngr.SaveAnyFig2SVGFile(filename, anyFig);
+      return svgFilename;
+    }
+    catch (Exception ex)
+    {
+      CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.EXCEPTION, "SaveImage2SVGFile exception: " + ex.Message, (object) null);
+    }
+    return "";
+  }
+
+  /// <summary>
+  /// The data prefix is compared without case and the temp-file prefix with case.
+  /// </summary>
+  public static bool IsEmbeddedImage(string ImgSource)
+  {
+    return !string.IsNullOrEmpty(ImgSource) && (ImgSource.ToLower().StartsWith(Constants.prefixEmbebedImgData) || ImgSource.StartsWith(Constants.prefixEmbebedImgTempFile));
+  }
+
+  public static Image GetImageFromFullPath(
+    string fullFilename,
+    string defaultImgName,
+    bool monochrome,
+    double width,
+    double height)
+  {
+    Image img;
+    if (!File.Exists(fullFilename))
+    {
+      img = (Image) null;
+    }
+    else
+    {
+      Uri imgUri = new Uri(fullFilename);
+      img = new Image();
+      img.Width = width;
+      img.Height = height;
+      img.Name = defaultImgName;
+      CYMEMEX_HMI_ImgMngr.SetBitmapImageTestingMonochrome(monochrome, imgUri, img);
+      img.Stretch = Stretch.Uniform;
+      img.HorizontalAlignment = HorizontalAlignment.Center;
+      img.VerticalAlignment = VerticalAlignment.Center;
+    }
+    return img;
+  }
+
+  /// <summary>
+  /// Only the text after the last '.' is compared, ignoring case. A name with no dot is never SVG.
+  /// </summary>
+  public static bool IsSVGFile(string fullName)
+  {
+    string[] strArray = fullName.Split('.');
+    return strArray.Length > 1 && string.Compare(strArray[strArray.Length - 1], "svg", true) == 0;
+  }
+
+  public static bool IsGIFFile(string fullName)
+  {
+    string[] strArray = fullName.Split('.');
+    return strArray.Length > 1 && string.Compare(strArray[strArray.Length - 1], "gif", true) == 0;
+  }
+
+  /// <summary>
+  /// A reference is either "type:origin:value" or a single token. A single token is read as an
+  /// internal SVG. Empty segments are dropped, so "a::b" counts as two parts and is rejected. A
+  /// value containing ':' gives more than three parts and fails.
+  /// </summary>
+  public static bool GetInfoFromRef(
+    string Ref,
+    out CYMEMEX_HMI_ImgMngr.imgType type,
+    out CYMEMEX_HMI_ImgMngr.imgOrigen origen,
+    out string valRef)
+  {
+    origen = CYMEMEX_HMI_ImgMngr.imgOrigen.Undefined;
+    type = CYMEMEX_HMI_ImgMngr.imgType.Undefined;
+    valRef = (string) null;
+    string[] Separator = new string[1]{ ":" };
+    try
+    {
+      string[] strArray = Ref.Split(Separator, StringSplitOptions.RemoveEmptyEntries);
+      switch (strArray.Length)
+      {
+        case 1:
+          type = CYMEMEX_HMI_ImgMngr.imgType.SVG;
+          origen = CYMEMEX_HMI_ImgMngr.imgOrigen.Internal;
+          valRef = strArray[0];
+          return true;
+        case 3:
+          type = CYMEMEX_HMI_ImgMngr.GetImgType(strArray[0]);
+          origen = CYMEMEX_HMI_ImgMngr.GetImgOrigen(strArray[1]);
+          valRef = strArray[2];
+          break;
+        default:
+          return false;
+      }
+    }
+    catch (Exception ex)
+    {
+      CentralConsoleAndErrorManager.ThrowErrorDeveloper("GetInfoFromRef - Exception : " + ex.Message + " writing <" + Ref + "> \n\r" + ex.StackTrace);
+      return false;
+    }
+    return true;
+  }
+
+  /// <summary>
+  /// Accepts a full reference or a bare origin keyword, compared without case. Unknown words give
+  /// Undefined.
+  /// </summary>
+  public static CYMEMEX_HMI_ImgMngr.imgOrigen GetImgOrigen(string Ref)
+  {
+    CYMEMEX_HMI_ImgMngr.imgType type;
+    CYMEMEX_HMI_ImgMngr.imgOrigen origen;
+    string valRef;
+    if (Ref.Contains(":") && CYMEMEX_HMI_ImgMngr.GetInfoFromRef(Ref, out type, out origen, out valRef))
+      return origen;
+    if (string.Compare(Ref, "file", true) == 0)
+      return CYMEMEX_HMI_ImgMngr.imgOrigen.File;
+    if (string.Compare(Ref, "catalog", true) == 0)
+      return CYMEMEX_HMI_ImgMngr.imgOrigen.Catalog;
+    if (string.Compare(Ref, "internal", true) == 0)
+      return CYMEMEX_HMI_ImgMngr.imgOrigen.Internal;
+    if (string.Compare(Ref, "accessories", true) == 0)
+      return CYMEMEX_HMI_ImgMngr.imgOrigen.Accessories;
+    return string.Compare(Ref, "resources", true) == 0 ? CYMEMEX_HMI_ImgMngr.imgOrigen.Resource : CYMEMEX_HMI_ImgMngr.imgOrigen.Undefined;
+  }
+
+  public static CYMEMEX_HMI_ImgMngr.imgType GetImgType(string Ref)
+  {
+    if (string.Compare(Ref, "svg", true) == 0)
+      return CYMEMEX_HMI_ImgMngr.imgType.SVG;
+    if (string.Compare(Ref, "image", true) == 0)
+      return CYMEMEX_HMI_ImgMngr.imgType.Image;
+    CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_ARGUMENT, "GetImgType: <" + Ref + "> not found", (object) null);
+    return CYMEMEX_HMI_ImgMngr.imgType.Undefined;
+  }
+
+  public static bool GetImgRef(string RefIn, ref string RefOut)
+  {
+    string[] strArray = RefIn.Split(new string[1]{ ":" }, StringSplitOptions.RemoveEmptyEntries);
+    if (strArray.Length == 3)
+    {
+      RefOut = strArray[2];
+      return true;
+    }
+    CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.WARNING, CentralConsoleAndErrorManager.ErrorDetails.ERROR_ARGUMENT, "GetImgRef: incomplete reference <" + RefIn + ">", (object) null);
+    return false;
+  }
+
+  public static FrameworkElement GetSVGAsFrameworkElement(
+    Catalog elemCat,
+    CYMEMEX_HMI_ImgMngr.imgOrigen origen,
+    string anyFigureID,
+    Brush bkColor,
+    Brush fgColor,
+    bool flgMono)
+  {
+    switch (origen)
+    {
+      case CYMEMEX_HMI_ImgMngr.imgOrigen.Catalog:
+      case CYMEMEX_HMI_ImgMngr.imgOrigen.Accessories:
+        AnyFigure anyFigureID1 = Catalog_Mngr.SearchElementAtCatalog(elemCat, anyFigureID);
+        if (anyFigureID1 == null)
+        {
+          CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_ARGUMENT, "GetSVGAsFrameworkElement: ID <" + anyFigureID + "> not found at catalog", (object) null);
+          return (FrameworkElement) CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
+        }
+        return (FrameworkElement) new AnyGraphFigure(anyFigureID1, bkColor, fgColor, flgMono)
+        {
+          ToolTip = (object) anyFigureID,
+          Name = anyFigureID
+        };
+      default:
+        return (FrameworkElement) null;
+      case CYMEMEX_HMI_ImgMngr.imgOrigen.File:
+      case CYMEMEX_HMI_ImgMngr.imgOrigen.Internal:
+        return (FrameworkElement) CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
+    }
+  }
+
+  /// <summary>
+  /// Sizes the element to the decoded image's natural size in DIPs.
+  /// </summary>
+  public static FrameworkElement GetImageFileAsFrameworkElement(string fileRef, bool flgMono)
+  {
+    Image img1 = new Image();
+    Uri imgUri;
+    try
+    {
+      if (File.Exists(fileRef))
+      {
+        imgUri = new Uri(fileRef);
+      }
+      else
+      {
+        CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_FILE_OPS, "GetImageFileAsFrameworkElement: <" + fileRef + "> not found", (object) null);
+        return (FrameworkElement) CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
+      }
+    }
+    catch
+    {
+      return (FrameworkElement) CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
+    }
+    CYMEMEX_HMI_ImgMngr.SetBitmapImageTestingMonochrome(flgMono, imgUri, img1);
+    img1.Stretch = Stretch.Uniform;
+    img1.Height = img1.Source.Height;
+    img1.Width = img1.Source.Width;
+    return (FrameworkElement) img1;
+  }
+
+  public static ImageSource AnyGraphFigureElement2BitmapSource(FrameworkElement drFig)
+  {
+    return CYMEMEX_HMI_ImgMngr.AnyGraphFigureElement2BitmapSource(drFig, WindowStyle.ThreeDBorderWindow);
+  }
+
+  /// <summary>
+  /// A figure is measured and rendered correctly only inside a shown window. The window is shown
+  /// minimized and not activated to keep it out of sight, and it is closed once captured. drFig
+  /// stays a child of the canvas afterwards, so it can't be added to another parent.
+  /// </summary>
+  public static ImageSource AnyGraphFigureElement2BitmapSource(
+    FrameworkElement drFig,
+    WindowStyle ws)
+  {
+    if (drFig == null)
+      return (ImageSource) null;
+    Window window = new Window();
+    window.WindowStyle = ws;
+    window.SnapsToDevicePixels = true;
+    Canvas canvas = new Canvas();
+    canvas.SnapsToDevicePixels = true;
+    canvas.Children.Add((UIElement) drFig);
+    drFig.SnapsToDevicePixels = true;
+    Canvas.SetLeft((UIElement) drFig, 0.0);
+    Canvas.SetTop((UIElement) drFig, 0.0);
+    drFig.UpdateLayout();
+    canvas.UpdateLayout();
+    window.Content = (object) canvas;
+    window.SizeToContent = SizeToContent.WidthAndHeight;
+    window.ShowActivated = false;
+    window.Focusable = false;
+    window.WindowState = WindowState.Minimized;
+    window.Show();
+    BitmapSource bitmapSource = drFig.BitmapSource();
+    window.Close();
+    return (ImageSource) bitmapSource;
+  }
+
+  public static void ToImageSource(object value, List<ImageSource> elems)
+  {
+    object imageSource = CYMEMEX_HMI_ImgMngr.ToImageSource(value);
+    if (!(imageSource is ImageSource) || elems == null)
+      return;
+    elems.Add(imageSource as ImageSource);
+  }
+
+  /// <summary>
+  /// Returns an ImageSource, or a pack path string when the reference can't be rendered. Callers
+  /// must check the type.
+  /// </summary>
+  public static object ToImageSource(object value)
+  {
+    string[] strArray = value.ToString().Split(':');
+    string str = strArray[0].ToLower();
+    switch (str)
+    {
+      case "svg":
+        ImageSource imageSource = CYMEMEX_HMI_ImgMngr.AnyGraphFigureElement2BitmapSource(CYMEMEX_HMI_ImgMngr.GetFrameworkElementFromReference(value.ToString()));
+        if (imageSource != null)
+        {
+          RenderOptions.SetBitmapScalingMode((DependencyObject) imageSource, BitmapScalingMode.NearestNeighbor);
+          return (object) imageSource;
+        }
+        break;
+      case "image":
+        // The origin is compared with case, so "FILE" falls through to the default picture.
+        if (strArray[1] == "file")
+        {
+          if (CYMEMEX_HMI_ImgMngr.IsSVGFile(strArray[2]))
+          {
+            ImageSource imgsrc = CYMEMEX_HMI_ImgMngr.AnyGraphFigureElement2BitmapSource(CYMEMEX_HMI_ImgMngr.GetFrameworkElementFromReference(value.ToString()));
+            if (imgsrc != null)
+            {
+              RenderOptions.SetBitmapScalingMode((DependencyObject) imgsrc, BitmapScalingMode.NearestNeighbor);
+              return (object) imgsrc;
+            }
+            return (object) CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound().Source;
+          }
+          if (!File.Exists(GlobalVariables.IToolTempImagesFolderPath + strArray[2]))
+            return (object) CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound().Source;
+          return (object) CYMEMEX_HMI_ImgMngr.BitmapFromUri(new Uri(GlobalVariables.IToolTempImagesFolderPath + strArray[2]));
+        }
+        break;
+    }
+    return (object) "/IEDFeatures;component/Images/question-small.jpg";
+  }
+
+  public static bool ToBMPFile(ImageSource imgsrc, string fullFileName, bool newconsole)
+  {
+    try
+    {
+      using (FileStream stream = new FileStream(fullFileName, FileMode.Create))
+      {
+        BitmapEncoder bitmapEncoder = (BitmapEncoder) new BmpBitmapEncoder();
+        bitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource) imgsrc));
+        bitmapEncoder.Save((Stream) stream);
+        ((Stream) stream).Close();
+      }
+      return true;
+    }
+    catch (Exception ex)
+    {
+      CentralConsoleAndErrorManager.ThrowErrorDeveloper("ToBMPFile - Exception : " + ex.Message + " writing <" + fullFileName + "> \n\r" + ex.StackTrace);
+      return false;
+    }
+  }
+
+  public static string ToBMPFile(string value, string Dest, bool newconsole)
+  {
+    return CYMEMEX_HMI_ImgMngr.ToBMPFile(value, Dest, (string) null, true, newconsole);
+  }
+
+  public static string ToBMPFile(
+    string value,
+    string destPath,
+    bool FileNameUpper,
+    bool newconsole)
+  {
+    return CYMEMEX_HMI_ImgMngr.ToBMPFile(value, destPath, (string) null, FileNameUpper, newconsole);
+  }
+
+  /// <summary>
+  /// Returns the written file name, or "??" on failure. An existing SVG bitmap file is never
+  /// overwritten.
+  /// </summary>
+  public static string ToBMPFile(
+    string value,
+    string destPath,
+    string destFilename,
+    bool FileNameUpper,
+    bool newconsole)
+  {
+    try
+    {
+      string[] strArray = value.ToString().Split(':');
+      string str1 = string.Empty;
+      if (!destPath.EndsWith("\\"))
+        destPath += "\\";
+      string str2 = strArray[0].ToLower();
+      switch (str2)
+      {
+        case "image":
+          if (strArray[1] == "file")
+          {
+            string fileName = GlobalVariables.IToolTempImagesFolderPath + strArray[2];
+            string str3 = strArray[2];
+            if (!string.IsNullOrEmpty(destFilename))
+              str3 = destFilename;
+            if (FileNameUpper)
+              str3 = str3.ToUpper();
+            str1 = str3;
+            // Rewrites every image href into the no-namespace "href" attribute and saves the file
+            // in place before copying it.
+            if (newconsole)
+            {
+              XDocument document = XDocument.Load(fileName, LoadOptions.PreserveWhitespace);
+              foreach (XElement xelement in from el in document.Root.DescendantsAndSelf().Elements()
+                where el.Name.LocalName == "image"
+                select el)
+              {
+                XAttribute xattribute1 = xelement.Attributes().SingleOrDefault<XAttribute>((Func<XAttribute, bool>) (at => at.Name.LocalName == "href"));
+                if (xattribute1 != null)
+                {
+                  xelement.Attributes().SingleOrDefault<XAttribute>((Func<XAttribute, bool>) (at => at.Name.LocalName == "href")).Remove();
+                  XAttribute content = new XAttribute((XName) "href", (object) xattribute1.Value);
+                  xelement.Add((object) content);
+                }
+              }
+              XmlWriterSettings settings = fileXML.DefaultSettings();
+              using (XmlWriter writer = XmlWriter.Create(fileName, settings))
+              {
+                document.Save(writer);
+              }
+            }
+            // Compares a file path with a folder path, so the copy runs in practice whenever
+            // destPath differs from the file.
+            if (string.Compare(fileName, destPath, true) != 0)
+            {
+              if (!CYMEMEXFileMngr.Try2FileCopy(fileName, destPath + str3, true, false))
+                str1 = string.Empty;
+              else if (strArray[2].ToLower().EndsWith(".svg"))
+                SVG_Mngr.CopyFilesReferencedInSVGToDestiny(fileName, destPath);
+            }
+            return str1;
+          }
+          return "??";
+        case "svg":
+          ImageSource imageSource1 = CYMEMEX_HMI_ImgMngr.AnyGraphFigureElement2BitmapSource(CYMEMEX_HMI_ImgMngr.GetFrameworkElementFromReference(value.ToString()));
+          if (imageSource1 != null)
+          {
+            RenderOptions.SetBitmapScalingMode((DependencyObject) imageSource1, BitmapScalingMode.NearestNeighbor);
+            BmpBitmapEncoder bmpBitmapEncoder = new BmpBitmapEncoder();
+            BitmapSource bitmapSource = (BitmapSource) imageSource1;
+            bmpBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource, bitmapSource));
+            byte[] numArray;
+            int Length;
+            using (MemoryStream memoryStream = new MemoryStream())
+            {
+              bmpBitmapEncoder.Save((Stream) memoryStream);
+              ((Stream) memoryStream).Position = 0L;
+              numArray = memoryStream.ToArray();
+              Length = (int) ((Stream) memoryStream).Length;
+            }
+            string text = strArray[2] + Constants.lowerBMPFileDotExtension;
+            if (!string.IsNullOrEmpty(destFilename))
+              text = destFilename;
+            if (FileNameUpper)
+              text = text.ToUpper();
+            try
+            {
+              if (!File.Exists(destPath + text))
+              {
+                using (FileStream fileStream = new FileStream(destPath + text, FileMode.Create))
+                {
+                  ((Stream) fileStream).Write(numArray, 0, Length);
+                  ((Stream) fileStream).Close();
+                }
+              }
+            }
+            catch (Exception ex)
+            {
+              CentralConsoleAndErrorManager.ThrowErrorDeveloper("ValueConverters - ToBMPFile - Exception : " + ex.Message + "\r\n" + ex.StackTrace);
+              return "??";
+            }
+            return text;
+          }
+          return "??";
+      }
+    }
+    catch
+    {
+    }
+    return "??";
+  }
+
+  /// <summary>
+  /// GIF files are copied as they are. Anything else is rendered and encoded as GIF. The name
+  /// returned is lower case while the file written may be upper case.
+  /// </summary>
+  public static string ToGIFFile(string value, string Dest, bool FileNameUpper = true)
+  {
+    string[] strArray = value.ToString().Split(':');
+    if (strArray.Length == 3 && CYMEMEX_HMI_ImgMngr.IsGIFFile(strArray[2]))
+    {
+      string fileName = GlobalVariables.IToolTempImagesFolderPath + strArray[2];
+      if (File.Exists(fileName))
+      {
+        CYMEMEXFileMngr.Try2FileCopy(fileName, Dest + "\\" + strArray[2], true, false);
+        return strArray[2].ToLower();
+      }
+      CentralConsoleAndErrorManager.ThrowErrorDeveloper("ToGIFFile - file <" + fileName + "> not found\r\n");
+      return "??";
+    }
+    ImageSource imageSource = CYMEMEX_HMI_ImgMngr.AnyGraphFigureElement2BitmapSource(CYMEMEX_HMI_ImgMngr.GetFrameworkElementFromReference(value.ToString()));
+    int Length = 0;
+    if (imageSource != null)
+    {
+      RenderOptions.SetBitmapScalingMode((DependencyObject) imageSource, BitmapScalingMode.NearestNeighbor);
+      GifBitmapEncoder gifBitmapEncoder = new GifBitmapEncoder();
+      BitmapSource bitmapSource = (BitmapSource) imageSource;
+      gifBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource, bitmapSource));
+      byte[] bytes;
+      using (MemoryStream memoryStream = new MemoryStream())
+      {
+        gifBitmapEncoder.Save((Stream) memoryStream);
+        ((Stream) memoryStream).Position = 0L;
+        bytes = memoryStream.ToArray();
+        Length = (int) ((Stream) memoryStream).Length;
+      }
+      string lowerBmpRef = strArray[2];
+      lowerBmpRef = lowerBmpRef.ToLower().Replace(Constants.lowerBMPFileDotExtension, Constants.lowerGIFFileDotExtension);
+      lowerBmpRef = lowerBmpRef.ToLower().Replace(Constants.lowerJPGFileDotExtension, Constants.lowerGIFFileDotExtension);
+      lowerBmpRef = lowerBmpRef.ToLower().Replace(Constants.lowerSVGFileDotExtension, Constants.lowerGIFFileDotExtension);
+      lowerBmpRef = lowerBmpRef.ToLower().Replace(Constants.lowerPNGFileDotExtension, Constants.lowerGIFFileDotExtension);
+      if (!lowerBmpRef.ToLower().EndsWith(Constants.lowerGIFFileDotExtension))
+        lowerBmpRef += Constants.lowerGIFFileDotExtension;
+      string upper = lowerBmpRef;
+      if (FileNameUpper)
+        upper = upper.ToUpper();
+      try
+      {
+        using (FileStream fileStream = new FileStream(Dest + "\\" + upper, FileMode.Create))
+        {
+          ((Stream) fileStream).Write(bytes, 0, Length);
+          ((Stream) fileStream).Close();
+        }
+      }
+      catch (Exception ex)
+      {
+        CentralConsoleAndErrorManager.ThrowErrorDeveloper("ValueConverters - ToGIFFile - Exception : " + ex.Message + "\r\n" + ex.StackTrace);
+        return "??";
+      }
+      return lowerBmpRef;
+    }
+    return "??";
+  }
+
+  public static string ToPNGMonocromeFile(string value, string Dest)
+  {
+    return CYMEMEX_HMI_ImgMngr.ToPNGMonocromeFile(value, Dest, Constants.addImages2CPTFileWithNoConversion);
+  }
+
+  /// <summary>
+  /// With flgOnlyCopyFile, only File-origin images are copied and nothing is converted. Otherwise
+  /// the reference is rendered, encoded as PNG and saved under its own name and extension.
+  /// </summary>
+  public static string ToPNGMonocromeFile(string value, string Dest, bool flgOnlyCopyFile)
+  {
+    value.ToString().Split(':');
+    string ToLower = "";
+    string Extension = "";
+    CYMEMEX_HMI_ImgMngr.imgOrigen origen;
+    CYMEMEX_HMI_ImgMngr.imgType type;
+    string valRef;
+    if (!CYMEMEX_HMI_ImgMngr.GetInfoFromRef(value.ToString(), out type, out origen, out valRef))
+      return (string) null;
+    CYMEMEX_Path.SplitExtensionFromFilename(valRef.ToLower(), ref ToLower, ref Extension);
+    if (flgOnlyCopyFile)
+    {
+      if (origen == CYMEMEX_HMI_ImgMngr.imgOrigen.File)
+        CYMEMEXFileMngr.Try2FileCopy(GlobalVariables.IToolTempImagesFolderPath + valRef, Dest + "\\" + valRef);
+      return valRef;
+    }
+    ImageSource imgsrc = CYMEMEX_HMI_ImgMngr.AnyGraphFigureElement2BitmapSource(CYMEMEX_HMI_ImgMngr.GetFrameworkElementFromReference(value.ToString()));
+    if (imgsrc != null)
+    {
+      RenderOptions.SetBitmapScalingMode((DependencyObject) imgsrc, BitmapScalingMode.NearestNeighbor);
+      PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
+      BitmapSource bitmapSource = (BitmapSource) imgsrc;
+      // The returned 1-bpp bitmap is discarded, so the PNG is encoded from the original colour
+      // source.
+      CYMEMEX_HMI_ImgMngr.Convierte1bpp(bitmapSource);
+      pngBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource, bitmapSource));
+      byte[] buffer;
+      using (MemoryStream memoryStream = new MemoryStream())
+      {
+        pngBitmapEncoder.Save((Stream) memoryStream);
+        ((Stream) memoryStream).Position = 0L;
+        buffer = memoryStream.ToArray();
+      }
+      CYMEMEX_HMI_ImgMngr.ImageFileCopy(buffer, Dest, ToLower, "." + Extension);
+    }
+    return valRef.ToLower();
+  }
+
+  /// <summary>
+  /// The source is always decoded as PNG whatever its extension, then re-encoded in the format of
+  /// that extension. SVG is re-encoded as PNG only when includeSVG is set and is copied otherwise.
+  /// </summary>
+  public static string ImagefileToPngfile(string srcFullFilename, string destPath, bool includeSVG)
+  {
+    try
+    {
+      string ToLower = "";
+      string Extension = "";
+      string destFile;
+      CYMEMEX_Path.SplitExtensionFromFilename(srcFullFilename.ToLower(), ref ToLower, ref Extension);
+      if (string.IsNullOrEmpty(ToLower) || string.IsNullOrEmpty(Extension))
+      {
+        CentralConsoleAndErrorManager.ThrowErrorDeveloper("PNGfileToImgfile - filename and extension cannot be empty <" + srcFullFilename + ">");
+        return (string) null;
+      }
+      using (FileStream input = new FileStream(srcFullFilename, FileMode.Open, FileAccess.Read))
+      {
+        BitmapSource bitmapSource = new PngBitmapDecoder((Stream) input, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad).Frames[0];
+        FileStream fileStream1 = (FileStream) null;
+        destFile = destPath + "\\" + ToLower + "." + Extension;
+        switch (Extension)
+        {
+          case "svg":
+            if (includeSVG)
+            {
+              destFile = destPath + "\\" + ToLower + ".png";
+              PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
+              pngBitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource) bitmapSource));
+              using (FileStream fileStream2 = new FileStream(destFile, FileMode.Create))
+                pngBitmapEncoder.Save((Stream) fileStream2);
+              break;
+            }
+            CYMEMEXFileMngr.Try2FileCopy(srcFullFilename, destFile, true, false);
+            break;
+          case "png":
+            PngBitmapEncoder pngBitmapEncoder1 = new PngBitmapEncoder();
+            pngBitmapEncoder1.Frames.Add(BitmapFrame.Create((BitmapSource) bitmapSource));
+            using (FileStream fileStream3 = new FileStream(destFile, FileMode.Create))
+              pngBitmapEncoder1.Save((Stream) fileStream3);
+            break;
+          case "gif":
+            GifBitmapEncoder gifBitmapEncoder = new GifBitmapEncoder();
+            gifBitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource) bitmapSource));
+            using (FileStream fileStream4 = new FileStream(destFile, FileMode.Create))
+              gifBitmapEncoder.Save((Stream) fileStream4);
+            break;
+          case "bmp":
+            BmpBitmapEncoder bmpBitmapEncoder = new BmpBitmapEncoder();
+            bmpBitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource) bitmapSource));
+            using (FileStream fileStream5 = new FileStream(destFile, FileMode.Create))
+              bmpBitmapEncoder.Save((Stream) fileStream5);
+            break;
+          case "jpg":
+            JpegBitmapEncoder jpegBitmapEncoder = new JpegBitmapEncoder();
+            jpegBitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource) bitmapSource));
+            using (FileStream fileStream6 = new FileStream(destFile, FileMode.Create))
+              jpegBitmapEncoder.Save((Stream) fileStream6);
+            break;
+          default:
+            CentralConsoleAndErrorManager.ThrowErrorDeveloper("ValueConverters - PNGfileToImgFile - Unsoported Format <" + Extension + ">");
+            if (fileStream1 != null)
+              fileStream1.Close();
+            if (input != null)
+              input.Close();
+            return (string) null;
+        }
+        if (fileStream1 != null)
+          fileStream1.Close();
+        if (input != null)
+          input.Close();
+      }
+      return destFile;
+    }
+    catch (Exception ex)
+    {
+      CentralConsoleAndErrorManager.ThrowErrorDeveloper("ValueConverters - PNGfileToImgFile - Exception : " + ex.Message + "\r\n" + ex.StackTrace);
+      return (string) null;
+    }
+  }
+
+  public static void SacaTrazas() => Cymemex.Common.TracerScreen.TracerScreen.SacaTrazas();
+
+  private static FormatConvertedBitmap Convierte1bpp(BitmapSource Bs)
+  {
+    return new FormatConvertedBitmap(Bs, PixelFormats.Indexed1, BitmapPalettes.BlackAndWhite, 0.0);
+  }
+
+  private static byte[] ObtBMPBufferDesdeReferencia(string RefImage_o_SVG)
+  {
+    try
+    {
+      string[] strArray = RefImage_o_SVG.Split(':');
+      byte[] numArray;
+      using (FileStream fileStream = new FileStream(GlobalVariables.IToolTempImagesFolderPath + strArray[2], FileMode.Open, FileAccess.Read))
+      {
+        numArray = new byte[((Stream) fileStream).Length];
+        ((Stream) fileStream).Read(numArray, 0, numArray.Length);
+        ((Stream) fileStream).Close();
+      }
+      return numArray;
+    }
+    catch (Exception ex)
+    {
+      CentralConsoleAndErrorManager.ThrowErrorDeveloper("ValueConverters - ObtBMPBufferDesdeReferencia- Excepcion : " + ex.Message);
+      return (byte[]) null;
+    }
+  }
+
+  private static bool ImageFileCopy(
+    byte[] bitmapBytes,
+    string Dest,
+    string NomFile,
+    string Ext)
+  {
+    // The extension is upper case and the name is lower-cased before each replace. The final name
+    // is lower case with an upper-case extension, for example "logo.PNG".
+    NomFile = NomFile.ToUpper();
+    Ext = Ext.ToUpper();
+    NomFile = NomFile.ToLower().Replace(Constants.lowerBMPFileDotExtension, Ext);
+    NomFile = NomFile.ToLower().Replace(Constants.lowerJPGFileDotExtension, Ext);
+    NomFile = NomFile.ToLower().Replace(Constants.lowerSVGFileDotExtension, Ext);
+    NomFile = NomFile.ToLower().Replace(Constants.lowerPNGFileDotExtension, Ext);
+    if (!NomFile.EndsWith(Ext))
+      NomFile += Ext;
+    string finalName = NomFile;
+    try
+    {
+      FileStream fileStream = new FileStream(Dest + "\\" + finalName, FileMode.Create);
+      fileStream.Write(bitmapBytes, 0, bitmapBytes.Length);
+      fileStream.Close();
+    }
+    catch (Exception ex)
+    {
+      CentralConsoleAndErrorManager.ThrowErrorDeveloper("ValueConverters - ImageFileCopy - Exception : " + ex.Message + "\r\n" + ex.StackTrace);
+      return false;
+    }
+    return true;
+  }
+
+  /// <summary>
+  /// Returns 0x0 when the file is missing or unreadable. Raster sizes are in DIPs, rounded.
+  /// </summary>
+  public static System.Windows.Size GetImageSizeFromImageFile(string fileRef)
+  {
+    System.Windows.Size size = new System.Windows.Size(0.0, 0.0);
+    try
+    {
+      if (!File.Exists(fileRef))
+      {
+        CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_FILE_OPS, "GetImageSize: <" + fileRef + "> not found", (object) null);
+        return size;
+      }
+      if (CYMEMEX_HMI_ImgMngr.IsSVGFile(fileRef))
+      {
+        AnyFigure svgFile2AnyFig = SVG_Mngr.LoadSVGFile2AnyFig(fileRef);
+        if (svgFile2AnyFig == null)
+        {
+          CentralConsoleAndErrorManager.ThrowErrorDeveloper("GetFrameworkElementSizeFromRef - error loading svg file <" + fileRef + ">");
+          return size;
+        }
+        size.Width = svgFile2AnyFig.Siz.Width;
+        size.Height = svgFile2AnyFig.Siz.Height;
+      }
+      else
+      {
+        BitmapImage bitmapImage = new BitmapImage();
+        bitmapImage.BeginInit();
+        bitmapImage.UriSource = new Uri(fileRef);
+        bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+        bitmapImage.EndInit();
+        size.Width = Math.Round(bitmapImage.Width);
+        size.Height = Math.Round(bitmapImage.Height);
+      }
+    }
+    catch
+    {
+      CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_FILE_OPS, "GetImageSize: catch trying to get size from file <" + fileRef + ">", (object) null);
+    }
+    return size;
+  }
+
+  public static Uri GetUriForImageNotFound()
+  {
+    return new Uri("pack://application:,,,/Cymemex.Common.ResourceLibrary;component/Resources/Images/ImageNotFound.png");
+  }
+
+  public static Uri GetUriForWarning()
+  {
+    return new Uri("pack://application:,,,/Cymemex.Common.ResourceLibrary;component/Resources/Images/attention.png");
+  }
+
+  public static Image GetImageForImageNotFound()
+  {
+    return new Image()
+    {
+      Source = CYMEMEX_HMI_ImgMngr.BitmapFromUri(CYMEMEX_HMI_ImgMngr.GetUriForImageNotFound()),
+      Stretch = Stretch.Uniform,
+      HorizontalAlignment = HorizontalAlignment.Center,
+      VerticalAlignment = VerticalAlignment.Center
+    };
+  }
+
+  public static Image GetImageForWarning()
+  {
+    return new Image()
+    {
+      Source = CYMEMEX_HMI_ImgMngr.BitmapFromUri(CYMEMEX_HMI_ImgMngr.GetUriForWarning()),
+      Stretch = Stretch.Uniform,
+      HorizontalAlignment = HorizontalAlignment.Center,
+      VerticalAlignment = VerticalAlignment.Center
+    };
+  }
+
+  public static System.Drawing.Bitmap GetBMPForSVGImageNotFound()
+  {
+    try
+    {
+      if (!File.Exists(GlobalVariables.IToolTempImagesFolderPath + "SVGNotFound.bmp"))
+        CYMEMEX_Path.CopyImageFile2TempDir(Constants.ImageAppDir + "SVGNotFound.bmp");
+      return new System.Drawing.Bitmap(GlobalVariables.IToolTempImagesFolderPath + "SVGNotFound.bmp");
+    }
+    catch
+    {
+      return (System.Drawing.Bitmap) null;
+    }
+  }
+
+  /// <summary>
+  /// Copies each default picture only when it is missing, so edited copies in the temp folder are
+  /// kept.
+  /// </summary>
+  public static void CopyDefaultSIPCOImages2TempDir()
+  {
+    if (!File.Exists(GlobalVariables.IToolTempImagesFolderPath + "ird.gif"))
+      CYMEMEX_Path.CopyImageFile2TempDir(Constants.SIPCOImagesTemplatesDir + "ird.gif");
+    if (!File.Exists(GlobalVariables.IToolTempImagesFolderPath + "cpd_cymemex.gif"))
+      CYMEMEX_Path.CopyImageFile2TempDir(Constants.SIPCOImagesTemplatesDir + "cpd_cymemex.gif");
+    if (!File.Exists(GlobalVariables.IToolTempImagesFolderPath + "modem.gif"))
+      CYMEMEX_Path.CopyImageFile2TempDir(Constants.SIPCOImagesTemplatesDir + "modem.gif");
+    if (!File.Exists(GlobalVariables.IToolTempImagesFolderPath + "tel.gif"))
+      CYMEMEX_Path.CopyImageFile2TempDir(Constants.SIPCOImagesTemplatesDir + "tel.gif");
+    if (!File.Exists(GlobalVariables.IToolTempImagesFolderPath + "BGPS.gif"))
+      CYMEMEX_Path.CopyImageFile2TempDir(Constants.SIPCOImagesTemplatesDir + "BGPS.gif");
+    if (!File.Exists(GlobalVariables.IToolTempImagesFolderPath + "brem.gif"))
+      CYMEMEX_Path.CopyImageFile2TempDir(Constants.SIPCOImagesTemplatesDir + "brem.gif");
+    if (!File.Exists(GlobalVariables.IToolTempImagesFolderPath + "REMOTE.gif"))
+      CYMEMEX_Path.CopyImageFile2TempDir(Constants.SIPCOImagesTemplatesDir + "REMOTE.gif");
+    if (!File.Exists(GlobalVariables.IToolTempImagesFolderPath + "pcd_tor.gif"))
+      CYMEMEX_Path.CopyImageFile2TempDir(Constants.SIPCOImagesTemplatesDir + "pcd_tor.gif");
+    if (!File.Exists(GlobalVariables.IToolTempImagesFolderPath + "printer.gif"))
+      CYMEMEX_Path.CopyImageFile2TempDir(Constants.SIPCOImagesTemplatesDir + "printer.gif");
+    if (File.Exists(GlobalVariables.IToolTempImagesFolderPath + "empty.gif"))
+      return;
+    CYMEMEX_Path.CopyImageFile2TempDir(Constants.SIPCOImagesTemplatesDir + "empty.gif");
+  }
+
+  private static void SetBlackAndWhite(string urilocation)
+  {
+    BitmapImage bmp = new BitmapImage();
+    bmp.BeginInit();
+    bmp.UriSource = new Uri(urilocation);
+    bmp.CacheOption = BitmapCacheOption.OnLoad;
+    bmp.EndInit();
+    BitmapSource bitmapSource = (BitmapSource) bmp;
+    CYMEMEX_HMI_ImgMngr.SetBlackAndWhite(ref bitmapSource);
+  }
+
+  /// <summary>
+  /// Forces every pixel to pure white or black. Only values above the threshold, or equal to
+  /// uint.MaxValue, stay white. Everything else, including exactly the threshold, becomes black.
+  /// Each pixel is read as 32 bits, so the result depends on a 32-bit source format.
+  /// </summary>
+  private static void SetBlackAndWhite(ref BitmapSource bmp)
+  {
+    // Buffer length comes from the DIP Width and Height rounded, while stride comes from
+    // PixelWidth. The two agree only at 96 DPI.
+    uint[] pixels = new uint[(int) ((double) bmp.Width + 0.5) * (int) ((double) bmp.Height + 0.5)];
+    int stride = (bmp.PixelWidth * bmp.Format.BitsPerPixel + 7) / 8;
+    bmp.CopyPixels((Array) pixels, stride, 0);
+    uint num1 = 4293848814;
+    uint num2 = 4278190080;
+    List<uint> source = new List<uint>();
+    for (int index = 0; (double) index < (double) ((int) ((double) bmp.Width + 0.5) * (int) ((double) bmp.Height + 0.5)); ++index)
+    {
+      if (!source.Contains(pixels[index]))
+        source.Add(pixels[index]);
+      if ((uint) pixels[index] > num1)
+        pixels[index] = uint.MaxValue;
+      else if ((int) pixels[index] == (int) num1)
+        pixels[index] = num2;
+      else if (pixels[index] != uint.MaxValue)
+        pixels[index] = num2;
+    }
+    bmp = BitmapSource.Create((int) ((double) bmp.PixelWidth + 0.5), (int) ((double) bmp.PixelHeight + 0.5), bmp.DpiX, bmp.DpiY, bmp.Format, bmp.Palette, (Array) pixels, stride);
+  }
+
+  /// <summary>
+  /// Writes a 1-bit BMP copy of fileRefIn. With overwrite the input is replaced. Otherwise an empty
+  /// fileRefOut gets the first free name of the form "&lt;name&gt;_N.bmp", with N starting at 1, in
+  /// the same folder.
+  /// </summary>
+  public static bool ConvertFile2BW(string fileRefIn, bool overwrite, ref string fileRefOut)
+  {
+    if (!File.Exists(fileRefIn))
+    {
+      CentralConsoleAndErrorManager.AddErrorDeveloper(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_FILE_OPS, "File <" + fileRefIn + "> not found!!!", (object) null);
+      return false;
+    }
+    BmpBitmapDecoder bitmapDecoder;
+    using (FileStream input = new FileStream(fileRefIn, FileMode.Open, FileAccess.Read))
+    {
+      bitmapDecoder = new BmpBitmapDecoder((Stream) input, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+      input.Close();
+    }
+    if (bitmapDecoder == null)
+      return false;
+    BitmapSource bmp = bitmapDecoder.Frames[0];
+    BitmapSource bitmapSource;
+    // Images already at 1 bpp are re-encoded unchanged.
+    if (bmp.Format.BitsPerPixel != 1)
+    {
+      CYMEMEX_HMI_ImgMngr.SetBlackAndWhite(ref bmp);
+      bitmapSource = (BitmapSource) CYMEMEX_HMI_ImgMngr.Convierte1bpp(bmp);
+      RenderOptions.SetBitmapScalingMode((DependencyObject) bitmapSource, BitmapScalingMode.HighQuality);
+    }
+    else
+      bitmapSource = bmp;
+    BmpBitmapEncoder bmpBitmapEncoder = new BmpBitmapEncoder();
+    bmpBitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource) bitmapSource));
+    byte[] buffer;
+    int length;
+    using (MemoryStream memoryStream = new MemoryStream())
+    {
+      bmpBitmapEncoder.Save((Stream) memoryStream);
+      ((Stream) memoryStream).Position = 0L;
+      buffer = memoryStream.ToArray();
+      length = (int) ((Stream) memoryStream).Length;
+    }
+    if (overwrite)
+    {
+      fileRefOut = fileRefIn;
+    }
+    else if (string.IsNullOrEmpty(fileRefOut))
+    {
+      int num = 0;
+      string filename = CYMEMEX_Path.ExtractFilenameFromFullPath(fileRefIn);
+      string str = CYMEMEX_Path.ExtractPathFromFullPath(fileRefIn);
+      while (true)
+      {
+        ref string local = ref fileRefOut;
+        string[] strArray = new string[6]
+        {
+          str,
+          "\\",
+          filename,
+          "_",
+          null,
+          null
+        };
+        int index = 4;
+        int num1 = num + 1;
+        num = num1;
+        string str1 = num1.ToString();
+        strArray[index] = str1;
+        strArray[5] = Constants.lowerBMPFileDotExtension;
+        string str2 = string.Concat(strArray);
+        local = str2;
+        if (File.Exists(fileRefOut))
+          continue;
+        break;
+      }
+    }
+    using (FileStream fileStream = new FileStream(fileRefOut, FileMode.Create))
+    {
+      ((Stream) fileStream).Write(buffer, 0, length);
+      ((Stream) fileStream).Close();
+    }
+    return true;
+  }
+
+  /// <summary>
+  /// When monochrome is requested and the image is not already 1 bpp, it is shown converted to
+  /// black and white. With askUser, a No answer leaves img unchanged and returns false.
+  /// </summary>
+  public static bool SetBitmapImageTestingMonochrome(
+    bool monochrome,
+    Uri imgUri,
+    Image img,
+    bool askUser = false)
+  {
+    ImageSource imageSource = CYMEMEX_HMI_ImgMngr.BitmapFromUri(imgUri);
+    FormatConvertedBitmap convertedBitmap = new FormatConvertedBitmap();
+    // A non-BitmapImage source arrives here as null. Conversion then fails when monochrome is
+    // requested.
+    if (CYMEMEX_HMI_ImgMngr.IsImgColorConversionNeeded(monochrome, imageSource as BitmapImage))
+    {
+      if (askUser && Xceed.Wpf.Toolkit.MessageBox.Show(Application.Current.MainWindow, UITextLookupConverter.Traduccion("ErrorMsgBMPColorNotSupported") + Constants.NewLineString + UITextLookupConverter.Traduccion("QueryConvert2Monochrome"), "", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
+        return false;
+      CYMEMEX_HMI_ImgMngr.ImgColorConversion(imageSource as BitmapImage, ref convertedBitmap);
+      img.Source = (ImageSource) convertedBitmap;
+    }
+    else
+      img.Source = imageSource;
+    return true;
+  }
+
+  public static ImageSource BitmapFromUri(Uri source)
+  {
+    BitmapImage bitmapImage = new BitmapImage();
+    bitmapImage.BeginInit();
+    bitmapImage.UriSource = source;
+    bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+    bitmapImage.EndInit();
+    // Freezing makes the bitmap usable across threads. OnLoad decodes it at once, so the file is
+    // not kept open.
+    bitmapImage.Freeze();
+    return (ImageSource) bitmapImage;
+  }
+
+  public static bool IsImgColorConversionNeeded(bool monochrome, BitmapImage testBitmap)
+  {
+    if (!monochrome)
+      return false;
+    return testBitmap.Format != PixelFormats.Indexed1;
+  }
+
+  public static bool ImgColorConversion(
+    BitmapImage testBitmap,
+    ref FormatConvertedBitmap convertedBitmap)
+  {
+    convertedBitmap.BeginInit();
+    convertedBitmap.DestinationPalette = new BitmapPalette((IList<System.Windows.Media.Color>) CYMEMEX_HMI_ImgMngr.GetBNPalette());
+    convertedBitmap.DestinationFormat = PixelFormats.Indexed1;
+    convertedBitmap.Source = (BitmapSource) testBitmap;
+    convertedBitmap.EndInit();
+    return true;
+  }
+
+  public static IList<System.Windows.Media.Color> GetBNPalette()
+  {
+    IList<System.Windows.Media.Color> bnPalette = (IList<System.Windows.Media.Color>) new List<System.Windows.Media.Color>();
+    bnPalette.Add(System.Windows.Media.Colors.Black);
+    bnPalette.Add(System.Windows.Media.Colors.White);
+    return bnPalette;
+  }
+
+  private static byte ObtenBit(int n, int cntLine, int cntBit, byte[] pu8Bit)
+  {
+    // Byte index is row * bytes-per-row + column/8. The bit is taken MSB first, so column 0 is bit
+    // 7 of its byte. Example: n=8, cntLine=2, cntBit=10 reads byte 17, bit 5.
+    int index = n * cntLine + cntBit / 8;
+    byte num1 = pu8Bit[index];
+    byte num2 = (byte) (cntBit % 8);
+    // Always returns 0 or 1, whatever the shift leaves in the high bits.
+    return ((byte) ((int) num1 >> 7 - (int) num2) & 1) == (byte) 0 ? (byte) 0 : (byte) 1;
+  }
+
+  /// <summary>
+  /// Makes sure a BMP file exists for the reference and returns its path. SVG files and catalog
+  /// figures are rendered to BMP in the temp images folder, and plain image files are used as they
+  /// are. Rendering runs through the app dispatcher because WPF elements need that thread.
+  /// </summary>
+  public static bool preprocessPasarBmpALst(string refFile, out string filename, bool newconsole)
+  {
+    filename = "";
+    if (string.IsNullOrEmpty(refFile))
+    {
+      CentralConsoleAndErrorManager.ThrowError(UITextLookupConverter.Traduccion("AttributeLacksOfImageReference"));
+      return false;
+    }
+    CYMEMEX_HMI_ImgMngr.imgOrigen origen;
+    CYMEMEX_HMI_ImgMngr.imgType type;
+    string valRef;
+    if (!CYMEMEX_HMI_ImgMngr.GetInfoFromRef(refFile, out type, out origen, out valRef))
+    {
+      CentralConsoleAndErrorManager.ThrowError(UITextLookupConverter.Traduccion("WrongFormatAtImageReference") + " <" + refFile + ">");
+      return false;
+    }
+    switch (type)
+    {
+      case CYMEMEX_HMI_ImgMngr.imgType.Image:
+        if (CYMEMEX_HMI_ImgMngr.IsSVGFile(valRef))
+        {
+          filename = GlobalVariables.IToolTempImagesFolderPath + valRef + Constants.lowerBMPFileDotExtension;
+          List<ImageSource> elems = new List<ImageSource>();
+          GlobalVariables.GetAppDispatcher().InvokeInBackgroundIfRequired((Action) (() => CYMEMEX_HMI_ImgMngr.ToImageSource((object) refFile, elems)));
+          // Exactly one rendered source is expected. Anything else means the render failed.
+          if (elems.Count != 1)
+            return false;
+          ImageSource src = elems[0];
+          string fileName = filename;
+          GlobalVariables.GetAppDispatcher().InvokeInBackgroundIfRequired((Action) (() => CYMEMEX_HMI_ImgMngr.ToBMPFile(src, fileName, newconsole)));
+          break;
+        }
+        filename = GlobalVariables.IToolTempImagesFolderPath + valRef;
+        break;
+      case CYMEMEX_HMI_ImgMngr.imgType.SVG:
+        string name = valRef + Constants.lowerBMPFileDotExtension;
+        GlobalVariables.GetAppDispatcher().InvokeInBackgroundIfRequired((Action) (() => CYMEMEX_HMI_ImgMngr.ToBMPFile(refFile, GlobalVariables.IToolTempImagesFolderPath, name, false, newconsole)));
+        filename = GlobalVariables.IToolTempImagesFolderPath + name;
+        break;
+      default:
+        CentralConsoleAndErrorManager.ThrowError(UITextLookupConverter.Traduccion("WrongFormatAtImageReference") + " <" + refFile + "> Not Image, not svg");
+        return false;
+    }
+    return true;
+  }
+
+  /// <summary>
+  /// Allocates bBase as a square of the larger display dimension on first use. Later calls only
+  /// clear it, and the size is kept even if the display size changes. It is left null while both
+  /// dimensions are 0.
+  /// </summary>
+  public static void InitBase(double displayHeight, double displayWidth)
+  {
+    int length1 = Convert.ToInt32(displayWidth);
+    int length2 = Convert.ToInt32(displayHeight);
+    int length3 = Math.Max(length1, length2);
+    if (CYMEMEX_HMI_ImgMngr.bBase == null || CYMEMEX_HMI_ImgMngr.bBase.Length == 0)
+    {
+      if (length3 > 0)
+      {
+        CYMEMEX_HMI_ImgMngr.bBase = new byte[length3, length3];
+        return;
+      }
+    }
+    if (CYMEMEX_HMI_ImgMngr.bBase != null)
+      Array.Clear((Array) CYMEMEX_HMI_ImgMngr.bBase, 0, CYMEMEX_HMI_ImgMngr.bBase.Length);
+  }
+
+  /// <summary>
+  /// Renders an image reference into a monochrome bitmap and packs it into a byte stream for a
+  /// small display, at Coordx/Coordy. The out values give the packed block's position and size in
+  /// display units (bytes across the packed axis). The method returns null when preprocessing,
+  /// decoding or encoding fails, or when an exception is thrown.
+  /// </summary>
+  public static byte[] PasarBmpALst(
+    string refFile,
+    bool Es_Display_vertical,
+    int Coordx,
+    int Coordy,
+    out int CoordLx,
+    out int CoordLy,
+    out int IncrLx,
+    out int IncrLy,
+    bool No_hay_base,
+    double displayHeight,
+    double displayWidth,
+    bool newconsole)
+  {
+    Cymemex.Common.TracerScreen.TracerScreen.WriteLine("refFile={0}", (object) refFile);
+    Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tinput= Coordx={0}, Coordy={1}", (object) Coordx, (object) Coordy);
+    Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tEs_Display_vertical={0}, No_hay_base={1}", (object) Es_Display_vertical, (object) No_hay_base);
+    CoordLx = -1;
+    CoordLy = -1;
+    IncrLx = -1;
+    IncrLy = -1;
+    int DestX = Convert.ToInt32(displayWidth);
+    int DestY = Convert.ToInt32(displayHeight);
+    int length = Math.Max(DestX, DestY);
+    // Square working canvas sized by the larger display dimension, so the same index order works
+    // for both orientations.
+    byte[,] numArray = new byte[length, length];
+    if (CYMEMEX_HMI_ImgMngr.bBase == null || CYMEMEX_HMI_ImgMngr.bBase.Length == 0)
+      CYMEMEX_HMI_ImgMngr.bBase = new byte[length, length];
+    int length2 = 0;
+    byte[] pu8Datos;
+    try
+    {
+      string filename;
+      if (!CYMEMEX_HMI_ImgMngr.preprocessPasarBmpALst(refFile, out filename, newconsole))
+      {
+        pu8Datos = (byte[]) null;
+      }
+      else
+      {
+        BmpBitmapDecoder bitmapDecoder;
+        using (FileStream input = new FileStream(filename, FileMode.Open, FileAccess.Read))
+          bitmapDecoder = new BmpBitmapDecoder((Stream) input, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+        if (bitmapDecoder == null)
+        {
+          pu8Datos = (byte[]) null;
+        }
+        else
+        {
+          BitmapSource frame1 = bitmapDecoder.Frames[0];
+          BmpBitmapEncoder bmpBitmapEncoder1 = new BmpBitmapEncoder();
+          bmpBitmapEncoder1.Frames.Add(BitmapFrame.Create(frame1));
+          using (MemoryStream memoryStream = new MemoryStream())
+            bmpBitmapEncoder1.Save((Stream) memoryStream);
+          int num1 = 0;
+          BitmapSource Bs;
+          if (frame1.Format.BitsPerPixel != 1)
+          {
+            Bs = (BitmapSource) CYMEMEX_HMI_ImgMngr.Convierte1bpp(frame1);
+            RenderOptions.SetBitmapScalingMode((DependencyObject) Bs, BitmapScalingMode.NearestNeighbor);
+          }
+          else
+          {
+            Bs = frame1;
+            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tBs.PixelWidth={0}", (object) Bs.PixelWidth);
+            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tBs.PixelHeight={0}", (object) Bs.PixelHeight);
+            int pixelWidth = Bs.PixelWidth;
+            int num2 = Bs.PixelHeight / 8;
+            if (Bs.PixelHeight % 8 != 0)
+              ++num2;
+            num1 = pixelWidth * num2;
+            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\ttot_bytes_inicial_calculado={0}", (object) num1);
+          }
+          BmpBitmapEncoder bmpBitmapEncoder2 = new BmpBitmapEncoder();
+          bmpBitmapEncoder2.Frames.Add(BitmapFrame.Create(Bs));
+          byte[] buffer;
+          using (MemoryStream memoryStream = new MemoryStream())
+          {
+            bmpBitmapEncoder2.Save((Stream) memoryStream);
+            // GetBuffer returns the stream's whole internal buffer, which can be longer than the
+            // data written. The pixel copy below therefore can include trailing bytes past the
+            // real image end.
+            buffer = memoryStream.GetBuffer();
+          }
+          if (buffer.Length == 0)
+          {
+            pu8Datos = (byte[]) null;
+          }
+          else
+          {
+            // The BMP file header keeps the offset of the pixel data as a 32-bit value at byte 10.
+            // Everything before that offset (headers and palette) is skipped.
+            int index1 = BitConverter.ToInt32(buffer, 10);
+            int CoordX = Coordx;
+            int CoordY = Coordy;
+            int num3 = CoordX + Bs.PixelWidth;
+            if (num3 > DestX)
+              num3 = DestX;
+            int num4 = No_hay_base ? CoordY + Bs.PixelHeight : CoordY + Bs.PixelHeight;
+            if (num4 > DestY)
+              num4 = DestY;
+            length2 = buffer.Length - index1;
+            byte[] numArray1 = new byte[length2];
+            for (int index2 = 0; index2 < length2; ++index2)
+              numArray1[index2] = buffer[index1 + index2];
+            for (int index3 = 0; (double) index3 < displayHeight; ++index3)
+            {
+              for (int index4 = 0; (double) index4 < displayHeight; ++index4)
+                numArray[index3, index4] = (byte) 0;
+            }
+            // BMP rows are padded to a multiple of 4 bytes, so this is the stored row length. For
+            // a 1-bit image 33 pixels wide: (33*1-1)/32*4+4 = 8 bytes per row, not 5.
+            int ind = (Bs.PixelWidth * Bs.Format.BitsPerPixel - 1) / 32 * 4 + 4;
+            // BMP pixel rows are stored bottom-up, so source row h lands on canvas row num4-h-1. A
+            // bit of 0 becomes 1 on the canvas, so the encoded image is inverted against the
+            // stored bits.
+            for (int h = Bs.PixelHeight - 1; h >= 0; --h)
+            {
+              for (int w = Bs.PixelWidth - 1; w >= 0; --w)
+              {
+                if ((int) CYMEMEX_HMI_ImgMngr.ObtenBit(ind, h, w, numArray1) == 0)
+                  numArray[num4 - h - 1, CoordX + w] = (byte) 1;
+                else
+                  numArray[num4 - h - 1, CoordX + w] = (byte) 0;
+              }
+            }
+            int DestX1;
+            int height;
+            int width;
+            if (Es_Display_vertical)
+            {
+              int num5 = CoordY;
+              DestX1 = num4;
+              // Rounds the bottom edge up to the next multiple of 8, because vertical displays
+              // pack 8 rows per byte. Example: 13 becomes 16, 16 stays 16.
+              num4 = DestX1 % 8 <= 0 ? DestX1 : (DestX1 / 8 + 1) * 8;
+              // Rounds the top edge down to a multiple of 8. Example: 13 becomes 8.
+              CoordY = CoordY / 8 * 8;
+              int num6 = 0;
+              // When a base exists, the rows added by rounding to whole bytes, above and below the
+              // image, are filled from bBase. This keeps the earlier drawing in those bands
+              // instead of clearing it.
+              if (!No_hay_base)
+              {
+                if (num5 - CoordY > 0 && CoordY >= 0)
+                {
+                  int index5 = CoordY;
+                  int index6 = 0;
+                  for (int index7 = 0; index7 < DestY * (num5 - CoordY); ++index7)
+                  {
+                    numArray[index5, index6] = CYMEMEX_HMI_ImgMngr.bBase[index5, index6];
+                    if (++index6 > displayHeight - 1.0)
+                    {
+                      index6 = 0;
+                      ++index5;
+                    }
+                  }
+                }
+                if (num4 + num6 - DestX1 > 0)
+                {
+                  int index10 = DestX1;
+                  int index11 = 0;
+                  for (int index12 = 0; index12 < DestY * (num4 - DestX1 + num6); ++index12)
+                  {
+                    numArray[index10, index11] = CYMEMEX_HMI_ImgMngr.bBase[index10, index11];
+                    if (++index11 > displayHeight - 1.0)
+                    {
+                      index11 = 0;
+                      ++index10;
+                    }
+                  }
+                }
+              }
+              else
+              {
+                // With no base, the current canvas becomes the new base for later calls. Only the
+                // displayHeight x displayHeight square is copied.
+                for (int index13 = 0; (double) index13 < displayHeight; ++index13)
+                {
+                  for (int index14 = 0; (double) index14 < displayHeight; ++index14)
+                    CYMEMEX_HMI_ImgMngr.bBase[index13, index14] = numArray[index13, index14];
+                }
+              }
+              height = Bs.PixelWidth;
+              if ((num4 - CoordY) % 8 > 0)
+                width = (num4 - CoordY) / 8 + 1;
+              else
+                width = (num4 - CoordY) / 8;
+            }
+            else
+            {
+              // Horizontal displays pack 8 columns per byte, so the left edge rounds down and the
+              // right edge rounds up to byte boundaries. Example: x 5..20 becomes 0..24, which is
+              // 3 bytes per row.
+              CoordX = CoordX / 8 * 8;
+              if (num3 % 8 > 0)
+                num3 = (num3 / 8 + 1) * 8;
+              height = Bs.PixelHeight;
+              width = (num3 - CoordX) / 8;
+            }
+            byte[] numArray2 = new byte[width * height];
+            for (int index = 0; index < numArray2.Length; ++index)
+              numArray2[index] = (byte) 0;
+            int num7 = 0;
+            byte num8 = 0;
+            byte num9 = 0;
+            // The end bounds become inclusive last indices for the packing loops below.
+            --num3;
+            --num4;
+            // Vertical packing walks columns from right to left. Each column packs rows top to
+            // bottom, 8 per byte, MSB first. A column's last byte is flushed even when it holds
+            // fewer than 8 bits.
+            if (Es_Display_vertical)
+            {
+              height = num3;
+              for (; height >= CoordX; --height)
+              {
+                DestX1 = CoordY;
+                int num10 = 0;
+                for (; DestX1 <= num4; ++DestX1)
+                {
+                  // CoordY can be negative after rounding. Rows above the canvas are emitted as 0
+                  // bits rather than indexing out of range.
+                  if (DestX1 < 0)
+                    num8 = (byte) 0;
+                  else
+                    num8 = numArray[DestX1, height];
+                  num8 <<= 7 - num10;
+                  ++num10;
+                  num9 |= num8;
+                  if (num10 == 8 || DestX1 == num4)
+                  {
+                    num10 = 0;
+                    numArray2[num7] = num9;
+                    num8 = (byte) 0;
+                    num9 = (byte) 0;
+                    ++num7;
+                  }
+                }
+              }
+            }
+            else
+            {
+              height = CoordY;
+              for (; height <= num4; ++height)
+              {
+                DestX1 = CoordX;
+                int num15 = 0;
+                for (; DestX1 <= num3; ++DestX1)
+                {
+                  num8 = numArray[height, DestX1];
+                  num8 <<= 7 - num15;
+                  ++num15;
+                  num9 |= num8;
+                  if (num15 == 8 || DestX1 == num3)
+                  {
+                    num15 = 0;
+                    numArray2[num7] = num9;
+                    num8 = (byte) 0;
+                    num9 = (byte) 0;
+                    ++num7;
+                  }
+                }
+              }
+            }
+            if (Es_Display_vertical)
+            {
+              IncrLy = num3 + 1 - CoordX;
+              IncrLx = width;
+              // Output Y is measured from the opposite edge of the display: display width minus
+              // the last used column.
+              CoordLy = DestX - num3 - 1;
+              CoordLx = CoordY < 0 ? 0 : CoordY / 8;
+            }
+            else
+            {
+              IncrLx = (num3 + 1 - CoordX) / 8;
+              IncrLy = num4 + 1 - CoordY;
+              CoordLy = DestY - num4 - 1;
+              if (CoordX % 8 > 0)
+                CoordX = (CoordX / 8 - 1) * 8;
+              CoordLx = CoordX / 8;
+            }
+            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\toutput=CoordLx={0}, CoordLy={1}, IncrLx={2}, IncrLy={3}, ", (object) CoordLx, (object) CoordLy, (object) IncrLx, (object) IncrLy);
+            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\ttotal bytes salida : pu8Datos.Length={0}", (object) numArray2.Length);
+            // num1 is set only for images already at 1 bpp. For converted images it stays 0, so
+            // this trace fires whenever output is produced.
+            if (numArray2.Length != num1)
+              Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tDISCREPANCIA!!");
+            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("");
+            pu8Datos = numArray2;
+          }
+        }
+      }
+    }
+    catch (Exception ex)
+    {
+      CentralConsoleAndErrorManager.ThrowErrorDeveloper("ValueConverters - PasarBmpALst - Excepcion : " + ex.Message);
+      pu8Datos = (byte[]) null;
+    }
+    return pu8Datos;
+  }
+
+  /// <summary>
+  /// Prints a packed vertical bitmap as text. Columns come out right to left, each holding Width
+  /// bytes' worth of 8-row groups.
+  /// </summary>
+  private static void VolcarDibujoATrazas(byte[] pu8Datos, int Width)
+  {
+    int num1 = pu8Datos.Length / Width * 8;
+    int num2 = Width;
+    int num3 = pu8Datos.Length / Width * 8;
+    StringBuilder stringBuilder = new StringBuilder();
+    stringBuilder.Clear();
+    stringBuilder.AppendFormat("{0}", (object) ' ');
+    for (int index = 0; index < num2; ++index)
+      stringBuilder.AppendFormat("{0}", (object) (index % 10));
+    Cymemex.Common.TracerScreen.TracerScreen.WriteLine(stringBuilder.ToString());
+    for (int index1 = 0; index1 < num1; ++index1)
+    {
+      stringBuilder.Clear();
+      stringBuilder.AppendFormat("|");
+      for (int index2 = 0; index2 < num2; ++index2)
+      {
+        int index3 = (num2 - index2 - 1) * num3 + index1;
+        int ind = index3 / 8;
+        int ind_bit = index3 % 8;
+        if (CYMEMEX_HMI_ImgMngr.esta_a_uno(pu8Datos, ind, ind_bit))
+          stringBuilder.AppendFormat("{0}", (object) '■');
+        else
+          stringBuilder.AppendFormat("{0}", (object) '·');
+      }
+      stringBuilder.AppendFormat("| {0:D3}", (object) index1);
+      Cymemex.Common.TracerScreen.TracerScreen.WriteLine(stringBuilder.ToString());
+    }
+    stringBuilder.Clear();
+    stringBuilder.AppendFormat("{0}", (object) ' ');
+    for (int index = 0; index < num2; ++index)
+      stringBuilder.AppendFormat("{0}", (object) (index % 10));
+    Cymemex.Common.TracerScreen.TracerScreen.WriteLine(stringBuilder.ToString());
+  }
+
+  private static bool esta_a_uno(byte[] pu8Datos, int ind_byte, int ind_bit)
+  {
+    // espejo maps bit index 0 to the top bit, matching the MSB-first packing.
+    return ((int) pu8Datos[ind_byte] & (int) (byte) (1 << CYMEMEX_HMI_ImgMngr.espejo[ind_bit])) != 0;
+  }
+
+  public enum imgOrigen
+  {
+    File,
+    Internal,
+    Catalog,
+    Accessories,
+    Resource,
+    Undefined,
+  }
+
+  public enum imgType
+  {
+    Image,
+    SVG,
+    Undefined,
+  }
+}
