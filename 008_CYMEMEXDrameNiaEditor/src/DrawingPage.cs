@@ -13,7 +13,6 @@ using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.SVG;
 using Cymemex.Common.ResourceLibrary.HMI;
 using Cymemex.Common.Infrastructure.DependencyInjection;
-using Cymemex.Common.Infrastructure.ToolContext;
 using BitmapEnc = System.Windows.Media.Imaging.BitmapEncoder;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;

@@ -28,7 +28,6 @@ using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.TracerScreen;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using CYMEMEX.DrameNia.Editor.Controls;
-using Microsoft.Practices.Prism.Interactivity;
 using static CYMEMEX.DrameNia.Editor.EditorPantalla;
 using HMIEditor;
 using Cymemex.Common.ResourceLibrary.SVG;

@@ -10,17 +10,14 @@ using Cymemex.Common.ResourceLibrary.Translation;
 
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.Common.TracerScreen.ManagerTraces;
 using Xceed.Wpf.Toolkit;
 using Cymemex.PositionWindow.Lib_GlobalInformation;
 using CentralError = Cymemex.Common.CentralError;
 using System.IO.Ports;
 using System.Xml.Linq;
 using System.Timers;
-using Cymemex.Common.Infrastructure.Paralelism;
 using ConfigToolCommons;
 using System.Runtime.Versioning;
-using Cymemex.Common.Infrastructure.EntWindows;
 using System.Net.NetworkInformation;
 
 namespace CYMEMEX.DrameNia.Editor

@@ -27,9 +27,7 @@ using Cymemex.Common.TestingTools;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ResourceLibrary.Multimedia;
 
-using XMLLibrary;
 using Cymemex.Common.Infrastructure;
-using Cymemex.Common.TracerScreen.Zip;
 
 namespace CYMEMEX.DrameNia.Editor
 {

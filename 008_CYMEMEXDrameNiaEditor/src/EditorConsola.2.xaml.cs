@@ -18,7 +18,6 @@ using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.Infrastructure;
 using System.Windows.Documents;
 using Microsoft.Practices.Unity;
-using CYMEMEX.Comon.XMLLibrary;
 using Cymemex.Common.TracerScreen;
 using static Cymemex.Configuration.ConfigToolCommons.ConfigConstants;
 

@@ -19,7 +19,6 @@ using ConfigToolCommons;
 
 
 using Cymemex.DrameNia.Editor.Message;
-using Cymemex.NewXMLLibrary;
 using System.Windows.Threading;
 using Cymemex.Common.ResourceLibrary.Translation;
 using System.Media;

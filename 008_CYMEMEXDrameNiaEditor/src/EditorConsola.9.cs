@@ -12,7 +12,6 @@ using Cymemex.Common.ResourceLibrary.SVG;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.CentralError;
 using Cymemex.Comon.XMLLibrary;
-using Cymemex.Common.Infrastructure.Helper;
 using Cymemex.Common.RestrictedMessageDialog;
 using HMI_Editor.Properties;
 using HMI_Editor.EditorComponents;

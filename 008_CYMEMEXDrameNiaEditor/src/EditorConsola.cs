@@ -22,7 +22,6 @@ namespace CYMEMEX.DrameNia.Editor
 	using Cymemex.Common.ResourceLibrary.SVG;
 	using Cymemex.Common.OItemService;
 	using Cymemex.Common.ICFDataManager.Models;
-	using Cymemex.Common.Infrastructure.Diagnostics;
 	using Cymemex.Common.ICFDataManager.ViewModels.PopUpAlert;
 	using Cymemex.Common.ICFDataManager.Operators;
 	using Cymemex.Common.ResourceLibrary.PopUpAlert;

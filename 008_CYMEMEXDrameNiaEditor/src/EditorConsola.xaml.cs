@@ -17,7 +17,6 @@ using Cymemex.Common.ConfigTool.Commons.Sercom;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Helpers;
 using Cymemex.Common.InfoDeSesion;
-using Cymemex.Common.Infrastructure.Sercom.Flags;
 using Cymemex.Common.ResourceLibrary.SVG;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.TracerScreen;

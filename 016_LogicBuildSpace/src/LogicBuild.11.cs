@@ -19,7 +19,6 @@ using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
-using Cymemex.Comon.XMLLibrary.ZIFSerializer;
 using Cymemex.Common.FileTransferModels;
 using Cymemex.Common.SectionManagement;
 using Cymemex.Common.TracerManager;

@@ -4,7 +4,6 @@ using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager;
 using Cymemex.Common.Infrastructure.Services;
-using Cymemex.Common.Infrastructure.Settings;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ResourceLibrary;

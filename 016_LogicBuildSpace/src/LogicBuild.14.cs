@@ -27,9 +27,7 @@ namespace LogicBuildSpace
     using HMIModule;
     using Cymemex.Common.ConfWare.Managers;
     using Cymemex.Common.ICFDataManager.Services;
-    using Cymemex.Common.Infrastructure.Services.FileManagment;
     using Cymemex.Common.ResourceLibrary.Managers;
-    using CYMEMEX.Comon.XMLLibrary.Managers;
     using Microsoft.Practices.Prism.Modularity;
     using Microsoft.Practices.Unity;
     using System.Windows.Controls;

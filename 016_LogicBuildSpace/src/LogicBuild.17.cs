@@ -14,7 +14,6 @@ using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
-using Cymemex.Common.Infrastructure.Helpers;
 using Cymemex.Common.Infrastructure.Services;
 using static Cymemex.Common.Infrastructure.Services.TextOperators;
 using Cymemex.Common.ResourceLibrary;

@@ -15,7 +15,6 @@ using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.ResourceLibrary.MachineIntelligence;
 using Cymemex.Common.Infrastructure;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
-using Cymemex.Common.Infrastructure.CompressDecompress;
 using Cymemex.Common.BackupRestore;
 using Cymemex.Common.Acciones;
 

@@ -1,5 +1,4 @@
 using ICSharpCode.SharpZipLib.Zip;
-using Microsoft.Practices.Prism.Logging;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Unity;
 using System;
@@ -9,10 +8,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.Infrastructure.Events;
 using Cymemex.Common.ResourceLibrary.Translation;
-using Cymemex.Common.TracerScreen.Models;
-using Cymemex.Common.TracerScreen.UI.Containers;
 using ICF = Cymemex.Common.ICFDataManager;
 using IComparers = Cymemex.Common.Infrastructure.IComparers;
 using System.Data;

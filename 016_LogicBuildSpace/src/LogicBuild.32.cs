@@ -1,4 +1,3 @@
-using Cymemex.Common.Infrastructure.Enumerations;
 using Cymemex.Common.Infrastructure.Services;
 using Cymemex.Common.Infrastructure.IComparers;
 

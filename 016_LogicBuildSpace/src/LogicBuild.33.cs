@@ -19,7 +19,6 @@ namespace LogicBuildSpace
     using Cymemex.Common.ICFDataManager.Services;
     using Cymemex.Common.ICFDataManager.Operators;
     using ProgrammableLogicModule.Services;
-    using Cymemex.Common.Infrastructure.Module;
     using Cymemex.Common.Infrastructure.Services;
     using ProgrammableLogicModule.Operators;
     using ProgrammableLogicModule.Operators.CirDriven;

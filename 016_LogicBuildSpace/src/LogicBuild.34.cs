@@ -19,7 +19,6 @@ using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure;
-using Cymemex.Common.Infrastructure.Container;
 using Cymemex.Common.Infrastructure.Services;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Translation;

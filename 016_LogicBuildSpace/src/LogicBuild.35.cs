@@ -22,7 +22,6 @@ using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager;
 using Cymemex.Common.Dialog;
 using Cymemex.Common.Infrastructure;
-using Cymemex.Common.Infrastructure.Events;
 using Cymemex.Common.TracerScreen;
 using Cymemex.SCL.Parser;
 using Cymemex.Comon.XMLLibrary;

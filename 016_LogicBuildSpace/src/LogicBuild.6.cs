@@ -61,7 +61,6 @@ using Debug = System.Diagnostics.Debug;
 using System.Xml.Linq;
 using IntelliTool.SCU.BuildSpace;
 using PrintLog = CYMEMEX.DrameNia.Editor.PrintLog;
-using Cymemex.Common.Infrastructure.IValueConverters;
 using System.Data;
 using System.Security.Principal;
 

@@ -10,7 +10,6 @@ using Microsoft.Practices.Prism.Events;
 using Cymemex.Common.Infrastructure.Interfaces;
 using System.Reflection;
 using Cymemex.Common.CentralError;
-using Cymemex.Common.Infrastructure.Commands;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ICFDataManager.Models;
 

@@ -136,7 +136,7 @@ namespace ReferablesTree
       // from another thread.
       GlobalVariables.GetAppDispatcher().InvokeIfRequired(() =>
       {
-        UIHelpers.UIHelpers.RefreshBindings(this.mainView);
+        Cymemex.Common.Infrastructure.UIHelpers.UIHelpers.RefreshBindings(this.mainView);
       });
 
     }

@@ -6,7 +6,6 @@ using Microsoft.Practices.Unity;
 using Cymemex.ConfigTool.OutPutWindow.Views;
 using Cymemex.Common.Infrastructure.DependencyInjection;
 using Cymemex.Common.Infrastructure.Interfaces;
-using Cymemex.Common.Infrastructure.Resources;
 using Cymemex.Common.Infrastructure.Services;
 using Cymemex.Common.Infrastructure;
 

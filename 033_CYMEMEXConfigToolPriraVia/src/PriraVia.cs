@@ -36,7 +36,6 @@ using System.Xml.Serialization;
 using Cymemex.Common.ICFDataManager.Models.OnTrigger;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.Common.Infrastructure.Services.FileManager;
 using Cymemex.Common.ICFDataManager.Models.WizardConfiguration;
 using Cymemex.Common.ICFDataManager.Utils;
 using Xceed.Wpf.Toolkit;

@@ -9,7 +9,6 @@ using Xceed.Wpf.Toolkit;
 using CYMEMEX.ConfigTool.CFPImporter.ImportCFPclass;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ICFDataManager.Data_Loader;
-using Cymemex.Common.ICFDataManager.Infrastructure.Exceptions;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 using Cymemex.Common.ICFDataManager.ModelsCID.CIDLoader;
 using Cymemex.Common.ICFDataManager.Models;

@@ -1,4 +1,3 @@
-using Microsoft.Practices.Prism.Mvvm;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +13,7 @@ using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure;
 using Cymemex.Common.Infrastructure.Models;
+using Constants = Cymemex.Common.ResourceLibrary.Constants;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.ResourceLibrary.CYMEMEX_Extensions;

@@ -2,7 +2,6 @@ using GongSolutions.Wpf.DragDrop;
 using IECConfig.Commands;
 using IECConfig.Models;
 using System.Linq;
-using Cymemex.Common.Infrastructure.EventAggregatorService;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ICFDataManager.Models.ExtMethodsForComplexAttribs;
 using Cymemex.Common.ICFDataManager.Models.ExtMethodsForDataunit;

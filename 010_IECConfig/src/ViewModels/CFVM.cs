@@ -17,7 +17,6 @@ using Cymemex.Common.ICFDataManager.Models.Setting;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 using Cymemex.Common.ICFDataManager.ModelsCID.CIDOperators;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.Common.Infrastructure.EventAggregatorService;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ResourceLibrary;
 using static Cymemex.Common.ICFDataManager.ModelsCID.ExtMthds;

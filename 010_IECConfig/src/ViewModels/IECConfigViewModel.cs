@@ -1,7 +1,6 @@
 using System.Windows;
 using IECConfig.ViewModels.VGroups;
 using Cymemex.Common.ICFDataManager.ModelsCID;
-using Cymemex.Common.Infrastructure.MessageService;
 using Cymemex.Common.Infrastructure.Wpf;
 using Cymemex.Common.ICFDataManager.Models;
 using DataAttribute = Cymemex.Common.ICFDataManager.ModelsCID.DataAttribute;

@@ -1,9 +1,7 @@
 using IECConfig.Views;
-using Microsoft.Practices.Prism.Mvvm;
 using Microsoft.Practices.Unity;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 using Cymemex.Common.ResourceLibrary.ModelsCID;
-using Cymemex.Common.Infrastructure.Events;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,7 +1,6 @@
 using Microsoft.Practices.ObjectBuilder2;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 using Cymemex.Common.Infrastructure.Models;
-using Cymemex.Common.Infrastructure.MVVM;
 using Cymemex.Common.Infrastructure.Wpf;
 using Cymemex.Common.ICFDataManager.Models;
 using IECConfig.Commands;

@@ -1,5 +1,4 @@
 using System;
-using static Cymemex.Common.Infrastructure.ExtensionMethods.EnumDescription;
 using static Cymemex.Common.ICFDataManager.ModelsCID.ExtMthdsICF;
 using static Cymemex.Common.ResourceLibrary.Translation.UITextLookupConverter;
 using System.Linq;

@@ -4,7 +4,6 @@ using Cymemex.Common.ICFDataManager.ModelsUEC;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ICFDataManager.Common;
 using Cymemex.Common.Infrastructure;
-using Cymemex.Common.Infrastructure.Events;
 
 namespace IECConfig.ViewModels
 {

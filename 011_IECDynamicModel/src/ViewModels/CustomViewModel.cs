@@ -3,7 +3,7 @@ using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.Infrastructure.Services;
 using Cymemex.Common.Infrastructure.ViewModel;
 using Cymemex.Common.Infrastructure.Wpf;
-using Cymemex.Common.Infrastructure.Wpf.Controls.MultiSelectTreeView;
+using static Cymemex.Common.Infrastructure.Wpf.Controls.MultiSelectTreeView;
 
 namespace IECDynamicModel.ViewModels
 {

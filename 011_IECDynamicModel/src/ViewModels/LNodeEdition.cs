@@ -8,8 +8,6 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.Linq;
 using Cymemex.Common.Infrastructure.ViewModel;
-using Cymemex.Common.Infrastructure.Helpers;
-using Cymemex.Common.Infrastructure.Logger;
 using Cymemex.Common.Infrastructure.Wpf.Commands;
 using System.ComponentModel.Design;
 using Cymemex.Common.Infrastructure;

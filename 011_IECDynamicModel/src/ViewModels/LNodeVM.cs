@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 using Microsoft.Win32;
 using System.Windows;
 using Xceed.Wpf.Toolkit;
-using Cymemex.Common.Infrastructure.Dialogs;
 using IECDynamicModel.Views;
 using System.Collections;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
@@ -18,8 +17,6 @@ using Cymemex.Common.Infrastructure;
 using Cymemex.Common.ICFDataManager;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Microsoft.Practices.Prism.Regions;
-using Cymemex.Common.Infrastructure.Constants;
-using Cymemex.Common.Infrastructure.Prism;
 using Microsoft.Practices.Unity;
 using static Cymemex.Common.Infrastructure.ExtensionMethods.ForIEnumerable;
 

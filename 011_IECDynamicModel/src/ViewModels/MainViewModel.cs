@@ -12,7 +12,7 @@ using System.Windows;
 using Cymemex.Common.Infrastructure.Wpf;
 using Cymemex.Common.Infrastructure.Wpf.Commands;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.Infrastructure.Wpf.Controls.MultiSelectTreeView;
+using static Cymemex.Common.Infrastructure.Wpf.Controls.MultiSelectTreeView;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.Infrastructure.Services;
 using Cymemex.Common.ResourceLibrary;

@@ -5,7 +5,6 @@ using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.Infrastructure.ViewModel;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ResourceLibrary.Translation;
-using Cymemex.Common.Infrastructure.ComponentModelHelpers;
 using System.ComponentModel;
 
 namespace IEDCopyFromICFToICF.ViewModels

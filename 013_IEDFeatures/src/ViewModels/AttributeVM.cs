@@ -1,5 +1,3 @@
-using Cymemex.Common.Infrastructure.InformationForMappers;
-using Cymemex.Common.Infrastructure.InformationForMappers.EventArgsClasses;
 using Cymemex.Common.ResourceLibrary.Varios;
 using Cymemex.Common.ICFDataManager.Models;
 using System;

@@ -8,7 +8,6 @@ using Cymemex.Common.Infrastructure.Interfaces;
 using Cymemex.Common.Infrastructure.ViewModel;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.CentralError;
-using Cymemex.Common.Infrastructure.Commands;
 using Cymemex.Common.ICFDataManager.Utils;
 using Cymemex.Common.ICFDataManager.Models;
 

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Cymemex.ConfigTool.NavigationPane.ViewModels;
 using System.Windows.Controls.Primitives;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.Infrastructure.Commands;
 using Cymemex.Common.Infrastructure.Gui;
 using Cymemex.Common.Infrastructure.Interfaces;
 using System.Windows.Markup;

@@ -1,4 +1,3 @@
-using Microsoft.Practices.Prism.ViewModel;
 using System;
 using Cymemex.Common.Infrastructure;
 using Cymemex.Common.Infrastructure.ExtensionMethods;

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Cymemex.Common.Infrastructure.Wpf.Controls.MultiSelectTreeView;
+using static Cymemex.Common.Infrastructure.Wpf.Controls.MultiSelectTreeView;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 

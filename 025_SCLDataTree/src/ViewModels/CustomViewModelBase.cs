@@ -1,5 +1,5 @@
 using System;
-using Cymemex.Common.Infrastructure.Wpf.Controls.MultiSelectTreeView;
+using static Cymemex.Common.Infrastructure.Wpf.Controls.MultiSelectTreeView;
 
 namespace SCLDataTree.ViewModels
 {

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using Cymemex.Common.Infrastructure.Wpf.Controls.MultiSelectTreeView;
+using static Cymemex.Common.Infrastructure.Wpf.Controls.MultiSelectTreeView;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 

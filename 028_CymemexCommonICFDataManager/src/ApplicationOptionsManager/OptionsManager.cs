@@ -23,7 +23,6 @@ using Cymemex.Common.XMLLibrary;
 
 using Cymemex.Common.CentralError;
 using Cymemex.Common.Infrastructure;
-using Cymemex.Common.Infrastructure.ExtensionMethods.ForString;
 using System.Reflection;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Unity;

@@ -8,7 +8,6 @@ using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.CentralError;
-using XmlUtilities;
 
 namespace Cymemex.Common.ICFDataManager.Models
 {

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using System.Xml.Serialization;
-using XMLLibrary2004.SCLv2007B3;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 
 

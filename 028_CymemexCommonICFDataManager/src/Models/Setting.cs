@@ -9,7 +9,6 @@ using Microsoft.Win32;
 
 using ApplicationOptionsManager;
 
-using Cymemex.Common.Infrastructure.Exceptions;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.Infrastructure.Services.ExternalApplicationService;
 using Cymemex.Common.ResourceLibrary.Translation;

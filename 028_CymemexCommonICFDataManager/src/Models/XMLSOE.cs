@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using System.Collections.ObjectModel;
 
 using Cymemex.Common.Infrastructure.ExtensionMethods;
-using Cymemex.Common.Infrastructure.Exceptions;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.ResourceLibrary.FileParsers;

@@ -1,4 +1,3 @@
-using Microsoft.Practices.Prism.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,8 +6,6 @@ using System.Windows;
 using Cymemex.Common.ICFDataManager.Models;
 
 using Cymemex.Common.ResourcesLib;
-using Cymemex.Common.TracerScreen.XMLInputLibrary;
-using Cymemex.Common.TracerScreen.PresentationModel;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Xceed.Wpf.Toolkit.Primitives;

@@ -6,7 +6,7 @@ using System;
 using Cymemex.Common.ICFDataManager.Models;
 using System.Xml.Linq;
 using Cymemex.Common.Infrastructure;
-using Cymemex.Common.Infrastructure.ExtensionMethods.ForString;
+using static Cymemex.Common.Infrastructure.ExtensionMethods.ForString;
 
 namespace Cymemex.Common.ICFDataManager.Utils
 {

@@ -4,7 +4,6 @@ using System.Windows ;
 using Cymemex.Common.Infrastructure.ViewModel;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ResourceLibrary;
-using Cymemex.Common.Infrastructure.Resources;
 using Cymemex.Common.Infrastructure.Interfaces;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.Regions;

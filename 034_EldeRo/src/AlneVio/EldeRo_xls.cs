@@ -16,7 +16,6 @@ using Cymemex.Common.TracerScreen;
 using System.Text;
 
 
-using Cymemex.Common.Infrastructure.Exceptions;
 using Cymemex.Common.ResourceLibrary;
 using System.Net.NetworkInformation;
 using System.Linq;

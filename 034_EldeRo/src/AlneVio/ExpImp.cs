@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Cymemex.Common.ICFDataManager.Models;
-using Tracer = Cymemex.Common.TracerScreen.Tracer;
 using System.Windows;
 
 #pragma warning disable 1591

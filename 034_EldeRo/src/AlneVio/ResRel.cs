@@ -6,7 +6,6 @@ using System.IO.Packaging;
 using System.Xml.XPath;
 using System.ComponentModel;
 using Cymemex.Common.ICFDataManager.Models;
-using Tracer = Cymemex.Common.TracerScreen.Tracer;
 
 
 

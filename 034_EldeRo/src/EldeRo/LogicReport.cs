@@ -14,7 +14,7 @@ using System.Xml.Linq;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.Common.Infrastructure.ExtensionMethods.ForString;
+using static Cymemex.Common.Infrastructure.ExtensionMethods.ForString;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.TracerScreen;

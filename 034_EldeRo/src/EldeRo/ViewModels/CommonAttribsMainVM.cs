@@ -7,7 +7,6 @@ using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.Infrastructure.ViewModel;
 using Cymemex.Common.Infrastructure.Wpf.Commands;
-using Cymemex.Common.Infrastructure.Serialization;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 
 namespace EldeRo.ViewModels

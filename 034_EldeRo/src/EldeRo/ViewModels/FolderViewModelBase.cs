@@ -8,7 +8,6 @@ using System.Windows.Input;
 
 using System.Xml;
 using System.Xml.Serialization;
-using Cymemex.Common.Infrastructure.Serialization;
 using Cymemex.Common.ResourceLibrary;
 using System.IO;
 using System.Windows;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using Cymemex.Common.Infrastructure.Serialization;
 using System.Windows.Input;
 using Cymemex.Common.Infrastructure.Wpf.Commands;
 using Cymemex.Common.ResourceLibrary;
