@@ -17,7 +17,6 @@ using Cymemex.Common.CentralError;
 using static Cymemex.Common.ResourceLibrary.Constants;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
-using Cymemex.Common.ResourceLibrary.GlobalReturnedTypes;
 using Cymemex.Common.Infrastructure.DependencyInjection;
 using System.IO;
 using System.Windows.Controls;

@@ -11,7 +11,6 @@ using Cymemex.Common.Infrastructure.ViewModel;
 using Cymemex.Common.Infrastructure.Wpf.Commands;
 using Cymemex.Common.PASLink.Classes;
 using Cymemex.Common.ResourceLibrary;
-using Cymemex.Common.ResourceLibrary.Classes;
 using Cymemex.Common.ResourceLibrary.Translation;
 using IEDFeatures.ViewModels;
 using Microsoft.Win32;

@@ -8,7 +8,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using Cymemex.Common.CentralError;
-using Cymemex.Common.CentralError.Translation;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ResourceLibrary;

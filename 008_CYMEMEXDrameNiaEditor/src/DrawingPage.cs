@@ -11,7 +11,6 @@ using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.TracerScreen;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.SVG;
-using Cymemex.Common.ResourceLibrary.HMI;
 using Cymemex.Common.Infrastructure.DependencyInjection;
 using BitmapEnc = System.Windows.Media.Imaging.BitmapEncoder;
 using System.Windows.Controls.Primitives;

@@ -22,17 +22,15 @@ using System.Text.RegularExpressions;
 using System.Windows.Media.Animation;
 using HMIEditor.BitmapEditor;
 
-using Cymemex.Common.ResourceLibrary.Constants.CfgFuncDev;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.Misc;
 using Cymemex.Comon.XMLLibrary;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.Common.ResourceLibrary.Utils;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.ResourceLibrary.SVG;
-using Cymemex.Common.ResourceLibrary.Constants;
+using static Cymemex.Common.ResourceLibrary.Constants;
 using Microsoft.Practices.Prism;
 using System.Collections.Concurrent;
 using System.Security.Cryptography;

@@ -13,8 +13,7 @@ using Cymemex.Common.CentralError;
 using System.Windows.Resources;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.SVG;
-using Cymemex.Common.ResourceLibrary.Constants;
-using Cymemex.Common.ResourceLibrary.Themes.Editor;
+using static Cymemex.Common.ResourceLibrary.Constants;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ICFDataManager.Models;
 

@@ -25,7 +25,6 @@ using Cymemex.Common.ResourceLibrary.SVG;
 using Cymemex.Common.DMExchanger;
 using Cymemex.Common.TestingTools;
 using Cymemex.Common.CentralError;
-using Cymemex.Common.ResourceLibrary.Multimedia;
 
 using Cymemex.Common.Infrastructure;
 

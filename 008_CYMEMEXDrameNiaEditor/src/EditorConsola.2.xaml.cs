@@ -13,7 +13,7 @@ using System.Windows.Controls.Primitives;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.DrameNia.Symbols;
 using System.Linq;
-using Cymemex.Common.ResourceLibrary.Constants;
+using static Cymemex.Common.ResourceLibrary.Constants;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.Infrastructure;
 using System.Windows.Documents;

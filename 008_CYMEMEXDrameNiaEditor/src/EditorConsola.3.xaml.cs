@@ -13,7 +13,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Media.TextFormatting;
 using System.Windows.Shapes;
 using System.Xml.Serialization;
-using Xceed.Wpf.Toolkit.PropertyGrid;
 
 
 using Microsoft.Practices.Prism.UnityExtensions;

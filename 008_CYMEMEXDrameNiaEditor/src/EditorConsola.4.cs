@@ -17,7 +17,6 @@ using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.SVG;
-using Cymemex.Common.ResourceLibrary.Texts;
 using Cymemex.Common.ICFDataManager.Models.DataTypes;
 using Cymemex.Common.Infrastructure;
 using Cymemex.Common.ZCommon;

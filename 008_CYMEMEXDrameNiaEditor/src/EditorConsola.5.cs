@@ -26,7 +26,6 @@ using Cymemex.Common.TracerScreen;
 using Cymemex.HMIEditor_VelbemexCommons;
 using Cymemex.Comon.XMLLibrary;
 using Cymemex.Common.ICFDataManager.Models.ModelsForHmi;
-using Cymemex.Common.ResourceLibrary.Events;
 
 
 using Microsoft.Practices.Prism;
@@ -44,7 +43,6 @@ using Cymemex.Common.ICFDataManager.Models.ModelsExtended;
 using Cymemex.Common.ICFDataManager.Operators;
 using System.Runtime.InteropServices.ComTypes;
 using Cymemex.HMIEditor_VelbemexCommons.Undoer;
-using Cymemex.Common.ResourceLibrary.CommsPage;
 using static Cymemex.Common.ResourceLibrary.Constants;
 
 namespace CYMEMEX.DrameNia.Editor

@@ -10,8 +10,6 @@ using Cymemex.Common.ICFDataManager.DataManagers;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.InternalData;
 using Cymemex.Common.ResourceLibrary;
-using Cymemex.Common.ResourceLibrary.CommonUIData;
-using Cymemex.Common.ResourceLibrary.InternalData;
 using Cymemex.Common.ResourceLibrary.SVG;
 using Cymemex.Common.TracerScreen;
 using Cymemex.Comon.XMLLibrary;
@@ -29,7 +27,6 @@ using System.Windows.Threading;
 using System.IO;
 using System.Windows.Shapes;
 using CYMEMEX.HMI.Commons;
-using Cymemex.Common.ResourceLibrary.HMI_Editor;
 
 namespace CYMEMEX.DrameNia.Editor
 {

@@ -12,13 +12,10 @@ using Microsoft.Win32;
 using Xceed.Wpf.Toolkit;
 
 using Cymemex.Common.ResourceLibrary;
-using Cymemex.Common.ResourceLibrary.PositionTypes;
 using Cymemex.Common.TracerScreen;
 using CYMEMEX.Position;
 
-using static Cymemex.Common.ResourceLibrary.MouseCursorType;
-using static Cymemex.Common.ResourceLibrary.SVG;
-using static Cymemex.Common.ResourceLibrary.Arch_Vars;
+using Cymemex.Common.ResourceLibrary.SVG;
 using static CYMEMEX.DrameNia.Editor.CYMEMEX_Misc;
 using static CYMEMEX.DrameNia.Editor.GestionDibujos;
 

@@ -24,7 +24,6 @@ namespace CYMEMEX.DrameNia.Editor
 	using Cymemex.Common.ICFDataManager.Models;
 	using Cymemex.Common.ICFDataManager.ViewModels.PopUpAlert;
 	using Cymemex.Common.ICFDataManager.Operators;
-	using Cymemex.Common.ResourceLibrary.PopUpAlert;
 	using Cymemex.Common.ICFDataManager.Services;
 	using Cymemex.Common.TracerScreen;
 	using Cymemex.Common.ICFDataManager;

@@ -24,7 +24,6 @@ using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.UIControlsWPF;
 using Cymemex.Common.CymemexLocalIO;
 using Cymemex.Common.WebInft;
-using Cymemex.Common.ResourceLibrary.Input;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.InftManager;
 using MessageBox = Xceed.Wpf.Toolkit.MessageBox;

@@ -2,7 +2,7 @@
 
 namespace CYMEMEX.DrameNia.Editor
 {
-	using Cymemex.Common.ResourceLibrary.Constants;
+	using static Cymemex.Common.ResourceLibrary.Constants;
 	using Cymemex.Common.TracerScreen;
 	using System.Windows;
 	using System.Windows.Controls;

@@ -10,7 +10,7 @@ using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.TracerScreen;
 using Cymemex.Common.ResourceLibrary;
-using Cymemex.Common.ResourceLibrary.Constants;
+using static Cymemex.Common.ResourceLibrary.Constants;
 using Cymemex.Common.ResourceLibrary.SVG;
 using Cymemex.Common.ResourceLibrary.Translation;
 

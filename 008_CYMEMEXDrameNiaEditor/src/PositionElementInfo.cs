@@ -13,9 +13,8 @@ using Cymemex.InfoLog.Client.Framework;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager;
 using static Cymemex.Common.CentralError.CentralConsoleAndErrorManager;
-using Cymemex.Common.ResourceLibrary.Constants;
+using static Cymemex.Common.ResourceLibrary.Constants;
 using Cymemex.Common.ResourceLibrary.SVG;
-using Cymemex.Common.ResourceLibrary.Enums;
 using Cymemex.Common.ICFDataManager.Enums;
 using Cymemex.Common.ScreenManager.Model;
 

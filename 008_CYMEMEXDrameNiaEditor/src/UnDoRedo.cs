@@ -6,7 +6,7 @@ using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ResourceLibrary.SVG;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ResourceLibrary;
-using Cymemex.Common.ResourceLibrary.Constants;
+using static Cymemex.Common.ResourceLibrary.Constants;
 
 namespace CYMEMEX.DrameNia.Editor
 {

@@ -8,7 +8,6 @@ using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Translation;
-using Cymemex.Common.ResourceLibrary.ExceptionHandler;
 using Microsoft.Practices.Unity;
 using Microsoft.Practices.Prism.Modularity;
 using System;

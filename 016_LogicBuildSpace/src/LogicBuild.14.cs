@@ -27,7 +27,6 @@ namespace LogicBuildSpace
     using HMIModule;
     using Cymemex.Common.ConfWare.Managers;
     using Cymemex.Common.ICFDataManager.Services;
-    using Cymemex.Common.ResourceLibrary.Managers;
     using Microsoft.Practices.Prism.Modularity;
     using Microsoft.Practices.Unity;
     using System.Windows.Controls;

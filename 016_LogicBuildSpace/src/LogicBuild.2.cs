@@ -10,9 +10,7 @@ using Cymemex.Common.ICFDataManager.Models.Enums;
 using Cymemex.Comon.XMLLibrary;
 
 using Cymemex.Common.ResourceLibrary;
-using Cymemex.Common.ResourceLibrary.ExtensionMethods;
 using Cymemex.Common.ResourceLibrary.Translation;
-using Cymemex.Common.ResourceLibrary.MachineIntelligence;
 using Cymemex.Common.Infrastructure;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.BackupRestore;

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using Cymemex.Common.ICFDataManager.Logs;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ResourceLibrary.Dialogs;
 using Cymemex.Common.ResourceLibrary.Translation;
 
 

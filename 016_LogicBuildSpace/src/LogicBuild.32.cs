@@ -6,13 +6,9 @@ using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.Infrastructure.Interfaces;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.Common.ResourceLibrary.Zip;
 using Cymemex.Common.ICFMapping;
 using Cymemex.Common.ICFMapping.Interface;
-using Cymemex.Common.ResourceLibrary.Pictograms;
-using static Cymemex.Common.ResourceLibrary.FILE;
 using ZpzUploadDLL;
-using Cymemex.Common.ResourceLibrary.Logs;
 
 using Microsoft.Practices.Prism;
 using Microsoft.Practices.Prism.Modularity;

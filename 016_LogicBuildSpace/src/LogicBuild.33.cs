@@ -27,11 +27,9 @@ namespace LogicBuildSpace
     using Xceed.Wpf.Toolkit;
     using ProgrammableLogicModule.Models;
     using Cymemex.Common.CentralError;
-    using Cymemex.Common.ResourceLibrary.Build;
     using Cymemex.Common.ResourceLibrary;
     using Cymemex.Common.ResourceLibrary.Translation;
     using HMIEditor.Models;
-    using Cymemex.Common.ResourceLibrary.Configuration;
 
     public partial class LogicBuild : IModule
     {

@@ -22,13 +22,9 @@ using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.Infrastructure.DependencyInjection;
 using Cymemex.Common.ResourceLibrary;
-using Cymemex.Common.ResourceLibrary.Configuratron;
-using Cymemex.Common.ResourceLibrary.Constants;
-using Cymemex.Common.ResourceLibrary.Extentions;
+using static Cymemex.Common.ResourceLibrary.Constants;
 using Cymemex.Common.ResourceLibrary.FileParsers;
-using Cymemex.Common.ResourceLibrary.Strings.StringIO;
 using Cymemex.Common.ResourceLibrary.Translation;
-using Cymemex.Common.ResourceLibrary.Zippers.SharpZipLib;
 using Cymemex.Common.TracerScreen;
 using Cymemex.ICF.BuildCFG.ViewModels.FilesViewModels.SPCGENView;
 

@@ -41,7 +41,6 @@ using Cymemex.Common.ICFDataManager.Models;
 
 
 using ICFData.PModules;
-using Cymemex.Common.ResourceLibrary.ModelViewBase;
 using ICFData.MenuButtons.Process;
 using System.Configuration;
 using System.Runtime.Remoting;

@@ -16,7 +16,6 @@ using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.TracerScreen;
 
 using Cymemex.Common.CentralError;
-using Cymemex.Common.ResourceLibrary.Editors;
 
 namespace LogicBuildSpace
 {

@@ -30,7 +30,6 @@ using Cymemex.Common.TracerScreen;
 using Cymemex.ProgrammableLogicEditor;
 using Cymemex.HMI;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using MessageBox = Xceed.Wpf.Toolkit.MessageBox;
 
 namespace LogicBuildSpace

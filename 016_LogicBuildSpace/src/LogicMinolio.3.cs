@@ -10,7 +10,6 @@ using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ResourceLibrary;
-using Cymemex.Common.ResourceLibrary.Events;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.ICFDataManager.Interfaces;
 

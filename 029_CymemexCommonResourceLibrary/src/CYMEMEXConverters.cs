@@ -59,7 +59,7 @@ namespace Cymemex.Common.ResourceLibrary
           .ToArray();
 
     }
-    public static byte[] ConvertFromString2Bytes(string Data)
+    public static byte[] ConvertFromString2Bytes(this string Data)
     {
       UTF8Encoding Utf8Encoder = new UTF8Encoding();
       return Utf8Encoder.GetBytes(Data);

@@ -35,7 +35,7 @@ namespace Cymemex.Common.ResourceLibrary
         /// </summary>
         /// <param name="str2conv"></param>
         /// <returns></returns>
-        public static int GetFixedLengthForArray(string str2conv)
+        public static int GetFixedLengthForArray(this string str2conv)
         {
             // str2conv example is : 8u
             var val = Regex.Match(str2conv, @"\d+").Value;

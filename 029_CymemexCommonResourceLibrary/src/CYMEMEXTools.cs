@@ -215,7 +215,7 @@ namespace Cymemex.Common.ResourceLibrary
         /// <param name="b"></param>
         /// <param name="bitPos"></param>
         /// <returns></returns>
-        public static bool IsBitSet(byte b, int bitPos)
+        public static bool IsBitSet(this byte b, int bitPos)
         {
             if (bitPos < 0 || bitPos > 7)
             {
@@ -231,7 +231,7 @@ namespace Cymemex.Common.ResourceLibrary
         /// <param name="b"></param>
         /// <param name="bitPos"></param>
         /// <returns></returns>
-        public static bool IsBitSet(ushort b, ushort bitPos)
+        public static bool IsBitSet(this ushort b, ushort bitPos)
         {
             // A ushort can never be below 0, so only the upper bound does any real checking here.
             if (bitPos < 0 || bitPos > 15)
@@ -247,7 +247,7 @@ namespace Cymemex.Common.ResourceLibrary
         /// <param name="b"></param>
         /// <param name="bitPos"></param>
         /// <returns></returns>
-        public static bool IsBitSet(byte[] b, ushort bitPos)
+        public static bool IsBitSet(this byte[] b, ushort bitPos)
         {
             // The bound allows bitPos to equal b.Length*8, which gives an index one past the end.
             // That call throws IndexOutOfRangeException instead of the range exception. A null
@@ -269,7 +269,7 @@ namespace Cymemex.Common.ResourceLibrary
         /// <param name="b"></param>
         /// <param name="bitPos"></param>
         /// <returns></returns>
-        public static bool IsBitSet(ushort[] b, ushort bitPos)
+        public static bool IsBitSet(this ushort[] b, ushort bitPos)
         {
             if (bitPos < 0 || bitPos > b.Length*16)
             {

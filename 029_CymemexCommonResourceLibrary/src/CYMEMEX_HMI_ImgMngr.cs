@@ -426,6 +426,19 @@ public static class CYMEMEX_HMI_ImgMngr
     return false;
   }
 
+  /// <summary>
+  /// A figure of the given catalogue by its ID, as for a Catalog reference.
+  /// </summary>
+  public static FrameworkElement GetSVGAsFrameworkElement(
+    Catalog elemCat,
+    string anyFigureID,
+    Brush bkColor,
+    Brush fgColor,
+    bool flgMono)
+  {
+    return CYMEMEX_HMI_ImgMngr.GetSVGAsFrameworkElement(elemCat, CYMEMEX_HMI_ImgMngr.imgOrigen.Catalog, anyFigureID, bkColor, fgColor, flgMono);
+  }
+
   public static FrameworkElement GetSVGAsFrameworkElement(
     Catalog elemCat,
     CYMEMEX_HMI_ImgMngr.imgOrigen origen,
@@ -1035,6 +1048,12 @@ public static class CYMEMEX_HMI_ImgMngr
       VerticalAlignment = VerticalAlignment.Center
     };
   }
+
+  /// <summary>
+  /// The placeholder shown for a reference that can't be read or drawn: the image-not-found
+  /// picture.
+  /// </summary>
+  public static Image GetImageErwanticRef() => CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
 
   public static Image GetImageForWarning()
   {
@@ -1726,6 +1745,19 @@ public static class CYMEMEX_HMI_ImgMngr
     Accessories,
     Resource,
     Undefined,
+    Arrow,
+    Componente,
+    Defs,
+    desdeCatalogoPropio,
+    Geometry,
+    Icon,
+    imgCATALOGO,
+    imgFile,
+    imgHMI,
+    imgSVG,
+    Page,
+    SingleLine,
+    FILE = File,
   }
 
   public enum imgType
@@ -1733,5 +1765,10 @@ public static class CYMEMEX_HMI_ImgMngr
     Image,
     SVG,
     Undefined,
+    Componentizado,
+    enImageAtCatalog,
+    enImagefile,
+    fileSVG,
+    svgText,
   }
 }

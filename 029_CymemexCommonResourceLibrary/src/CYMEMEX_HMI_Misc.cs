@@ -6,17 +6,9 @@ using System.Windows.Controls;
 using System.Xml.Linq;
 
 
-using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 
-using XmlTools = Cymemex.Comon.XMLLibrary.XMLTools;
 
 using Cymemex.Common.CentralError;
-using Cymemex.Common.Infrastructure.General;
-using Cymemex.Common.Logging;
-using Cymemex.Common.Storage;
-using Cymemex.Common.UIToolKit;
-using Cymemex.Common.UIToolKit.CustomElements.HMIElements;
 
 
 

@@ -97,7 +97,7 @@ namespace Cymemex.Common.ResourceLibrary
         /// </summary>
         /// <param name="fullFile"></param>
         /// <returns></returns>
-        public static string ExtractPathFromFullPath(string fullFile)
+        public static string ExtractPathFromFullPath(this string fullFile)
         {
             if (string.IsNullOrEmpty(fullFile)) // Filename is not null  empty
                 return "";

@@ -27,14 +27,36 @@ namespace Cymemex.Common.ResourceLibrary
             /// </summary>
             cpt = 7,
             tcf = 6,
-            other = 8
+            other = 8,
+            BFz = 9,
+            Binary = 10,
+            CFP_intelliTool = 11,
+            CID = cid,
+            Cid = cid,
+            CIDFile = cid,
+            CIDz = 12,
+            CPTFile = cpt,
+            ICF = icf,
+            Icf = icf,
+            ICID = 13,
+            Idf = idf,
+            IID = iid,
+            Iid = iid,
+            Iil = 14,
+            SCD = scd,
+            TCF = tcf,
+            Tcf = tcf,
+            ZICF = 15,
+            ICD = icd,
         }
 
         public enum CPTFileSource : int
         {
             Minolio = 0,
             IntelliTool = 1,
-            Error = 2
+            Error = 2,
+            minolio = Minolio,
+            Other = 3,
         }
 
         public enum Coordenates : int
@@ -42,18 +64,31 @@ namespace Cymemex.Common.ResourceLibrary
             x = 0,
             y = 1,
             z = 2,
-            any = 3
+            any = 3,
+            X = x,
+            Y = y,
         }
 
         public enum Flip : int
         {
             Horizontal = 0,
-            Vertical = 1
+            Vertical = 1,
+            Flip = 2,
+            HORIZONTAL = Horizontal,
+            Horz = 3,
+            NoFlip = 4,
+            VERTICAL = Vertical,
         }
 
         public enum labelData : int
         {
-             None, All, OnlyColor, OnlyXY
+             None, All, OnlyColor, OnlyXY,
+             Label4Ellipse,
+             Label4Line,
+             Label4Rect,
+             NoLabel,
+             txtConRepresentacion,
+             txtPuro,
         }
 
         public enum Compression : int
@@ -67,7 +102,17 @@ namespace Cymemex.Common.ResourceLibrary
             Background = 0,
             Foreground = 1,
             Both = 2,
-            None = 3
+            None = 3,
+            BACKGROUND = Background,
+            backGroundColor = 4,
+            colFillSelection = 5,
+            colFillSelectionBack = 6,
+            colLineSelection = 7,
+            Fill = 8,
+            FOREGROUND = Foreground,
+            foreGroundColor = 9,
+            LineStroke = 10,
+            Stroke = 11,
         }
 
         public enum ConnectionErrors : int
@@ -79,7 +124,14 @@ namespace Cymemex.Common.ResourceLibrary
             PortAlreadyInUse = 4,
             IEDNotInDB = 5,
             Generic = 6,
-            SamePort = 7
+            SamePort = 7,
+            Allow2ConnectIEDsWithoutTheyAreAtDB = 8,
+            AlreadyExist = 9,
+            BothExtremesAreEquals = 10,
+            ConnectionRejectedByUser = 11,
+            IEDdoesNotExistAtDBandUserSuspendedProcess = 12,
+            Ok = None,
+            SecondComsConnHasAnExtreme = 13,
         }
 
         public enum IEDLoadOptions : int               // Tipo de Fichero
@@ -87,14 +139,37 @@ namespace Cymemex.Common.ResourceLibrary
             Go = 0,
             Cancel = 1,
             Omit = 2,
-            Error = 3
+            Error = 3,
+            OK = 4,
+            AnotherWith_Identifier_IdIED = 5,
+            AnotherWith_Name_IdIED = 6,
+            DataImportCancelled = 7,
+            DataImportFailed = 8,
+            IdExistsInCPT = 9,
+            IdNameMismatchInCPT = 10,
+            Imported_ok = OK,
+            Info_InformativeOnlyFileUsed = 11,
+            NameExistsInCPT = 12,
+            NotOpenDataImport = 13,
+            Other = 14,
+            Skip = Omit,
+            Success = OK,
+            UpdateAll = 15,
+            UpdateIED = 16,
         }
 
         public enum TipoIED : int
         {
             UnidadCentral = 0,
             Proteccion = 1,
-            otro = 2
+            otro = 2,
+            Other = 3,
+            OtherIED = 4,
+            Relay = 5,
+            SCU = 6,
+            GAT = 7,
+            ICF = 8,
+            ZBIO = 9,
         }
 
         public enum BotonPasoA : int
@@ -103,7 +178,31 @@ namespace Cymemex.Common.ResourceLibrary
             Posicion = 1,
             Led = 2,
             PanelLed = 3,
-            None = 4
+            None = 4,
+            botonBloq = 5,
+            BotonPasoALed = 6,
+            BotonPasoALocalizacion = 7,
+            BotonPasoARepresentado = 8,
+            botonPos = 9,
+            botonSld = 10,
+            ButLECNumberReserved = 11,
+            CONPAGINA = 12,
+            LedPanel = 13,
+            Panel = 14,
+            PanelButton = 15,
+            PassSVG = 16,
+            POS = 17,
+            PositionButton = 18,
+            SINMENSAJE = 19,
+            SLD = 20,
+            SLDButton = 21,
+            A_panel = 22,
+            Panel2Pos = 23,
+            Panel2Sld = 24,
+            PASOA = 25,
+            PasoAPagina1 = 26,
+            Pos2Alarms = 27,
+            Pos2Sld = 28,
         }
 
         public enum TestIED2BeExported
@@ -111,6 +210,7 @@ namespace Cymemex.Common.ResourceLibrary
             OK = 0,
             Error = 1,
             NotFullyConfigured = 2,
+            NA = 3,
         }
 
         public enum ICFSaved
@@ -124,6 +224,8 @@ namespace Cymemex.Common.ResourceLibrary
             NoCompressed = 0,
             CompressedMasked = 1,
             CompressedUnMasked = 2,
+            Demasked = 3,
+            Masked = 4,
         }
 
         public enum UserOptions
@@ -134,6 +236,11 @@ namespace Cymemex.Common.ResourceLibrary
             Saving = 3,
             Omit = 4,
             Unknown = 5,
+            CANCEL = Cancel,
+            NO = 6,
+            NONE = 7,
+            OK = 8,
+            YES = 9,
         }
 
         public enum PageSubType
@@ -146,6 +253,21 @@ namespace Cymemex.Common.ResourceLibrary
             tipo_Comms = 5,
             tipo_Generic = 6,
             tipo_Unknown = 7,
+            SoftOperation = 8,
+            SLD = 9,
+            CYMEMEX_HMI_Accessories = 10,
+            CYMEMEX_HMI_DrawingDiagram = 11,
+            CYMEMEX_HMI_Frontpanel = 12,
+            CYMEMEX_HMI_Overview = 13,
+            CYMEMEX_HMI_PosGraph = 14,
+            CYMEMEX_HMI_SLD = 15,
+            CYMEMEX_HMI_StandAlone = 16,
+            ScadaPage = 17,
+            ScadaPage_L = 18,
+            ScadaPage_P = 19,
+            GENERAL = 20,
+            INPUTS = 21,
+            LOCAL = 22,
         }
 
         public enum extendedResult
@@ -154,6 +276,14 @@ namespace Cymemex.Common.ResourceLibrary
             Cancel = 1,
             Error = 2,
             Warning = 3,
+            canceled = Cancel,
+            error = Error,
+            fatalError = 4,
+            noAction = 5,
+            noError = OK,
+            ok = OK,
+            partialError = 6,
+            warning = Warning,
         }
 
         public enum elemAtSelectGrid
@@ -171,14 +301,18 @@ namespace Cymemex.Common.ResourceLibrary
             onlyRelaysAndSCUs,
             allButRelays,
             allButSCUs,
-            all
+            all,
+            onlyExportation = 6,
         }
 
         public enum ErrorType
         {
             Error = 0,
             Warning = 1,
-            WarningLaterBinding = 2
+            WarningLaterBinding = 2,
+            Critic = 3,
+            Erreur = 4,
+            LaterBinding = 5,
         }
 
         public const string DefaultLanguageCode = "en";
@@ -269,6 +403,8 @@ namespace Cymemex.Common.ResourceLibrary
         public const int DefGridSpace = 25;
         // un cuadradito de grid cada 5 de espacio (un cuadradito cada 125 pixels)
         public const int DefGridStep = 5;
+        // Tamaño por defecto de la pantalla de posición cuando la página no lo indica
+        public const double defaultPositionalScreenWidth = DefPageWidth, defaultPositionalScreenHeight = DefPageHeight;
 
         public const double BusBarSizeSLD = 4, BusBarSizePos = 8, LineBarSizeSLD = 3, LineBarSizePos = 6,
             FrameBorderSize = 3, FrameSize = 100, EllipseBorderSize = 1, EllipseSize = 100,
@@ -747,6 +883,8 @@ namespace Cymemex.Common.ResourceLibrary
         public const string strHidden = "hidden";
         public const string strCollapse = "collapse";
 
+        public const string READ_ONLY_ATTRIB = "RO"; // _valKind de un atributo de sólo lectura
+
         public const string PositionPageID = "Position";
         public const string SLDPageID = "SLD";
         public const string GenericPageID = "Generic";
@@ -959,6 +1097,10 @@ namespace Cymemex.Common.ResourceLibrary
         public const string cymemexDefaultNamespacePrefixSCL = "cymemex";
         public const string cymemexNamespacePrefixSCLnormative = "eziv";
 
+        // Espacios de nombres de los atributos isl: y xlink: de las páginas SVG
+        public const string islNameSpace = @"http://www.cymemex.es/isl";
+        public const string xlinkNameSpace = @"http://www.w3.org/1999/xlink";
+
         // Parámetros modo "Command line interface"
         public const string AppCLIMode = "-APP";
         public const string userNameCLIMode = "-U";
@@ -1091,5 +1233,22 @@ namespace Cymemex.Common.ResourceLibrary
         public const int INVALIDFIRMWARE_UNSUPPORTEDMODEL = 2021;
         public const int INVALIDFIRMWARE_DECRYPERROR = 2022;
         public const int EXCEL_NOT_INSTALLED = 2023;
+
+        // Códigos de error con que TCF y CLI buscan su texto en ErrorCodes
+        public const int FileNotFoundError = FILE_UNREACHABLE_NOTFOUND;
+        public const int ParameterNotFoundErrorCode = MISSING_INPUTPARAM;
+        public const int DPFValidationError = INVALIDDPF;
+        public const int FileSETConfigNotValidError = INVALIDFILESET;
+        public const int NotFoundValidFileSETtError = INVALIDFILESET;
+        public const int FileTCFOriginNotValidError = INVALIDTCF;
+        public const int ExportTCFNotNotSupportedError = CANNOTCREATETCF;
+        public const int DifferentConfigurationVersionsError = CIDSCD_NOTMATCH;
+        public const int IllegalMSamplingFrequencyModificationError = SMVFIXVALUEDMODIFIED;
+        public const int ModelsNotMatchError = MODEL_NOTMATCH;
+        public const int NewTCFNameError = INVALID_DESTFILE;
+        public const int BinConfigIncompatibleError = CONTROLCONF_NOTMATCH;
+        public const int BFandSCDIncompatibleError = CIDSCD_NOTMATCH;
+        public const int CreateTCFFileError = UNABLEDTOCREATETCF;
+        public const int UpdateTCFFileError = UNABLEDTOUPDATETCF;
     }
 }

@@ -16,7 +16,6 @@ using Cymemex.Common.Infrastructure.Models;
 using Constants = Cymemex.Common.ResourceLibrary.Constants;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Translation;
-using Cymemex.Common.ResourceLibrary.CYMEMEX_Extensions;
 
 namespace ConfigToolCommons.Views
 {

@@ -1,4 +1,3 @@
-using Cymemex.Common.ResourceLibrary.ModelsCID;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 
 namespace IECConfig.ViewModels

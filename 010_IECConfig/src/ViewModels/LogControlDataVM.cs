@@ -1,4 +1,3 @@
-using Cymemex.Common.ResourceLibrary.ModelsCID;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,7 +1,6 @@
 using IECConfig.Views;
 using Microsoft.Practices.Unity;
 using Cymemex.Common.ICFDataManager.ModelsCID;
-using Cymemex.Common.ResourceLibrary.ModelsCID;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

@@ -13,7 +13,6 @@ using Cymemex.Common.ICFDataManager.Models.OnTrigger;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ICFDataManager.Utils;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
-using Cymemex.Common.ResourceLibrary.Extended.Configurator;
 using Cymemex.Common.ResourceLibrary.Varios;
 
 

@@ -20,7 +20,6 @@ using IEDFeatures.Commands;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ICFDataManager;
 using Cymemex.Common.ICFDataManager.Services;
-using Cymemex.Common.ResourceLibrary.Exceptions;
 using Cymemex.Common.ICFDataManager.Enumerators;
 
 #endregion

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using SevenZip;
 using Cymemex.Common.CentralError;
-using Constants = Cymemex.Common.ResourceLibrary.Compression.Constants;
+using Constants = Cymemex.Common.ResourceLibrary.Constants;
 
 namespace Cymemex.Common.ResourceLibrary.Compression
 {
@@ -262,7 +262,7 @@ namespace Cymemex.Common.ResourceLibrary.Compression
 
         private static string ficheroEnCurso = "";
 
-        public static StreamReader GetStreamReaderFromNormalOrCompressedFile(string f, bool withExtras, string extrasFolder = null)
+        public static StreamReader GetStreamReaderFromNormalOrCompressedFile(string f, bool withExtras = false, string extrasFolder = null)
         {
             bool flgDataMasked = true;
             int sizeCab = Cabecera.Length;

@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using System.Collections.Generic;
 using Cymemex.Common.CentralError;
-using Cymemex.Common.Infrastructure.ExtensionMethods.ForString;
+using static Cymemex.Common.Infrastructure.ExtensionMethods.ForString;
 
 
 namespace Cymemex.Common.ResourceLibrary.FileParsers

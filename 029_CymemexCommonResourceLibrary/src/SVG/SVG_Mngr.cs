@@ -1,6 +1,5 @@
 namespace Cymemex.Common.ResourceLibrary.SVG
 {
-	using Cymemex.Common.ResourceLibrary.Figuras;
 	using Microsoft.Win32;
 	using System;
 	using System.Windows;
@@ -2116,7 +2115,7 @@ namespace Cymemex.Common.ResourceLibrary.SVG
 						//
 						// la ruta original debe extraerse de la ruta svgOrigin ==> en este caso es ~XXX_General_config_XXXXX
 						// la de destino ya se proporciona en el parámetro destinationFolder
-						string svgOriginPath = Cymemex.CYMEMEX_Path.ExtractPathFromFullPath(svgOrigin);
+						string svgOriginPath = Cymemex.Common.ResourceLibrary.CYMEMEX_Path.ExtractPathFromFullPath(svgOrigin);
 						//
 						foreach (var el in imgels)
 						{
@@ -2149,7 +2148,7 @@ namespace Cymemex.Common.ResourceLibrary.SVG
 										if (string.Compare(fullNameFileOrig, destinationFolder + relativePathToFileName, true) != 0)
 										{
 											// principal
-											if (!(Cymemex.CYMEMEXFileMngr.Try2FileCopy(fullNameFileOrig, destinationFolder + relativePathToFileName, true)))
+											if (!(Cymemex.Common.ResourceLibrary.CYMEMEXFileMngr.Try2FileCopy(fullNameFileOrig, destinationFolder + relativePathToFileName, true)))
 											{
 												CentralConsoleAndErrorManager.AddErrorDeveloper(
 														CentralConsoleAndErrorManager.ErrorType.ERROR,

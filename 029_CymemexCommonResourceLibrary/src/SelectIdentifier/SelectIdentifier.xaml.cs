@@ -14,6 +14,10 @@ namespace SelectIdentifier
         omit,
         cancel,
         acept,
-        updateIED
+        updateIED,
+        quit,
+        change,
+        select = acept,
+        global = updateIED,
     }
 }

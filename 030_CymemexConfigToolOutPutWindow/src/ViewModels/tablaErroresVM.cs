@@ -13,7 +13,6 @@ using Cymemex.Common.Infrastructure;
 using Cymemex.Common.Infrastructure.Services;
 using Cymemex.Common.Infrastructure.DependencyInjection;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ResourceLibrary.Options.DinOptions;
 using Cymemex.Common.TracerScreen;
 
 namespace Cymemex.ConfigTool.OutPutWindow.ViewModels

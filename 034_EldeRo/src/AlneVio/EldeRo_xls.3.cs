@@ -18,7 +18,6 @@ using Cymemex.Common.ICFDataManager.Operators.ABB_Files.Network;
 using Cymemex.Common.ICFDataManager.Operators.VOIs;
 using Cymemex.Common.ICFDataManager.Operators.XML;
 using Cymemex.Common.InitWork.FolderAndPath;
-using Cymemex.Common.ResourceLibrary.ResourcesOperators;
 using Cymemex.Common.TemplatePath;
 using Cymemex.Common.TemplatesExcel.Models;
 using Cymemex.Common.TemplatesExcel.Operators;

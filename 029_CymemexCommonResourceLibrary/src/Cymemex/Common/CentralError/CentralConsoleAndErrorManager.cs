@@ -394,7 +394,38 @@ namespace Cymemex.Common.CentralError {
 
 
         public enum ErrorType {
-            NONE, WARNING, ERROR, FATAL, CONSOLE, INFO, TRACE
+            NONE, WARNING, ERROR, FATAL, CONSOLE, INFO, TRACE,
+            Alarm,
+            ClassicError,
+            CONSOLEERROR,
+            ConstraintsError,
+            CORE_EXCEPTION,
+            Critic,
+            Critical,
+            DataManager,
+            Debug,
+            Developer,
+            ErrorCritical,
+            ErrorMayorCod,
+            ERRORRRR,
+            EXPLICACION,
+            FatalError,
+            InformativeMsg,
+            NonCriticalError,
+            Ok,
+            PROGRAMATION,
+            PROGRAMMING_ERROR,
+            RESOURCE_ERROR,
+            ResultadoOperacion,
+            Resumen,
+            RunTimeError,
+            Severe,
+            TechnicalError,
+            Unknown,
+            ValidationError,
+            Error = ERROR,
+            Fatal = FATAL,
+            Warning = WARNING,
         };
 
         // Param ErrorDetails
@@ -412,6 +443,99 @@ namespace Cymemex.Common.CentralError {
             ERROR_FILE_OPS,
             ERROR_CONF,
             ERROR_GENERIC,
+            AddToReport,
+            ALL,
+            BadFormattedString,
+            BasicGrafics,
+            BgWorker_Reading_ICF_file,
+            CODING,
+            Common,
+            CompuOut,
+            ConversionError,
+            DATA,
+            DATA_LOGIC_ERROR,
+            DataAccess,
+            DataInconsistence,
+            DebugInformation,
+            Descriptive,
+            Detailed,
+            DEVELOPER,
+            DevelopmentError,
+            Display,
+            EmptyParameter,
+            ErrOperacNoPermitida,
+            Error_Misconfiguration,
+            ERRORDEVELOPER,
+            ErrProgrammerOut,
+            ExceptionMessage,
+            EXPLICACIONDETALLADA,
+            Fatal,
+            FatalError,
+            FILE_ERROR,
+            FILE_NOT_FOUND,
+            FileFormatError,
+            FINAL_USER,
+            ForErrorWindow,
+            General1,
+            General8,
+            GUI,
+            Hard,
+            HMIHerlpMessage,
+            IED_and_Connections,
+            Import,
+            Inconsistent,
+            Info,
+            infoMsg,
+            informativeMsg,
+            Internal,
+            InternalError,
+            InternalInconsistency,
+            INVALID_RESOURCE,
+            IO_ERROR,
+            IrresoluteOperation,
+            LOG_ERROR,
+            Low,
+            Medium,
+            MENSAJE_ERROR_OTRO,
+            MENSAJE_ERROR_UIM,
+            Minimal,
+            Model,
+            More,
+            NoDetails,
+            NoLocalCheck,
+            NonSpecificError,
+            Normal,
+            NormalErrorInformation,
+            NOT_CONTROLED,
+            NOT_CRITICAL,
+            NotForErrorWindow,
+            NotFound,
+            NullReference,
+            OpeningFile,
+            OrderPagesOpFailed,
+            OtherDetail,
+            Parameter,
+            ParameterNotAllowed,
+            ProcessingError,
+            PROGRAM,
+            ProgramingError,
+            SearchError,
+            ShowErrorDialog,
+            SystemException,
+            Trigger,
+            UnExpected,
+            USER,
+            WARNINGDETAIL,
+            WarningFull,
+            WarningMax,
+            WarningMin,
+            WarningNone,
+            Zpath_analysis,
+            All = ALL,
+            Developer = DEVELOPER,
+            None = NONE,
+            normal = Normal,
+            User = USER,
 
         };
 
@@ -814,6 +938,10 @@ namespace Cymemex.Common.CentralError {
         /// <param name="DetalleError">Detalle de Error segun enum ErrorDetails</param>
         /// <param name="Mensaje">Mensaje del error</param>
         /// <param name="RefIICFElem">Elemento ICFElement referenciado al error</param>
+        public static void AddErrorDeveloper(ErrorType level, ErrorDetails detail, string message) {
+            AddErrorDeveloper(level, detail, message, null);
+        }
+
         public static void AddErrorDeveloper(ErrorType TipoError, ErrorDetails DetalleError, string Mensaje, object RefIICFElem) {
             try {
                 if (TipoError == ErrorType.CONSOLE) {
@@ -870,7 +998,7 @@ namespace Cymemex.Common.CentralError {
         /// <param name="DetalleError">Detalle de Error segun enum ErrorDetails</param>
         /// <param name="Mensaje">Mensaje del error</param>
         /// <param name="RefIICFElem">Elemento ICFElement referenciado al error</param>
-        public static void AddError(ErrorType TipoError, ErrorDetails DetalleError, string Mensaje, object RefIICFElem) {
+        public static void AddError(ErrorType TipoError, ErrorDetails DetalleError, string Mensaje, object RefIICFElem = null) {
             // This check applies to user errors as well, not only developer output. With developer
             // output off, AddError drops everything, including CONSOLE text.
             if (!DeveloperOutputEnable) return;
@@ -989,7 +1117,7 @@ namespace Cymemex.Common.CentralError {
             return CreateErrorFile(path, fullMessage);
         }
 
-        public static bool CreateErrorFile(string fullPath, string message) {
+        public static bool CreateErrorFile(string fullPath, string message = "") {
             try {
                 if (fullPath != null) {
                     //exists file name

@@ -13,7 +13,7 @@ using ConfigToolCommons;
 
 namespace Cymemex.Common.ResourceLibrary.Varios
 {
-    public static class TextsUsedInApplication
+    public static partial class TextsUsedInApplication
     {
         private delegate void UpdateDelegate(string s);
 

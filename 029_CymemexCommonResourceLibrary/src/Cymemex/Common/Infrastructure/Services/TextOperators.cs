@@ -53,7 +53,7 @@ namespace Cymemex.Common.Infrastructure.Services
         /// method above, the quote and '#' characters stay in the fields. '#' only toggles outside
         /// single quotes.
         /// </summary>
-        public static string[] SplitCSV(string s )
+        public static string[] SplitCSV(this string s )
         {
             int isimple = 0; // lo que gaurda si entre comillas simples
             int idoble = 0; // lo que guarda si entre comillas dobles
@@ -87,7 +87,7 @@ namespace Cymemex.Common.Infrastructure.Services
         /// Splits a code into prefix, 4-character type and trailing digit index. Example:
         /// "ABCDEF12" has numf 5, giving ["AB", "CDEF", "12"].
         /// </summary>
-        public static string[] SplitLNode(string s)
+        public static string[] SplitLNode(this string s)
         {
             List<string> offsets = new List<string>();
             int l;
@@ -186,7 +186,7 @@ namespace Cymemex.Common.Infrastructure.Services
         /// Input such as {{a,1},{b,2}},{{c,3}} gives two lists: [(a,1),(b,2)] and [(c,3)].
         /// ListaListas is cleared first, so each call returns only its own lists.
         /// </summary>
-        public static List<List<parString>> ObtListasParamLlaves(string s)
+        public static List<List<parString>> ObtListasParamLlaves(this string s)
         {
             ListaListas.Clear();
             ResuelveListaLlaves(s);
