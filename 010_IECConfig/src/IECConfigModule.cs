@@ -7,7 +7,7 @@ using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ICFDataManager;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.ModelsCID;
-using Cymemex.Common.ICFDataManager.ModelsCID.CIDOperators;
+using static Cymemex.Common.ICFDataManager.ModelsCID.CIDOperators;
 using IECConfig.ViewModels;
 using IECConfig.Views;
 using IECDynamicModel.ViewModels;

@@ -61,6 +61,14 @@ namespace Cymemex.Common.Infrastructure.ExtensionMethods
         }
 
         /// <summary>
+        /// The item as a sequence of one, e.g. to take one element out with Except(item.AsEnumerable()).
+        /// </summary>
+        public static IEnumerable<T> AsEnumerable<T>(this T item)
+        {
+            yield return item;
+        }
+
+        /// <summary>
         /// The sequence (none when null) followed by the item, unless the item is null:
         /// null.ConcatSingle(a).ConcatSingle(null).ConcatSingle(b) gives a, b.
         /// </summary>

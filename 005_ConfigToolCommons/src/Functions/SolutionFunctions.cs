@@ -14,7 +14,7 @@ using Cymemex.Common.ICFDataManager.Data_Loader;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Models.DataSetsSettings;
 using Cymemex.Common.ICFDataManager.ModelsCID;
-using Cymemex.Common.ICFDataManager.ModelsCID.CIDLoader;
+using static Cymemex.Common.ICFDataManager.ModelsCID.CIDLoader;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure;
 using Cymemex.Common.Infrastructure.DependencyInjection;

@@ -10,7 +10,7 @@ using CYMEMEX.ConfigTool.CFPImporter.ImportCFPclass;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ICFDataManager.Data_Loader;
 using Cymemex.Common.ICFDataManager.ModelsCID;
-using Cymemex.Common.ICFDataManager.ModelsCID.CIDLoader;
+using static Cymemex.Common.ICFDataManager.ModelsCID.CIDLoader;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure.ExtensionMethods;

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
 using Cymemex.Common.Infrastructure.ViewModel;
-using Cymemex.Common.ICFDataManager.ModelsCID.CIDLoader;
+using static Cymemex.Common.ICFDataManager.ModelsCID.CIDLoader;
 using ConfigToolCommons.Functions;
 using Cymemex.Common.Infrastructure.Wpf.Commands;
 using Xceed.Wpf.Toolkit;

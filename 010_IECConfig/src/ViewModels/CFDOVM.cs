@@ -5,7 +5,7 @@ using System.Linq;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ICFDataManager.Models.ExtMethodsForComplexAttribs;
 using Cymemex.Common.ICFDataManager.Models.ExtMethodsForDataunit;
-using Cymemex.Common.ICFDataManager.ModelsCID.CIDOperators;
+using static Cymemex.Common.ICFDataManager.ModelsCID.CIDOperators;
 using static Cymemex.Common.ICFDataManager.ModelsCID.ExtMthds;
 using System;
 

@@ -15,7 +15,7 @@ using Cymemex.Common.ICFDataManager.Models.ExtMethodsForDataunit;
 using Cymemex.Common.ICFDataManager.Models.ExtMethodsForItems;
 using Cymemex.Common.ICFDataManager.Models.Setting;
 using Cymemex.Common.ICFDataManager.ModelsCID;
-using Cymemex.Common.ICFDataManager.ModelsCID.CIDOperators;
+using static Cymemex.Common.ICFDataManager.ModelsCID.CIDOperators;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ResourceLibrary;

@@ -14,6 +14,12 @@ namespace Cymemex.Common.ICFDataManager.Interfaces
         /// </summary>
         string Stereotype { get; }
 
+        /// <summary>
+        /// The stereotype names from the base type down to this one, as the "::" separated
+        /// stereotype text gives them.
+        /// </summary>
+        string[] StereotypeChain { get; }
+
         string Userdata { get; }
 
         string RelatedElement { get; }

@@ -9,8 +9,9 @@ using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ResourceLibrary;
-using OnTrigger;
+using static Cymemex.Common.ICFDataManager.Models.OnTrigger;
 using Xceed.Wpf.Toolkit;
+using Translation = Cymemex.Common.ResourceLibrary.Translation;
 
 namespace Cymemex.Common.ICFDataManager.Models
 {
@@ -52,7 +53,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             set
             {
                 this.processingItem = value;
-                if (BusyIndicator != null) Views.StatusBar.SetBusyContent(BusyIndicator, processingItem);
+                if (BusyIndicator != null) ResourceLibrary.Views.StatusBar.SetBusyContent(BusyIndicator, processingItem);
             }
         }
 

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ICFDataManager.ModelsCID;
-using Cymemex.Common.ICFDataManager.ModelsCID.Security;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ResourceLibrary;
@@ -141,7 +140,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             }
             // Snapshot of the destination device taken before any background work starts. If the
             // dialog closes with anything but true, the device is swapped back to this copy.
-            var iedCopy = IEDDest.CloneDataUnit((DataUnit)DataSource.ICF).Single() as IED;
+            var iedCopy = IEDDest.CloneDataUnit((DataUnit)DataSource.ICF, 1, false).Single() as IED;
             var waitWindow = new VentAvisoImport("PartInsStatus", listaAvisosUsuario, true)
             {
                 Width = 800, Height = 600

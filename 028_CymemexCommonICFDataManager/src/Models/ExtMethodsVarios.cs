@@ -13,6 +13,26 @@ namespace Cymemex.Common.ICFDataManager.Models
 			return getList.Filters.Select(en => en.Value);
 		}
 
+		/// <summary>
+		/// The data sets of the IED: the reference groups below its References whose Features
+		/// hold a "datsetName" attribute.
+		/// </summary>
+		public static IEnumerable<ReferenceGroup> GetDatasets(this IED ied)
+		{
+			if (ied.References == null)
+				return Enumerable.Empty<ReferenceGroup>();
+			return ied.References.GetAllChildrenDeep().OfType<ReferenceGroup>()
+				.Where(refGroup => refGroup.Features != null && refGroup.Features.Attributes.Any(at => at.Name == "datsetName"));
+		}
+
+		/// <summary>
+		/// The FCDA items of a data set, in tree order.
+		/// </summary>
+		public static IEnumerable<Item> GetFCDAs(this ReferenceGroup dataset)
+		{
+			return dataset.GetAllChildrenDeep().OfType<Item>().Where(item => item.StereotypeChain[0] == "tFCDA");
+		}
+
 		public static void UpdateComplexAttribList(this DynamicListComplexAttrib dynLC)
 		{
 			// Returns without changes while the list has no grandparent.

@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Cymemex.Common.ResourceLibrary;
-using Cymemex.Common.ResourceLibrary.Constants;
+using static Cymemex.Common.ResourceLibrary.Constants;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.XMLLibrary;
 
@@ -156,7 +156,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 	}
 
 	[System.Serializable]
-	public class HMIDataObject : Item
+	public partial class HMIDataObject : Item
 	{
 		// Logic only
 		[XmlElement("HMIDataObject")]

@@ -6,7 +6,6 @@ using System.Linq;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.XMLLibrary;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.Common.StringLanguageUsed;
 using Cymemex.Common.TracerScreen;
 
 namespace Cymemex.Common.ICFDataManager.Models

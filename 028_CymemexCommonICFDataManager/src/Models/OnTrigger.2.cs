@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cymemex.Common.CentralError;
-using Cymemex.Common.ICFDataManager.Comparer;
-using Cymemex.Common.ICFDataManager.Events;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.Common.ICFDataManager.Services;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 
 namespace Cymemex.Common.ICFDataManager.Models

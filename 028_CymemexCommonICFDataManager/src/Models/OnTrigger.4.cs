@@ -6,7 +6,6 @@ using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
-using Cymemex.Common.ICFDataManager.DataSource;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 
 namespace Cymemex.Common.ICFDataManager.Models

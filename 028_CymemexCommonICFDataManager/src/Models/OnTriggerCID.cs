@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Cymemex.Common.CentralError;
-using Cymemex.Common.Data;
 using Cymemex.Common.ICFDataManager.Interfaces;
-using Cymemex.Common.ICFDataManager.Mapping;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure;
@@ -135,9 +133,6 @@ namespace Cymemex.Common.ICFDataManager.Models
                     ExtMthds.ReplaceLnClassWithLnTypeInSclPath(Result, ied);
                 }
 
-                // Nested data attributes are looked up as DAI elements, so every "/SDI[" step in
-                // the resolved path is turned into "/DAI[" before navigation.
-                Result = Result.Replace("/SDI[", "/DAI[");
 
                 //Obtenemos la informacion del metodo navegado con el sctripy defenidio al inicio.
                 object node = ied.SCLNav.SelectedObject(Result);

@@ -152,7 +152,7 @@ namespace Cymemex.Common.ICFDataManager.Models
       }
       return result;
     }
-    public static string GetProgLogicVarDescription(DataUnit iedVar, string varRef, ref Attrib varData, bool singleRef = false)
+    public static string GetProgLogicVarDescription(this DataUnit iedVar, string varRef, ref Attrib varData, bool singleRef = false)
     {
       // varRef examples: "#Stubbix#trl:SCADA{/C_ShortText@value}#", "#Stubbix#", "LN0.RadioConnectors.RadioConnector[2]/"
       string Separador = String.Empty;

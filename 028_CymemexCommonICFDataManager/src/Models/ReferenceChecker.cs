@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using static HardwareDefinition.ExtMethodsForDataunit;
+using static Cymemex.Common.ICFDataManager.Models.ExtMethodsForDataunit;
 using Cymemex.Common.ICFDataManager.Views.CustomDialogs;
 using Cymemex.Common.Infrastructure.DependencyInjection;
 using Cymemex.Common.Infrastructure.UIHelpers;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml.Serialization;
 using Cymemex.Common.CentralError;
-using Cymemex.Common.CentralError.Interfaces;
 using Cymemex.Common.ICFDataManager.Interfaces;
 
 namespace Cymemex.Common.ICFDataManager.Models

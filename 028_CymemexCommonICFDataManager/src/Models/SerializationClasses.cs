@@ -5,11 +5,9 @@ using System.Collections.Generic;
 using System.Collections;
 
 using Cymemex.Common.ResourceLibrary;
-using Cymemex.Common.ResourceLibrary.ISL;
 
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ResourceLibrary.Translation;
-using Cymemex.SCD.Models;
 
 namespace Cymemex.Common.ICFDataManager.Models
 {

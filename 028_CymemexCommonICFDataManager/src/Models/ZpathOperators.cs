@@ -514,7 +514,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 		/// <param name="ExpresionXpath">Expresion Zpath formada por "carpetas" o espacios de XML y $ para invocar macros ya definidas en el sistema.</param>
 		/// <param name="RaizBusqueda">Nodo raiz sobre el que se lanza la expresión, ojo si hay un camino absoluto empezando en "/" la expresión se reinicia obligatoriamente desde la raiz del árbol ICF.</param>
 		/// <returns></returns>
-		public static IEnumerable<IICFElement> ZPathEvaluate(string ExpresionXpath, IICFElement RaizBusqueda)
+		public static IEnumerable<IICFElement> ZPathEvaluate(this string ExpresionXpath, IICFElement RaizBusqueda)
 		{
 			return ZPathEvaluate(ExpresionXpath, RaizBusqueda, true, false);
 		}
@@ -982,7 +982,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 		/// <param name="SacaNulosOutput"></param>
 		/// <param name="NoLimpiarErroresZpath"></param>
 		/// <returns></returns>
-		public static string ZpathObtResultadoRapido(string Exp, IICFElement NodoRef, bool SacaNulosOutput, bool NoLimpiarErroresZpath)
+		public static string ZpathObtResultadoRapido(string Exp, IICFElement NodoRef, bool SacaNulosOutput = true, bool NoLimpiarErroresZpath = false)
 		{
 			string ExpSinTratar = Exp;
 			try
@@ -1126,7 +1126,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 		/// </summary>
 		/// <param name="Obj"></param>
 		/// <returns></returns>
-		public static string ZpathObtRutaAbsoluta(IICFElement Obj)
+		public static string ZpathObtRutaAbsoluta(this IICFElement Obj)
 		{
 			if (Obj == null)
 			{

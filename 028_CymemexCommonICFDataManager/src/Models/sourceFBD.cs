@@ -36,6 +36,8 @@ namespace Cymemex.Common.ICFDataManager.Models
     [Serializable]
     public class FBDline
     {
+        [XmlAttribute("id")]
+        public string Id { get; set; }
         [XmlAttribute("negate")]
         public string Negate { get; set; }
         [XmlAttribute("idfrom")]

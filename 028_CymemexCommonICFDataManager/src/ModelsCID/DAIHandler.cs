@@ -214,7 +214,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
 
             // GetOrdinal overwrites value, so the warning fires only when the text is neither a
             // known enum name nor an existing ord; the returned value is the converted one.
-            if (enumType != null && !string.IsNullOrEmpty(value) && !enumType.GetOrdinal(value, out value) && enumType.EnumVal.SingleOrDefault(enVal => enVal.ord == value) == null)
+            if (enumType != null && !string.IsNullOrEmpty(value) && !enumType.GetOrdinal(value, ref value) && enumType.EnumVal.SingleOrDefault(enVal => enVal.ord == value) == null)
                 CentralConsoleAndErrorManager.ThrowWarning("Invalid value in DAI: " + sclPathToDAI);
 
             return value;
@@ -224,7 +224,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
         {
             // The incoming enum text is converted in place before the type check, so Btype
             // validation sees the converted form.
-            if (enumType != null && !string.IsNullOrEmpty(newValue) && !enumType.GetValue(newValue, out newValue))
+            if (enumType != null && !string.IsNullOrEmpty(newValue) && !enumType.GetValue(newValue, ref newValue))
                 CentralConsoleAndErrorManager.ThrowWarning("Invalid value in DAI: " + sclPathToDAI);
 
             if (!(Btype.TypeChecks(newValue, true)))

@@ -5,8 +5,6 @@ using System.Linq;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.Common.ICFDataManager.ModelsCIDConnections;
-using Cymemex.Common.ICFDataManager.ModelsGoose;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.ResourceLibrary;

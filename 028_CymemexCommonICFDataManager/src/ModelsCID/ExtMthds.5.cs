@@ -192,22 +192,22 @@ public static partial class ExtMthds
 			currentSCL.AddConnectedAP(extRef.iedName, connAPName, out tConnectedAP connapp, out tConnectedAP connapse, false);
 			if (extRef.serviceType == tServiceType.SMV)
 			{
-				var smv = extRef.GetSMV(connapse, extRef.srcLDInst, extRef.srcCBName);
+				var smv = GetSMV(connapse, extRef.srcLDInst, extRef.srcCBName);
 				// An SMV entry already present in the current SCL is kept unchanged; only a
 				// missing one is cloned from the publisher.
 				if (smv == null)
 				{
-					smv = (extRef.GetSMV(connapp, extRef.srcLDInst, extRef.srcCBName)).
+					smv = (GetSMV(connapp, extRef.srcLDInst, extRef.srcCBName)).
 						CloneObject<tSMV>();
 					connapse.SMV = connapse.SMV.AddToArray(smv);
 				}
 			}
 			else
 			{
-				var gse = extRef.GetGSE(connapse, extRef.srcLDInst, extRef.srcCBName);
+				var gse = GetGSE(connapse, extRef.srcLDInst, extRef.srcCBName);
 				if (gse == null)
 				{
-					gse = (extRef.GetGSE(connapp, extRef.srcLDInst, extRef.srcCBName)).CloneObject<tGSE>();
+					gse = (GetGSE(connapp, extRef.srcLDInst, extRef.srcCBName)).CloneObject<tGSE>();
 					connapse.GSE = connapse.GSE.AddToArray(gse);
 				}
 			}

@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using Cymemex.Common.CentralError;
-using Cymemex.Common.ICFDataManager.Dialogs;
-using Cymemex.Common.ICFDataManager.FileOperations;
-using Cymemex.Common.ICFDataManager.LocalFiles;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFDataManager.Models.DataSource;
+using static Cymemex.Common.ICFDataManager.Models.DataSource;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.Common.ICFDataManager.Properties;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 
 namespace Cymemex.Common.ICFDataManager.ModelsCID

@@ -271,7 +271,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                 string daName = fcda.daName;
                 if (string.IsNullOrEmpty(daName)) return true; // The daName is not defined, and all the rest is valid
                 string[] dais = daName.Split('.');
-                tDA tDA = doType.Items.OfType<tDA>().SingleOrDefault(d => d.name == dais[0]);
+                tAbstractDataAttribute tDA = doType.Items.OfType<tDA>().SingleOrDefault(d => d.name == dais[0]);
                 // if tDA is null, it will be used in the next loop. There will still be FCDAs (those referencing database elements) that will have the daName empty but the doName not.
 
                 for (int i = 1; i < dais.Count(); i++)
@@ -353,7 +353,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                                          ValidDAs[doTypeDoName.Key.cdc].Any(at => at == daName)))
                 {
                     var daNames = daName.Split('.');
-                    var dataAttribute =
+                    tAbstractDataAttribute dataAttribute =
                         doTypeDoName.Key.Items.OfType<tDA>().SingleOrDefault(d => d.name == daNames[0]);
                     // The FC filter looks at the top-level DA only. When that DA is absent, the FC
                     // test fails and the method returns null.

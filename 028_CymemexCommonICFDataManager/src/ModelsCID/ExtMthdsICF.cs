@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using System.Windows;
 using Cymemex.Common.ICFDataManager.Models;
 
-using Cymemex.Common.ResourcesLib;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Xceed.Wpf.Toolkit.Primitives;

@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Cymemex.Common.ResourceLibrary.Constants;
+using static Cymemex.Common.ResourceLibrary.Constants;
 using Cymemex.Common.Infrastructure.UIHelpers;
 using System.Windows.Input;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.XMLLibrary;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
-using Cymemex.Common.ResourceLibrary.SettingsPersistence;
 using Cymemex.Common.ICFDataManager.Operators;
 
 namespace Cymemex.Common.ICFDataManager.ModelsCID

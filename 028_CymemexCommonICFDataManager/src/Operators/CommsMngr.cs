@@ -8,7 +8,6 @@ using System.Linq;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Translation;
-using Cymemex.Common.ResourceLibrary.CYMEMEX_SVG;
 
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Models;

@@ -228,7 +228,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
         /// <param name="dataUnitToClone">IICFElement to be cloned.</param>
         /// <param name="amount">The amount of clones that should be made.</param>
         /// <returns>List of DataUnits</returns>
-        public static List<DataUnit> CloneDataUnit(DataUnit dataUnitToClone, int amount)
+        public static List<DataUnit> CloneDataUnit(this DataUnit dataUnitToClone, int amount)
         {
             // Each clone is deserialised from the same XML node, so clones share no object
             // instances with the source or with each other.
@@ -257,7 +257,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
         /// <param name="resetExternalRefs"></param>
         /// <param name="resetXMLProperties"></param>
         /// <returns>Returns the clone IICF item</returns>
-        public static IList<DataUnit> CloneDataUnit(DataUnit dataUnitToClone, DataUnit parent, int amount,
+        public static IList<DataUnit> CloneDataUnit(this DataUnit dataUnitToClone, DataUnit parent, int amount = 1,
             bool add2Parent = true, bool resetExternalRefs = false, bool resetXMLProperties = false)
         {
             // The current cursor is saved so that every return path can restore it. The early
@@ -475,7 +475,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
             return removedDataUnits;
         }
 
-        public static IList<DataUnit> RemoveDataUnit(DataUnit dataUnitToRemove)
+        public static IList<DataUnit> RemoveDataUnit(this DataUnit dataUnitToRemove)
         {
             // Wraps the single element in a list so it goes through the same reference check as a
             // batch removal.
@@ -483,7 +483,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
                 new List<DataUnit>(dataUnitToRemove.AsEnumerable()));
         }
 
-        public static bool RemoveDataUnit(DataUnit dataUnitToRemove, bool bypassTriggerOnElement,
+        public static bool RemoveDataUnit(this DataUnit dataUnitToRemove, bool bypassTriggerOnElement,
             bool doNotFireChildrenTriggers = false)
         {
             Cursor prev = MouseExt.SafeOverrideCursor();
@@ -557,7 +557,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
             RemoveDataUnit(dataUnitToRemove, bypassTriggerOnElement: true);
         }
 
-        public static DataUnit AddDataUnit(DataUnit parent, string stereoType = null,
+        public static DataUnit AddDataUnit(this DataUnit parent, string stereoType = null,
             IList<OnTrigger.AttribInfo> xmlAttribInfoList = null, IList<OnTrigger.AttribInfo> attribNameOrZPathInfoList = null)
         {
             // Yields null when the single add fails or the stereotype is not found.
@@ -565,7 +565,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
             return AddDataUnit(parent, stereoType, 1, xmlAttribInfoList, attribNameOrZPathInfoList).SingleOrDefault();
         }
 
-        public static IList<DataUnit> AddDataUnit(DataUnit parent, string stereoType, int amount,
+        public static IList<DataUnit> AddDataUnit(this DataUnit parent, string stereoType, int amount,
             IList<OnTrigger.AttribInfo> xmlAttribInfoList = null, IList<OnTrigger.AttribInfo> attribNameOrZPathInfoList = null)
         {
             Cursor prev = MouseExt.SafeOverrideCursor();
@@ -1047,9 +1047,9 @@ namespace Cymemex.Common.ICFDataManager.Operators
                 {
                     dstDs.ComplexItems.Add((ComplexItem)iOrig);
                 }
-                else if (iOrig.GetType() == typeof(Group))
+                else if (iOrig.GetType() == typeof(Models.Group))
                 {
-                    dstDs.Groups.Add((Group)iOrig);
+                    dstDs.Groups.Add((Models.Group)iOrig);
                 }
                 else if (iOrig.GetType() == typeof(Item))
                 {
@@ -1152,7 +1152,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
         /// <param name="element">target dataunit</param>
         /// <param name="referenceElement">reference element to compare</param>
         /// <returns>Path string.</returns>
-        public static string GetReferenceToElement(DataUnit element, DataUnit referenceElement = null)
+        public static string GetReferenceToElement(this DataUnit element, DataUnit referenceElement = null)
         {
             // Builds "%id.id.id%" up to, but not including, the ICFModel. Example: element 5 under
             // Grp under IED 7 gives "%7.Grp.5%". If referenceElement is in IED 7, it gives
@@ -1192,7 +1192,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
         /// <param name="returnParentIfNonExistant">Boolean flag to return parrents even if child does not exist</param>
         /// <param name="throwErrorIfnotFound"></param>
         /// <returns>Returns the DataUnit found.</returns>
-        public static DataUnit GetReferencedElement(string referencePath, DataUnit referenceElement = null,
+        public static DataUnit GetReferencedElement(this string referencePath, DataUnit referenceElement = null,
             bool returnParentIfNonExistant = false, bool throwErrorIfnotFound = true)
         {
             try
@@ -1459,7 +1459,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
         /// </summary>
         /// <param name="parent">DataUnit</param>
         /// <returns>Returns a string with the next id number.</returns>
-        public static string GetNextID(DataUnit parent)
+        public static string GetNextID(this DataUnit parent)
         {
             // Finds the lowest gap among the numeric child Ids, or max+1 when there is none.
             // Non-numeric Ids are ignored. Example: Ids 0, 1, 3 give "2". Ids 0, 1, 2 give "3". No
@@ -1649,7 +1649,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
         /// <param name="element">DataUnit to look from.</param>
         /// <param name="parentType">The type to look for in the parent.</param>
         /// <returns>Returns the DataUnit if successful</returns>
-        public static DataUnit GetParent(DataUnit element, Type parentType)
+        public static DataUnit GetParent(this DataUnit element, Type parentType)
         {
             if (element == null || element.Parent == null)
             {
@@ -1727,7 +1727,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
         ///     Sets the Parent reference for all the children to point to the corresponding parent on the tree structure.
         /// </summary>
         /// <param name="element">The element to which the parent references should be set.</param>
-        public static void SetHierarchy(DataUnit element)
+        public static void SetHierarchy(this DataUnit element)
         {
             try
             {
@@ -1748,7 +1748,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
         ///     Sets the StereotypeModels for all the children of the given DataUnit.
         /// </summary>
         /// <param name="element">The element to which the StereotypeModel should be set.</param>
-        public static void SetStereotypeModels(DataUnit element)
+        public static void SetStereotypeModels(this DataUnit element)
         {
             GoOverAllChildren(element, true, elem =>
             {
@@ -1770,7 +1770,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
         /// <param name="obj">The object to be serialized</param>
         /// <param name="forceNonBinary">If the XML serializer must be used even for DataUnits.</param>
         /// <returns>The obj param serialized and deserialized</returns>
-        public static T CloneObject<T>(T obj, bool forceNonBinary = false)
+        public static T CloneObject<T>(this T obj, bool forceNonBinary = false)
         {
             XmlSerializer serializer;
             try
@@ -1994,7 +1994,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
         /// <param name="refElement">Element from where to search</param>
         /// <param name="xPath">Path to search.</param>
         /// <returns>Returns the DataUnit corresponding to the path.</returns>
-        public static string FindValueOfAttribOrXmlAttribGivenSimpleXPathString(DataUnit refElement, string xPath)
+        public static string FindValueOfAttribOrXmlAttribGivenSimpleXPathString(this DataUnit refElement, string xPath)
         {
             bool isXmlAtt = false;
             bool isZpath = false;
@@ -2262,7 +2262,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
         /// <param name="attribName">Attribute name</param>
         /// <param name="newAttValue">Value to change</param>
         /// <returns>True on success</returns>
-        public static bool SetValueOfAttribInElement(DataUnit element, string attribName, string newAttValue)
+        public static bool SetValueOfAttribInElement(this DataUnit element, string attribName, string newAttValue)
         {
             Attrib foundAttrib = element.GetAllChildrenDeep().OfType<Attrib>().SingleOrDefault(att => att.Name == attribName);
             if (foundAttrib != null)
@@ -2313,7 +2313,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
         /// </summary>
         /// <param name="element">The starting point to process chain of parents</param>
         /// <returns>The string chain of desc (name+"."+name+"."+desc)</returns>
-        public static string GetChainedParentsDesc(DataUnit element)
+        public static string GetChainedParentsDesc(this DataUnit element)
         {
             string res = element.Desc;
             while (element.Parent != null && !(element.Parent is ICFModel))
@@ -2385,7 +2385,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
             listaFiltros = lista;
         }
 
-        public static void SetIEDName_InIED(IED ied, string newIEDName)
+        public static void SetIEDName_InIED(this IED ied, string newIEDName)
         {
             Attrib iedNameAtrib = GetIEDNameAttrib_FromIED(ied);
             if (iedNameAtrib != null)
@@ -2395,7 +2395,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
 
         }
 
-        public static string GetIEDName_FromIED(IED testingIED)
+        public static string GetIEDName_FromIED(this IED testingIED)
         {
             Attrib Name = GetIEDNameAttrib_FromIED(testingIED);
             // An empty name is logged as a user error, and "" is returned instead of null.
@@ -2408,7 +2408,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
             return Name.Value.ToString();
         }
 
-        public static string GetIEDIdentifier_FromIED(IED testingIED)
+        public static string GetIEDIdentifier_FromIED(this IED testingIED)
         {
             Attrib IdAttrib = GetIEDIdentifierAttrib_FromIED(testingIED);
             if (IdAttrib == null)
@@ -2423,7 +2423,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
             return IdAttrib.Value.ToString();
         }
 
-        public static Attrib GetIEDIdentifierAttrib_FromIED(IED testingIED)
+        public static Attrib GetIEDIdentifierAttrib_FromIED(this IED testingIED)
         {
             if (testingIED == null || (testingIED == null && !(testingIED is VirtualIED)))
             {
@@ -2459,7 +2459,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
             return null;
         }
 
-        public static Attrib GetIEDNameAttrib_FromIED(IED testingIED)
+        public static Attrib GetIEDNameAttrib_FromIED(this IED testingIED)
         {
             if (testingIED == null || (testingIED == null && !(testingIED is VirtualIED)))
             {
@@ -2747,7 +2747,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
                 processingIED);
         }
 
-        public static Constants.IEDLoadOptions ValidateIEDIdentifierAndName(IED processingIED,
+        public static Constants.IEDLoadOptions ValidateIEDIdentifierAndName(this IED processingIED,
             ICFModel PseudoClonICFActual)
         {
             Attrib IdAtrib = GetIEDIdentifierAttrib_FromIED(processingIED);
@@ -3078,7 +3078,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
             return false;
         }
 
-        public static bool IsRelay(IED ied)
+        public static bool IsRelay(this IED ied)
         {
             if (ied == null || ied.IEDType == null)
             {
@@ -3098,7 +3098,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
             return false;
         }
 
-        public static bool IsSCU(IED ied)
+        public static bool IsSCU(this IED ied)
         {
             if (ied == null || ied.IEDType == null)
             {
@@ -3118,7 +3118,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
             return false;
         }
 
-        public static bool IsGID(IED ied)
+        public static bool IsGID(this IED ied)
         {
             if (ied == null || ied.IEDType == null)
             {

@@ -9,7 +9,7 @@ using System.Xml;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFDataManager.Models.OnTrigger;
+using static Cymemex.Common.ICFDataManager.Models.OnTrigger;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.XMLLibrary;
@@ -807,7 +807,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
             return true;
         }
 
-        public static bool InsertDataObjectIntoPage(HMIDataObject hd1, SVG homeSLDSVG, SVG homePositionSVG, graphPos posSLD, graphPos posPosition, int visibility)
+        public static bool InsertDataObjectIntoPage(HMIDataObject hd1, SVG homeSLDSVG, SVG homePositionSVG, graphPos posSLD, graphPos posPosition, int visibility = 0)
         {
             String Warning;
             Warning = String.Empty;
@@ -860,7 +860,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
                         }
 
                         // pos -> gPosition!!
-                        SVGManager.AddUse2SVG(homeSLDSVG, hd1.Id, posSLD, idGraf2Use);
+                        SVGManager.AddUse2SVG(homeSLDSVG, hd1.Id, posSLD, idGraf2Use, hashCode, visibility);
                     }
                     // These stereotypes are drawn only on the SLD page; homePositionSVG is ignored
                     // for them.
@@ -1476,13 +1476,13 @@ namespace Cymemex.Common.ICFDataManager.Operators
                 String idToShow;
                 idToShow = hd1.Id;
 
-                SVGManager.AddText2SVG(homeSVG, bgColor, fgColor, whatToShow, idToShow, pos, hashCode, 0);
+                SVGManager.AddText2SVG(homeSVG, bgColor, fgColor, whatToShow, idToShow, pos, hashCode, 0, Constants.labelData.NoLabel);
                 return true;
             }
             return false;
         }
 
-        public static bool InsertImageDataObjectIntoSVG(HMIDataObject hd1, SVG homeSVG, double posx, double posy, bool dataobject_base)
+        public static bool InsertImageDataObjectIntoSVG(HMIDataObject hd1, SVG homeSVG, double posx, double posy, bool dataobject_base = false)
         {
             graphPos posStyle;
             posStyle = new graphPos(posx, posy);
@@ -1676,7 +1676,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
                     {
                         // Values are lowercased before parsing, so the file references collected
                         // are lowercase; only local file origins are kept, without duplicates.
-                        if ((CYMEMEX_HMI_ImgMngr.GetInfoFromRef(((imagesReferences.ElementAt(j) as Attrib).Value.ToString().ToLower()), ref tipo, ref origen, ref refFile)) == true)//será el caso de los .png.. .jpg.. .gif..
+                        if ((CYMEMEX_HMI_ImgMngr.GetInfoFromRef(((imagesReferences.ElementAt(j) as Attrib).Value.ToString().ToLower()), out tipo, out origen, out refFile)) == true)//será el caso de los .png.. .jpg.. .gif..
                         {
                             if (((origen == imgOrigen.imgFile)) && (listRefs2ImageFiles.Contains(refFile) == false))//This is the case of local files...
                             {
@@ -1863,7 +1863,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
             if (button is groupNode)
             {
                 (button as groupNode).Name = newName;
-                for (int j = 0; j < (button as groupNode).nodeDesc.Count(); j++)
+                for (int j = 0; j < (button as groupNode).nodeDesc.Count; j++)
                 {
                     if ((button as groupNode).nodeDesc[j] is textElement)
                     {

@@ -9,7 +9,6 @@ using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Data_Loader;
 using Cymemex.Common.ResourceLibrary.Compression;
 using Cymemex.Common.Infrastructure.Services.Compression;
-using Cymemex.Common.ResourceLibrary.Security;
 
 namespace Cymemex.Common.ICFDataManager.Operators
 {

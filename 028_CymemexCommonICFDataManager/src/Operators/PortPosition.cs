@@ -4,7 +4,7 @@ using Cymemex.Common.CentralError;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ResourceLibrary;
-using Cymemex.Common.ResourceLibrary.Constants;
+using static Cymemex.Common.ResourceLibrary.Constants;
 
 namespace Cymemex.Common.ICFDataManager.Operators
 {

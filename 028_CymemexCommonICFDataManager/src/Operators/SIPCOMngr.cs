@@ -4,13 +4,11 @@ using System.Xml.Linq;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.Windows;
-using sdf.XPath;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Interfaces;
-using DrawingDesigner;
-using Cymemex.Common.ICFDataManager.Models.OnTrigger;
+using static Cymemex.Common.ICFDataManager.Models.OnTrigger;
 
 namespace Cymemex.Common.ICFDataManager.Operators
 {

@@ -17,7 +17,7 @@ using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Managers;
-using Cymemex.Common.ICFDataManager.Models.OnTrigger;
+using static Cymemex.Common.ICFDataManager.Models.OnTrigger;
 using Microsoft.Practices.Unity;
 using Cymemex.Common.Infrastructure.DependencyInjection;
 using Microsoft.Practices.Prism.Events;

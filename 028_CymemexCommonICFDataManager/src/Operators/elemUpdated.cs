@@ -1,4 +1,4 @@
-using Cymemex.Common.ICFDataManager.Models.OnTrigger;
+using static Cymemex.Common.ICFDataManager.Models.OnTrigger;
 
 namespace Cymemex.Common.ICFDataManager.Operators
 {

@@ -1,0 +1,87 @@
+using System.IO;
+using System.Linq;
+using Cymemex.Common.ICFDataManager.ModelsCID;
+using System.Xml.Serialization;
+using Xunit;
+
+namespace Cymemex.Common.ICFDataManager.Tests
+{
+    public class CIDLoaderTests
+    {
+        private const string Cid = @"<?xml version=""1.0"" encoding=""UTF-8""?>
+<SCL xmlns=""http://www.iec.ch/61850/2003/SCL"" version=""2007"" revision=""B"">
+  <Header id=""test"" toolID=""someTool"" />
+  <Communication>
+    <SubNetwork name=""LAN1"" type=""8-MMS"">
+      <ConnectedAP iedName=""IED1"" apName=""S1"">
+        <Address><P type=""IP"">10.0.0.10</P></Address>
+        <GSE ldInst=""LD0"" cbName=""GCB1""><Address><P type=""APPID"">0001</P></Address></GSE>
+      </ConnectedAP>
+    </SubNetwork>
+  </Communication>
+  <IED name=""IED1"" manufacturer=""M"" type=""T"">
+    <AccessPoint name=""S1"">
+      <Server>
+        <Authentication />
+        <LDevice inst=""LD0"">
+          <LN0 lnClass=""LLN0"" inst="""" lnType=""LLN0_T"">
+            <DataSet name=""DS1"">
+              <FCDA ldInst=""LD0"" prefix="""" lnClass=""XCBR"" lnInst=""1"" doName=""Pos"" daName=""stVal"" fc=""ST"" />
+            </DataSet>
+            <GSEControl name=""GCB1"" datSet=""DS1"" appID=""G1"" confRev=""1"" />
+            <DOI name=""Mod""><DAI name=""ctlModel""><Val>status-only</Val></DAI></DOI>
+          </LN0>
+          <LN lnClass=""XCBR"" inst=""1"" lnType=""XCBR_T"" prefix="""" />
+        </LDevice>
+      </Server>
+    </AccessPoint>
+  </IED>
+  <DataTypeTemplates>
+    <LNodeType id=""LLN0_T"" lnClass=""LLN0""><DO name=""Mod"" type=""ENC_T"" /></LNodeType>
+    <LNodeType id=""XCBR_T"" lnClass=""XCBR""><DO name=""Pos"" type=""DPC_T"" /></LNodeType>
+    <DOType id=""ENC_T"" cdc=""ENC""><DA name=""ctlModel"" fc=""CF"" bType=""Enum"" type=""ctlModelKind"" /></DOType>
+    <DOType id=""DPC_T"" cdc=""DPC""><DA name=""stVal"" fc=""ST"" bType=""Dbpos"" dchg=""true"" /></DOType>
+    <EnumType id=""ctlModelKind""><EnumVal ord=""0"">status-only</EnumVal><EnumVal ord=""1"">direct-with-normal-security</EnumVal></EnumType>
+  </DataTypeTemplates>
+</SCL>";
+
+        private static SCL Parse(string xml)
+        {
+            // CIDLoader deserializes with XmlSerializer(typeof(SCL)); its own type can't load under Mono (it reads 029's
+            // Constants, which holds WPF brushes), so the test maps the file the same way.
+            using (var reader = new StringReader(xml))
+                return (SCL)new XmlSerializer(typeof(SCL)).Deserialize(reader);
+        }
+
+        [Fact]
+        public void SclClasses_MapACidFileAndWriteItBack()
+        {
+            SCL scl = Parse(Cid);
+
+            tIED ied = Assert.Single(scl.IED);
+            Assert.Equal("IED1", ied.name);
+            tLDevice ld = Assert.Single(ied.AccessPoint.Single().Server.Single().LDevice);
+            Assert.Equal(tFCEnum.ST, ld.LN0.DataSet.Single().FCDA.Single().fc);
+            Assert.Equal("status-only", ld.LN0.DOI.Single().Items.OfType<tDAI>().Single().Val.Single().Value);
+
+            var text = new StringWriter();
+            new XmlSerializer(typeof(SCL)).Serialize(text, scl);
+            SCL again = Parse(text.ToString());
+
+            Assert.Equal("10.0.0.10", again.Communication.SubNetwork.Single().ConnectedAP.Single().Address.Single().Value);
+            Assert.Equal("GCB1", again.IED.Single().AccessPoint.Single().Server.Single().LDevice.Single().LN0.GSEControl.Single().name);
+            Assert.Equal(2, again.DataTypeTemplates.LNodeType.Length);
+        }
+
+        [Fact]
+        public void CheckFCDA_AcceptsAReferenceTheModelHoldsAndRejectsOthers()
+        {
+            SCL scl = Parse(Cid);
+            tFCDA fcda = scl.IED[0].AccessPoint[0].Server[0].LDevice[0].LN0.DataSet[0].FCDA[0];
+
+            Assert.True(fcda.CheckFCDA(scl));
+            Assert.False(new tFCDA { ldInst = "LD0", lnClass = "XCBR", lnInst = "2", doName = "Pos", daName = "stVal", fc = tFCEnum.ST }.CheckFCDA(scl));
+            Assert.False(new tFCDA { ldInst = "LD0", lnClass = "XCBR", lnInst = "1", doName = "Pos", daName = "q", fc = tFCEnum.ST }.CheckFCDA(scl));
+        }
+    }
+}
