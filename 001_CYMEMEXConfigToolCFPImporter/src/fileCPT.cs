@@ -157,7 +157,7 @@ namespace CYMEMEX.ConfigTool.CFPImporter
             CYMEMEXFileMngr.ReCreateDirectory(GlobalVariables.tmpDirSingleImages, true, true);
             CYMEMEXFileMngr.ReCreateDirectory(GlobalVariables.tmpDirSingleImages2, true, true);
             // recuperamos imagenes
-            Compression.Compressor.DecompExtrasFolder(tmpBuffer, GlobalVariables.tmpDirSingleImages, flgDataMasked);
+            Cymemex.Common.ResourceLibrary.Compression.Compressor.DecompExtrasFolder(tmpBuffer, GlobalVariables.tmpDirSingleImages, flgDataMasked);
 
             foreach (string UnFich in Directory.GetFiles(GlobalVariables.tmpDirSingleImages))
             {
@@ -267,7 +267,7 @@ namespace CYMEMEX.ConfigTool.CFPImporter
             {
                 // Only masked and unmasked data are accepted here. Every other state stops the
                 // import before any image or data is touched.
-                switch (Compression.Compressor.IsCompressedAndMasked(tmpBuffer))
+                switch (Cymemex.Common.ResourceLibrary.Compression.Compressor.IsCompressedAndMasked(tmpBuffer))
                 {
                     case Constants.CompressedMasked.Masked:
                         flgDataMasked = true; break;
@@ -290,7 +290,7 @@ namespace CYMEMEX.ConfigTool.CFPImporter
                 // Process data.
                 //
                 MemoryStream data = new MemoryStream();
-                Compression.Compressor.DecompressICFToStream(tmpBuffer, flgDataMasked, ref data);
+                Cymemex.Common.ResourceLibrary.Compression.Compressor.DecompressICFToStream(tmpBuffer, flgDataMasked, ref data);
                 if (data == null)
                     return false;
 
@@ -812,7 +812,7 @@ namespace CYMEMEX.ConfigTool.CFPImporter
                     {
                         switch (updtElm[ind].change)
                         {
-                            case changed.Value:
+                            case changed.valuechanged:
                                 {
                                     DataUnit actual = DataOperators.GetReferencedElement(updtElm[ind].localZPath, UnIED, false, true);
                                     if (actual != null && actual is Attrib)
@@ -822,7 +822,7 @@ namespace CYMEMEX.ConfigTool.CFPImporter
                                     }
                                     break;
                                 }
-                            case changed.Order:
+                            case changed.order:
                                 {
                                     DataUnit actual = DataOperators.GetReferencedElement(updtElm[ind].localZPath, UnIED, false, true);
                                     if (actual != null)
@@ -833,7 +833,7 @@ namespace CYMEMEX.ConfigTool.CFPImporter
                                     }
                                     break;
                                 }
-                            case changed.Reference:
+                            case changed.sclpath:
                                 {
                                     DataUnit actual = DataOperators.GetReferencedElement(updtElm[ind].localZPath, UnIED, false, true);
                                     if (actual != null)
@@ -842,7 +842,7 @@ namespace CYMEMEX.ConfigTool.CFPImporter
                                     }
                                     break;
                                 }
-                            case changed.Xmlattribute:
+                            case changed.xmlattrib:
                                 {
                                     DataUnit du = (DataUnit)ZpathOperators.ZpathSingleFastFindByIdName(updtElm[ind].localZPath, UnIED);
                                     if (du != null)

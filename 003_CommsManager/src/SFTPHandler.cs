@@ -316,12 +316,12 @@ namespace CommsManager
                 ErrorCode = 3;
             }
 
-            AddToLogs(Log.ErrorType.Error, msg);
+            AddToLogs(Cymemex.Common.CentralError.CentralConsoleAndErrorManager.ErrorType.Error, msg);
         }
         private void ParseMessage(string msg)
         {
             string msgFlt = msg.Replace(SuffixID, "");
-            AddToLogs(Log.ErrorType.Error, msgFlt);
+            AddToLogs(Cymemex.Common.CentralError.CentralConsoleAndErrorManager.ErrorType.Error, msgFlt);
             ErrorCode = 1017;
             if (msgFlt.Contains(WINSCP_FILENOTAVAILABLE)) //No file found
             {
@@ -391,13 +391,13 @@ namespace CommsManager
             }
             catch (Exception ex)
             {
-                AddToLogs(Log.ErrorType.Error, ex.Message);
+                ParseMessage(ex.Message);
             }
             finally
             {
                 if (session != null && session.Opened)
                     session.Close();
-                UnitySingleton.Container.Resolve<IEventAggregator>().GetEvent<FinCLIModeEvent>().Publish(0);
+                UnitySingleton.Container.Resolve<IEventAggregator>().GetEvent<FinCLIModeEvent>().Publish(ErrorCode);
                 this.SessionFileEnded();
             }
         }
@@ -409,11 +409,11 @@ namespace CommsManager
                 string fileNameFormatted = Path.GetFileName(@e.FileName).Replace(SuffixID, "");
                 if (e.Side == WinSCP.ProgressSide.Local)
                 {
-                    AddToLogs(Log.ErrorType.Success, @fileNameFormatted + " " + UITextLookupConverter.Traduccion("Transferred"));
+                    AddToLogs(Cymemex.Common.CentralError.CentralConsoleAndErrorManager.ErrorType.Success, @fileNameFormatted + " " + UITextLookupConverter.Traduccion("Transferred"));
                 }
                 else
                 {
-                    AddToLogs(Log.ErrorType.Success, @fileNameFormatted + " " + UITextLookupConverter.Traduccion("Received"));
+                    AddToLogs(Cymemex.Common.CentralError.CentralConsoleAndErrorManager.ErrorType.Success, @fileNameFormatted + " " + UITextLookupConverter.Traduccion("Received"));
                 }
             }
             else // exception has occurred

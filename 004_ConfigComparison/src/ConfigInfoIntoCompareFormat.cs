@@ -114,7 +114,7 @@ namespace ConfigComparison
                 CentralConsoleAndErrorManager.AddErrorToFile(ResultFileName, UITextLookupConverter.Traduccion(InternalErrorCode[ERROR_FILE_UNREACHABLE_NOTFOUND]));
                 return ERROR_FILE_UNREACHABLE_NOTFOUND;
             }
-            CYMEMEX_Path.SplitExtensionFromFilename(fullFileName, out fileName, out fileExtension);
+            CYMEMEX_Path.SplitExtensionFromFilename(fullFileName, ref fileName, ref fileExtension);
 
             //Check if filename or source file extension is valid
             fileExtension = fileExtension.ToUpper();
@@ -154,8 +154,8 @@ namespace ConfigComparison
             {
                 // For TCF the embedded SCL is written to a temp file whose path becomes tmpPath.
                 // The TCF element is kept for the device preferences section.
-                if (TCFFunctions.LoadTCFAndGetElements(fullFileName, out fileNameSCL, ref elementICF, ref elementTCF, true))
-                    TCFFunctions.XElementSaveToFile(fileNameSCL, elementICF, "SCL", out tmpPath);
+                if (TCFFunctions.LoadTCFAndGetElements(fullFileName, ref fileNameSCL, ref elementICF, ref elementTCF, true))
+                    TCFFunctions.XElementSaveToFile(fileNameSCL, elementICF, "SCL", ref tmpPath);
                 else
                 {
                     CentralConsoleAndErrorManager.AddErrorToFile(ResultFileName, UITextLookupConverter.Traduccion(InternalErrorCode[ERROR_INVALIDCONFIGURATIONFILE]));
@@ -170,7 +170,7 @@ namespace ConfigComparison
 
 
             //Check if the given file is a valid SCL file
-            loadedSCL = CIDLoader.LoadCID(tmpPath, out cfpGenerator, out internalCode, true);
+            loadedSCL = CIDLoader.LoadCID(tmpPath, ref cfpGenerator, ref internalCode, true);
             // At least one IED is required, because IsModelInDatabase and CreateHeader read
             // IED[0].
             if (loadedSCL == null || loadedSCL.IED == null || !loadedSCL.IED.Any())
@@ -479,7 +479,7 @@ namespace ConfigComparison
             List<string> settingsGroupIds = new List<string>();
             // fileSet must be created before GetFileSetWithDesc asks IxnebexComPlus for
             // descriptions.
-            if (fileSet.LoadSettingsIfNecessary(ied, out settingsGroupIds))
+            if (fileSet.LoadSettingsIfNecessary(ied, ref settingsGroupIds))
             {
                 fileSet.CreateFileSet(ied);
                 errorCode = GetFileSetWithDesc(ied, configName);
@@ -645,7 +645,7 @@ namespace ConfigComparison
 
             GenericAppStatusInfo.Instance.Reset();
 
-            var checkExistanceOfZIvercomplusAndVersion = Setting.CheckExistanceOfZIvercomplusAndVersion(out ZPluspath, out Warnings);
+            var checkExistanceOfZIvercomplusAndVersion = Setting.CheckExistanceOfZIvercomplusAndVersion(out ZPluspath, ref Warnings);
 
             if (checkExistanceOfZIvercomplusAndVersion == ERROR_NOERROR)
             {

@@ -265,7 +265,7 @@ namespace CYMEMEX.DrameNia.Editor
             // written first; the out parameter overwrites exitFilename, whose value is not used
             // afterwards.
             if(flgMono) 
-                return CYMEMEX_HMI_ImgMngr.ConvertFile2BW(exitFilename,true, out exitFilename);
+                return CYMEMEX_HMI_ImgMngr.ConvertFile2BW(exitFilename,true, ref exitFilename);
             else
                 return true;
         }
@@ -541,7 +541,7 @@ namespace CYMEMEX.DrameNia.Editor
 
         static private void MoveWindowMgr(object sender, System.Windows.Input.MouseButtonEventArgs e)
         { // drag editor window
-            ((((sender as DrawingSurface).Parent as Window)).DragMove());
+            (((sender as DrawingSurface).Parent as Window)).DragMove();
         }
 
         /// <summary>

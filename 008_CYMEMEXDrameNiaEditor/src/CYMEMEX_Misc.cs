@@ -475,7 +475,7 @@ namespace CYMEMEX.DrameNia.Editor
             }
         }
 
-        public static void SetChildAtPosition(DrawingSurface drSurface, FrameworkElement fm, FrameworkElement fmTarget, bool afterTarget)
+        public static void SetChildAtPosition(this DrawingSurface drSurface, FrameworkElement fm, FrameworkElement fmTarget, bool afterTarget)
         {
             ElemDibujo edtorg = (ElemDibujo)fm.Tag;
             // Nothing moves when the target is one of the element's own drawn parts, because that

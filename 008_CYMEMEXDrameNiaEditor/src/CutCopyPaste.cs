@@ -16,9 +16,9 @@ using Xceed.Wpf.Toolkit;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFDataManager.Models.Misc;
+using static Cymemex.Common.ICFDataManager.Models.Misc;
 using Cymemex.Common.TracerScreen;
-using Cymemex.Common.ICFDataManager.Models.OnTrigger;
+using static Cymemex.Common.ICFDataManager.Models.OnTrigger;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Comon.XMLLibrary;
@@ -329,7 +329,7 @@ namespace CYMEMEX.DrameNia.Editor
                                 System.Collections.Generic.IList<DataUnit> duClone = DataOperators.CloneDataUnit(srcLinkedSVG, srcLinkedSVG.Parent);
                                 if (duClone == null || duClone.Count != 1 || !(duClone[0] is SVG))
                                     return;
-                                if (DataOperators.Insert(duClone[0] as SVG, drPage.SVGsGroup))
+                                if (Misc.Insert(duClone[0] as SVG, drPage.SVGsGroup))
                                 {
                                     // The button is linked only after the insert succeeds. If the
                                     // insert fails, the button keeps its new name and options but
@@ -763,7 +763,7 @@ namespace CYMEMEX.DrameNia.Editor
                 {
                     // Otherwise a new clone is added to the page's SVG. If its constraints fail,
                     // it returns before anything is drawn, selected or recorded for undo.
-                    HMIDataObjMngr.GetCloneFromHMIDataObj(ElementDataObj, ref actHMIDataObject);
+                    HMIDataObjMngr.GetCloneFromHMIDataObj(ElementDataObj, out actHMIDataObject);
                     actHMIDataObject.Parent = drPage.Svg;
                     if (!actHMIDataObject.CheckConstraints()) return;
                     HMIDataObjMngr.AddHDO2Svg(actHMIDataObject, drPage.Svg);
@@ -880,7 +880,7 @@ namespace CYMEMEX.DrameNia.Editor
                     SVG refSVG          = drPage.Hmi.GetSVGByID(idClonningPos);
                     if (GestionDibujos.EsBotonDeTipo(Element.elem, Constants.BotonPasoA.SINMENSAJE))
                     {
-                        Element.positionConf = new PositionElementInfo(refSVG, null, false, true, 1.0);
+                        Element.positionConf = new PositionElementInfo(refSVG, (ElemDibujo)null, false, true, 1.0);
                         Element.positionConf.lnkElemDib.Add(Element);
                     }
                     else

@@ -53,7 +53,7 @@ namespace CYMEMEX.DrameNia.Editor
 
                 // References that cannot be parsed are skipped rather than failing the whole
                 // collection.
-                if (!CYMEMEX_HMI_ImgMngr.GetInfoFromRef(strForExplorerRef, ref vType, ref vOrigen, ref idForViewbox))
+                if (!CYMEMEX_HMI_ImgMngr.GetInfoFromRef(strForExplorerRef, out vType, out vOrigen, out idForViewbox))
                 {
                     continue;
                 }

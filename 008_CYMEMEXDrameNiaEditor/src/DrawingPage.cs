@@ -930,7 +930,7 @@ namespace CYMEMEX.DrameNia.Editor
                 {
                     if (GestionDibujos.IsDataObject(auxElem))
                     {
-                        if ((flgHideElems == PrgDef.HideOpts.NADA) || (flgHideElems == PrgDef.HideOpts.Data))
+                        if ((flgHideElems == PrgDef.HideOpts.All) || (flgHideElems == PrgDef.HideOpts.Data))
                         {
                             ElemDibujo elemData = GestionDibujos.GetElemDibujo(auxElem);
                             auxElem.Visibility = Visibility.Hidden;
@@ -939,7 +939,7 @@ namespace CYMEMEX.DrameNia.Editor
                                 elemData.warningIndic.Visibility = Visibility.Hidden;
                         }
                     }
-                    else if ((flgHideElems == PrgDef.HideOpts.NADA) || (flgHideElems == PrgDef.HideOpts.NoData))
+                    else if ((flgHideElems == PrgDef.HideOpts.All) || (flgHideElems == PrgDef.HideOpts.NoData))
                         auxElem.Visibility = Visibility.Hidden;
 
                     if (flgMono)

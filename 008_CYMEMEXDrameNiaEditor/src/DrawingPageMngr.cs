@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using CYMEMEX.DrameNia.Common.Interfaces;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ResourceLibrary;
 using Xceed.Wpf.Toolkit;
@@ -56,7 +55,7 @@ namespace CYMEMEX.DrameNia.Editor
 			// A missing or unparsable relTRF falls back to a scaling factor of 1.0, so the element
 			// keeps its drawn size.
 			if (!String.IsNullOrEmpty(elBase.relTRF))
-				if (!CYMEMEX_HMI_Parse.GetDouble(elBase.relTRF, out relScalingFactor))
+				if (!CYMEMEX_HMI_Parse.GetDouble(elBase.relTRF, ref relScalingFactor))
 					relScalingFactor = 1.0;  // Try to repair
 			// Background elements keep null onPos/onSLD; other elements get "true" written back
 			// into the model before the flags are read.
@@ -300,7 +299,7 @@ namespace CYMEMEX.DrameNia.Editor
 			{
 				// The trailing "%" passes referencedID as a prefix pattern, so attributes
 				// referring to the ID with any suffix are matched.
-				attribs = HMIDataObjMngr.GetListLinkingAttribsFromHDO(svgs[i], out prevpars, String.Empty, referencedID + "%");
+				attribs = HMIDataObjMngr.GetListLinkingAttribsFromHDO(svgs[i], ref prevpars, String.Empty, referencedID + "%");
 				for (int j = 0; j < attribs.Count; j++)
 				{
 					if (attribs[j].Parent is HMIDataObject)

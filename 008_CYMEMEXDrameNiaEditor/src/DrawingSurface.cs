@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Media;
+using Cymemex.Common.ResourceLibrary.SVG;
 
 
 namespace CYMEMEX.DrameNia.Editor

@@ -210,7 +210,7 @@ namespace CYMEMEX.DrameNia.Editor
                             if(i is FrameworkElement)
                             {
                                 FrameworkElement fe = i as FrameworkElement;
-                                if (GestionDibujos.EsBotonDeTipo(fe, Cymemex.Common.ResourceLibrary.Constants.BotonPasoA))
+                                if (GestionDibujos.EsBotonDeTipo(fe, Cymemex.Common.ResourceLibrary.Constants.BotonPasoA.Panel))
                                 {
                                     PassButton2Page pt2page = fe as PassButton2Page;
                                     Cymemex.Common.TracerScreen.TracerScreen.WriteLine("pt2page.Text={0}", pt2page.Text);

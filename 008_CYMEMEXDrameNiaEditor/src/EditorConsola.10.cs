@@ -12,18 +12,12 @@ using System.Windows.Data;
 using System.Windows.Shapes;
 using Microsoft.Win32;
 
-using CYMEMEX.DrameNia.Properties;
-using CYMEMEX.DrameNia.Editor.Commands;
-using CYMEMEX.DrameNia.Library.Common;
 using System.Xml.Serialization;
 using System.Windows.Controls.Primitives;
-using HMIEditor.Properties;
 using System.Text.RegularExpressions;
 using System.Windows.Media.Animation;
-using HMIEditor.BitmapEditor;
 
 using Cymemex.Common.CentralError;
-using Cymemex.Common.Misc;
 using Cymemex.Comon.XMLLibrary;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
@@ -34,20 +28,12 @@ using static Cymemex.Common.ResourceLibrary.Constants;
 using Microsoft.Practices.Prism;
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
-using static PrgDef;
+using static CYMEMEX.DrameNia.Editor.PrgDef;
 using static CYMEMEX.DrameNia.Editor.Comm2PropertiesView;
-using static CYMEMEX.DrameNia.Editor.Commands.DrameNia;
 using static CYMEMEX.DrameNia.Editor.GestionDibujos;
 using static CYMEMEX.DrameNia.Editor.PassButton2Page;
-using static CYMEMEX.DrameNia.Editor.SVGManager;
 using static CYMEMEX.DrameNia.Editor.CYMEMEX_Misc;
-using static CYMEMEX.DrameNia.Editor.CYMEMEX_Misc.AligmentMngr;
-using static CYMEMEX.DrameNia.Editor.CYMEMEX_Misc.AligmentMngr.Aligment4Multiple;
-using static CYMEMEX.DrameNia.Library.Common.Constants;
 
-using static CYMEMEX.DrameNia.Editor.GraphConstants;
-using static CYMEMEX.DrameNia.Editor.HMI_PAGE_EDITOR;
-using static CYMEMEX.DrameNia.Editor.SVG_EDITOR;
 
 using Image = System.Windows.Controls.Image;
 using Color = System.Windows.Media.Color;
@@ -86,8 +72,8 @@ namespace CYMEMEX.DrameNia.Editor
 
 
         // Estado de las varibles generales para el dibujo:
-        ElemDibujo elemArrastrando = new ElemDibujo(null, Tool.Null);
-        ElemDibujo elemDibujando = new ElemDibujo(null, Tool.Null);
+        ElemDibujo elemArrastrando = new ElemDibujo(null, Tool.Null, null);
+        ElemDibujo elemDibujando = new ElemDibujo(null, Tool.Null, null);
         ElemDibujo conector_origen = null;
         Glifo glifoArrastrando = null;
         FrameworkElement fmElUsing = null; // Este objeto indica qué FrameworkElement está siendo usado por el usuario actualmente.
@@ -552,7 +538,9 @@ namespace CYMEMEX.DrameNia.Editor
         private bool flgColorComboBox = false;
         private bool flgScaleFigComboBox = false;
         private SVG _FilteredSVG = null;
+#if false // UITextLookupConverter is a static class in 029 (it holds the string extensions): this unused instance cannot be made
         UITextLookupConverter textconverter = new UITextLookupConverter();
+#endif
         private Binding mybinding = UITextLookupConverter.CreateBinding("");
 
 

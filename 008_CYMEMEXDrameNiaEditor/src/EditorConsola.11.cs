@@ -4,8 +4,6 @@ using System.Windows.Media;
 using System.Windows;
 using Microsoft.Win32;
 using System.Windows.Annotations;
-using Cymemex.HMI.XMLObjectsModel;
-using Cymemex.HMI.XMLObjectsModel.XMLObjects;
 using Xceed.Wpf.Toolkit;
 using System.Linq;
 using Cymemex.Common.TracerScreen;
@@ -528,8 +526,8 @@ namespace CYMEMEX.DrameNia.Editor
                     // otherwise the stereotype must be allowed and visible on both the "SLD" and
                     // "Position" page types.
                     if (sh == null ||
-                        (HMIDataObjMngr.IsStereotypeAllowedAndVisible(sh, (GestionDibujos.GetDataObject(fwelem) as HMIDataObjectDef).Stereotype, "SLD") &&
-                        HMIDataObjMngr.IsStereotypeAllowedAndVisible(sh, (GestionDibujos.GetDataObject(fwelem) as HMIDataObjectDef).Stereotype, "Position")))
+                        (HMIDataObjMngr.IsStereotypeAllowedAndVisible(sh, (GestionDibujos.GetDataObject(fwelem) as HMIDataObject).Stereotype, "SLD") &&
+                        HMIDataObjMngr.IsStereotypeAllowedAndVisible(sh, (GestionDibujos.GetDataObject(fwelem) as HMIDataObject).Stereotype, "Position")))
                          AddPositionVisibilityOptionsMenuItem(elemContextMenu, fwelem);
                 }
 

@@ -11,9 +11,6 @@ using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.TracerScreen;
-using Cymemex.HMI.Editor.SCLogicEditor;
-using Cymemex.HMIEditor;
-using Cymemex.HMIEditor.Pipe;
 using Attrib = Cymemex.Common.ICFDataManager.Models.Attrib;
 
 namespace CYMEMEX.DrameNia.Editor

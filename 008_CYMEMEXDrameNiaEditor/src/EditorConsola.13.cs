@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using ConfigToolCommons.Editor2Comms;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.CentralError;
 using System.Linq;
@@ -19,6 +18,7 @@ namespace CYMEMEX.DrameNia.Editor
     {
 
         #region gestio dels comuns
+#if false // repeat of RefsValComun (with its RefVal) in EditorConsola.3.xaml.cs (that copy compiles)
         struct RefValComun
         {
             public string m_ref;
@@ -52,6 +52,7 @@ namespace CYMEMEX.DrameNia.Editor
                 else refs.Add(refValComun);
             }
         }
+#endif
         /// <summary>
         /// Seeds dicc_refs_val with one entry per path whose last unit is an Attrib, keyed by that
         /// attribute's reference; a key already present is replaced.
@@ -452,7 +453,7 @@ namespace CYMEMEX.DrameNia.Editor
                         // so the selection must not change while it runs.
                         for (int i = 0; i < GetNumberOfSelectedItems(); i++)
                         {
-                            if (GestionDibujos.SetScale2FrameWorkElement(GetElementFromSelectionAtIndex(i), width, height, out scaleX, out scaleY))
+                            if (GestionDibujos.SetScale2FrameWorkElement(GetElementFromSelectionAtIndex(i), width, height, ref scaleX, ref scaleY))
                             {
                                 // Layout is updated before the selector size is read so it uses
                                 // the new Width and Height of the element.

@@ -11,13 +11,11 @@ using Cymemex.Comon.XMLLibrary;
 using System.Collections.Generic;
 using Xceed.Wpf.Toolkit;
 using Microsoft.Win32;
-using CYMEMEX.DrameNia.ZGraph;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ResourceLibrary.Translation;
 using System.Windows.Media.Effects;
 using ConfigToolCommons;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFDataManager.Models.Entities;
 using dbg = Cymemex.Common.TracerScreen.TracerScreen;
 
 namespace CYMEMEX.DrameNia.Editor {
@@ -26,6 +24,7 @@ namespace CYMEMEX.DrameNia.Editor {
     /// Clase para el control del usuario : EditorConsola
     /// </summary>
     public partial class EditorConsola : System.Windows.Controls.UserControl {
+#if false // repeat of the fields declared in EditorConsola.10.cs and EditorConsola.cs (those copies compile)
         public static ToolBoxView toolBoxView { get; set; }
         public static StatusView statView { get; set; }
         public BlockPagesContainer superBlockPagesList;
@@ -93,6 +92,7 @@ namespace CYMEMEX.DrameNia.Editor {
         List<Point> listaPosicElementosSel;
         List<int> listaIndexAtCanvas;
         List<FrameworkElement> listOrderSelecton;
+#endif
         // ----------------------------------------------------------------------------------
         public void SetLineButtonsProperties(FrameworkElement elSelected)
         {

@@ -10,6 +10,7 @@ using Xceed.Wpf.Toolkit;
 using Cymemex.Common.TracerScreen;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ResourceLibrary;
+using Translation = Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.ResourceLibrary.SVG;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ICFDataManager.Models;

@@ -11,7 +11,6 @@ using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
 using Xceed.Wpf.Toolkit;
-using Cymemex.PositionWindow.Lib_GlobalInformation;
 using CentralError = Cymemex.Common.CentralError;
 using System.IO.Ports;
 using System.Xml.Linq;

@@ -17,13 +17,9 @@ using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ICFDataManager;
-using Cymemex.Common.ICFDataManager.Models.BL;
-using Cymemex.Common.ICFDataManager.Operators.BL;
 using Cymemex.Common.TracerScreen;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.SVG;
-using Cymemex.Common.DMExchanger;
-using Cymemex.Common.TestingTools;
 using Cymemex.Common.CentralError;
 
 using Cymemex.Common.Infrastructure;
@@ -32,11 +28,13 @@ namespace CYMEMEX.DrameNia.Editor
 {
     public partial class EditorConsola : UserControl
     {
+#if false // repeat of conjunto_sipco in EditorConsola.3.xaml.cs (that copy compiles)
         public class conjunto_sipco
         {
             public bool visible;
             public List<FrameworkElement> elems;
         }
+#endif
 
         /////////////////////////////////////////////////////////////////////////
         ///// métodos privados
@@ -53,7 +51,7 @@ namespace CYMEMEX.DrameNia.Editor
             gps.elems = new List<FrameworkElement>();
 
             bool pos_equ_fueradepag = false;
-            Point pos_bloque = CalculaPosicionBloque(3, ref pos_equ_fueradepag);
+            Point pos_bloque = CalculaPosicionBloque(3, out pos_equ_fueradepag);
             double pos_ini_x;
             pos_ini_x = pos_bloque.X;
             double pos_ini_y;
@@ -111,7 +109,7 @@ namespace CYMEMEX.DrameNia.Editor
             consola_remota.elems = new List<FrameworkElement>();
 
             bool pos_equ_fueradepag = false;
-            Point pos_bloque = CalculaPosicionBloque(3, ref pos_equ_fueradepag);
+            Point pos_bloque = CalculaPosicionBloque(3, out pos_equ_fueradepag);
             double pos_ini_x;
             pos_ini_x = pos_bloque.X;
             double pos_ini_y;
@@ -199,7 +197,7 @@ namespace CYMEMEX.DrameNia.Editor
             consola.elems = new List<FrameworkElement>();
 
             bool pos_equ_fueradepag = false;
-            Point pos_bloque = CalculaPosicionBloque(1, ref pos_equ_fueradepag);
+            Point pos_bloque = CalculaPosicionBloque(1, out pos_equ_fueradepag);
             double pos_ini_x;
             pos_ini_x = pos_bloque.X;
             double pos_ini_y;
@@ -284,7 +282,7 @@ namespace CYMEMEX.DrameNia.Editor
             impresora.elems = new List<FrameworkElement>();
 
             bool pos_equ_fueradepag = false;
-            Point pos_bloque = CalculaPosicionBloque(1, ref pos_equ_fueradepag);
+            Point pos_bloque = CalculaPosicionBloque(1, out pos_equ_fueradepag);
             double pos_ini_x;
             pos_ini_x = pos_bloque.X;
             double pos_ini_y;
@@ -332,7 +330,7 @@ namespace CYMEMEX.DrameNia.Editor
             OPF.DefaultExt = Constants.SIPCO_DefaultDialogFileExt;
             OPF.Filter = Constants.SIPCO_DialogFileExt;
 
-            OPF.InitialDirectory = AppOptionsManager.AppOptionsManager.PathForImages;
+            OPF.InitialDirectory = ApplicationOptionsManager.AppOptionsManager.PathForImages;
             OPF.AddExtension = true;
             OPF.CheckFileExists = true;
             OPF.CheckPathExists = true;
@@ -358,7 +356,7 @@ namespace CYMEMEX.DrameNia.Editor
             if (OPF.FileName == null) return;
 
             // Stores the chosen folder so the next dialog opens there.
-            AppOptionsManager.AppOptionsManager.PathForImages = CYMEMEX_Path.ExtractPathFromFullPath(OPF.FileName);
+            ApplicationOptionsManager.AppOptionsManager.PathForImages = CYMEMEX_Path.ExtractPathFromFullPath(OPF.FileName);
             TracerScreen.WriteLine("Path FileName={0}", OPF.FileName);
             if (OPF.SafeFileName == null) 
                 return;
@@ -641,7 +639,7 @@ namespace CYMEMEX.DrameNia.Editor
         /// Returns null on any exception, and the caller then hands null to PonElemento. An empty
         /// attribute shows "empty.gif" while the attribute keeps the empty value.
         /// </summary>
-        public Image GetImage(HMIDataObject hdo, string attrName, string attrName2, ref int ancho, ref int alto, conjunto_sipco cs, bool isEditable, bool canBeHidden)
+        public Image GetImage(HMIDataObject hdo, string attrName, string attrName2, ref int ancho, ref int alto, conjunto_sipco cs = null, bool isEditable = true, bool canBeHidden = false)
         {
             Image image;
             string ima;

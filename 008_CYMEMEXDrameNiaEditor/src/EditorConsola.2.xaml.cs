@@ -6,12 +6,8 @@ using Cymemex.Common.ICFDataManager;
 using System.Windows;
 using System.Windows.Media;
 using Cymemex.Common.ResourceLibrary.Translation;
-using Cymemex.HMI.Screen.Unity.Views;
-using Cymemex.HMI.Screen.Services.Managers;
-using Cymemex.HMI.Screen.Unity;
 using System.Windows.Controls.Primitives;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.DrameNia.Symbols;
 using System.Linq;
 using static Cymemex.Common.ResourceLibrary.Constants;
 using Cymemex.Common.ResourceLibrary.Translation;
@@ -19,7 +15,6 @@ using Cymemex.Common.Infrastructure;
 using System.Windows.Documents;
 using Microsoft.Practices.Unity;
 using Cymemex.Common.TracerScreen;
-using static Cymemex.Configuration.ConfigToolCommons.ConfigConstants;
 
 namespace CYMEMEX.DrameNia.Editor
 {

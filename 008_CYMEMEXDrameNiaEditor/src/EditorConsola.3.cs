@@ -6,21 +6,17 @@ namespace CYMEMEX.DrameNia.Editor
     using System.Windows.Controls;
     using System.Windows.Media;
 	using System.Windows.Shapes;
-	using PCOStdInit.Managers;
 	using System.Linq;
 	using System.ComponentModel;
 	using Cymemex.Common.CentralError;
 	using System.Windows.Data;
-	using Cymemex.Common.HMIExportation;
 	using CYMEMEX.DrameNia.Editor;
 	using Microsoft.Practices.Unity;
 	using Cymemex.Common.ICFDataManager.Operators;
 	using Cymemex.Common.ICFDataManager.Models;
 	using Microsoft.Practices.Prism.Events;
-	using CYMEMEX.Integral.Configuration.IHMCentralManagement;
 	using Cymemex.Common.ResourceLibrary;
 	
-	using CYMEMEX.DrameNia.Colors;
 	using Cymemex.Common.ResourceLibrary.SVG;
 
 

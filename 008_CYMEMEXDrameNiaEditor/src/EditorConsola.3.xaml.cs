@@ -15,7 +15,6 @@ using System.Windows.Shapes;
 using System.Xml.Serialization;
 
 
-using Microsoft.Practices.Prism.UnityExtensions;
 
 using Cymemex.Common.ICFDataManager;
 using Cymemex.Common.ICFDataManager.Models;
@@ -24,9 +23,7 @@ using Cymemex.Common.ICFDataManager.Utils;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.Infrastructure;
-using Cymemex.Common.WidgetCore;
 using Microsoft.Win32;
-using ConfigToolCommons.Models;
 
 namespace CYMEMEX.DrameNia.Editor
 {

@@ -17,13 +17,8 @@ using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.SVG;
-using Cymemex.Common.ICFDataManager.Models.DataTypes;
 using Cymemex.Common.Infrastructure;
-using Cymemex.Common.ZCommon;
-using Cymemex.Common.ICFDataManager.Operators.DataUnits;
-using Cymemex.Common.ICFDataManager.Operators.DataUnits.ItemInfoSupportImpl;
-using Cymemex.Common.ICFDataManager.Models.OnTrigger;
-using Cymemex.Common.ICFDataManager.Operators.ItemInfoSupport;
+using static Cymemex.Common.ICFDataManager.Models.OnTrigger;
 
 namespace CYMEMEX.DrameNia.Editor
 {

@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Reflection;
 using System.IO;
 using Cymemex;
-using Cymemex.DrameNia.Editor;
 using Cymemex.Common.ResourceLibrary.SVG;
 using Cymemex.Common.ResourceLibrary;
 using Xceed.Wpf.Toolkit;
@@ -18,14 +17,11 @@ using System.Windows.Shapes;
 using ConfigToolCommons;
 
 
-using Cymemex.DrameNia.Editor.Message;
 using System.Windows.Threading;
 using Cymemex.Common.ResourceLibrary.Translation;
 using System.Media;
 using Cymemex.Common.TracerScreen;
-using Cymemex.HMIEditor_VelbemexCommons;
 using Cymemex.Comon.XMLLibrary;
-using Cymemex.Common.ICFDataManager.Models.ModelsForHmi;
 
 
 using Microsoft.Practices.Prism;
@@ -36,13 +32,9 @@ using Cymemex.Common.ICFDataManager.Models;
 using Microsoft.Practices.Prism.Commands;
 
 using Cymemex.Common.ICFDataManager;
-using Cymemex.Common.ICFDataManager.Models.Validators;
 using Cymemex.Common.CentralError;
-using Cymemex.Common.ICFDataManager.Models.ModelsForHmi.Drawing;
-using Cymemex.Common.ICFDataManager.Models.ModelsExtended;
 using Cymemex.Common.ICFDataManager.Operators;
 using System.Runtime.InteropServices.ComTypes;
-using Cymemex.HMIEditor_VelbemexCommons.Undoer;
 using static Cymemex.Common.ResourceLibrary.Constants;
 
 namespace CYMEMEX.DrameNia.Editor

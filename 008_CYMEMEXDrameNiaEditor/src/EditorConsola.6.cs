@@ -13,10 +13,7 @@ using System.Windows.Input;
 using Xceed.Wpf.Toolkit;
 using Microsoft.Win32;
 using System.Windows.Markup;
-using Cymemex.Common.AppManager;
-using Cymemex.Common.CommFoundation;
 using Cymemex.Common.Infrastructure;
-using Cymemex.Common.Introspective;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ICFDataManager.Utils;
@@ -24,10 +21,8 @@ using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.SVG;
 using Cymemex.Common.TracerScreen;
 using Cymemex.Common.CentralError;
-using Cymemex.Common.CentralFileExplorer;
 using Cymemex.Comon.XMLLibrary;
 using ConfigToolCommons;
-using Cymemex.Common.ConfigToolCommons.SoftOptions;
 
 namespace CYMEMEX.DrameNia.Editor
 {

@@ -1,4 +1,3 @@
-using DataUtil;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,14 +5,11 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows;
 using System.Windows.Controls;
-using Cymemex.Common.ICFDataManager.DataManagers;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.Common.InternalData;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.SVG;
 using Cymemex.Common.TracerScreen;
 using Cymemex.Comon.XMLLibrary;
-using Cymemex.EDR.Commons.EDRObjects.Object.CanvasObjects;
 using Point = System.Windows.Point;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using Ellipse = System.Windows.Shapes.Ellipse;
@@ -26,12 +22,12 @@ using Image = System.Windows.Controls.Image;
 using System.Windows.Threading;
 using System.IO;
 using System.Windows.Shapes;
-using CYMEMEX.HMI.Commons;
 
 namespace CYMEMEX.DrameNia.Editor
 {
     public partial class EditorConsola : UserControl
     {
+#if false // repeat of the declarations in EditorConsola.cs, EditorConsola.3.xaml.cs, EditorConsola.5.cs and EditorConsola.10.cs (those copies compile)
         private const int gap_empalmar_conex = 32;
         #region DATOS PRIVADOS
         private Point ptStartMouseElDrawing;
@@ -54,6 +50,7 @@ namespace CYMEMEX.DrameNia.Editor
         public static ToolBoxView toolBoxView { get; set; }
         public static StatusView statView { get; set; }
         #endregion
+#endif
         #region FUNCIONES PRIVADAS
         private ElemDibujo StartDrawingElement()
         {

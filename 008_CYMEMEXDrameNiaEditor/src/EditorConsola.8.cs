@@ -12,8 +12,8 @@ using Microsoft.Win32;
 using Xceed.Wpf.Toolkit;
 
 using Cymemex.Common.ResourceLibrary;
+using static Cymemex.Common.ResourceLibrary.Constants;
 using Cymemex.Common.TracerScreen;
-using CYMEMEX.Position;
 
 using Cymemex.Common.ResourceLibrary.SVG;
 using static CYMEMEX.DrameNia.Editor.CYMEMEX_Misc;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using CYMEMEX.CircuitProtectors;
 using System.Text.RegularExpressions;
 using System.Windows.Ink;
 
@@ -12,9 +11,6 @@ using Cymemex.Common.ResourceLibrary.SVG;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.CentralError;
 using Cymemex.Comon.XMLLibrary;
-using Cymemex.Common.RestrictedMessageDialog;
-using HMI_Editor.Properties;
-using HMI_Editor.EditorComponents;
 using System.Windows.Controls.Primitives;
 
 using System.Windows.Threading;

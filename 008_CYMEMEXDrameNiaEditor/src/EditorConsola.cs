@@ -16,20 +16,15 @@ namespace CYMEMEX.DrameNia.Editor
 	using Xceed.Wpf.Toolkit;
 	using BitmapImage = System.Windows.Media.Imaging.BitmapImage;
 	using ConfigToolCommons;
-	using ConfigToolCommons.V81x.Editor;
 	using System.Windows.Controls.Primitives;
 	using Cymemex.Common.ResourceLibrary;
 	using Cymemex.Common.ResourceLibrary.SVG;
-	using Cymemex.Common.OItemService;
 	using Cymemex.Common.ICFDataManager.Models;
-	using Cymemex.Common.ICFDataManager.ViewModels.PopUpAlert;
 	using Cymemex.Common.ICFDataManager.Operators;
-	using Cymemex.Common.ICFDataManager.Services;
 	using Cymemex.Common.TracerScreen;
 	using Cymemex.Common.ICFDataManager;
 	using Cymemex.Common.CentralError;
 	using Cymemex.Comon.XMLLibrary;
-	using ConfigToolCommons.Editor;
 	using static CYMEMEX.DrameNia.Editor.EditorConsola;
 
 	//-------------------------------

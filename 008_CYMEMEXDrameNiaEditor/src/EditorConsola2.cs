@@ -345,13 +345,13 @@ namespace CYMEMEX.DrameNia.Editor
 		{
 			// The message is built in parts: base text, a link warning if needed, then the
 			// continue question.
-			string query = UITextLookupConverter.Traduccion("MsgDeleteAll") + CommonConstants.NewLineString;
+			string query = UITextLookupConverter.Traduccion("MsgDeleteAll") + Constants.NewLineString;
 			if (GetActivePage() == null) return;
 
 			/*Si la página sobre la que se realiza el borrado tiene elementos de linkeo
 			 Ó es una página que está linkeada*/
 			if (GetActivePage().hasLinkedPositions || GetActivePage().isLinked2OtherPage)
-				query = query + UITextLookupConverter.Traduccion("LinkedObjectsWillBeRemoved") + CommonConstants.NewLineString;
+				query = query + UITextLookupConverter.Traduccion("LinkedObjectsWillBeRemoved") + Constants.NewLineString;
 			// The dialog is owned by the main window, so it stays modal on top of the editor.
 			MessageBoxResult resulQuestion = Xceed.Wpf.Toolkit.MessageBox.Show(Application.Current.MainWindow, query + UITextLookupConverter.Traduccion("QueryContinue"),
 				"", MessageBoxButton.YesNo, MessageBoxImage.Question);
@@ -551,11 +551,11 @@ namespace CYMEMEX.DrameNia.Editor
 			// Si se le ha cambiado el tamaño, calibre o presencia de cajetin
 			if (drpage.pageSize != newSize || drpage.hasBorder != hasBorder)
 			{
-				string rMsg = UITextLookupConverter.Traduccion("LayoutSizeChange") + CommonConstants.NewLineString;
-				if (drpage.Hmi.screenProp.DoesSharePageSize()) rMsg += CommonConstants.NewLineString + UITextLookupConverter.Traduccion("NewSizeApplication");
+				string rMsg = UITextLookupConverter.Traduccion("LayoutSizeChange") + Constants.NewLineString;
+				if (drpage.Hmi.screenProp.DoesSharePageSize()) rMsg += Constants.NewLineString + UITextLookupConverter.Traduccion("NewSizeApplication");
 				// A warning is added when the current drawing extends past the new usable area.
-				if (drpage.drawingSize.Width > objAreaSize.Width || drpage.drawingSize.Height > objAreaSize.Height) rMsg += CommonConstants.NewLineString + UITextLookupConverter.Traduccion("ObjectsWillBeReallocated");
-				rMsg += CommonConstants.NewLineString + UITextLookupConverter.Traduccion("CannotUndoMsg");
+				if (drpage.drawingSize.Width > objAreaSize.Width || drpage.drawingSize.Height > objAreaSize.Height) rMsg += Constants.NewLineString + UITextLookupConverter.Traduccion("ObjectsWillBeReallocated");
+				rMsg += Constants.NewLineString + UITextLookupConverter.Traduccion("CannotUndoMsg");
 				MessageBoxResult result = Xceed.Wpf.Toolkit.MessageBox.Show(rMsg, "", MessageBoxButton.OKCancel, MessageBoxImage.Question);
 				if (result == MessageBoxResult.OK)
 				{

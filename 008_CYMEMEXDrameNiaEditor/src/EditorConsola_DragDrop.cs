@@ -361,8 +361,8 @@ namespace CYMEMEX.DrameNia.Editor
             drpage.isModified = true;
             // Sending to back and then to front runs the reordering logic in both directions, with
             // messages suppressed.
-            SendElement2Back(drpage, elemDrawn.elem, isDisplayMessages: false);
-            BringElement2Front(drpage, elemDrawn.elem, isDisplayMessages: false);
+            SendElement2Back(drpage, elemDrawn.elem, 0, toUndoRedo: false);
+            BringElement2Front(drpage, elemDrawn.elem, 0, toUndoRedo: false);
             // Button objects are not put in undo, which matches the warning shown for them. Other
             // objects number their linked copies 1..n and the main element n+1.
             if (!elemDrawn.isDataObject || !(elemDrawn.dataObject as HMIDataObject).Stereotype.StartsWith("tBUTTON"))

@@ -21,14 +21,16 @@ using System.Xml.Linq;
 using Cymemex.Common.XMLLibrary;
 using System.Windows.Markup;
 using System.Windows.Threading;
-using ZetaLib;
 using Cymemex.Common.ResourceLibrary;
+using Cymemex.Common.ResourceLibrary.SVG;
 using System.Media;
 using Cymemex.Common.ResourceLibrary.Translation;
 
 namespace CYMEMEX.DrameNia.Editor {
     public partial class EditorConsola : UserControl {
+#if false // repeat of superBlockPagesList in EditorConsola.cs (that copy compiles)
         public BlockPagesContainer superBlockPagesList;
+#endif
 
 
         private Boolean OrderPagesAtHMI() {

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFSharedTypes;
 using HMIEditor;
 using Cymemex.Common.ICFDataManager.Operators;
 using System.Media;
@@ -14,11 +13,8 @@ using Cymemex.Common.ResourceLibrary.Translation;
 using Xceed.Wpf.Toolkit;
 using Cymemex.Common.ResourceLibrary;
 using Microsoft.Practices.Unity;
-using DrSurface = System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<System.Windows.UIElement, HMIEditor.ElemDibujo>>;
-using DrList = System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<System.Windows.UIElement, HMIEditor.ElemDibujo>>;
 
 
-using Cymemex.Common.KeyboardOperators;
 
 namespace CYMEMEX.DrameNia.Editor
 {

@@ -9,6 +9,7 @@ using Xceed.Wpf.Toolkit;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.ResourceLibrary;
+using Translation = Cymemex.Common.ResourceLibrary.Translation;
 using System.ComponentModel;
 using Cymemex.Common.ICFDataManager;
 using System.Windows.Documents;

@@ -1,4 +1,3 @@
-using ConfigToolCommons.CfgViewModel;
 using System;
 using System.Linq;
 using System.Windows;

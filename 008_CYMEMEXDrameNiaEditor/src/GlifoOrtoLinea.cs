@@ -42,7 +42,7 @@ namespace CYMEMEX.DrameNia.Editor
 			ElemDibujo ed = path.Tag as ElemDibujo;
 
 			//	En dibujo MxM no aparecen los glifos de los extremos
-			if (ed.tipo_elem == SVG.Tool.DrawLineFlechaMxM)
+			if (ed.tipo_elem == Cymemex.Common.ResourceLibrary.SVG.Tool.DrawLineFlechaMxM)
 			{
 				// On MxM arrows the start, end and outermost segment-midpoint handles stay hidden.
 				// They still exist and are still positioned.

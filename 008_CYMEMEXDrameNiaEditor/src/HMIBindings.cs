@@ -83,7 +83,7 @@ public class Str2ButtonConverter : IValueConverter
                     if (!DrawingPageMngr.IsSVGLoaded(ptr.HomeEditor, ((DataUnit)((SVG)referenced)).Id))
                     {
                         SVG svgToLoad = ptr.HomeEditor.GetActivePage().Hmi.GetSVGByID(((DataUnit)((SVG)referenced)).Id);
-                        if (ptr.HomeEditor.FuncActivatePageinBlock((DrawingPage)(ptr.HomeEditor.GetActiveBlockPage()), svgToLoad, null))
+                        if (ptr.HomeEditor.FuncActivatePageinBlock(ptr.HomeEditor.GetActiveBlockPage(), svgToLoad, null))
                         {
                             needToLoadInitialSVG = true;
                         }
@@ -91,7 +91,7 @@ public class Str2ButtonConverter : IValueConverter
                 }
                 if (needToLoadInitialSVG)
                 {
-                    ptr.HomeEditor.FuncActivatePageinBlock((DrawingPage)(ptr.HomeEditor.GetActiveBlockPage()), (SVG)(DataUnit)(ptr.HomePage.Svg), null);
+                    ptr.HomeEditor.FuncActivatePageinBlock(ptr.HomeEditor.GetActiveBlockPage(), (SVG)(DataUnit)(ptr.HomePage.Svg), null);
                 }
 
                 //If we have already linked the a part of code from a SVG to a button, now we cant use the button for linking
@@ -395,7 +395,7 @@ public class Color2SVGConverter : IValueConverter
         //A _M_ element is a common part for a group of elements that have been received and are named with an id, therefore we need to
         //first of all modify the HMI original information and the automatically create instances of this model object in the handled SVG-s
        
-        bool isRemoteRef = HMIDataObjMngr.IsRemoteRef(ed.linkedEBD.objId, out idSVG, out refOBJ);
+        bool isRemoteRef = HMIDataObjMngr.IsRemoteRef(ed.linkedEBD.objId, ref idSVG, ref refOBJ);
         if (isRemoteRef)
         {
             // For a remote reference, the owning SVG is updated here only when it is not loaded.
@@ -473,7 +473,7 @@ public class StrTextElement2StrConverter : IValueConverter
         //But first we check if the object is a part of a model or not (HMI object ids are of type _M_06)
         //A _M_ element is a common part for a group of elements that have been received and are named with an id, therefore we need to
         //first of all modify the HMI original information and the automatically create instances of this model object in the handled SVG-s
-        bool isRemoteRef = HMIDataObjMngr.IsRemoteRef(ed.linkedEBD.objId, out idSVG, out refOBJ);
+        bool isRemoteRef = HMIDataObjMngr.IsRemoteRef(ed.linkedEBD.objId, ref idSVG, ref refOBJ);
         if (isRemoteRef)
         {
             SVG svgToUpdate = ed.homeSVG.getHMI().GetSVGByID(idSVG);

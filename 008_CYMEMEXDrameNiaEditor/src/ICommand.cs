@@ -4,11 +4,8 @@ using System.IO.Packaging;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
 using System.ComponentModel;
-using Cymemex.Common.ICFDataManager.Config;
 using Cymemex.Common.ResourceLibrary;
-using IParse = Cymemex.Common.ICFDataManager.Models.IParse;
 using Cymemex.Common.ResourceLibrary.Translation;
-using ICFDataManager.Config;
 
 namespace CYMEMEX.DrameNia.Editor
 {

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using Cymemex.Common.ResourceLibrary;
+using Translation = Cymemex.Common.ResourceLibrary.Translation;
 
 namespace CYMEMEX.DrameNia.Editor
 {

@@ -15,7 +15,7 @@ using CYMEMEX.DrameNia.Editor;
 using HMIEditor;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFDataManager.Models.OnTrigger;
+using static Cymemex.Common.ICFDataManager.Models.OnTrigger;
 using Cymemex.Common.ResourceLibrary.Translation;
 
 namespace CYMEMEX.DrameNia.Editor

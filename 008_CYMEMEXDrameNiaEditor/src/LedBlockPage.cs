@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows.Data;
 
-using CYMEMEX.DrameNia.Helper;
 
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
@@ -176,8 +175,8 @@ namespace CYMEMEX.DrameNia.Editor
 
                             thisLed.Show = false;
 
-                            if (CYMEMEX_HMI_Parse.GetBrush(HMIDataObjMngr.GetAttribValueByName(listHMIDO[i], "Foreground"), out br)) thisLed.Foreground = br;
-                            if (CYMEMEX_HMI_Parse.GetBrush(HMIDataObjMngr.GetAttribValueByName(listHMIDO[i], "Background"), out br)) thisLed.BackGround = br;
+                            if (CYMEMEX_HMI_Parse.GetBrush(HMIDataObjMngr.GetAttribValueByName(listHMIDO[i], "Foreground"), ref br)) thisLed.Foreground = br;
+                            if (CYMEMEX_HMI_Parse.GetBrush(HMIDataObjMngr.GetAttribValueByName(listHMIDO[i], "Background"), ref br)) thisLed.BackGround = br;
 
                             _drPage.drSurface.Children.Add(thisLed);
                         }

@@ -7,7 +7,6 @@ using Xceed.Wpf.Toolkit;
 
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.CentralError;
-using Cymemex.Common.ICFDataManager.Converters;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ResourceLibrary;

@@ -8,6 +8,7 @@ using Cymemex.Common.CentralError;
 using Cymemex.Common.TracerScreen;
 using System.Collections.Generic;
 using Cymemex.Common.ResourceLibrary;
+using Translation = Cymemex.Common.ResourceLibrary.Translation;
 using System.Linq;
 
 namespace CYMEMEX.DrameNia.Editor

@@ -16,7 +16,6 @@ using Cymemex.Common.ResourceLibrary;
 using Xceed.Wpf.Toolkit;
 using Cymemex.Common.ResourceLibrary.SVG;
 using Cymemex.Common.CentralError;
-using static CYMEMEX.DrameNia.Editor.InsertObjectWizard;
 using System.Windows.Media;
 using Cymemex.Common.TracerScreen;
 using static Cymemex.Common.ICFDataManager.Operators.DataOperators;
@@ -635,7 +634,7 @@ namespace CYMEMEX.DrameNia.Editor
             if (orgDibujo.elem is Rectangle)
             {
                 reDibujo = new ElemDibujo(editorHMI, Tool.Rectangulo, new Rectangle());
-                CYMEMEX_Misc.CloneRectangle(orgDibujo.elem as Rectangle, reDibujo.elem as Rectangle);
+                CYMEMEX_Misc.CloneRectangle(orgDibujo.elem as Rectangle, reDibujo.elem as Rectangle, true);
                 // set SLD size if defined
                 ListComplexAttrib sizeAttrib = HMIDataObjMngr.GetListComplexAttribByName(hdo, "Size") as ListComplexAttrib;
                 // A "Size" attribute with an "SLD" entry overrides the cloned size with a square
@@ -674,7 +673,7 @@ namespace CYMEMEX.DrameNia.Editor
             else if (orgDibujo.elem is Line)
             {
                 reDibujo = new ElemDibujo(editorHMI, Tool.Linea, new Line());
-                CYMEMEX_Misc.CloneLine(orgDibujo.elem as Line, reDibujo.elem as Line);
+                CYMEMEX_Misc.CloneLine(orgDibujo.elem as Line, reDibujo.elem as Line, true);
                 // Lines of stereotype tLINE, compared without regard to case, are drawn 3.0 thick
                 // on the SLD whatever their thickness on the position.
                 if (string.Compare(hdo.Stereotype, "tLINE", true) == 0)
@@ -714,7 +713,7 @@ namespace CYMEMEX.DrameNia.Editor
             else if (orgDibujo.elem is System.Windows.Shapes.Path)
             {
                 reDibujo = new ElemDibujo(editorHMI, Tool.Path, new System.Windows.Shapes.Path());
-                CYMEMEX_Misc.ClonePath(orgDibujo.elem as System.Windows.Shapes.Path, reDibujo.elem as System.Windows.Shapes.Path);
+                CYMEMEX_Misc.ClonePath(orgDibujo.elem as System.Windows.Shapes.Path, reDibujo.elem as System.Windows.Shapes.Path, true);
                 GestionDibujos.SituaElementoAtCanvasClonnedFromPosition(editorHMI, insertionDrPage, reDibujo, hdo, orgPoint, orgPage.pageName, orgDibujo.positionConf);
                 return reDibujo;
             }
@@ -925,14 +924,14 @@ namespace CYMEMEX.DrameNia.Editor
             object clonnedPosOrButtonPanel = null;
             TracerScreen.WriteLine("posele.positionPage.Name={0}", posele.positionPage.Name);
             TracerScreen.WriteLine("posele.positionPage.Desc={0}", posele.positionPage.Desc);
-            ClonePositionOrButtonWin sel = new ClonePositionOrButtonWin(drpage.Hmi, relatedSLD, posele.positionPage.Name, posele.positionPage.Desc, usedNamesNoRep, allNamesNoRep, map);
+            ClonePositionOrButtonWin sel = new ClonePositionOrButtonWin(drpage.Hmi, relatedSLD, posele.positionPage.Name, posele.positionPage.Desc, usedNamesNoRep, allNamesNoRep, map, true);
             bool? result = sel.ShowDialog();
             if (!(result == true))
                 return Constants.extendedResult.canceled;
             // The diagram picked in the dialog replaces the one derived from the current page.
             relatedSLD = sel.SelectedSLDiagram;
 
-            if ((Misc.CloneAndInsert(posele.positionPage, relatedSLD, ref clonnedPosOrButtonPanel)) == false)
+            if ((Misc.CloneAndInsert(posele.positionPage, relatedSLD, out clonnedPosOrButtonPanel)) == false)
             {
                 return Constants.extendedResult.error;
             }

@@ -1,22 +1,15 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using Cymemex.DrameNia.Editor;
 using Cymemex.Common.CentralError;
-using PrgDef;
-using Cymemex.Common.UserRights;
+using static CYMEMEX.DrameNia.Editor.PrgDef;
 using System.Windows.Controls.Primitives;
 using Cymemex.Common.ResourceLibrary;
-using Cymemex.Common.ScreenManager.View.Popup;
-using Cymemex.Common.CymemexServices;
-using Cymemex.InfoLog.Client.Framework;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager;
 using static Cymemex.Common.CentralError.CentralConsoleAndErrorManager;
 using static Cymemex.Common.ResourceLibrary.Constants;
 using Cymemex.Common.ResourceLibrary.SVG;
-using Cymemex.Common.ICFDataManager.Enums;
-using Cymemex.Common.ScreenManager.Model;
 
 namespace CYMEMEX.DrameNia.Editor
 {

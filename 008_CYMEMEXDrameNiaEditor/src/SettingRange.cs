@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Xml.Serialization;
 using System.Windows.Media;
-using Cymemex.HMIEditor.Editor.Language;
 using System.Windows.Controls;
-using CYMEMEX.SelectionTool;
 
 
 namespace CYMEMEX.DrameNia.Editor

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Controls;
 using Cymemex.Common.TracerScreen;
 using Cymemex.Common.ICFDataManager.Models;

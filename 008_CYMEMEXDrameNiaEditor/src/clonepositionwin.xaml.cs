@@ -5,7 +5,6 @@ using System.Windows.Media;
 using Xceed.Wpf.Toolkit;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.CentralError;
-using Cymemex.Common.ICFDataManager.Converters;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ResourceLibrary;
 

@@ -9,7 +9,6 @@ using Cymemex.Common.CentralError;
 using Cymemex.Common.ResourceLibrary.SVG;
 using System.ComponentModel;
 using System.IO;
-using WpfControlLibrary;
 using Xceed.Wpf.Toolkit;
 
 namespace CYMEMEX.DrameNia.Editor

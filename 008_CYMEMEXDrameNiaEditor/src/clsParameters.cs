@@ -228,7 +228,7 @@ namespace CYMEMEX.DrameNia.Editor
 
         public enum TipoDePagina
         {
-            tipo_Comms, tipo_HMI, tipo_PANEL, tipo_SIPCO, tipo_Unknown
+            tipo_Comms, tipo_HMI, tipo_PANEL, tipo_SIPCO, tipo_Unknown, tipo_SLD, tipo_SVG, tipo_RBG, tipo_Trend, tipo_Alarma
         };
 
         public enum select

@@ -35,7 +35,7 @@ namespace IECConfig
         private readonly IRegionManager regionManager;
         private IRegion mainRegion;
         private MainView mainView;
-        private MainViewModel mainViewModel;
+        private ViewModels.MainViewModel mainViewModel;
 
         /// <summary>
         /// The container comes from the static UnitySingleton, so this module can be constructed
@@ -76,7 +76,7 @@ namespace IECConfig
             // in the region is created by hand below.
             container.RegisterType<IView, MainView>(ModuleName, new ContainerControlledLifetimeManager());
 
-            mainViewModel = new MainViewModel();
+            mainViewModel = new ViewModels.MainViewModel();
             mainView = new MainView(mainViewModel);
 
             // Add the view with the region manager.
@@ -96,22 +96,22 @@ namespace IECConfig
             {
                 // The static IED is set even when the selected element matches none of the cases
                 // below.
-                MainViewModel.IED = infoSource.SelectedElementDetail as IED;
+                ViewModels.MainViewModel.IED = infoSource.SelectedElementDetail as IED;
 
                 if (selectedElement is tAccessPoint)
-                    mainViewModel.FloatingWindowDataContext = new AccessPointVM(selectedElement as tAccessPoint);
+                    mainViewModel.FloatingWindowDataContext = new ViewModels.AccessPointVM(selectedElement as tAccessPoint);
 
                 if (selectedElement is IECDynamicModel.ViewModels.LDeviceVM)
                     mainViewModel.FloatingWindowDataContext = new ViewModels.LDeviceVM(selectedElement as IECDynamicModel.ViewModels.LDeviceVM);
 
-                if (selectedElement is DOVM)
+                if (selectedElement is IECDynamicModel.ViewModels.DOVM)
                 {
                     // A DO whose user CDC id is "Beh_CDC" gets its own editor. Every other DO gets
                     // the generic DOI editor.
-                    if ((selectedElement as DOVM).UserCDC.id == "Beh_CDC")
-                        mainViewModel.FloatingWindowDataContext = new BehDOVM(selectedElement as DOVM);
+                    if ((selectedElement as IECDynamicModel.ViewModels.DOVM).UserCDC.id == "Beh_CDC")
+                        mainViewModel.FloatingWindowDataContext = new BehDOVM(selectedElement as IECDynamicModel.ViewModels.DOVM);
                     else
-                        mainViewModel.FloatingWindowDataContext = new DOIVM(selectedElement as DOVM);
+                        mainViewModel.FloatingWindowDataContext = new DOIVM(selectedElement as IECDynamicModel.ViewModels.DOVM);
                 }
 
                 if (selectedElement is IECDynamicModel.ViewModels.DataSetVM)
@@ -134,7 +134,7 @@ namespace IECConfig
 
                 if (selectedElementVM != null)
                 {
-                    MainViewModel.IED = selectedElementVM.Group.ParentIED;
+                    ViewModels.MainViewModel.IED = selectedElementVM.Group.ParentIED;
 
                     object element = selectedElementVM.Element;
 
@@ -146,7 +146,7 @@ namespace IECConfig
                             selectedElementVM.LN);
 
                     else if (element is tGSEControl)
-                        mainViewModel.SelectedVM = new GSEControlVM(element as tGSEControl,
+                        mainViewModel.SelectedVM = new ViewModels.GSEControlVM(element as tGSEControl,
                             selectedElementVM.LD, selectedElementVM.LN as tLN0);
 
                     else if (element is tSampledValueControl)
@@ -165,7 +165,7 @@ namespace IECConfig
                 else if (infoSource.SelectedElement is GenericElementVM)
                 {
                     var selectedGenericVM = infoSource.SelectedElement as GenericElementVM;
-                    MainViewModel.IED = selectedGenericVM.Group.ParentIED;
+                    ViewModels.MainViewModel.IED = selectedGenericVM.Group.ParentIED;
 
                     if (selectedGenericVM.Element is MeasGroup)
                         mainViewModel.SelectedVM = new MeasGroupVM(selectedGenericVM);
@@ -178,7 +178,7 @@ namespace IECConfig
                     // Only the first IED entry of the related SCL is used. An empty IED array
                     // throws here.
                     tIED scl = ied.RelatedSCL.IED[0];
-                    MainViewModel.IED = ied;
+                    ViewModels.MainViewModel.IED = ied;
 
                     switch (selectedGroupVM.Id)
                     {

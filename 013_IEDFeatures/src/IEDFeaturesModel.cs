@@ -21,7 +21,6 @@ using Cymemex.Common.Infrastructure.UIHelpers;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.TracerScreen;
-using Cymemex.Common.ICFDataManager.ModelInterfaces;
 
 namespace IEDFeatures
 {

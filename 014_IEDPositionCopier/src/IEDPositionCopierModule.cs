@@ -52,6 +52,8 @@ namespace IEDPositionCopier
             // This blocks until the window closes; its DialogResult is not read here.
             MainView view = new MainView(new MainViewModel(group));
             view.ShowDialog();
+            // The view model's hidden source clone leaves the ICF once the window is closed.
+            ((MainViewModel)view.DataContext).WindowClosedCommand.Execute(null);
 
 
         }

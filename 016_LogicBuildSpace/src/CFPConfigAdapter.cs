@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
 using Cymemex.Common.ResourceLibrary;
+using Translation = Cymemex.Common.ResourceLibrary.Translation;
 
 namespace LogicBuildSpace
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Cymemex.Common.ResourceLibrary;
+using Cymemex.Common.ICFDataManager.Models;
 using System.Reflection;
 
 namespace LogicBuildSpace

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using Cymemex.Common.CentralError;
-using Cymemex.Common.ICFDataManager.InputModule.Models;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ResourceLibrary;
 

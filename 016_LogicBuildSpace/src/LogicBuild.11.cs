@@ -12,39 +12,24 @@ using Xceed.Wpf.Toolkit;
 using ICSharpCode.SharpZipLib;
 
 using Cymemex.Common.Infrastructure;
-using Cymemex.Common.Resources;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ICFDataManager;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
-using Cymemex.Common.FileTransferModels;
-using Cymemex.Common.SectionManagement;
-using Cymemex.Common.TracerManager;
 using Cymemex.Common.Infrastructure.Services;
-using Cymemex.Common.NotificationViewer;
-using Cymemex.Common.ModuleInformation;
 using Cymemex.Common.TracerScreen;
-using Cymemex.Common.ModuleInformation.Models.NetModel;
-using Cymemex.Common.Optimized.Datasets;
-using Cymemex.Common.Optimized.Enums;
-using Cymemex.Common.Optimized.XmlUtils;
-using Cymemex.Common.Optimized.BinZKZippers;
 using ProgrammableLogicModule;
-using Cymemex.Common.Optimized.ZipUtils;
 using Microsoft.Practices.Prism.Events;
-using Cymemex.Common.HMIDataModel.xsd.v2.Generated_C_Sharp;
 
 using ICSharpCode.SharpZipLib.Zip;
-using ICSharpCode.SharpZipLib.Checksums;
 using ICSharpCode.SharpZipLib.Core;
 
 using System.Security.Cryptography;
 
 
 using System.IO.Compression;
-using Cymemex.Common.ICFDataManager.xsd.v2;
 
 namespace LogicBuildSpace
 {
@@ -89,7 +74,7 @@ namespace LogicBuildSpace
                 {
                     // A flag is set for every value other than "true", after trimming. So "false",
                     // "TRUE" and an empty value all set it.
-                    if (((Attrib)item).Value.Trim() != "true")
+                    if (((Attrib)item).Value?.ToString().Trim() != "true")
                     {
                         //Contact is set to 0
                         IntMemBlock[ixIntMemBlock] |= (UInt32)Mask;

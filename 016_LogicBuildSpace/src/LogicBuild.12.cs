@@ -1,5 +1,3 @@
-using Cymemex.Common.ICFDataManager.UICFDataManager;
-using Cymemex.Common.ICFDataManager.Capsule;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager;
@@ -338,7 +336,7 @@ namespace LogicBuildSpace
         this.AñadeAListaAvisosDeveloper("Build - HazIdRouteToZpath - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + Cad, ERROR, this.CurrentBuildElement.Linea);
         // The generic translated user warning is added only if no user warning exists yet, so an
         // earlier, more specific message is not buried.
-        if (ListaAvisosUsuario.Count == 0) this.AñadeAvisoUsuario(UITextLookupConverter.Traduccion("InternalError"),"ERROR");
+        if (ListaAvisosUsuario.Count == 0) AñadeAvisoUsuario(UITextLookupConverter.Traduccion("InternalError"),"ERROR");
         this.UltimaOperFuncOK = false;
         return "??";
       }

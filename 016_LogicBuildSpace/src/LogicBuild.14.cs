@@ -23,10 +23,6 @@ using Cymemex.Common.ResourceLibrary.Translation;
 
 namespace LogicBuildSpace
 {
-    using HMIBuildV3;
-    using HMIModule;
-    using Cymemex.Common.ConfWare.Managers;
-    using Cymemex.Common.ICFDataManager.Services;
     using Microsoft.Practices.Prism.Modularity;
     using Microsoft.Practices.Unity;
     using System.Windows.Controls;
@@ -423,7 +419,7 @@ namespace LogicBuildSpace
                 string HMIDOIdbuscado = ObjHDOBuscado.Id;
                 SVG UnSVG = (Cymemex.Common.ICFDataManager.Models.SVG)ObjHDOBuscado.Parent;
                 ObservableCollection<HMIDataObject> HMIDataObjectList = UnSVG.HMIDataObjectList;
-                ObservableCollection<IICFElement> svgListElements = UnSVG.svgListElements;
+                System.Collections.ArrayList svgListElements = UnSVG.svgListElements;
 
                 // Buscamos el objeto HMI por Id 
                 // Esto es para garantizar que el objeto buscado está en la misma hoja svg donde se referencia y no en otra con el mismo Id,

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using System.Xml.Schema;
-using Cymemex.Common.ICFDataManager.Database;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
@@ -20,7 +19,7 @@ using System.Security.Policy;
 
 namespace LogicBuildSpace
 {
-    public partial class LogicBuild : IModule
+    public partial class LogicBuild : Microsoft.Practices.Prism.Modularity.IModule
     {
         #region  Funciones que implican escribir propiedades de atributos
 
@@ -937,7 +936,7 @@ namespace LogicBuildSpace
 
             // A "$metaRef(...)" argument adds the single referenced element. If that reference is
             // unset, the list holds one null entry and its count is 1.
-            if (zpath.StartsAndEndsWith("$metaRef("))
+            if (zpath.StartsWith("$metaRef("))
             {
                 elementos = new List<IICFElement>();
                 string metaRefStr = GetMetaRefName(ref zpath);

@@ -11,7 +11,7 @@ using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Unity;
 
 using Cymemex.Common.Infrastructure;
-using Cymemex.Common.ICFDataManager.Models.OnTrigger;
+using static Cymemex.Common.ICFDataManager.Models.OnTrigger;
 using Cymemex.Common.Infrastructure.Services;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ICFDataManager.Models;

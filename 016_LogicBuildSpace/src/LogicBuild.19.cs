@@ -14,7 +14,7 @@ using Cymemex.Common.ResourceLibrary.FileParsers;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.CentralError;
 using static Cymemex.Common.ResourceLibrary.Constants;
-using Cymemex.Common.ICFDataManager.Models.OnTrigger;
+using static Cymemex.Common.ICFDataManager.Models.OnTrigger;
 
 namespace LogicBuildSpace
 {
@@ -183,7 +183,7 @@ namespace LogicBuildSpace
             string section = EntreParent(s);
             long position = 0;
 
-            if (!fileCFG.JumpToSection(section, ref position))
+            if (!fileCFG.JumpToSection(section, out position))
             {
                 position = -1;
             }

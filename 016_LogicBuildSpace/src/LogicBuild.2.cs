@@ -6,17 +6,13 @@ using System.Windows;
 
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Interfaces;
-using Cymemex.Common.ICFDataManager.Models.Enums;
 using Cymemex.Comon.XMLLibrary;
 
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.Infrastructure;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
-using Cymemex.Common.BackupRestore;
-using Cymemex.Common.Acciones;
 
-using LogicLibrary.Enums;
 using Microsoft.Practices.Unity;
 using System.Data.SqlClient;
 

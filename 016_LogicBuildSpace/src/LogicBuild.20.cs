@@ -6,11 +6,8 @@ using System.Linq;
 using System.Xml.Linq;
 
 using Cymemex.Common.ICFDataManager;
-using Cymemex.Common.ICFDataManager.Constants;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFDataManager.XmlFacilities;
 using Cymemex.Common.ICFDataManager.Interfaces;
-using Cymemex.Common.ICFDataManager.Exceptions;
 using Cymemex.Common.ICFDataManager.Operators;
 
 using Cymemex.Common.ResourceLibrary;

@@ -18,9 +18,6 @@ using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.Infrastructure.Services;
-using Cymemex.Common.Resources.General.Services;
-using cymemex.icf.ied.protections.logic.services;
-using Cymemex.RelLogicLibrary.RelLogicLibrary1.Sim;
 
 namespace LogicBuildSpace
 {

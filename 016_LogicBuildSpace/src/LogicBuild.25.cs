@@ -17,20 +17,13 @@ using Cymemex.Common.Infrastructure.Services;
 using Cymemex.Common.Infrastructure.Services.OleDB;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Translation;
-using Cymemex.Common.SDOOperators;
-using Cymemex.Common.SettingsOperations;
 using Cymemex.Common.TracerScreen;
 using IED = Cymemex.Common.ICFDataManager.Models.IED;
 using Item = Cymemex.Common.ICFDataManager.Models.Item;
-using LogicConfInBBDD = Cymemex.Common.ICFDataManager.Models.LogicConfInBBDD;
-using SELECCaption = Cymemex.Common.ICFDataManager.Models.SELECCaption;
-using SELECGroup = Cymemex.Common.ICFDataManager.Models.SELECGroup;
-using SELECSetting = Cymemex.Common.ICFDataManager.Models.SELECSetting;
 using static Cymemex.Common.ResourceLibrary.Constants;
 using static Cymemex.Common.ResourceLibrary.GlobalVariables;
 using static Cymemex.Common.ResourceLibrary.CYMEMEX_Path;
 using static Cymemex.Common.ResourceLibrary.CYMEMEXFileMngr;
-using CFPGeneration;
 
 namespace LogicBuildSpace
 {
@@ -258,7 +251,7 @@ namespace LogicBuildSpace
             string szBDName = EntreParent(s);
             // The database name is appended directly to the temporary DBF path, so it must include
             // any subfolder and separator the path lacks.
-            string szBDConnectionString = PathTempDbfsConfigZlog + szBDName;
+            string szBDConnectionString = GlobalVariables.PathTempDbfsConfigZlog + szBDName;
             MinolioOleDBCon = new CYMEMEX_VFPOleDB(szBDConnectionString);
             if (MinolioOleDBCon == null)
             {
@@ -287,7 +280,7 @@ namespace LogicBuildSpace
             string szBDName = EntreParent(s);
             // Unlike the connect function, this one resolves the name against the local app data
             // temp folder.
-            string szBDConnectionString = LocalAppDataTempFolder + szBDName;
+            string szBDConnectionString = GlobalVariables.LocalAppDataTempFolder + szBDName;
             return MinolioOleDBCon.ChangeConnection(szBDConnectionString).ToString();
         }
 
@@ -361,7 +354,7 @@ namespace LogicBuildSpace
 
             // Share Exclusive mode with pooling disabled opens the free-table folder only for this
             // query, and does not leave a pooled handle on it.
-            string szCadenaDeConexion = "Provider=VFPOLEDB.1;Data Source=" + PathTempConfigZlogFreetables +
+            string szCadenaDeConexion = "Provider=VFPOLEDB.1;Data Source=" + GlobalVariables.PathTempConfigZlogFreetables +
                                         LParam[2] + ";Mode=Share Exclusive; pooling=false;";
             szRs = MinolioOleDBCon.QueryToDSTable(LParam[0], ref importDataSet, LParam[1], szCadenaDeConexion).ToString();
             return szRs;
@@ -611,7 +604,7 @@ namespace LogicBuildSpace
                     }
 
                     //Copiamos el contenido a un ficheor
-                    FileStream FStream = new FileStream(LocalAppDataTempFolder + szFicheroSalida, FileMode.OpenOrCreate, FileAccess.Write);
+                    FileStream FStream = new FileStream(GlobalVariables.LocalAppDataTempFolder + szFicheroSalida, FileMode.OpenOrCreate, FileAccess.Write);
                     BinaryWriter BWriter = new BinaryWriter(FStream);
                     // A full chunk means more data may follow. For example, a 150-byte memo is
                     // read as 64 + 64 + 22: two full writes here, then the 22-byte tail after the
@@ -645,7 +638,7 @@ namespace LogicBuildSpace
             //del proyecto y lo devolvemos para que se cree el fichero
             if ((buffer != null) && (TamañoTotal > 0))
             {
-                szRs = CopyImageFile2TempDir(LocalAppDataTempFolder + szFicheroSalida);
+                szRs = CopyImageFile2TempDir(GlobalVariables.LocalAppDataTempFolder + szFicheroSalida);
                 szRs = ExtractFilenameFromFullPath(szRs);
                 szRs = "image:file:" + szRs;
             }

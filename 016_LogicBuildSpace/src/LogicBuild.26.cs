@@ -17,7 +17,6 @@ using ProgrammableLogicModule;
 using System.IO.Ports;
 using ICSharpCode.SharpZipLib.Zip.Compression;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
-using LogicBuildSpace.Entronque_Entornos;
 using ICSharpCode.SharpZipLib.GZip;
 
 namespace LogicBuildSpace

@@ -1,10 +1,8 @@
-using HMILibrary.SignalsDataManager;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using Cymemex.Common.ICFDataManager.Logs;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ResourceLibrary.Translation;
 

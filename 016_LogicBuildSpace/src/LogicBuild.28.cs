@@ -6,12 +6,10 @@ using System.IO;
 using System.Linq;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
-using Cymemex.ProtectionBayManager.Utils;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure.IComparers;
-using Cymemex.Common.Wpf;
 using Cymemex.Common.ResourceLibrary.Translation;
 
 namespace LogicBuildSpace
@@ -183,7 +181,7 @@ namespace LogicBuildSpace
             }
         }
 
-        public string GetDirSignalInCPTs(string IEDSignalRef, string currentIEDdir)
+        public string GetDirSignalInCPTs(string IEDSignalRef, string currentIEDdir = "256")
         {
             DataUnit IEDSelected = DataOperators.GetReferencedElement(IEDSignalRef, IED_compilandose);
             var dirIED = currentIEDdir;

@@ -1,4 +1,3 @@
-using LogicBuild.BuildLogicBuild;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Win32;
 using System;
@@ -10,7 +9,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Xml.Serialization;
-using Cymemex.Common.ICFDataManager.DataAccess;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.Infrastructure;
 using Cymemex.Common.Infrastructure.IComparers;
@@ -22,15 +20,19 @@ using Cymemex.Common.ICFDataManager.Operators;
 
 namespace LogicBuildSpace
 {
+#if false // repeat of the attribute on LogicBuild.cs
     [Module(ModuleName = "LogicBuild")]
+#endif
     public partial class LogicBuild : IModule
     {
 
+#if false // repeat of the fields declared in LogicBuild.cs and LogicBuild.36.cs
         public IED IED_compilandose ;
         private buildElement CurrentBuildElement;
 
         public string RutaSalidaCFG;
         bool UltimaOperFuncOK;
+#endif
 
         #region GenerarFicherosCFG unifilares
 
@@ -49,7 +51,7 @@ namespace LogicBuildSpace
 
             // This lookup sits outside the try block, so a missing group, item or attribute throws
             // out of the method before anything is written.
-            string Subs = ((IED_compilandose.HMI.Features as Group).Groups.SingleOrDefault(grp => (grp.Name == "Caracteristicas")).Items.SingleOrDefault(it => it.Name == "Generic").Attributes.SingleOrDefault(
+            string Subs = ((IED_compilandose.HMI.Features as Cymemex.Common.ICFDataManager.Models.Group).Groups.SingleOrDefault(grp => (grp.Name == "Caracteristicas")).Items.SingleOrDefault(it => it.Name == "Generic").Attributes.SingleOrDefault(
                       at => at.Name == "Substation").Value).ToString();
 
             stWriteUnifDataCFG.WriteLine("#  Configuracion de Subestación");

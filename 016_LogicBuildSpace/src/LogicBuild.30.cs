@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.IO;
 
-using Cymemex.Common.ICFDataManager.Services;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Operators;
@@ -15,7 +14,6 @@ using Microsoft.Practices.Prism.Modularity;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.Infrastructure.IComparers;
-using Cymemex.Tracer.Infrastructure.TracerUI;
 
 namespace LogicBuildSpace
 {

@@ -2,13 +2,11 @@ using Cymemex.Common.Infrastructure.Services;
 using Cymemex.Common.Infrastructure.IComparers;
 
 using Cymemex.Common.ResourceLibrary;
+using Translation = Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.Infrastructure.Interfaces;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.Common.ICFMapping;
-using Cymemex.Common.ICFMapping.Interface;
-using ZpzUploadDLL;
 
 using Microsoft.Practices.Prism;
 using Microsoft.Practices.Prism.Modularity;
@@ -42,7 +40,7 @@ namespace LogicBuildSpace
 
             //Parseo Origen
             CYMEMEX_HMI_Converters.ConvertLineFromSVG2CFG(bb._X1.ParseaNumero(), bb._Y1.ParseaNumero(), bb._X2.ParseaNumero(), bb._Y2.ParseaNumero(), bb._StrokeWidth.ParseaNumero(),
-                                                      out x, out y, out bbLenght);
+                                                      ref x, ref y, ref bbLenght);
 
             // The neutral culture keeps a decimal point in the file whatever the user's locale.
             dataCFG.WriteLine(x.ToString(Constants.cultureNeutral) + "," + y.ToString(Constants.cultureNeutral) + ",//Coordenadas de la barra");
@@ -76,7 +74,7 @@ namespace LogicBuildSpace
             }
             double lbX = Convert.ToDouble(strLbXCoord, Constants.cultureNeutral) * proportion; ;
             lbY = Convert.ToDouble(strY, Constants.cultureNeutral) * proportion;
-            CYMEMEX_HMI_Converters.ConvertTextFromSVG2Console(lbX, lbY, "TEST", Constants.DefPageFontFamily, fontSizeBB, null, out x, out y);
+            CYMEMEX_HMI_Converters.ConvertTextFromSVG2Console(lbX, lbY, "TEST", Constants.DefPageFontFamily, fontSizeBB, null, ref x, ref y);
 
             // Label coordinates are written with two decimals.
             dataCFG.WriteLine(CYMEMEX_HMI_Parse.GetDoubleAsString(x, 2) + "," + CYMEMEX_HMI_Parse.GetDoubleAsString(y, 2) + ",//Coordenadas de la etiq.");
@@ -153,7 +151,7 @@ namespace LogicBuildSpace
             }
 
             //Buscar la barra a la que hace referencia ...
-            DataUnit barraRef = DataOperators.GetReferencedElement(busBar.GetAttribValueByName("linkedID"), IED_compilandose, isMappingID: false, getFirst: true);
+            DataUnit barraRef = DataOperators.GetReferencedElement(busBar.GetAttribValueByName("linkedID"), IED_compilandose, false, true);
             // When the linked busbar is not found, -1 is written as the index, the user is warned
             // and the build is flagged to stop.
             if (barraRef == null)
@@ -203,7 +201,7 @@ namespace LogicBuildSpace
                 y = SVGOperators.SVGGet_g_Attrib(_elementoBaseDibujo, "transform:translate:y");
             }
             //Get associated subsection
-            SVG subSection = DataOperators.GetReferencedElement(posButton.GetAttribValueByName("linkedID"), IED_compilandose, isMappingID: false, getFirst: true) as SVG;
+            SVG subSection = DataOperators.GetReferencedElement(posButton.GetAttribValueByName("linkedID"), IED_compilandose, false, true) as SVG;
             // A button with no linked subsection stops the build without writing any position
             // data.
             if (subSection == null)
@@ -222,7 +220,7 @@ namespace LogicBuildSpace
 
             // Colours are taken from the button's group node. If the graphic is not a group node,
             // null is passed.
-            SVGOperators.GetColorsFromButtonDef(_elementoBaseDibujo as groupNode, out lbTextColor, out lbBkgColor);
+            SVGOperators.GetColorsFromButtonDef(_elementoBaseDibujo as groupNode, ref lbTextColor, ref lbBkgColor);
 
             dataCFG.WriteLine(GetDecRGB(lbBkgColor) + "," + GetDecRGB(lbTextColor) + ",//Colores de la etiq. de subtajo");
             dataCFG.WriteLine(posButton.GetAttribValueByName("FMando") + "," + posButton.GetAttribValueByName("FRep") + ",//Funciones de mando y rep.");

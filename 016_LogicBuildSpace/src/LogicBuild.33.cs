@@ -10,31 +10,20 @@ namespace LogicBuildSpace
     using ICSharpCode.SharpZipLib.Zip;
 
     using Cymemex.Common.ICFDataManager;
-    using HMIEditor.Services;
-    using HMIEditor.Operators;
 
     using Cymemex.Common.ICFDataManager.Models;
     using Cymemex.Common.ICFDataManager.Interfaces;
-    using Cymemex.Common.ICFDataManager.UIElements;
-    using Cymemex.Common.ICFDataManager.Services;
     using Cymemex.Common.ICFDataManager.Operators;
-    using ProgrammableLogicModule.Services;
     using Cymemex.Common.Infrastructure.Services;
-    using ProgrammableLogicModule.Operators;
-    using ProgrammableLogicModule.Operators.CirDriven;
-    using ProgrammableLogicModule.Operators.BehaDriven;
-    using ProgrammableLogicModule.Operators.BehaDriven.Blockly;
     using Xceed.Wpf.Toolkit;
-    using ProgrammableLogicModule.Models;
     using Cymemex.Common.CentralError;
     using Cymemex.Common.ResourceLibrary;
     using Cymemex.Common.ResourceLibrary.Translation;
-    using HMIEditor.Models;
 
     public partial class LogicBuild : IModule
     {
         #region Metodos de Escritura en binario
-        private void WriteButtonData(StringWriter dataCFG, HMIDataObject button, SVG page, bool inSLD, string AccessTo)
+        private void WriteButtonData(StringWriter dataCFG, HMIDataObject button, SVG page, bool inSLD, string AccessTo = "")
         {
             // These defaults are written when the drawing element is not found.
             string ButtonPosition_X = "0";
@@ -49,7 +38,7 @@ namespace LogicBuildSpace
             {
                 ButtonPosition_X = SVGOperators.SVGGet_g_Attrib(elementoBase, "transform:translate:x");
                 ButtonPosition_Y = SVGOperators.SVGGet_g_Attrib(elementoBase, "transform:translate:y");
-                SVGOperators.GetColorsFromButtonDef(elementoBase as groupNode, out ButtonFillColor, out ButtonOutlineColor);
+                SVGOperators.GetColorsFromButtonDef(elementoBase as groupNode, ref ButtonFillColor, ref ButtonOutlineColor);
             }
             // The output is read by position: coordinates, colours, functions, then the linked
             // index, in this order.
@@ -145,9 +134,9 @@ namespace LogicBuildSpace
                                               TextOperators.ParseaNumero(lne._X2),
                                               TextOperators.ParseaNumero(lne._Y2),
                                               TextOperators.ParseaNumero(lne._StrokeWidth),
-                                              out Coord_CFG_X1,
-                                              out Coord_CFG_Y1,
-                                              out LinePosLength
+                                              ref Coord_CFG_X1,
+                                              ref Coord_CFG_Y1,
+                                              ref LinePosLength
                                              );
             // Numbers use the neutral culture so the decimal separator stays '.' on any system
             // locale.
@@ -175,9 +164,9 @@ namespace LogicBuildSpace
                                               TextOperators.ParseaNumero(sldLne._X2),
                                               TextOperators.ParseaNumero(sldLne._Y2),
                                               TextOperators.ParseaNumero(sldLne._StrokeWidth),
-                                              out Coord_CFG_X1,
-                                              out Coord_CFG_Y1,
-                                              out LineSLDLength
+                                              ref Coord_CFG_X1,
+                                              ref Coord_CFG_Y1,
+                                              ref LineSLDLength
                                              );
             dataCFG.WriteLine(Coord_CFG_X1.ToString(Constants.cultureNeutral) + "," + Coord_CFG_Y1.ToString(Constants.cultureNeutral) + ",//Coord. de la línea en el unifilar");
             dataCFG.WriteLine(LinePosLength.ToString(Constants.cultureNeutral) + ",//Longitud de la línea en la posición");
@@ -265,7 +254,7 @@ namespace LogicBuildSpace
             int CFG_y = 0;
             // The conversion from SVG size to configuration size is done by the converter, and the
             // result is written as "x,y".
-            CYMEMEX_HMI_Converters.FromSVGSize2CFGSize(width, height, out CFG_x, out CFG_y);
+            CYMEMEX_HMI_Converters.FromSVGSize2CFGSize(width, height, ref CFG_x, ref CFG_y);
             return CFG_x.ToString() + "," + CFG_y.ToString();
         }
 

@@ -80,7 +80,7 @@ namespace LogicBuildSpace
                 bEsSingleLineBay = false;
             }
 
-            double y;
+            double y = 0;
             if (HMIDataObjMngr.TestStereotype("tMEASURE", ((DataUnit)hmiObject).Stereotype) || HMIDataObjMngr.TestStereotype("tCOUNTER", ((DataUnit)hmiObject).Stereotype) || HMIDataObjMngr.TestStereotype("tTOMA", ((DataUnit)hmiObject).Stereotype) || HMIDataObjMngr.TestStereotype("tSETTING", ((DataUnit)hmiObject).Stereotype) || HMIDataObjMngr.TestStereotype("tAnalogSetPoint", ((DataUnit)hmiObject).Stereotype))
             {
                 textElement tData = oGraph as textElement;
@@ -105,13 +105,13 @@ namespace LogicBuildSpace
                 // For value objects the X coordinate goes through the stereotype and decimals
                 // adjustment. The label X is passed on unchanged from the SVG.
                 y = Convert.ToDouble(posX, Constants.cultureNeutral);
-                CYMEMEX_HMI_Converters.AdjustXTextAndLabelElementsConsolaAnd2SVG(((DataUnit)hmiObject).Stereotype, bEsSingleLineBay, numDec, labelTxt, adjustText: false, ref y);
+                CYMEMEX_HMI_Converters.AdjustXTextAndLabelElementsConsolaAnd2SVG(((DataUnit)hmiObject).Stereotype, bEsSingleLineBay, numDec, labelTxt, OrgConsole: false, ref y);
                 posX = CYMEMEX_HMI_Parse.GetDoubleAsString(y, 2);
                 // The label Y is converted before posY is overwritten, because both conversions
                 // write into the shared variable y.
-                CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(posLabelY, Constants.cultureNeutral), tData.TextData, tData._FontFamily, tData._FontSize.ParseaNumero(), Brushes.White, out y);
+                CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(posLabelY, Constants.cultureNeutral), tData.TextData, tData._FontFamily, tData._FontSize.ParseaNumero(), Brushes.White, ref y);
                 posLabelY = CYMEMEX_HMI_Parse.GetDoubleAsString(y, 2);
-                CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(posY, Constants.cultureNeutral), tData.TextData, tData._FontFamily, tData._FontSize.ParseaNumero(), Brushes.White, out y);
+                CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(posY, Constants.cultureNeutral), tData.TextData, tData._FontFamily, tData._FontSize.ParseaNumero(), Brushes.White, ref y);
                 posY = CYMEMEX_HMI_Parse.GetDoubleAsString(y, 2);
             }
             else if (HMIDataObjMngr.TestStereotype("tTEXT", ((DataUnit)hmiObject).Stereotype))
@@ -119,7 +119,7 @@ namespace LogicBuildSpace
                 textElement tData = oGraph as textElement;
                 posX = tData._x;
                 posY = tData._y;
-                CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(posY, Constants.cultureNeutral), tData.TextData, tData._FontFamily, tData._FontSize.ParseaNumero(), Brushes.White, out y);
+                CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(posY, Constants.cultureNeutral), tData.TextData, tData._FontFamily, tData._FontSize.ParseaNumero(), Brushes.White, ref y);
                 posY = CYMEMEX_HMI_Parse.GetDoubleAsString(y, 2);
                 // Only groups from another page that are not one-line drawings get a separate
                 // label position. In every other case posLabelX and posLabelY keep their incoming
@@ -137,7 +137,7 @@ namespace LogicBuildSpace
 
                     // This converts the incoming posLabelY, not tData.label_y, which is only
                     // checked for emptiness.
-                    CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(posLabelY, Constants.cultureNeutral), tData.TextData, tData._FontFamily, tData._FontSize.ParseaNumero(), Brushes.White, out y);
+                    CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(posLabelY, Constants.cultureNeutral), tData.TextData, tData._FontFamily, tData._FontSize.ParseaNumero(), Brushes.White, ref y);
                     posLabelY = CYMEMEX_HMI_Parse.GetDoubleAsString(y, 2);
                 }
             }
@@ -214,11 +214,11 @@ namespace LogicBuildSpace
                     // height conversion always has a string to measure.
                     if (string.IsNullOrEmpty(labelTxt))
                     {
-                        CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(posLabelY, Constants.cultureNeutral), "TEST", Constants.DefPageFontFamily, coefficientAdjust, Brushes.White, out y);
+                        CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(posLabelY, Constants.cultureNeutral), "TEST", Constants.DefPageFontFamily, coefficientAdjust, Brushes.White, ref y);
                     }
                     else
                     {
-                        CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(posLabelY, Constants.cultureNeutral), labelTxt, Constants.DefPageFontFamily, coefficientAdjust, Brushes.White, out y);
+                        CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(posLabelY, Constants.cultureNeutral), labelTxt, Constants.DefPageFontFamily, coefficientAdjust, Brushes.White, ref y);
                     }
 
                     posLabelY = CYMEMEX_HMI_Parse.GetDoubleAsString(y, 2);
@@ -228,16 +228,16 @@ namespace LogicBuildSpace
                 {
                     // Clocks use the conversion for use-referenced images. Their label keeps its
                     // SVG X.
-                    CYMEMEX_HMI_Converters.ConvertUseImageFromSVG2CFG(Convert.ToDouble(posX, Constants.cultureNeutral), Convert.ToDouble(posY, Constants.cultureNeutral), Convert.ToDouble(scale, Constants.cultureNeutral), out cli_x, out cli_y);
-                    CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(posLabelY, Constants.cultureNeutral), labelTxt, Constants.DefPageFontFamily, coefficientAdjust, Brushes.White, out y);
+                    CYMEMEX_HMI_Converters.ConvertUseImageFromSVG2CFG(Convert.ToDouble(posX, Constants.cultureNeutral), Convert.ToDouble(posY, Constants.cultureNeutral), Convert.ToDouble(scale, Constants.cultureNeutral), ref cli_x, ref cli_y);
+                    CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(posLabelY, Constants.cultureNeutral), labelTxt, Constants.DefPageFontFamily, coefficientAdjust, Brushes.White, ref y);
                     posLabelY = CYMEMEX_HMI_Parse.GetDoubleAsString(y, 2);
                 }
                 else
                 {
-                    CYMEMEX_HMI_Converters.ConvertImageFromSVG2CFG(Convert.ToDouble(posX, Constants.cultureNeutral), Convert.ToDouble(posY, Constants.cultureNeutral), Convert.ToDouble(scale, Constants.cultureNeutral), out cli_x, out cli_y);
+                    CYMEMEX_HMI_Converters.ConvertImageFromSVG2CFG(Convert.ToDouble(posX, Constants.cultureNeutral), Convert.ToDouble(posY, Constants.cultureNeutral), Convert.ToDouble(scale, Constants.cultureNeutral), ref cli_x, ref cli_y);
                     // The label is converted with the object's scale, measuring "TEST" in the
                     // default page font.
-                    CYMEMEX_HMI_Converters.ConvertTextFromSVG2Console(Convert.ToDouble(posLabelX, Constants.cultureNeutral), Convert.ToDouble(posLabelY, Constants.cultureNeutral), "TEST", Constants.DefPageFontFamily, coefficientAdjust, null, out labelX, out labelY, Convert.ToDouble(scale, Constants.cultureNeutral));
+                    CYMEMEX_HMI_Converters.ConvertTextFromSVG2Console(Convert.ToDouble(posLabelX, Constants.cultureNeutral), Convert.ToDouble(posLabelY, Constants.cultureNeutral), "TEST", Constants.DefPageFontFamily, coefficientAdjust, null, ref labelX, ref labelY, Convert.ToDouble(scale, Constants.cultureNeutral));
                     // These are written in full invariant precision, unlike the two-decimal
                     // strings used in the text branches.
                     posLabelX = labelX.ToString(Constants.cultureNeutral);

@@ -10,24 +10,15 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Threading;
 using System.Diagnostics;
-using IniFile;
-using Cymemex.Common.Mvvm;
-using Cymemex.Common.ICFDataManager.Events;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFDataManager.Models.Serialize;
-using Cymemex.Common.ICFDataManager.Models.OnTrigger;
+using static Cymemex.Common.ICFDataManager.Models.OnTrigger;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.Common.ICFDataManager.Operators.Validate;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager;
-using Cymemex.Common.Dialog;
 using Cymemex.Common.Infrastructure;
 using Cymemex.Common.TracerScreen;
-using Cymemex.SCL.Parser;
 using Cymemex.Comon.XMLLibrary;
 using Cymemex.Common.Infrastructure.Services;
-using log4net;
-using Cymemex.Common.Dialog.Services;
 using Cymemex.Common.CentralError;
 
 namespace LogicBuildSpace

@@ -1,4 +1,3 @@
-using Classes;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Unity;
@@ -25,8 +24,8 @@ using Cymemex.Common.ResourceLibrary;
 using static Cymemex.Common.ResourceLibrary.Constants;
 using Cymemex.Common.ResourceLibrary.FileParsers;
 using Cymemex.Common.ResourceLibrary.Translation;
+using Translation = Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.TracerScreen;
-using Cymemex.ICF.BuildCFG.ViewModels.FilesViewModels.SPCGENView;
 
 namespace LogicBuildSpace
 {

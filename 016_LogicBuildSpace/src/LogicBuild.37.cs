@@ -143,10 +143,10 @@ namespace LogicBuildSpace
                 logDesc = ndescLog;
                 this.logDescFormat = ndescLogProc;
                 // ErrorMessage keeps its empty default when nErrorMsg is null, but the two lines
-                // after copy nErrorMsg as given, so those two fields become null in that case.
+                // after copy their messages as given, so those two fields can become null.
                 if (nErrorMsg != null)
                     this.ErrorMessage = nErrorMsg;
-                this.ErrorFormatMessage = nErrorMsg;
+                this.ErrorFormatMessage = nFormatErrorMsg;
                 this.ErrorInvalidReferenceMessage = nErrorMsg;
                 this.Linea = nLinea;
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.ComponentModel;
 using System.Collections.Generic;
-using ICFData.MenuButtons;
 using Microsoft.Practices.Prism.Modularity;
 using System.Xml;
 using System.Xml.Schema;
@@ -14,34 +13,22 @@ using Cymemex.Common.Infrastructure.Models;
 using System.Windows.Input;
 using Xceed.Wpf.Toolkit;
 using Cymemex.Common.ResourceLibrary.Views;
-using Cymemex.Common.FileParsers;
 using Cymemex.Common.ResourceLibrary.FileParsers;
-using Cymemex.SCL.Factory;
-using Cymemex.Model;
-using Cymemex.Common.ICFDataManager.Framework;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.FileStores;
 using ApplicationOptionsManager;
 using System.Windows;
 using System.Data;
-using Cymemex.Common.ICFDataManager.Data_Manager;
 using System.Data.OleDb;
 using Cymemex.Common.ICFDataManager.Data_Loader;
-using Cymemex.Common.ICFDataManager.Common.Data;
 using Cymemex.Common.ResourceLibrary.Compression;
-using Cymemex.Common.ICFDataManager.Common.Data.Decoding;
-using Cymemex.Common.ICFDataManager.Models.Operators;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Core;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ICFDataManager.ModelsCID;
-using Cymemex.Common.ICFDataManager.SecureLoginICF;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ICFDataManager.Models;
 
 
-using ICFData.PModules;
-using ICFData.MenuButtons.Process;
 using System.Configuration;
 using System.Runtime.Remoting;
 using System.Reflection;
@@ -347,8 +334,8 @@ namespace LogicBuildSpace
             string nombrePerfil,
             string buildTemplate,
             DataImport dataImport,
-            IED IEDParaCompilar,
-            string formatoExport,
+            IED IEDParaCompilar = null,
+            string formatoExport = null,
 			bool showResultWindow = true,
 			string typeInfo = null)
         {

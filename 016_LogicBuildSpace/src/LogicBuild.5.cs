@@ -16,6 +16,7 @@ using Microsoft.Practices.Prism.Modularity;
 
 using Cymemex.Common.Infrastructure.Services.Compression;
 using static Cymemex.Common.Infrastructure.Services.TextOperators;
+using parString = Cymemex.Common.Infrastructure.Services.TextOperators.parString;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.FileParsers;
 using Cymemex.Common.ResourceLibrary.Translation;
@@ -151,7 +152,7 @@ namespace LogicBuildSpace
                                         if (!string.IsNullOrEmpty(action.fileParams))
                                         {
                                             // Miramos los parámetros y actualizamos los valores en cfgReadingParams.
-                                            List<List<parString>> ListaListasVars = ObtListasParamLlaves(action.fileParams);
+                                            List<List<parString>> ListaListasVars = action.fileParams.ObtListasParamLlaves();
                                             // Only the first list of brace parameters is used, and
                                             // only keys already present in cfgReadingParams are
                                             // overwritten. Unknown keys are ignored.

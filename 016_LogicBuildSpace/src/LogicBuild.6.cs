@@ -22,14 +22,10 @@ using System.Windows.Media.Animation;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Unity;
 using Microsoft.SqlServer.Server;
-using MobvioConsola.ViewModels;
-using ProgrammableLogicModules;
 using Xceed.Wpf.Toolkit;
 using Cymemex.Common.CentralError;
-using Cymemex.Common.ICFDataManager.DataChangeInfo;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFDataManager.Models.DiffParser;
 using static Cymemex.Common.ICFDataManager.Models.OnTrigger;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure;
@@ -39,26 +35,12 @@ using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.TracerScreen;
 using Cymemex.Comon.XMLLibrary;
-using Cymemex.HMIEditor.Funciones;
-using Cymemex.HMIEditor.Modelo_Vista;
-using Cymemex.P1500P2000_HmiDesigner;
-using CYMEMEX.ProteccionSistemaPotenciaEditor;
 using CYMEMEX.DrameNia.Editor;
-using P1500P2000_HmiDesigner.Models;
 using System.Windows.Controls;
-using CYMEMEX.EditorSimple.modelo_vista;
-using HMI.Editor.SimpleEditor;
-using CYMEMEX_Automation.Tools;
-using Cymemex.Common.ICFDataManager.Models.Sequence;
-using CYMEMEX_Automation;
-using CYMEMEX.MultiFunctionModuleSetter;
 using ICSharpCode.SharpZipLib.Zip;
-using CYMEMEX.MobvioConsola;
 using static Cymemex.Common.Infrastructure.ExtensionMethods.ForString;
 using Debug = System.Diagnostics.Debug;
 using System.Xml.Linq;
-using IntelliTool.SCU.BuildSpace;
-using PrintLog = CYMEMEX.DrameNia.Editor.PrintLog;
 using System.Data;
 using System.Security.Principal;
 
@@ -318,7 +300,7 @@ namespace LogicBuildSpace
                 BloqueInfosGlobal.Clear();
                 // The incoming DatosCFP contents become the prefix of the result. A null array
                 // would throw here, before any build step runs.
-                IEnumerable<byte> fc = DatosCFP.AsEnumerable();
+                IEnumerable<byte> fc = Enumerable.AsEnumerable(DatosCFP);
                 PasosTotalesBarra = ListaAction.Count + 5;
                 float pasoActual = 0;
                 foreach (buildAction action in ListaAction)

@@ -1,6 +1,4 @@
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFDataManager.Manager;
-using Cymemex.Common.ICFDataManager.Records;
 using Cymemex.Common.ICFDataManager.Views;
 using Cymemex.Common.ResourceLibrary.FileParsers;
 using Cymemex.Common.ResourceLibrary.Translation;
@@ -299,7 +297,7 @@ namespace LogicBuildSpace
         /// The warning type is passed through the translation lookup first, so the message reads as
         /// "&lt;translated type&gt; - &lt;text&gt;".
         /// </summary>
-        public static void AñadeAvisoUsuario(string m, string TipoAviso)
+        public static void AñadeAvisoUsuario(string m, string TipoAviso = "ERROR")
 		{
 			string Mensaje = UITextLookupConverter.Traduccion(TipoAviso) + " - " + m;
 			ListaAvisosUsuario.Add(Mensaje);

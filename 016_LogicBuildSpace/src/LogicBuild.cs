@@ -27,8 +27,6 @@ using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.FileParsers;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.TracerScreen;
-using Cymemex.ProgrammableLogicEditor;
-using Cymemex.HMI;
 using Xceed.Wpf.Toolkit;
 using MessageBox = Xceed.Wpf.Toolkit.MessageBox;
 

@@ -546,7 +546,7 @@ namespace LogicBuildSpace
                                     // Only the FCDA count is taken from the filtered list. Every
                                     // item in FCDAGrp is written, so the count matches only when
                                     // all items in the group are named FCDA.
-                                    List<Item> fCDAsOrder = SortElementsInListByAttribValue(FCDAGrp, "Index");
+                                    var fCDAsOrder = SortElementsInListByAttribValue(FCDAGrp, "Index");
                                     foreach (Item fCDA in fCDAsOrder)
                                     {
                                         oStrMain.WriteLine("# {0}", (fCDA.Attributes.SingleOrDefault(at => at.Name == "FCDAPath").Value).ToString());

@@ -11,7 +11,7 @@ using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.Infrastructure.IComparers;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.FileParsers;
-using Cymemex.Common.ResourceLibrary.FileParsers.FileCOD;
+using static Cymemex.Common.ResourceLibrary.FileParsers.FileCOD;
 using Cymemex.Common.ResourceLibrary.Translation;
 
 namespace LogicBuildSpace
@@ -928,7 +928,7 @@ namespace LogicBuildSpace
         public static List<string> ImportFileLogicaCod(ProgrammableLogic logic, FileCOD fileCOD)
         {
             InternalRegsDictionary = new Dictionary<string, List<reg_info>>();
-            InputsToReprocess = new Dictionary<IOData, string>();
+            InputsToReprocess = new Dictionary<FileCOD.IOData, string>();
             OperationFBDboxDicco = new Dictionary<int, int>();
             UnConnectedDicco = new Dictionary<string, List<PinInfo>>();
             InvalidInternalRegs = new List<string>();
@@ -950,7 +950,7 @@ namespace LogicBuildSpace
             fileCOD.ProcessFile();
             try
             {
-                foreach (Program program in fileCOD.Programs)
+                foreach (FileCOD.Program program in fileCOD.Programs)
                 {
                     Id = 1;
                     // Registers written in other programs are collected so that reads of them are
@@ -974,7 +974,7 @@ namespace LogicBuildSpace
 
             return InvalidInternalRegs;
         }
-        private static Pou ProcessProgram(Program program)
+        private static Pou ProcessProgram(FileCOD.Program program)
         {
             int coordX = INIT_X;
             int coordY = INIT_Y;
@@ -1021,7 +1021,7 @@ namespace LogicBuildSpace
 
             foreach (var conn in InputsToReprocess)
             {
-                IOData inputReg = conn.Key;
+                FileCOD.IOData inputReg = conn.Key;
 
                 string fbdBoxId = conn.Value;
 
@@ -1048,7 +1048,7 @@ namespace LogicBuildSpace
             return pouObject;
         }
 
-        private static string ProcessIOGetSymbol(string opcodeName, IOData iodata, int index, bool isInput)
+        private static string ProcessIOGetSymbol(string opcodeName, FileCOD.IOData iodata, int index, bool isInput)
         {
             IList<Item> supportItems;
             if (isInput)
@@ -1132,10 +1132,10 @@ namespace LogicBuildSpace
         }
 
         private static Dictionary<string, Opcode> OpcodesbyName;
-        private static List<IOData> registersUsedInOtherPrograms;
+        private static List<FileCOD.IOData> registersUsedInOtherPrograms;
 
         private static Dictionary<string, List<reg_info>> InternalRegsDictionary;
-        private static Dictionary<IOData, string> InputsToReprocess;
+        private static Dictionary<FileCOD.IOData, string> InputsToReprocess;
         public static Dictionary<int, int> OperationFBDboxDicco;
         private static Dictionary<string, List<PinInfo>> UnConnectedDicco;
 
@@ -1254,11 +1254,11 @@ namespace LogicBuildSpace
             private readonly int coordXForFBDBox;
             private readonly int coordXForOutputs;
             private readonly FBDbox fbdBox;
-            private Operation operation;
+            private FileCOD.Operation operation;
             public readonly ArrayList sourceFBD;
             private readonly bool isCable;
 
-            public FBDBlockOperation(Operation op, int x, int y)
+            public FBDBlockOperation(FileCOD.Operation op, int x, int y)
             {
                 this.coordX = x;
                 coordY = y;
@@ -1292,22 +1292,22 @@ namespace LogicBuildSpace
                     string inputSymbol = null;
                     switch (input.Type)
                     {
-                        case IODataTypes.IN:
+                        case FileCOD.IODataTypes.IO:
                             inputSymbol = ProcessIOGetSymbol(operation.OpcodeName, input, input.Pin, true);
                             break;
-                        case IODataTypes.CONST:
+                        case FileCOD.IODataTypes.SETTING:
                             // CONST operands are setting indexes, so they become a reference to
                             // that setting in the logical setting group.
                             inputSymbol = SETTINGS_REF + input.Value + "%";
                             break;
-                        case IODataTypes.GLOBAL:
+                        case FileCOD.IODataTypes.CONSTANT:
                             // A GLOBAL operand is matched by value against the logical constants.
                             // When no constant has that value, the literal value itself is used as
                             // the symbol.
                             var settingInfo = Constants.SingleOrDefault(it => it.Attributes.Single(at => at.Name == VALOR)._value == input.Value);
                             inputSymbol = settingInfo != null ? DataOperators.GetReferenceToElement(settingInfo, processIED) : input.Value;
                             break;
-                        case IODataTypes.REG:
+                        case FileCOD.IODataTypes.INTERNALREG:
                             reg_info currentRegInfo = new reg_info();
                             currentRegInfo.oper_id = operation.unique_id;
                             currentRegInfo.pin = input.Pin;
@@ -1408,7 +1408,7 @@ namespace LogicBuildSpace
 
             private void ProcesOutputs()
             {
-                foreach (IOData output in operation.Outputs)
+                foreach (FileCOD.IOData output in operation.Outputs)
                 {
                     bool isLineConnection = false;
                     string outputSymbol = null;
@@ -1435,10 +1435,10 @@ namespace LogicBuildSpace
                    
                     switch (output.Type)
                     {
-                        case IODataTypes.IN:
+                        case FileCOD.IODataTypes.IO:
                             outputSymbol = ProcessIOGetSymbol(operation.OpcodeName, output, output.Pin, false);
                             break;
-                        case IODataTypes.REG:
+                        case FileCOD.IODataTypes.INTERNALREG:
                             reg_info currentRegInfo = new reg_info();
                             currentRegInfo.oper_id = operation.unique_id;
                             currentRegInfo.pin = indexPinToConnect;
@@ -1481,7 +1481,7 @@ namespace LogicBuildSpace
                             if (!isLineConnection)
                             {
                                 //Making a copy of IOData without creating a reference
-                                IOData outputRegToProcessLater = new IOData();
+                                FileCOD.IOData outputRegToProcessLater = new FileCOD.IOData();
                                 // A copy is made so that setting Pin to the connect index does not
                                 // change the operation's own output data.
                                 outputRegToProcessLater.CopyFromIO(output);
@@ -1516,7 +1516,7 @@ namespace LogicBuildSpace
                 }
             }
 
-            public Operation Operation
+            public FileCOD.Operation Operation
             {
                 get { return operation; }
             }
@@ -1554,10 +1554,10 @@ namespace LogicBuildSpace
 
         private class PinInfo
         {
-            public IOData Pin;
+            public FileCOD.IOData Pin;
             public FBDbox Fbdbox;
             public bool isOutput;
-            public PinInfo(IOData pin, FBDbox fbdbox, bool output)
+            public PinInfo(FileCOD.IOData pin, FBDbox fbdbox, bool output)
             {
                 this.Pin = pin;
                 this.Fbdbox = fbdbox;

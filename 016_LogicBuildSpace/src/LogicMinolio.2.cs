@@ -246,7 +246,7 @@ namespace LogicBuildSpace
                             NewRefOutputs.Add(opID, newRef);
 
                             // foreach line connected to the counter
-                            foreach (FBDline newLineSub in lines.Where(lin => lin.IdTo == opID).OrderBy(elem => elem.PInTo, new NaturalStringComparer()))
+                            foreach (FBDline newLineSub in lines.Where(lin => lin.IdTo == opID).OrderBy(elem => elem.PInto, new NaturalStringComparer()))
                             {
                                 if ((ProcessInput(newLineSub, BinaryStream, BloqueInfos, false, IED_Actual, program, OpId.ToString())) > 0)
                                 {
@@ -259,7 +259,7 @@ namespace LogicBuildSpace
                             FBDvarbox _varout = new FBDvarbox(Convert.ToInt32(opID), 0, 0, 0, 0, newRef);
                             foreach (FBDline linOpOut in lines.Where(lin => lin.IdFrom == opID).OrderBy(elem => elem.PInFrom, new NaturalStringComparer()))
                             {
-                                List<varboxInfo> varsConnected = vars.Where(v => v.Id == int.Parse(linOpOut.IdTo)).Select(x => new varboxInfo
+                                List<varboxInfo> varsConnected = vars.Where(v => v.Id == linOpOut.IdTo).Select(x => new varboxInfo
                                 {
                                     cmd = x.Clas.Equals("CMD"),
                                     reference = x.RefId
@@ -280,7 +280,7 @@ namespace LogicBuildSpace
                             // A counter with no output line: lines into the block are processed as
                             // outputs and lines out of it as inputs. The continue below skips the
                             // common input and output path for every counter.
-                            foreach (FBDline lin in lines.Where(lin => lin.IdTo == opID).OrderBy(elem => elem.PInTo, new NaturalStringComparer()))
+                            foreach (FBDline lin in lines.Where(lin => lin.IdTo == opID).OrderBy(elem => elem.PInto, new NaturalStringComparer()))
                             {
                                 if (ProcessOutput(lin, BinaryStream, null, BloqueInfos, true, IED_Actual, program.Name, OpId.ToString()) > 0)
                                 {
@@ -360,7 +360,7 @@ namespace LogicBuildSpace
                     // Process opcode inputs
                     for (int numInput = 0; numInput < nLinesTo; numInput++)
                     {
-                        FBDline d = lines.SingleOrDefault(x => x.IdTo == op.Id && x.PInTo == numInput.ToString());
+                        FBDline d = lines.SingleOrDefault(x => x.IdTo == op.Id && x.PInto == numInput.ToString());
                         if (d == null)
                         {
                             // Falls through to the next pin either way, so one missing input marks

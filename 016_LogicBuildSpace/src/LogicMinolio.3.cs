@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 // CENTRAL & COMMON
-using Cymemex.Common.ICFDataManager.ICFDataManager;
 using ICSharpCode.SharpZipLib.Zip;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ICFDataManager.Models;

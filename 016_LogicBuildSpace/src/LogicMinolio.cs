@@ -10,8 +10,7 @@ using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ICFDataManager.Interfaces;
-using Module_Build;
-using Cymemex.Common.ICFDataManager.Models.OnTrigger;
+using static Cymemex.Common.ICFDataManager.Models.OnTrigger;
 
 namespace LogicBuildSpace
 {

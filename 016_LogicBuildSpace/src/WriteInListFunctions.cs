@@ -186,7 +186,7 @@ namespace LogicBuildSpace
             return;
         }
 
-        public static void WriteByteArray(List<byte> FlujoBytes, byte[] ucharArray)
+        public static void WriteByteArray(this List<byte> FlujoBytes, byte[] ucharArray)
         {
             int arrayLength = ucharArray.Length;
             for (var i = 0; i < arrayLength; i++)

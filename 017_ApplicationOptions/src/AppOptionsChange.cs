@@ -13,6 +13,7 @@ using System;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Translation;
+using Translation = Cymemex.Common.ResourceLibrary.Translation;
 using ApplicationOptionsManager;
 using System.Collections.Generic;
 using Cymemex.Common.TracerScreen;

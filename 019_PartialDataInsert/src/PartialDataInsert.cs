@@ -43,8 +43,8 @@ namespace PartialDataInsert
             var inserter = new DataInsert(targetIED, true);
             // The old AUTO_RELATEDELEMENTS value is kept so cleanUpOperations can put it back; it
             // stays "false" for the whole insertion.
-            string autorelatedelementsOld = Cymemex.Common.ApplicationOptionsManager.AppOptionsManager.GetOptionValue("AUTO_RELATEDELEMENTS");
-            Cymemex.Common.ApplicationOptionsManager.AppOptionsManager.SetOptionValue("AUTO_RELATEDELEMENTS", "false");
+            string autorelatedelementsOld = ApplicationOptionsManager.AppOptionsManager.GetOptionValue("AUTO_RELATEDELEMENTS");
+            ApplicationOptionsManager.AppOptionsManager.SetOptionValue("AUTO_RELATEDELEMENTS", "false");
             Mouse.OverrideCursor = Cursors.Wait;
             if (elemsToInsert.Any())
             {
@@ -74,7 +74,7 @@ namespace PartialDataInsert
 
                 inserter.AddMessage(Constants.NewLineString + UITextLookupConverter.Traduccion("OrderAttributeNotUpdated") + ". " + UITextLookupConverter.Traduccion("MustBeRevised"));
                 inserter.AddMessage(Constants.NewLineString + UITextLookupConverter.Traduccion("PartInsFinish"));
-                Cymemex.Common.ApplicationOptionsManager.AppOptionsManager.SetOptionValue("AUTO_RELATEDELEMENTS", autorelatedelementsOld);
+                ApplicationOptionsManager.AppOptionsManager.SetOptionValue("AUTO_RELATEDELEMENTS", autorelatedelementsOld);
                 eventAggregator.GetEvent<IECDataRefreshEvent>().Publish(null);
             };
 

@@ -517,6 +517,7 @@ namespace Procome
                             return false;
                         } else {
                             Array.Copy(rxData, 132, rxData, 0, ficheroOUTsize - 128);
+                            Array.Resize(ref rxData, ficheroOUTsize - 128);
                         }
                         UpdateLog("{0}", UITextLookupConverter.Traduccion("Configuration received"));
                         allOk = ExtractAndDescompressFile(rxData, filePath, ref fileName);
@@ -1331,43 +1332,43 @@ namespace Procome
         }
 
         private StatusLeido TestFinFrame(byte[] buffer, int num_bytes_rx, int headerSize = 0) {
-            StatusLeido retVal = StatusLeido.Incompleto;
+            StatusLeido retVal = StatusLeido.no_completado;
             if(num_bytes_rx <= 0) {
-                retVal = StatusLeido.Incompleto;
+                retVal = StatusLeido.no_completado;
             } else {
                 switch(buffer[headerSize]) {
                     case START_SHORTFRAME:
                     if(num_bytes_rx >= (SHORT_FRAME_LENGTH + headerSize)) {
                         if(buffer[SHORT_FRAME_LENGTH - 1 + headerSize] == END_FRAME) {
-                            retVal = StatusLeido.FrameListo;
+                            retVal = StatusLeido.rx_bien;
                         } else {
-                            retVal = StatusLeido.BadEndOfFrame;
+                            retVal = StatusLeido.rx_mal;
                         }
                     }
                     break;
                     case START_LONGFRAME:
                     if(num_bytes_rx >= (3 + headerSize)) {
                         if(buffer[2 + headerSize] != buffer[1 + headerSize]) {
-                            retVal = StatusLeido.BadEndOfFrame;
+                            retVal = StatusLeido.rx_mal;
                         }
                     }
                     if(num_bytes_rx >= (4 + headerSize)) {
                         if(buffer[3 + headerSize] != START_LONGFRAME) {
-                            retVal = StatusLeido.BadEndOfFrame;
+                            retVal = StatusLeido.rx_mal;
                         }
                     }
                     if(num_bytes_rx >= (6 + headerSize)) {
                         if(num_bytes_rx >= (buffer[1 + headerSize] + 6 + headerSize)) {
                             if(buffer[buffer[1 + headerSize] + 6 - 1 + headerSize] == END_FRAME) {
-                                retVal = StatusLeido.FrameListo;
+                                retVal = StatusLeido.rx_bien;
                             } else {
-                                retVal = StatusLeido.BadEndOfFrame;
+                                retVal = StatusLeido.rx_mal;
                             }
                         }
                     }
                     break;
                     default:
-                    retVal = StatusLeido.BadEndOfFrame;
+                    retVal = StatusLeido.rx_mal;
                     break;
                 }
             }

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 
-using Cymemex.CommsPortManager;
 
 
 namespace Procome

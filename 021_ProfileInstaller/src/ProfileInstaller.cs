@@ -30,7 +30,7 @@ namespace ProfileInstaller
     {
         #region Fields
 
-        private const string CYMEMEXServerURI = "https://profiles.example/DataBase/";
+        private static readonly string CYMEMEXServerURI = System.Configuration.ConfigurationManager.AppSettings["ProfileServerURI"] ?? "https://profiles.example/DataBase/";
         private const string HttpUser = "HTTP_USER";
         private const string HttpPass = "HTTP_PASSWORD";
         internal const string CatalogFileName = "Catalog.xml";

@@ -19,6 +19,8 @@ using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.ResourceLibrary.Views;
 using SaveConfigFiles.ViewModels;
 using SaveConfigFiles.Views;
+using Translation = Cymemex.Common.ResourceLibrary.Translation;
+using MainViewModel = SaveConfigFiles.ViewModels.MainViewModel;
 
 
 namespace SaveConfigFiles

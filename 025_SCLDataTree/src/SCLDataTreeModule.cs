@@ -1,4 +1,3 @@
-using IECConfig.Config;
 using IECConfig.ViewModels;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Modularity;
@@ -15,6 +14,7 @@ using Cymemex.Common.Infrastructure;
 using Cymemex.Common.Infrastructure.Interfaces;
 using Cymemex.Common.ResourceLibrary;
 using SCLDataTree.ViewModels;
+using MainViewModel = SCLDataTree.ViewModels.MainViewModel;
 
 namespace SCLDataTree
 {

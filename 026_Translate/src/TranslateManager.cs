@@ -1,4 +1,3 @@
-using ConfigToolCommons.Utils;
 using Microsoft.Office.Interop.Excel;
 using System;
 using System.Windows;

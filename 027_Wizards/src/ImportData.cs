@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using Cymemex.Common.ICFDataManager.Data_Loader;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFDataManager.Models.Operation;
+using static Cymemex.Common.ICFDataManager.Models.Operation;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure;
@@ -14,7 +14,7 @@ using Math = System.Math;
 
 namespace Wizards
 {
-    public class ImportData
+    public partial class ImportData
     {
         /// <summary>
         /// Static state shared by all calls. ImportIECData sets this value, and

@@ -264,7 +264,7 @@ namespace Wizards
                             if (fileSet.IsFileSetProtectionSettings(iedNew))
                             {
                                 List<string> errMsgs = new List<string>();
-                                if (!fileSet.GetAndProcessFileSet(iedNew, out errMsgs))
+                                if (!fileSet.GetAndProcessFileSet(iedNew, ref errMsgs))
                                 {
                                     ShowErrorWindow(UITextLookupConverter.Traduccion("Msg_ErrorInitSettings") + " (" + iedNew.ModelType + ")");
                                     return null;
@@ -276,7 +276,7 @@ namespace Wizards
                             List<string> procErrors = new List<string>();
 
                             List<fileSet.setting> settings = fileSet.CreateListSettingsFileSet(iedConfigExitent);
-                            fileSet.ProcessFileSet(iedNew, settings, out procErrors);
+                            fileSet.ProcessFileSet(iedNew, settings, ref procErrors);
                         }
 
                         // Kept on the template entry so later steps can reach the profile created

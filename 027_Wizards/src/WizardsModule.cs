@@ -39,7 +39,7 @@ namespace Wizards
         {
             // The close event is shared by every caller, so changes are applied only when this
             // module opened the window and it closed confirmed.
-            if (result.CallerModuleName == "Wizards" && result.ReturnValue == true)
+            if (result.CallerModuleName == "Wizards" && (bool?)result.ReturnValue == true)
             {
                 Wizard.AppyChanges();
             }

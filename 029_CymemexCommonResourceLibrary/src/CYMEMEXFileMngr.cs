@@ -405,6 +405,11 @@ namespace Cymemex.Common.ResourceLibrary
                 }
             }
         }
+        // As above, with a failure logged, for callers that name the folder: path.ReCreateDirectory()
+        public static void ReCreateDirectory(this string dir)
+        {
+            ReCreateDirectory(dir, true);
+        }
         //---------------------------------------------------------
         // Return a List<string> with the extesion of all file names read from a directory
         public static List<string> GetAllFilesFromDirectory(string directory)

@@ -10,7 +10,7 @@ namespace Cymemex.Common.ResourceLibrary
     public static Constants.fileType GetTypeFromExtension(string ext)
     {
        // ".PDF" and "pdf" match alike. Unknown text gives other, and a null ext throws.
-       if (Enum.TryParse<Constants.fileType>(ext.TrimStart(new char[]{'.'}).ToLower(), out Constants.fileType ftype))
+       if (Enum.TryParse<Constants.fileType>(ext.TrimStart(new char[]{'.'}), true, out Constants.fileType ftype))
         return ftype;
       return Constants.fileType.other;
 

@@ -132,6 +132,14 @@ namespace Cymemex.Common.ResourceLibrary
             IEDdoesNotExistAtDBandUserSuspendedProcess = 12,
             Ok = None,
             SecondComsConnHasAnExtreme = 13,
+            // The names the HMI editor (008) uses for the same results.
+            NoErrors = None,
+            LinkConnectionAlreadyExists = AlreadyExist,
+            IncompatibleWithEditorType = IncompatiblePorts,
+            SignalIsAlredyConnected = IEDsAlreadyConnected,
+            DeleteIedIsAtAnotherDB = IEDNotInDB,
+            CannotConnectWithItself = SamePort,
+            SeveralumberOfElements = 14,
         }
 
         public enum IEDLoadOptions : int               // Tipo de Fichero

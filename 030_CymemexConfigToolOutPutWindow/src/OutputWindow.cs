@@ -61,6 +61,7 @@ namespace Cymemex.ConfigTool.OutPutWindow
 
 			// Creation of the presentation layer.
 			var outputView = new OutputView() ;
+			container.RegisterInstance<IView>( "OutputView" , outputView );
 			outputRegion.Add(outputView , "OutputView") ;
 			outputRegion.Activate(outputView) ;
 		}

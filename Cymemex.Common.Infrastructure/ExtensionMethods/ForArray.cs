@@ -49,5 +49,31 @@ namespace Cymemex.Common.Infrastructure.ExtensionMethods
             list.Insert(index, item);
             return list.ToArray();
         }
+
+        /// <summary>
+        /// A copy with the items inserted at index, in their order: InsertRange(2, new[] { a, b })
+        /// puts a at 2 and b at 3.
+        /// </summary>
+        public static T[] InsertRange<T>(this T[] array, int index, IEnumerable<T> items)
+        {
+            List<T> list = array == null ? new List<T>() : new List<T>(array);
+            list.InsertRange(index, items);
+            return list.ToArray();
+        }
+
+        /// <summary>
+        /// A copy with the item at oldIndex moved before the item now at newIndex (a drop position
+        /// counted before the move); newIndex equal to Length moves it to the end.
+        /// </summary>
+        public static T[] Move<T>(this T[] array, int oldIndex, int newIndex)
+        {
+            List<T> list = new List<T>(array);
+            T item = list[oldIndex];
+            list.RemoveAt(oldIndex);
+            if (newIndex > oldIndex)
+                newIndex--;
+            list.Insert(newIndex, item);
+            return list.ToArray();
+        }
     }
 }

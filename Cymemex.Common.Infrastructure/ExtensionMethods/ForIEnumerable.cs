@@ -113,11 +113,53 @@ namespace Cymemex.Common.Infrastructure.ExtensionMethods
         }
 
         /// <summary>
-        /// A new list holding the items as the base type; a null sequence gives an empty list.
+        /// The list seen as a list of the base type: reads and writes go through to the list itself
+        /// (what is put in must be a TFrom), so a SyncCollection over it keeps the model's own list in
+        /// step. A null list gives a new empty one.
         /// </summary>
-        public static List<TTo> CastList<TFrom, TTo>(this IEnumerable<TFrom> source) where TFrom : TTo
+        public static IList<TTo> CastList<TFrom, TTo>(this IList<TFrom> source) where TFrom : TTo
         {
-            return source == null ? new List<TTo>() : source.Select(item => (TTo)item).ToList();
+            return new CastListView<TFrom, TTo>(source ?? new List<TFrom>());
+        }
+
+        private sealed class CastListView<TFrom, TTo> : IList<TTo> where TFrom : TTo
+        {
+            private readonly IList<TFrom> source;
+
+            public CastListView(IList<TFrom> source)
+            {
+                this.source = source;
+            }
+
+            public TTo this[int index]
+            {
+                get { return source[index]; }
+                set { source[index] = (TFrom)value; }
+            }
+
+            public int Count => source.Count;
+            public bool IsReadOnly => source.IsReadOnly;
+            public void Add(TTo item) => source.Add((TFrom)item);
+            public void Insert(int index, TTo item) => source.Insert(index, (TFrom)item);
+            public void Clear() => source.Clear();
+            public bool Contains(TTo item) => item is TFrom from && source.Contains(from);
+            public int IndexOf(TTo item) => item is TFrom from ? source.IndexOf(from) : -1;
+            public bool Remove(TTo item) => item is TFrom from && source.Remove(from);
+            public void RemoveAt(int index) => source.RemoveAt(index);
+
+            public void CopyTo(TTo[] array, int arrayIndex)
+            {
+                foreach (TFrom item in source)
+                    array[arrayIndex++] = item;
+            }
+
+            public IEnumerator<TTo> GetEnumerator()
+            {
+                foreach (TFrom item in source)
+                    yield return item;
+            }
+
+            IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         }
 
         /// <summary>

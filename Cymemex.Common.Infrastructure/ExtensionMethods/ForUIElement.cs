@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Threading;
 
 namespace Cymemex.Common.Infrastructure.ExtensionMethods
@@ -18,6 +19,15 @@ namespace Cymemex.Common.Infrastructure.ExtensionMethods
         public static void Refresh(this UIElement uiElement)
         {
             uiElement.Dispatcher.Invoke(DispatcherPriority.Render, EmptyAction);
+        }
+
+        /// <summary>
+        /// Adds the element as the panel's last child, docked at the given side.
+        /// </summary>
+        public static void AddToDockPanel(this DockPanel dockPanel, UIElement element, Dock dock)
+        {
+            DockPanel.SetDock(element, dock);
+            dockPanel.Children.Add(element);
         }
     }
 }

@@ -1,4 +1,6 @@
 using System.ComponentModel;
+using System.Windows;
+using System.Windows.Threading;
 
 namespace Cymemex.Common.Infrastructure.ViewModel
 {
@@ -8,6 +10,15 @@ namespace Cymemex.Common.Infrastructure.ViewModel
     public abstract class ViewModelBase : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// The dispatcher of the application's UI thread, where changes to bound collections go; the
+        /// current thread's own when there is no application.
+        /// </summary>
+        protected Dispatcher Dispatcher
+        {
+            get { return Application.Current != null ? Application.Current.Dispatcher : Dispatcher.CurrentDispatcher; }
+        }
 
         public void OnPropertyChanged(string propertyName)
         {

@@ -120,6 +120,9 @@ namespace Xceed.Words.NET
 
         public List<Cell> Cells { get; }
 
+        /// <summary>The paragraphs of the row's cells, cell after cell.</summary>
+        public List<Paragraph> Paragraphs => Cells.SelectMany(cell => cell.Paragraphs).ToList();
+
         /// <summary>Joins cells startIndex..endIndex into the first of them, which keeps the paragraphs that hold text.</summary>
         public void MergeCells(int startIndex, int endIndex)
         {

@@ -23,6 +23,9 @@ namespace Xceed.Wpf.Toolkit
             DependencyProperty.Register("SelectedValue", typeof(string), typeof(CheckComboBox),
                 new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnSelectedValueChanged));
 
+        public static readonly DependencyProperty ValueMemberPathProperty =
+            DependencyProperty.Register("ValueMemberPath", typeof(string), typeof(CheckComboBox), new PropertyMetadata(null, OnValueMemberPathChanged));
+
         public static readonly DependencyProperty DelimiterProperty =
             DependencyProperty.Register("Delimiter", typeof(string), typeof(CheckComboBox), new PropertyMetadata(",", OnDelimiterChanged));
 
@@ -50,6 +53,16 @@ namespace Xceed.Wpf.Toolkit
         {
             get { return (string)GetValue(DelimiterProperty); }
             set { SetValue(DelimiterProperty, value); }
+        }
+
+        /// <summary>
+        /// The property of an item whose value is its text in SelectedValue (e.g. "Key" for the entries of a
+        /// dictionary); null takes the item itself.
+        /// </summary>
+        public string ValueMemberPath
+        {
+            get { return (string)GetValue(ValueMemberPathProperty); }
+            set { SetValue(ValueMemberPathProperty, value); }
         }
 
         /// <summary>The checked items.</summary>
@@ -138,8 +151,10 @@ namespace Xceed.Wpf.Toolkit
             }
         }
 
-        private static string ItemText(object item)
+        private string ItemText(object item)
         {
+            if (item != null && !string.IsNullOrEmpty(ValueMemberPath))
+                item = item.GetType().GetProperty(ValueMemberPath)?.GetValue(item, null);
             return item == null ? string.Empty : item.ToString();
         }
 
@@ -148,6 +163,12 @@ namespace Xceed.Wpf.Toolkit
             var box = (CheckComboBox)d;
             if (!box.updating)
                 box.UpdateSelectedItems();
+        }
+
+        /// <summary>The items' texts change: the checks follow SelectedValue.</summary>
+        private static void OnValueMemberPathChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((CheckComboBox)d).UpdateSelectedItems();
         }
 
         private static void OnDelimiterChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

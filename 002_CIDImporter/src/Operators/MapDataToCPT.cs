@@ -2,7 +2,7 @@ using CIDImporter.Models;
 using CIDImporter.ViewModels;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFDataManager.Models.OnTrigger;
+using static Cymemex.Common.ICFDataManager.Models.OnTrigger;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ResourceLibrary;
@@ -13,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Input;
 

@@ -1,9 +1,9 @@
-using CIDImporter.Utilities;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.Infrastructure.IComparers;
+using Cymemex.Common.Infrastructure.ViewModel;
 using Cymemex.Common.ResourceLibrary.Varios;
 
 namespace CIDImporter.ViewModels

@@ -1,12 +1,11 @@
-using CIDImporter.Extensions;
-using CIDImporter.Utilities;
 using System.Linq;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ResourceLibrary.Varios;
-using tDAI = Cymemex.Common.ICFDataManager.Models.Item;
+using Cymemex.Common.Infrastructure.ViewModel;
 
 namespace CIDImporter.ViewModels
 {
+    using tDAI = Cymemex.Common.ICFDataManager.Models.Item;
     /// <summary>
     /// One selectable value of an attribute, matched to an IED signal by FCDAPath, which is the
     /// attribute path plus "/" and the ord value.

@@ -1,11 +1,8 @@
-using CIDImporter.Extensions;
-using CIDImporter.Utilities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Cymemex.Common.ICFDataManager;
-using Cymemex.Common.ICFDataManager.Enums;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ResourceLibrary.Varios;
 

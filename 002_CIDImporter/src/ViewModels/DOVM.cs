@@ -1,5 +1,3 @@
-using CIDImporter.Extensions;
-using CIDImporter.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -4,7 +4,7 @@ using System.Linq;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 using System.Collections.ObjectModel;
-using Cymemex.Common.ICFDataManager.Models.OnTrigger;
+using static Cymemex.Common.ICFDataManager.Models.OnTrigger;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure;
 using Cymemex.Common.Infrastructure.ExtensionMethods;

@@ -142,7 +142,7 @@ namespace CIDImporter.ViewModels
             // Index is the position in the full FCDA array, counting entries filtered out by fc,
             // so it matches the source file in error messages.
             Index = Array.IndexOf(dataSet.Model.FCDA, tFDA).ToString();
-            FCDAPath = ExtMthds.GetIECPathFromFCDA(tFDA);
+            FCDAPath = Cymemex.Common.ICFDataManager.ModelsCID.ExtMthds.GetIECPathFromFCDA(tFDA);
             // Only FCDAs already added are searched; since duplicates are never added, at most one
             // earlier match exists.
             var duplicatedOne = dataSet.FCDAs.SingleOrDefault(fcda => fcda.FCDAPath == FCDAPath);

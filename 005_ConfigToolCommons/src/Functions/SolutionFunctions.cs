@@ -6,13 +6,11 @@ using System.Windows;
 using Xceed.Wpf.Toolkit;
 using ConfigToolCommons.ViewModels.ForSCDView;
 using ConfigToolCommons.Views;
-using ConfigToolCommons.ModelsDetail;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Unity;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ICFDataManager.Data_Loader;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFDataManager.Models.DataSetsSettings;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 using static Cymemex.Common.ICFDataManager.ModelsCID.CIDLoader;
 using Cymemex.Common.ICFDataManager.Operators;
@@ -22,11 +20,9 @@ using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.XMLLibrary;
-using CYMEMEX.ConfigTool.CFPImporter.ImportCFPclass;
+using static CYMEMEX.ConfigTool.CFPImporter.ImportCFPclass;
 using System.Windows.Input;
 using System.Linq;
-using Cymemex.Common.ICFDataManager.Models._ICF;
-using Cymemex.Common.ICFDataManager.Operators.MyIEDsWorkbench;
 
 namespace ConfigToolCommons.Functions
 {
@@ -103,6 +99,7 @@ namespace ConfigToolCommons.Functions
                         break;
                     case Constants.fileType.ICF:
                     case Constants.fileType.ZICF:
+                    case Constants.fileType.Idf:
                         {
                             string strPathFile = Cymemex.Common.ResourceLibrary.CYMEMEX_Path.ExtractPathFromFullPath(fullFilename) + @"\";
                             string strFile = Cymemex.Common.ResourceLibrary.CYMEMEX_Path.ExtractFilenameFromFullPath(fullFilename);
@@ -862,7 +859,7 @@ namespace ConfigToolCommons.Functions
             string strEncoding = null;
             // Check if is a XML file, and, in that case, if is IDF/IIDF file
             Constants.fileType fileType = CheckFile.GetTypeFromFileName(filename);
-            if (fileType == Constants.fileType.ICF || fileType == Constants.fileType.ZICF)
+            if (fileType == Constants.fileType.ICF || fileType == Constants.fileType.ZICF || fileType == Constants.fileType.Idf)
             {
                 try
                 {

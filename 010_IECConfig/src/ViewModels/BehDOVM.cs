@@ -10,10 +10,10 @@ namespace IECConfig.ViewModels
 {
     public class BehDOVM : IECDataViewModel
     {
-        DOVM DOVM;
+        IECDynamicModel.ViewModels.DOVM DOVM;
         BehsListVM behsList;
         SignalsListVM signalsList;
-        public BehDOVM(DOVM dynDOVM)
+        public BehDOVM(IECDynamicModel.ViewModels.DOVM dynDOVM)
         {
             DOVM = dynDOVM;
             _desc = "BehConfTitle";

@@ -19,14 +19,14 @@ namespace IECConfig.ViewModels
         #endregion
 
         #region Properties
-        public DOVM DOVM;
+        public IECDynamicModel.ViewModels.DOVM DOVM;
         IList BehsList;
         public override IList ItemsList { get { return BehsList; } }
         public List<DAI> BehsListDAIs;
         #endregion
 
         #region Constructor
-        public BehsListVM(DOVM dynDOVM)
+        public BehsListVM(IECDynamicModel.ViewModels.DOVM dynDOVM)
         {
             DOVM = dynDOVM;
             // Single throws unless the user CDC has exactly one attribute named "BehsList".
@@ -49,7 +49,7 @@ namespace IECConfig.ViewModels
         #region IDropValidation
         public bool ValidateDragValues(object sourceElement)
         {
-            DOVM source = sourceElement as DOVM;
+            IECDynamicModel.ViewModels.DOVM source = sourceElement as IECDynamicModel.ViewModels.DOVM;
             // A drop is accepted only for a "Beh" data object that has an int id and whose IED
             // model differs from MainViewModel.ParentIED. The int id becomes the stored reference.
             if (source != null
@@ -65,7 +65,7 @@ namespace IECConfig.ViewModels
 
         public void ApplyDragValues(int index, object sourceElement)
         {
-            DOVM source = sourceElement as DOVM;
+            IECDynamicModel.ViewModels.DOVM source = sourceElement as IECDynamicModel.ViewModels.DOVM;
             // Adding through the synced collection also appends the new DAI to BehsListDAIs.
             BehsList.Add(new BehPDM(this, source));
         }
@@ -75,7 +75,7 @@ namespace IECConfig.ViewModels
         public class BehPDM : IECItemVM, IModel<DAI>
         {
             public DAI Model { get; protected set; }
-            DOVM sourceBeh;
+            IECDynamicModel.ViewModels.DOVM sourceBeh;
             /// <summary>
             /// This holds at most three predefined resources, and the loop below fills it in order.
             /// Slots with no resource stay null and show as empty references.
@@ -92,12 +92,12 @@ namespace IECConfig.ViewModels
             {
                 // The indexer lookup fails if the stored reference is no longer a key in
                 // SourceModelDOIs.
-                sourceBeh = DOVM.SourceModelDOIs[dai._references];
+                sourceBeh = IECDynamicModel.ViewModels.DOVM.SourceModelDOIs[dai._references];
                 Model = dai;
                 LoadData();
             }
 
-            public BehPDM(BehsListVM parentBEHDOI, DOVM sourceBeh)
+            public BehPDM(BehsListVM parentBEHDOI, IECDynamicModel.ViewModels.DOVM sourceBeh)
             {
                 this.sourceBeh = sourceBeh;
                 Model = new DAI
@@ -133,23 +133,23 @@ namespace IECConfig.ViewModels
                 }
 
                 Children.Add(new IECAttributeVM(
-                    label: "Beh in Predefined DM",
-                    getValue: () => sourceBeh?.FCDAPath));
+                    desc: "Beh in Predefined DM",
+                    valueGetter: () => sourceBeh?.FCDAPath));
                 Children.Add(new IECAttributeVM(
-                    label: "Description",
-                    getValue: () => sourceBeh?.Desc));
+                    desc: "Description",
+                    valueGetter: () => sourceBeh?.Desc));
                 Children.Add(new IECAttributeVM(
-                    label: "Operations",
-                    getValue: operations));
+                    desc: "Operations",
+                    valueGetter: operations));
                 Children.Add(new IECAttributeVM(
-                    label: $"Reference1",
-                    getValue: () => references[0]));
+                    desc: $"Reference1",
+                    valueGetter: () => references[0]));
                 Children.Add(new IECAttributeVM(
-                    label: $"Reference2",
-                    getValue: () => references[1]));
+                    desc: $"Reference2",
+                    valueGetter: () => references[1]));
                 Children.Add(new IECAttributeVM(
-                    label: $"Reference3",
-                    getValue: () => references[2]));
+                    desc: $"Reference3",
+                    valueGetter: () => references[2]));
             }
         }
         #endregion

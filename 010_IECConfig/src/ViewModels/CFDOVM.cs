@@ -1,10 +1,9 @@
 using GongSolutions.Wpf.DragDrop;
-using IECConfig.Commands;
-using IECConfig.Models;
 using System.Linq;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
-using Cymemex.Common.ICFDataManager.Models.ExtMethodsForComplexAttribs;
-using Cymemex.Common.ICFDataManager.Models.ExtMethodsForDataunit;
+using static Cymemex.Common.ICFDataManager.Models.ExtMethodsForComplexAttribs;
+using static Cymemex.Common.ICFDataManager.Models.ExtMethodsForDataunit;
+using Cymemex.Common.ICFDataManager.ModelsCID;
 using static Cymemex.Common.ICFDataManager.ModelsCID.CIDOperators;
 using static Cymemex.Common.ICFDataManager.ModelsCID.ExtMthds;
 using System;

@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ICFDataManager.Operators;
 using System;
-using Cymemex.Common.ICFDataManager.DataTypesTemplates.ModelAppl.SclMethods;
 
 namespace IECConfig.ViewModels
 {
@@ -105,13 +104,13 @@ namespace IECConfig.ViewModels
                 // The profile group is found by Id "ports" here but by Name "ports" further down,
                 // so both must hold that text.
                 var complexAttrs =
-                    ((Group)ied.Features).Groups.Single(c => c.Id == "ports").ComplexAttributes.SingleOrDefault(cat => cat.Attributes.Single(at => at.Id == "AP").Value.Equals(ap.apName));
+                    ((Cymemex.Common.ICFDataManager.Models.Group)ied.Features).Groups.Single(c => c.Id == "ports").ComplexAttributes.SingleOrDefault(cat => cat.Attributes.Single(at => at.Id == "AP").Value.Equals(ap.apName));
                 // Every access point being edited needs an entry in the profile's ports group.
                 if (complexAttrs == null) throw new Exception("IDF profile incomplete");
                 if (complexAttrs.GetAttribByName("Main").Value.Equals("true"))
                 {
                     var lan = complexAttrs.GetAttribByName("Associated")._value;
-                    var LineBoardcomplexAttribute = ((Group)ied.Features).Groups.SingleOrDefault(grp => grp.Name == "ports").ComplexAttributes.SingleOrDefault(cat => cat.Id == lan);
+                    var LineBoardcomplexAttribute = ((Cymemex.Common.ICFDataManager.Models.Group)ied.Features).Groups.SingleOrDefault(grp => grp.Name == "ports").ComplexAttributes.SingleOrDefault(cat => cat.Id == lan);
                     if (LineBoardcomplexAttribute != null)
                     {
                         var apToRemove = LineBoardcomplexAttribute.GetAttribByName("AP").Value.ToString();

@@ -1,24 +1,17 @@
 using GongSolutions.Wpf.DragDrop;
 using GooseInTree;
-using IECDynamicModel.Services.Interfaces;
 using IECDynamicModel.ViewModels;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFDataManager.Services;
 using Cymemex.Common.Infrastructure;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ResourceLibrary;
-using Cymemex.Services.Interfaces;
-using Cymemex.Services.Prism.Events;
-using IECDynamicModel.Services;
 using Cymemex.Common.ICFDataManager;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 using Microsoft.Practices.Unity;
 using Cymemex.Common.Infrastructure.Models ;
 using Microsoft.Practices.ServiceLocation;
 using IECConfig.ViewModels;
-using Cymemex.Common.Folders;
 using System.Windows.Controls;
-using XmlTranslations;
 
 using System;
 using System.Collections.Generic;
@@ -35,10 +28,10 @@ namespace IECConfig.ViewModels
             private string[] reftype;
             private DAI userDAI;
             private int index;
-            private DOVM dynDOVM;
+            private IECDynamicModel.ViewModels.DOVM dynDOVM;
 
-            public ResourceInfo(DOVM dynDOVM, AT at, DAI userDAI, int index = 0) : this(dynDOVM, at, at.Desc, at.Reftype, at.Tooltip, userDAI, index) { }
-            public ResourceInfo(DOVM dynDOVM, AT at, string desc, string reftype, string tooltip,  DAI userDAI, int i) : base(desc, () => userDAI.GetResourceDesc(i))
+            public ResourceInfo(IECDynamicModel.ViewModels.DOVM dynDOVM, AT at, DAI userDAI, int index = 0) : this(dynDOVM, at, at.Desc, at.Reftype, at.Tooltip, userDAI, index) { }
+            public ResourceInfo(IECDynamicModel.ViewModels.DOVM dynDOVM, AT at, string desc, string reftype, string tooltip,  DAI userDAI, int i) : base(desc, () => userDAI.GetResourceDesc(i))
             {
                 At = at;
                 this.dynDOVM = dynDOVM;
@@ -243,7 +236,7 @@ namespace IECConfig.ViewModels
                 switch (t61850Ref.Value)
                 {
                     case "LN":
-                        if (data is LNodeVM ln)
+                        if (data is IECDynamicModel.ViewModels.LNodeVM ln)
                         {
                             if (ReferenceEquals(ln.ParentIED.Model, MainViewModel.ParentIED) && (string.IsNullOrEmpty(t61850Ref.lnClass) || ln.LNClass == t61850Ref.lnClass))
                             {
@@ -253,7 +246,7 @@ namespace IECConfig.ViewModels
                         }
                         break;
                     case "DO":
-                        if (data is DOVM d)
+                        if (data is IECDynamicModel.ViewModels.DOVM d)
                         {
                             if (ReferenceEquals(d.ParentIED.Model, MainViewModel.ParentIED) && (string.IsNullOrEmpty(t61850Ref.cdc) || d.Model.cdc == t61850Ref.cdc))
                             {
@@ -272,11 +265,11 @@ namespace IECConfig.ViewModels
             }
         }
 
-        private DOVM dynDOVM;
+        private IECDynamicModel.ViewModels.DOVM dynDOVM;
         private List<IECAttributeVM> enumAts = new List<IECAttributeVM>();
         private List<IECAttributeVM> condAts = new List<IECAttributeVM>();
 
-        public DOIVM(DOVM dynDOVM) : base(dynDOVM.FullName, true)
+        public DOIVM(IECDynamicModel.ViewModels.DOVM dynDOVM) : base(dynDOVM.FullName, true)
         {
             this.dynDOVM = dynDOVM;
             UserCDC dynUserCdc = dynDOVM.UserCDC;
@@ -325,7 +318,7 @@ namespace IECConfig.ViewModels
                 }
                 else if (at.Sdotype != null)
                 {
-                    DOVM subDO = dynDOVM.SDOs.SingleOrDefault(sdo => sdo.Name == at.Name);
+                    IECDynamicModel.ViewModels.DOVM subDO = dynDOVM.SDOs.SingleOrDefault(sdo => sdo.Name == at.Name);
                     if (subDO != null)
                     {
                         Children.Add(new DOIVM(subDO));
@@ -372,7 +365,7 @@ namespace IECConfig.ViewModels
                             IECAttributeVM userAt = new IECAttributeVM(at, 
                                                                        () => userDai.value,
                                                                        val => userDai.value = val.ToString(),
-                                                                       type: iedUserCdcDA.type);
+                                                                       datype: iedUserCdcDA.type);
                             Children.Add(userAt);
                             userAt.At = at;
                             if (at.Type.StartsWith("EnumAt"))

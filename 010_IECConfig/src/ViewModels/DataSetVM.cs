@@ -57,12 +57,12 @@ namespace IECConfig.ViewModels
             var setDesc = new SetValue(val =>
             {
                 UpdateDatasetDesc(val.ToString());
-                // iecElement is set only by the IECElementVM constructor, so editing the
-                // description of a data set built with the other constructor would fail here.
-                iecElement.UpdateDesc();
+                // iecElement is set only by the IECElementVM constructor: a data set opened from
+                // the data model view has no tree node whose text to refresh.
+                iecElement?.UpdateDesc();
             });
 
-            Attributes.Add(new IECAttributeVM("datset Name", ()=>Model.name, setName, checkName, maxLen: 32));
+            Attributes.Add(new IECAttributeVM("datset Name", ()=>Model.name, setName, checkName, maxLenght: 32));
             Attributes.Add(new IECAttributeVM("Description", () => Model.desc, setDesc));
             Attributes.Add(new IECAttributeVM("Logical Device", () => LDevice.inst));
             Attributes.Add(new IECAttributeVM("lnPrefix", () => lnode.GetlnPrefix()));
@@ -157,7 +157,7 @@ namespace IECConfig.ViewModels
             {
                 // Control blocks that carry IED names also need the new members referenced at the
                 // subscribing side.
-                Model.AddFCDAs(cbs.OfType<tControlWithIEDName>(), iecElement.ParentIED, LDevice.inst);
+                Model.AddFCDAs(cbs.OfType<tControlWithIEDName>(), MainViewModel.IED, LDevice.inst);
             }
 
         }
@@ -204,7 +204,7 @@ namespace IECConfig.ViewModels
             lnode.GetContainedCBs(Model.name).ForEach(cb => cb.DatSet = newName);
             Model.name = newName;
 
-            oldTDataSet.UpdateDataSetReferences(Model, iecElement.LD.inst, iecElement.ParentIED);
+            oldTDataSet.UpdateDataSetReferences(Model, LDevice.inst, MainViewModel.IED);
         }
 
         protected void UpdateDatasetDesc(string newName)
@@ -214,7 +214,7 @@ namespace IECConfig.ViewModels
             var oldTDataSet = DataOperators.CloneObject(Model);
             Model.desc = newName;
 
-            oldTDataSet.UpdateDataSetReferences(Model, iecElement.LD.inst, iecElement.ParentIED);
+            oldTDataSet.UpdateDataSetReferences(Model, LDevice.inst, MainViewModel.IED);
         }
 
         protected override void DeleteElements()
@@ -235,7 +235,7 @@ namespace IECConfig.ViewModels
                 // The removed members are captured before reload, because the selection no longer
                 // reflects them afterwards.
                 Model.RemoveFCDAsReferences(removedFCDAs, cbs.OfType<tControlWithIEDName>(), LDevice.inst,
-                    iecElement.ParentIED.RelatedSCL);
+                    MainViewModel.IED.RelatedSCL);
             }
         }
     }

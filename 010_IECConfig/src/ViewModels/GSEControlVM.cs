@@ -1,6 +1,5 @@
 using Cymemex.Common.Infrastructure;
 using Cymemex.Common.ICFDataManager.ModelsCID;
-using Cymemex.Common.ICFDataManager.ModelsCID.Exts;
 using Cymemex.Common.ResourceLibrary.Translation;
 using System.Linq;
 

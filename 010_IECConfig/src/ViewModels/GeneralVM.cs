@@ -1,8 +1,6 @@
 using GooseInTree;
 using Cymemex.Common.ICFDataManager;
-using Cymemex.Common.ICFDataManager.ModelsUEC;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.Common.ICFDataManager.Common;
 using Cymemex.Common.Infrastructure;
 using System;
 using static Cymemex.Common.ICFDataManager.Models.General;

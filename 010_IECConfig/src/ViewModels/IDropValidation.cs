@@ -1,4 +1,3 @@
-using IECDynamicModel.Interfaces;
 
 namespace IECConfig.ViewModels
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Cymemex.Common.ICFDataManager.ModelsCID;
-using Cymemex.Common.ICFDataManager.ModelsCID.Detail;
 namespace IECConfig.ViewModels
 {
     public class IECElementGroupVM : GenericElementGroupVM

@@ -1,11 +1,9 @@
-using IECConfig.Commands;
 using IECConfig.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.ModelsCID;
-using Cymemex.Common.ICFDataManager.SCLElements;
 using GooseInTree.ViewModels;
 using GongSolutions.Wpf.DragDrop;
 using Cymemex.Common.ICFDataManager;
@@ -405,7 +403,7 @@ namespace IECConfig.ViewModels
     {
         private readonly bool isQuality;
 
-        public Publisher(string desc, BaseSubscriptionVM inputGoose, GetValue valueGetter, bool isQuality = false) : base(desc, valueGetter, null, null)
+        public Publisher(string desc, BaseSubscriptionVM inputGoose, GetValue valueGetter, bool isQuality = false) : base(desc, valueGetter, null, (CheckValue)null)
         {
             Parent = inputGoose;
             this.isQuality = isQuality;
@@ -452,7 +450,7 @@ namespace IECConfig.ViewModels
                 return;
             }
 
-            if (dropInfo.DragInfo.Data is FCDAVM fcda)
+            if ((dropInfo.DragInfo.Data as GooseInTree.ViewModels.FCDAVM ?? (dropInfo.DragInfo.Data as IEnumerable<GooseInTree.ViewModels.FCDAVM>)?.FirstOrDefault()) is GooseInTree.ViewModels.FCDAVM fcda)
             {
                 //Drop of Second Publisher
 
@@ -482,8 +480,8 @@ namespace IECConfig.ViewModels
         {
             // The descriptions are saved first because the ExtRefs are replaced below and would
             // otherwise lose them.
-            FCDAVM fcda = dropInfo.DragInfo.Data as FCDAVM;
-            FCDAVM fcdaq;
+            GooseInTree.ViewModels.FCDAVM fcda = dropInfo.DragInfo.Data as GooseInTree.ViewModels.FCDAVM ?? (dropInfo.DragInfo.Data as IEnumerable<GooseInTree.ViewModels.FCDAVM>)?.FirstOrDefault();
+            GooseInTree.ViewModels.FCDAVM fcdaq;
             var extRefDesc = Parent.ExtRefDescription;
             var extRefQDesc = Parent.ExtRefQDescription;
             var isLateBind = Parent.IsLateBind;

@@ -1,4 +1,5 @@
 using Cymemex.Common.ICFDataManager.Models;
+using Cymemex.Common.ICFDataManager.ModelsCID;
 using Cymemex.Common.Infrastructure.Wpf;
 
 namespace IECConfig.ViewModels
@@ -11,21 +12,21 @@ namespace IECConfig.ViewModels
             : base(internalMappings, extRef, extRefQ, false, false)
         {
             Children.Add(new IECAttributeVM(
-                       label: "Source",
-                       getValue: () => this.SourceData));
+                       desc: "Source",
+                       valueGetter: () => this.SourceData));
             Children.Add(qEnabled = new IECAttributeVM(
-                    label: "q",
-                    val: false,
-                    bType: "BOOLEAN"));
+                    desc: "q",
+                    isReadOnly: false,
+                    btype: "BOOLEAN"));
             Children.Add(internalResources);
             Children.Add(new IECAttributeVM(
-                    label: "ExtRefDescription",
-                    getValue: () => ExtRefDescription,
-                    setValue: (val) => ExtRefDescription = val.ToString()));
+                    desc: "ExtRefDescription",
+                    valueGetter: () => ExtRefDescription,
+                    valueSetter: (val) => ExtRefDescription = val.ToString()));
             Children.Add(new IECAttributeVM(
-                    label: "ExtRefQDescription",
-                    getValue: () => ExtRefQDescription,
-                    setValue: (val) => ExtRefQDescription = val.ToString()));
+                    desc: "ExtRefQDescription",
+                    valueGetter: () => ExtRefQDescription,
+                    valueSetter: (val) => ExtRefQDescription = val.ToString()));
 
 
             if (extRef != null)

@@ -12,7 +12,6 @@ using System.Text.RegularExpressions;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using IECDynamicModel.ViewModels;
 using Cymemex.Common.ICFDataManager.Models;
-using DISplus.COMM.PResources.XSD;
 
 namespace IECConfig.ViewModels
 {

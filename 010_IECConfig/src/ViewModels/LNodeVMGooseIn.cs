@@ -48,7 +48,7 @@ namespace IECConfig.ViewModels
         {
             if (dropInfo.DragInfo == null)
                 return;
-            FCDAVM fcda = dropInfo.DragInfo.Data as FCDAVM;
+            GooseInTree.ViewModels.FCDAVM fcda = dropInfo.DragInfo.Data as GooseInTree.ViewModels.FCDAVM ?? (dropInfo.DragInfo.Data as IEnumerable<GooseInTree.ViewModels.FCDAVM>)?.FirstOrDefault();
 
             if (fcda != null)
             {
@@ -88,7 +88,7 @@ namespace IECConfig.ViewModels
 
         public void Drop(IDropInfo dropInfo)
         {
-            FCDAVM fcda = dropInfo.DragInfo.Data as FCDAVM;
+            GooseInTree.ViewModels.FCDAVM fcda = dropInfo.DragInfo.Data as GooseInTree.ViewModels.FCDAVM ?? (dropInfo.DragInfo.Data as IEnumerable<GooseInTree.ViewModels.FCDAVM>)?.FirstOrDefault();
 
             if (fcda != null)
             {
@@ -96,7 +96,7 @@ namespace IECConfig.ViewModels
                 // The quality partner is the quality FCDA with the same FCD path among the
                 // siblings. The siblings come from the parent FCD, or from the control block when
                 // there is no parent FCD.
-                FCDAVM qFcda = (fcda.ParentFCDVM == null ?
+                GooseInTree.ViewModels.FCDAVM qFcda = (fcda.ParentFCDVM == null ?
                     control.FCDAs :
                     fcda.ParentFCDVM.FCDAs).FirstOrDefault(f => f.IsQuality() && fcda.FCDPath == f.FCDPath);
 
@@ -122,7 +122,7 @@ namespace IECConfig.ViewModels
             UpdateIsComplete();
         }
 
-        internal tExtRef AddExtRefToSCL(FCDAVM fcda, tExtRef extRef = null)
+        internal tExtRef AddExtRefToSCL(GooseInTree.ViewModels.FCDAVM fcda, tExtRef extRef = null)
         {
             // Inputs is created lazily, with an empty ExtRef array, so the code below can query
             // and append to it.

@@ -18,9 +18,9 @@ namespace IECConfig.ViewModels
             Desc = "LogControlBlock";
             Model = GSEControlVM.Model;
             Parent = GSEControlVM;
-            isCbNameFixed = MainViewModel.ParentIED.Services.LogSettings.cbName == tServiceSettingsNoDynEnum.Fixed;
-            isIntgPdFixed = MainViewModel.ParentIED.Services.LogSettings.intgPd == tServiceSettingsEnum.Fixed;
-            isDatSetFixed = MainViewModel.ParentIED.Services.LogSettings.datSet == tServiceSettingsEnum.Fixed;
+            isCbNameFixed = MainViewModel.ParentIED.Services.LogSettings.cbName == tServiceSettingsNoDynEnum.Fix;
+            isIntgPdFixed = MainViewModel.ParentIED.Services.LogSettings.intgPd == tServiceSettingsEnum.Fix;
+            isDatSetFixed = MainViewModel.ParentIED.Services.LogSettings.datSet == tServiceSettingsEnum.Fix;
             LoadData();
         }
         /// <summary>

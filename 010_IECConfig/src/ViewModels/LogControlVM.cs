@@ -22,7 +22,7 @@ namespace IECConfig.ViewModels
             LN = ln;
             // Read once at construction. When the setting is fixed, the trigger options are
             // created read-only.
-            isTrOptionsFixed = MainViewModel.ParentIED.Services.LogSettings.trgOps == tServiceSettingsEnum.Fixed;
+            isTrOptionsFixed = MainViewModel.ParentIED.Services.LogSettings.trgOps == tServiceSettingsEnum.Fix;
             LoadLogControl();
         }
         /// <summary>

@@ -37,7 +37,7 @@ namespace IECConfig.ViewModels
                 DAVM daVM = (dropInfo.TargetItem as DAVM);
                 DataUnit item = dataunits.Single();
                 string resource = item.IntId.Substring(0, 2).ToUpper();
-                if (item.CanSetValueCheck(false) && AllowedResources.Contains(resource) &&
+                if (item.CanSetValueCheck(false) && LNodeVM.AllowedResources.Contains(resource) &&
                     daVM.BType.CheckTypeMatch(item.IntId))
                 {
                     dropInfo.Effects = DragDropEffects.Copy;

@@ -1,4 +1,3 @@
-using Cymemex.Common.ICFDataManager.Common;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.Infrastructure.Wpf;
 using Microsoft.Practices.ObjectBuilder2;

@@ -1,6 +1,4 @@
-using Cymemex.Common.Icf.ModelResults;
 using Cymemex.Common.ICFDataManager.ModelsCID;
-using Cymemex.Common.ICFDataManager.ModelsCID.Exts.Properties;
 using Cymemex.Common.ResourceLibrary.Translation;
 using System.Collections.Generic;
 

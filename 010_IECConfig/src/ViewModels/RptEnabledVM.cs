@@ -127,12 +127,12 @@ namespace IECConfig.ViewModels
                     // Only logical nodes dragged from the tree are accepted, shown as a copy.
                     if (dropInfo.DragInfo == null)
                         return;
-                    if (dropInfo.DragInfo.Data is LNodeVM) 
+                    if (dropInfo.DragInfo.Data is GooseInTree.ViewModels.LNodeVM) 
                         dropInfo.Effects = DragDropEffects.Copy;
                 }
                 public void Drop(IDropInfo dropInfo)
                 {
-                    if (dropInfo.DragInfo.Data is LNodeVM lnodeVM)
+                    if (dropInfo.DragInfo.Data is GooseInTree.ViewModels.LNodeVM lnodeVM)
                     {
                         // An already filled reservation is removed with its SCL references and
                         // then appended again, so it moves to the end of the array before taking

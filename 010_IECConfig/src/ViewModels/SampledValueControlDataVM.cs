@@ -1,4 +1,3 @@
-using IECConfig.Controls;
 using Microsoft.Practices.Unity;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 using Xceed.Wpf.Toolkit;
@@ -6,8 +5,6 @@ using Cymemex.Common.Infrastructure.Wpf;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ICFDataManager.Operators;
 using System;
-using IECConfig.Services;
-using IECDynamicModel.Entities;
 using System.ComponentModel;
 using System.Linq;
 
@@ -85,20 +82,20 @@ namespace IECConfig.ViewModels
             // modified.
             var oldSMVValue = DataOperators.CloneObject(Model);
             Model.Name = value.ToString();
-            MainViewModel.IED.RelatedSCL.UpdateSampledValueControlReferences(oldSMVValue, Model, MainViewModel.IED, Parent.LDevice.inst);
+            oldSMVValue.UpdateSampledValueControlReferences(Model, MainViewModel.IED, Parent.LDevice.inst);
         }
 
         private void ChangeSMVDesc(object value)
         {
             var oldSMVValue = DataOperators.CloneObject(Model);
             Model.desc = value.ToString();
-            MainViewModel.IED.RelatedSCL.UpdateSampledValueControlReferences(oldSMVValue, Model, MainViewModel.IED, Parent.LDevice.inst);
+            oldSMVValue.UpdateSampledValueControlReferences(Model, MainViewModel.IED, Parent.LDevice.inst);
         }
         private void ChangeSMVId(object value)
         {
             var oldSMVValue = DataOperators.CloneObject(Model);
             Model.SmvID = value.ToString();
-            MainViewModel.IED.RelatedSCL.UpdateSampledValueControlReferences(oldSMVValue, Model, MainViewModel.IED, Parent.LDevice.inst);
+            oldSMVValue.UpdateSampledValueControlReferences(Model, MainViewModel.IED, Parent.LDevice.inst);
         }
         private void ChangeSMVDataset(object value)
         {
@@ -107,14 +104,14 @@ namespace IECConfig.ViewModels
             // A data set change removes control block references instead of updating them. The
             // last argument reports whether a data set is still assigned, so a null or empty value
             // counts as cleared.
-            MainViewModel.IED.RelatedSCL.RemoveControlBlockReferences(Model, Parent.LDevice.inst, MainViewModel.IED, !string.IsNullOrEmpty(newDataSet));
+            Model.RemoveControlBlockReferences(Parent.LDevice.inst, MainViewModel.IED, !string.IsNullOrEmpty(newDataSet));
         }
 
         private void ChangenofASDU(object value)
         {
             var oldSMVValue = DataOperators.CloneObject(Model);
             Model.nofASDU = Convert.ToUInt32(value);
-            MainViewModel.IED.RelatedSCL.UpdateSampledValueControlReferences(oldSMVValue, Model, MainViewModel.IED, Parent.LDevice.inst);
+            oldSMVValue.UpdateSampledValueControlReferences(Model, MainViewModel.IED, Parent.LDevice.inst);
         }
 
     }

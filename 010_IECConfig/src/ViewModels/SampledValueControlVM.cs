@@ -76,7 +76,7 @@ namespace IECConfig.ViewModels
             // The reference update takes a list of control blocks; here it holds only this block's
             // SMV entry.
             var cbs = new List<tControlBlock>() { smv };
-            MainViewModel.IED.RelatedSCL.UpdateCbsAPReferences(myAP, apRef, MainViewModel.IED, cbs);
+            myAP.UpdateCbsAPReferences(apRef, MainViewModel.IED, cbs);
         }
 
         public tLDevice LDevice { get; private set; }

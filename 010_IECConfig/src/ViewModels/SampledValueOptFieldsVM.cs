@@ -1,12 +1,9 @@
-using IECConfig.Controls;
 using Microsoft.Practices.Unity;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 using Xceed.Wpf.Toolkit;
 using Cymemex.Common.Infrastructure.Wpf;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ICFDataManager.Operators;
-using IECConfig.Services;
-using IECDynamicModel.Entities;
 
 namespace IECConfig.ViewModels
 {

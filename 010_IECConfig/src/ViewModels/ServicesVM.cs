@@ -1,5 +1,4 @@
 using System;
-using IECConfig.ViewModels.Subscriptions;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 
 namespace IECConfig.ViewModels

@@ -57,13 +57,13 @@ namespace IECConfig.ViewModels
             foreach (var acronymVal in Model.Acronyms.AcronymVals)
             {
                 IECAttributeVM aAttribute = new IECAttributeVM("A" + acronymVal.Ord, 
-                    getValue: () => acronymVal.Value,
-                    setValue: val => acronymVal.Value = val.ToString(),
-                    validValue: () => acronymVal.IsValueValid);
+                    valueGetter: () => acronymVal.Value,
+                    valueSetter: val => acronymVal.Value = val.ToString(),
+                    valueValid: () => acronymVal.IsValueValid);
 
                 IECAttributeVM eAttribute = new IECAttributeVM("E" + acronymVal.Ord, 
-                    getValue: () => IsEventUsed(acronymVal.Ord),
-                    setValue: val => SetEvent(boolConvert(val), acronymVal.Ord))
+                    valueGetter: () => IsEventUsed(acronymVal.Ord),
+                    valueSetter: val => SetEvent(boolConvert(val), acronymVal.Ord))
                     {BType = "BOOLEAN"};
 
                 // With setEvent every acronym starts with its event enabled, which inserts its
@@ -217,64 +217,64 @@ namespace IECConfig.ViewModels
 
             // Index is computed from the row's position in the shared list, so it is null when no
             // group is set.
-            Children.Add(Index =new IECAttributeVM("Index", getValue: () => SignalsGroup?.ItemsList?.IndexOf(this)));
+            Children.Add(Index =new IECAttributeVM("Index", valueGetter: () => SignalsGroup?.ItemsList?.IndexOf(this)));
             
             Children.Add(new IECAttributeVM("SoESignalPath", 
-                getValue: () => Path,
-                setValue: val => Path = val.ToString(),
-                validValue: () => Model.IsPathValid));
+                valueGetter: () => Path,
+                valueSetter: val => Path = val.ToString(),
+                valueValid: () => Model.IsPathValid));
             
             Children.Add(new IECAttributeVM("SoESignalClientCode", 
-                getValue: () => Model.Labels.ClientCode,
-                setValue: val => Model.Labels.ClientCode = val.ToString(),
-                validValue: () => Model.Labels.IsClientCodeValid));
+                valueGetter: () => Model.Labels.ClientCode,
+                valueSetter: val => Model.Labels.ClientCode = val.ToString(),
+                valueValid: () => Model.Labels.IsClientCodeValid));
             
             Children.Add(new IECAttributeVM("SoESignalPhyCode", 
-                getValue: () => Model.Labels.PhyLabel,
-                setValue: val => Model.Labels.PhyLabel = val.ToString(),
-                validValue: () => Model.Labels.IsPhyLabelValid));
+                valueGetter: () => Model.Labels.PhyLabel,
+                valueSetter: val => Model.Labels.PhyLabel = val.ToString(),
+                valueValid: () => Model.Labels.IsPhyLabelValid));
             
             Children.Add(new IECAttributeVM("Desc", 
-                getValue: () => Model.Labels.Desc,
-                setValue:val => Model.Labels.Desc = val.ToString(),
-                validValue: () => Model.Labels.IsDescValid));
+                valueGetter: () => Model.Labels.Desc,
+                valueSetter:val => Model.Labels.Desc = val.ToString(),
+                valueValid: () => Model.Labels.IsDescValid));
             
             Children.Add(new IECAttributeVM("SoEEventFacility", 
-                getValue:() => XNamesSOE.FacilityList[soeEvent.Facility],
-                setValue:val => soeEvent.Facility = (ushort)Array.IndexOf(XNamesSOE.FacilityList, val),
+                valueGetter:() => XNamesSOE.FacilityList[soeEvent.Facility],
+                valueSetter:val => soeEvent.Facility = (ushort)Array.IndexOf(XNamesSOE.FacilityList, val),
                 possibleValues: XNamesSOE.FacilityList,
-                keyValue: facilityIsValid));
+                valueChecker: facilityIsValid));
 
             Children.Add(new IECAttributeVM("SoEEventSeverity",
-                getValue:() => XNamesSOE.SeverityList[soeEvent.Severity],
-                setValue: val => soeEvent.Severity = (ushort)Array.IndexOf(XNamesSOE.SeverityList, val),
+                valueGetter:() => XNamesSOE.SeverityList[soeEvent.Severity],
+                valueSetter: val => soeEvent.Severity = (ushort)Array.IndexOf(XNamesSOE.SeverityList, val),
                 possibleValues: XNamesSOE.SeverityList,
-                keyValue: severityIsValid));
+                valueChecker: severityIsValid));
 
             Children.Add(new IECAttributeVM("SoEEventBySyslog", 
-                getValue:() => soeEvent.SendBySyslog == "Yes", 
-                setValue: val => soeEvent.SendBySyslog = (string)boolConvertYesNo(val))
+                valueGetter:() => soeEvent.SendBySyslog == "Yes", 
+                valueSetter: val => soeEvent.SendBySyslog = (string)boolConvertYesNo(val))
                 {BType = "BOOLEAN"});
 
             Children.Add(new IECAttributeVM("SoEEventInfile", 
-                getValue:() => soeEvent.StoreInFile == "Yes",
-                setValue: val => soeEvent.StoreInFile = (string)boolConvertYesNo(val))
+                valueGetter:() => soeEvent.StoreInFile == "Yes",
+                valueSetter: val => soeEvent.StoreInFile = (string)boolConvertYesNo(val))
                 {BType = "BOOLEAN"});
 
             Children.Add(new IECAttributeVM("SoEEventIdSyslog", 
-                getValue: () => soeEvent.IdSysLog,
-                setValue: val => soeEvent.IdSysLog = val.ToString(),
-                validValue: () => soeEvent.IsIdSysLogValid));
+                valueGetter: () => soeEvent.IdSysLog,
+                valueSetter: val => soeEvent.IdSysLog = val.ToString(),
+                valueValid: () => soeEvent.IsIdSysLogValid));
 
             Children.Add(new IECAttributeVM("SoEEventTextSyslog", 
-                getValue: () => soeEvent.Texts.TextSyslog,
-                setValue: val => soeEvent.Texts.TextSyslog = val.ToString(),
-                validValue: () => soeEvent.Texts.IsTextSyslogValid));
+                valueGetter: () => soeEvent.Texts.TextSyslog,
+                valueSetter: val => soeEvent.Texts.TextSyslog = val.ToString(),
+                valueValid: () => soeEvent.Texts.IsTextSyslogValid));
 
             Children.Add(new IECAttributeVM("SoEEventTextFile", 
-                getValue: () => soeEvent.Texts.TextFile,
-                setValue: val => soeEvent.Texts.TextFile = val.ToString(),
-                validValue: () => soeEvent.Texts.IsTextFileValid));
+                valueGetter: () => soeEvent.Texts.TextFile,
+                valueSetter: val => soeEvent.Texts.TextFile = val.ToString(),
+                valueValid: () => soeEvent.Texts.IsTextFileValid));
 
             Children.Add(new AdditionalInfoVM(this));
 
@@ -296,9 +296,9 @@ namespace IECConfig.ViewModels
         private class AdditionalInfoVM : IECAttributeVM
         {
             public AdditionalInfoVM(SignalVM signalVM) : base("SoEEventAdditionalInfo",
-                getValue: () => signalVM.AdditionalInfo,
-                setValue: val => signalVM.AdditionalInfo = val.ToString(),
-                validValue: () => signalVM.IsAdditionalInfoValid)
+                valueGetter: () => signalVM.AdditionalInfo,
+                valueSetter: val => signalVM.AdditionalInfo = val.ToString(),
+                valueValid: () => signalVM.IsAdditionalInfoValid)
             {
                 this.signalVM = signalVM;
                 // Offers the measurement group names keyed by id; several may be chosen.

@@ -17,7 +17,7 @@ namespace IECConfig.ViewModels
         #endregion
 
         #region Properties
-        public DOVM DOVM;
+        public IECDynamicModel.ViewModels.DOVM DOVM;
         public AT OperationsAt;
         IList SignalsList;
         public override IList ItemsList { get { return SignalsList; } }
@@ -25,7 +25,7 @@ namespace IECConfig.ViewModels
         #endregion
 
         #region Constructor
-        public SignalsListVM(DOVM dynDOVM)
+        public SignalsListVM(IECDynamicModel.ViewModels.DOVM dynDOVM)
         {
             DOVM = dynDOVM;
             // Single throws unless the user CDC has exactly one attribute named "Operations".
@@ -65,7 +65,7 @@ namespace IECConfig.ViewModels
                 {
                     // The dummy row only shows editable VisString columns, one for each Ref, with
                     // no DAI behind it.
-                    Children.Add(new IECAttributeVM(r.Desc, isAlterable: true, bType: "VisString"));
+                    Children.Add(new IECAttributeVM(r.Desc, isReadOnly: false, btype: "VisString"));
                 });
             }
 

@@ -137,9 +137,9 @@ namespace IECConfig.ViewModels
                 }
                 AvailableAcronyms.Add(ord);
                 Dummy.Children.Insert(miBaseIndex++,
-                    new IECAttributeVM("A" + ord, canBeModified: true, xsiType: "VisString"));
+                    new IECAttributeVM("A" + ord, isReadOnly: false, btype: "VisString"));
                 Dummy.Children.Insert(miBaseIndex++,
-                    new IECAttributeVM("E" + ord, canBeModified: true, xsiType: "VisString"));
+                    new IECAttributeVM("E" + ord, isReadOnly: false, btype: "VisString"));
             }
         }
 

@@ -4,13 +4,14 @@ using System.Windows.Controls;
 using System.Windows;
 using System.ComponentModel;
 using Cymemex.Common.Infrastructure.Gui;
+using Cymemex.Common.Infrastructure.Interfaces;
 
 namespace IECConfig.Views
 {
     /// <summary>
     /// Interaction logic for MainView.xaml
     /// </summary>
-    public partial class MainView : ViewControl
+    public partial class MainView : ViewControl, IView
     {
         /// <summary>
         /// DataContext is set before InitializeComponent so bindings created while the XAML loads

@@ -2,7 +2,6 @@ using GongSolutions.Wpf.DragDrop;
 using GongSolutions.Wpf.DragDrop.Utilities;
 using IECDynamicModel.NSDSchemaV2;
 using IECDynamicModel.Views;
-using IECSchemaHelper;
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;
@@ -202,7 +201,7 @@ namespace IECDynamicModel.ViewModels
             set
             {
                 selectedLNClassVM = value;
-                OnPropertyChanged("selectedLNClassVM");
+                OnPropertyChanged("SelectedLNClassVM");
             }
         }
 

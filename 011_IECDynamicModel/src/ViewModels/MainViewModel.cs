@@ -20,7 +20,6 @@ using Cymemex.Common.ResourceLibrary.Views;
 using Cymemex.Common.ResourceLibrary.Translation;
 using IECDynamicModel.Views;
 using Cymemex.Common.ICFDataManager.ModelsCID;
-using IECDynamicModel.Properties;
 using Cymemex.Common.Infrastructure.UIHelpers;
 using Cymemex.Common.ICFDataManager.Operators;
 

@@ -14,6 +14,7 @@ using Cymemex.Common.ICFDataManager.Operators;
 using Xceed.Wpf.Toolkit;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ResourceLibrary.Translation;
+using Translation = Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.ResourceLibrary.Views;
 using ConfigToolCommons;
 using MessageBox = Xceed.Wpf.Toolkit.MessageBox;

@@ -57,7 +57,8 @@ namespace IEDCopyFromICFToICF.Views
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // Setting DialogResult closes the modal window; validation errors do not block it.
+            // Setting DialogResult closes the modal window; the button's StartCopyCommand then runs the copy
+            // and keeps the button disabled while a selected row has a validation error.
             DialogResult = true;
         }
     }

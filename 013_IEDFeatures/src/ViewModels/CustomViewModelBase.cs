@@ -7,6 +7,7 @@ using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.TracerScreen;
+using Cymemex.Common.Infrastructure.ViewModel;
 
 namespace IEDFeatures.ViewModels
 {
@@ -141,6 +142,7 @@ namespace IEDFeatures.ViewModels
         public virtual IEnumerable<CustomViewModelBase> Children
         {
             get { return _children; }
+            protected set { _children = value; }
         }
 
         public IEnumerable<CustomViewModelBase> VisibleChildren

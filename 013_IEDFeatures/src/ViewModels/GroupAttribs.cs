@@ -2,6 +2,7 @@ using ContinuousLinq;
 using System.Collections.Generic;
 using System.Linq;
 using Cymemex.Common.ICFDataManager.Models;
+using Cymemex.Common.Infrastructure.ViewModel;
 
 namespace IEDFeatures.ViewModels
 {

@@ -17,6 +17,7 @@ using Cymemex.Common.Infrastructure;
 using Cymemex.Common.Infrastructure.DependencyInjection;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.Infrastructure.Services;
+using Cymemex.Common.Infrastructure.ViewModel;
 using Cymemex.Common.ResourceLibrary;
 using TracerScreen = Cymemex.Common.TracerScreen.TracerScreen;
 
@@ -352,7 +353,7 @@ namespace IEDFeatures.ViewModels
             {
                 if (_replaceElement == null)
                 {
-                    _replaceElement = new DelegateCommand<string>(ReplaceElement, CanExecuteReplace);
+                    _replaceElement = new DelegateCommand<string>(ReplaceElement, mode => CanExecuteReplace(mode) && (mode != "All" || CanExecuteReplaceAll(mode)));
                 }
 
                 return _replaceElement;
@@ -464,7 +465,7 @@ namespace IEDFeatures.ViewModels
 
         public static ICommand SetAttribValueToDefaultCommand => _setAttribValueToDefault;
 
-        public ICommand SetAllValuesToDefaultCommand => new DelegateCommand(() => SuperG.Model.SetChildrenAttribsValueToDefaultValue(setDummies: true));
+        public ICommand SetAllValuesToDefaultCommand => new DelegateCommand(() => SuperG.Model.SetChildrenAttribsValueToDefaultValue());
 
         public ICommand ApplyGroupedDataUnitValueChangesCommand => new DelegateCommand(() => eventAggregator.GetEvent<ApplyGroupedDataUnitValueChangesEvent>().Publish(null));
 

@@ -9,7 +9,7 @@ using System.Linq.Expressions;
 using System.Windows.Input;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFDataManager.Models.OnTrigger;
+using static Cymemex.Common.ICFDataManager.Models.OnTrigger;
 using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ICFDataManager.Utils;
 using Cymemex.Common.Infrastructure.ExtensionMethods;

@@ -1,9 +1,6 @@
 #region
 
-using CustomDialogBoxes;
-using CustomDialogBoxes.BasicDialogs;
 using GongSolutions.Wpf.DragDrop;
-using GooseTree.BasicStructure;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.Operators;
 using System;
@@ -19,8 +16,6 @@ using ContinuousLinq.Collections;
 using IEDFeatures.Commands;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ICFDataManager;
-using Cymemex.Common.ICFDataManager.Services;
-using Cymemex.Common.ICFDataManager.Enumerators;
 
 #endregion
 

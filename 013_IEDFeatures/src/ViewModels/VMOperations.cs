@@ -45,7 +45,7 @@ namespace IEDFeatures.ViewModels
 		/// Metodo para expandir todos los ascencientes de un elemento de la coleccion
 		/// </summary>
 		/// <param name="element"></param>
-		public static void ExpandAllParents(CustomViewModelBase element)
+		public static void ExpandAllParents(this CustomViewModelBase element)
 		{
 			// The recursion stops at the root, whose Parent is null. Only the ancestors are
 			// expanded, not the element itself.
@@ -69,7 +69,7 @@ namespace IEDFeatures.ViewModels
 
 		#endregion
 
-		public static void RefreshItemsList(IEnumerable list)
+		public static void RefreshItemsList(this IEnumerable list)
 		{
 			// The cast requires the default view to be a ListCollectionView; any other view type
 			// throws InvalidCastException.
@@ -80,7 +80,7 @@ namespace IEDFeatures.ViewModels
 			aux1.CancelEdit();
 			aux1.Refresh();
 		}
-		public static bool CheckAttribs (IList<AttributeVM> attribList)
+		public static bool CheckAttribs (this IList<AttributeVM> attribList)
 		{
 			// Attributes in auto mode skip the constraint check.
 			bool allConstraintsOK = attribList

@@ -257,7 +257,7 @@ namespace IEDFeatures.Views
                         listNewDataUnits.ForEach(item => item._userdata = "true");
                         if (DataOperators.ReorderElements(listNewDataUnits, targetAttrib.Parent.Model.Order+1))
                               targetGroup.Items.RefreshItemsList();
-                        MainViewModel.UndoRedo.InsertInUnDoRedoForAddElements(listNewDataUnits);
+                        IEDFeatures.ViewModels.MainViewModel.UndoRedo.InsertInUnDoRedoForAddElements(listNewDataUnits);
                     }
                 }
             }

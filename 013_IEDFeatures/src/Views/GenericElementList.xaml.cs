@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using IEDFeatures.Interfaces;
-using IEDFeatures.Services;
 using IEDFeatures;
 using Cymemex.Common.Infrastructure;
 

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.Infrastructure.Gui;
+using Cymemex.Common.Infrastructure.Interfaces;
 using Cymemex.Common.Infrastructure.UIHelpers;
 
 namespace IEDFeatures.Views
@@ -16,7 +17,7 @@ namespace IEDFeatures.Views
 	/// </summary>
 	public partial class MainView
 		:
-		ViewControl
+		ViewControl, IView
     {
 	
 		/// <summary>

@@ -12,6 +12,7 @@ using Cymemex.Common.Infrastructure;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.Infrastructure.UIHelpers;
 using Cymemex.Common.Infrastructure.Wpf.Controls;
+using Cymemex.Common.ResourceLibrary.Varios;
 using Cymemex.Common.TracerScreen;
 using IEDFeatures._Library;
 using IEDFeatures.ViewModels;

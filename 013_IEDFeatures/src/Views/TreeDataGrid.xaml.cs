@@ -1,6 +1,5 @@
 using IEDFeatures._Library;
 using IEDFeatures.ViewModels;
-using IEDFeatures.Views._Library;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -18,7 +18,7 @@ using Cymemex.Common.Infrastructure.DependencyInjection;
 using Cymemex.Common.Infrastructure.ViewModel;
 using Cymemex.Common.ResourceLibrary;
 using ContinuousLinq;
-using Cymemex.ConfigTool.IECConfig.ViewModels;
+using IECConfig.ViewModels;
 #endregion
 
 namespace Cymemex.ConfigTool.NavigationPane.ViewModels

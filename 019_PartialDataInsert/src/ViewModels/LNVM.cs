@@ -1,4 +1,3 @@
-using SCL.CID.BCommon;
 using System;
 using System.Collections.Generic;
 using Cymemex.Common.ICFDataManager.Models;

@@ -12,12 +12,9 @@ using Cymemex.Common.Infrastructure.IComparers;
 using Cymemex.Common.Infrastructure.Threading;
 using Cymemex.Common.Infrastructure.Wpf.Controls;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFDataManager.Models.GOOSETypes;
-using Cymemex.Common.ICFDataManager.Models.SMVTypes;
-using Cymemex.Common.ICFDataManager.Models.ReferenceChecker;
-using Cymemex.Common.ICFDataManager.Models.ReferenceChecker.IedReferenceChecker;
+using static Cymemex.Common.ICFDataManager.Models.ReferenceChecker;
 using Cymemex.Common.Infrastructure.UIHelpers;
-using Cymemex.Common.ICFDataManager.Models.Blocks;
+using Cymemex.Common.Infrastructure.ViewModel;
 
 namespace ReferablesTree.ViewModels
 {
@@ -99,10 +96,10 @@ namespace ReferablesTree.ViewModels
       }
     }
      /// <summary>
-     /// Boolean.Parse accepts only "True" or "False" (any case, with surrounding whitespace). It
-     /// throws on any other text and on null.
+     /// "True" or "False" in any case, with surrounding whitespace; a unit without the attribute
+     /// (the configuration's root, for one) or with other text is not referable.
      /// </summary>
-     public bool Referable => Boolean.Parse(_model.Referable);
+     public bool Referable => Boolean.TryParse(_model.Referable, out bool referable) && referable;
 
     public bool Visible
     {

@@ -1,4 +1,5 @@
 using System.Collections;
+using Cymemex.Common.Infrastructure.ViewModel;
 
 namespace ReferablesTree.ViewModels
 {

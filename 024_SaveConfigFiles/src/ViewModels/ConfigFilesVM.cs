@@ -9,6 +9,8 @@ using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.ResourceLibrary;
 using System.Windows.Forms;
+using Cymemex.Common.Infrastructure.ViewModel;
+using Translation = Cymemex.Common.ResourceLibrary.Translation;
 
 namespace SaveConfigFiles.ViewModels
 {

@@ -5,6 +5,7 @@ using ConfigToolCommons;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ICFDataManager.Operators;
+using Cymemex.Common.Infrastructure.ViewModel;
 
 namespace SaveConfigFiles.ViewModels
 {

@@ -12,6 +12,7 @@ using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.CentralError;
 
 using System.Windows.Forms;
+using Cymemex.Common.Infrastructure.ViewModel;
 
 namespace SaveConfigFiles.ViewModels
 {
@@ -46,7 +47,7 @@ namespace SaveConfigFiles.ViewModels
                         case Constants.fileType.CPTFile:
                             break;
                         default:
-                            CYMEMEX_Path.SplitExtensionFromFilename(CYMEMEX_Path.ExtractFilenameFromFullPath(filePath), out fileName, out fileExt);
+                            CYMEMEX_Path.SplitExtensionFromFilename(CYMEMEX_Path.ExtractFilenameFromFullPath(filePath), ref fileName, ref fileExt);
                             DestinationPath = CYMEMEX_Path.ExtractPathFromFullPath(filePath);
 
                             forcefileName = false;

@@ -1,5 +1,6 @@
 using System;
 using static Cymemex.Common.Infrastructure.Wpf.Controls.MultiSelectTreeView;
+using Cymemex.Common.Infrastructure.ViewModel;
 
 namespace SCLDataTree.ViewModels
 {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using static Cymemex.Common.Infrastructure.Wpf.Controls.MultiSelectTreeView;
+using Cymemex.Common.Infrastructure.ViewModel;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 

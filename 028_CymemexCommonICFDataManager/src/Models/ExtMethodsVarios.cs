@@ -33,6 +33,15 @@ namespace Cymemex.Common.ICFDataManager.Models
 			return dataset.GetAllChildrenDeep().OfType<Item>().Where(item => item.StereotypeChain[0] == "tFCDA");
 		}
 
+		/// <summary>
+		/// True when every HMI data object of the IED is fully configured (its required attribs set and its
+		/// images found); an IED without data objects counts as configured.
+		/// </summary>
+		public static bool AreIEDDataObjectsFullyConfigured(this IED ied)
+		{
+			return ied.GetAllChildrenDeep().OfType<HMIDataObject>().All(hdo => hdo.isFullyConfig);
+		}
+
 		public static void UpdateComplexAttribList(this DynamicListComplexAttrib dynLC)
 		{
 			// Returns without changes while the list has no grandparent.

@@ -32,6 +32,28 @@ namespace Cymemex.Common.ICFDataManager.Models
         public string Symbol { get; set; }
 
         /// <summary>
+        /// Class of the variable the box names: "CMD" for a command variable (a reference into the
+        /// digital or analogue commands resource), "VAR" for any other.
+        /// </summary>
+        [XmlIgnore]
+        public string Clas
+        {
+            get
+            {
+                return Symbol != null && (Symbol.StartsWith(ProgLogicOperators.digCmdVars) || Symbol.StartsWith(ProgLogicOperators.analogCmdVars)) ? "CMD" : "VAR";
+            }
+        }
+
+        /// <summary>
+        /// The reference (or local variable name) the box stands for.
+        /// </summary>
+        [XmlIgnore]
+        public string RefId
+        {
+            get { return Symbol; }
+        }
+
+        /// <summary>
         /// Style stays null and so is not written out.
         /// </summary>
         public FBDvarbox(int id, int dx, int dy, int sx, int sy, string symbol)

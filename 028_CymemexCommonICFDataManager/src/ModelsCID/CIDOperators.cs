@@ -383,7 +383,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
         #region Model
 
         /// <summary>The device model of an SCL IED: its type.</summary>
-        public static string GetModel(tIED ied)
+        public static string GetModel(this tIED ied)
         {
             return ied?.type;
         }

@@ -12,7 +12,7 @@ using Cymemex.Common.ResourceLibrary;
 
 namespace Cymemex.Common.ICFDataManager.ModelsCID
 {
-    public class DataInsertIEC
+    public partial class DataInsertIEC
     {
         #region CLASSES
         private List<DataUnit> externalresources;
@@ -518,6 +518,52 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                     // with FCDA checking.
                     tDataSet dataset = sourceLN.DataSet.SingleOrDefault(ds => ds.name.Equals(newLCB.datSet));
                     ImportDataset(dataset, targetLN, true);
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                return false;
+            }
+        }
+
+        // Return value
+        // null: sourceLN has no ExtRef
+        // true: import successfully
+        // false: import has something wrong
+        public bool? ImportExtRefs(tAnyLN sourceLN, tAnyLN targetLN)
+        {
+            if (sourceLN.Inputs == null || !sourceLN.Inputs.ExtRef.AnyAndNotNull())
+            {
+                return null;
+            }
+            try
+            {
+                string ownName = sourceIED.RelatedSCL?.IED[0].name;
+                foreach (tExtRef extRef in sourceLN.Inputs.ExtRef)
+                {
+                    // A subscription to another IED needs its publisher (connected AP, control block,
+                    // dataset and LN), taken from the external SCL, in the target SCL first.
+                    if (!string.IsNullOrEmpty(extRef.iedName) && extRef.iedName != ownName &&
+                        !extRef.AddPublisherReference(targetIED))
+                    {
+                        AddMessage(false, extRef.iedName + " " + extRef.srcCBName + " -> " + extRef.intAddr);
+                        continue;
+                    }
+                    // Each input address keeps one source: a target ExtRef with the same intAddr is
+                    // replaced.
+                    tExtRef existing = targetLN.Inputs?.ExtRef?.FirstOrDefault(ext => ext.intAddr != null && ext.intAddr == extRef.intAddr);
+                    if (existing != null)
+                    {
+                        targetLN.RemoveExtRef(existing, targetIED.RelatedSCL);
+                    }
+                    if (targetLN.Inputs == null)
+                    {
+                        targetLN.Inputs = new tInputs();
+                    }
+                    targetLN.Inputs.ExtRef = targetLN.Inputs.ExtRef.AddToArray(extRef.CloneObject<tExtRef>());
+                    // The resources the input feeds go in with the GOOSE resources.
+                    extRef.GetResources(externalresources).ForEach(res => NeededGooseResources.AddUnique(res));
                 }
                 return true;
             }

@@ -92,7 +92,7 @@ public static partial class ExtMthds
 		return extRef.
 				GetResourceIntIds().
 				Select(intID => resources.
-								SingleOrDefault(res => res.IntId.Equals(intID))).
+								SingleOrDefault(res => res.IntId == intID)).
 				Where(res => res != null);
 	}
 

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using Cymemex.Common.Infrastructure.Gui;
+using Cymemex.Common.Infrastructure.Interfaces;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -11,7 +12,7 @@ namespace Cymemex.ConfigTool.OutPutWindow.Views
 	/// <summary>
 	/// Description for OutputView.
 	/// </summary>
-	public partial class OutputView : ViewControl
+	public partial class OutputView : ViewControl, IView
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="OutputView"/> class.

@@ -1,6 +1,4 @@
-using ConfigTool.Properties;
 using ConfigToolCommons.Functions;
-using HookHandler;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Unity;
 using System;
@@ -671,7 +669,7 @@ namespace ConfigTool
               {
                 string model = null;
                 string versionIEDType = string.Empty;
-                SCL CID = ModelsCID.CIDLoader.LoadCID(pathTCFFile, ref versionIEDType, ref model, true);
+                SCL CID = CIDLoader.LoadCID(pathTCFFile, ref versionIEDType, ref model, true);
                 if (CID == null || CID.IED == null || !CID.IED.Any())
                 {
                   error = true;

@@ -71,7 +71,7 @@ namespace DiagImportarCFG
             this.ExistePerfilUCS = false;
             try
             {
-                this.Perfiles = ICFDataManager.Operators.ProfilesFunctions.ProfilesPathsDicco;
+                this.Perfiles = Cymemex.Common.ICFDataManager.Operators.ProfilesFunctions.ProfilesPathsDicco;
                 if (this.Perfiles != null)
                 {
                     if (this.Perfiles.Count > 0)
@@ -85,7 +85,7 @@ namespace DiagImportarCFG
                     // found.
                     foreach (KeyValuePair<string, string> pair in this.Perfiles.OrderBy(pr => pr.Key))
                     {
-                        if (!string.IsNullOrEmpty(ICFDataManager.Operators.ProfilesFunctions.TestExistanceOfTemplateFromIDFName("CFG", pair.Key, false)))
+                        if (!string.IsNullOrEmpty(Cymemex.Common.ICFDataManager.Operators.ProfilesFunctions.TestExistanceOfTemplateFromIDFName("CFG", pair.Key, false)))
                         {
                             ComboBoxItem comboBoxItem = new ComboBoxItem();
                             comboBoxItem.Content = pair.Key;

@@ -4,7 +4,7 @@ using Microsoft.Practices.Unity;
 using System.Windows.Input;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.Infrastructure.Wpf.Commands;
-using Cymemex.Common.ICFDataManager.Model_Functions;
+using Cymemex.Common.Infrastructure.ViewModel;
 using Cymemex.Common.ICFDataManager.Operators;
 
 namespace ConfigTool.ViewModels

@@ -420,6 +420,7 @@ namespace Cymemex.Common.CentralError {
             Resumen,
             RunTimeError,
             Severe,
+            Success,
             TechnicalError,
             Unknown,
             ValidationError,
@@ -648,10 +649,9 @@ namespace Cymemex.Common.CentralError {
             LecFlujo = File.OpenText(Nom);
             FileInfo info = new FileInfo(Nom);
             LongFlujo = (int)info.Length;
+            // The reader stays open until CierraFichTxt. Read failures set ErrorXML, which ends
+            // the loop in Inicializa.
             LectorXML = new XmlTextReader(LecFlujo);
-            // The underlying reader is closed before any XML is read. Read failures then set
-            // ErrorXML, which ends the loop in Inicializa.
-            LecFlujo.Close();
             RutaXML = "";
             LectorXML.Normalization = true;
             return false;

@@ -361,7 +361,7 @@ namespace ConfigTool.Gui.Controls
 
         private void MenuImportCID_Click(object sender, RoutedEventArgs e)
         {
-
+            eventAggregator.GetEvent<CIDImportEvent>().Publish(DataSource.ICF?.SelectedIED);
         }
 
         private void MenuItem_Options(object sender, RoutedEventArgs e)

@@ -132,7 +132,7 @@ namespace Cymemex.Common.Infrastructure.Services
         /// <summary>
         /// Returns 0 for null, empty or "none", and NaN if an exception reaches the outer catch.
         /// </summary>
-        public static double ParseaNumero(string s)
+        public static double ParseaNumero(this string s)
         {
             if (string.IsNullOrEmpty(s)) return 0;
             if (s.Equals("none")) return 0; // lo del m_ParameterQueueSize=none

@@ -1,0 +1,33 @@
+using System.Linq;
+using System.Windows;
+using Cymemex.Common.Infrastructure.Gui;
+using Cymemex.Common.Infrastructure.Interfaces;
+using IECDynamicModel.ViewModels;
+using static Cymemex.Common.Infrastructure.Wpf.Controls.MultiSelectTreeView;
+
+namespace IECDynamicModel.Views
+{
+    /// <summary>
+    /// The IED's own data model, in the document region while the editor is open; the commands
+    /// of the main view model act on what is selected in its tree.
+    /// </summary>
+    public partial class UserDefinedDMView : ViewControl, IView
+    {
+        private readonly MainViewModel mainViewModel;
+
+        public UserDefinedDMView(MainViewModel mainViewModel)
+        {
+            this.mainViewModel = mainViewModel;
+            this.DataContext = mainViewModel;
+            this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// The tree has settled its selection by the time the button or key is released.
+        /// </summary>
+        private void UserDefinedTree_SelectionMayHaveChanged(object sender, RoutedEventArgs e)
+        {
+            mainViewModel.SelectedElements = UserDefinedTree.SelectedItems.OfType<ISelectable>().ToList();
+        }
+    }
+}

@@ -1,0 +1,168 @@
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using CIDImporter.Operators;
+using CIDImporter.ViewModels;
+using Cymemex.Common.ICFDataManager.Models;
+using Cymemex.Common.ICFDataManager.Views;
+using Cymemex.Common.Infrastructure.DependencyInjection;
+using Microsoft.Practices.Unity;
+using Xunit;
+
+namespace CIDImporter.Tests
+{
+    public class CIDImporterTests
+    {
+        // BAY1 reports the position of its breaker (a DPC, FCDA on the whole data object) through rcb1.
+        private const string Cid = @"<?xml version=""1.0"" encoding=""UTF-8""?>
+<SCL xmlns=""http://www.iec.ch/61850/2003/SCL"" version=""2007"" revision=""B"">
+  <Header id=""cid"" />
+  <IED name=""BAY1"" manufacturer=""M"" type=""T"">
+    <AccessPoint name=""S1"">
+      <Server>
+        <Authentication />
+        <LDevice inst=""CTRL"">
+          <LN0 lnClass=""LLN0"" inst="""" lnType=""LLN0_T"">
+            <DataSet name=""DS1"">
+              <FCDA ldInst=""CTRL"" prefix="""" lnClass=""XCBR"" lnInst=""1"" doName=""Pos"" fc=""ST"" />
+            </DataSet>
+            <ReportControl name=""rcb1"" datSet=""DS1"" confRev=""1"" buffered=""true"" />
+          </LN0>
+          <LN lnClass=""XCBR"" inst=""1"" lnType=""XCBR_T"" prefix="""">
+            <DOI name=""Pos""><DAI name=""d""><Val>Breaker</Val></DAI></DOI>
+          </LN>
+        </LDevice>
+      </Server>
+    </AccessPoint>
+  </IED>
+  <DataTypeTemplates>
+    <LNodeType id=""LLN0_T"" lnClass=""LLN0""><DO name=""Mod"" type=""ENC_T"" /></LNodeType>
+    <LNodeType id=""XCBR_T"" lnClass=""XCBR""><DO name=""Pos"" type=""DPC_T"" /></LNodeType>
+    <DOType id=""ENC_T"" cdc=""ENC""><DA name=""ctlModel"" fc=""CF"" bType=""Enum"" type=""ctlModelKind"" /></DOType>
+    <DOType id=""DPC_T"" cdc=""DPC"">
+      <DA name=""stVal"" fc=""ST"" bType=""Dbpos"" />
+      <DA name=""q"" fc=""ST"" bType=""Quality"" />
+      <DA name=""t"" fc=""ST"" bType=""Timestamp"" />
+      <DA name=""d"" fc=""DC"" bType=""VisString255"" />
+      <DA name=""ctlModel"" fc=""CF"" bType=""Enum"" type=""ctlModelKind"" />
+    </DOType>
+    <EnumType id=""ctlModelKind""><EnumVal ord=""0"">status-only</EnumVal></EnumType>
+  </DataTypeTemplates>
+</SCL>";
+
+        private class NoDialogs : IUIWindowDialogService
+        {
+            public bool? ShowDialog(DialogTypes type, string title, object datacontext) { return false; }
+            public void Show(DialogTypes type, string title, object datacontext) { }
+        }
+
+        static CIDImporterTests()
+        {
+            // The shell registers its dialog service before any module runs; DataOperators resolves it when first used.
+            UnitySingleton.Container.RegisterInstance<IUIWindowDialogService>(new NoDialogs());
+        }
+
+        private static SCL Parse(string xml)
+        {
+            // CIDLoader's own type can't load under Mono (029's Constants hold WPF brushes): map the file as it does.
+            using (var reader = new StringReader(xml))
+                return (SCL)new XmlSerializer(typeof(SCL)).Deserialize(reader);
+        }
+
+        private static Attrib At(string name, string value) => new Attrib { Id = name, Name = name, _value = value };
+
+        private static Item It(string tag, params Attrib[] attribs) => new Item { Tag = tag, Attributes = new ObservableCollection<Attrib>(attribs) };
+
+        private static RsGroup Rs(string id, string name, string tag, params Item[] items)
+        {
+            var group = new RsGroup { Id = id, Name = name, Tag = tag };
+            items.ToList().ForEach(group.Items.Add);
+            return group;
+        }
+
+        private static ResourceGroup ResGrp(string id, params RsGroup[] groups)
+        {
+            var group = new ResourceGroup { Id = id };
+            groups.ToList().ForEach(group.Groups.Add);
+            return group;
+        }
+
+        private static ReferenceGroup RefGrp(string id, string name, string tag, ReferenceGroup[] refGroups, params ResourceGroup[] resGroups)
+        {
+            var group = new ReferenceGroup { Id = id, Name = name, Tag = tag };
+            (refGroups ?? new ReferenceGroup[0]).ToList().ForEach(group.ReferenceGroups.Add);
+            resGroups.ToList().ForEach(group.ResourceGroups.Add);
+            return group;
+        }
+
+        /// <summary>
+        /// A controller that took BAY1 in an earlier import: BAY1 in its IED list (61850), rcb1 with the FCDA on Pos,
+        /// single signals for Pos "off" and "on", and one for a value the file no longer gives.
+        /// </summary>
+        private static IED Controller(out Item[] signals)
+        {
+            signals = new[]
+            {
+                It("CTRL/XCBR1.Pos.stVal/1", At("Index", "7")),
+                It("CTRL/XCBR1.Pos.stVal/2", At("Index", "8")),
+                It("CTRL/XCBR1.Old.stVal/0", At("Index", "9")),
+            };
+            ReferenceGroup rcb = RefGrp("BRCB1", "BRCBRefGrp", "rcb1", new[]
+            {
+                RefGrp("Rpt", "Rpt", null, null, ResGrp("FCDAs", Rs("FCDAGrp", "FCDAGrp", null, It(null, At("FCDAPath", "CTRL/XCBR1.Pos")))))
+            });
+            ReferenceGroup ld = RefGrp("LD1", "DispositivosLogicosRefGrp", null, new[] { rcb }, ResGrp("Mandos", Rs("MandosGrp", "MandosGrp", null)));
+            ld.Features = new Features();
+            ld.Features.Attributes.Add(At("NameDispositivoLogico", "CTRL"));
+
+            var references = new References { Id = "References" };
+            references.ReferenceGroups.Add(RefGrp("IEDRefGrp", "IEDRefGrp", null, null,
+                ResGrp("IEDs", Rs("IEDGrp", "IEDGrp", null, It(null, At("IED_name", "BAY1"), At("IED_id", "3"), At("IED_control", "6"))))));
+            references.ReferenceGroups.Add(RefGrp("IEDs61850RefGrp", "IEDs61850RefGrp", null, new[] { RefGrp("IED3", "IED61850RefGrp", "BAY1", new[] { ld }) }));
+
+            var substDataBase = RefGrp("SubstDataBase", "SubstDataBase", null, new[]
+            {
+                RefGrp("SubstDigSig", null, null, null, ResGrp("SubstSingleDig", Rs("g1", null, "BAY1", signals))),
+                RefGrp("SubstMEAs", null, null, null, ResGrp("SubstMEAs", Rs("g2", null, "BAY1"))),
+                RefGrp("SubstDigCounters", null, null, null, ResGrp("SubstDigCounters", Rs("g3", null, "BAY1"))),
+                RefGrp("SubstDigCmds", null, null, null, ResGrp("SubstDigCmdsResGrp", Rs("g4", null, "BAY1"))),
+                RefGrp("SubstISMs", null, null, null, ResGrp("SubstISMs", Rs("g5", null, "BAY1"))),
+            });
+            var resources = new Resources { Id = "Resources" };
+            resources.ReferenceGroups.Add(substDataBase);
+
+            return new IED { References = references, Resources = resources };
+        }
+
+        [Fact]
+        public void ReimportOfACid_KeepsTheMappedReportAndSignalsAndRebuildsTheirTextCFG()
+        {
+            IED controller = Controller(out Item[] signals);
+
+            var dialog = new MainViewModel(Parse(Cid), controller, false);
+
+            IEDVM bay1 = Assert.Single(dialog.IEDList);
+            Assert.False(bay1.InvalidIED);
+            ReportControlVM rcb = bay1.LDevices.Single().LNodesWithRCB.Single().ReportControlBlocks.Single();
+            Assert.NotNull(rcb.RCBInICF);
+            FCDAVM fcda = rcb.DataSet.FCDAs.Single();
+            Assert.True(fcda.IsSelected);
+            Assert.Equal(true, rcb.IsSelected);
+            // stVal values with a signal in the controller stay chosen; the signal of a value the file lacks is dropped.
+            DAVM stVal = fcda.PointedDO.DAs.Single(da => da.Model.name == "stVal");
+            Assert.Equal(new[] { "off", "on" }, stVal.ValuesForDai.Where(val => val.IsSelected).Select(val => val.Value));
+            Assert.Equal(new[] { signals[2] }, bay1.SignalsMissingInCID);
+
+            var mapping = new MapDataToCPT.DataInsert();
+            mapping.InsertDataInCPT(fcda.PointedDO, fcda.PointedDAI);
+
+            // Position of the attribute in the data object, the enumerated values with their new signal indexes,
+            // then quality and time referring to those signals.
+            Assert.Equal(new[] { "stVal", "q", "t" }, mapping.Map.Select(m => m.DAName));
+            Assert.Equal(new[] { "0,P,MS,2,1,0,2,1", "1,P,Q,MS,2,0,1", "2,P,T,MS,2,0,1" }, mapping.Map.Select(m => m.TextCFG));
+            Assert.Equal(new[] { "0", "1" }, signals.Take(2).Select(s => s.GetAttribByName("Index")._value));
+            Assert.Equal("RO", signals[0].GetAttribByName("Index").ValKind);
+        }
+    }
+}
