@@ -42,11 +42,13 @@ namespace Cymemex.Common.TracerScreen
 
         /// <summary>
         /// Writes the formatted text. Without arguments the text is written as it is, so braces in
-        /// it need no escaping.
+        /// it need no escaping. Returns the formatted text, also while tracing is off (callers put
+        /// it in their reports).
         /// </summary>
-        public static void WriteLine(string format, params object[] args)
+        public static string WriteLine(string format, params object[] args)
         {
             Write(0, false, format, args);
+            return Format(format, args);
         }
 
         /// <summary>

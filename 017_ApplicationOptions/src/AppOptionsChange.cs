@@ -111,6 +111,7 @@ namespace ApplicationOptions
         /// </summary>
         private static void CargaOpcionesDefault(object o)
         {
+            OpcionesClon = ApplicationOptionsManager.AppOptionsManager.CurOpciones;
             CargaOpcionesDefault_2("go");
 
             MuestraOpciones("Module_Options");
@@ -136,8 +137,7 @@ namespace ApplicationOptions
         {
             TracerScreen.WriteLine("CargaOpcionesDefault_2()");
 
-            // OpcionesClon is only set by MuestraOpciones. If it is still null here, this throws
-            // outside the try block.
+            // OpcionesClon is set by MuestraOpciones and CargaOpcionesDefault.
             var lAttribs = OpcionesClon.GetAllChildrenDeep().Where(child => child is Attrib).Cast<Attrib>();
 
             try

@@ -369,7 +369,7 @@ namespace Cymemex.Common.ResourceLibrary
         /// <param name="b"></param>
         /// <param name="bitPos"></param>
         /// <returns></returns>
-        public static ushort[] SetBit(ushort[] b, ushort bitPos)
+        public static ushort[] SetBit(this ushort[] b, ushort bitPos)
         {
             if (bitPos < 0 || bitPos > b.Length*16)
             {
@@ -464,7 +464,7 @@ namespace Cymemex.Common.ResourceLibrary
         /// <param name="b"></param>
         /// <param name="bitPos"></param>
         /// <returns></returns>
-        public static ushort[] UnSetBit(ushort[] b, int bitPos)
+        public static ushort[] UnSetBit(this ushort[] b, int bitPos)
         {
             if (bitPos < 0)
             {

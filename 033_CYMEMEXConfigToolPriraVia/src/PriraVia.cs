@@ -33,19 +33,15 @@ using System.Diagnostics;
 using Cymemex.Common.Infrastructure.Services.ExternalApplicationService;
 using System.Xml;
 using System.Xml.Serialization;
-using Cymemex.Common.ICFDataManager.Models.OnTrigger;
 using Cymemex.Common.ICFDataManager.Interfaces;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.Common.ICFDataManager.Models.WizardConfiguration;
 using Cymemex.Common.ICFDataManager.Utils;
 using Xceed.Wpf.Toolkit;
 using Cymemex.Common.ResourceLibrary.FileParsers;
 using Cymemex.Common.ICFDataManager.ModelsCID;
 using static Cymemex.Common.ICFDataManager.Models.Setting;
-using Cymemex.Common.ICFDataManager.Models.Setup;
 using Cymemex.Common.ResourceLibrary.ConversionFunctions;
 using ApplicationOptionsManager;
-using Cymemex.Common.ICFDataManager.Models.Config;
 using Cymemex.Common.TracerScreen;
 
 namespace CYMEMEX.ConfigTool.PriraVia
@@ -103,7 +99,7 @@ namespace CYMEMEX.ConfigTool.PriraVia
                     Cymemex.Common.ResourceLibrary.GenericAppStatusInfo.Instance.UpdateBarVisibility("Visible");
                     // Zero means the editor was found with a usable version; otherwise any
                     // collected problems are listed to the user.
-                    if (Setting.CheckExistanceOfZIvercomplusAndVersion(ref pathplus, ref ixnebexComPlusErrors,false) == 0)
+                    if (Setting.CheckExistanceOfZIvercomplusAndVersion(out pathplus, ref ixnebexComPlusErrors,false) == 0)
                     {
                         Cymemex.Common.ResourceLibrary.GenericAppStatusInfo.Instance.Reset();
                         if (protecSettings == null)
@@ -136,7 +132,7 @@ namespace CYMEMEX.ConfigTool.PriraVia
 
                     Cymemex.Common.ResourceLibrary.GenericAppStatusInfo.Instance.Reset();
                     Mouse.OverrideCursor = null;
-                    protecSettings.DeselectMe();
+                    protecSettings?.DeselectMe();
                 }
         }
         private static Version minZplusVersion = new Version("2.13");
@@ -498,7 +494,7 @@ namespace CYMEMEX.ConfigTool.PriraVia
             long pos_old = 0;
             string fc = string.Empty;
             bool first=true;
-            fileCFG.JumpToSection("[MAPEO_IEC]", ref pos_old);
+            fileCFG.JumpToSection("[MAPEO_IEC]", out pos_old);
 
             // The first line is already positioned by JumpToSection, so it is read without calling
             // ReadLine. The next "[...]" header ends the section.
@@ -541,7 +537,7 @@ namespace CYMEMEX.ConfigTool.PriraVia
             long pos_old = 0;
             string acronym = string.Empty;
             bool first = true;
-            fileCFG.JumpToSection("[AJUSTES]", ref pos_old);
+            fileCFG.JumpToSection("[AJUSTES]", out pos_old);
 
             try
             {
@@ -640,6 +636,9 @@ namespace CYMEMEX.ConfigTool.PriraVia
             {
 
                 GetProtectionSettingsInfo(ied, protecSettings, csvSettingsDicco);
+                if (protecSettings.privateSettings != null)
+                    GetPrivateSettingsInfo(ied, protecSettings, privateSettingsDicco);
+                GetUserSettingsInfo(ied, userSettingsDicco);
                 WriteCSVFileForZIVercomplus(ied, true);
             }
             catch(Exception ex)
@@ -905,7 +904,7 @@ namespace CYMEMEX.ConfigTool.PriraVia
             {
                 
                     string csvpath = kvp.Value.setting.mmsPath;
-                    string sclpath = Cymemex.Common.ICFDataManager.Models.Setting.ObtenSclpathDeCsvpath(csvpath, ref infoPath);
+                    string sclpath = Cymemex.Common.ICFDataManager.Models.Setting.ObtenSclpathDeCsvpath(csvpath, out infoPath);
                     string acronym = kvp.Value.setting.acronym;
                     DAIHandler dai;
                     if (kvp.Value.setting.refToSettingInCID == null)
@@ -985,7 +984,7 @@ namespace CYMEMEX.ConfigTool.PriraVia
                         , ref SortedDictionary<string, string> tipos)
         {
             xpath_items parts = new xpath_items();
-            string sclpath = ObtenSclpathDeCsvpath(csvpath, ref parts);
+            string sclpath = ObtenSclpathDeCsvpath(csvpath, out parts);
 
             //actualiza el DataStatus
             int pos_000_1000 = (ind * 1000) / tot_lins;

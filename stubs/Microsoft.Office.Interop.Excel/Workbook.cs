@@ -19,7 +19,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             this.application = application;
             FullName = fullName;
-            Sheets = new Sheets();
+            Sheets = new Sheets(this);
         }
 
         internal Application Application => application;
@@ -65,6 +65,27 @@ namespace Microsoft.Office.Interop.Excel
     public class Sheets : IEnumerable
     {
         internal readonly List<Worksheet> Items = new List<Worksheet>();
+        private readonly Workbook workbook;
+
+        internal Sheets(Workbook workbook)
+        {
+            this.workbook = workbook;
+        }
+
+        /// <summary>
+        /// A new empty worksheet named SheetN (the first N not taken), placed before Before or after After; by default
+        /// before the first sheet, as Excel does. Count and Type are not used.
+        /// </summary>
+        public dynamic Add([Optional] object Before, [Optional] object After, [Optional] object Count, [Optional] object Type)
+        {
+            int n = 1;
+            while (Items.Exists(s => string.Equals(s.Name, "Sheet" + n, StringComparison.OrdinalIgnoreCase)))
+                n++;
+            Worksheet sheet = new Worksheet(workbook, "Sheet" + n);
+            int index = After is Worksheet after ? Items.IndexOf(after) + 1 : Before is Worksheet before ? Items.IndexOf(before) : 0;
+            Items.Insert(Math.Max(0, index), sheet);
+            return sheet;
+        }
 
         public int Count => Items.Count;
 

@@ -268,7 +268,7 @@ namespace AlneVio {
             object val = cellValues[ind_fila_origen + 1, 1];
             {
                 //Vamos a ver si es raiz de algún bloque
-                if (val != null) {
+                if (val is string) {
                     string s = val as string;
                     TracerScreen.WriteLineTime("\t\t\t\t\t\t\t\ta3-ProcesaFila()");
                     // If the first cell of the row is the root of a block, the whole row is

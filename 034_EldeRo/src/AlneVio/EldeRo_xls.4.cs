@@ -1,4 +1,4 @@
-using Excel;
+using Excel = Microsoft.Office.Interop.Excel;
 using System;
 using System.Windows.Forms;
 using System.Reflection;
@@ -26,7 +26,7 @@ namespace AlneVio
             openFileDialog.Multiselect = false;
             openFileDialog.InitialDirectory = temp_path;
 
-            if (res_rel == ResRel.OnlyResources)
+            if (res_rel == ResRel.Resources)
             {
                 openFileDialog.Title = "Select " + resources_todos_xls;
                 openFileDialog.Filter = resources_todos_xls + "|" + resources_todos_xls;
@@ -61,8 +61,8 @@ namespace AlneVio
             Excel.Application oDynamic;
             try
             {
-                oDynamic = (Excel.Application)Activator.CreateInstance(
-                System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+                // Excel.Application is the COM class 00024500-0000-0000-C000-000000000046.
+                oDynamic = new Excel.Application();
             }
             catch (Exception ex)
             {
@@ -98,7 +98,7 @@ namespace AlneVio
             List<System.IO.FileStream> v_streams = new List<System.IO.FileStream>();
             List<System.IO.StreamWriter> v_streamwriters = new List<StreamWriter>();
             string name_file;
-            if (res_rel == ResRel.OnlyResources)
+            if (res_rel == ResRel.Resources)
                 name_file = @"Resources_new.{0}.xml";
             else name_file = @"RelayTexts_new.{0}.xml";
 
@@ -144,7 +144,7 @@ namespace AlneVio
                 streamwriter.WriteLine(@"		<LanguageCode>{0}</LanguageCode>", lang_code);    
                 // Only the resources file type carries an icon from row 2; relay texts files skip
                 // it.
-                if (res_rel == ResRel.OnlyResources)
+                if (res_rel == ResRel.Resources)
                 {
                     i_campo = 2;
                     lang_icon = value.GetValue(i_campo, 1 + i) as String;

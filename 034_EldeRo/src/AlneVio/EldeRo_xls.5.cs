@@ -422,7 +422,7 @@ namespace AlneVio
 				// process is left with the file open.
 				wb.Close(false, Type.Missing, Type.Missing);
 				ExcelAplicacion.Quit();
-				System.Runtime.InteropServices.Marshal.FinalReleaseComObject(ExcelAplicacion);
+				LiberaCOM(ExcelAplicacion);
 			}
 			catch (Exception e)
 			{
@@ -436,8 +436,8 @@ namespace AlneVio
 			GC.WaitForPendingFinalizers();
 			GC.Collect();
 			GC.WaitForPendingFinalizers();
-			System.Runtime.InteropServices.Marshal.FinalReleaseComObject(sheet1);  // hoja
-			System.Runtime.InteropServices.Marshal.FinalReleaseComObject(wb);  // Libro
+			LiberaCOM(sheet1);  // hoja
+			LiberaCOM(wb);  // Libro
 			GC.Collect();
 			GC.WaitForPendingFinalizers();
 

@@ -14,6 +14,7 @@ using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ResourceLibrary.Resources;
 using Cymemex.Common.ResourceLibrary.Translation;
+using Translation = Cymemex.Common.ResourceLibrary.Translation;
 using Cymemex.Common.TracerScreen;
 using Environment = System.Environment;
 using FontStyle = System.Drawing.FontStyle;
@@ -206,7 +207,7 @@ namespace AlneVio
                 // counts as an invalid maker rather than an error.
                 try
                 {
-                    Manufacturer = ((Attrib)DataOperators.GetReferencedElement(path, ied, withAlias: false, byRuta: true))._value;
+                    Manufacturer = ((Attrib)DataOperators.GetReferencedElement(path, ied, false, true))._value;
                 }
                 catch (System.Exception)
                 {

@@ -7,11 +7,6 @@ using System.Collections.Generic;
 using System.Xml.XPath;
 using Cymemex.Common.ICFDataManager;
 using Cymemex.Common.ICFDataManager.Operators;
-using Cymemex.Common.ICFDataManager.Exceptions;
-using Cymemex.Common.ICFDataManager.IED.PowerControlSystem;
-using Cymemex.Common.ICFDataManager.IED.Field_Panels;
-using Cymemex.Common.ICFDataManager.IED;
-using Cymemex.Common.SubstationModeling.Triggers;
 using Cymemex.Common.TracerScreen;
 using System.Text;
 
@@ -549,10 +544,10 @@ namespace AlneVio
             System.GC.WaitForPendingFinalizers();
             System.GC.Collect();
             System.GC.WaitForPendingFinalizers();
-            Marshal.FinalReleaseComObject(worksheet_template_origen);
+            LiberaCOM(worksheet_template_origen);
             // Close(false) discards anything changed in the template while it was open.
             workbook_template_origen.Close(false);
-            Marshal.FinalReleaseComObject(workbook_template_origen);
+            LiberaCOM(workbook_template_origen);
             System.GC.Collect();
             System.GC.WaitForPendingFinalizers();
 

@@ -1,5 +1,4 @@
 using netDxf;
-using Cymemex.Common.ICFDataManagerLib;
 using Cymemex.Common.ResourceLibrary.Translation;
 
 namespace AlneVio;

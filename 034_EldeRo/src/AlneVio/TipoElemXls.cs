@@ -16,6 +16,7 @@ namespace AlneVio
         FILENAME,
         DATE,
         INSTANCE,
+        LITERAL,
 
         //campi di tipo item text
         ITEM_TEXT,

@@ -145,7 +145,7 @@ namespace EldeRo
         private static Dictionary<String, IOPins> IOPinsDictionary;
 
         public static List<List<String>> DXFLogic(IED ied, ProgrammableLogic programable_logic, String dirCurrentListadosTime, String iedName, tp_ied tp_ied_dxf,
-            Dictionary<String, String> etiqueta_texto_glo, UpdateDelegate update_dxf, TextoBusy textBusyDxf, List<String> ficherosGenerados)
+            Dictionary<String, String> etiqueta_texto_glo, EldeRo.UpdateDelegate update_dxf, TextoBusy textBusyDxf, List<String> ficherosGenerados)
         {
             IED = ied;
             String tmp_listado_pathname_extendido = tp_ied_dxf.path_listado_destino;
@@ -491,7 +491,7 @@ namespace EldeRo
                     {
                         isSignal = Convert.ToBoolean(signalRef);
                     }
-                    symbol = element.GetProgLogicVarDescription(valueRef, out attValue, isSignal);
+                    symbol = element.GetProgLogicVarDescription(valueRef, ref attValue, isSignal);
                 }
                 else
                 {

@@ -1,7 +1,6 @@
 using netDxf;
 using netDxf.Blocks;
 using netDxf.Entities;
-using netDxf.Header;
 using netDxf.Objects;
 using netDxf.Tables;
 using Cymemex.Common.ICFDataManager.Models;
@@ -12,6 +11,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Shapes;
+using Point = System.Windows.Point;
 
 
 namespace LorreTec

@@ -1,9 +1,7 @@
 using netDxf;
 using netDxf.Blocks;
 using netDxf.Entities;
-using netDxf.Header;
 using netDxf.Tables;
-using Cymemex.Common.ICFDataManager.Helpers;
 using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.TracerScreen;
 using System;

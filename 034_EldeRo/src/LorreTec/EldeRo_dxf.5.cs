@@ -1,6 +1,5 @@
 using netDxf;
 using netDxf.Entities;
-using netDxf.Header;
 using netDxf.Tables;
 using System;
 using System.Collections.Generic;
@@ -253,14 +252,14 @@ namespace LorreTec
                 // barras_resto_pag boundary do not touch.
                 System.Windows.Point P1 = new System.Windows.Point(12, (d_p[ind_doc].size_canvas.Height - (barras_resto_pag[0] - 1)));
                 System.Windows.Point P2 = new System.Windows.Point(12, (d_p[ind_doc].size_canvas.Height - (barras_resto_pag[1] + 1)));
-                PonLineaRecta(d_p[ind_doc].dxf_canvas, P1, P2, null, 3, grosor_con_transp: (short)0);
+                PonLineaRecta(d_p[ind_doc].dxf_canvas, P1, P2, null, 3, transparency: (short)0);
             }
 
             if (barra2)
             {
                 System.Windows.Point P1 = new System.Windows.Point(12, (d_p[ind_doc].size_canvas.Height - (barras_resto_pag[1] - 1)));
                 System.Windows.Point P2 = new System.Windows.Point(12, (d_p[ind_doc].size_canvas.Height - (barras_resto_pag[2] + 1)));
-                PonLineaRecta(d_p[ind_doc].dxf_canvas, P1, P2, null, 3, grosor_con_transp: (short)0);
+                PonLineaRecta(d_p[ind_doc].dxf_canvas, P1, P2, null, 3, transparency: (short)0);
             }
         }
 
@@ -421,7 +420,7 @@ namespace LorreTec
             System.Windows.Point P1 = new System.Windows.Point(p_x, dxf_docpath.size_canvas.Height - p_y);
             p_y -= 40;
             System.Windows.Point P2 = new System.Windows.Point(p_x, dxf_docpath.size_canvas.Height - p_y);
-            PonLineaRecta(dxf_docpath.dxf_canvas, P1, P2, null, 3, grosor_con_transp: 0);
+            PonLineaRecta(dxf_docpath.dxf_canvas, P1, P2, null, 3, transparency: 0);
 
             string UCSImage = cab_sipco.GetAttribValueByName("UCSImage");
             string FicheroSVG = GlobalVariables.IToolTempImagesFolderPath + UCSImage;
@@ -445,13 +444,13 @@ namespace LorreTec
             p_y -= 20;
             string TextoUCS_2 = cab_sipco.GetAttribValueByName("TextoUCS_2");
             SIPCOMngr.GetReferencedAttrib(ref TextoUCS_2, cab_sipco);
-            PonLineaTextoEnDxf(dxf_docpath.dxf_canvas, TextoUCS_2, new System.Windows.Point(p_x + offset_texto, dxf_docpath.size_canvas.Height - p_y), null, 6.0, "ROMANS", 1.0, grosor_con_transp: 0);
+            PonLineaTextoEnDxf(dxf_docpath.dxf_canvas, TextoUCS_2, new System.Windows.Point(p_x + offset_texto, dxf_docpath.size_canvas.Height - p_y), null, 6.0, "ROMANS", 1.0, transparency: 0);
 
             //Texto1
             p_y -= 20;
             string TextoUCS_1 = cab_sipco.GetAttribValueByName("TextoUCS_1");
             SIPCOMngr.GetReferencedAttrib(ref TextoUCS_1, cab_sipco);
-            PonLineaTextoEnDxf(dxf_docpath.dxf_canvas, TextoUCS_1, new System.Windows.Point(p_x + offset_texto, dxf_docpath.size_canvas.Height - p_y), null, 6.0, "ROMANS", 1.0, grosor_con_transp: 0);
+            PonLineaTextoEnDxf(dxf_docpath.dxf_canvas, TextoUCS_1, new System.Windows.Point(p_x + offset_texto, dxf_docpath.size_canvas.Height - p_y), null, 6.0, "ROMANS", 1.0, transparency: 0);
             return sz_ucs;
         }
 

@@ -6,7 +6,6 @@ using netDxf;
 using netDxf.Tables;
 using netDxf.Blocks;
 using netDxf.Entities;
-using netDxf.Header;
 using System.Linq;
 
 using EldeRo;

@@ -10,7 +10,6 @@ using Cymemex.Common.TracerScreen;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using netDxf.Tables;
-using netDxf.Header;
 using Point = System.Windows.Point;
 
 namespace LorreTec
@@ -29,18 +28,18 @@ namespace LorreTec
             Brush b_fgcolor = null;
             double pos_x = 0;
             double pos_y = 0;
-            _ = CYMEMEX_HMI_Parse.GetDouble(ebd.label_x, out pos_x);
+            _ = CYMEMEX_HMI_Parse.GetDouble(ebd.label_x, ref pos_x);
             // The x value is parsed before this check, but a null label_x means the element has no
             // label, so nothing is written.
             if (ebd.label_x == null) return;
-            _ = CYMEMEX_HMI_Parse.GetDouble(ebd.label_y, out pos_y);
+            _ = CYMEMEX_HMI_Parse.GetDouble(ebd.label_y, ref pos_y);
             double scale_x = 1;
             double scale_y = 1;
             scale_x = CYMEMEX_HMI.GetScaleFromTransform(ebd._transform, Constants.Coordenates.X);
             scale_y = CYMEMEX_HMI.GetScaleFromTransform(ebd._transform, Constants.Coordenates.Y);
             SolidColorBrush scb = null;
-            CYMEMEX_HMI_Parse.GetBrush(ebd.label_bgcolor, out b_bgcolor);
-            if (CYMEMEX_HMI_Parse.GetBrush(ebd.label_fgcolor, out b_fgcolor))
+            CYMEMEX_HMI_Parse.GetBrush(ebd.label_bgcolor, ref b_bgcolor);
+            if (CYMEMEX_HMI_Parse.GetBrush(ebd.label_fgcolor, ref b_fgcolor))
             {
                 scb = b_fgcolor as SolidColorBrush;
                 // Black and white foregrounds are dropped, leaving ttfColor null so the text takes
@@ -66,7 +65,7 @@ namespace LorreTec
             string hmi_do_id = null;
             // The object id may name another screen. When it carries no screen id, the data object
             // is looked up in the current screen.
-            CYMEMEX_HMI_Misc.SplitHMIDOReference(ebd.objId, out svg_id, out hmi_do_id);
+            CYMEMEX_HMI_Misc.SplitHMIDOReference(ebd.objId, ref svg_id, ref hmi_do_id);
             if (svg_id != null)
             {
                 svg_aux = svg.getHMI().GetSVGByID(svg_id);
@@ -130,7 +129,7 @@ namespace LorreTec
         {
             bool draw_stroke_brush = true;
             double strokewidth = 0;
-            if (!CYMEMEX_HMI_Parse.GetDouble(p_element._StrokeWidth, out strokewidth))
+            if (!CYMEMEX_HMI_Parse.GetDouble(p_element._StrokeWidth, ref strokewidth))
             {
                 strokewidth = 0;
                 draw_stroke_brush = false;
@@ -326,15 +325,15 @@ namespace LorreTec
             double x = 0;
             double y = 0;
             double strokew = 0;
-            if (!CYMEMEX_HMI_Parse.GetDouble(l_element._X1, out x)) x = 0;
-            if (!CYMEMEX_HMI_Parse.GetDouble(l_element._Y1, out y)) y = 0;
+            if (!CYMEMEX_HMI_Parse.GetDouble(l_element._X1, ref x)) x = 0;
+            if (!CYMEMEX_HMI_Parse.GetDouble(l_element._Y1, ref y)) y = 0;
             Point posIni = new Point(x, y);
-            if (!CYMEMEX_HMI_Parse.GetDouble(l_element._X2, out x)) x = 0;
-            if (!CYMEMEX_HMI_Parse.GetDouble(l_element._Y2, out y)) y = 0;
+            if (!CYMEMEX_HMI_Parse.GetDouble(l_element._X2, ref x)) x = 0;
+            if (!CYMEMEX_HMI_Parse.GetDouble(l_element._Y2, ref y)) y = 0;
             Point posFin = new Point(x, y);
             TracerScreen.WriteLine("positionIni={0}, positionFin={1}", posIni, posFin);
             // A width that cannot be parsed defaults to 1.
-            if (!CYMEMEX_HMI_Parse.GetDouble(l_element._StrokeWidth, out strokew)) strokew = 1;
+            if (!CYMEMEX_HMI_Parse.GetDouble(l_element._StrokeWidth, ref strokew)) strokew = 1;
             if (string.IsNullOrEmpty(l_element._stroke))
             {
                 // A line with no stroke is drawn in #C0C0C0 with width 1, whatever width was
@@ -403,16 +402,16 @@ namespace LorreTec
             TracerScreen.WriteLine("rectElement");
             double x = 0;
             double y = 0;
-            if (!CYMEMEX_HMI_Parse.GetDouble(r_element._posX, out x)) x = 0;
-            if (!CYMEMEX_HMI_Parse.GetDouble(r_element._posY, out y)) y = 0;
+            if (!CYMEMEX_HMI_Parse.GetDouble(r_element._posX, ref x)) x = 0;
+            if (!CYMEMEX_HMI_Parse.GetDouble(r_element._posY, ref y)) y = 0;
 
             Point posIni = new Point(0, 0);
             posIni.X += x;
             posIni.Y += y;
             double h = 0;
             double w = 0;
-            if (!CYMEMEX_HMI_Parse.GetDouble(r_element._width, out w)) w = 0;
-            if (!CYMEMEX_HMI_Parse.GetDouble(r_element._height, out h)) h = 0;
+            if (!CYMEMEX_HMI_Parse.GetDouble(r_element._width, ref w)) w = 0;
+            if (!CYMEMEX_HMI_Parse.GetDouble(r_element._height, ref h)) h = 0;
 
             AciColor lwpl_color = null;
             AciColor hatch_color = null;
@@ -429,7 +428,7 @@ namespace LorreTec
             {
                 // The outline is drawn only when the width parses and the stroke is neither empty
                 // nor "none". A transparent stroke also gives no outline.
-                if (CYMEMEX_HMI_Parse.GetDouble(r_element._StrokeWidth, out strokew) && !string.IsNullOrEmpty(r_element._stroke) && r_element._stroke != "none")
+                if (CYMEMEX_HMI_Parse.GetDouble(r_element._StrokeWidth, ref strokew) && !string.IsNullOrEmpty(r_element._stroke) && r_element._stroke != "none")
                 {
                     Brush stroke = CYMEMEX_HMI_Converters.GetBrushFromString(r_element._stroke);
                     if (stroke != Brushes.Transparent)
@@ -567,19 +566,19 @@ namespace LorreTec
             TracerScreen.WriteLine("eliElement");
             double x = 0;
             double y = 0;
-            if (!CYMEMEX_HMI_Parse.GetDouble(e_element._cx, out x)) x = 0;
-            if (!CYMEMEX_HMI_Parse.GetDouble(e_element._cy, out y)) y = 0;
+            if (!CYMEMEX_HMI_Parse.GetDouble(e_element._cx, ref x)) x = 0;
+            if (!CYMEMEX_HMI_Parse.GetDouble(e_element._cy, ref y)) y = 0;
 
             Point posIni = new Point(0, 0);
             posIni.X += x;
             posIni.Y += y;
             double rx = 0;
             double ry = 0;
-            if (!CYMEMEX_HMI_Parse.GetDouble(e_element._rx, out rx)) rx = 0;
-            if (!CYMEMEX_HMI_Parse.GetDouble(e_element._ry, out ry)) ry = 0;
+            if (!CYMEMEX_HMI_Parse.GetDouble(e_element._rx, ref rx)) rx = 0;
+            if (!CYMEMEX_HMI_Parse.GetDouble(e_element._ry, ref ry)) ry = 0;
 
             double strokew = 0;
-            if (!CYMEMEX_HMI_Parse.GetDouble(e_element._StrokeWidth, out strokew)) strokew = 0;
+            if (!CYMEMEX_HMI_Parse.GetDouble(e_element._StrokeWidth, ref strokew)) strokew = 0;
             Brush stroke = null;
             if (string.IsNullOrEmpty(e_element._stroke))
             {

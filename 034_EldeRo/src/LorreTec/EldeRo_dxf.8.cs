@@ -16,6 +16,7 @@ using Cymemex.Common.TracerScreen;
 using Cymemex.Common.ResourceLibrary;
 using Cymemex.Common.ICFDataManager.Models;
 using CYMEMEX_Common = Cymemex.Common.ResourceLibrary;
+using Image = System.Drawing.Image;
 
 namespace LorreTec {
 	public static partial class EldeRo_dxf {
@@ -488,7 +489,7 @@ namespace LorreTec {
 				CYMEMEX_HMI_ImgMngr.imgOrigen imgOrigen = default(CYMEMEX_HMI_ImgMngr.imgOrigen);
 				string enumImageValAssocName = null;
 
-				var found = CYMEMEX_HMI_ImgMngr.GetInfoFromRef(href, ref imgType, ref imgOrigen, ref enumImageValAssocName);
+				var found = CYMEMEX_HMI_ImgMngr.GetInfoFromRef(href, out imgType, out imgOrigen, out enumImageValAssocName);
 				if(!found) {
 					return null;
 				}
@@ -554,7 +555,7 @@ namespace LorreTec {
 				CYMEMEX_Common.SVG.Catalog sg = new CYMEMEX_Common.SVG.Catalog();
 				for(int i = 0; i < accessories.elemComp.Count; i++) {
 					var gr = accessories.elemComp[i] as GraphDef;
-					CYMEMEX_Common.SVG.AnyFigure af = CYMEMEX_Converters.GetAnyFigureFromElementDef(gr);
+					CYMEMEX_Common.SVG.AnyFigure af = CYMEMEX_Common.SVG.CYMEMEX_Converters.GetAnyFigureFromElementDef(gr);
 					sg.AddElement2Catalog(gr._Class, gr._Id, af);
 				}
 				var svg_fig = CYMEMEX_Common.SVG.Catalog_Mngr.SearchElementAtCatalog(sg, name);

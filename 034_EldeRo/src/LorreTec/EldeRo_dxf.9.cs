@@ -17,6 +17,7 @@ using Cymemex.Common.TracerScreen;
 using EldeRo;
 using Color = System.Drawing.Color;
 using Image = System.Windows.Controls.Image;
+using Point = System.Windows.Point;
 using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace LorreTec

@@ -5,6 +5,7 @@ using Cymemex.Common.Infrastructure.ViewModel;
 using System.Xml.Serialization;
 using Cymemex.Common.Infrastructure.ExtensionMethods;
 using Cymemex.Common.ResourceLibrary;
+using Translation = Cymemex.Common.ResourceLibrary.Translation;
 
 namespace EldeRo.ViewModels
 {

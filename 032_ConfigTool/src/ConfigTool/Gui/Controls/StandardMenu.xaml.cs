@@ -21,6 +21,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ICFDataManager.Models;
+using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure.DependencyInjection;
 using Cymemex.Common.Infrastructure.Services;
 using Cymemex.Common.ResourceLibrary;
@@ -364,6 +365,19 @@ namespace ConfigTool.Gui.Controls
             eventAggregator.GetEvent<CIDImportEvent>().Publish(DataSource.ICF?.SelectedIED);
         }
 
+        private void MenuImportPROCOME_Click(object sender, RoutedEventArgs e)
+        {
+            // The relays are imported into a controller only.
+            IED ied = DataSource.ICF?.SelectedIED;
+            if (ied != null && ied.IsSCU())
+                eventAggregator.GetEvent<PROCOME2CPTImportEvent>().Publish(ied);
+        }
+
+        private void MenuItem_SaveConfigFiles(object sender, RoutedEventArgs e)
+        {
+            eventAggregator.GetEvent<SaveConfigFilesEvent>().Publish(null);
+        }
+
         private void MenuItem_Options(object sender, RoutedEventArgs e)
         {
             string ModuleOptionsName = Constants.ModuleOptionsName;
@@ -374,6 +388,16 @@ namespace ConfigTool.Gui.Controls
                 moduleManager.LoadModule(ModuleOptionsName);
                 //le indico lo que ha de mostrar: 
                 eventAggregator.GetEvent<ShowAppOptionsEvent>().Publish(ModuleOptionsName);
+            }
+        }
+
+        private void MenuItem_OptionsDefault(object sender, RoutedEventArgs e)
+        {
+            string ModuleOptionsName = Constants.ModuleOptionsName;
+            if (File.Exists(Constants.RutaModulos + "\\" + ModuleOptionsName + ".dll"))
+            {
+                moduleManager.LoadModule(ModuleOptionsName);
+                eventAggregator.GetEvent<AppOptionsLoadDefault>().Publish(ModuleOptionsName);
             }
         }
 
@@ -410,6 +434,34 @@ namespace ConfigTool.Gui.Controls
                 moduleManager.LoadModule(infosource.ModuleName);
                 eventAggregator.GetEvent<ConfCompareEvent>().Publish(infosource);
             }
+        }
+
+        private void MenuItem_IECModelling(object sender, RoutedEventArgs e)
+        {
+            eventAggregator.GetEvent<IECModellingEvent>().Publish(DataSource.ICF?.SelectedIED);
+        }
+
+        private void MenuItem_CopyIEDFromICF(object sender, RoutedEventArgs e)
+        {
+            // The positions are copied into a controller only.
+            IED ied = DataSource.ICF?.SelectedIED;
+            if (ied != null && ied.IsSCU())
+                eventAggregator.GetEvent<CallIEDCopierFromICFToICFEvent>().Publish(ied);
+        }
+
+        private void MenuItem_CommsManager(object sender, RoutedEventArgs e)
+        {
+            eventAggregator.GetEvent<CommsManagerEvent>().Publish(null);
+        }
+
+        private void MenuItem_Wizards(object sender, RoutedEventArgs e)
+        {
+            eventAggregator.GetEvent<WizardsEvent>().Publish(null);
+        }
+
+        private void MenuItem_GenerateMICS(object sender, RoutedEventArgs e)
+        {
+            MICSGenerator.GenerateMICS();
         }
 
         #region Estandarización
