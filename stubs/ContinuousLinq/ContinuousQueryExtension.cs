@@ -17,22 +17,22 @@ namespace ContinuousLinq
     {
         public static ReadOnlyContinuousCollection<TSource> Where<TSource>(this ObservableCollection<TSource> source, Func<TSource, bool> filter)
         {
-            return new FilteringCollection<TSource>(source, source, filter);
+            return Filtered(source, source, filter);
         }
 
         public static ReadOnlyContinuousCollection<TSource> Where<TSource>(this ReadOnlyContinuousCollection<TSource> source, Func<TSource, bool> filter)
         {
-            return new FilteringCollection<TSource>(source, source, filter);
+            return Filtered(source, source, filter);
         }
 
         public static ReadOnlyContinuousCollection<TSource> OrderBy<TSource, TKey>(this ObservableCollection<TSource> source, Func<TSource, TKey> keySelector)
         {
-            return new SortingCollection<TSource, TKey>(source, source, keySelector);
+            return Sorted(source, source, keySelector);
         }
 
         public static ReadOnlyContinuousCollection<TSource> OrderBy<TSource, TKey>(this ReadOnlyContinuousCollection<TSource> source, Func<TSource, TKey> keySelector)
         {
-            return new SortingCollection<TSource, TKey>(source, source, keySelector);
+            return Sorted(source, source, keySelector);
         }
 
         public static ReadOnlyContinuousCollection<TResult> Select<TSource, TResult>(this ObservableCollection<TSource> source, Func<TSource, TResult> selector)
@@ -45,19 +45,21 @@ namespace ContinuousLinq
             return new SelectingCollection<TSource, TResult>(source, source, selector);
         }
 
-        /// <summary>The source items that pass the filter, in source order.</summary>
-        private sealed class FilteringCollection<T> : ReadOnlyContinuousCollection<T>, ISourceObserver
+        /// <summary>
+        /// The result of a query over the source items (the filtered items in source order, or the items sorted by key with
+        /// equal keys in source order), run again whenever the source or one of its items changes.
+        /// </summary>
+        private sealed class RequeryingCollection<T> : ReadOnlyContinuousCollection<T>, ISourceObserver
         {
             private readonly IList<T> source;
-            private readonly Func<T, bool> filter;
+            private readonly Func<IList<T>, IEnumerable<T>> query;
             private readonly SourceListener listener;
 
-            public FilteringCollection(IList<T> source, INotifyCollectionChanged notifier, Func<T, bool> filter)
+            public RequeryingCollection(IList<T> source, INotifyCollectionChanged notifier, Func<IList<T>, IEnumerable<T>> query)
                 : base(new ObservableCollection<T>())
             {
-                if (filter == null) throw new ArgumentNullException(nameof(filter));
                 this.source = source;
-                this.filter = filter;
+                this.query = query;
                 listener = new SourceListener(this, notifier);
                 Refresh();
             }
@@ -75,42 +77,20 @@ namespace ContinuousLinq
             private void Refresh()
             {
                 listener.WatchItems(source);
-                Sync(Enumerable.Where(source, filter).ToList());
+                Sync(query(source).ToList());
             }
         }
 
-        /// <summary>The source items sorted by key; equal keys keep their source order.</summary>
-        private sealed class SortingCollection<T, TKey> : ReadOnlyContinuousCollection<T>, ISourceObserver
+        private static ReadOnlyContinuousCollection<T> Filtered<T>(IList<T> source, INotifyCollectionChanged notifier, Func<T, bool> filter)
         {
-            private readonly IList<T> source;
-            private readonly Func<T, TKey> keySelector;
-            private readonly SourceListener listener;
+            if (filter == null) throw new ArgumentNullException(nameof(filter));
+            return new RequeryingCollection<T>(source, notifier, items => Enumerable.Where(items, filter));
+        }
 
-            public SortingCollection(IList<T> source, INotifyCollectionChanged notifier, Func<T, TKey> keySelector)
-                : base(new ObservableCollection<T>())
-            {
-                if (keySelector == null) throw new ArgumentNullException(nameof(keySelector));
-                this.source = source;
-                this.keySelector = keySelector;
-                listener = new SourceListener(this, notifier);
-                Refresh();
-            }
-
-            public void OnSourceChanged(NotifyCollectionChangedEventArgs e)
-            {
-                Refresh();
-            }
-
-            public void OnItemChanged(object item)
-            {
-                Refresh();
-            }
-
-            private void Refresh()
-            {
-                listener.WatchItems(source);
-                Sync(Enumerable.OrderBy(source, keySelector).ToList());
-            }
+        private static ReadOnlyContinuousCollection<T> Sorted<T, TKey>(IList<T> source, INotifyCollectionChanged notifier, Func<T, TKey> keySelector)
+        {
+            if (keySelector == null) throw new ArgumentNullException(nameof(keySelector));
+            return new RequeryingCollection<T>(source, notifier, items => Enumerable.OrderBy(items, keySelector));
         }
 
         /// <summary>One result per source item, at the same index; an item's result is made when the item comes in.</summary>
