@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Microsoft.Practices.Prism.Events;
+using Microsoft.Practices.Unity;
 using ProfileInstaller.ViewModels;
+using Cymemex.Common.Infrastructure.DependencyInjection;
+using Cymemex.Common.ResourceLibrary;
 
 namespace ProfileInstaller
 {
@@ -89,6 +93,12 @@ namespace ProfileInstaller
                 foreach (var group in addedGroups.Concat(removedGroups))
                 {
                     AddNotice(group.Desc + processed);
+                }
+
+                // The shell reloads its profile paths and languages from the data base just changed, on the UI thread.
+                if (addedGroups.Concat(removedGroups).Any())
+                {
+                    ventAviso?.Dispatcher.Invoke(new Action(() => UnitySingleton.Container.Resolve<IEventAggregator>().GetEvent<DDBBChanged>().Publish(null)));
                 }
             }
             catch (Exception ex)
