@@ -231,24 +231,5 @@ namespace CommsManager
             }
             return int.Parse(match.Value);
         }
-
-        /// <summary>
-        /// A file received to a file name (not a folder) lands under its remote name beside it: it
-        /// takes the name asked for.
-        /// </summary>
-        private static void TakeFileName(RXFileVM file)
-        {
-            var target = file.LocalFilePath;
-            if (file.MDirRemotePath || string.IsNullOrEmpty(Path.GetExtension(target)) || file.RemotePath.Length != 1)
-            {
-                return;
-            }
-            var received = Path.Combine(Path.GetDirectoryName(target), Path.GetFileName(file.RemotePath[0]));
-            if (File.Exists(received) && !string.Equals(received, target, StringComparison.OrdinalIgnoreCase))
-            {
-                File.Copy(received, target, true);
-                File.Delete(received);
-            }
-        }
     }
 }

@@ -153,6 +153,7 @@ namespace CommsManager
             foreach (var file in SelectedFileListRX)
             {
                 GetFile(session, file);
+                TakeFileName(file);
             }
         }
 
@@ -197,6 +198,25 @@ namespace CommsManager
                     WinSCP.TransferOperationResult transferResult  = session.GetFiles(@remotepath, @localpathTemporal, false, transferOptions);
                     CheckResult(transferResult);
                 }
+            }
+        }
+
+        /// <summary>
+        /// A file received to a file name (not a folder) lands under its remote name beside it: it
+        /// takes the name asked for.
+        /// </summary>
+        protected static void TakeFileName(RXFileVM file)
+        {
+            var target = file.LocalFilePath;
+            if (file.MDirRemotePath || string.IsNullOrEmpty(Path.GetExtension(target)) || file.RemotePath.Length != 1)
+            {
+                return;
+            }
+            var received = Path.Combine(Path.GetDirectoryName(target), Path.GetFileName(file.RemotePath[0]));
+            if (File.Exists(received) && !string.Equals(received, target, StringComparison.OrdinalIgnoreCase))
+            {
+                File.Copy(received, target, true);
+                File.Delete(received);
             }
         }
 

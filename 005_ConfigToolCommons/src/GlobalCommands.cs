@@ -365,12 +365,12 @@ namespace ConfigToolCommons
         /// then notifyFailure still publishes a failed EndOperationEvent.
         /// </summary>
         public static bool SaveIED2TCFFile(IED ied, string fileNameTCF, bool overwrite = false, bool includeDPF = true, string fileNameDPF = null,
-            bool showResultWindow = true, bool validate = true, bool finishCLIMode = false, bool notifyFailure = false)
+            bool showResultWindow = false, bool validate = true, bool finishCLIMode = false, bool notifyFailure = false)
         {
             _Format formatCID = GetExportFormat(ied, FormatCID);
             if (formatCID == null || string.IsNullOrEmpty(fileNameTCF))
             {
-                ReportUnsupported(FormatTCF);
+                ReportUnsupported(FormatCID);
                 if (notifyFailure)
                     NotifyEnd(false, FormatTCF);
                 return false;
@@ -411,6 +411,8 @@ namespace ConfigToolCommons
             private readonly bool validate;
             private readonly bool finishCLIMode;
             private string waitingFor;
+            private string waitingInfo;
+            private bool requesting;
 
             public TCFSaveJob(IED ied, string fileNameTCF, bool showResultWindow, bool validate, bool finishCLIMode)
             {
@@ -433,20 +435,31 @@ namespace ConfigToolCommons
             {
                 // Kept alive by the subscription itself until the last step ends.
                 EventAggregator.GetEvent<EndOperationEvent>().Subscribe(OnStepEnd, ThreadOption.PublisherThread, true);
-                waitingFor = FormatCID;
-                Export(ied, StagedCID, formatCID, false);
+                Request(FormatCID, StagedCID, formatCID, string.Empty);
+            }
+
+            /// <summary>
+            /// A step ends with its file type and its TypeInfo (the DPF element's id). An export that
+            /// LogicBuild refuses ends while it is asked for, without a file type; imports end without
+            /// one too, so such an end is the step's only then.
+            /// </summary>
+            private void Request(string step, string fileName, _Format format, string typeInfo)
+            {
+                waitingFor = step;
+                waitingInfo = typeInfo ?? string.Empty;
+                requesting = true;
+                Export(ied, fileName, format, false, waitingInfo);
+                requesting = false;
             }
 
             private void OnStepEnd(ResultOpInfo result)
             {
-                // Failures found before the build starts come without a file type.
-                if (result.fileType != waitingFor && !string.IsNullOrEmpty(result.fileType))
+                if (string.IsNullOrEmpty(result.fileType) ? !requesting : result.fileType != waitingFor || result.TypeInfo != waitingInfo)
                     return;
 
                 if (result.success && waitingFor == FormatCID && FormatDPF != null)
                 {
-                    waitingFor = Constants.DPF;
-                    Export(ied, StagedDPF, FormatDPF, false, ied.DevicePreferences.Id);
+                    Request(Constants.DPF, StagedDPF, FormatDPF, ied.DevicePreferences.Id);
                     return;
                 }
 
@@ -456,7 +469,7 @@ namespace ConfigToolCommons
 
             private void Finish(bool built)
             {
-                bool saved = built && File.Exists(StagedCID) && (!validate || IsValid()) && TCFFunctions.CreateTCF(fileNameTCF);
+                bool saved = built && File.Exists(StagedCID) && (!validate || IsValid()) && TCFFunctions.CreateTCF(fileNameTCF, ied);
                 TCFFunctions.DeleteFilesIncludedInTCF(fileNameTCF);
 
                 if (!GlobalVariables.CLIMode)

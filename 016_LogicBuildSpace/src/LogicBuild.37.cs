@@ -143,10 +143,10 @@ namespace LogicBuildSpace
                 logDesc = ndescLog;
                 this.logDescFormat = ndescLogProc;
                 // ErrorMessage keeps its empty default when nErrorMsg is null, but the two lines
-                // after copy their messages as given, so those two fields can become null.
+                // after copy nErrorMsg as given, so those two fields become null in that case.
                 if (nErrorMsg != null)
                     this.ErrorMessage = nErrorMsg;
-                this.ErrorFormatMessage = nFormatErrorMsg;
+                this.ErrorFormatMessage = nErrorMsg;
                 this.ErrorInvalidReferenceMessage = nErrorMsg;
                 this.Linea = nLinea;
 

@@ -63,9 +63,9 @@ namespace ConfigToolCommons.Functions
 		/// staged CID is missing. The staged CID, DPF and uncompressed XML are deleted afterwards;
 		/// the DPF is first copied to the temp folder.
 		/// </summary>
-		public static bool CreateTCF(string filenameTCF)
+		public static bool CreateTCF(string filenameTCF, IED ied)
 		{
-			string DPFCurrentVer = Cymemex.Common.ICFDataManager.Models.DataSource.ICF.IEDs[0].Header.VersionConfDPF;
+			string DPFCurrentVer = ied.Header.VersionConfDPF;
 
 
 			string basename = "";
@@ -102,7 +102,7 @@ namespace ConfigToolCommons.Functions
 
 
 				// update the header version in ICF
-				Cymemex.Common.ICFDataManager.Models.DataSource.ICF.IEDs[0].Header.VersionConfDPF = DPFCurrentVer;
+				ied.Header.VersionConfDPF = DPFCurrentVer;
 
 
 				// set Version to save in TCF
@@ -149,7 +149,7 @@ namespace ConfigToolCommons.Functions
 
 				// The checksum is recomputed after the header version change above so it covers
 				// the new VersionConfDPF.
-				Cymemex.Common.ICFDataManager.Models.Checksum.SetIEDWithDPFChecksum(Cymemex.Common.ICFDataManager.Models.DataSource.ICF.IEDs[0]);
+				Cymemex.Common.ICFDataManager.Models.Checksum.SetIEDWithDPFChecksum(ied);
 
 				return true;
 			}
