@@ -538,9 +538,7 @@ namespace CYMEMEX.DrameNia.Editor
         private bool flgColorComboBox = false;
         private bool flgScaleFigComboBox = false;
         private SVG _FilteredSVG = null;
-#if false // UITextLookupConverter is a static class in 029 (it holds the string extensions): this unused instance cannot be made
         UITextLookupConverter textconverter = new UITextLookupConverter();
-#endif
         private Binding mybinding = UITextLookupConverter.CreateBinding("");
 
 

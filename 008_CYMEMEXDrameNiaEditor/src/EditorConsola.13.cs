@@ -18,7 +18,6 @@ namespace CYMEMEX.DrameNia.Editor
     {
 
         #region gestio dels comuns
-#if false // repeat of RefsValComun (with its RefVal) in EditorConsola.3.xaml.cs (that copy compiles)
         struct RefValComun
         {
             public string m_ref;
@@ -52,7 +51,6 @@ namespace CYMEMEX.DrameNia.Editor
                 else refs.Add(refValComun);
             }
         }
-#endif
         /// <summary>
         /// Seeds dicc_refs_val with one entry per path whose last unit is an Attrib, keyed by that
         /// attribute's reference; a key already present is replaced.

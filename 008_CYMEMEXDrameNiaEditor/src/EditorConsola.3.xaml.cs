@@ -15,6 +15,7 @@ using System.Windows.Shapes;
 using System.Xml.Serialization;
 
 
+using Microsoft.Practices.Prism.UnityExtensions;
 
 using Cymemex.Common.ICFDataManager;
 using Cymemex.Common.ICFDataManager.Models;
@@ -130,6 +131,7 @@ namespace CYMEMEX.DrameNia.Editor
             }
         }
 
+#if false // repeat of RefsValComun in EditorConsola.13.cs (that copy builds: it keeps the first value, as RecalculaValor and AddListRec expect)
         /// <summary>
         /// This is a struct, so AddRef changes _value only on the instance it is called on. Copies
         /// share the same refs list, though, so an added reference shows up in every copy.
@@ -198,6 +200,7 @@ namespace CYMEMEX.DrameNia.Editor
                 }
             }
         }
+#endif
 
         /// <summary>
         /// Only the SLD graphic is passed to FilterSVGs, so a null result there means nothing is

@@ -1,3 +1,4 @@
+using Microsoft.Office.Interop.Excel;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Unity;

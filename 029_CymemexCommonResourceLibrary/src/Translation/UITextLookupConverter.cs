@@ -10,7 +10,7 @@ namespace Cymemex.Common.ResourceLibrary.Translation
     /// the prefix. The class names no WPF type in its fields, so the lookup also runs where WPF is
     /// missing; only CreateBinding needs it.
     /// </summary>
-    public static class UITextLookupConverter
+    public class UITextLookupConverter
     {
         public static string Traduccion(string key)
         {
