@@ -94,7 +94,8 @@ namespace CYMEMEX.DrameNia.Editor
 	        if (!Cymemex.Common.ResourceLibrary.GlobalVariables.Licensed)
 	        {
 		        EditorEnabled = false;
-		        Xceed.Wpf.Toolkit.MessageBox.Show(Cymemex.Common.ResourceLibrary.Translation.UITextLookupConverter.Traduccion("MissingLicenseNoHMI"), Cymemex.Common.ResourceLibrary.Translation.UITextLookupConverter.Traduccion("Information"), MessageBoxButton.OK, MessageBoxImage.Hand);
+		        if (!Cymemex.Common.ResourceLibrary.GlobalVariables.CLIMode)
+			        Xceed.Wpf.Toolkit.MessageBox.Show(Cymemex.Common.ResourceLibrary.Translation.UITextLookupConverter.Traduccion("MissingLicenseNoHMI"), Cymemex.Common.ResourceLibrary.Translation.UITextLookupConverter.Traduccion("Information"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
 	        }
 

@@ -15,6 +15,9 @@ using Cymemex.Common.ResourceLibrary.Translation;
 using System.Collections.Specialized;
 using Cymemex.Common.Infrastructure;
 using System.Windows.Threading;
+using Microsoft.Practices.Prism.Events;
+using Microsoft.Practices.Unity;
+using Cymemex.Common.Infrastructure.DependencyInjection;
 
 namespace Cymemex.ConfigTool.OutPutWindow.Views
 {
@@ -44,6 +47,11 @@ public partial class tablaErroresView : ViewControl
 			if (VistaLista.DataContext != null) {
 				(VistaLista.DataContext as TablaErroresVM).ListaErrores.CollectionChanged += new NotifyCollectionChangedEventHandler(ErrorTabActivate) ;
 			}
+
+			// Errors and option changes are published from any thread; the handlers touch the list, so they run on the UI thread.
+			IEventAggregator eventAggregator = UnitySingleton.Container.Resolve<IEventAggregator>() ;
+			eventAggregator.GetEvent<CambAnchoMensEvent>().Subscribe(PonAnchoMens, ThreadOption.UIThread) ;
+			eventAggregator.GetEvent<AppOptionsChanged>().Subscribe(GeneralOptionsChange, ThreadOption.UIThread) ;
 		}
 		
 		void ErrorTabActivate(object sender , NotifyCollectionChangedEventArgs e )

@@ -20,7 +20,6 @@ namespace ConfigTool.ViewModels
     public class ExportImportVM : ViewModelBase
     {
         private readonly bool isExport;
-        private bool allSelected;
         private DelegateCommand exportCommand;
 
         public ExportImportVM(bool isExport, Constants.allowedIedTypes allowedIedTypes)
@@ -39,6 +38,7 @@ namespace ConfigTool.ViewModels
                     continue;
                 }
                 iedInfo.SelectedFormat = iedInfo.ExportTypes.FirstOrDefault();
+                iedInfo.PropertyChanged += (sender, e) => { if (e.PropertyName == "IsChecked") OnPropertyChanged("AllSelected"); };
                 IEDs.Add(iedInfo);
             }
         }
@@ -50,13 +50,14 @@ namespace ConfigTool.ViewModels
 
         public ObservableCollection<ExportImportIEDInfoVW> IEDs { get; private set; }
 
-        /// <summary>Checks or unchecks every IED.</summary>
+        /// <summary>
+        /// True while every IED is checked, so it follows the IEDs' boxes; setting it checks or unchecks every IED.
+        /// </summary>
         public bool AllSelected
         {
-            get { return allSelected; }
+            get { return IEDs.Any() && IEDs.All(i => i.IsChecked); }
             set
             {
-                allSelected = value;
                 foreach (ExportImportIEDInfoVW iedInfo in IEDs)
                 {
                     iedInfo.IsChecked = value;

@@ -21,7 +21,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Cymemex.Common.CentralError;
 using Cymemex.Common.ICFDataManager.Models;
-using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.Infrastructure.DependencyInjection;
 using Cymemex.Common.Infrastructure.Services;
 using Cymemex.Common.ResourceLibrary;
@@ -367,9 +366,8 @@ namespace ConfigTool.Gui.Controls
 
         private void MenuImportPROCOME_Click(object sender, RoutedEventArgs e)
         {
-            // The relays are imported into a controller only.
             IED ied = DataSource.ICF?.SelectedIED;
-            if (ied != null && ied.IsSCU())
+            if (ied != null)
                 eventAggregator.GetEvent<PROCOME2CPTImportEvent>().Publish(ied);
         }
 
@@ -443,9 +441,8 @@ namespace ConfigTool.Gui.Controls
 
         private void MenuItem_CopyIEDFromICF(object sender, RoutedEventArgs e)
         {
-            // The positions are copied into a controller only.
             IED ied = DataSource.ICF?.SelectedIED;
-            if (ied != null && ied.IsSCU())
+            if (ied != null)
                 eventAggregator.GetEvent<CallIEDCopierFromICFToICFEvent>().Publish(ied);
         }
 
