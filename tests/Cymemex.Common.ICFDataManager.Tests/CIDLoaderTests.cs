@@ -1,6 +1,11 @@
 using System.IO;
 using System.Linq;
+using Cymemex.Common.ICFDataManager.Models;
 using Cymemex.Common.ICFDataManager.ModelsCID;
+using Cymemex.Common.ICFDataManager.Operators;
+using Cymemex.Common.ICFDataManager.Views;
+using Cymemex.Common.Infrastructure.DependencyInjection;
+using Microsoft.Practices.Unity;
 using System.Xml.Serialization;
 using Xunit;
 
@@ -29,7 +34,7 @@ namespace Cymemex.Common.ICFDataManager.Tests
               <FCDA ldInst=""LD0"" prefix="""" lnClass=""XCBR"" lnInst=""1"" doName=""Pos"" daName=""stVal"" fc=""ST"" />
             </DataSet>
             <GSEControl name=""GCB1"" datSet=""DS1"" appID=""G1"" confRev=""1"" />
-            <DOI name=""Mod""><DAI name=""ctlModel""><Val>status-only</Val></DAI></DOI>
+            <DOI name=""Mod""><DAI name=""ctlModel""><Val>status-only</Val></DAI><SDI name=""origin""><DAI name=""orCat""><Val>remote-control</Val></DAI></SDI></DOI>
           </LN0>
           <LN lnClass=""XCBR"" inst=""1"" lnType=""XCBR_T"" prefix="""" />
         </LDevice>
@@ -82,6 +87,49 @@ namespace Cymemex.Common.ICFDataManager.Tests
             Assert.True(fcda.CheckFCDA(scl));
             Assert.False(new tFCDA { ldInst = "LD0", lnClass = "XCBR", lnInst = "2", doName = "Pos", daName = "stVal", fc = tFCEnum.ST }.CheckFCDA(scl));
             Assert.False(new tFCDA { ldInst = "LD0", lnClass = "XCBR", lnInst = "1", doName = "Pos", daName = "q", fc = tFCEnum.ST }.CheckFCDA(scl));
+        }
+
+        private class NoDialogs : IUIWindowDialogService
+        {
+            public bool? ShowDialog(DialogTypes type, string title, object datacontext) { return false; }
+            public void Show(DialogTypes type, string title, object datacontext) { }
+        }
+
+        private const string Mod = "IED/AccessPoint/Server/LDevice[@inst='LD0']/LN0/DOI[@name='Mod']";
+
+        [Fact]
+        public void SclNavigator_FindsDAIsAndNestedSDIsFromTheObjectItIsGiven()
+        {
+            var navigator = new SCLNavigator(Parse(Cid));
+
+            Assert.Equal("IED1", navigator.SelectedObject("IED/@name"));
+            tDAI ctlModel = Assert.IsType<tDAI>(navigator.SelectedObject(Mod + "/DAI[@name='ctlModel']"));
+            // The program's paths name a nested SDI "DAI" (OnTriggerCID) or "SDI" (the sclpaths of the ICF).
+            Assert.Equal("origin", Assert.IsType<tSDI>(navigator.SelectedObject(Mod + "/DAI[@name='origin']")).name);
+            Assert.Equal("orCat", Assert.IsType<tDAI>(navigator.SelectedObject(Mod + "/SDI[@name='origin']/DAI[@name='orCat']")).name);
+            Assert.Equal("status-only", Assert.IsType<tVal>(new SCLNavigator(ctlModel).SelectedObject("Val")).Value);
+        }
+
+        [Fact]
+        public void InitializeCID_TakesAnAttribFromTheCidAndSyncCIDwithICFDataWritesItBack()
+        {
+            // The shell registers its dialog service before DataOperators is first used; the IED has its 61850 limits.
+            UnitySingleton.Container.RegisterInstance<IUIWindowDialogService>(new NoDialogs());
+            SCL scl = Parse(Cid);
+            var attrib = new Attrib { Id = "ctlModel", Name = "ctlModel", _sclpath = Mod + "/DAI[@name='ctlModel']" };
+            var limits = new Group { Id = "61850Limits" };
+            limits.Attributes.Add(new Attrib { Id = "EnumValToCID", _value = "text" });
+            var ied = new IED { Features = new Features { Id = "Features" } };
+            ied.Features.Groups.Add(limits);
+            ied.Features.Attributes.Add(attrib);
+            ied.SetHierarchy();
+
+            SyncIEDWithCID.InitializeCID(scl, ied);
+            Assert.Equal("status-only", attrib._value);
+
+            attrib._value = "direct-with-normal-security";
+            Assert.True(SyncIEDWithCID.SyncCIDwithICFData(ied, scl));
+            Assert.Equal("direct-with-normal-security", scl.IED[0].AccessPoint[0].Server[0].LDevice[0].LN0.DOI[0].GetDAI("ctlModel").GetValue(0));
         }
     }
 }

@@ -133,6 +133,9 @@ namespace Cymemex.Common.ICFDataManager.Models
                     ExtMthds.ReplaceLnClassWithLnTypeInSclPath(Result, ied);
                 }
 
+                // Nested data attributes are looked up as DAI elements, so every "/SDI[" step in
+                // the resolved path is turned into "/DAI[" before navigation.
+                Result = Result.Replace("/SDI[", "/DAI[");
 
                 //Obtenemos la informacion del metodo navegado con el sctripy defenidio al inicio.
                 object node = ied.SCLNav.SelectedObject(Result);

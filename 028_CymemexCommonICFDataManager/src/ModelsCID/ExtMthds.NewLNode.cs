@@ -31,7 +31,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                 lnType = lnType.id,
                 lnClass = lnType.lnClass,
                 inst = inst,
-                prefix = string.IsNullOrEmpty(prefix) ? null : prefix,
+                prefix = prefix,
                 DOI = scl.NewDOIs(lnType)
             };
         }

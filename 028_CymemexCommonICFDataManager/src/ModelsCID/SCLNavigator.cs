@@ -47,10 +47,10 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                 return result;
             try
             {
+                // A new navigator stands on the root object itself, the context node of the path.
                 var navigator = new ObjectXPathNavigator(rootObject);
-                // The context node is the root object itself, not the document node above it.
-                navigator.MoveToFirstChild();
-                string path = xpath.Trim();
+                // The navigator names the SDIs of a DOI or SDI "DAI", as it does the DAIs (see OnTriggerCID).
+                string path = xpath.Trim().Replace("/SDI[", "/DAI[");
                 if (path.StartsWith("/") && !path.StartsWith("//"))
                     path = "/*" + path;
                 XPathNodeIterator iterator = navigator.Select(path);
