@@ -18,9 +18,9 @@ namespace sdf.XPath
     /// [XmlElement], [XmlText], [XmlArray]/[XmlArrayItem], [XmlAnyElement], [XmlAnyAttribute], ...Specified,
     /// ShouldSerialize...), and otherwise simple values as attributes, other objects as child elements and the items
     /// of a collection as repeated elements, each named after the member. The items of a member that [XmlElement]
-    /// maps to several names all take the last one: a DOI's SDIs and DAIs are all "DAI", as the program's SCL paths
-    /// say. Null values show nothing. An object that is already an ancestor (a back reference) is not shown again.
-    /// There are no namespaces.
+    /// maps to several names all take the first of them in ordinal order (not the attributes' order, which reflection
+    /// doesn't fix): a DOI's SDIs and DAIs are all "DAI", as the program's SCL paths say. Null values show nothing.
+    /// An object that is already an ancestor (a back reference) is not shown again. There are no namespaces.
     /// </summary>
     internal sealed class ObjectNode
     {
@@ -390,8 +390,8 @@ namespace sdf.XPath
         {
             if (itemNames == null || itemNames.Count == 0)
                 return name;
-            if (shape == Shape.Element && itemNames.Count > 1 && !string.IsNullOrEmpty(itemNames.Last().Value))
-                return itemNames.Last().Value;
+            if (shape == Shape.Element && itemNames.Count > 1 && itemNames.All(n => !string.IsNullOrEmpty(n.Value)))
+                return itemNames.Select(n => n.Value).OrderBy(n => n, StringComparer.Ordinal).First();
             var type = item.GetType();
             var match = itemNames.FirstOrDefault(n => n.Key == type);
             if (match.Key == null)
