@@ -112,7 +112,7 @@ namespace IECDynamicModel.ViewModels
         /// <summary>
         /// LN0 is appended after the other nodes, so it comes last in the sequence.
         /// </summary>
-        public IEnumerable<LNodeVM> LNodes { get { return ((IEnumerable<LNodeVM>)this.Children).ConcatSingle(LN0); } }
+        public IEnumerable<LNodeVM> LNodes { get { return this.Children.ConcatSingle(LN0); } }
 
         public bool IsRootLD
         {

@@ -1,5 +1,5 @@
+using System;
 using System.Linq;
-using System.Windows;
 using Cymemex.Common.Infrastructure.Gui;
 using Cymemex.Common.Infrastructure.Interfaces;
 using IECDynamicModel.ViewModels;
@@ -23,9 +23,10 @@ namespace IECDynamicModel.Views
         }
 
         /// <summary>
-        /// The tree has settled its selection by the time the button or key is released.
+        /// Every change of the tree's selection is handed on, also the one the tree makes itself
+        /// when its selected item is removed (Remove, Undo).
         /// </summary>
-        private void UserDefinedTree_SelectionMayHaveChanged(object sender, RoutedEventArgs e)
+        private void UserDefinedTree_SelectionChanged(object sender, EventArgs e)
         {
             mainViewModel.SelectedElements = UserDefinedTree.SelectedItems.OfType<ISelectable>().ToList();
         }

@@ -353,7 +353,7 @@ namespace IEDFeatures.ViewModels
             {
                 if (_replaceElement == null)
                 {
-                    _replaceElement = new DelegateCommand<string>(ReplaceElement, mode => CanExecuteReplace(mode) && (mode != "All" || CanExecuteReplaceAll(mode)));
+                    _replaceElement = new DelegateCommand<string>(ReplaceElement, CanExecuteReplace);
                 }
 
                 return _replaceElement;
@@ -465,7 +465,7 @@ namespace IEDFeatures.ViewModels
 
         public static ICommand SetAttribValueToDefaultCommand => _setAttribValueToDefault;
 
-        public ICommand SetAllValuesToDefaultCommand => new DelegateCommand(() => SuperG.Model.SetChildrenAttribsValueToDefaultValue());
+        public ICommand SetAllValuesToDefaultCommand => new DelegateCommand(() => SuperG.Model.SetChildrenAttribsValueToDefaultValue(setDummies: true));
 
         public ICommand ApplyGroupedDataUnitValueChangesCommand => new DelegateCommand(() => eventAggregator.GetEvent<ApplyGroupedDataUnitValueChangesEvent>().Publish(null));
 

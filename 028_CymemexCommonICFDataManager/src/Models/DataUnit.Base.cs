@@ -144,6 +144,12 @@ namespace Cymemex.Common.ICFDataManager.Models
         private object navTreeObject;
 
         /// <summary>
+        /// The roots of the detached templates (dummy items) whose units were given a
+        /// TopMostParent; SetChildrenAttribsValueToDefaultValue reaches them through their Parent.
+        /// </summary>
+        private static readonly List<WeakReference<DataUnit>> dummies = new List<WeakReference<DataUnit>>();
+
+        /// <summary>
         /// Cache of getAllChildren, built by each subclass from its own XML collections. Setting it
         /// to null (ResetChildren) makes the next read rebuild it.
         /// </summary>
@@ -438,7 +444,15 @@ namespace Cymemex.Common.ICFDataManager.Models
         public DataUnit TopMostParent
         {
             get { return topMostParent; }
-            set { topMostParent = value; }
+            set
+            {
+                topMostParent = value;
+                if (value != null && !dummies.Any(dummy => dummy.TryGetTarget(out DataUnit root) && root == value))
+                {
+                    dummies.RemoveAll(dummy => !dummy.TryGetTarget(out _));
+                    dummies.Add(new WeakReference<DataUnit>(value));
+                }
+            }
         }
 
         /// <summary>
@@ -978,11 +992,22 @@ namespace Cymemex.Common.ICFDataManager.Models
 
         /// <summary>
         /// Gives every Attrib below this unit its default value (its model's defaultValue, resolved
-        /// as a Zpath or dictionary text), or an empty value when it has none.
+        /// as a Zpath or dictionary text), or an empty value when it has none. With setDummies, the
+        /// Attribs of the templates (dummy items) that hang below this unit get theirs too: a
+        /// template's Parent is this unit or one below it, but it is none of their children.
         /// </summary>
-        public void SetChildrenAttribsValueToDefaultValue()
+        public void SetChildrenAttribsValueToDefaultValue(bool setDummies = false)
         {
-            foreach (Attrib attrib in GetAllChildrenDeep().OfType<Attrib>())
+            IEnumerable<DataUnit> units = GetAllChildrenDeep();
+            if (setDummies)
+                units = units.Concat(dummies.Select(dummy => dummy.TryGetTarget(out DataUnit root) ? root : null).Where(root =>
+                {
+                    for (DataUnit ancestor = root?.Parent; ancestor != null; ancestor = ancestor.Parent)
+                        if (ancestor == this)
+                            return true;
+                    return false;
+                }).SelectMany(root => root.GetAllChildrenDeep()).ToList());
+            foreach (Attrib attrib in units.OfType<Attrib>())
             {
                 attrib._value = string.IsNullOrEmpty(attrib.DefaultValue) ? string.Empty : attrib.ProcessZpathOrDictionary(attrib.DefaultValue);
                 attrib.OnPropertyChanged(nameof(Attrib.Value));

@@ -46,6 +46,11 @@ namespace Cymemex.Common.Infrastructure.Wpf.Controls
             get { return new ReadOnlyCollection<object>(selectedItems); }
         }
 
+        /// <summary>
+        /// Raised whenever SelectedItems has been set, by the mouse, the keyboard or from code.
+        /// </summary>
+        public event System.EventHandler SelectionChanged;
+
         #endregion
 
         #region Mouse and keyboard
@@ -143,6 +148,7 @@ namespace Cymemex.Common.Infrastructure.Wpf.Controls
             {
                 updatingSelection = false;
             }
+            SelectionChanged?.Invoke(this, System.EventArgs.Empty);
         }
 
         private void Mark(object item, bool selected)

@@ -1,0 +1,52 @@
+using System.Collections.ObjectModel;
+using Cymemex.Common.ICFDataManager.Models;
+using Xunit;
+
+namespace Cymemex.Common.ICFDataManager.Tests
+{
+    public class DataUnitTests
+    {
+        private static Attrib NewAttrib(string defaultValue, string value)
+        {
+            return new Attrib { _defaultValue = defaultValue, _value = value };
+        }
+
+        // A template (dummy item) as IEDFeatures builds one: its Parent is a group of the tree, it is none
+        // of the group's children, and its units have it as their TopMostParent.
+        private static Attrib NewDummyAttrib(DataUnit parent, string defaultValue, string value)
+        {
+            Attrib attrib = NewAttrib(defaultValue, value);
+            Item dummy = new Item { Attributes = new ObservableCollection<Attrib> { attrib }, Parent = parent };
+            attrib.Parent = dummy;
+            attrib.TopMostParent = dummy;
+            return attrib;
+        }
+
+        [Fact]
+        public void SetChildrenAttribsValueToDefaultValue_ReachesTheTemplatesBelowOnlyWithSetDummies()
+        {
+            Group root = new Group();
+            Group group = new Group { Parent = root };
+            Attrib own = NewAttrib("1", "edited");
+            Attrib noDefault = NewAttrib(null, "edited");
+            group.Attributes.Add(own);
+            group.Attributes.Add(noDefault);
+            root.Groups.Add(group);
+            Attrib dummyBelow = NewDummyAttrib(group, "2", "edited");
+            Attrib dummyElsewhere = NewDummyAttrib(new Group(), "3", "edited");
+
+            root.SetChildrenAttribsValueToDefaultValue();
+            Assert.Equal("1", own._value);
+            Assert.Equal(string.Empty, noDefault._value);
+            Assert.Equal("edited", dummyBelow._value);
+
+            root.SetChildrenAttribsValueToDefaultValue(setDummies: true);
+            Assert.Equal("2", dummyBelow._value);
+            Assert.Equal("edited", dummyElsewhere._value);
+
+            // The template's own reset (ResetDummy) needs no flag.
+            dummyElsewhere.Parent.SetChildrenAttribsValueToDefaultValue();
+            Assert.Equal("3", dummyElsewhere._value);
+        }
+    }
+}
