@@ -1,7 +1,9 @@
 using System.IO;
 using System.Linq;
 using Cymemex.Common.ICFDataManager.ModelsCID;
+using System.Xml.Linq;
 using System.Xml.Serialization;
+using Cymemex.Common.XMLLibrary;
 using Xunit;
 
 namespace Cymemex.Common.ICFDataManager.Tests
@@ -71,6 +73,53 @@ namespace Cymemex.Common.ICFDataManager.Tests
             Assert.Equal("10.0.0.10", again.Communication.SubNetwork.Single().ConnectedAP.Single().Address.Single().Value);
             Assert.Equal("GCB1", again.IED.Single().AccessPoint.Single().Server.Single().LDevice.Single().LN0.GSEControl.Single().name);
             Assert.Equal(2, again.DataTypeTemplates.LNodeType.Length);
+        }
+
+        // The test CID with a Private before the Header, a ReportControl without TrgOps, Text, Private and IEDName in the
+        // GSEControl and AccessControl ending the LDevice; its GSE has no MinTime/MaxTime.
+        private static XDocument CidWithPrivates()
+        {
+            XDocument doc = XDocument.Parse(Cid);
+            XNamespace scl = doc.Root.Name.Namespace;
+            doc.Root.AddFirst(new XElement(scl + "Private", new XAttribute("type", "cymemex_Info"), "kept"));
+            XElement ld = doc.Descendants(scl + "LDevice").Single();
+            ld.Add(new XElement(scl + "AccessControl", "any"));
+            ld.Descendants(scl + "DataSet").Single().AddAfterSelf(new XElement(scl + "ReportControl", new XAttribute("name", "RCB1"),
+                new XAttribute("datSet", "DS1"), new XAttribute("rptID", "R1"), new XAttribute("confRev", "1"), new XElement(scl + "OptFields")));
+            // The GSEControl goes after the DOI, where the schema puts it.
+            XElement gcb = ld.Descendants(scl + "GSEControl").Single();
+            gcb.Remove();
+            gcb.Add(new XElement(scl + "Text", "goose"), new XElement(scl + "Private", new XAttribute("type", "cymemex_GCB"), "p"),
+                new XElement(scl + "IEDName", "IED2"));
+            ld.Element(scl + "LN0").Add(gcb);
+            return doc;
+        }
+
+        private static string ElementsInOrder(XDocument doc)
+        {
+            return string.Join("\n", doc.Descendants().Select(e => new string(' ', e.Ancestors().Count()) + e.Name.LocalName));
+        }
+
+        [Fact]
+        public void SclClasses_WriteACidBackWithTheSameElementsInOrder_AndTheEd2SchemaAcceptsIt()
+        {
+            // CIDLoader.SaveCID2File's path: the shared serializer over the model, with the SCL namespace as default.
+            var ns = new XmlSerializerNamespaces();
+            ns.Add("", "http://www.iec.ch/61850/2003/SCL");
+            ns.Add("xsi", "http://www.w3.org/2001/XMLSchema-instance");
+            var text = new StringWriter();
+            XDocument cid = CidWithPrivates();
+            new XmlSerializer(typeof(SCL)).Serialize(text, Parse(cid.ToString()), ns);
+            XDocument written = XDocument.Parse(text.ToString());
+
+            Assert.Equal(ElementsInOrder(cid), ElementsInOrder(written));
+
+            // CIDFileHandler.Validate's check, against the schema shipped for version 2007 revision B.
+            string schema = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Schema", "IEC61850", "Ed2", "SCL.xsd");
+            Assert.True(new XmlSchemaValidator().ValidXmlDoc(cid, schema));
+            Assert.True(new XmlSchemaValidator().ValidXmlDoc(written, schema));
+            written.Root.Element(written.Root.Name.Namespace + "Header").Remove();
+            Assert.False(new XmlSchemaValidator().ValidXmlDoc(written, schema));
         }
 
         [Fact]

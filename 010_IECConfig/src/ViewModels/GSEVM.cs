@@ -28,6 +28,16 @@ namespace IECConfig.ViewModels
             {
                 Children.Add(item);
             }
+            // Missing MinTime and MaxTime elements are created here, with the usual retransmission
+            // times, so their editors have a model to bind to.
+            if (Model.MinTime == null)
+            {
+                Model.MinTime = new tDurationInMilliSec { Value = 10 };
+            }
+            if (Model.MaxTime == null)
+            {
+                Model.MaxTime = new tDurationInMilliSec { Value = 2000 };
+            }
             SetValue minTimeSetter = (val) => MinTime(val);
             Children.Add(new IECAttributeVM("MinTime(mseg)", () => this.Model.MinTime.Value, minTimeSetter));
             SetValue maxTimeSetter = (val) => MaxTime(val);

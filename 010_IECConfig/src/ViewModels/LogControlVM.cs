@@ -34,6 +34,12 @@ namespace IECConfig.ViewModels
             Items = new List<IItem>();
             LogControlData = new LogControlDataVM(this);
             Items.Add(LogControlData);
+            // A missing TrgOps element is created here so the trigger options editor has a model to
+            // bind to; this changes the model just by opening it.
+            if (this.Model.TrgOps == null)
+            {
+                this.Model.TrgOps = new tTrgOps();
+            }
             LogControlTrgOptsData = new TrgOpsVM(this, this.Model.TrgOps, isTrOptionsFixed, false);
             Items.Add(LogControlTrgOptsData);
         }

@@ -42,6 +42,12 @@ namespace IECConfig.ViewModels
 
             RptData = new ReportControlDataVM(this);
             Items.Add(RptData);
+            // A missing TrgOps element is created here, as RptEnabled below, so the trigger options
+            // editor has a model to bind to.
+            if (Model.TrgOps == null)
+            {
+                Model.TrgOps = new tTrgOps();
+            }
             TrgOps = new TrgOpsVM(this, Model.TrgOps, isTrOptionsFixed, true);
             Items.Add(TrgOps);
             OptFields = new OptFieldsVM(this, Model.OptFields);

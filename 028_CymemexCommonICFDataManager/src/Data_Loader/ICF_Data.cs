@@ -49,13 +49,13 @@ namespace Cymemex.Common.ICFDataManager.Data_Loader
         }
 
         /// <summary>
-        /// Reads a configuration file, plain or compressed, as XML. The images of a compressed file are extracted to
-        /// the configuration's temporary folder (renamed ones are listed in Compressor.ParesRenombrado). Null when
-        /// the file can't be read.
+        /// Reads a configuration file, plain or compressed, as XML. With withExtras, the images of a compressed file are
+        /// extracted to the configuration's temporary folder (renamed ones are listed in Compressor.ParesRenombrado),
+        /// as an import into the open configuration needs. Null when the file can't be read.
         /// </summary>
-        public static XDocument LoadICFXDocument(string fileName)
+        public static XDocument LoadICFXDocument(string fileName, bool withExtras = false)
         {
-            using (StreamReader reader = Compressor.GetStreamReaderFromNormalOrCompressedFile(fileName, true, GlobalVariables.IToolConfigTempFolderPath))
+            using (StreamReader reader = Compressor.GetStreamReaderFromNormalOrCompressedFile(fileName, withExtras, GlobalVariables.IToolConfigTempFolderPath))
             {
                 if (reader == null)
                 {

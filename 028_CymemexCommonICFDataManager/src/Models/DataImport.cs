@@ -133,7 +133,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             this._fileName = filename;
             this._projectName = projectName;
             this.DataUnit = null;
-            var importDoc = reader != null ? XDocument.Load(reader) : ICF_Data.LoadICFXDocument(this._fileName);
+            var importDoc = reader != null ? XDocument.Load(reader) : ICF_Data.LoadICFXDocument(this._fileName, true);
             this.importICFNode = importDoc.Element("ICF");
             this.importStereotypesNode = this.importICFNode.Element("Stereotypes");
             // With no id the file must hold exactly one IED element, otherwise Single throws
@@ -156,7 +156,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             this._fileName = filename;
             this._projectName = projectName;
             this.DataUnit = null;
-            var importDoc = reader != null ? XDocument.Load(reader) : ICF_Data.LoadICFXDocument(this._fileName);
+            var importDoc = reader != null ? XDocument.Load(reader) : ICF_Data.LoadICFXDocument(this._fileName, true);
             this.importICFNode = importDoc.Element("ICF");
             this.importStereotypesNode = this.importICFNode.Element("Stereotypes");
             // The node is left null when the file has no IED elements, so a later ImportIED will

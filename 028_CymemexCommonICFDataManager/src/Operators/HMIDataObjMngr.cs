@@ -860,7 +860,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
                         }
 
                         // pos -> gPosition!!
-                        SVGManager.AddUse2SVG(homeSLDSVG, hd1.Id, posSLD, idGraf2Use, hashCode, visibility);
+                        SVGManager.AddUse2SVG(homeSLDSVG, hd1.Id, posSLD, idGraf2Use);
                     }
                     // These stereotypes are drawn only on the SLD page; homePositionSVG is ignored
                     // for them.

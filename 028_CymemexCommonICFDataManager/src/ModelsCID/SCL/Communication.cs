@@ -12,6 +12,9 @@ public partial class tCommunication : tUnNaming
 [XmlType(Namespace = "http://www.iec.ch/61850/2003/SCL")]
 public partial class tSubNetwork : tNaming
 {
+    [XmlAnyElement("BitRate", Namespace = "http://www.iec.ch/61850/2003/SCL")]
+    public XmlElement BitRate { get; set; }
+
     [XmlElement("ConnectedAP")]
     public tConnectedAP[] ConnectedAP { get; set; }
 
@@ -138,8 +141,8 @@ public abstract partial class tControlBlock : tUnNaming
 }
 
 /// <summary>
-/// A new GSE entry starts with a GOOSE multicast address and the usual retransmission
-/// times; a file that holds them overwrites these on load.
+/// A new GSE entry starts with a GOOSE multicast address; a file that holds one overwrites it
+/// on load. MinTime and MaxTime stay as read (null when the file has none).
 /// </summary>
 [XmlType(Namespace = "http://www.iec.ch/61850/2003/SCL")]
 public partial class tGSE : tControlBlock
@@ -147,8 +150,6 @@ public partial class tGSE : tControlBlock
     public tGSE()
     {
         Address = NewAddress("01-0C-CD-01-00-00", "0000");
-        MinTime = new tDurationInMilliSec { Value = 10 };
-        MaxTime = new tDurationInMilliSec { Value = 2000 };
     }
 
     public tDurationInMilliSec MinTime { get; set; }

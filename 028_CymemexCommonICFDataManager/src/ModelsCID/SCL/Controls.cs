@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Xml;
 using System.Xml.Serialization;
 
 /// <summary>
@@ -46,11 +47,6 @@ public abstract partial class tControl : tNaming
 [XmlType(Namespace = "http://www.iec.ch/61850/2003/SCL")]
 public abstract partial class tControlWithTriggerOpt : tControl
 {
-    protected tControlWithTriggerOpt()
-    {
-        TrgOps = new tTrgOps();
-    }
-
     public tTrgOps TrgOps { get; set; }
 
     [XmlAttribute]
@@ -225,6 +221,12 @@ public partial class tLogControl : tControlWithTriggerOpt
 [XmlType(Namespace = "http://www.iec.ch/61850/2003/SCL")]
 public abstract partial class tControlWithIEDName : tControl
 {
+    /// <summary>
+    /// The subscribers' IEDName elements, kept as read.
+    /// </summary>
+    [XmlAnyElement("IEDName", Namespace = "http://www.iec.ch/61850/2003/SCL")]
+    public XmlElement[] IEDName { get; set; }
+
     [XmlAttribute]
     public uint confRev { get; set; }
 }
@@ -232,6 +234,12 @@ public abstract partial class tControlWithIEDName : tControl
 [XmlType(Namespace = "http://www.iec.ch/61850/2003/SCL")]
 public partial class tGSEControl : tControlWithIEDName
 {
+    /// <summary>
+    /// Ed2.1, kept as read.
+    /// </summary>
+    [XmlAnyElement("Protocol", Namespace = "http://www.iec.ch/61850/2003/SCL")]
+    public XmlElement Protocol { get; set; }
+
     [XmlAttribute]
     public string appID { get; set; }
 }
@@ -245,6 +253,9 @@ public partial class tSampledValueControl : tControlWithIEDName
     }
 
     public tSampledValueControlSmvOpts SmvOpts { get; set; }
+
+    [XmlAnyElement("Protocol", Namespace = "http://www.iec.ch/61850/2003/SCL")]
+    public XmlElement Protocol { get; set; }
 
     [XmlAttribute]
     public string smvID { get; set; }

@@ -11,6 +11,9 @@ public partial class tIED : tNaming
     [XmlElement("AccessPoint")]
     public tAccessPoint[] AccessPoint { get; set; }
 
+    [XmlAnyElement("KDC", Namespace = "http://www.iec.ch/61850/2003/SCL")]
+    public XmlElement[] KDC { get; set; }
+
     [XmlAttribute]
     public string type { get; set; }
 
@@ -317,6 +320,13 @@ public partial class tAccessPoint : tNaming
     public tServerAt[] ServerAt { get; set; }
 
     public tServices Services { get; set; }
+
+    /// <summary>
+    /// Ed2: GOOSESecurity and SMVSecurity, kept as read.
+    /// </summary>
+    [XmlAnyElement("GOOSESecurity", Namespace = "http://www.iec.ch/61850/2003/SCL")]
+    [XmlAnyElement("SMVSecurity", Namespace = "http://www.iec.ch/61850/2003/SCL")]
+    public XmlElement[] Security { get; set; }
 }
 
 [XmlType(Namespace = "http://www.iec.ch/61850/2003/SCL")]
@@ -326,6 +336,9 @@ public partial class tServer : tUnNaming
 
     [XmlElement("LDevice")]
     public List<tLDevice> LDevice { get; set; }
+
+    [XmlAnyElement("Association", Namespace = "http://www.iec.ch/61850/2003/SCL")]
+    public XmlElement[] Association { get; set; }
 }
 
 [XmlType(AnonymousType = true, Namespace = "http://www.iec.ch/61850/2003/SCL")]
@@ -355,6 +368,9 @@ public partial class tLDevice : tUnNaming
 
     [XmlElement("LN")]
     public List<tLN> LN { get; set; }
+
+    [XmlAnyElement("AccessControl", Namespace = "http://www.iec.ch/61850/2003/SCL")]
+    public XmlElement AccessControl { get; set; }
 
     [XmlAttribute]
     public string inst { get; set; }

@@ -107,7 +107,8 @@ public partial class tHeader
 
 /// <summary>
 /// Base of every SCL element that may carry Text, Private and attributes of other
-/// namespaces. Child elements no member maps are kept in Any and written back.
+/// namespaces. Text, and child elements no member maps, are kept in Any and written back
+/// first, where Text stands; the derived classes map the schema's other elements in order.
 /// </summary>
 [XmlType(Namespace = "http://www.iec.ch/61850/2003/SCL")]
 public abstract partial class tBaseElement
