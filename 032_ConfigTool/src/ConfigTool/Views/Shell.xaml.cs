@@ -68,13 +68,13 @@ namespace ConfigTool.Views
                 // the constructor returns and the dispatcher runs, not while the window is still
                 // being built.
                 if (!GlobalVariables.CLIMode)
-                    System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Send,
-                        new Action(() =>
-                        {
-                            // The topmost Form is passed as the owner so the notice shows above other
-                            // windows instead of behind the shell.
-                            System.Windows.Forms.MessageBox.Show(new Form() { TopMost = true }, msg);
-                        }));
+                System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Send,
+                    new Action(() =>
+                    {
+                        // The topmost Form is passed as the owner so the notice shows above other
+                        // windows instead of behind the shell.
+                        System.Windows.Forms.MessageBox.Show(new Form() { TopMost = true }, msg);
+                    }));
 
                 // Cambiar título de app
                 (this.DataContext as ShellViewModel).ShellTitle = UITextLookupConverter.Traduccion("AppTitle") + "_Demo";
