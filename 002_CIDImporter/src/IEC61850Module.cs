@@ -92,6 +92,7 @@ namespace CIDImporter
 			}
 			catch (Exception)
 			{
+				Input.Mouse.OverrideCursor = null;
 				// Any failure, including one during mapping, ends up in a generic insertion-failed
 				// message and a cleared status text.
 				Xceed.Wpf.Toolkit.MessageBox.Show(Application.Current.MainWindow, UITextLookupConverter.Traduccion("InsertionFailed"));
