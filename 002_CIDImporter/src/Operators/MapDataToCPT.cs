@@ -103,6 +103,8 @@ namespace CIDImporter.Operators
                         continue;
                     }
 
+                    tagIEDAttribInfo = new AttribInfo("Tag_IED", iedVM.IEDIdentifier);
+
                     // Get handlers for the resource groups where the signals are inserted
                     DataUnit disRG = DataOperators.GetReferencedElement("%$.Resources.SubstDataBase.SubstDigSig.SubstSingleDig%", CPT);
                     DataUnit measRG = DataOperators.GetReferencedElement("%$.Resources.SubstDataBase.SubstMEAs.SubstMEAs%", CPT);
@@ -785,8 +787,7 @@ namespace CIDImporter.Operators
 
         static DataUnit AddSignalToBBDD(RsGroup parent, string desc, string fcdaPath, string stereotype, ref List<AttribInfo> attribNameOrZPathInfoList, ref List<AttribInfo> xmlAttribInfoList)
         {
-            // Requires tagIEDAttribInfo from AddIEDReferences for this session; on updates it
-            // keeps the value of the last IED that was added.
+            // Requires tagIEDAttribInfo, set for the IED currently being processed.
             attribNameOrZPathInfoList.Add(tagIEDAttribInfo);
             // Desc_red is cut to 40 characters; Desc keeps the full text.
             string desc_red = desc.Length > 40 ? desc.Substring(0, 40) : desc;
