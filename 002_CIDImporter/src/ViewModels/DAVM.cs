@@ -41,6 +41,7 @@ namespace CIDImporter.ViewModels
             cdc = parentDAVM.cdc;
             FC = parentDAVM.FC;
             ComplexDaName = parentDAVM.ComplexDaName + "." + tDA.name;
+            IsSpecialBtype = Consts.NonConfigurableTypes.Contains(tDA.bType);
             SetupChildren(tDA, validChildren);
         }
 
@@ -323,7 +324,7 @@ namespace CIDImporter.ViewModels
                 
                 // The attribute ends up selected only if at least one of its values matched a
                 // signal.
-                IsSelected = ValuesForDai.Any(val => val.IsSelected);
+                SetIsChecked(ValuesForDai.Any(val => val.IsSelected), true, true);
             }
             else
             {
