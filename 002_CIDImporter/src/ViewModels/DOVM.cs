@@ -134,7 +134,13 @@ namespace CIDImporter.ViewModels
             FCDAPath = parentDO.FCDAPath + "." + Name;
             // Shares the parent's list instance, so later changes to the parent's AllowedFCs are
             // seen by its sub objects.
-            AllowedFCs = parentDO.AllowedFCs;
+            ShareAllowedFCs(parentDO.AllowedFCs);
+        }
+
+        private void ShareAllowedFCs(IList<tFCEnum> allowedFCs)
+        {
+            AllowedFCs = allowedFCs;
+            SDOs.ForEach(sdo => sdo.ShareAllowedFCs(allowedFCs));
         }
 
         public string Desc { get; private set; }
