@@ -142,7 +142,7 @@ namespace CIDImporter.ViewModels
                 //NO tDA, is a SDO
                 tSDO isdo = item as tSDO;
                 //if SDO, IF FC in list add i if there is at least on DA data
-                if (doParent.SDOs.Single(sdo => sdo.Name == isdo.name).ContainsFCValidData) i++;
+                if (doParent.SDOs.FirstOrDefault(sdo => sdo.Name == isdo.name)?.ContainsFCValidData == true) i++;
             }
             return i;
         }
