@@ -139,9 +139,14 @@ namespace CIDImporter.ViewModels
                 var DigIED = digRsGrp.getAllChildren.SingleOrDefault(rs => rs.Tag == IEDName) as RsGroup;
                 var MeaIED = meaRsGrp.getAllChildren.SingleOrDefault(rs => rs.Tag == IEDName) as RsGroup;
                 var PulIED = pulRsGrp.getAllChildren.SingleOrDefault(rs => rs.Tag == IEDName) as RsGroup;
+                if (DigIED == null || MeaIED == null || PulIED == null)
+                {
+                    InvalidIED = true;
+                    return;
+                }
 
                 // Digital, measurement and counter signals are merged into one list. Each group
-                // must hold an RsGroup tagged with this IED name, or this line throws.
+                // must hold an RsGroup tagged with this IED name, or the IED is marked invalid.
                 SignalsInIED = DigIED.Items.Concat(MeaIED.Items).Concat(PulIED.Items).ToList();
 
                 // This starts as a copy of all configured signals. Entries are meant to be removed
