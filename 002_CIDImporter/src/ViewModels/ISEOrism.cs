@@ -83,7 +83,7 @@ namespace CIDImporter.ViewModels
                     }
                     return null;
                 }
-                     ).FirstOrDefault();
+                     ).FirstOrDefault(c => c != null);
             }
         }
     }
