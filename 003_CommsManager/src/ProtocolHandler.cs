@@ -576,7 +576,7 @@ namespace CommsManager
                         if (!isKERNEL)
                         {
                             var resInfo = new ResultOpInfo
-                            { success = true, fileType = tXFileVM.Id };
+                            { success = true, fileType = tXFileVM.BuildFormat, TypeInfo = tXFileVM.ParamsBuild };
 
                             CompileFinished(resInfo);
                         }
@@ -589,6 +589,15 @@ namespace CommsManager
                         // A failed generation clears the selection, which takes the file out of
                         // SelectedFileListTX, so it no longer blocks the "all built" check.
                         tXFileVM.IsSelected = false;
+
+                        if (!SelectedFileListTX.Any(f => f.MustBuild && !f.IsCompiled.HasValue))
+                        {
+                            CommsManagerModule.EventAggregator.GetEvent<EndOperationEvent>().Unsubscribe(CompileFinished);
+                            if (SelectedFileListTX.Any(f => f.IsCompiled == true))
+                            {
+                                SendData();
+                            }
+                        }
                     }
                 }
             }
@@ -686,9 +695,10 @@ namespace CommsManager
                         {
                             Directory.CreateDirectory(tXFileVm.SaveConfigPath);
                         }
-                        // This copies LocalFilePath. When that path is a directory, File.Copy
-                        // throws.
-                        File.Copy(tXFileVm.LocalFilePath, tXFileVm.SaveConfigPath + "\\" + tXFileVm.CIDName + ".CID", true);
+                        // This copies LocalFilePath, or the .CID file inside it when that path
+                        // is a directory.
+                        string saveSource = Directory.Exists(tXFileVm.LocalFilePath) ? targetDir + tXFileVm.CIDName + ".CID" : tXFileVm.LocalFilePath;
+                        File.Copy(saveSource, tXFileVm.SaveConfigPath + "\\" + tXFileVm.CIDName + ".CID", true);
                     }
 
                     #endregion
