@@ -251,6 +251,8 @@ namespace CommsManager
 
                 if(stream != null && protocol == WinSCP.Protocol.Sftp)
                 {
+                    if (stream.CanSeek)
+                        stream.Position = 0;
                     session.PutFile(stream, remotePath, transferOptions);
                 }
 
