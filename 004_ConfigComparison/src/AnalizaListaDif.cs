@@ -253,7 +253,7 @@ namespace ConfigComparison
             else if (elem2 != "")
             {
                 rep = new ReportDiferencia(elem2);
-                if (attrval2 != null) rep.attrs.Add(new RepAttr(elem2, attrval2[0], ""));
+                if (attrval2 != null) rep.attrs.Add(new RepAttr(elem2, "", attrval2[0]));
                 else rep.attrs.Add(new RepAttr(elem2, "", ""));
             }
             return rep;
