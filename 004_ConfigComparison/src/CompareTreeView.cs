@@ -76,22 +76,28 @@ namespace ConfigComparison
                              _tv2.Nodes[n2].Text.StartsWith(CABECECERAS[nc]))
                     {
                         // A node that starts with the current header on one side only is passed
-                        // over unmarked, while the other side stays on its node.
-                        n2++;
+                        // over unmarked, while the other side stays on its node, unless that other
+                        // node matches no header still to come; then that node is passed over.
+                        if (EsCabeceraPendiente(_tv1.Nodes[n1].Text, nc)) n2++;
+                        else n1++;
                     }
                     else if (_tv1.Nodes[n1].Text.StartsWith(CABECECERAS[nc]) &&
                             !_tv2.Nodes[n2].Text.StartsWith(CABECECERAS[nc]))
                     {
-                        n1++;
+                        if (EsCabeceraPendiente(_tv2.Nodes[n2].Text, nc)) n1++;
+                        else n2++;
                     }
                     else if (!_tv1.Nodes[n1].Text.StartsWith(CABECECERAS[nc]) &&
                              !_tv2.Nodes[n2].Text.StartsWith(CABECECERAS[nc]))
                     {
-                        // When neither current node starts with the current header, the first pass
+                        // When neither current node starts with the current header, a node that
+                        // matches no header still to come is passed over. Otherwise the first pass
                         // only clears the flag and the second advances to the next header. Node
                         // indexes stay put, so the same two nodes are tested against that next
                         // header.
-                        if (primeroNOK) { primeroNOK = false; }
+                        if (!EsCabeceraPendiente(_tv1.Nodes[n1].Text, nc)) { n1++; }
+                        else if (!EsCabeceraPendiente(_tv2.Nodes[n2].Text, nc)) { n2++; }
+                        else if (primeroNOK) { primeroNOK = false; }
                         else { nc++; primeroNOK = true; }
                     }
                 }
@@ -99,6 +105,14 @@ namespace ConfigComparison
                 _tv2.EndUpdate();
             }
             return Resultado;
+        }
+
+        /// <summary>
+        /// True when the text starts with the header at position desde or any later one.
+        /// </summary>
+        private bool EsCabeceraPendiente(string texto, int desde)
+        {
+            return CABECECERAS.Skip(desde).Any(c => texto.StartsWith(c));
         }
 
         DiffNodos ComparaNode(TreeNode _tn1, TreeNode _tn2, ref Dictionary<TreeNode, List<TreeNodeColorFragment>> tree1NodeColorSwitches, ref Dictionary<TreeNode, List<TreeNodeColorFragment>> tree2NodeColorSwitches, string selectedSyncFullPath)
@@ -264,8 +278,8 @@ namespace ConfigComparison
             // Handles exactly one child against none. A lone Value or Val child gets a blank copy
             // in the childless node, and the real one is marked extra. Any other lone child gets a
             // bare, untagged placeholder, and both sides are marked different. One side childless
-            // with two or more children on the other reaches the else branch, where neither loop
-            // runs and nothing is marked.
+            // with two or more children on the other reaches the else branch, where the leftover
+            // loops add the placeholders.
             if (NumSubNodesTree1 == 1 && NumSubNodesTree2 == 0)
             {
                 
@@ -425,15 +439,24 @@ namespace ConfigComparison
                     n++;
                 }
                 //comparar los nodos restantes
-                if ((n < NumSubNodesTree2) && (n >= NumSubNodesTree1) && NumSubNodesTree1 > 0)
+                if ((n < NumSubNodesTree2) && (n >= NumSubNodesTree1))
                 {
                     for (; n < NumSubNodesTree2; n++)
                     {
                         TreeNode inNodeTree1 = new TreeNode();
-                        inNodeTree1 = _tn1.Nodes[NumSubNodesTree1 - 1];
                         TreeNode inNodeTree2 = new TreeNode();
                         inNodeTree2 = _tn2.Nodes[n];
-                        TreeNode newNodeInTree = InsertEmptyNodeInTree(ref inNodeTree1, ref inNodeTree2, ref tree1NodeColorSwitches);
+                        TreeNode newNodeInTree;
+                        if (_tn1.Nodes.Count == 0)
+                        {
+                            newNodeInTree = InsertFinalNodeInTree(ref _tn1, ref _tn2, ref tree1NodeColorSwitches);
+                            inNodeTree1 = newNodeInTree;
+                        }
+                        else
+                        {
+                            inNodeTree1 = _tn1.LastNode;
+                            newNodeInTree = InsertEmptyNodeInTree(ref inNodeTree1, ref inNodeTree2, ref tree1NodeColorSwitches);
+                        }
                         ExportDiference exportDiff = new ExportDiference(newNodeInTree, inNodeTree2, ExportDiference.DiffClasses.MissingData);
                         if (!ExportDiference.ExistDiffinList(exportDiff))
                             ExportDiffList.Add(exportDiff);
@@ -451,15 +474,24 @@ namespace ConfigComparison
                 }
                 // Mirror case: leftover tree 1 children get blank copies in tree 2 and are
                 // recorded as exclusive data.
-                if ((n < NumSubNodesTree1) && (n >= NumSubNodesTree2) && NumSubNodesTree2 > 0)
+                if ((n < NumSubNodesTree1) && (n >= NumSubNodesTree2))
                 {
                     for (; n < NumSubNodesTree1; n++)
                     {
                         TreeNode inNodeTree1 = new TreeNode();
                         inNodeTree1 = _tn1.Nodes[n];
                         TreeNode inNodeTree2 = new TreeNode();
-                        inNodeTree2 = _tn2.Nodes[NumSubNodesTree2 - 1];
-                        TreeNode newNodeInTree = InsertEmptyNodeInTree(ref inNodeTree2, ref inNodeTree1, ref tree2NodeColorSwitches);
+                        TreeNode newNodeInTree;
+                        if (_tn2.Nodes.Count == 0)
+                        {
+                            newNodeInTree = InsertFinalNodeInTree(ref _tn2, ref _tn1, ref tree2NodeColorSwitches);
+                            inNodeTree2 = newNodeInTree;
+                        }
+                        else
+                        {
+                            inNodeTree2 = _tn2.LastNode;
+                            newNodeInTree = InsertEmptyNodeInTree(ref inNodeTree2, ref inNodeTree1, ref tree2NodeColorSwitches);
+                        }
                         ExportDiference exportDiff = new ExportDiference(inNodeTree1, newNodeInTree, ExportDiference.DiffClasses.ExclusiveData);
                         if (!ExportDiference.ExistDiffinList(exportDiff))
                             ExportDiffList.Add(exportDiff);
