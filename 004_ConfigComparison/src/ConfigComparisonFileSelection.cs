@@ -822,7 +822,10 @@ namespace ConfigComparison
                         
                         TransferOperationResult transferResult = remoteSession.GetFiles(FileTypeCID_IRLFamily, localPath + @"\*", false, transferoptions);
                         
-                        transferResult.Check();
+                        if (transferResult.Transfers.Count != 0)
+                        {
+                            transferResult.Check();
+                        }
 
                         if (transferResult.Transfers.Count == 1)
                         {
@@ -925,23 +928,31 @@ namespace ConfigComparison
                 {
                     if (fileExtension1 == FileExtensionsXML)
                     {
-                        XElement xmlRoot1 = XElement.Load(fileConfigurationPath1);
-
-                        if (xmlRoot1 != null)
+                        try
                         {
-                            string fileFamilyTag1 = xmlRoot1.Name.ToString();
+                            XElement xmlRoot1 = XElement.Load(fileConfigurationPath1);
 
-                            XElement xmlRoot2 = XElement.Load(fileConfigurationPath2);
-
-                            if (xmlRoot2 != null)
+                            if (xmlRoot1 != null)
                             {
-                                string fileFamilyTag2 = xmlRoot2.Name.ToString();
+                                string fileFamilyTag1 = xmlRoot1.Name.ToString();
 
-                                if (fileFamilyTag1 == fileFamilyTag2)
+                                XElement xmlRoot2 = XElement.Load(fileConfigurationPath2);
+
+                                if (xmlRoot2 != null)
                                 {
-                                    validConfigurationFile = true;
+                                    string fileFamilyTag2 = xmlRoot2.Name.ToString();
+
+                                    if (fileFamilyTag1 == fileFamilyTag2)
+                                    {
+                                        validConfigurationFile = true;
+                                    }
                                 }
                             }
+                        }
+                        catch (Exception ex)
+                        {
+                            validConfigurationFile = false;
+                            CentralConsoleAndErrorManager.ThrowErrorDeveloper(ex.Message);
                         }
                     }
                     else
