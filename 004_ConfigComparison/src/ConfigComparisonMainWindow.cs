@@ -903,7 +903,10 @@ namespace ConfigComparison
 
         private void MenuItemActionsCompare_Click(System.Object sender, System.EventArgs e)
         {
+            this.ccLW = new ConfigComparisonLoadWindow();
+            this.ccLW.Show();
             CompareConfigFiles();
+            this.ccLW.Close();
         }
 
         #endregion
