@@ -152,14 +152,11 @@ namespace ConfigComparison
 
             if (AttrX != "" && AttrY != "")
             {
-                if (int.Parse(AttrY) > int.Parse(AttrX))
-                    return -1;
-                else
-                    return 1;
+                return int.Parse(AttrX).CompareTo(int.Parse(AttrY));
             }
-            else if (AttrX == "")
+            else if (AttrX == "" && AttrY != "")
                 return 1;
-            else if (AttrY == "")
+            else if (AttrY == "" && AttrX != "")
                 return -1;
 
             return 0;
@@ -186,23 +183,20 @@ namespace ConfigComparison
                 {
                     if (AttrInstX != "" && AttrInstY != "")
                     {
-                        if (int.Parse(AttrInstY) > int.Parse(AttrInstX))
-                            return -1;
-                        else
-                            return 1;
+                        return int.Parse(AttrInstX).CompareTo(int.Parse(AttrInstY));
                     }
-                    else if (AttrInstX == "")
+                    else if (AttrInstX == "" && AttrInstY != "")
                         return 1;
-                    else if (AttrInstY == "")
+                    else if (AttrInstY == "" && AttrInstX != "")
                         return -1;
                     return 0;
                 }
                 else
                     return AttrPrefX.CompareTo(AttrPrefY);
             }
-            else if (AttrPrefX == "")
+            else if (AttrPrefX == "" && AttrPrefY != "")
                 return 1;
-            else if (AttrPrefY == "")
+            else if (AttrPrefY == "" && AttrPrefX != "")
                 return -1;
 
             return 0;
