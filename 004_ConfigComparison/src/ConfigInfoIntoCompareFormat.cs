@@ -717,6 +717,11 @@ namespace ConfigComparison
                         return errorCode;
                     }
                 }
+                else
+                {
+                    CentralConsoleAndErrorManager.AddErrorToFile(ResultFileName, UITextLookupConverter.Traduccion(InternalErrorCode[ERROR_ZIVERCOMPLUS]));
+                    errorCode = ERROR_ZIVERCOMPLUS;
+                }
             }
             else
             {
