@@ -15,6 +15,8 @@ namespace ConfigComparison
         {
             if (_fileName == null || !File.Exists(_fileName)) 
                 fileDestino = "";
+            else if (!ConfigComparisonUtils.GeneraFicheroDeTrabajo(_fileName, _tipo, ref fileDestino, true))
+                fileDestino = "";
             if(fileDestino!="" && File.Exists(fileDestino))
             {
                 try
