@@ -87,6 +87,7 @@ namespace ConfigComparison
 
             listaDATypeConEnum = this.GeneraListaDATypeConEnum();
             int nDATpesConEnum = 0;
+            if (listaDATypeConEnum != null)
             foreach (DAType datype in listaDATypeConEnum)
             {
                 nDATpesConEnum += datype.bdas.Count;
@@ -94,6 +95,7 @@ namespace ConfigComparison
 
             listaDOTypeConEnum = this.GeneraListaDOTypeConEnum(listaDATypeConEnum);
             int nDOTpesConEnum = 0;
+            if (listaDOTypeConEnum != null)
             foreach (DOType dotype in listaDOTypeConEnum)
             {
                 nDOTpesConEnum += dotype.das.Count;
@@ -101,6 +103,7 @@ namespace ConfigComparison
 
             listaLNodeTypeConEnum = this.GeneraListaLNodeTypeConEnum(listaDOTypeConEnum);
             int nLNTpesConEnum = 0;
+            if (listaLNodeTypeConEnum != null)
             foreach (LNodeType lntype in listaLNodeTypeConEnum)
             {
                 nLNTpesConEnum += lntype.dos.Count;
