@@ -107,11 +107,11 @@ namespace Cymemex.Common.ResourceLibrary.Varios
 
             busyIndicator.IsBusy = true;
             GlobalCommands.EnableWindow(new System.Windows.Interop.WindowInteropHelper(System.Windows.Application.Current.MainWindow).Handle, false);
-            // DoWork runs off the UI thread while this delegate sets BusyContent directly, without
-            // going through the dispatcher passed in.
+            // DoWork runs off the UI thread, so this delegate sets BusyContent through the
+            // dispatcher passed in.
             UpdateDelegate update = delegate (string s)
             {
-                busyIndicator.BusyContent = s;
+                dispe.BeginInvoke(new Action(() => busyIndicator.BusyContent = s));
             };
 
             worker.DoWork += (o, ea) =>
@@ -199,6 +199,8 @@ namespace Cymemex.Common.ResourceLibrary.Varios
                 // Runs on the thread that started the worker, so the busy flag is cleared and the
                 // window enabled again even if DoWork threw.
                 busyIndicator.IsBusy = false;
+                if (ea.Error != null)
+                    TracerScreen.TracerScreen.WriteLine("exc={0}", ea.Error.ToString());
                 GlobalCommands.EnableWindow(new System.Windows.Interop.WindowInteropHelper(System.Windows.Application.Current.MainWindow).Handle, true);
             };
             worker.RunWorkerAsync();
