@@ -49,9 +49,9 @@ namespace ConfigToolCommons
                 // Suffix format is _yyyyMMdd_HHmmss, e.g. _20240305_091502, so two saves within
                 // the same second get the same name.
                 var dateAndTime = "_" + DateTime.Now.Year + DateTime.Now.Month.ToString("00") + DateTime.Now.Day.ToString("00") + "_" + DateTime.Now.Hour.ToString("00") + DateTime.Now.Minute.ToString("00") + DateTime.Now.Second.ToString("00");
-                // For a folder the suffix goes on the parent path from GetDirectoryName, not on
-                // the folder itself.
-                newPath = isFolder ? path + dateAndTime : path + @"\" + fileName + dateAndTime + extension;
+                // For a folder the suffix goes on the folder path itself, without any trailing
+                // separator.
+                newPath = isFolder ? finalAnswer.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + dateAndTime : path + @"\" + fileName + dateAndTime + extension;
 
                 if (!GlobalVariables.CLIMode)
                 {
@@ -131,9 +131,16 @@ namespace ConfigToolCommons
                 {
                     if (!File.Exists(path))
                     {
-                        var di = Directory.CreateDirectory(path);
-                        if ((di != null) && di.Exists)
-                            return true;
+                        try
+                        {
+                            var di = Directory.CreateDirectory(path);
+                            if ((di != null) && di.Exists)
+                                return true;
+                        }
+                        catch (Exception)
+                        {
+                            return false;
+                        }
                     }
                     return false;
                 }
