@@ -825,6 +825,7 @@ namespace ConfigToolCommons.Functions
             Fileset = fileset;
             FileNameDestTCF = fileNameDestTCF;
             FileNameBinFile = null;
+            ShowResultWindow = showResultWindow;
             IsCreateMode = false;
 
             //------- start checks
@@ -1124,7 +1125,7 @@ namespace ConfigToolCommons.Functions
 		private static bool HasConfigurationSettings(SCL newCID)
 		{
 
-			bool settings = newCID.IED[0].AccessPoint[0].Private.Any(priv => priv.type != null && priv.type == "cymemex_Settings");
+			bool settings = newCID.IED[0].AccessPoint[0].Private != null && newCID.IED[0].AccessPoint[0].Private.Any(priv => priv.type != null && priv.type == "cymemex_Settings");
 			if (string.IsNullOrEmpty(Fileset) && !settings)
 			{
 				CentralConsoleAndErrorManager.AddErrorCLIMode("[" + Constants.ParameterNotFoundErrorCode.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.ParameterNotFoundErrorCode]) + " (-se ) ",
@@ -1282,14 +1283,14 @@ namespace ConfigToolCommons.Functions
             IsCreateMode = true;
 
 			//------- start checks
-			CentralConsoleAndErrorManager.showInOutputView = false;
-
-			Mouse.OverrideCursor = Cursors.Wait;
-
 			if (!IsValidParametersCreateTCF(fileNameTCF, fileNameSCD, IEDName, fileset, fileNameDPF, binFile))
 			{
 				return false;
 			}
+
+			CentralConsoleAndErrorManager.showInOutputView = false;
+
+			Mouse.OverrideCursor = Cursors.Wait;
 
 			if (!IsCanCreateDestFile(fileNameTCF))
 			{
@@ -1409,6 +1410,7 @@ namespace ConfigToolCommons.Functions
 			{
 				DPFValidate(new Cymemex.Common.ResourceLibrary.ResultOpInfo { success = true });
 			}
+			CentralConsoleAndErrorManager.showInOutputView = true;
 			return true;
 		}
 
