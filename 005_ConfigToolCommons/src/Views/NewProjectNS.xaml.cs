@@ -638,25 +638,6 @@ namespace ConfigToolCommons.Views
                     Grid4Selectors.UpdateLayout();
                 }
 
-                // A model passes only when the family definition accepts it and no option mask
-                // fails. Either failure clears the file results, except in import mode, where they
-                // are kept.
-                if (ihfData.ValidateModel(_selectedIEDFam, tmpmodel) && !anyConstraintFails)
-                {
-                    checkFileExistance(ihfData);
-                }
-                else
-                {
-                    if (!string.IsNullOrEmpty(ModelTextBox.Text))
-                    { 
-                        SetResultAndTooltip2Image(imgModel, false, UITextLookupConverter.Traduccion("ModelValidationError"));
-                    }
-                    if (!importModeOn)
-                    {
-                        CleanData();
-                    }
-                }
-
                 int iModLen = tmpmodel.Length;
                 // Setting SelectedIndex below raises ComboModelComponent_SelectionChanged.
                 // manualEditing stops that handler from calling UpdateModelData, which would
@@ -723,6 +704,26 @@ namespace ConfigToolCommons.Views
                     }
                 }
                 manualEditing = false;
+                CheckModelDataConstraints();
+
+                // A model passes only when the family definition accepts it and no option mask
+                // fails. Either failure clears the file results, except in import mode, where they
+                // are kept.
+                if (ihfData.ValidateModel(_selectedIEDFam, tmpmodel) && !anyConstraintFails)
+                {
+                    checkFileExistance(ihfData);
+                }
+                else
+                {
+                    if (!string.IsNullOrEmpty(ModelTextBox.Text))
+                    { 
+                        SetResultAndTooltip2Image(imgModel, false, UITextLookupConverter.Traduccion("ModelValidationError"));
+                    }
+                    if (!importModeOn)
+                    {
+                        CleanData();
+                    }
+                }
             }
             catch (Exception e)
             {
@@ -1101,6 +1102,7 @@ namespace ConfigToolCommons.Views
                         CentralConsoleAndErrorManager.ThrowErrorDeveloper("Unable to load ihf file: " + selectedFamilyInfo.modelInfo.ihfFileName);
                         return;
                     }
+                    _selectedIEDFam = null;
                     for (int iIEDFamily = 0; iIEDFamily < _ihfData.IEDFamilies.Count; iIEDFamily++)
                     {
                         if (string.Compare(_ihfData.IEDFamilies[iIEDFamily].name, selectedFamilyInfo.modelInfo.familyName, true) == 0)
@@ -1109,10 +1111,10 @@ namespace ConfigToolCommons.Views
                             break;
                         }
                     }
-                    // This check can only catch a null left from an earlier selection. When no
-                    // name matches, the previous family stays assigned.
+                    // When no name matches, no family stays assigned and the grid is cleared.
                     if (_selectedIEDFam == null)
                     {
+                        ClearGrid();
                         Xceed.Wpf.Toolkit.MessageBox.Show(System.Windows.Application.Current.MainWindow, UITextLookupConverter.Traduccion("MsgUnableToLoadIHFFile"),
                                         UITextLookupConverter.Traduccion("Warning"), System.Windows.MessageBoxButton.OK);
                         CentralConsoleAndErrorManager.ThrowErrorDeveloper("Invalid ihf file. Family name in HwLibrary does not correspond to the folder family name. Name in HwLibrary: " + selectedFamilyInfo.modelInfo.ihfFileName);
@@ -1193,6 +1195,7 @@ namespace ConfigToolCommons.Views
             ComboBox comboSelector = (sender as ComboBox);
             // Restores the selection saved in DropDownOpened when the list closes without a new
             // choice.
+            ContractCombobox(comboSelector);
             if ((comboSelector.SelectedIndex == -1) && (idxSelectedItemComboBoxToken != -1))
             {
                 comboSelector.SelectedIndex = idxSelectedItemComboBoxToken;
