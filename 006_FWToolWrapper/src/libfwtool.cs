@@ -382,9 +382,9 @@ namespace FWToolWrapper
                         {
                             tempFile = Marshal.PtrToStringAnsi((IntPtr)out_file);
                             // For example, a current directory of C:\work and -out out/a.bin give
-                            // "C:\work.\out\a.bin.fwtool". Forward slashes become backslashes
+                            // "C:\work\out\a.bin.fwtool". Forward slashes become backslashes
                             // before ".fwtool" is appended.
-                            tempFileDir = (System.IO.Directory.GetCurrentDirectory() + ".\\" + tempFile.Replace("/", "\\") + ".fwtool");
+                            tempFileDir = (System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), tempFile.Replace("/", "\\")) + ".fwtool");
                             Console.Write(System.IO.Directory.GetCurrentDirectory() + "\n" + tempFile.Replace("/", "\\") + "\n");
                             // This creates or truncates the intermediate file so the native calls
                             // get an existing path. Dispose releases the handle so the library can
@@ -427,6 +427,26 @@ namespace FWToolWrapper
                             wstatus = encrypt(quiet, in_file, out_file, encert);
                         }
 
+                    }
+                    // Verify runs only alone (0x08) or together with decrypt (0x18). Other
+                    // combinations that include 0x08 skip it.
+                    if (!aborted && (operation == 0x08 || operation == 0x18))
+                    {
+                        if (in_file == null || CAfile == null)
+                        {
+                            wstatus = -2;
+                            aborted = true;
+                        }
+                        else if (operation == 0x18)
+                        {
+                            // The verify output, with the PKCS7 signature layer removed, is
+                            // written to the intermediate file instead of -out.
+                            wstatus = verify(quiet, in_file, (char*)tempFilePtr, policy, CAfile, CRLfile);
+                        }
+                        else
+                        {
+                            wstatus = verify(quiet, in_file, out_file, policy, CAfile, CRLfile);
+                        }
                     }
                     if (!aborted && (operation & 0x10) == 0x10)
                     {
@@ -481,26 +501,6 @@ namespace FWToolWrapper
                         }
                     }
 
-                    // Verify runs only alone (0x08) or together with decrypt (0x18). Other
-                    // combinations that include 0x08 skip it.
-                    if (!aborted && (operation == 0x08 || operation == 0x18))
-                    {
-                        if (in_file == null || CAfile == null)
-                        {
-                            wstatus = -2;
-                            aborted = true;
-                        }
-                        else if (operation == 0x18)
-                        {
-                            // The verify output, with the PKCS7 signature layer removed, is
-                            // written to the intermediate file instead of -out.
-                            wstatus = verify(quiet, in_file, (char*)tempFilePtr, policy, CAfile, CRLfile);
-                        }
-                        else
-                        {
-                            wstatus = verify(quiet, in_file, out_file, policy, CAfile, CRLfile);
-                        }
-                    }
                     // Info runs only when it is the sole operation. It requires -manifest, which
                     // is passed as info's output file.
                     if (!aborted && operation == 0x20)
