@@ -10,6 +10,7 @@ using Cymemex.Common.Infrastructure.DependencyInjection;
 using Cymemex.Common.Infrastructure.Interfaces;
 using Cymemex.Common.ResourceLibrary;
 using System.Collections.Generic;
+using System.Linq;
 using Cymemex.Common.ICFDataManager.Interfaces;
 
 namespace GooseInTree
@@ -49,7 +50,7 @@ namespace GooseInTree
         /// </summary>
         public object View
         {
-            get { return container.Resolve<IView>("GooseInTree"); }
+            get { return gooseInView; }
         }
 
         #endregion
@@ -188,8 +189,8 @@ namespace GooseInTree
             var scl = param as SCL;
             mainViewModel.LoadSCL(scl);
             documentRegion.Activate(gooseInView);
-            // The first IED is selected after loading. An ICF with no IEDs throws here.
-            mainViewModel.SelectedIED = DataSource.ICF.IEDs[0];
+            // The first IED is selected after loading. An ICF with no IEDs selects none.
+            mainViewModel.SelectedIED = DataSource.ICF.IEDs.FirstOrDefault();
         }
 
         private void ResetTree(object obj)
