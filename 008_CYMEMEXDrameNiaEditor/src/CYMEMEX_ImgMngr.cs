@@ -212,7 +212,7 @@ namespace CYMEMEX.DrameNia.Editor
             // The canvas is measured and arranged at its declared Width and Height so that a
             // canvas never shown on screen still has an actual size before rendering. If Width or
             // Height is unset (NaN) the layout gives no usable size and the check below fails.
-            Size newsize = new Size(cnv2Convert.Width, cnv2Convert.Height);
+            Size newsize = new Size(double.IsNaN(cnv2Convert.Width) ? 0 : cnv2Convert.Width, double.IsNaN(cnv2Convert.Height) ? 0 : cnv2Convert.Height);
             cnv2Convert.Measure(newsize);
             cnv2Convert.Arrange(new Rect(newsize));
             cnv2Convert.UpdateLayout();
