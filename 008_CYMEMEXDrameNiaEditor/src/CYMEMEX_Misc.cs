@@ -644,12 +644,11 @@ namespace CYMEMEX.DrameNia.Editor
             for (int i = 0; i < pathF.Segments.Count; i++)
             {
                 LineSegment curSeg = pathF.Segments[i] as LineSegment;
-                if (i > 0)
+                if (i > 0 && newPf.Segments.Count > 0)
                 {
-                    LineSegment prevSeg = pathF.Segments[i - 1] as LineSegment;
-                    // A segment is dropped when its end point equals the previous or the next
-                    // segment's end point, so every copy of a repeated point is removed, not just
-                    // one.
+                    LineSegment prevSeg = newPf.Segments[newPf.Segments.Count - 1] as LineSegment;
+                    // A segment is dropped when its end point equals the last kept or the next
+                    // segment's end point, so only one copy of a repeated point is kept.
                     if (prevSeg.Point == curSeg.Point) continue;
                 }
                 if (i < pathF.Segments.Count - 1)
@@ -720,7 +719,7 @@ namespace CYMEMEX.DrameNia.Editor
                     {
                         PolyLineSegment segmento = pathsegment as PolyLineSegment;
                         for (int iPoint = 0; iPoint < segmento.Points.Count; iPoint++)
-                            segmento.Points[iPoint] = new Point(segmento.Points[iPoint].X, segmento.Points[iPoint].Y);
+                            segmento.Points[iPoint] = new Point(segmento.Points[iPoint].X + pOffset.X, segmento.Points[iPoint].Y + pOffset.Y);
                     }
                 }
             }
