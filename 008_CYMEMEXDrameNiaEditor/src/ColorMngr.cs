@@ -95,8 +95,8 @@ namespace CYMEMEX.DrameNia.Editor
             }
         }
         /// <summary>
-        /// This is the outline counterpart of UpdateColorFondoAtElement. Stroke is read without a
-        /// null check, unlike Fill there.
+        /// This is the outline counterpart of UpdateColorFondoAtElement. An ellipse, rectangle or
+        /// path with no Stroke is left without an outline, as Fill is there.
         /// </summary>
         public static void UpdateColorBordeAtElement(EditorConsola ed, DrawingPage drPage, ElemDibujo e_dib, string newColor, bool undoRedo, int ind_elem)
         {
@@ -118,8 +118,8 @@ namespace CYMEMEX.DrameNia.Editor
             else if(fme is System.Windows.Shapes.Ellipse)
             {
                 System.Windows.Shapes.Ellipse el = fme as System.Windows.Shapes.Ellipse;
-                oldColor=el.Stroke.ToString();
-                if (oldColor!=newColor)
+                if(el.Stroke!=null) oldColor=el.Stroke.ToString();
+                if (el.Stroke!=null && oldColor!=newColor)
                 {
                     el.Stroke = Cymemex.Common.ResourceLibrary.CYMEMEX_HMI_Converters.GetBrushFromString(newColor);
                     isModified=true;
@@ -128,8 +128,8 @@ namespace CYMEMEX.DrameNia.Editor
             else if(fme is System.Windows.Shapes.Rectangle)
             {
                 System.Windows.Shapes.Rectangle rect=fme as System.Windows.Shapes.Rectangle;
-                oldColor=rect.Stroke.ToString();
-                if (oldColor!=newColor)
+                if(rect.Stroke!=null) oldColor=rect.Stroke.ToString();
+                if (rect.Stroke!=null && oldColor!=newColor)
                 {
                     rect.Stroke = Cymemex.Common.ResourceLibrary.CYMEMEX_HMI_Converters.GetBrushFromString(newColor);
                     isModified=true;
@@ -138,8 +138,8 @@ namespace CYMEMEX.DrameNia.Editor
             else if(fme is System.Windows.Shapes.Path)
             {
                 System.Windows.Shapes.Path path=fme as System.Windows.Shapes.Path;
-                oldColor=path.Stroke.ToString();
-                if (oldColor!=newColor)
+                if(path.Stroke!=null) oldColor=path.Stroke.ToString();
+                if (path.Stroke!=null && oldColor!=newColor)
                 {
                     path.Stroke = Cymemex.Common.ResourceLibrary.CYMEMEX_HMI_Converters.GetBrushFromString(newColor);
                     isModified=true;
