@@ -633,10 +633,14 @@ namespace CYMEMEX.DrameNia.Editor
                 // 2º El primer enlazado al Data Object
                 if (miElemDib.positionConf.refElemDib != null)
                 {
-                    // When the reference element fails, the method returns before the linked
-                    // copies are touched and before the home page is restored.
+                    // When the reference element fails, the home page is restored and the method
+                    // returns before the linked copies are touched.
                     if (!UpdateElemDibujoRep(miElemDib.positionConf.refElemDib, value.ToString()))
+                    {
+                        if (bAnySVGActive)
+                            miElemDib.mainEditor.FuncActivatePageinBlock(miElemDib.mainEditor.GetActiveBlockPage(), miElemDib.homeSVG, null);
                         return "";
+                    }
                 }
 
                 /////////////////////////////
