@@ -791,15 +791,14 @@ namespace CYMEMEX.DrameNia.Editor
                     (Element.elem as ExtendedTextBlock).Foreground = (matrizElement.elem as ExtendedTextBlock).Foreground;
                     Element.elemLabel.Foreground = (matrizElement.elem as ExtendedTextBlock).Foreground;
                 }
-                // The line's direction vector is kept from the matrix, then the endpoints are
-                // shifted by the X1/Y1 move between matrix and target. This shift is applied a
-                // second time on top of the vector.
+                // The line's second endpoint is taken from the matrix, then shifted by the X1/Y1
+                // move between matrix and target, so the direction vector is kept.
                 if (Element.elem is Line)
                 {
                     Line actLineTarget = Element.elem as Line, actLineRef = matrizElement.elem as Line;
                     Point relvec = new Point(actLineRef.X2 - actLineRef.X1, actLineRef.Y2 - actLineRef.Y1);
-                    actLineTarget.X2 = actLineTarget.X1 + relvec.X;
-                    actLineTarget.Y2 = actLineTarget.Y1 + relvec.Y;
+                    actLineTarget.X2 = actLineRef.X1 + relvec.X;
+                    actLineTarget.Y2 = actLineRef.Y1 + relvec.Y;
                     Point offv = new Point(actLineTarget.X1 - actLineRef.X1, actLineTarget.Y1 - actLineRef.Y1);
                     actLineTarget.X2 += offv.X;
                     actLineTarget.Y2 += offv.Y;
