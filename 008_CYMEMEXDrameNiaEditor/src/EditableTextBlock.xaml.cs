@@ -240,12 +240,14 @@ namespace CYMEMEX.DrameNia.Editor
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             // Validate first so rejected text is reverted before edit mode ends.
+            bool wasEditing = IsInEditMode;
             TestTextValue();
 
             // After Return, Tab or Escape edit mode is already off, so a later focus loss does
             // nothing here.
-            if (IsInEditMode)
+            if (wasEditing)
             {
+                if (!IsInEditMode) SetValue(IsInEditModeProperty, true);
                 IsInEditMode = false;
 
                 if (_LostFocusCallback != null) _LostFocusCallback();
