@@ -138,7 +138,7 @@ namespace CYMEMEX.DrameNia.Editor
         string[] scalesFig = new string[] {
                     "x0.33", "x0.4", "x0.5", "x0.66", "x1", "x1.5", "x2", "x2.5", "x3", "##"};
         double[] scalesFigVal = new double[] {
-                    0.3333, 0.4, 0.5, 0.6, 1.0, 1.5, 2.0, 2.5, 3.0, -1};
+                    0.3333, 0.4, 0.5, 0.6667, 1.0, 1.5, 2.0, 2.5, 3.0, -1};
 
         #region --- Llaves para barra de Clipboard ---
         KeyGesture gestCut = new KeyGesture(Key.X, ModifierKeys.Control);
@@ -287,6 +287,8 @@ namespace CYMEMEX.DrameNia.Editor
                     case BotonPasoA.Pos2Sld: myNBinding = UITextLookupConverter.CreateBinding("DrawingPassButton2Pos"); fmElem.MouseDown += this.cbPassButtonEditLink_MouseDown; break;
                     default: return;
                 }
+                fmElem.SetBinding(FrameworkElement.ToolTipProperty, myNBinding);
+                return;
             }
 
             TracerScreen.WriteLineTime("2+CustomizeAllItems()");
