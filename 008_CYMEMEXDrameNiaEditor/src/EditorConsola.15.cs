@@ -727,9 +727,9 @@ namespace CYMEMEX.DrameNia.Editor
         {
             if (IsCanvasActive())
             {
-                // The limit is lineThicknessList.Length, not Length - 1, so from the last valid
-                // index this still steps the index one place past the end.
-                if (LineThicknessCBox.SelectedIndex < lineThicknessList.Length)
+                // The limit is the last item of the combo box, so the index never steps past the
+                // end of the list.
+                if (LineThicknessCBox.SelectedIndex < LineThicknessCBox.Items.Count - 1)
                     LineThicknessCBox.SelectedIndex = LineThicknessCBox.SelectedIndex + 1;
             }
         }
