@@ -310,7 +310,7 @@ namespace CYMEMEX.DrameNia.Editor
             if (m_ledBlock.IsLedLineSelected) return;
 
             //Disable any LedLine edition
-            for (int i = 0; i < GetNumberOfSelectedItems(); i++)
+            for (int i = GetNumberOfSelectedItems() - 1; i >= 0; i--)
             {
                 FrameworkElement fewLedBlock = GetElementFromSelectionAtIndex(i);
                 if (GestionDibujos.IsLedLine(fewLedBlock))
