@@ -87,6 +87,10 @@ namespace CYMEMEX.DrameNia.Editor
 					break;
 				case BasicRep.image:
 					break;
+				case BasicRep.rectangle:
+					return new ElemDibujo(this, Tool.ARectangle, defRep);
+				case BasicRep.ellipse:
+					return new ElemDibujo(this, Tool.AnEllipse, defRep);
 
 				default:
 					return null;
