@@ -413,7 +413,7 @@ namespace CYMEMEX.DrameNia.Editor
         {
             BitmapSource initial = new BitmapImage(new Uri(location));
 
-            int[] pixels = new int[(int)initial.Width * (int)initial.Height];
+            int[] pixels = new int[initial.PixelWidth * initial.PixelHeight];
 
             // Stride is the bytes per row, rounded up to whole bytes. For example, 10 pixels at 32
             // bits per pixel give (320 + 7) / 8 = 40.
@@ -428,7 +428,7 @@ namespace CYMEMEX.DrameNia.Editor
             // transparent white = 16777215
 
 
-            for (int i = 0; i < (int)initial.Width * (int)initial.Height; i++)
+            for (int i = 0; i < initial.PixelWidth * initial.PixelHeight; i++)
             {
                 if (pixels[i] == color)
                 {
