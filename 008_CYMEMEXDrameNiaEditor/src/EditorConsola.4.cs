@@ -73,7 +73,7 @@ namespace CYMEMEX.DrameNia.Editor
                     // its label.
                     if (elemDib.IsAtPosition == false)
                     {
-                        if (!(elemDib.elem is ExtendedTextBlock)) // No lo es, cogemos los de la referencia
+                        if (!(elemDib.elem is ExtendedTextBlock) && elemDib.positionConf.refElemDib != null) // No lo es, cogemos los de la referencia
                         {
                             if (elemDib.positionConf.refElemDib != null)
                             {
