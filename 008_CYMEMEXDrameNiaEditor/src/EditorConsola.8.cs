@@ -96,14 +96,6 @@ namespace CYMEMEX.DrameNia.Editor
                             System.Windows.Controls.Canvas.SetLeft(drawingLine, ptElemDibOffset.X + ptNormOffset.X);
                             System.Windows.Controls.Canvas.SetTop(drawingLine, ptElemDibOffset.Y + ptNormOffset.Y);
                             drawingLine.UpdateLayout();
-                            ExtendedLine arrowLine = new ExtendedLine();
-                            arrowLine.StartPoint = new Point(24.0, 70.0);
-                            arrowLine.EndPoint = new Point(24.0 + 56.0, 70.0);
-                            arrowLine.StrokeThickness = 1;
-                            arrowLine.Stroke = Brushes.Black;
-                            GetActivePage().drSurface.Children.Add(arrowLine);
-                            System.Windows.Controls.Canvas.SetLeft(arrowLine, 0.0);
-                            System.Windows.Controls.Canvas.SetTop(arrowLine, 0.0);
                         }
                     }
 
@@ -161,6 +153,9 @@ namespace CYMEMEX.DrameNia.Editor
 					// Accessories are added after all position and size changes, so they fit the
 					// final geometry.
 					CustomizeFrameworkElementAccesories(GetActivePage().pageType, elemDibujando.elem, false);
+
+					if (reset_elem_dibujando && elemDibujando.tipo_elem == Tool.CONNECTION)
+						tooltext = ConnectionMngr.ConexionToolTip(elemDibujando);
 
 					if (tooltext != null)
 						elemDibujando.elem.ToolTip = tooltext;
