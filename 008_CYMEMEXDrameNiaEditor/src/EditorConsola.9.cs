@@ -99,11 +99,10 @@ namespace CYMEMEX.DrameNia.Editor
                             // Path geometry is turned with the same centre and offset as the other
                             // components, so all components stay aligned.
                             PathGeometry nPathGeometry = GirarPathAtCenter(path.Geom, rotCenterAGF, offsetAGF, angRad);
-                            // PathGeometry.ToString formats numbers with the current culture.
-                            // Where the decimal separator is a comma, the list separator becomes
-                            // ';'. The two Replace calls map this back to '.' decimals and ','
-                            // separators before the string is parsed again.
-                            newAnyFig.AddConstructorPath(path.GraphStrokeBrush, path.GraphStrokeWidth, nPathGeometry.ToString().Replace(',' , '.').Replace(";",","), path.FillColor);
+                            // PathGeometry.ToString formats numbers with the given culture. The
+                            // invariant culture gives '.' decimals and ',' separators before the
+                            // string is parsed again.
+                            newAnyFig.AddConstructorPath(path.GraphStrokeBrush, path.GraphStrokeWidth, nPathGeometry.ToString(System.Globalization.CultureInfo.InvariantCulture), path.FillColor);
                             break;
                         case Tool.ftImage:
                             Cymemex.Common.TracerScreen.TracerScreen.ConsoleWriteLine("    Rotar Imagen", null);
@@ -122,7 +121,7 @@ namespace CYMEMEX.DrameNia.Editor
 
                             string nimgSrc = img.Source;
 
-                            newAnyFig.AddConstructorImage(pos, img.ImgSize, ref nimgSrc);                            
+                            newAnyFig.AddConstructorImage(pos, newImgSize, ref nimgSrc);                            
                             break;
 
                         case Tool.ftText:  //Text
@@ -145,9 +144,9 @@ namespace CYMEMEX.DrameNia.Editor
                     }
                 }
 
-                // The figure's canvas position moves by the same offset as its content, so the
-                // turned figure stays centred where it was.
-                Point posImg = new Point(Canvas.GetLeft(anyGraphFig) + offsetAGF.X, Canvas.GetTop(anyGraphFig) + offsetAGF.Y);
+                // The figure's canvas position moves by the same offset as its content, scaled to
+                // page units, so the turned figure stays centred where it was.
+                Point posImg = new Point(Canvas.GetLeft(anyGraphFig) + offsetAGF.X * anyGraphFig.Scale, Canvas.GetTop(anyGraphFig) + offsetAGF.Y * anyGraphFig.Scale);
                 double scale = anyGraphFig.Scale;
                 // The accumulated rotation is read before the original is replaced, so the new
                 // figure carries the total angle.
@@ -246,8 +245,9 @@ namespace CYMEMEX.DrameNia.Editor
 
         /// <summary>
         /// Recursive form used for nested groups. Here, text and composite-figure children are
-        /// turned as well. The rotCenterInt passed in comes from the enclosing group, while the
-        /// offset is computed for this group.
+        /// turned as well. The children turn about this group's own centre with the offset
+        /// computed for this group; the group itself is placed like the enclosing group's other
+        /// children, about the rotCenterInt and offset passed in.
         /// </summary>
         private void GirarGrupo_o_Ied(FrameworkElement group, double angRad, Point rotCenterInt, Point offset)
         {
@@ -255,6 +255,7 @@ namespace CYMEMEX.DrameNia.Editor
             try
             {
                 Point posImage = new Point(Canvas.GetLeft(group), Canvas.GetTop(group));
+                Point rotCenterOwn = new Point(dr.ActualWidth / 2, dr.ActualHeight / 2);
                 Point rotCenterG = new Point(posImage.X + dr.ActualWidth / 2, posImage.Y + dr.ActualHeight / 2);
                 Point offsetG = CYMEMEX_Converters.RotatePoint(rotCenterG, posImage, angRad);
                 // Same top-left correction as for the outer group, using this group's unswapped
@@ -265,17 +266,17 @@ namespace CYMEMEX.DrameNia.Editor
                 foreach (UIElement child in dr.Children)
                 {
                     if (child is Line)
-                        GirarLinea(child as Line, angRad, dr, rotCenterInt, offsetGiro);
+                        GirarLinea(child as Line, angRad, dr, rotCenterOwn, offsetGiro);
                     else if (child is Rectangle)
-                        GirarElipseOrRectangle(child as Rectangle, angRad, dr, rotCenterInt, offsetGiro);
+                        GirarElipseOrRectangle(child as Rectangle, angRad, dr, rotCenterOwn, offsetGiro);
                     else if (child is Ellipse)
-                        GirarElipseOrRectangle(child as Ellipse, angRad, dr, rotCenterInt, offsetGiro);
+                        GirarElipseOrRectangle(child as Ellipse, angRad, dr, rotCenterOwn, offsetGiro);
                     else if (child is ExtendedTextBlock)
                         GirarTexto(child as ExtendedTextBlock, angRad);
                     else if (child is AnyGraphFigure)
                         GirarAnyGraphFigure(GetActivePage(), child as AnyGraphFigure, angRad);
                     else
-                        GirarGrupo_o_Ied(child as FrameworkElement, angRad);
+                        GirarGrupo_o_Ied(child as FrameworkElement, angRad, rotCenterOwn, offsetGiro);
                 }
                 //Size
                 double auxW = group.Width;
@@ -283,8 +284,10 @@ namespace CYMEMEX.DrameNia.Editor
                 group.Height = auxW;
 
                 //Position
-                Canvas.SetLeft(group, offsetG.X);
-                Canvas.SetTop(group, offsetG.Y);
+                Point posG = CYMEMEX_Converters.RotatePoint(rotCenterInt, posImage, angRad);
+                if (angRad > 0) posG.Y -= group.Height; else posG.X -= group.Width;
+                Canvas.SetLeft(group, posG.X - offset.X);
+                Canvas.SetTop(group, posG.Y - offset.Y);
             }
             catch (Exception exc)
             {
@@ -374,9 +377,8 @@ namespace CYMEMEX.DrameNia.Editor
                                 p.Y -= offsetGiro.Y;
                                 nPoints.Add(p);
                             }
-                            // The new polyline is created with IsStroked set to false whatever the
-                            // source had.
-                            nPathFigure.Segments.Add(new PolyLineSegment(nPoints, false/*IsStroked*/));
+                            // The new polyline keeps the IsStroked setting of the source.
+                            nPathFigure.Segments.Add(new PolyLineSegment(nPoints, polyline.IsStroked));
                         }
                         else if (np is ArcSegment)
                         {
@@ -386,8 +388,10 @@ namespace CYMEMEX.DrameNia.Editor
                                                            " H:" + arc.Size.Height.ToString() + " SweepDirection: " + arc.SweepDirection.ToString(), null);
 
                             Point nArcpoint = CYMEMEX_Converters.RotatePoint(center, arc.Point, angRad);
-                            // The arc end point is turned but offsetGiro is not subtracted from
-                            // it. The arc's ellipse rotation is reduced by the turn angle in
+                            nArcpoint.X -= offsetGiro.X;
+                            nArcpoint.Y -= offsetGiro.Y;
+                            // The arc end point is turned and offsetGiro is subtracted from it.
+                            // The arc's ellipse rotation is reduced by the turn angle in
                             // degrees.
                             ArcSegment nArc = new ArcSegment(nArcpoint, arc.Size, 
                                                               arc.RotationAngle - angRad * 180 / Math.PI,
@@ -503,7 +507,7 @@ namespace CYMEMEX.DrameNia.Editor
                         case Tool.ftGeometry:  //Geometry
                             Comp_Path path = orgAnyFig.ListaComponentes[c] as Comp_Path;
                             PathGeometry nPathGeometry = GirarPathAtCenter(path.Geom, rotCenterAGF, offsetAGF, angRad);                            
-                            newAnyFig.AddConstructorPath(path.GraphStrokeBrush, path.GraphStrokeWidth, nPathGeometry.ToString().Replace(',', '.').Replace(";", ","), path.FillColor);
+                            newAnyFig.AddConstructorPath(path.GraphStrokeBrush, path.GraphStrokeWidth, nPathGeometry.ToString(System.Globalization.CultureInfo.InvariantCulture), path.FillColor);
                             break;
 
                         case Tool.ftImage:
@@ -521,7 +525,7 @@ namespace CYMEMEX.DrameNia.Editor
 
                             string nimgSrc = img.Source;
 
-                            newAnyFig.AddConstructorImage(pos, img.ImgSize, ref nimgSrc);
+                            newAnyFig.AddConstructorImage(pos, newImgSize, ref nimgSrc);
                             break;
 
                         case Tool.ftText:  //Text
@@ -541,7 +545,7 @@ namespace CYMEMEX.DrameNia.Editor
                 }
 
                 //unselect al grahp being modified
-                Point posImg = new Point(Canvas.GetLeft(anyGraphFig) + offsetAGF.X, Canvas.GetTop(anyGraphFig) + offsetAGF.Y);
+                Point posImg = new Point(Canvas.GetLeft(anyGraphFig) + offsetAGF.X * anyGraphFig.Scale, Canvas.GetTop(anyGraphFig) + offsetAGF.Y * anyGraphFig.Scale);
                 double scale = anyGraphFig.Scale;
                 double agfAngDeg = anyGraphFig.GetRotDeg();
                 // The selection is cleared before the new figure is added, so only the turned
