@@ -242,10 +242,10 @@ public partial class EditorConsola : UserControl
 		{}
 		else
 		{
-			// The quotient equals 1 when the devices exactly fill one later page. Otherwise the
+			// The remainder is 0 when the devices exactly fill the last page. Otherwise the
 			// remainder on the last page decides: more than 8 adds the bar from strip 0 to 1, and
 			// more than 16 also adds the bar from 1 to 2.
-			if( ((tot_ieds-n_equs_pag[0])/n_equs_pag[1])==1)
+			if( ((tot_ieds-n_equs_pag[0])%n_equs_pag[1])==0)
 				dibuja_l_franja_1_pag=dibuja_l_franja_2_pag=true;
 			else
 			{
@@ -626,9 +626,9 @@ public partial class EditorConsola : UserControl
 		}
 
 		// Runs after every page exists, because the arrows need the final page count to wrap
-		// around. The total passed counts every object, including the header.
+		// around. The total passed counts only the devices drawn, not the header.
 		for (int i=0; i<LoadedGrp.SVGs.Count; i++)
-			CompletaPagina( LoadedGrp.SVGs.Count, n_ieds*n_veces, LoadedGrp, i);
+			CompletaPagina( LoadedGrp.SVGs.Count, ind_ieds_dibujados, LoadedGrp, i);
 
 		//	Tenemos que marcar como modificado el grupo completo
 		if(LoadedGrp.SVGs.Count>0)
