@@ -751,6 +751,8 @@ namespace CYMEMEX.DrameNia.Editor
         public void TestExistingPageDefinitions(HMI refHMI, ref PageDefinition npDef)
         {
             int i;
+            if (refHMI.SLDList == null)
+                return;
             for (i = 0; i < refHMI.SLDList.SLDs.Count; i++)
             {
                 if (((SVGGroup)refHMI.SLDList.SLDs[i]).SVGs.Count > 0)
