@@ -13,6 +13,7 @@ namespace CYMEMEX.DrameNia.Editor
 	using System.Windows.Media;
 	using Xceed.Wpf.Toolkit;
 	using System.Collections.Generic;
+	using System.Globalization;
 	using Cymemex.Common.CentralError;
 	using Cymemex.Common.ResourceLibrary;
 
@@ -69,11 +70,11 @@ namespace CYMEMEX.DrameNia.Editor
 						case Tool.Path:
 							Comp_Path nPath = nFig.ListaComponentes[i] as Comp_Path;
 							PathGeometry nGeom = Graph.HorizontalFlip2Path(nPath.Geom, objSize.Width);
-							// The geometry string is rewritten before it is passed on: commas
-							// become dots and semicolons become commas. This makes number and
-							// separator characters match what AddConstructorPath parses, whatever
-							// the current culture emits.
-							anyFig.AddConstructorPath(nPath.GraphStrokeBrush, nPath.GraphStrokeWidth, nGeom.ToString().Replace(',', '.').Replace(";", ","), nPath.FillColor);
+							// The geometry string is written with the invariant culture before it
+							// is passed on: dots for decimals and commas as separators. This makes
+							// number and separator characters match what AddConstructorPath parses,
+							// whatever the current culture is.
+							anyFig.AddConstructorPath(nPath.GraphStrokeBrush, nPath.GraphStrokeWidth, nGeom.ToString(CultureInfo.InvariantCulture), nPath.FillColor);
 							break;
 						case Tool.Image:
 							Comp_Image nImg = nFig.ListaComponentes[i] as Comp_Image;
@@ -190,7 +191,13 @@ namespace CYMEMEX.DrameNia.Editor
 						case Tool.Path:
 							Comp_Path nPath = nFig.ListaComponentes[i] as Comp_Path;
 							PathGeometry nGeom = Graph.VerticalFlip2Path(nPath.Geom, objSize.Height);
-							anyFig.AddConstructorPath(nPath.GraphStrokeBrush, nPath.GraphStrokeWidth, nGeom.ToString().Replace(',', '.').Replace(";", ","), nPath.FillColor);
+							anyFig.AddConstructorPath(nPath.GraphStrokeBrush, nPath.GraphStrokeWidth, nGeom.ToString(CultureInfo.InvariantCulture), nPath.FillColor);
+							break;
+						case Tool.Image:
+							Comp_Image nImg = nFig.ListaComponentes[i] as Comp_Image;
+							Point newPos = new Point(nImg.Position.X, objSize.Height - nImg.Position.Y - nImg.ImgSize.Height);
+							string imagePath = nImg.Source;
+							anyFig.AddConstructorImage(newPos, nImg.ImgSize, ref imagePath);
 							break;
 						case Tool.Text:
 							Comp_Texto nText = nFig.ListaComponentes[i] as Comp_Texto;
@@ -199,8 +206,8 @@ namespace CYMEMEX.DrameNia.Editor
 							Point tPos = new Point(nText.TextPos.X, objSize.Height - nText.TextPos.Y + nText.FormText.Baseline);
 							anyFig.AddConstructorText(nText.GraphStrokeBrush, nText.FillColor, nText.FormText.Text, nText.TextFontFamily, nText.TextFontSize, nText.TextBold, nText.TextItalic, nText.TextUnderscore, tPos, nText.AngDeg);
 							break;
-						// Images have no case here, so a vertical flip leaves them out of the
-						// rebuilt figure, and touch buttons are dropped as well.
+						// Touch buttons are not copied, so a vertical flip leaves them out of
+						// the rebuilt figure.
 						case Tool.FingerTouchButton:
 							break;
 					}
