@@ -181,8 +181,20 @@ namespace CYMEMEX.DrameNia.Editor
             if (e.Data.GetDataPresent("catalogElementFormat"))
             {
                 e.Handled = true;
-                // -1,-1 marks "pointer not over the surface" for the status bar; the dragged
-                // element itself stays on the canvas.
+                // When the pointer really leaves the surface, or the visible part of it in the
+                // page's scroll viewer, the dragged preview is removed and the canvas returns to
+                // Idle; a later DragEnter creates a new preview.
+                System.Windows.Point posLeaveMouse = e.GetPosition(GetActivePage().drSurface);
+                ScrollViewer leaveViewer = GetActivePage().parentTabPage.drawingViewer;
+                System.Windows.Point posLeaveViewer = e.GetPosition(leaveViewer);
+                if (Canvas_State == CanvasState.Dragging && elemArrastrando != null &&
+                    (posLeaveMouse.X < 0 || posLeaveMouse.Y < 0 || posLeaveMouse.X >= GetActivePage().drSurface.ActualWidth || posLeaveMouse.Y >= GetActivePage().drSurface.ActualHeight ||
+                     posLeaveViewer.X < 0 || posLeaveViewer.Y < 0 || posLeaveViewer.X >= leaveViewer.ViewportWidth || posLeaveViewer.Y >= leaveViewer.ViewportHeight))
+                {
+                    GetActivePage().drSurface.Children.Remove(elemArrastrando.elem);
+                    Canvas_State = CanvasState.Idle;
+                }
+                // -1,-1 marks "pointer not over the surface" for the status bar.
                 posMouse.X = -1; posMouse.Y = -1;
                 statView.UpdatePosAtStatus(posMouse);
             }
@@ -204,7 +216,7 @@ namespace CYMEMEX.DrameNia.Editor
             List<ElemDibujo> listElemsLinked2SLD = null;
             // While configuring, a drop is ignored and the state stays Configuring.
             if (Canvas_State == CanvasState.Configuring) return;
-            if (e.Data.GetDataPresent("catalogElementFormat"))
+            if (Canvas_State == CanvasState.Dragging && e.Data.GetDataPresent("catalogElementFormat"))
             {
                 System.Windows.Point posRelativeMouse = e.GetPosition(superBlockPagesList.ActiveBlockPage.ActivePage.drSurface);
                 // On position pages the dropped element gets its position info and is duplicated
