@@ -251,9 +251,14 @@ namespace CYMEMEX.DrameNia.Editor
 		public void CloseAllPages(PrgDef.CloseOpts opcion)
 		{
 			// Each pass closes one page without asking the user; the loop ends when no block is
-			// active or the active block has no page left.
+			// active, the active block has no page left, or the active page could not be closed.
 			while (superBlockPagesList.ActiveBlockPage != null && GetActivePage() != null)
+			{
+				DrawingPage pageBefore = GetActivePage();
 				CloseActivePage(opcion, false, false);
+				if (superBlockPagesList.ActiveBlockPage != null && GetActivePage() == pageBefore)
+					break;
+			}
 		}
 
 		public bool CloseActivePage()
