@@ -181,6 +181,7 @@ namespace CYMEMEX.DrameNia.Editor
     public void Clear()
     {
       _ScrollTbitem = null;
+      _flgExtensionEnabled = false;
     }
   }
 }
