@@ -644,6 +644,8 @@ namespace CYMEMEX.DrameNia.Editor
                     break;
                 }
             }
+            if (!encontrado)
+                return;
 
             List<ElemDibujo> lconections = new List<ElemDibujo>();
             // The IED's connector children are gathered from inside the IED canvas. Each connector
@@ -858,9 +860,12 @@ namespace CYMEMEX.DrameNia.Editor
                 ed.comsConn.conectores = new Conectores();                
                 ed.comsConn.conectores.e_conector_origen = e_ini;                
 
-                e_ini.comsConn.extremo = new Extremo();
-                e_ini.comsConn.extremo.t_c = TipoConector.Origen;
-                e_ini.comsConn.extremo.e_conexion = ed;
+                if (e_ini != null)
+                {
+                    e_ini.comsConn.extremo = new Extremo();
+                    e_ini.comsConn.extremo.t_c = TipoConector.Origen;
+                    e_ini.comsConn.extremo.e_conexion = ed;
+                }
                 // A path with no connector under its end keeps a null destination.
                 if (e_fin != null)
                 {
@@ -891,8 +896,8 @@ namespace CYMEMEX.DrameNia.Editor
 
 
         /// <summary>
-        /// Traces the position, size and alias text of both end connectors of a connection. Both
-        /// connectors must already be set, for example by ReconectaConexiones.
+        /// Traces the position, size and alias text of both end connectors of a connection. Tracing
+        /// stops at the first end connector that is not set.
         /// </summary>
         public static void VerificaConexion(ElemDibujo conexion)
         {
@@ -906,6 +911,8 @@ namespace CYMEMEX.DrameNia.Editor
             Conectores conectores = conexion.comsConn.conectores;
             ElemDibujo e_ini = conectores.e_conector_origen;            
             TracerScreen.WriteLine("\t\t Comprobamos conector origen!=null"); 
+            if (e_ini == null)
+                return;
             TracerScreen.WriteLine("\t\tconector origen,L={0},T={1},W={2},H={3}",
             Canvas.GetLeft(e_ini.elem),
             Canvas.GetTop(e_ini.elem),
@@ -916,6 +923,8 @@ namespace CYMEMEX.DrameNia.Editor
 
             ElemDibujo e_fin = conectores.e_conector_destino;            
             TracerScreen.WriteLine("\t\t Comprobamos conector destino!=null");
+            if (e_fin == null)
+                return;
             TracerScreen.WriteLine("\t\tconector destino,L={0},T={1},W={2},H={3}",
                 Canvas.GetLeft(e_fin.elem),
                 Canvas.GetTop(e_fin.elem),
