@@ -44,14 +44,14 @@ namespace CYMEMEX.DrameNia.Editor
 			// The start point has no segment, so -1 selects StartPoint.
 			if (ind == -1)
 			{
-				CYMEMEX_Misc.CentraElementoVisualEnPunto(Local_canvas, this.e_d.elem, CYMEMEX_Misc.EscalaPunto(myPathFigure.StartPoint, this.e_d.escalaX));
+				CYMEMEX_Misc.CentraElementoVisualEnPunto(Local_canvas, this.e_d.elem, new Point(myPathFigure.StartPoint.X * this.e_d.escalaX, myPathFigure.StartPoint.Y * this.e_d.escalaY));
 			}
 			else
 			{
 				TracerScreen.WriteLine("myPathFigure.Segments.Count={0}", myPathFigure.Segments.Count);
 
 				LineSegment seg = myPathFigure.Segments[ind] as LineSegment;
-				CYMEMEX_Misc.CentraElementoVisualEnPunto(Local_canvas, this.e_d.elem, CYMEMEX_Misc.EscalaPunto(seg.Point, this.e_d.escalaX));
+				CYMEMEX_Misc.CentraElementoVisualEnPunto(Local_canvas, this.e_d.elem, new Point(seg.Point.X * this.e_d.escalaX, seg.Point.Y * this.e_d.escalaY));
 			}
 		}
 		
@@ -64,7 +64,7 @@ namespace CYMEMEX.DrameNia.Editor
 			TracerScreen.WriteLine("offsetMove={0}", offsetMove.ToString());
 
 			//	La longitud punteada depende del zoom
-			offsetMove = CYMEMEX_Misc.EscalaPunto(offsetMove, 1 / e_d.escalaX);
+			offsetMove = new Point(offsetMove.X / e_d.escalaX, offsetMove.Y / e_d.escalaY);
 
 			// Only the dragged point moves. Freehand paths have no right-angle rule, so
 			// neighbouring points stay where they are.
