@@ -233,9 +233,9 @@ namespace CYMEMEX.DrameNia.Editor
         /// </summary>
         public override System.Windows.Point GestionaDesplazamiento(System.Windows.Point offsetMove)
         {
-            // Only Square and Circle elements that are resizable are resized here; any other
-            // element gets a zero result and no change.
-            if (e_d.tipo_elem != Tool.Square && e_d.tipo_elem != Tool.Circle) return new Point(0, 0);
+            // Square and Circle elements, and elements that are not resizable, are not resized
+            // here; they get a zero result and no change.
+            if (e_d.tipo_elem == Tool.Square || e_d.tipo_elem == Tool.Circle) return new Point(0, 0);
             else if (!e_d.resizable) return new Point(0, 0);
             else
             {
