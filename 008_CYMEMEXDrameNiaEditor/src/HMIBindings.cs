@@ -133,7 +133,7 @@ public class Str2ButtonConverter : IValueConverter
         }
 
         // An empty attribute value falls back to the caption "BUTTON".
-        ptr.Text = ((object)obj.Value).ToString();
+        ptr.Text = ((object)obj.Value) == null ? "" : ((object)obj.Value).ToString();
         if (string.IsNullOrEmpty(ptr.Text))
         {
             ptr.Text = "BUTTON";
