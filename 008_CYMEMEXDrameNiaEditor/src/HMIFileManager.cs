@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -142,10 +143,10 @@ namespace CYMEMEX.DrameNia.Editor
                 myDialog.FileName = namePage;
             }
             screenTypeStr = screenType;
-            string docHeader3 = docHeader3_0.Replace(TAG_SIZY, sizPage.Height.ToString());
-            docHeader3 = docHeader3.Replace(TAG_SIZX, sizPage.Width.ToString());
-            docHeader3 = docHeader3.Replace(TAG_VIEWX, sizPage.Width.ToString());
-            docHeader3 = docHeader3.Replace(TAG_VIEWY, sizPage.Height.ToString());
+            string docHeader3 = docHeader3_0.Replace(TAG_SIZY, sizPage.Height.ToString(CultureInfo.InvariantCulture));
+            docHeader3 = docHeader3.Replace(TAG_SIZX, sizPage.Width.ToString(CultureInfo.InvariantCulture));
+            docHeader3 = docHeader3.Replace(TAG_VIEWX, sizPage.Width.ToString(CultureInfo.InvariantCulture));
+            docHeader3 = docHeader3.Replace(TAG_VIEWY, sizPage.Height.ToString(CultureInfo.InvariantCulture));
             docHeader3 = docHeader3.Replace(TAG_LEVEL, screenTypeStr);
 
             if (dest == PrgConst.Save2.File)
@@ -227,10 +228,10 @@ namespace CYMEMEX.DrameNia.Editor
             // Path and file name are joined by plain concatenation, so path must already end with
             // a separator.
             string destPath = path + nameFile;
-            string docHeaderModif = docHeaderSVG.Replace(TAG_SIZY, sizPage.Height.ToString());
-            docHeaderModif = docHeaderModif.Replace(TAG_SIZX, sizPage.Width.ToString());
-            docHeaderModif = docHeaderModif.Replace(TAG_VIEWX, sizPage.Width.ToString());
-            docHeaderModif = docHeaderModif.Replace(TAG_VIEWY, sizPage.Height.ToString());
+            string docHeaderModif = docHeaderSVG.Replace(TAG_SIZY, sizPage.Height.ToString(CultureInfo.InvariantCulture));
+            docHeaderModif = docHeaderModif.Replace(TAG_SIZX, sizPage.Width.ToString(CultureInfo.InvariantCulture));
+            docHeaderModif = docHeaderModif.Replace(TAG_VIEWX, sizPage.Width.ToString(CultureInfo.InvariantCulture));
+            docHeaderModif = docHeaderModif.Replace(TAG_VIEWY, sizPage.Height.ToString(CultureInfo.InvariantCulture));
             try
             {
                 swFile = new StreamWriter(File.Open(destPath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite));
@@ -495,38 +496,38 @@ namespace CYMEMEX.DrameNia.Editor
                     case Tool.Rectangle:
                         Comp_Rectangulo rect = elStoring.ListaComponentes[i] as Comp_Rectangulo;
                         docStrInline =
-                            "\t\t<rect x=\"" + rect.Location.X.ToString("0.##") + "\" y=\""
-                            + rect.Location.Y.ToString("0.##") + "\" width=\""
-                            + rect.Width.ToString("0.##") + "\" height=\""
-                            + rect.Height.ToString("0.##") + "\" fill=\""
+                            "\t\t<rect x=\"" + rect.Location.X.ToString("0.##", CultureInfo.InvariantCulture) + "\" y=\""
+                            + rect.Location.Y.ToString("0.##", CultureInfo.InvariantCulture) + "\" width=\""
+                            + rect.Width.ToString("0.##", CultureInfo.InvariantCulture) + "\" height=\""
+                            + rect.Height.ToString("0.##", CultureInfo.InvariantCulture) + "\" fill=\""
                             + CYMEMEX_HMI_Converters.StringColor2StringSVG(rect.FillColor.ToString()) + "\" stroke=\""
                             + CYMEMEX_HMI_Converters.StringColor2StringSVG(rect.GraphStrokeBrush.ToString()) + "\" stroke-width=\""
-                            + rect.GraphStrokeWidth.ToString("0.##") + "\"/>";
+                            + rect.GraphStrokeWidth.ToString("0.##", CultureInfo.InvariantCulture) + "\"/>";
                         if (flgUsingFile) swFile.WriteLine(docStrInline);
                         else swMem.WriteLine(docStrInline);
                         break;
                     case Tool.Ellipse:
                         Comp_Elipse ell = elStoring.ListaComponentes[i] as Comp_Elipse;
                         docStrInline =
-                            "\t\t<ellipse cx=\"" + ell.Center.X.ToString("0.##") + "\" cy=\""
-                            + ell.Center.Y.ToString("0.##") + "\" rx=\""
-                            + ell.Rx.ToString("0.##") + "\" ry=\""
-                            + ell.Ry.ToString("0.##") + "\" fill=\""
+                            "\t\t<ellipse cx=\"" + ell.Center.X.ToString("0.##", CultureInfo.InvariantCulture) + "\" cy=\""
+                            + ell.Center.Y.ToString("0.##", CultureInfo.InvariantCulture) + "\" rx=\""
+                            + ell.Rx.ToString("0.##", CultureInfo.InvariantCulture) + "\" ry=\""
+                            + ell.Ry.ToString("0.##", CultureInfo.InvariantCulture) + "\" fill=\""
                             + CYMEMEX_HMI_Converters.StringColor2StringSVG(ell.FillColor.ToString()) + "\" stroke=\""
                             + CYMEMEX_HMI_Converters.StringColor2StringSVG(ell.GraphStrokeBrush.ToString()) + "\" stroke-width=\""
-                            + ell.GraphStrokeWidth.ToString("0.##") + "\"/>";
+                            + ell.GraphStrokeWidth.ToString("0.##", CultureInfo.InvariantCulture) + "\"/>";
                         if (flgUsingFile) swFile.WriteLine(docStrInline);
                         else swMem.WriteLine(docStrInline);
                         break;
                     case Tool.Line:
                         Comp_Linea line = elStoring.ListaComponentes[i] as Comp_Linea;
                         docStrInline =
-                            "\t\t<line x1=\"" + line.PosIni.X.ToString("0.##") + "\" y1=\""
-                            + line.PosIni.Y.ToString("0.##") + "\" x2=\""
-                            + line.PosFin.X.ToString("0.##") + "\" y2=\""
-                            + line.PosFin.Y.ToString("0.##") + "\" stroke=\""
+                            "\t\t<line x1=\"" + line.PosIni.X.ToString("0.##", CultureInfo.InvariantCulture) + "\" y1=\""
+                            + line.PosIni.Y.ToString("0.##", CultureInfo.InvariantCulture) + "\" x2=\""
+                            + line.PosFin.X.ToString("0.##", CultureInfo.InvariantCulture) + "\" y2=\""
+                            + line.PosFin.Y.ToString("0.##", CultureInfo.InvariantCulture) + "\" stroke=\""
                             + CYMEMEX_HMI_Converters.StringColor2StringSVG(line.GraphStrokeBrush.ToString()) + "\" stroke-width=\""
-                            + line.GraphStrokeWidth.ToString("0.##") + "\"/>";
+                            + line.GraphStrokeWidth.ToString("0.##", CultureInfo.InvariantCulture) + "\"/>";
                         if (flgUsingFile) swFile.WriteLine(docStrInline);
                         else swMem.WriteLine(docStrInline);
                         break;
@@ -534,9 +535,9 @@ namespace CYMEMEX.DrameNia.Editor
                         Comp_Path path = elStoring.ListaComponentes[i] as Comp_Path;
                         docStrInline =
                         "\t\t<path stroke=\"" + CYMEMEX_HMI_Converters.StringColor2StringSVG(path.GraphStrokeBrush.ToString()) + "\""
-                        + " stroke-width=\"" + path.GraphStrokeWidth.ToString()
+                        + " stroke-width=\"" + path.GraphStrokeWidth.ToString(CultureInfo.InvariantCulture)
                         + "\" fill=\"" + CYMEMEX_HMI_Converters.StringColor2StringSVG(path.FillColor.ToString())
-                        + "\" d=\"" + path.Geom.ToString().Replace(',', '.').Replace(';', ',')
+                        + "\" d=\"" + path.Geom.ToString(CultureInfo.InvariantCulture)
                         + "\"/>";
                         if (flgUsingFile) swFile.WriteLine(docStrInline);
                         else swMem.WriteLine(docStrInline);
@@ -546,8 +547,8 @@ namespace CYMEMEX.DrameNia.Editor
                         string docStrWEIGHT = "";
                         string docStrDECORATION = "";
                         string docStrSTYLE = "";
-                        // Text coordinates are made culture-independent with '.' as the decimal
-                        // mark. Font size is written without that replacement.
+                        // Text coordinates and font size are made culture-independent with '.' as
+                        // the decimal mark.
                         string strx = text.TextPos.X.ToString("0.##").Replace(',', '.');
                         string stry = text.TextPos.Y.ToString("0.##").Replace(',', '.');
                         if (text.TextItalic) docStrSTYLE = " font-style=\"italic\" ";
@@ -557,7 +558,7 @@ namespace CYMEMEX.DrameNia.Editor
                         if (flgUsingFile) swFile.Write(docStrInline);
                         else swMem.Write(docStrInline);
                         docStrInline = " font-family= \"" + text.TextFontFamily
-                                + "\" font-size=\"" + text.TextFontSize.ToString() + "\""
+                                + "\" font-size=\"" + text.TextFontSize.ToString(CultureInfo.InvariantCulture) + "\""
                                 + docStrWEIGHT + docStrDECORATION + docStrSTYLE
                                 + " fill=\"" + CYMEMEX_HMI_Converters.StringColor2StringSVG(text.FillColor.ToString()) + "\"";
                         if (flgUsingFile) swFile.Write(docStrInline);
@@ -595,21 +596,21 @@ namespace CYMEMEX.DrameNia.Editor
                         if(flgUsingFile)
                         {
                             swFile.Write(docStrInline);
-                            swFile.WriteLine(">" + text.FormText.Text + "</text>");
+                            swFile.WriteLine(">" + System.Security.SecurityElement.Escape(text.FormText.Text) + "</text>");
                         }
                         else
                         {
                             swMem.Write(docStrInline);
-                            swMem.WriteLine(">" + text.FormText.Text + "</text>");
+                            swMem.WriteLine(">" + System.Security.SecurityElement.Escape(text.FormText.Text) + "</text>");
                         }
                         break;
                     case Tool.Image:
                         Comp_Image img = elStoring.ListaComponentes[i] as Comp_Image;
                         docStrInline =
-                            "\t\t<image x=\"" + img.Position.X.ToString()
-                            + "\" y=\"" + img.Position.Y.ToString()
-                            + "\" width=\"" + img.ImgSize.Width.ToString()
-                            + "\" height=\"" + img.ImgSize.Height.ToString()
+                            "\t\t<image x=\"" + img.Position.X.ToString(CultureInfo.InvariantCulture)
+                            + "\" y=\"" + img.Position.Y.ToString(CultureInfo.InvariantCulture)
+                            + "\" width=\"" + img.ImgSize.Width.ToString(CultureInfo.InvariantCulture)
+                            + "\" height=\"" + img.ImgSize.Height.ToString(CultureInfo.InvariantCulture)
                             + "\" xlink:href=\"" + img.Source
                             + "\"/>";
                         if (flgUsingFile) swFile.WriteLine(docStrInline);
@@ -637,12 +638,12 @@ namespace CYMEMEX.DrameNia.Editor
         private static void SaveSVGImage(FrameworkElement elStoring)
         {
             System.Windows.Controls.Image img = elStoring as System.Windows.Controls.Image;
-            // Image position and size use culture-default ToString with no decimal-point
-            // replacement. A null Source gives an empty href.
-            string docStrInLine = "\t<image x=\"" + Canvas.GetLeft(img).ToString()
-                                 + "\" y=\"" + Canvas.GetTop(img).ToString()
-                                 + "\" width=\"" + img.ActualWidth.ToString()
-                                 + "\" height=\"" + img.ActualHeight.ToString()
+            // Image position and size are written with '.' as the decimal mark. A null Source
+            // gives an empty href.
+            string docStrInLine = "\t<image x=\"" + Canvas.GetLeft(img).ToString(CultureInfo.InvariantCulture)
+                                 + "\" y=\"" + Canvas.GetTop(img).ToString(CultureInfo.InvariantCulture)
+                                 + "\" width=\"" + img.ActualWidth.ToString(CultureInfo.InvariantCulture)
+                                 + "\" height=\"" + img.ActualHeight.ToString(CultureInfo.InvariantCulture)
                                  + "\" xlink:href=\"" + img.Source?.ToString()
                                  + "\"/>";
             if (flgUsingFile) swFile.WriteLine(docStrInLine);
@@ -660,13 +661,13 @@ namespace CYMEMEX.DrameNia.Editor
             // For example, width 100 with stroke 4 gives rx = (100 - 4) / 2 = 48. The centre
             // ignores the stroke.
             double halfThicklIne = ellip.StrokeThickness / 2;
-            string docStrInLine = "\t<ellipse cx=\"" + (Canvas.GetLeft(ellip) + ellip.ActualWidth / 2).ToString("0.##")
-                                 + "\" cy=\"" + (Canvas.GetTop(ellip) + ellip.ActualHeight / 2).ToString("0.##")
-                                 + "\" rx=\"" + ((ellip.ActualWidth - 2 * halfThicklIne) / 2).ToString("0.##")
-                                 + "\" ry=\"" + ((ellip.ActualHeight - 2 * halfThicklIne) / 2).ToString("0.##")
+            string docStrInLine = "\t<ellipse cx=\"" + (Canvas.GetLeft(ellip) + ellip.ActualWidth / 2).ToString("0.##", CultureInfo.InvariantCulture)
+                                 + "\" cy=\"" + (Canvas.GetTop(ellip) + ellip.ActualHeight / 2).ToString("0.##", CultureInfo.InvariantCulture)
+                                 + "\" rx=\"" + ((ellip.ActualWidth - 2 * halfThicklIne) / 2).ToString("0.##", CultureInfo.InvariantCulture)
+                                 + "\" ry=\"" + ((ellip.ActualHeight - 2 * halfThicklIne) / 2).ToString("0.##", CultureInfo.InvariantCulture)
                                  + "\" fill=\"" + CYMEMEX_HMI_Converters.StringColor2StringSVG(ellip.Fill.ToString()) + "\""
                                  + " stroke=\"" + CYMEMEX_HMI_Converters.StringColor2StringSVG(ellip.Stroke.ToString())
-                                 + "\" stroke-width=\"" + ellip.StrokeThickness.ToString("0.##")
+                                 + "\" stroke-width=\"" + ellip.StrokeThickness.ToString("0.##", CultureInfo.InvariantCulture)
                                  + "\"/>";
             if (flgUsingFile) swFile.WriteLine(docStrInLine);
             else swMem.WriteLine(docStrInLine);
@@ -684,11 +685,11 @@ namespace CYMEMEX.DrameNia.Editor
             // side: left 10, width 50, stroke 4 gives x 12, width 46.
             double halfThicklIne = rect.StrokeThickness / 2;
             string docStrInLine =
-                "\t<rect x=\"" + (Canvas.GetLeft(rect) + halfThicklIne).ToString("0.##") + "\" y=\"" + (Canvas.GetTop(rect) + halfThicklIne).ToString("0.##")
-                + "\" width=\"" + (rect.ActualWidth - 2 * halfThicklIne).ToString("0.##") + "\" height=\"" +
-                    (rect.ActualHeight - 2 * halfThicklIne).ToString("0.##")
+                "\t<rect x=\"" + (Canvas.GetLeft(rect) + halfThicklIne).ToString("0.##", CultureInfo.InvariantCulture) + "\" y=\"" + (Canvas.GetTop(rect) + halfThicklIne).ToString("0.##", CultureInfo.InvariantCulture)
+                + "\" width=\"" + (rect.ActualWidth - 2 * halfThicklIne).ToString("0.##", CultureInfo.InvariantCulture) + "\" height=\"" +
+                    (rect.ActualHeight - 2 * halfThicklIne).ToString("0.##", CultureInfo.InvariantCulture)
                 + "\" fill=\"" + CYMEMEX_HMI_Converters.StringColor2StringSVG(rect.Fill.ToString()) + "\" stroke=\"" + CYMEMEX_HMI_Converters.StringColor2StringSVG(rect.Stroke.ToString())
-                + "\" stroke-width=\"" + rect.StrokeThickness.ToString("0.##")
+                + "\" stroke-width=\"" + rect.StrokeThickness.ToString("0.##", CultureInfo.InvariantCulture)
                 + "\"/>";
             if (flgUsingFile) swFile.WriteLine(docStrInLine);
             else swMem.WriteLine(docStrInLine);
@@ -769,20 +770,20 @@ namespace CYMEMEX.DrameNia.Editor
                 docStrWEIGHT = " font-weight=\"bold\" ";
             if (tex.TextDecorations == TextDecorations.Underline)
                 docStrUNDERSCORE = " text-decoration=\"underline\" ";
-            // The text content is inserted as-is. Characters such as '<' or '&' in the text would
-            // make the XML invalid.
+            // The text content is escaped, so characters such as '<' or '&' in the text keep
+            // the XML valid.
             string docStrInLine =
                 "\t<text x=\"" + strx + "\" y=\"" + stry + "\" font-family=\"" + tex.FontFamily?.ToString() + "\" font-size=\"" + tex.FontSize.ToString().Replace(',', '.') + "\"" + docStrSTYLE + docStrWEIGHT + docStrUNDERSCORE +
                 " fill=\"" + CYMEMEX_HMI_Converters.StringColor2StringSVG(tex.Foreground.ToString()) + "\" " + docStrInLine2;
             if(flgUsingFile)
             {
                 swFile.Write(docStrInLine);
-                swFile.WriteLine(">" + tex.Text + "</text>");
+                swFile.WriteLine(">" + System.Security.SecurityElement.Escape(tex.Text) + "</text>");
             }
             else
             {
                 swMem.Write(docStrInLine);
-                swMem.WriteLine(">" + tex.Text + "</text>");
+                swMem.WriteLine(">" + System.Security.SecurityElement.Escape(tex.Text) + "</text>");
             }
         }
 
@@ -794,10 +795,10 @@ namespace CYMEMEX.DrameNia.Editor
         {
             Line line = elStoring as Line;
             string docStrInLine =
-                "\t<line x1=\"" + (Canvas.GetLeft(elStoring) + line.X1).ToString("0.##") + "\" y1=\"" + (Canvas.GetTop(elStoring) + line.Y1).ToString("0.##")
-                + "\" x2=\"" + (Canvas.GetLeft(elStoring) + line.X2).ToString("0.##") + "\" y2=\"" + (Canvas.GetTop(elStoring) + line.Y2).ToString("0.##")
+                "\t<line x1=\"" + (Canvas.GetLeft(elStoring) + line.X1).ToString("0.##", CultureInfo.InvariantCulture) + "\" y1=\"" + (Canvas.GetTop(elStoring) + line.Y1).ToString("0.##", CultureInfo.InvariantCulture)
+                + "\" x2=\"" + (Canvas.GetLeft(elStoring) + line.X2).ToString("0.##", CultureInfo.InvariantCulture) + "\" y2=\"" + (Canvas.GetTop(elStoring) + line.Y2).ToString("0.##", CultureInfo.InvariantCulture)
                 + "\" stroke=\"" + CYMEMEX_HMI_Converters.StringColor2StringSVG(line.Stroke.ToString())
-                + "\" stroke-width=\"" + line.StrokeThickness.ToString("0.##")
+                + "\" stroke-width=\"" + line.StrokeThickness.ToString("0.##", CultureInfo.InvariantCulture)
                 + "\"/>";
             if (flgUsingFile) swFile.WriteLine(docStrInLine);
             else swMem.WriteLine(docStrInLine);
@@ -858,7 +859,7 @@ namespace CYMEMEX.DrameNia.Editor
                 PosY /= Scale;
             }
             // ToString uses the current culture, so commas are turned into dots to keep SVG
-            // numbers valid. The "0.##" formats elsewhere do not get this replacement.
+            // numbers valid. The "0.##" formats elsewhere use the invariant culture.
             docStrInLine = docUse1.Replace(TAG_POSX, PosX.ToString().Replace(",", ".")); 
             docStrInLine = docStrInLine.Replace(TAG_POSY, PosY.ToString().Replace(",", ".")); 
             docStrInLine = docStrInLine.Replace(TAG_ELEM, ID); 
