@@ -369,8 +369,8 @@ namespace CYMEMEX.DrameNia.Editor
             return AddElement(_elementLedLine);
         }
         /// <summary>
-        /// Returns false only when the block already holds MaxElems lines. When the page does not
-        /// adapt, the result is still true.
+        /// Returns false when the page does not adapt or when the block already holds MaxElems
+        /// lines.
         /// </summary>
         public bool AddElement(LedLine elementLedLine)
         {
@@ -401,6 +401,8 @@ namespace CYMEMEX.DrameNia.Editor
                 SetElemPosAtTheEnd(elementLedLine);
                 SyncOrder();
             }
+            else
+                return false;
             return true;
         }
 
