@@ -613,7 +613,8 @@ namespace CYMEMEX.DrameNia.Editor
 
                 // The top blocks can grow down only into rows not used by alarms. Alarms is then
                 // pinned to its used line count.
-                if (lbAl.NumLines + lbSt.NumLines < _maxLines)
+                if (lbAl.NumLines + lbSt.NumLines < _maxLines &&
+                    updatedBlock.MaxLines < _maxLines - lbAl.NumLines)
                 {
                     lbSt.SetMaxLines(_maxLines - lbAl.NumLines);
                     lbPt.SetMaxLines(_maxLines - lbAl.NumLines);
