@@ -484,8 +484,19 @@ namespace CYMEMEX.DrameNia.Editor
         {
             if (mainTabControl.Items.Count > mainTabControl.minVal)
             {
+                bool wasSelected = mainTabControl.SelectedItem == drPage.parentTabPage.hostTabItem;
+                int idxAct = mainTabControl.SelectedIndex;
+                if (PrevSelectedTabPage == drPage.parentTabPage)
+                    PrevSelectedTabPage = null;
                 mainTabControl.Items.Remove(drPage.parentTabPage.hostTabItem);
                 tabPages.Remove(drPage.parentTabPage);
+                if (wasSelected && mainTabControl.Items.Count > mainTabControl.minVal)
+                {
+                    if (idxAct > 0)
+                        mainTabControl.SelectedIndex = idxAct - 1;
+                    else
+                        mainTabControl.SelectedIndex = 0;
+                }
             }
 
             return mainTabControl.Items.Count - mainTabControl.minVal;
