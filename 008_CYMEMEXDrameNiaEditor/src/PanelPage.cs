@@ -233,8 +233,8 @@ namespace CYMEMEX.DrameNia.Editor
         private void SetLayoutDefs(PanelDef pDef)
         {
             // Without layout definitions, a single range covers the whole default grid. A parsable
-            // pDef.buttons overrides the total, and rows become total / columns by integer
-            // division, e.g. 24 / 4 = 6.
+            // pDef.buttons overrides the total, and rows become total / columns rounded up,
+            // e.g. 24 / 4 = 6 and 10 / 4 = 3.
             _TotalNumBut = _NumButX * _NumButY;
             if (pDef == null || pDef.layoutDefs == null)
             {
@@ -252,6 +252,7 @@ namespace CYMEMEX.DrameNia.Editor
                     {
                         _TotalNumBut = n;
                         _NumButY = _TotalNumBut / _NumButX;
+                        if (_TotalNumBut % _NumButX != 0) _NumButY++;
                     }
                 }
             }
