@@ -31,6 +31,8 @@ namespace CYMEMEX.DrameNia.Editor
               // NaN.
               thisLeft = Canvas.GetLeft(ButtonContainer.Children[i]);
               thisTop = Canvas.GetTop(ButtonContainer.Children[i]);
+              if (double.IsNaN(thisLeft)) thisLeft = 0;
+              if (double.IsNaN(thisTop)) thisTop = 0;
                 
               if(ButtonContainer.Children[i] is TextBlock)
               {
@@ -41,6 +43,8 @@ namespace CYMEMEX.DrameNia.Editor
               {
                 elementSize.Width = (ButtonContainer.Children[i] as FrameworkElement).Width;
                 elementSize.Height = (ButtonContainer.Children[i] as FrameworkElement).Height;
+                if (double.IsNaN(elementSize.Width)) elementSize.Width = (ButtonContainer.Children[i] as FrameworkElement).ActualWidth;
+                if (double.IsNaN(elementSize.Height)) elementSize.Height = (ButtonContainer.Children[i] as FrameworkElement).ActualHeight;
               }
               // Right edge is left plus width, e.g. left 10 and width 40 give 50.
               maxWidth = System.Math.Max(maxWidth, elementSize.Width + thisLeft);
