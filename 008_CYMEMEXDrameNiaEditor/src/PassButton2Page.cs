@@ -421,17 +421,17 @@ namespace CYMEMEX.DrameNia.Editor
 
 		public void SetPassButtonOption(double opacity)
 		{
-			if (Opacity == 1)
+			if (opacity == 1)
 			{
 				SetPassButtonOption(posType.MsgActive);
 			}
 			else
-			if (Opacity == 0.4)
+			if (opacity == 0.4)
 			{
 				SetPassButtonOption(posType.MsgReserved);
 			}
 			else
-			if (Opacity == 0.2)
+			if (opacity == 0.2)
 			{
 				SetPassButtonOption(posType.MsgNoPassButton);
 			}
