@@ -654,7 +654,7 @@ namespace CYMEMEX.DrameNia.Editor
                 }
                 GestionDibujos.SituaElementoAtCanvasClonnedFromPosition(editorHMI, insertionDrPage, reDibujo, hdo, orgPoint, orgPage.pageName, orgDibujo.positionConf);
 
-                for (int i = 0; i < hdo.attrBindingList.Count; i++)      //add color bindings
+                for (int i = 0; hdo != null && i < hdo.attrBindingList.Count; i++)      //add color bindings
                     editorHMI.CreateColorPresentationBinding(reDibujo, hdo, hdo.attrBindingList.ElementAt(i).Key, hdo.attrBindingList.ElementAt(i).Value);
 
                 return reDibujo;
@@ -665,7 +665,7 @@ namespace CYMEMEX.DrameNia.Editor
                 CYMEMEX_Misc.CloneEllipse(orgDibujo.elem as Ellipse, reDibujo.elem as Ellipse);
                 GestionDibujos.SituaElementoAtCanvasClonnedFromPosition(editorHMI, insertionDrPage, reDibujo, hdo, orgPoint, orgPage.pageName, orgDibujo.positionConf);
 
-                for (int i = 0; i < hdo.attrBindingList.Count; i++)      //add color bindings
+                for (int i = 0; hdo != null && i < hdo.attrBindingList.Count; i++)      //add color bindings
                     editorHMI.CreateColorPresentationBinding(reDibujo, hdo, hdo.attrBindingList.ElementAt(i).Key, hdo.attrBindingList.ElementAt(i).Value);
 
                 return reDibujo;
@@ -676,11 +676,11 @@ namespace CYMEMEX.DrameNia.Editor
                 CYMEMEX_Misc.CloneLine(orgDibujo.elem as Line, reDibujo.elem as Line, true);
                 // Lines of stereotype tLINE, compared without regard to case, are drawn 3.0 thick
                 // on the SLD whatever their thickness on the position.
-                if (string.Compare(hdo.Stereotype, "tLINE", true) == 0)
+                if (hdo != null && string.Compare(hdo.Stereotype, "tLINE", true) == 0)
                     (reDibujo.elem as Line).StrokeThickness = 3.0;
                 GestionDibujos.SituaElementoAtCanvasClonnedFromPosition(editorHMI, insertionDrPage, reDibujo, hdo, orgPoint, orgPage.pageName, orgDibujo.positionConf);
 
-                for (int i = 0; i < hdo.attrBindingList.Count; i++)      //add color bindings
+                for (int i = 0; hdo != null && i < hdo.attrBindingList.Count; i++)      //add color bindings
                     editorHMI.CreateColorPresentationBinding(reDibujo, hdo, hdo.attrBindingList.ElementAt(i).Key, hdo.attrBindingList.ElementAt(i).Value);
 
                 return reDibujo;
@@ -705,7 +705,7 @@ namespace CYMEMEX.DrameNia.Editor
 
                 GestionDibujos.SituaElementoAtCanvasClonnedFromPosition(editorHMI, insertionDrPage, reDibujo, hdo, orgPoint, orgPage.pageName, orgDibujo.positionConf);
 
-                for (int i = 0; i < hdo.attrBindingList.Count; i++)      //add color bindings
+                for (int i = 0; hdo != null && i < hdo.attrBindingList.Count; i++)      //add color bindings
                     editorHMI.CreateColorPresentationBinding(reDibujo, hdo, hdo.attrBindingList.ElementAt(i).Key, hdo.attrBindingList.ElementAt(i).Value);
 
                 return reDibujo;
@@ -859,7 +859,8 @@ namespace CYMEMEX.DrameNia.Editor
                 {
                     drPage.Svg.linkingPagesList.Remove(sldID);
                     SVG sldPage = drPage.Svg.getHMI().GetSVGByID(sldID);
-                    sldPage.linkingPagesList.Remove(drPage.Svg.Id);
+                    if (sldPage != null && sldPage.linkedPosList != null)
+                        sldPage.linkedPosList.Remove(drPage.Svg.Id);
                     break;
                 }
             }
@@ -1041,7 +1042,8 @@ namespace CYMEMEX.DrameNia.Editor
                 if (clonedEBD.objId.Contains(oldPositionSVG.Id))
                 {
                     clonedEBD.objId = clonedEBD.objId.Replace(oldPositionSVG.Id, clonnedPositionSVG.Id);
-                    DataObj2Store.ExtractAdditionalGraphsData2List(EditorConsola.ComponentCatalog, hdo, miDefs.elemComp);
+                    if (miDefs != null)
+                        DataObj2Store.ExtractAdditionalGraphsData2List(EditorConsola.ComponentCatalog, GestionDibujos.GetDataObject(listaElementosSeleccionados[j]), miDefs.elemComp);
                 }
                 else
                 {
