@@ -155,6 +155,8 @@ namespace CYMEMEX.DrameNia.Editor
 				_Regla.Width = newWidth;
 				_Regla.Height = newHeight;
 				DrawRulerLines();
+				_Regla.Children.Add(verticalMarker);
+				_Regla.Children.Add(horizontalMarker);
 			}
 			_Regla.Visibility = Visibility.Visible;
 			IsVisibilityOn = true;
