@@ -23,8 +23,8 @@ namespace CYMEMEX.DrameNia.Editor { public partial class ShowCatalog : System.Wi
   #endregion
 
   public ShowCatalog( Cymemex.Common.ResourceLibrary.SVG.Catalog cat) { InitializeComponent();
-    // With no catalog the window opens empty; the arrow and Back/Front buttons then fail because
-    // genCat and rect stay null.
+    // With no catalog the window opens empty; the arrow and Back/Front buttons then do nothing
+    // because genCat and rect stay null.
     if( cat == null) return;
     idxElem = idxGroup = idxClass = 0;
     genCat = cat;
@@ -44,6 +44,7 @@ namespace CYMEMEX.DrameNia.Editor { public partial class ShowCatalog : System.Wi
   private void butRight_Click( object sender, System.Windows.RoutedEventArgs e) {        
     // Steps to the next element, rolling into the next group and then the next class; at the very
     // last element nothing is redrawn.
+    if( genCat == null) return;
     if( idxElem < genCat.CatalogoDeClases[idxClass].ListaDeGrupos[idxGroup].ListElements.Count - 1) idxElem++;
     else if( idxGroup < genCat.CatalogoDeClases[idxClass].ListaDeGrupos.Count - 1) { idxElem = 0; idxGroup++; }
     else if( idxClass < genCat.CatalogoDeClases.Count - 1) { idxElem = 0; idxGroup = 0; idxClass++; }
@@ -55,6 +56,7 @@ namespace CYMEMEX.DrameNia.Editor { public partial class ShowCatalog : System.Wi
     ShowCatalogElementData();
   }
   private void butLeft_Click( object sender, System.Windows.RoutedEventArgs e) {
+    if( genCat == null) return;
     if( idxElem > 0) idxElem--;
     else if( idxGroup > 0) { idxGroup--;
       // Stepping back across a group boundary lands on the last element of the previous group,
@@ -118,6 +120,7 @@ namespace CYMEMEX.DrameNia.Editor { public partial class ShowCatalog : System.Wi
   }
   private void BackFront_Click( object sender, System.Windows.RoutedEventArgs e) {        
     // Alternately raises the backdrop and the figure by giving it the next, higher z-index.
+    if( rect == null) return;
     if( flgLastFig) { System.Windows.Controls.Panel.SetZIndex( rect, contZ++); flgLastFig = false; }
     else { System.Windows.Controls.Panel.SetZIndex( elemGraf, contZ++); flgLastFig = true; }
   }
