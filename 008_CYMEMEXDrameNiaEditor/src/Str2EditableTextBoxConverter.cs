@@ -19,7 +19,7 @@ namespace CYMEMEX.DrameNia.Editor
             {
                 EditableTextBlock bind = parameter as EditableTextBlock;                
                 // Skipped while the block is in edit mode, so text being typed is not overwritten.
-                if (!bind.IsInEditMode) bind.Text = value.ToString(); 
+                if (!bind.IsInEditMode) bind.Text = value != null ? value.ToString() : string.Empty; 
                 
             }
             return value;
