@@ -265,16 +265,22 @@ namespace CYMEMEX.DrameNia.Editor
             if (_Undocommands.Count() != 0)
             {
                 ICommand ic = _Undocommands.Pop();
-                // The popped command is discarded even when it is not an InsertCommand or belongs
-                // to another element; the mismatch is only traced, not pushed back.
+                // A popped command that is not an InsertCommand or belongs to another element is
+                // traced and pushed back.
                 if (ic is InsertCommand)
                 {
                     InsertCommand ic2 = ic as InsertCommand;
                     if (ic2._ed.elem != fe)
+                    {
                         TracerScreen.WriteLine("(1) UnPushInsertCommand falla");
+                        _Undocommands.Push(ic);
+                    }
                 }
                 else
+                {
                     TracerScreen.WriteLine("(2) UnPushInsertCommand falla, {0}",ic.GetNameOp());
+                    _Undocommands.Push(ic);
+                }
             }
         }
 
@@ -309,14 +315,14 @@ namespace CYMEMEX.DrameNia.Editor
                     {
                         if (ic is InsertPosition)
                         {
-                            // A new InsertCommand with level 1 goes at the index of the
+                            // A new InsertCommand with the InsertPosition's current level goes at the index of the
                             // InsertPosition, which moves the InsertPosition up by one; its level
                             // is then raised by one so the group walk in Undo/Redo also reaches
                             // the added insert.
                             refToPos=_Undocommands.GetIndex(ic,indexInitSearch);
                             // The InsertCommand is built for the surface of the page where the
                             // position was inserted, not for the page passed in.
-                            ICommand command = new InsertCommand(elDib, 1, true, false,((ic as InsertPosition).InsertionPage.drSurface));
+                            ICommand command = new InsertCommand(elDib, (ic as InsertPosition).NumLevel, true, false,((ic as InsertPosition).InsertionPage.drSurface));
                             _Undocommands.Insert(refToPos,command);
                             ic.SetLevelInMultilevel((ic as InsertPosition).NumLevel + 1);
                         }
