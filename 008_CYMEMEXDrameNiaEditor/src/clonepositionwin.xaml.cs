@@ -175,7 +175,7 @@ namespace CYMEMEX.DrameNia.Editor
 
 				// TestButtonText returns true on error, so Enter is consumed only while the button
 				// text is invalid.
-				if (TestButtonText(PAGE_NAME.Text))
+				if (listSLDiagram == null && TestButtonText(PAGE_NAME.Text))
 				{
 					e.Handled = true;
 					return;
