@@ -177,6 +177,7 @@ namespace CYMEMEX.DrameNia.Editor
             FrameworkElement _parent = testElement.Parent as FrameworkElement;
             if (CYMEMEX_Misc.IsCanvas(_parent)) return testElement;
             ElemDibujo _parentElem = _parent.Tag as ElemDibujo;
+            if (_parentElem == null) return testElement;
             if ( (_parentElem.tipo_elem == Tool.Group) || 
                  (_parentElem.tipo_elem == Tool.IED) || 
                  (_parentElem.tipo_elem == Tool.PassButton) || 
