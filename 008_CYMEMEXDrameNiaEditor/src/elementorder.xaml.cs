@@ -423,8 +423,8 @@ namespace CYMEMEX.DrameNia.Editor
                     graphGridElem.ChkBoxEnabled.IsChecked = elem.Enabled;
                     graphGridElem.ChkBoxEnabled.Checked += new RoutedEventHandler(chkboxEnabled_Checked);
                     graphGridElem.ChkBoxEnabled.Unchecked += new RoutedEventHandler(chkboxEnabled_Unchecked);
-                    // Tag holds the element given when the row was built, and the Enabled handlers
-                    // write to that element.
+                    // Tag holds the row's current element (UpdateRow refreshes it), and the Enabled
+                    // handlers write to that element.
                     graphGridElem.ChkBoxEnabled.Tag = elem;
                 }
             }
@@ -468,7 +468,10 @@ namespace CYMEMEX.DrameNia.Editor
                 graphGridElem.TBCanvas.Background = ImagesBackground;
             }
             else
+            {
+                graphGridElem.ChkBoxEnabled.Tag = elem;
                 graphGridElem.ChkBoxEnabled.IsChecked = elem.Enabled;
+            }
             // The handlers are reattached only after all values are set, so later user clicks are
             // tracked again.
             graphGridElem.ChkBoxSelected.Checked += new RoutedEventHandler(chkbox_Checked);
