@@ -454,7 +454,7 @@ namespace CYMEMEX.DrameNia.Editor
         /// <summary>
         /// Builds a new geometry mirrored about the horizontal centre of a box sizeY high. Each y
         /// becomes sizeY - y, and x is kept. The source is not modified. Example: sizeY 100, y 30
-        /// gives 70. Arc segments keep their sweep direction. Poly-bezier and quadratic segment
+        /// gives 70. Arc segments have their sweep direction reversed. Poly-bezier and quadratic segment
         /// types are logged and dropped from the result.
         /// </summary>
         public static System.Windows.Media.PathGeometry VerticalFlip2Path(System.Windows.Media.PathGeometry pathGeom, double sizeY)
@@ -462,7 +462,7 @@ namespace CYMEMEX.DrameNia.Editor
             System.Windows.Media.PathGeometry newGeom = new System.Windows.Media.PathGeometry();
             for (int i = 0; i < pathGeom.Figures.Count; i++)
             {
-                System.Windows.Media.PathFigure pfigure = new();
+                System.Windows.Media.PathFigure pfigure = new() { IsClosed = pathGeom.Figures[i].IsClosed, IsFilled = pathGeom.Figures[i].IsFilled };
                 newGeom.Figures.Add(pfigure);
                 foreach (System.Windows.Media.PathSegment ps in pathGeom.Figures[i].Segments)
                 {
@@ -485,7 +485,7 @@ namespace CYMEMEX.DrameNia.Editor
                             pt = new System.Windows.Point(pls.Points[n].X, sizeY - pls.Points[n].Y);
                             pc.Add(pt);
                         }
-                        System.Windows.Media.PolyLineSegment npls = new System.Windows.Media.PolyLineSegment(pc, false);
+                        System.Windows.Media.PolyLineSegment npls = new System.Windows.Media.PolyLineSegment(pc, pls.IsStroked);
                         pfigure.Segments.Add(npls);
                         continue;
                     }
@@ -493,7 +493,7 @@ namespace CYMEMEX.DrameNia.Editor
                     {
                         Cymemex.Common.TracerScreen.TracerScreen.ConsoleWriteLine("ArcSegment X:" + arcs.Point.X.ToString() + " Y:" + arcs.Point.Y.ToString() + " RotationAngle: " + arcs.RotationAngle.ToString() + " Size W:" + arcs.Size.Width.ToString() + " H:" + arcs.Size.Height.ToString() + " SweepDirection: " + arcs.SweepDirection.ToString());
                         System.Windows.Point endPoint = new System.Windows.Point(arcs.Point.X, sizeY - arcs.Point.Y);
-                        System.Windows.Media.ArcSegment ArcSeg = new System.Windows.Media.ArcSegment(endPoint, arcs.Size, arcs.RotationAngle, arcs.IsLargeArc, arcs.SweepDirection, arcs.IsStroked);
+                        System.Windows.Media.ArcSegment ArcSeg = new System.Windows.Media.ArcSegment(endPoint, arcs.Size, arcs.RotationAngle, arcs.IsLargeArc, arcs.SweepDirection == System.Windows.Media.SweepDirection.Clockwise ? System.Windows.Media.SweepDirection.Counterclockwise : System.Windows.Media.SweepDirection.Clockwise, arcs.IsStroked);
                         pfigure.Segments.Add(ArcSeg);
                         continue;
                     }
@@ -537,7 +537,7 @@ namespace CYMEMEX.DrameNia.Editor
             System.Windows.Media.PathGeometry newGeom = new System.Windows.Media.PathGeometry();
             for (int i = 0; i < pathGeom.Figures.Count; i++)
             {
-                System.Windows.Media.PathFigure pfigure = new();
+                System.Windows.Media.PathFigure pfigure = new() { IsClosed = pathGeom.Figures[i].IsClosed, IsFilled = pathGeom.Figures[i].IsFilled };
                 newGeom.Figures.Add(pfigure);
                 foreach (System.Windows.Media.PathSegment ps in pathGeom.Figures[i].Segments)
                 {
@@ -558,7 +558,7 @@ namespace CYMEMEX.DrameNia.Editor
                             pt = new System.Windows.Point(sizeX - pls.Points[n].X, pls.Points[n].Y);
                             pc.Add(pt);
                         }
-                        System.Windows.Media.PolyLineSegment npls = new System.Windows.Media.PolyLineSegment(pc, false);
+                        System.Windows.Media.PolyLineSegment npls = new System.Windows.Media.PolyLineSegment(pc, pls.IsStroked);
                         pfigure.Segments.Add(npls);
                         continue;
                     }
@@ -566,7 +566,7 @@ namespace CYMEMEX.DrameNia.Editor
                     {
                         Cymemex.Common.TracerScreen.TracerScreen.ConsoleWriteLine("ArcSegment X:" + arcs.Point.X.ToString() + " Y:" + arcs.Point.Y.ToString() + " RotationAngle: " + arcs.RotationAngle.ToString() + " Size W:" + arcs.Size.Width.ToString() + " H:" + arcs.Size.Height.ToString() + " SweepDirection: " + arcs.SweepDirection.ToString());
                         System.Windows.Point endPoint = new System.Windows.Point(sizeX - arcs.Point.X, arcs.Point.Y);
-                        System.Windows.Media.ArcSegment ArcSeg = new System.Windows.Media.ArcSegment(endPoint, arcs.Size, arcs.RotationAngle, arcs.IsLargeArc, arcs.SweepDirection, arcs.IsStroked);
+                        System.Windows.Media.ArcSegment ArcSeg = new System.Windows.Media.ArcSegment(endPoint, arcs.Size, arcs.RotationAngle, arcs.IsLargeArc, arcs.SweepDirection == System.Windows.Media.SweepDirection.Clockwise ? System.Windows.Media.SweepDirection.Counterclockwise : System.Windows.Media.SweepDirection.Clockwise, arcs.IsStroked);
                         pfigure.Segments.Add(ArcSeg);
                         continue;
                     }
