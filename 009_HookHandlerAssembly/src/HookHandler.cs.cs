@@ -169,7 +169,7 @@ namespace HookHandlerAssembly
                 uint varHandle = Variables.FindVarInGroup(hClient, hProject, groupHandle, varName);
                 if (varHandle != 0)
                 {
-                    return Properties.SetProperty(this.hClient, this.hProject, varHandle, MainProgram.WriteableProperty, newValue) == 0;
+                    return Properties.SetProperty(this.hClient, this.hProject, varHandle, property, newValue) == 0;
                 }
             }
             return false;
