@@ -216,9 +216,8 @@ namespace IECConfig
         #region IModulePresentation implementation
         public object View
         {
-            // Resolves the container-controlled MainView. This is a separate instance from the
-            // mainView placed in the region.
-            get { return container.Resolve<IView>(ModuleName); }
+            // Returns the mainView placed in the region, which selections update.
+            get { return mainView; }
         }
         #endregion
     }
