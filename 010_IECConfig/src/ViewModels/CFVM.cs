@@ -205,7 +205,7 @@ namespace IECConfig.ViewModels
                         }
                         else if(doiUserDOIFound != null)
                         {
-                            itemToValidate = resourceList.FirstOrDefault(res => doiUserDOIFound.DAI.Any(dai => dai.References.Contains(res.IntId)));
+                            itemToValidate = resourceList.FirstOrDefault(res => doiUserDOIFound.DAI.AnyAndNotNull() && doiUserDOIFound.DAI.Any(dai => dai.References.AnyAndNotNull() && dai.References.Contains(res.IntId)));
                         }
                         
                         ComplexAttrib VNRTSettings = itemToValidate?.GetCompAttribByName("VNRTSettings");

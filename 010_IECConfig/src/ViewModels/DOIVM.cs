@@ -79,7 +79,7 @@ namespace IECConfig.ViewModels
                                 return;
                             }
                             Cymemex.Common.ICFDataManager.Models.IED ied = dynDOVM.ParentIED.targetIED;
-                            if (ied.IEC61850Config.UserDOIs.DOI.Any(doi => doi.DAI.Any(dai => dai.References.Contains(resource.IntId))))
+                            if (ied.IEC61850Config.UserDOIs.DOI.Any(doi => doi.DAI.AnyAndNotNull(dai => dai.References.Contains(resource.IntId))))
                             {
                                 return;
                             }
