@@ -61,10 +61,11 @@ namespace IECConfig.ViewModels
                 commsSettings = parent;
                 var ied = commsSettings.IED;
                 // SingleOrDefault throws if an access point holds two addresses of one type, and
-                // yields null if it has none; the getters below then fail when read.
-                tP IP = Model.Address.SingleOrDefault(adr => adr.type == ConstsAddress.IPtype);
-                tP IPSUBNET = Model.Address.SingleOrDefault(adr => adr.type == ConstsAddress.IPSubnetType);
-                tP IPGATEWAY = Model.Address.SingleOrDefault(adr => adr.type == ConstsAddress.IPGatewaytype);
+                // yields null if it has none; the getters below then show null and the entry is
+                // read-only.
+                tP IP = Model.Address?.SingleOrDefault(adr => adr.type == ConstsAddress.IPtype);
+                tP IPSUBNET = Model.Address?.SingleOrDefault(adr => adr.type == ConstsAddress.IPSubnetType);
+                tP IPGATEWAY = Model.Address?.SingleOrDefault(adr => adr.type == ConstsAddress.IPGatewaytype);
                 // Setting redundancy rewires subnetworks and control blocks through UpdateAP, not
                 // only the enum value.
                 SetValue setValue = val =>
@@ -77,9 +78,9 @@ namespace IECConfig.ViewModels
                 var listPossibleValues = Enum.GetNames(typeof(tRedProtEnum));
 
                 Children.Add(new IECAttributeVM("AccessPoint Name", () => Model.apName));
-                Children.Add(new IECAttributeVM("Ip", () => IP.Value, val => { IP.Value = val == null ? "" : val.ToString(); }) { BType = "IPv4" });
-                Children.Add(new IECAttributeVM("Subnet", () => IPSUBNET.Value, val => { IPSUBNET.Value = val == null ? "" : val.ToString(); }) { BType = "IPv4" });
-                Children.Add(new IECAttributeVM("Gateway", () => IPGATEWAY.Value, val => { IPGATEWAY.Value = val == null ? "" : val.ToString(); }) { BType = "IPv4" });
+                Children.Add(new IECAttributeVM("Ip", () => IP?.Value, IP == null ? (SetValue)null : val => { IP.Value = val == null ? "" : val.ToString(); }) { BType = "IPv4" });
+                Children.Add(new IECAttributeVM("Subnet", () => IPSUBNET?.Value, IPSUBNET == null ? (SetValue)null : val => { IPSUBNET.Value = val == null ? "" : val.ToString(); }) { BType = "IPv4" });
+                Children.Add(new IECAttributeVM("Gateway", () => IPGATEWAY?.Value, IPGATEWAY == null ? (SetValue)null : val => { IPGATEWAY.Value = val == null ? "" : val.ToString(); }) { BType = "IPv4" });
                 Children.Add(new IECAttributeVM("Redundancy", () => GetRedundancy(), setValue, listPossibleValues));
                 Children.Add(new IECAttributeVM("Subnetwork", () => GetSubNet(ied)));
 
