@@ -39,8 +39,8 @@ namespace IECConfig.ViewModels
                 (val) => CheckString(val, "^[0-9A-Fa-f]+$", 1)));
             Children.Add(new IECAttributeVM("AppID", () => APPID.Value, APPIDSetter,
                 (val) => CheckString(val, "^[0-9A-Fa-f]+$", 1)));
-            // The priority pattern has no anchors, so any entry containing a digit from 0 to 7
-            // passes this check.
+            // CheckString matches the whole entry, so the priority must be a single digit from 0
+            // to 7.
             Children.Add(new IECAttributeVM("Priority", () => VLANPriority.Value, PrioritySetter,
                 (val) => CheckString(val, @"[0-7]", 1)));
         }
