@@ -63,9 +63,9 @@ namespace IECConfig.ViewModels
                         return;
                     }
                     // Only the first two characters of each reftype entry are compared with the
-                    // resource IntId prefix. reftype stays null when the AT had no reftype, so Any
-                    // would throw then.
-                    if (!string.IsNullOrEmpty(resource.IntId) && reftype.Any(reft => resource.IntId.StartsWith(reft.Substring(0, 2))))
+                    // resource IntId prefix. reftype stays null when the AT had no reftype, and
+                    // then no resource matches.
+                    if (!string.IsNullOrEmpty(resource.IntId) && reftype != null && reftype.Any(reft => resource.IntId.StartsWith(reft.Substring(0, 2))))
                     {
                         string intIdPrefix = resource.IntId.Substring(0, 2);
                         // Resources with prefix "14", or protection settings, need extra checks:
@@ -101,8 +101,8 @@ namespace IECConfig.ViewModels
                                 foreach (var name in path.Split('.'))
                                 {
                                     // Walks the dotted path one child name at a time. If a name is
-                                    // missing, part becomes null and the next step would throw.
-                                    part = part.getAllChildren.SingleOrDefault(ch => ch.Name == name);
+                                    // missing, part becomes null and stays null.
+                                    part = part?.getAllChildren.SingleOrDefault(ch => ch.Name == name);
                                 }
                                 // The drop is refused only when the condition attribute exists and
                                 // its value differs. A path that ends on a non-attribute still
@@ -401,7 +401,7 @@ namespace IECConfig.ViewModels
                 // Children also holds IECComplexAttribVM and nested DOIVM entries, and the cast
                 // returns null for any that are not an IECAttributeVM.
                 IECAttributeVM at = vm as IECAttributeVM;
-                if (at.At != null && at.At.Condition != null && at.At.ConditionName.Equals(senderAt.At.Name))
+                if (at != null && at.At != null && at.At.Condition != null && at.At.ConditionName.Equals(senderAt.At.Name))
                 {
                     // ConditionVal is compared with the lowercased bool text, so it must be
                     // written as "true" or "false" to match.
@@ -437,7 +437,7 @@ namespace IECConfig.ViewModels
             {
                 tAbstractDataAttribute iedUserCdcDA = dynDOVM.Model.GetDA(MainViewModel.IED.RelatedSCL.DataTypeTemplates, at.At.Name);
                 var userDai = dynDOVM.UserDOI.GetDAI(at.At);
-                if (userDai.value != null)
+                if (!string.IsNullOrEmpty(userDai.value))
                 {
                     // Swaps the shown enumeration name back to its stored ord, e.g. a chosen name
                     // whose EnumVal has ord "2" is saved as "2". Single throws when the value
