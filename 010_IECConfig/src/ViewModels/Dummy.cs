@@ -46,6 +46,11 @@ namespace IECConfig.ViewModels
 					// depth-first; returns null when nothing matches.
 					var sourceDummy = FindDummyChild(source, Children);
 
+					if (sourceDummy == null)
+					{
+						continue;
+					}
+
 					target.ForEach(t => ReplaceValues(sourceDummy, t));
 				}
 			}
