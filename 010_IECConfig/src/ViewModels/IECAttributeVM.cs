@@ -188,7 +188,7 @@ namespace IECConfig.ViewModels
 					{
 						// The old value is pushed before writing so undo replays it through this
 						// same setter, with conversion and validation.
-						MainViewModel.UndoRedo.Push(v => Value = v, valGetter(), "ModifyValue");
+						MainViewModel.UndoRedo.Push(v => Value = v, Value, "ModifyValue");
 
 						valSetter(ConvertValue(value, true));
 
