@@ -166,9 +166,8 @@ namespace IECConfig.ViewModels
 			{
 				result = false;
 			}
-			// Step test uses floating-point remainder, so a value such as 0.3 with step 0.1 may
-			// fail.
-			if (step != null && (val / step) % 1 != 0)
+			// Step test uses decimal remainder, so a value such as 0.3 with step 0.1 passes.
+			if (step != null && !IsMultipleOfStep(val, step.Value))
 			{
 				result = false;
 			}
@@ -177,6 +176,18 @@ namespace IECConfig.ViewModels
 				ThrowError(errorMsg, value.ToString());
 			}
 			return result;
+		}
+
+		private static bool IsMultipleOfStep(double val, double step)
+		{
+			try
+			{
+				return step != 0 && (decimal)val % (decimal)step == 0;
+			}
+			catch (ArithmeticException)
+			{
+				return (val / step) % 1 == 0;
+			}
 		}
 		#endregion
 
