@@ -83,8 +83,8 @@ namespace IECConfig.ViewModels
         {
             LN0 ln0 = ld.LN0;
             // SGCB is only created when SettingGroups services exist; if an LN0 has SettingControl
-            // without them, SGCB is null here.
-            if (ln0.SettingControl != null)
+            // without them, SGCB is null here and the setting control is skipped.
+            if (ln0.SettingControl != null && SGCB != null)
             {
                 SGCB.Children.Add(new IECElementVM(ld, ln0, ln0.SettingControl, SGCB));
             }
@@ -112,10 +112,10 @@ namespace IECConfig.ViewModels
             {
                 ln.ReportControl.ForEach(rc => RCB.Children.Add(new IECElementVM(ld, ln, rc, RCB, RCB.Id)));
             }
-            if (ln.LogControl != null)
+            if (ln.LogControl != null && LCB != null)
             {
-                // LCB is null when ConfLogControl is absent, so any LogControl present here would
-                // fail.
+                // LCB is null when ConfLogControl is absent, so any LogControl present here is
+                // skipped.
                 ln.LogControl.ForEach(lc => LCB.Children.Add(new IECElementVM(ld, ln, lc, LCB, LCB.Id)));
             }
         }
