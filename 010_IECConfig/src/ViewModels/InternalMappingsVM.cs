@@ -31,11 +31,12 @@ namespace IECConfig.ViewModels
                 foreach (var extRef in internalExtRefs.Where(extref => extref.daName != "q"))
                 {
                     // A match needs the same doName and an address that starts with the value's
-                    // address, for example "AB12;" with "AB12". SingleOrDefault throws if two
-                    // candidates match. A matched quality ExtRef is removed so it is paired only
-                    // once.
-                    var qextRef = qextRefs.SingleOrDefault(extr =>
-                        extr.doName.Equals(extRef.doName) && extr.intAddr.StartsWith(extRef.intAddr));
+                    // address, for example "AB12;" with "AB12". If several candidates match, the
+                    // one with the shortest address is taken. A matched quality ExtRef is removed
+                    // so it is paired only once.
+                    var qextRef = qextRefs.Where(extr =>
+                        extr.doName.Equals(extRef.doName) && extr.intAddr.StartsWith(extRef.intAddr))
+                        .OrderBy(extr => extr.intAddr.Length).FirstOrDefault();
 
                     if (qextRef != null)
                     {
