@@ -110,10 +110,10 @@ namespace IECConfig.ViewModels
 
             Children.Add(new IECElementVM(SelectedLD.Model, ln0, newSMV, this));
 
-            // SingleOrDefault throws if more than one connected AP already holds SMV entries, so
-            // at most one such AP may exist across all subnetworks.
-            tConnectedAP conAP = MainViewModel.IED.RelatedSCL.Communication.SubNetwork.Where(sub => sub.ConnectedAP != null)
-                .SelectMany(sub => sub.ConnectedAP).SingleOrDefault(ap => ap.SMV != null && ap.SMV.AnyAndNotNull());
+            // SingleOrDefault throws if more than one connected AP of the parent IED already holds
+            // SMV entries, so at most one such AP may exist for that IED.
+            tConnectedAP conAP = MainViewModel.IED.RelatedSCL.GetConnectedAP(MainViewModel.ParentIED.name)
+                .SingleOrDefault(ap => ap.SMV != null && ap.SMV.AnyAndNotNull());
 
             // Used when no connected AP has SMV entries yet, for example when adding the first
             // sampled-value block.
