@@ -111,7 +111,7 @@ namespace IECConfig.ViewModels
             else // ItemType == typeof(DataUnit)
             {
                 IEnumerable<DataUnit> dataunits = dropInfo.DragInfo.Data as IEnumerable<DataUnit>;
-                foreach (DataUnit item in dataunits)
+                foreach (DataUnit item in dataunits ?? Enumerable.Empty<DataUnit>())
                 {
                     var extRef = AddExtRefToSCL(item);
                     var extRefQ = AddExtRefToSCL(item, isQuality: true);
