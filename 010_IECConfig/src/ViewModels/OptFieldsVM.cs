@@ -60,9 +60,9 @@ namespace IECConfig.ViewModels
             Children.Add(BufferOverflow = new IECAttributeVM("BufferOverflow",
                                         () => Model.bufOvfl, setBufOvfl));
 
-            // The initial lock mirrors the buffered state at load time; later changes are applied
-            // by the Buffered setter.
-            BufferOverflow.IsReadOnly = !Parent.Model.buffered;
+            // The initial lock mirrors the fixed setting and the buffered state at load time; later
+            // changes are applied by the Buffered setter.
+            BufferOverflow.IsReadOnly = isOptFieldsFixed || !Parent.Model.buffered;
         }
     }
 }

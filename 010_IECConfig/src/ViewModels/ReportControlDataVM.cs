@@ -83,8 +83,8 @@ namespace IECConfig.ViewModels
 
             /// <summary>
             /// Turning buffering off also clears and locks BufferOverflow, since that field only
-            /// applies to buffered reports; turning it on unlocks it but leaves its value
-            /// unchanged.
+            /// applies to buffered reports; turning it on unlocks it, unless the optional fields
+            /// are fixed, but leaves its value unchanged.
             /// </summary>
             private void SetBufferedVal(object val)
             {
@@ -94,8 +94,8 @@ namespace IECConfig.ViewModels
                 if (!valBool)
                     Parent.OptFields.BufferOverflow.Value = false;
 
-                //lock the option "BufferOverflow" if the buffer is "false"
-                Parent.OptFields.BufferOverflow.IsReadOnly = !valBool;
+                //lock the option "BufferOverflow" if the buffer is "false" or the optional fields are fixed
+                Parent.OptFields.BufferOverflow.IsReadOnly = !valBool || MainViewModel.ParentIED.Services.ReportSettings.optFields == tServiceSettingsEnum.Fix;
         }
     }
 }
