@@ -30,6 +30,9 @@ namespace IECConfig.ViewModels
             maxFCDAs = ((tServiceWithMaxAndMaxAttributes) MainViewModel.ParentIED.Services.ConfDataSet).maxAttributes;
             Desc = "FCDAResGrp".Traduccion();
             Model = dataSet;
+            // A data set read without members has no FCDA array; it gets an empty one, as a new
+            // data set does.
+            Model.FCDA = Model.FCDA ?? new tFCDA[0];
             lnode = ln;
             LDevice = ld;
             DummyVisible = false;

@@ -35,7 +35,7 @@ namespace IECConfig.ViewModels
             // blocks are offered. A data set with no members passes the All check and is listed.
             IEnumerable<string> dataSetNames = ((tAnyLN)Parent.LN).DataSet == null ? Enumerable.Empty<string>() :
                 from ds in ((tAnyLN)Parent.LN).DataSet
-                where ds.FCDA.All(fcda => allowedfcs.Contains(fcda.fc))
+                where ds.FCDA == null || ds.FCDA.All(fcda => allowedfcs.Contains(fcda.fc))
                 select ds.name;
             // The uniqueness check runs against all block names in the logical node, including
             // this block's own current name.

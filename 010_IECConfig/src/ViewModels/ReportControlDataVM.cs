@@ -49,7 +49,7 @@ namespace IECConfig.ViewModels
             // blocks are offered; with no data sets the list is empty.
             var options = Parent.LN.DataSet == null 
                           ? Enumerable.Empty<string>() 
-                          : Parent.LN.DataSet.Where(ds => ds.FCDA.All(fcda => allowedfcs.Contains(fcda.fc))).Select(ds => ds.name);
+                          : Parent.LN.DataSet.Where(ds => ds.FCDA == null || ds.FCDA.All(fcda => allowedfcs.Contains(fcda.fc))).Select(ds => ds.name);
 
             SetValue setDatSet = isDatSetFixed ? null :
                 (val) => Model.DatSet = val.ToString()!;

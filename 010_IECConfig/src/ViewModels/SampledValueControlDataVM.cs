@@ -43,7 +43,7 @@ namespace IECConfig.ViewModels
             // Only data sets whose every FCDA passes IsSVA are offered. A data set with no FCDA
             // also passes, because All is true on an empty sequence. With no DataSet list at all,
             // the choice list is empty.
-            var datasetValues = ln0.DataSet == null ? Enumerable.Empty<string>() : ln0.DataSet.Where(ds => ds.FCDA.All(
+            var datasetValues = ln0.DataSet == null ? Enumerable.Empty<string>() : ln0.DataSet.Where(ds => ds.FCDA == null || ds.FCDA.All(
                     fcda => fcda.IsSVA(MainViewModel.IED.RelatedSCL.IED[0], MainViewModel.IED.RelatedSCL.DataTypeTemplates))).Select(ds => ds.name);
 
 
