@@ -15,7 +15,7 @@ namespace IECConfig.ViewModels
             Desc = "Address";
             Model = controlBlock;
             Parent = ControlBlockVM;
-            isAppIDFixed = MainViewModel.ParentIED.Services.GSESettings.appID == tServiceSettingsEnum.Fix;
+            isAppIDFixed = MainViewModel.ParentIED.Services.GSESettings?.appID == tServiceSettingsEnum.Fix;
             LoadData();
         }
         /// <summary>

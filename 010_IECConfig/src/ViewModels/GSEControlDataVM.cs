@@ -21,8 +21,8 @@ namespace IECConfig.ViewModels
             Parent = GSEControlVM;
             // Read once at construction, so a change to the device service settings only takes
             // effect when this entry is rebuilt.
-            isCbNameFixed = MainViewModel.ParentIED.Services.GSESettings.cbName == tServiceSettingsNoDynEnum.Fix;
-            isDatSetFixed = MainViewModel.ParentIED.Services.GSESettings.datSet == tServiceSettingsEnum.Fix;
+            isCbNameFixed = MainViewModel.ParentIED.Services.GSESettings?.cbName == tServiceSettingsNoDynEnum.Fix;
+            isDatSetFixed = MainViewModel.ParentIED.Services.GSESettings?.datSet == tServiceSettingsEnum.Fix;
             LoadData();
         }
         /// <summary>

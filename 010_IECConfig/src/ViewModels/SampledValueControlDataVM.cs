@@ -24,10 +24,9 @@ namespace IECConfig.ViewModels
         {
             Desc = "Sampled Value Control Block (MSVCB)";
             // The name and data set become read-only when the service settings mark them Fix. A
-            // null SMVSettings leaves the name editable, but the data-set flag is read from
-            // GSESettings without a null check.
+            // null SMVSettings leaves the name and data set editable.
             this.isCbNameFixed = MainViewModel.ParentIED.Services.SMVSettings?.cbName == tServiceSettingsNoDynEnum.Fix;
-            this.isDatSetFixed = MainViewModel.ParentIED.Services.GSESettings.datSet == tServiceSettingsEnum.Fix;
+            this.isDatSetFixed = MainViewModel.ParentIED.Services.SMVSettings?.datSet == tServiceSettingsEnum.Fix;
 
             Model = sampledValueControl;
 
