@@ -36,10 +36,9 @@ namespace IECConfig.ViewModels
                 Desc = subnetwork.name;
                 Order = 1;
 
-                // Uniqueness is checked against the subnetworks of the file's first IED, not
-                // against the ied passed in.
+                // Uniqueness is checked against all subnetworks of the communication section.
                 var checkName = new CheckValue(val => CheckString(val, @"[A-Za-z][0-9A-Za-z_]*") &&
-                                                      CheckUniqueness(val.ToString(), ied.RelatedSCL.GetSubnetworks(ied.RelatedSCL.IED[0].name).Select(ds => ds.name)));
+                                                      CheckUniqueness(val.ToString(), ied.RelatedSCL.GetAllSubnetworks().Select(ds => ds.name)));
 
                 // ShowOrder counts up from 1, giving Name 1, Desc 2 and Type 3.
                 Children.Add(new IECAttributeVM("Name", () => Model.name, val => Model.name = val.ToString(), checkName) { ShowOrder = Order++ });
