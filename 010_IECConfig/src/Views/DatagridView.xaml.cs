@@ -95,16 +95,16 @@ namespace IECConfig.Views
             IECComplexAttribVM complexAttribVM = child as IECComplexAttribVM;
             if (complexAttribVM != null)
             {
-                // The complex header is placed one grid column after the column count taken before
-                // this group's child columns were added. It spans one grid column per child.
-                int numDGColumnsBefore = dataGrid.Columns.Count;
+                // The complex header is placed one grid column after the position of this group's
+                // first child column. It spans one grid column per child.
+                int numDGColumnsBefore = index ?? dataGrid.Columns.Count;
                 // The "Desc." prefix makes each child's binding path go through the parent's
                 // dictionary entry, for example ChildrenDictionary[A].ChildrenDictionary[B].
                 string propertyPath = "ChildrenDictionary[" + complexAttribVM.Desc + "].";
 
                 foreach (var item in complexAttribVM.Children)
                 {
-                    CreateColumn(item, propertyPath, index);
+                    CreateColumn(item, propertyPath, index++);
                 }
 
                 ContentControl headerContent = new ContentControl
