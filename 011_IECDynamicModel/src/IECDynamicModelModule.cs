@@ -4,6 +4,7 @@ using Microsoft.Practices.Prism.Regions;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Text;
 using Microsoft.Practices.Unity;
 using Cymemex.Common.Infrastructure;
@@ -177,14 +178,14 @@ namespace IECDynamicModel
         private string GetValueAsXmlString(object value)
         {
             // XML Schema booleans use lowercase, while bool.ToString gives "True" or "False",
-            // which would fail validation. Other types use their default ToString, which follows
-            // the current culture, so a value of 1.5 may come out as "1,5" under some cultures.
+            // which would fail validation. Other types are formatted with the invariant culture,
+            // so a value of 1.5 always comes out as "1.5".
             if (value.GetType() == typeof(bool))
             {
                 return value.ToString().ToLower();
             }
 
-            return value.ToString();
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
         public bool ValidateElement(object element, out string errMsg)
         {
