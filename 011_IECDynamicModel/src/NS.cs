@@ -81,26 +81,27 @@ namespace IECDynamicModel
 
         public override List<Enumeration> GetEnumerations()
         {
-            // Throws if the file has no Enumerations element, because the wrapper is then null.
-            return Enumerations.Enumeration;
+            // Returns an empty list if the file has no Enumerations element, so callers that add
+            // or walk the result still work.
+            return Enumerations?.Enumeration ?? new List<Enumeration>();
         }
         public override List<LNClass> GetLNClasses()
         {
-            // The same wrapper rule holds for the other getters: a missing wrapper element throws
-            // rather than returning null.
-            return LNClasses.LNClass;
+            // The same wrapper rule holds for the other getters: a missing wrapper element gives
+            // an empty list.
+            return LNClasses?.LNClass ?? new List<LNClass>();
         }
         public override List<AbstractLNClass> GetAbstractLNClasses()
         {
-            return LNClasses.AbstractLNClass;
+            return LNClasses?.AbstractLNClass ?? new List<AbstractLNClass>();
         }
         public override List<ConstructedAttribute> GetConstructedAttributes()
         {
-            return ConstructedAttributes.ConstructedAttribute;
+            return ConstructedAttributes?.ConstructedAttribute ?? new List<ConstructedAttribute>();
         }
         public override List<CDC> GetCDCs()
         {
-            return CDCs.Cdc;
+            return CDCs?.Cdc ?? new List<CDC>();
         }
 
     }
