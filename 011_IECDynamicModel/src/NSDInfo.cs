@@ -1056,6 +1056,10 @@ namespace IECDynamicModel
         {
             // SingleOrDefault throws if the documentation file holds two entries with the same id.
             // An id that is not found gives an empty string.
+            if (nsdInfo.ns3DocRootNode == null)
+            {
+                return string.Empty;
+            }
             Doc doc = nsdInfo.ns3DocRootNode.Doc.SingleOrDefault(c => c.Id == textID);
             if (doc != null)
             {
@@ -1067,6 +1071,10 @@ namespace IECDynamicModel
 
         private static string GetNS4DocText(string textID)
         {
+            if (nsdInfo.ns4DocRootNode == null)
+            {
+                return string.Empty;
+            }
             Doc doc = nsdInfo.ns4DocRootNode.Doc.SingleOrDefault(c => c.Id == textID);
             if (doc != null)
             {
@@ -1078,6 +1086,10 @@ namespace IECDynamicModel
 
         private static string GetNS8DocText(string textID)
         {
+            if (nsdInfo.ns8DocRootNode == null)
+            {
+                return string.Empty;
+            }
             Doc doc = nsdInfo.ns8DocRootNode.Doc.SingleOrDefault(c => c.Id == textID);
             if (doc != null)
             {
