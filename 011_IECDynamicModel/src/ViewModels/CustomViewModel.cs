@@ -123,9 +123,9 @@ namespace IECDynamicModel.ViewModels
 
         public void Reorder(int newIndex)
         {
-            // The index is adjusted by one when moving up, so undo lands back in the original
+            // The original index is saved so undo lands back in the original
             // slot.
-            int index = newIndex < Index ? Index + 1 : Index;
+            int index = Index;
             MainViewModel.UndoRedo.Push(Reorder, index, "Reorder");
             Parent.Children.Move(Index, newIndex);
         }
