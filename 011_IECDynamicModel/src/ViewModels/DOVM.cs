@@ -119,11 +119,11 @@ namespace IECDynamicModel.ViewModels
             foreach (tSDO sdo in tDOType.Items.OfType<tSDO>())
             {
                 var dotype = ParentIED.dataTypeTemplates.GetDOType(sdo.type);
-                if (tDoi != null && tDoi.SDI != null)
+                if (DOIorSDI != null && DOIorSDI.SDI != null)
                 {
                     try
                     {
-                        tDoi.SDI.Where(tsdi => tsdi.name == sdo.name).ForEach(tsdi =>
+                        DOIorSDI.SDI.Where(tsdi => tsdi.name == sdo.name).ForEach(tsdi =>
                         {
                             SDOs.Add(new DOVM(dotype, this, sdo, tsdi));
                         });
