@@ -258,7 +258,7 @@ namespace IECDynamicModel.ViewModels
 
                 // Values the user already set on an existing DOI are carried over, so a DOI only
                 // gets default values when it is new.
-                tDOI oldUserDoi = this.Model.DOI.SingleOrDefault(d => d.name == doi.name);
+                tDOI oldUserDoi = this.Model.DOI?.SingleOrDefault(d => d.name == doi.name);
                 if (oldUserDoi != null)
                 {
                     oldUserDoi.CopyDOI( doi);
