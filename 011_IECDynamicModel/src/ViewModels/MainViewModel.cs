@@ -403,9 +403,9 @@ namespace IECDynamicModel.ViewModels
             var cdcNSD = NSDInfo.CDCs.First(c => c.Name == cdc && (string.IsNullOrEmpty(variant) || c.Variant == variant));
             var CdcService = NSDInfo.ServiceCDCs.FirstOrDefault(c => c.cdc == cdc);
             
-            // notSupported is the CDC's own list, so the AddRange calls below extend that shared
-            // list and the extra names remain excluded for later calls using this CDC.
-            List<string> notSupported = cdcNSD.NotSupported;
+            // notSupported is a copy of the CDC's list, so the AddRange calls below affect only
+            // this call.
+            List<string> notSupported = new List<string>(cdcNSD.NotSupported);
             if (specialDO != null && !string.IsNullOrEmpty(specialDO.CymemexCDC))
             {
                 var specCDC = DOVM.ConfigurableCDCs.SingleOrDefault(c => c.id == specialDO.CymemexCDC);
