@@ -140,7 +140,7 @@ namespace IEDCopyFromICFToICF.ViewModels
         /// </summary>
         private bool CanCopyIED()
         {
-            return IEDPositions.Any(pos => pos.IsSelected) && IEDPositions.Where(pos => pos.IsSelected).All(pos => string.IsNullOrEmpty(pos["NewName"]) && string.IsNullOrEmpty(pos["NewID"]));
+            return IEDPositions != null && IEDPositions.Any(pos => pos.IsSelected) && IEDPositions.Where(pos => pos.IsSelected).All(pos => string.IsNullOrEmpty(pos["NewName"]) && string.IsNullOrEmpty(pos["NewID"]));
         }
 
         private void CopyIEDsData()
@@ -172,6 +172,7 @@ namespace IEDCopyFromICFToICF.ViewModels
         private void CopyIEDsDataSinc()
         {
             success = false;
+            messageError = string.Empty;
             var oldCursor = MouseExt.SafeOverrideCursor();
             MouseExt.SafeOverrideCursor(Cursors.Wait);
 
@@ -295,9 +296,12 @@ namespace IEDCopyFromICFToICF.ViewModels
                         // The count line is built before it is added. For example, 3 warnings give
                         // "3 Warnings" as the fourth and last entry.
                         warnings.Add(warnsTitle);
-                        var vi = new VentAvisoImport("IEDCopyWindow", warnings, false, null);
-                        vi.Owner = Application.Current.MainWindow;
-                        vi.ShowDialog();
+                        Application.Current.Dispatcher.Invoke(new Action(() =>
+                        {
+                            var vi = new VentAvisoImport("IEDCopyWindow", warnings, false, null);
+                            vi.Owner = Application.Current.MainWindow;
+                            vi.ShowDialog();
+                        }));
                     }
                 }
             }
