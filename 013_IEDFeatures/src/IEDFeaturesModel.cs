@@ -90,8 +90,8 @@ namespace IEDFeatures
 
             // Registered with a container-controlled lifetime under "References", the same name
             // the View property resolves.
-            container.RegisterType<IView, MainView>(
-                "References", new ContainerControlledLifetimeManager());
+            container.RegisterInstance<IView>(
+                "References", mainView, new ContainerControlledLifetimeManager());
 
             // ActivateView switches between these two views in the document region.
             mainRegion.Add(mainView, "References");

@@ -42,6 +42,11 @@ namespace Microsoft.Practices.Unity
             return container.RegisterInstance(typeof(TInterface), name, instance, new ContainerControlledLifetimeManager());
         }
 
+        public static IUnityContainer RegisterInstance<TInterface>(this IUnityContainer container, string name, TInterface instance, LifetimeManager lifetimeManager)
+        {
+            return container.RegisterInstance(typeof(TInterface), name, instance, lifetimeManager);
+        }
+
         public static IUnityContainer RegisterInstance(this IUnityContainer container, Type t, object instance)
         {
             return container.RegisterInstance(t, null, instance, new ContainerControlledLifetimeManager());
