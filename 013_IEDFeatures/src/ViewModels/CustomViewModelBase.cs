@@ -303,7 +303,7 @@ namespace IEDFeatures.ViewModels
                     {
                         DataOperators.CloneDataUnit(fromChild.Model, copyToStruct);
                     }
-                    else
+                    else if (toChild != null)
                         ProcessAttribs(fromChild, toChild, exceptions);
                 }
             }
@@ -343,7 +343,7 @@ namespace IEDFeatures.ViewModels
                     {
                         DataOperators.CloneDataUnit(fromChild, copyToStruct);
                     }
-                    else
+                    else if (toChild != null)
                         ProcessAttribs(fromChild, toChild, exceptions);
                 }
 
