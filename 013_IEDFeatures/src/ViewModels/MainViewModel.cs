@@ -586,12 +586,12 @@ namespace IEDFeatures.ViewModels
         {
             if (mode == "All")
             {
-                // The loop leaves the whole replace-all as soon as it meets a non-editable match.
-                // Attributes changed before that point are not recorded for undo, and the
-                // enumerator is not cleared.
-                foreach (AttributeVM atrib in matches)
+                // CanExecuteReplace lets replace-all run only when every match is an editable
+                // attribute; any other match is skipped, so the undo entry and the reset below are
+                // always reached.
+                foreach (AttributeVM atrib in matches.OfType<AttributeVM>())
                 {
-                    if (!atrib.Editable) return;
+                    if (!atrib.Editable) continue;
                     // Replace-all writes through ModelAtrib.Value on each attribute, and the whole
                     // batch is then registered as one undo entry. The single replace below assigns
                     // atrib.Value instead.
@@ -637,7 +637,7 @@ namespace IEDFeatures.ViewModels
                     ReplacementEnumTypeValues = atrib.ModelAtrib.GetEnumValues();
                 }
 
-                return true;
+                return mode != "All" || CanExecuteReplaceAll(mode);
             }
 
             return false;
