@@ -76,6 +76,8 @@ namespace IEDFeatures.ViewModels
 			var aux1 = (ListCollectionView)CollectionViewSource.GetDefaultView(list);
 			// Any pending edit is ended first, because Refresh throws while an edit or a new item
 			// is still open.
+			if (aux1.IsAddingNew)
+				aux1.CommitNew();
 			aux1.CommitEdit();
 			aux1.CancelEdit();
 			aux1.Refresh();
