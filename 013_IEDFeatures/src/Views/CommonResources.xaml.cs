@@ -146,7 +146,7 @@ namespace IEDFeatures.Views
                         if (FromGooseInTree.Count() == 2)
                         {
                             var fcda1 = FromGooseInTree.FirstOrDefault(fcda => fcda.IsQuality());
-                            gooseElem = FromGooseInTree.SingleOrDefault(fcda => !fcda.Equals(fcda1));
+                            gooseElem = (fcda1 == null) ? null : FromGooseInTree.SingleOrDefault(fcda => !fcda.Equals(fcda1));
                             if (fcda1 != null && gooseElem != null && (fcda1.Position - gooseElem.Position == 1)
                                             && gooseElem.PublisherAssociatedData.StartsWith(fcda1.PublisherAssociatedData.LeftOf('.')))
                             { }
@@ -156,12 +156,12 @@ namespace IEDFeatures.Views
                         else // Numfcda ==1
                         {
                             // SCU IEDs never accept a lone entry; they need the value-plus-quality
-                            // pair. SingleOrDefault gives null when the list does not hold exactly
-                            // one entry.
+                            // pair. gooseElem is null when the list does not hold exactly one
+                            // entry.
                             if (ied.IEDType == "SCU")
                                 gooseElem = null;
                             else
-                                gooseElem = FromGooseInTree.SingleOrDefault();
+                                gooseElem = (FromGooseInTree.Count() == 1) ? FromGooseInTree.Single() : null;
                         }
 
                         if (gooseElem != null && IED61850Particular.CanAddGoose(targetAttrib, gooseElem.AttribBType))
