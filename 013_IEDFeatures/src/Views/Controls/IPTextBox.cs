@@ -9,8 +9,8 @@ namespace IEDFeatures.Views.Controls
     {
         public IPTextBox()
         {
-            // Commas are literals in the mask, yet the validation rule splits on '.', so the rule
-            // sees whatever separator the culture renders.
+            // Commas are literals in the mask, so the validation rule splits on either '.' or ','
+            // to accept the separator the culture renders.
             Mask = "999,999,999,999";
             // A space prompt lets the handler below strip unfilled positions with a plain Replace.
             PromptChar = ' ';
@@ -46,7 +46,8 @@ namespace IEDFeatures.Views.Controls
         {
             // Assigning Value here can raise TextChanged again; a second pass finds no spaces
             // left.
-            Value = Value.ToString().Replace(" ", "");
+            if (Value != null)
+                Value = Value.ToString().Replace(" ", "");
         }
 
         public class IPv4ValidationRule : ValidationRule
@@ -62,18 +63,18 @@ namespace IEDFeatures.Views.Controls
 
                 // Check each number block
                 int octetValue;
-                foreach (string octetString in value.ToString().Split('.'))
+                foreach (string octetString in value.ToString().Split('.', ','))
                 {
-                    // Blocks that fail to parse, such as empty ones, are skipped rather than
-                    // rejected.
-                    if (int.TryParse(octetString, out octetValue))
+                    // Blocks that fail to parse, such as empty ones, are rejected.
+                    if (!int.TryParse(octetString, out octetValue))
+                        return new ValidationResult(false, "Please enter a complete IP Address.");
 
-                        // Check if the value is greater than 255
-                        if (octetValue > 255)
-                        {
-                            // Return a new ValidationResult indicating that the IP address contains invalid blocks
-                            return new ValidationResult(false, "Each octet of an IP Address should be between 0 and 255.");
-                        }
+                    // Check if the value is greater than 255
+                    if (octetValue > 255)
+                    {
+                        // Return a new ValidationResult indicating that the IP address contains invalid blocks
+                        return new ValidationResult(false, "Each octet of an IP Address should be between 0 and 255.");
+                    }
                 }
                 // Return a new ValidationResult indicating that the IP address is valid
                 return new ValidationResult(true, null);
