@@ -83,6 +83,7 @@ namespace IEDFeatures.Views
             // the first time, so a second pass would duplicate them.
             if (supergridLoaded)
             {
+                Dispatcher.BeginInvoke(new Action(ReattachListeners), priority: DispatcherPriority.ContextIdle);
                 return;
             }
 
@@ -167,6 +168,25 @@ namespace IEDFeatures.Views
             _observer = new PropertyObserver<SuperGroup>(superG).RegisterHandler(n => n.SelectedElement, n => HighlightSelectedElement(n.SelectedElement));
         }
 
+        private void ReattachListeners()
+        {
+            foreach (CustomDataGrid gridLines in childResourcesControls.Select(c => c.ResourcesDG))
+            {
+                var dt = gridLines.ItemsSource as INotifyCollectionChanged;
+                if (dt != null)
+                    dt.CollectionChanged += dt_CollectionChanged;
+            }
+
+            for (int i = 0; i < HeaderGrid.Columns.Count; i++)
+            {
+                foreach (var resDG in childResourcesControls.Select(c => c.ResourcesDG.Columns[i]))
+                {
+                    Helper.AddValueChanged(DataGridColumn.WidthProperty, resDG, ColumnWidthPropertyChanged);
+                }
+                Helper.AddValueChanged(DataGridColumn.WidthProperty, HeaderGrid.Columns[i], HeaderGridColumnWidthPropertyChanged);
+            }
+        }
+
         void dt_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             ArrangeColumnWidths();
@@ -238,9 +258,9 @@ namespace IEDFeatures.Views
             var senderDataGridColumn = sender as CustomDataGridTemplateColumn;
 
 
-            // DisplayIndex, not the position in Columns, picks the child column, so this relies on
-            // child columns being reordered in step with the header.
-            int index = senderDataGridColumn.DisplayIndex;
+            // The position in Columns, not DisplayIndex, picks the child column; reordering
+            // changes only DisplayIndex, so positions stay matched between header and children.
+            int index = HeaderGrid.Columns.IndexOf(senderDataGridColumn);
             foreach (var item in childResourcesControls.Select(c => c.ResourcesDG.Columns[index]))
             {
                 // Children take the header's MinWidth before its width, so the new width is not
@@ -258,7 +278,7 @@ namespace IEDFeatures.Views
             var senderDataGridColumn = sender as CustomDataGridTemplateColumn;
 
 
-            int index = senderDataGridColumn.DisplayIndex;
+            int index = childResourcesControls.Select(c => c.ResourcesDG.Columns.IndexOf(senderDataGridColumn)).DefaultIfEmpty(-1).Max();
             // ElementAtOrDefault returns null when the child has more columns than the header, so
             // extra child columns are left unsynced.
             var join = HeaderGrid.Columns.ElementAtOrDefault(index);
@@ -298,8 +318,10 @@ namespace IEDFeatures.Views
             {
                 foreach (var child in Grids.Items)
                 {
-                    // A group whose container has not been generated yet yields null here.
-                    yield return GetUserControlResourceFromGrids(child);
+                    // A group whose container has not been generated yet is skipped here.
+                    var control = GetUserControlResourceFromGrids(child);
+                    if (control != null)
+                        yield return control;
                 }
             }
         }
