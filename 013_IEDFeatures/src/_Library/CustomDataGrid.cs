@@ -158,8 +158,9 @@ namespace IEDFeatures._Library
                     if (colTag != null)
                     {
                         DataUnit copiedAttrib = clonSelectedItem.getAllChildren.SingleOrDefault(child => child.Name == colTag.Name);
-                        values[i++] = copiedAttrib;
+                        values[i] = copiedAttrib;
                     }
+                    i++;
                 }
 
                 clipboardData.Add(values);
