@@ -281,7 +281,7 @@ namespace IEDCopyFromICFToICF.ViewModels
                         int cont = CentralConsoleAndErrorManager.ContErrores.Count;
                         var posName = newPosicionInsertada.GetAttribByName(MainViewModel.Consts.IEDNameAttrib).Value;
 
-                        bool errores = !newPosicionInsertada.GetAllChildrenDeep().Where(child => child.ValKind != "RO").All(child => child.ConstraintsOK);
+                        bool errores = newPosicionInsertada.GetAllChildrenDeep().Where(child => child.ValKind != "RO").Count(child => !child.ConstraintsOK) > 0;
 
                         for (int i = cont; i < CentralConsoleAndErrorManager.ContErrores.Count; i++)
                         {

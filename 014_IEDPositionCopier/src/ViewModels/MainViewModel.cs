@@ -296,10 +296,10 @@ namespace IEDPositionCopier.ViewModels
                         // attributed to this IED.
                         int cont = CentralConsoleAndErrorManager.ContErrores.Count;
                         object sName = newIED.GetAttribByName(Consts.IEDNameAttrib).Value;
-                        // All is used only to evaluate ConstraintsOK on every writable child for
-                        // its side effect of logging errors; the boolean result is discarded, and
-                        // All stops at the first child that returns false.
-                        newIED.GetAllChildrenDeep().Where(child => child.ValKind != "RO").All(child => child.ConstraintsOK);
+                        // Count is used only to evaluate ConstraintsOK on every writable child for
+                        // its side effect of logging errors; the result is discarded, and
+                        // every child is checked even after one returns false.
+                        newIED.GetAllChildrenDeep().Where(child => child.ValKind != "RO").Count(child => !child.ConstraintsOK);
                         for (int i = cont; i < CentralConsoleAndErrorManager.ContErrores.Count; i++)
                         {
                             var err = CentralConsoleAndErrorManager.ContErrores[i];
