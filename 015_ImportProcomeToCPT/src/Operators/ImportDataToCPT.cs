@@ -135,7 +135,7 @@ namespace ImportProcomeToCPT.Operators
                 return false;
             }
 
-            string caid_iedname = iedSource.GetIEDName_FromIED();
+            string caid_iedname = iedSource.GetIEDName_FromIED().Trim();
 
             DataUnit ISCs = DataOperators.GetReferencedElement(RefToISCParentIRV, iedSource);
 
