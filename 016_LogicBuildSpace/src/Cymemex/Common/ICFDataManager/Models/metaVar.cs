@@ -59,6 +59,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                 if (endvarpos != -1)
                 {
                     string varname = s.Substring(startvarpos + Offset_strStartMetavar, endvarpos - startvarpos - Offset_strStartMetavar);
+                    string token = s.Substring(startvarpos, endvarpos - startvarpos + this.strEndMetavar.Length);
 
 					if (!this.Variables.ContainsKey(varname))
                     {
@@ -77,12 +78,12 @@ namespace Cymemex.Common.ICFDataManager.Models
                     // raw value (index 0) when it is null.
                     if (all && this.Variables[varname][1] != null)
                     {
-                        s = s.Replace(this.strStartMetavar + varname + this.strEndMetavar, this.Variables[varname][1]);
+                        s = s.Replace(token, this.Variables[varname][1]);
                         offsetvartoresolve = this.Variables[varname][1].Length;
 					}
                     else if (this.Variables[varname][0] != null)
                     {
-					    s = s.Replace(this.strStartMetavar + varname + this.strEndMetavar, this.Variables[varname][0]);
+					    s = s.Replace(token, this.Variables[varname][0]);
                         offsetvartoresolve = this.Variables[varname][0].Length;
 					}
                     // The search resumes after the inserted value, so a value that itself contains
