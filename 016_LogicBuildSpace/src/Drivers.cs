@@ -368,10 +368,10 @@ namespace LogicBuildSpace
                 }
                 foreach (CFPEventInfo cfInfo in EventsList.OrderBy(ev => ev.idEventSig))
                 {
-                    // Convert.ToUInt16 throws for text that is not a decimal number from 0 to
-                    // 65535. OutputData is assigned, not appended, so if several entries match,
+                    // An id with the "0x" prefix is read as hex, as in FillEventsList, and any
+                    // other as decimal. OutputData is assigned, not appended, so if several entries match,
                     // only the last one is written.
-                    if (cfInfo.idEventSig == Convert.ToUInt16(idprivate))
+                    if (cfInfo.idEventSig == (idprivate != null && idprivate.StartsWith("0x") ? Convert.ToUInt16(idprivate.Substring(2), 16) : Convert.ToUInt16(idprivate)))
                     {
                         eventStrIdAct = "0x" + (cfInfo.idEventSig - eventoffset).ToString("X4");
                            
@@ -445,7 +445,7 @@ namespace LogicBuildSpace
                         if (val != null)
                         {
                             // If the idref is missing from sigDicco, TryGetValue sets wr1 to null,
-                            // and wr1.StartsWith below then throws.
+                            // and the item is not added.
                             sigDicco.TryGetValue(val, out wr1);
                         }
                         var EventSignalListPrivates = ItemEvnt.getAllChildren.OfType<Cymemex.Common.ICFDataManager.Models.ComplexAttrib>().SingleOrDefault();
@@ -453,19 +453,20 @@ namespace LogicBuildSpace
 
                         // Items without exactly one ComplexAttrib child are not added. More than
                         // one such child makes SingleOrDefault throw.
-                        if (EventSignalListPrivates != null)
+                        if (EventSignalListPrivates != null && wr1 != null)
                         {
                             UInt16 RegNo = Convert.ToUInt16(EventSignalListPrivates.Attributes.Single(at => at.Name == "RegisterNo").Value);
                             UInt16 BitAct = Convert.ToUInt16(EventSignalListPrivates.Attributes.Single(at => at.Name == "bitAct").Value);
                             UInt16 BitDeAct = Convert.ToUInt16(EventSignalListPrivates.Attributes.Single(at => at.Name == "bitDeact").Value);
                             // Convert.ToUInt16(string) reads decimal only, so a "0x" prefix is
-                            // removed first. Digits that are left still have to be decimal, or the
-                            // call throws.
+                            // removed first and the digits that are left are read as hex.
+                            bool isHexId = false;
                             if (wr1.StartsWith("0x"))
                             {
                                 wr1 = wr1.Substring(2);
+                                isHexId = true;
                             }
-                            CFPData.AddToEventsList(Convert.ToUInt16(wr1), Act, DeAct, RegNo, BitAct, BitDeAct, ItemEvnt.GetAttribValue("Desc"));
+                            CFPData.AddToEventsList(isHexId ? Convert.ToUInt16(wr1, 16) : Convert.ToUInt16(wr1), Act, DeAct, RegNo, BitAct, BitDeAct, ItemEvnt.GetAttribValue("Desc"));
                         }
                     }
                 }
