@@ -338,14 +338,16 @@ namespace LogicBuildSpace
             {
                 // Means it hasn't been created yet; we have to find the out oper.
                 outOperId--;
+                connected = false;
                 string CablesOperId = String.Empty;
                 if ((CablesInputDicco.TryGetValue(outOperId, out CablesOperId)) && (LogicMinolio.InternalRegsDicco.TryGetValue(CablesOperId, out List<reg_info> CablesOperInfo)))
                 {
                     foreach (reg_info cable_reg in CablesOperInfo)
                     {
                         // It needs to be an Out or In type pin, so that we connect to the out operation, and not the in operation (which is the one actually looking at this operation we are trying to find)
-                        if (cable_reg.pin_type.Equals("OUT") && FBDBlockOperation.OperationFBDboxDicco.TryGetValue(cable_reg.oper_id, out outOperId))
+                        if (cable_reg.pin_type.Equals("OUT") && FBDBlockOperation.OperationFBDboxDicco.TryGetValue(cable_reg.oper_id, out int cableOutId))
                         {
+                            outOperId = cableOutId;
                             connected = true;
                             // Inputs for a Cable are internal regs that are not used anywhere else. So they shouldn't have a FBDline (Connection) since they are only a representation of the regs used for the connection between the two other boxes.
                             if (isCable)
@@ -360,8 +362,9 @@ namespace LogicBuildSpace
                     }
                 }
             }
-            // connected is true whenever this method returns, whichever path ran.
-            connected = true;
+            else
+                // connected is true when an element with that id already exists in the diagram.
+                connected = true;
         }
 
         public Operation Operation
