@@ -191,8 +191,8 @@ namespace LogicBuildSpace
       logMapTxt.AppendLine((0x03ff).ToString());
 
       // Digital and analog groups are always written; settings and constants are added only when
-      // they have recorded usages. The groups are taken in VarGroupDicco order, so constants
-      // without settings would write the settings group instead.
+      // they have recorded usages. The groups are taken in VarGroupDicco order, with constants
+      // taking the third place when there are no settings.
       int nogroups = 2;
       if (CMPSettingVarInfoDicco.Count() > 0)
         nogroups++;
@@ -206,7 +206,8 @@ namespace LogicBuildSpace
       // ElementAt relies on VarGroupDicco keeping its insertion order D, A, T, J.
       for (ushort i = 0; i < nogroups; i++)
       {
-        if (!WriteGroupInfoToLogMap(LogMapStream, VarGroupDicco.ElementAt(i).Key, diccos))
+        ushort groupKey = (i == 2 && CMPSettingVarInfoDicco.Count() == 0) ? CteType : VarGroupDicco.ElementAt(i).Key;
+        if (!WriteGroupInfoToLogMap(LogMapStream, groupKey, diccos))
           return false;
       }
       
