@@ -551,16 +551,17 @@ namespace LogicBuildSpace
                 }
                 else 
                 {
-                    origenSVG = GlobalVariables.IToolTempImagesFolderPath + VarFile;
+                    if (System.IO.File.Exists(GlobalVariables.IToolTempImagesFolderPath + VarFile))
+                        origenSVG = GlobalVariables.IToolTempImagesFolderPath + VarFile;
                 }
 
                 // The GIF is copied to temp only if it exists in the output folder and is not yet
-                // in temp. When altfile is empty, origenGif stays null.
+                // in temp. When altfile is empty or the GIF is nowhere, origenGif stays null.
                 if (System.IO.File.Exists(origenBMP) && !System.IO.File.Exists(GlobalVariables.IToolTempImagesFolderPath + altfile))
                 {
                     origenGif = CYMEMEX_Path.CopyImageFile2TempDir(origenBMP);
                 }
-                else if (!string.IsNullOrEmpty(altfile))
+                else if (!string.IsNullOrEmpty(altfile) && System.IO.File.Exists(GlobalVariables.IToolTempImagesFolderPath + altfile))
                 {
                     origenGif = GlobalVariables.IToolTempImagesFolderPath + altfile;
                 }
