@@ -880,6 +880,7 @@ namespace LogicBuildSpace
             catch (Exception ex)
             {
                 AñadeAListaAvisosDeveloper("Build - HazForceTriggerOnModify - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                DataOperators.TriggersEnabled = prev;
                 UltimaOperFuncOK = false;
                 return "";
             }
