@@ -448,7 +448,7 @@ namespace LogicBuildSpace
           return "??";
         }
         string t = s.Substring(posabre + 1, poscierra - posabre - 1);
-        posabre = s.IndexOf(',');
+        posabre = s.LastIndexOf(',');
         string ind = s.Substring(posabre + 1);
         string cadbuscada =this.ObtValor(ind);
         // Matching is exact and case-sensitive against the plain comma split of the braced text.
