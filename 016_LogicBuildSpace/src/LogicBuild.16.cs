@@ -341,10 +341,10 @@ namespace LogicBuildSpace
                 // If the zpath does not lead to an SVG, temporalSvg is null and is passed on as it
                 // is.
                 SVG temporalSvg = GetIICFElementFromString(datos[0], this.IED_compilandose) as SVG;
-                // Size takes (width, height), so the fourth field becomes the width and the third
+                // Size takes (width, height), so the third field becomes the width and the fourth
                 // becomes the height. Size rejects negative numbers by throwing, which ends in the
                 // catch below.
-                System.Windows.Size tamaño = new System.Windows.Size(segundoValor, primerValor);
+                System.Windows.Size tamaño = new System.Windows.Size(primerValor, segundoValor);
                 SVGManager.SetElementSizeAtSVG(temporalSvg, valorAConvertir, tamaño);
                 return RESULT_OK;
             }
