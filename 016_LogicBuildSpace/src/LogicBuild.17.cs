@@ -684,8 +684,8 @@ namespace LogicBuildSpace
                     }
 
 
-                    // The query is closed with "]#" here. The Attrib step below is appended after
-                    // this closing '#'.
+                    // The query is closed with "]#" here. The closing '#' is dropped before the
+                    // Attrib step below is appended.
                     if (query.Length > 0)
                         query += "]#";
 
@@ -701,7 +701,7 @@ namespace LogicBuildSpace
                             string atrib = partes2[1][i].a;
                             string valor = ObtValor(partes2[1][i].b, 0);
                             if (query.Length > 0)
-                                retorno = ZpathOperators.ZPathEvaluate(query + "/Attrib[@name='" + atrib + "' and GetLiteral(Value)='" + valor + "']#", threadElement);
+                                retorno = ZpathOperators.ZPathEvaluate(query.TrimEnd('#') + "/Attrib[@name='" + atrib + "' and GetLiteral(Value)='" + valor + "']#", threadElement);
                             else
                                 retorno = ZpathOperators.ZPathEvaluate("#.//Attrib[@name='" + atrib + "' and GetLiteral(Value)='" + valor + "']#", threadElement);
 
