@@ -257,8 +257,8 @@ namespace LogicBuildSpace
         {
             s = EntreParent(s);
             string[] argFunc = TextOperators.SplitCSV(s);       
-            // Only the second argument is used. The parent is stored under the child's own name,
-            // so later lookups of that name give the parent.
+            // The parent is stored under the given reference id.
+            string id = argFunc[0].Trim();
             string nom_elem = argFunc[1].Trim();           
             IICFElement parent=null;
             try
@@ -267,7 +267,7 @@ namespace LogicBuildSpace
                 // as a failure to get the parent.
                 parent = GetIICFElementFromString(nom_elem, IED_compilandose).Parent;
                 // Grabar la referencia con el nombre pasado
-                this.BuildMetaRef.Set(nom_elem, parent);
+                this.BuildMetaRef.Set(id, parent);
                 // A root element has a null Parent. Then a null reference is stored and the
                 // cast-then-Name throws, which is also reported as a failure.
                 return (((DataUnit)parent).Name);
@@ -352,10 +352,9 @@ namespace LogicBuildSpace
                     elem = elem.GetAllChildrenDeep().SingleOrDefault(it => it.Id == puertaDeseada);
                 }
                 // When both ids are equal, the first lookup alone decides the result.
-                if (puertaDeseada != puertaRestrFlotSegur)
+                if (elem != null && puertaDeseada != puertaRestrFlotSegur)
                 {
-                    // If the first search found nothing, elem is null here and the call throws.
-                    // The catch then reports an error instead of returning "false".
+                    // If the first search found nothing, this is skipped and "false" is returned.
                     elem = elem.GetAllChildrenDeep().SingleOrDefault(it => it.Id == puertaRestrFlotSegur);
                 }
                 if (elem != null)
