@@ -60,7 +60,7 @@ namespace LogicBuildSpace
                         // whose own direct Attrib children hold that value; if none matches, First
                         // throws and the call fails.
                         outList.Add(dataUnitObject.GetAllChildrenDeep().Where(el => el.GetType() == elem_type)
-                            .First(it => it.getAllChildren.OfType<Attrib>().SingleOrDefault(at => at.Name == attribName && at.Value.ToString() == attValue) != null)
+                            .First(it => it.getAllChildren.OfType<Attrib>().SingleOrDefault(at => at.Name == attribName && at._value == attValue) != null)
                             );
                     }
                     BuildRefList.Set(refListName, outList);
@@ -189,7 +189,7 @@ namespace LogicBuildSpace
                     IEnumerable<Attrib> elemList =
                         dataUnitObject.GetAllChildrenDeep()
                         .OfType<Attrib>()
-                        .Where(at => at.Name == attribName && at._value == attribValue);
+                        .Where(at => at.Name.Trim() == attribName.Trim() && at._value == attribValue);
                     // Strict greater-than keeps the first value reached in the duplicates order
                     // when two values tie on count.
                     if (elemList.Count() > maxRepetitions)
