@@ -92,15 +92,13 @@ namespace LogicBuildSpace
                                 activeLevel + "," +
                                 "C" + "\r\n";
                         }
+                        // Each shown item stores its Index under its reference in "DigSigDiccoCFP".
+                        AddNewElementToDicco(
+                                        "DigSigDiccoCFP",
+                                        DataOperators.GetReferenceToElement(rsgroup.Items[i], IED_compilandose),
+                                        Index.ToString()
+                                            );
                     }
-
-                    // This runs for every item, shown or not, and stores whatever Index holds at
-                    // that moment under the item's reference in "DigSigDiccoCFP".
-                    AddNewElementToDicco(
-                                    "DigSigDiccoCFP",
-                                    DataOperators.GetReferenceToElement(rsgroup.Items[i], IED_compilandose),
-                                    Index.ToString()
-                                        );
                 }
             }
         }
@@ -452,6 +450,11 @@ namespace LogicBuildSpace
             short TotalDigitsUpTo0001 = -1;
 
             TotalDigitsUpTo0001 = GetUserDigitalSignalOffset_In_Relay();
+            if (TotalDigitsUpTo0001 < 0)
+            {
+                UltimaOperFuncOK = false;
+                return RESULT_FAIL;
+            }
 
             var idSignals = s.SplitCSV();
 
@@ -543,8 +546,7 @@ namespace LogicBuildSpace
                 }
             }
 
-            // Success is reported even when the offset was negative or nothing was written.
-            UltimaOperFuncOK = true;
+            // Success is reported even when nothing was written.
             return RESULT_OK;
         }
         private string HazWriteCFG_SUC_P30(string s)
