@@ -458,8 +458,8 @@ namespace LogicBuildSpace
                 resumeAttribNode.Desc = "trl:ResumeCmp";
 
                 // checksumsNodeParent is only set for the newer layout. The SoE_FR summary
-                // therefore expects the "Checksums" group to exist.
-                if (IED_compilandose.SoE_FR != null)
+                // is therefore only written when the "Checksums" group exists.
+                if (IED_compilandose.SoE_FR != null && checksumsNodeParent != null)
                 {
                     CAResumeOfSoE_FR = checksumsNodeParent.getAllChildren.SingleOrDefault(chl => chl.Stereotype.Trim() == "tCAChkSoE_FR") as ComplexAttrib;
 
