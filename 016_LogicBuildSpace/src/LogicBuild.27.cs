@@ -161,8 +161,8 @@ namespace LogicBuildSpace
 
 
             int n = 0;
-            // dirSPSd is not reset per index. A reserve slot after a configured one reuses the
-            // last configured signal address instead of "dirEq,-1".
+            // dirSPSd is not reset per index. A reserve slot always writes "dirEq,-1" instead of
+            // the last configured signal address.
             string dirSPSd = dirEq + ",-1";
             for (int i = 0; i < Convert.ToInt16(numISS); i++)
             {
@@ -191,7 +191,7 @@ namespace LogicBuildSpace
                 else
                 {
                     if (toDBase)
-                        dataCFG.WriteLine(i.ToString() + "," + dirSPSd + ",500,0,0,");
+                        dataCFG.WriteLine(i.ToString() + "," + dirEq + ",-1,500,0,0,");
                     dataCFGEq.WriteLine(i.ToString() + ",RESERVA ISS " + i.ToString() + ",");
                 }
             }
