@@ -44,7 +44,7 @@ namespace LogicBuildSpace
                 // A slot with no item is filled with reserve defaults and icon does not move. For
                 // example, numCONs "3" with Indexes 0 and 2 writes item 0, then RESERVA CON 1,
                 // then item 2.
-                if (CONsList[icon].Attributes.SingleOrDefault(at => at.Id == "Index").Value.ToString() == i.ToString())
+                if (icon < CONsList.Count && CONsList[icon].Attributes.SingleOrDefault(at => at.Id == "Index").Value.ToString() == i.ToString())
                 {
                     string signalN = CONsList[icon].Attributes.SingleOrDefault(at => at.Id == "Desc_red").Value.ToString();
                     string factorC = CONsList[icon].Attributes.SingleOrDefault(at => at.Id == "FactorConversion").Value.ToString();
@@ -101,7 +101,7 @@ namespace LogicBuildSpace
             for (var i = 0; i < Convert.ToInt16(numISMs); i++)
             {
 
-                if (ISMsList[icon].Attributes.SingleOrDefault(at => at.Id == "Index").Value.ToString() == i.ToString())
+                if (icon < ISMsList.Count && ISMsList[icon].Attributes.SingleOrDefault(at => at.Id == "Index").Value.ToString() == i.ToString())
                 {
                     dataCFG.WriteLine("# " + ISMsList[icon].Tag);
 
