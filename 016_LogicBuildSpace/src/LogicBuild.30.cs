@@ -69,11 +69,10 @@ namespace LogicBuildSpace
             IEnumerable<HMIDataObject> botones_signal = (page.getAllChildren).OfType<HMIDataObject>().Where(hmidata => hmidata.Stereotype == "tBUTTONLed");
             IEnumerable<HMIDataObject> barras_pag = (page.getAllChildren).OfType<HMIDataObject>().Where(hmidata => hmidata.Stereotype == "tBUSBAR");
             IEnumerable<HMIDataObject> posiciones = (page.getAllChildren).OfType<HMIDataObject>().Where(hmidata => hmidata.Stereotype == "tBUTTONPos").OrderBy(hmidata => hmidata.Order.ToString(), new NaturalStringComparer());
-            IEnumerable<HMIDataObject> lineas = (page.getAllChildren).OfType<HMIDataObject>().Where(hmidata => hmidata.Stereotype == "tLINE");
             IEnumerable<SVG> FIXED_positions = ((page.Parent).getAllChildren).OfType<SVG>().Where(svg => svg.IsPosition).OrderBy(svg => svg.Order.ToString(), new NaturalStringComparer());
 
-            // The button count covers navigation buttons and LED buttons, but only navigation
-            // buttons get a block written in the loop below.
+            // The button count covers navigation buttons and LED buttons, and both get a block
+            // written in the loops below.
             int totalbotones = botones_paso.Count() + botones_signal.Count();
 
             dataCFG.WriteLine(totalbotones.ToString() + ",//Nº de botones de paso a unifilar y a leds");
@@ -112,11 +111,19 @@ namespace LogicBuildSpace
                 }
             }
 
+            // LED buttons end with the index of their LED panel, as in a position.
+            foreach (HMIDataObject boton in botones_signal)
+            {
+                dataCFG.WriteLine("#\t\t\tBOTON");
+                WriteButtonData(dataCFG, boton, page, true, "LED");
+            }
+
             // The object count is whatever remains after removing automatisms, both kinds of
-            // button, busbars, positions and lines from all page objects. For example, 20 objects
-            // with 1 automatism, 3 buttons, 2 busbars, 4 positions and 1 line give 9. This has to
-            // stay consistent with the stereotypes skipped in the object loop further down.
-            int numBotonesLed = objetos.Count() - automatismosPagina.Count() - totalbotones - barras_pag.Count() - posiciones.Count() - lineas.Count();
+            // button, single-line buttons, busbars and positions from all page objects; lines are
+            // written as objects. For example, 20 objects with 1 automatism, 3 buttons, 2 busbars,
+            // 4 positions and 1 single-line button give 9. This has to stay consistent with the
+            // stereotypes skipped in the object loop further down.
+            int numBotonesLed = objetos.Count() - automatismosPagina.Count() - totalbotones - barras_pag.Count() - posiciones.Count() - objetos.Count(o => o.Stereotype == "tBUTTONSld");
 
             dataCFG.WriteLine(automatismosPagina.Count() + "," + numBotonesLed + "," + barras_pag.Count() + "," + posiciones.Count() + ",//Nº de auts, objs, barras(pag) y posiciones");
 
@@ -181,10 +188,10 @@ namespace LogicBuildSpace
                 else
                     LCA_DigSignalRefListAuto = (automatismo.getAllChildren).OfType<ListComplexAttrib>().SingleOrDefault(lst => lst.Name == "DigSignalRefListAutoH");
 
-                // Both lists are dereferenced without a null check. If an automatism lacks
-                // CmdListRepresentation or the signal list matching its variant, a
+                // The signal list is dereferenced without a null check. If an automatism lacks
+                // the signal list matching its variant, a
                 // NullReferenceException is thrown here.
-                int numISEs = LCA_CmdListRepresentation_BarrPag.getAllChildren.OfType<ListComplexAttrib>().Count();
+                int numISEs = LCA_CmdListRepresentation_BarrPag == null ? 0 : LCA_CmdListRepresentation_BarrPag.getAllChildren.OfType<ListComplexAttrib>().Count();
                 int numsignals = LCA_DigSignalRefListAuto.getAllChildren.OfType<ComplexAttrib>().Count();
 
                 // The ISS count is always written as 0, and its section header is written with no
@@ -192,7 +199,8 @@ namespace LogicBuildSpace
                 dataCFG.WriteLine(numISEs.ToString() + ",0," + numsignals + ",//Nº de ISE, ISS e ISC");
 
                 dataCFG.WriteLine("#\t\t\t\t\tMandos ISE");
-                WriteHMIObjectISEs(dataCFG, LCA_CmdListRepresentation_BarrPag);
+                if (LCA_CmdListRepresentation_BarrPag != null)
+                    WriteHMIObjectISEs(dataCFG, LCA_CmdListRepresentation_BarrPag);
 
                 dataCFG.WriteLine("#\t\t\t\t\tMandos ISS/ISM");
 
