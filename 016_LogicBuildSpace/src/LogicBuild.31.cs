@@ -122,9 +122,9 @@ namespace LogicBuildSpace
                 // other objects keep "0" for the alarm colours.
                 if (hmiObject.Stereotype == "tMEASURE" || hmiObject.Stereotype == "tTOMA" || hmiObject.Stereotype == "tSETTING")
                 {
-                    bg_alm_label_Color = (hmiObject.getAllChildren.OfType<ListComplexAttrib>().SingleOrDefault(lst => lst.Name == "ColorsAnalog").getAllChildren.OfType<Attrib>().SingleOrDefault(at => at.Name == "Color_TextoFR").Value).ToString();
+                    bg_alm_label_Color = (hmiObject.getAllChildren.OfType<ListComplexAttrib>().SingleOrDefault(lst => lst.Name == "ColorsAnalog").getAllChildren.OfType<Attrib>().SingleOrDefault(at => at.Name == "Color_FondoFR").Value).ToString();
                     bg_alm_label_Color = GetDecRGB(bg_alm_label_Color);
-                    fg_alm_label_Color = (hmiObject.getAllChildren.OfType<ListComplexAttrib>().SingleOrDefault(lst => lst.Name == "ColorsAnalog").getAllChildren.OfType<Attrib>().SingleOrDefault(at => at.Name == "Color_FondoFR").Value).ToString();
+                    fg_alm_label_Color = (hmiObject.getAllChildren.OfType<ListComplexAttrib>().SingleOrDefault(lst => lst.Name == "ColorsAnalog").getAllChildren.OfType<Attrib>().SingleOrDefault(at => at.Name == "Color_TextoFR").Value).ToString();
                     fg_alm_label_Color = GetDecRGB(fg_alm_label_Color);
                 }
                 // Missing label colours fall back to black ("#000000") before conversion.
