@@ -249,9 +249,16 @@ namespace LogicBuildSpace
                           .OfType<HMIDataObject>().Where(hmidata => hmidata.Stereotype == "tLINE");
 
 
-            // buttons holds every HMIDataObject in the subsection. This count is the remainder
-            // after removing busbars, lines and the two kinds of navigation button.
-            int numOtherItems = buttons.Count() - busBarsIncluded.Count() - linesIncluded.Count() - buttons2Led.Count() - buttons2Bus.Count();
+            // buttons holds every HMIDataObject in the subsection. This count covers only the
+            // items that the final loop writes as objects.
+            int numOtherItems = buttons.Count(item => item.Stereotype != "tAUTOMATISMOH" &&
+                                                      item.Stereotype != "tAUTOMATISMOH2" &&
+                                                      item.Stereotype != "tBUSBAR" &&
+                                                      item.Stereotype != "tLINE" &&
+                                                      item.Stereotype != "tBUSBARREF" &&
+                                                      item.Stereotype != "tBUTTONLed" &&
+                                                      item.Stereotype != "tBUTTONPos" &&
+                                                      item.Stereotype != "tBUTTONSld");
             dataCFG.WriteLine(busBarsIncluded.Count() + "," + linesIncluded.Count() + "," + numOtherItems + ",//Nº de barras(pos), líneas y objetos");
             dataCFG.WriteLine(buttons2Bus.Count() + "," + buttons2Led.Count() + ",//Nº de botones de paso a unifilar y a leds");
 
