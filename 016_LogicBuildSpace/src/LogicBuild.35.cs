@@ -319,9 +319,9 @@ namespace LogicBuildSpace
                 string[] sAux = TextOperators.SplitCSV(s);
                 string IED_name = sAux[0].Trim();
 
-                // SingleOrDefault throws when the IED is connected to more than one subnetwork.
-                // The catch then returns "", which is neither "true" nor "false".
-                tConnectedAP connectedAp = IED_compilandose.SCL.Communication.SubNetwork.SelectMany(sub => sub.ConnectedAP).SingleOrDefault(cAP => cAP.iedName == IED_name);
+                // An IED connected to more than one subnetwork matches on its first ConnectedAP.
+                // Missing arguments end up in the catch, which returns "".
+                tConnectedAP connectedAp = IED_compilandose.SCL.Communication.SubNetwork.SelectMany(sub => sub.ConnectedAP).FirstOrDefault(cAP => cAP.iedName == IED_name);
                 if (connectedAp != null)
                     return "true";
                 else
