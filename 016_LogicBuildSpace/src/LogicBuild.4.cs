@@ -69,7 +69,11 @@ namespace LogicBuildSpace
 
 			try
 			{
-				LectorXML.Read();
+				if (!LectorXML.Read())
+				{
+					ErrorXML = true;
+					return "???";
+				}
 				AperturaXML = LectorXML.IsStartElement();
 			}
 			catch (Exception e)
@@ -151,8 +155,7 @@ namespace LogicBuildSpace
 				LectorXML.MoveToElement();
 
 				// The only successful exit from this loop is the closing </OnBuild> tag. If the
-				// file ends without it, Read keeps returning false on the same node and nothing
-				// sets ErrorXML.
+				// file ends without it, BuscaMarca sets ErrorXML and the loop ends.
 				while (ErrorXML == false)
 				{
 					BuscaMarca();
