@@ -626,7 +626,7 @@ namespace LogicBuildSpace
 
         private static bool CheckConfigurationSize(byte[] DatosCMP, Stream zippedCFP, IED IED_compilandose)
         {
-            // A limit that cannot be found in the device features stays at 0.
+            // A limit that cannot be found in the device features stays at 0 and is not checked.
             int maxSize = 0, maxCFPSize = 0;
             string maximunConfigSize = "%$.Features.ConfigLimits.ConfigZipMaxSize%";
             string maximunCFPSize = "%$.Features.ConfigLimits.LogicLimits.MaxSize%";
@@ -643,15 +643,15 @@ namespace LogicBuildSpace
                 maxCFPSize = Convert.ToInt32((referencedUnit as Attrib).Value);
 
             }
-            if (DatosCMP.Length > maxCFPSize)
+            if (maxCFPSize > 0 && DatosCMP.Length > maxCFPSize)
             {
                 AñadeAvisoUsuario(UITextLookupConverter.Traduccion("ConfigTooBig") + ". " + UITextLookupConverter.Traduccion("MaximumBinarySize") + ": " + maxCFPSize + ". " + UITextLookupConverter.Traduccion("ConfigBinarySize") + ": " + DatosCMP.Length, "WARNING");
-                return true;
+                return false;
             }
-            if (zippedCFP.Length > maxSize)
+            if (maxSize > 0 && zippedCFP.Length > maxSize)
             {
                 AñadeAvisoUsuario(UITextLookupConverter.Traduccion("ConfigTooBig") + ". " + UITextLookupConverter.Traduccion("MaximumConfigSize") + ": " + maxSize + ". " + UITextLookupConverter.Traduccion("ConfigSize") + ": " + zippedCFP.Length, "WARNING");
-                return true;
+                return false;
             }
 
             return true;
@@ -786,9 +786,9 @@ namespace LogicBuildSpace
                     PasoActualBarra = PasoBarra;
                 }
 
-                if (singleFile && FlujoBytesTrabajo.Count > 0)
+                if (singleFile && FlujoBytesSalida.Count > 0)
                 {
-                    AddByteListToFile(FlujoBytesTrabajo, NomFich);
+                    AddByteListToFile(FlujoBytesSalida, NomFich);
                 }
                 return true;
             }
