@@ -238,15 +238,16 @@ namespace LogicBuildSpace
                 }
                 SacaLogTxt("\r\nBlock length: " + (LengthBlock));
                 //Copiar el resto de los bloques al flujo salida y registrar los offsetsToApplyToDataInBlockCode
+                List<parCode_SubCode> paresConBloque = ParesBlockCode.Where(p => p.Code >= 0).ToList();
                 for (int i = 0; i < Bloques.Count; i++)
                 {
                     // Blocks 0 and 1 were emitted above, so they are skipped here. Bloques is
-                    // indexed in parallel with ParesBlockCode, which assumes one entry was added
-                    // to Bloques for each pair, in the same order.
-                    if (ParesBlockCode[i].Code != 0 && ParesBlockCode[i].Code != 1)
+                    // indexed in parallel with the pairs that have a non-negative code, which
+                    // assumes one entry was added to Bloques for each such pair, in the same order.
+                    if (paresConBloque[i].Code != 0 && paresConBloque[i].Code != 1)
                     {
-                        WriteInListFunctions.WriteUchar(FlujoBytesSalida, ParesBlockCode[i].Code);          //Code
-                        WriteInListFunctions.WriteUchar(FlujoBytesSalida, ParesBlockCode[i].SubCode);          //Subcode
+                        WriteInListFunctions.WriteUchar(FlujoBytesSalida, paresConBloque[i].Code);          //Code
+                        WriteInListFunctions.WriteUchar(FlujoBytesSalida, paresConBloque[i].SubCode);          //Subcode
                         Pos_Aux += 2;
                         longitud = Convert.ToUInt32(Bloques[i].Count);
                         Math.DivRem(Convert.ToInt32(longitud), 2, out resto);
@@ -258,7 +259,7 @@ namespace LogicBuildSpace
                         // first data byte of this block. The key is "code-subcode", and
                         // Dictionary.Add throws on a repeated pair, which makes the whole export
                         // fail.
-                        LogMap.offsetsToApplyToDataInBlockCode.Add(ParesBlockCode[i].Code.ToString() + "-" + ParesBlockCode[i].SubCode.ToString(), Pos_Aux);
+                        LogMap.offsetsToApplyToDataInBlockCode.Add(paresConBloque[i].Code.ToString() + "-" + paresConBloque[i].SubCode.ToString(), Pos_Aux);
                         Pos_Aux += longitud;
                         foreach (byte b in Bloques[i])
                         {
@@ -323,9 +324,8 @@ namespace LogicBuildSpace
                             GuardaListBytes(FlujoBytesTrabajo, GlobalVariables.LocalAppDataTempFolder, "Build_CFP.txt");
                         PrintLogLastBlock("\r\nBlock length: " + FlujoBytesTrabajo.Count);
                         // Concat is deferred, and FlujoBytesTrabajo is cleared and refilled on
-                        // each pass, so the concatenation is only materialised by ToArray once the
-                        // loop ends.
-                        fc = fc.Concat(FlujoBytesTrabajo);
+                        // each pass, so a copy of its current bytes is concatenated each time.
+                        fc = fc.Concat(FlujoBytesTrabajo.ToArray());
                     }
                     else
                         PrintLogLastBlock("\r\nNot executed");
@@ -479,6 +479,15 @@ namespace LogicBuildSpace
                     return true;
                 }
                 SacarLogs = sacarLogsBackup;
+            }
+            foreach (KeyValuePair<ObservableCollection<ReferenceGroup>, ReferenceGroup> ent in cmdRefsBase)
+            {
+                if (ent.Key.Any() && _baseCmdRef_BackupInitsOrders.ContainsKey(ent.Key))
+                {
+                    var backedUpValues = _baseCmdRef_BackupInitsOrders[ent.Key];
+                    ent.Value.ReferenceGroups.SortUsingObservableCollection(backedUpValues.Children);
+                    ent.Value.getAllChildren.SortUsingObservableCollection(backedUpValues.subChildren);
+                }
             }
             return false;
         }
