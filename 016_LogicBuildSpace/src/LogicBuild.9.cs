@@ -764,7 +764,7 @@ public partial class LogicBuild : IModule
             s = EntreParent(s);
             text = ObtValor(s, 0, false);
             text = text.ToLower();
-            string text2 = text;
+            string text2 = text.StartsWith("0x") ? text.Substring(2) : text;
             if (!text.StartsWith("0x"))
             {
                 // Decimal input is turned into hex. A negative number produces 8 hex digits in
@@ -774,8 +774,8 @@ public partial class LogicBuild : IModule
 
             string text3 = "";
             // The value is padded to 8 digits, or cut down to its last 8. For example, 255 gives
-            // "0x000000FF". A "0x" input keeps its prefix in text2, so a short value becomes
-            // "000x1f" and a long one is cut.
+            // "0x000000FF". A "0x" input has its prefix removed from text2 before padding, so
+            // "0x1f" becomes "0x0000001F".
             if (text2.Length < 8)
             {
                 int num = 8 - text2.Length;
@@ -809,7 +809,7 @@ public partial class LogicBuild : IModule
             s = EntreParent(s);
             text = ObtValor(s, 0, false);
             text = text.ToLower();
-            string text2 = text;
+            string text2 = text.StartsWith("0x") ? text.Substring(2) : text;
             if (!text.StartsWith("0x"))
             {
                 // Decimal input is parsed as a float and truncated, so 12.7 gives "c".
