@@ -273,7 +273,7 @@ namespace LogicBuildSpace
                 if (string.IsNullOrEmpty(info.Template))
                 {
                     // Si el perfil no dispone de secciï¿½n de Formatos de Exportaciï¿½n o si no hay ningï¿½n formato, se aborta la operaciï¿½n y se notifica al usuario.
-                    if (IEDParaCompilar.Header.SupportedExportFormats.Formats.Count == 0)
+                    if ((IEDParaCompilar.Header.SupportedExportFormats == null) || (IEDParaCompilar.Header.SupportedExportFormats.Formats.Count == 0))
                     {
                         CentralConsoleAndErrorManager.ThrowError("Invalid profile. No 'export' information available");
                         FinalizeBuildProcess();
