@@ -145,7 +145,7 @@ namespace LogicBuildSpace
                 resultGenLogic = false;
             }
 
-            resultGenLogic = resultGenLogicCod;
+            resultGenLogic = resultGenLogic && resultGenLogicCod;
 
             return logicCod.ToString();
         }
@@ -650,6 +650,7 @@ namespace LogicBuildSpace
                 catch (InvalidOperationException e)
                 {
                     LogicBuild.AñadeAvisoUsuario(UITextLookupConverter.Traduccion("InvalidLogic") + " " + UITextLookupConverter.Traduccion("ConersWithMultipleOutputsNotSupported"), "ERROR");
+                    resultGenLogicCod = false;
                     return string.Empty;
                 }
                 return ProcessOutput(line, pOut, ref outputStereotype);
@@ -666,6 +667,7 @@ namespace LogicBuildSpace
                     return string.Empty;
                 }
 
+                outputStereotype = logicalSetting.Stereotype;
                 return FileCOD.FormatOutput(GetAddressAndSignal(logicalSetting, line.Negated));
             }
 
@@ -964,6 +966,7 @@ namespace LogicBuildSpace
             catch (Exception ex)
             {
                 CentralConsoleAndErrorManager.ThrowError("Importing logica.cod failed " + ex.Message);
+                return InvalidInternalRegs;
             }
 
             // The programs are only replaced when every internal register read was resolved.
