@@ -170,7 +170,7 @@ namespace LogicBuildSpace
                         else
                         {
                             BinaryStream.Add(0);
-                            FlujoBytesToChkLogic.Add(1);
+                            FlujoBytesToChkLogic.Add(0);
                         }
                     }
 
