@@ -640,6 +640,11 @@ namespace LogicBuildSpace
                 try
                 {
                     FBDline lineBT4 = lines.SingleOrDefault(ln => ln.IdFrom == corner.Id);
+                    // A corner with no line out leaves the output unused, as a pin with no line.
+                    if (lineBT4 == null)
+                    {
+                        return string.Empty;
+                    }
 
                     // The line is redirected past the corner to what the corner feeds. Negations
                     // combine by XOR.

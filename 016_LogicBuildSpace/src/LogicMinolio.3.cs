@@ -247,12 +247,16 @@ namespace LogicBuildSpace
                 else
                 {
                     // Here SingleOrDefault throws on a corner with several outgoing lines, and
-                    // that case returns 4. If no line leaves the corner, newLine is null and the
-                    // following dereference throws NullReferenceException, which this catch does
-                    // not handle.
+                    // that case returns 4. If no line leaves the corner, the output is written
+                    // as an output with no line.
                     try
                     {
                         var newLine = lines.SingleOrDefault(ln => ln.IdFrom == corner.Id);
+                        if (newLine == null)
+                        {
+                            ProcessOutputCanBeUnassigned(Convert.ToByte(OpcodeId), ref BloqueInfos, ref BinaryStream);
+                            return result;
+                        }
                         line.IdTo = newLine.IdTo;
                         line.Negated = line.Negated ^ newLine.Negated;
                     }
@@ -335,8 +339,13 @@ namespace LogicBuildSpace
         {
             short result = 0;
             // This assumes the line ends at a variable box. A corner or a missing id gives null,
-            // and the next line throws.
+            // which is reported as an invalid variable.
             FBDvarbox FBDv = vars.SingleOrDefault(v => v.Id == line.IdTo);
+            if (FBDv == null)
+            {
+                LogicBuild.AñadeAvisoUsuario(UITextLookupConverter.Traduccion("InvalidLogic") + " " + UITextLookupConverter.Traduccion("Program") + ": " + ProgramName + ". " + UITextLookupConverter.Traduccion("InvalidVariable") + ". " + UITextLookupConverter.Traduccion("VariableTypeInconsistentWithOutput") + ": " + supportedOpcodes.Single(Op => Op.Id.Equals(OpcodeId)).Name, "ERROR");
+                return 2;
+            }
             
             //Comprobación de codigo identificativo de qué señal es de la master
             if (!FBDv.Symbol.StartsAndEndsWith("%"))
