@@ -136,8 +136,8 @@ namespace LogicBuildSpace
         /// <summary>
         /// Registers every comma-separated name of an opcode, braces stripped, against its id. A
         /// repeated "MUX" is stored as "MUX_A" so the second MUX variant still gets its own entry.
-        /// Other repeated names keep the first id, except that an analog-output opcode is still
-        /// added to AnalogOutputOpcode, where a repeated key makes Add throw.
+        /// Other repeated names keep the first id, and AnalogOutputOpcode only takes keys that
+        /// were newly added to OpcodesDictionary.
         /// </summary>
         private static Opcode AddToDictionary(Opcode op)
         {
@@ -165,7 +165,7 @@ namespace LogicBuildSpace
                     }
                 }
 
-                if (DefOpcodesWithAnalogOutput.Contains(Convert.ToUInt16(op.Id)))
+                if (!added && DefOpcodesWithAnalogOutput.Contains(Convert.ToUInt16(op.Id)))
                 {
                     AnalogOutputOpcode.Add(key, op.Id);
                 }
