@@ -308,10 +308,9 @@ namespace Cymemex.ConfigTool.NavigationPane.ViewModels
                 DataUnit dataObj = elementObject as DataUnit;
                 DataUnit duFound = null;
                 var  refD2 = "%$.Features.Security.ImportExport%";
-                // A DataUnit that is not under DevicePreferences returns false. Also throws if the
-                // element is neither a DataUnit nor a DevicePreferences, because dataObj is then
-                // null.
-                DevicePreferences devPrefers = (elementObject as DevicePreferences) ?? dataObj.GetParent<DevicePreferences>();
+                // A DataUnit that is not under DevicePreferences returns false. An element that is
+                // neither a DataUnit nor a DevicePreferences also returns false.
+                DevicePreferences devPrefers = (elementObject as DevicePreferences) ?? dataObj?.GetParent<DevicePreferences>();
                 if (devPrefers != null)
                 {
                     IED ied = dataObj.GetParent<IED>();
