@@ -222,8 +222,8 @@ namespace Cymemex.ConfigTool.NavigationPane.ViewModels
         private void SelectElementOrParentInTree(object elementToSelect)
         {
             if (elementToSelect == null) return;
-            // The direct cast throws InvalidCastException for any non-DataUnit argument.
-            if (ICFStructure_utility_fns.ShowInTree((DataUnit)elementToSelect))
+            // An argument that is not a DataUnit is searched for directly, without climbing parents.
+            if (!(elementToSelect is DataUnit) || ICFStructure_utility_fns.ShowInTree((DataUnit)elementToSelect))
             {
                 SearchAndSelectElement(elementToSelect);
                 return;
@@ -248,9 +248,9 @@ namespace Cymemex.ConfigTool.NavigationPane.ViewModels
         private void DeselectElementOrParentInTree(object elementToDeselect)
         {
             if (elementToDeselect == null) return;
-            // Same cast as in selection, so anything that is not a DataUnit throws here before the
-            // "as" below is reached.
-            if (ICFStructure_utility_fns.ShowInTree((DataUnit)elementToDeselect))
+            // Same check as in selection, so anything that is not a DataUnit is searched for
+            // directly before the "as" below is reached.
+            if (!(elementToDeselect is DataUnit) || ICFStructure_utility_fns.ShowInTree((DataUnit)elementToDeselect))
             {
                 SearchAndSelectElement(elementToDeselect, null, true);
                 return;
