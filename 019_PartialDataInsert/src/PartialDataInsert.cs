@@ -122,6 +122,10 @@ namespace PartialDataInsert
             worker.RunWorkerCompleted += (o, ea) =>
             {
                 cleanUpOperations();
+                if (ea.Error != null)
+                {
+                    inserter.AddMessage(Constants.NewLineString + UITextLookupConverter.Traduccion("InsertionFailed") + ": " + ea.Error.Message);
+                }
             };
 
             // Set before RunWorkerAsync so the busy state is on when the dialog opens;
