@@ -216,6 +216,7 @@ namespace Procome
                 if(validIdentifier) {
                     allOk = SendPasswordIfRequested();
                 } else {
+                    allOk = false;
                     retVal = 1;
                 }
             }
@@ -686,6 +687,7 @@ namespace Procome
                 //Special
                 puerto.Timeout = puerto.Timeout + 4000;
                 BuildASDUHeader(0xB4, 0x81, 0xB4, 0xFE, Convert.ToByte(id));
+                GenASDURX.Datos = null;
                 allOk = procome_30s_envio_no_urgente_mono_multi_con_confirmacion(
                     datos,
                     con_dlg_cancel,
@@ -827,6 +829,7 @@ namespace Procome
                                     datosRX = Encoding.Default.GetString(GenASDURX.Datos, 0, GenASDURX.u8LongDatos).Trim();
                                     return true;
                                 }
+                                allOk = false;
                             }
                             else
                             {
@@ -1477,7 +1480,8 @@ namespace Procome
                     CommsLog = String.Format(format, argd);
                 }
                 AddToLogFile("{0}", CommsLog);
-                ProgressChanged(this, null);
+                if (ProgressChanged != null)
+                    ProgressChanged(this, null);
 
             }
         }
