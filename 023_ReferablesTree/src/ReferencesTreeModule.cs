@@ -71,7 +71,7 @@ namespace ReferablesTree
 
       this.mainViewModel = new MainViewModel();
       this.mainView = new ReferableItems(mainViewModel);
-      this.container.RegisterType<IView, ReferableItems>("ReferablesTree", new ContainerControlledLifetimeManager());
+      this.container.RegisterInstance<IView>("ReferablesTree", this.mainView, new ContainerControlledLifetimeManager());
 
       loadingView = new LoadingView();
 
