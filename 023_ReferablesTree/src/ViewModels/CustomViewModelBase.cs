@@ -197,7 +197,7 @@ namespace ReferablesTree.ViewModels
     private void ModelPropertyChanged(object sender, PropertyChangedEventArgs args)
     {
       // A description change moves the node to its sorted position among its siblings.
-      if (args.PropertyName.Equals("Desc"))
+      if (args.PropertyName.Equals("Desc") && Parent != null)
       {
         Parent.Children.Remove(this);
         Parent.Children.InsertSorted(this, descComparer);
