@@ -196,10 +196,10 @@ namespace SaveConfigFiles
                     pref = ied.DevicePreferences;
                     if (pref != null)
                     {
-                        // SingleOrDefault returns null when no LRBAC child exists, and the next
-                        // line then reads Id from null.
+                        // SingleOrDefault returns null when no LRBAC child exists, and
+                        // iEDTypeInfo then stays null.
                         var LRBACPref = pref.GetAllChildrenDeep().SingleOrDefault(it=> it.Id=="LRBAC");
-                        iEDTypeInfo = LRBACPref.Id;
+                        iEDTypeInfo = LRBACPref?.Id;
                     }
 
                     _Format LRBACFormat = ied.Header.SupportedExportFormats.Formats.Single(f => f.Name == "LRBAC");
