@@ -72,9 +72,8 @@ namespace SCLDataTree
             mainView = new Views.MainView(mainViewModel);
             
             // The registration is container-controlled, so View resolves one shared instance of
-            // the view. That instance is the one the container creates, which is not the mainView
-            // added to the region below.
-            container.RegisterType<IView, Views.MainView>("SCLDataTree", new ContainerControlledLifetimeManager());
+            // the view. That instance is the mainView added to the region below.
+            container.RegisterInstance<IView>("SCLDataTree", mainView, new ContainerControlledLifetimeManager());
 
             documentRegion.Add(mainView, "SCLDataTree");
         }
