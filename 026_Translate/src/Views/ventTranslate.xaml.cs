@@ -229,6 +229,13 @@ namespace Translate.Views
                     // worksheet column 1, because Excel cell indexes start at 1.
                     int colOriginal = this.ComboListaIdimomasOrig.SelectedIndex + 1;
                     int colTarget = this.ComboListaIdimomasDest.SelectedIndex + 1;
+                    if (colOriginal < 1 || colTarget < 1)
+                    {
+                        oWB.Close();
+                        oXL.Quit();
+                        Mouse.OverrideCursor = null;
+                        return;
+                    }
 
                     // Header names of the two chosen columns, written to the log as L1 and L2.
                     string Origen = oSheet.Cells[1, colOriginal].Value;
@@ -600,6 +607,7 @@ namespace Translate.Views
                             // log line, although they are included in the "ln" total.
                             foreach (tLN rt in lNd)
                             {
+                                if (rt.desc == null) continue;
                                 string val = rt.desc.ToString();
 
 
@@ -835,7 +843,7 @@ namespace Translate.Views
                                 foreach (tLN rt in lNd)
                                 {
                                     string Desc = string.Empty;
-                                    string val = rt.desc.ToString();
+                                    string val = rt.desc == null ? string.Empty : rt.desc.ToString();
                                     // For logical nodes the location column is prefix, lnClass and
                                     // inst joined without a separator.
                                     Desc = rt.prefix + rt.lnClass + rt.inst;
