@@ -135,8 +135,12 @@ namespace Wizards
         public static void AddGooseSmvSubscriptions(Tuple<string, string, string, string> templatePublishInfo, Tuple<string, string, string, string> publishInfo, IED iedTarget, IED iedpublish, bool isNeedRemoveFCDAs = true)
         {
             // The template is found by the target's Template key. If no entry matches, the lookup
-            // yields null.
+            // yields null and there is nothing to rewire.
             IED iedsourceTemplate = TemplateIEDs.FirstOrDefault(at => at.Key == iedTarget.Template).Value;
+            if (iedsourceTemplate == null)
+            {
+                return;
+            }
             DataInsert dataInsert = new DataInsert(iedTarget, true);
             DataInsertIEC IECInsert = new DataInsertIEC(iedsourceTemplate, iedTarget, dataInsert, iedpublish.RelatedSCL);
             if (isNeedRemoveFCDAs)
@@ -421,10 +425,10 @@ namespace Wizards
                 tLDevice sourceLD = ap.Server[0].LDevice.SingleOrDefault(dev => dev.LN.Any(at => at == ln) || dev.LN0 == ln);
                 if (sourceLD != null)
                 {
-                    tLDevice TargetLD = iedTarget.RelatedSCL.IED[0].GetLDevice(sourceLD.inst);
+                    tLDevice TargetLD = iedTarget.RelatedSCL.IED[0].GetLDevice(sourceLD.inst) ?? IECInsert.GetTargetLD(sourceLD, ap.name);
                     // The type pattern is false when LN0 or DataSet is null, so LDs without
                     // datasets are skipped.
-                    if (sourceLD.LN0?.DataSet?.Where(ds => ds.FCDA != null) is IEnumerable<tDataSet> enurateDataset)
+                    if (TargetLD != null && sourceLD.LN0?.DataSet?.Where(ds => ds.FCDA != null) is IEnumerable<tDataSet> enurateDataset)
                     {
                         foreach (tDataSet dataSet in enurateDataset)
                         {
