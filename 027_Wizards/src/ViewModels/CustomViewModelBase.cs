@@ -32,6 +32,7 @@ namespace Wizards.ViewModels
                 // checked. Parent must not be null, or this throws.
                 Parent.Children.ForEach(ch => ch.SetIsChecked(false, true, false));
                 SetIsChecked(value, true, true);
+                Parent.VerifyCheckState();
             }
         }
 
