@@ -654,6 +654,11 @@ namespace Wizards
             {
                 busyIndicator.IsBusy = false;
 
+                if (ea.Error != null)
+                {
+                    ShowErrorWindow(ea.Error.Message);
+                }
+
                 if (DataSource.ICF != null)
                 {
                     if (isError)
