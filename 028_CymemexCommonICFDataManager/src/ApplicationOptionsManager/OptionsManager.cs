@@ -308,7 +308,7 @@ namespace ApplicationOptionsManager
                                     bool primVal = false;
                                     // This scans forward to the first Value after the Attrib. A
                                     // key that is already present is reported and skipped, and the
-                                    // scan continues to the next Value.
+                                    // scan stops at that Value.
                                     while (primVal == false && !LectorXML.EOF)
                                     {
                                         LectorXML.Read();
@@ -327,6 +327,7 @@ namespace ApplicationOptionsManager
                                             else
                                             {
                                                 MessageBox.Show("Options - Duplicated key - " + a + "\r\n");
+                                                primVal = true;
                                             }
                                         }
                                     }
@@ -367,11 +368,10 @@ namespace ApplicationOptionsManager
                 SerializeOptions(GlobalVariables.AppLocalOptionsFile, OpcionesInstallable);
                 instance.CurListaOpciones = instance.ListaOpcionesInstallable;
                 CurOpciones = OpcionesInstallable;
-                // UpdateOptionsInMemory calls back into GetOptionValue. Misses there occur while
-                // LocalFormatUpdated is still false, so they can repeat this fallback before the
-                // flag is set below.
-                UpdateOptionsInMemory();
+                // UpdateOptionsInMemory calls back into GetOptionValue. The flag is set first, so
+                // misses there do not repeat this fallback.
                 LocalFormatUpdated = true;
+                UpdateOptionsInMemory();
                 if (instance.CurListaOpciones.ContainsKey(nameOpt))
                 {
                     return instance.CurListaOpciones[nameOpt];
