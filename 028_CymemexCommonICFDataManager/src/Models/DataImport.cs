@@ -268,6 +268,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                 }
                 catch (Exception)
                 {
+                    DataSource.ICF = null;
                     return Constants.IEDLoadOptions.NotOpenDataImport;
                 }
             }
@@ -289,7 +290,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             var prevID = importIEDid.Value;
 
             // Reemplazo todas las ocurrencias del IED.ID actual en la estructura importada con el próximo disponible
-            ReplaceNodeAndAttributeValues(this.importIEDNode, DataImport.RefDelim + prevID, DataImport.RefDelim + newID, false);
+            ReplaceNodeAndAttributeValues(this.importIEDNode, DataImport.RefDelim + prevID + "(?!\\w)", DataImport.RefDelim + newID, false);
 
             this._ied = (IED)IEDSerializer.Deserialize(this.importIEDNode.CreateReader());
             // The id is set again because the renumbering only rewrites text that starts with "%",
