@@ -278,7 +278,8 @@ namespace Cymemex.Common.ICFDataManager.Models
             }
             
             // Eliminar copia no procesada correctamente
-            DataOperators.RemoveDataUnit(targetElementClone, true, false);
+            if (isElementCloned)
+                DataOperators.RemoveDataUnit(targetElementClone, true, false);
             return null;
         }
 
@@ -797,7 +798,8 @@ namespace Cymemex.Common.ICFDataManager.Models
                     {
                         if (IsInsertable(referencedTarget))
                         {
-                            InsertReference(referencedTarget, out varTargetRef);
+                            if (!InsertReference(referencedTarget, out varTargetRef))
+                                varTargetRef = "???";
                         }
                         else
                         {
@@ -826,7 +828,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                 }
 
                 // Si el POU ya existe entre los POUs del Equipo Destino, se renombra con una barra baja al final. Si se continua con esta problemática se ira añadiendo tantas barras bajas como sean necesarias.
-                if (destIED.ProgrammableLogic.Programs.Pous.Any(p => p.Name == pou.Name))
+                while (destIED.ProgrammableLogic.Programs.Pous.Any(p => p.Name == pou.Name))
                 {
                     AddMessage(pou.Name + Translation.UITextLookupConverter.Traduccion("PartInsPouRenamed") + pou.Name + "_");
                     pou.Name += "_";
