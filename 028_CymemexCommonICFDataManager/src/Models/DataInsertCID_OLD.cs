@@ -162,16 +162,22 @@ namespace Cymemex.Common.ICFDataManager.Models
             });
             // This runs after DoWork ends, even if it threw. So the option and cursor are restored
             // even after a failure.
+            var workFailed = false;
             workWindow.RunWorkerCompleted += new RunWorkerCompletedEventHandler(delegate (object o, RunWorkerCompletedEventArgs ea)
             {
+                if (ea.Error != null)
+                {
+                    workFailed = true;
+                    AddMessage(ea.Error.Message);
+                }
                 cleanUpOperations();
             });
             busyIndicator.IsBusy = true;
             workWindow.RunWorkerAsync();
             // ShowDialog blocks here while the worker fills the message list. The result decides
-            // whether the changes are kept.
+            // whether the changes are kept, unless the run failed.
             var result = waitWindow.ShowDialog();
-            if (result != true)
+            if (result != true || workFailed)
             {
                 // Cancel or close: the changed device is removed and the snapshot from before the
                 // run is put back. This runs only when the process window is shown; the silent
@@ -585,7 +591,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                     // The cloned inputs are cleared. Then all GOOSE ExtRefs are rebuilt from the
                     // source LN through ProcessGooseIn.
                     ldDest.LN[index].Inputs = null;
-                    ProcessGooseIn(lNodeDest, ldDest.LN[index]);
+                    ProcessGooseIn(iecData, ldDest.LN[index]);
                 }
             }
         }
@@ -723,7 +729,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                 logControl = lnDest.LogControl.SingleOrDefault(at => at.name == logControlDest.name);
             }
 
-            if (logControl != null)
+            if (lnDest.LogControl != null && logControl != null)
             {
                 var index = Array.IndexOf(lnDest.LogControl, logControl);
                 lnDest.LogControl[index] = logControlDest;

@@ -1082,6 +1082,10 @@ namespace Cymemex.Common.ICFDataManager.Models
             backgroundWorker.RunWorkerCompleted += (o, ea) =>
             {
                 busyIndicator.IsBusy = false;
+                if (ea.Error != null)
+                {
+                    lista_errores.Add(ea.Error.Message);
+                }
                 if (lista_errores.Count > 0)
                 {
                     VentAvisoImport ventImport = new VentAvisoImport(Translation.UITextLookupConverter.Traduccion("ZP to CID errors"), lista_errores,false,"ZIVIMASD")
