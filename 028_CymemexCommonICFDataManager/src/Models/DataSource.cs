@@ -234,6 +234,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             catch (Exception e)
             {
                 Mouse.OverrideCursor = null;
+                ICFTarget = null;
 
                 Xceed.Wpf.Toolkit.MessageBox.Show(Application.Current.MainWindow, e.Message);
                 return;
@@ -469,7 +470,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                     ReplaceResourcesReferences(UnIED.HMI.SVGs[cnt], ParesRenombrado);
                 }
             }
-            if (UnIED.HMI.graphicalDiagrams.SVGs != null)
+            if (UnIED.HMI.graphicalDiagrams != null && UnIED.HMI.graphicalDiagrams.SVGs != null)
             {
                 for (cnt = 0; cnt < UnIED.HMI.graphicalDiagrams.SVGs.Count(); cnt++)
                 {
