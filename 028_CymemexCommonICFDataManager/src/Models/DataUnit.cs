@@ -161,7 +161,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                 PropertyInfo pInfo = sclAtt.GetType().GetProperty("Value");
                 if (pInfo != null)
                     strVal = pInfo.GetValue(sclAtt, null).ToString();
-                else if (attribPropsAvoidingValue.Contains(sclAtt.GetType().ToString()))
+                else if (attribPropsAvoidingValue.Contains(sclAtt.GetType().ToString()) || sclAtt is tAnyLN)
                     strVal = null;
                 else
                     strVal = sclAtt.ToString();
@@ -178,7 +178,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                         return ZpathOperators.ZpathObtResultado(parts[1].Replace("|scl_value|", strVal), this);
 
                     if (parts[1].Contains(@"@lnClass") && !parts[1].Contains(@"@prefix"))
-                        parts[1].ReplaceLnClassWithLnTypeInSclPath(this.GetParent<IED>());
+                        parts[1] = parts[1].ReplaceLnClassWithLnTypeInSclPath(this.GetParent<IED>());
 
                     ModelsCID.SCLNavigator sclnav = new ModelsCID.SCLNavigator(sclAtt);
                     return sclnav.SelectedObject(parts[1]);

@@ -130,7 +130,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 
                 if (Result.Contains("@lnClass") && !Result.Contains("@prefix"))
                 {
-                    ExtMthds.ReplaceLnClassWithLnTypeInSclPath(Result, ied);
+                    Result = ExtMthds.ReplaceLnClassWithLnTypeInSclPath(Result, ied);
                 }
 
                 // Nested data attributes are looked up as DAI elements, so every "/SDI[" step in
