@@ -458,8 +458,14 @@ namespace Cymemex.Common.ICFDataManager.Models
 	[System.Serializable]
 	public class Item : DataUnit
 	{
-		// Empty constructor
-		public Item() { }
+		// Creates the empty child collections
+		public Item()
+		{
+			Attributes = new ObservableCollection<Attrib>();
+			ComplexAttributes = new ObservableCollection<ComplexAttrib>();
+			ListComplexAttributes = new ObservableCollection<ListComplexAttrib>();
+			DynamicListComplexAttribs = new ObservableCollection<DynamicListComplexAttrib>();
+		}
 
 		[XmlElement("Attrib")]
 		public ObservableCollection<Attrib> Attributes { get; set; }
@@ -595,7 +601,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 				{
 					// The children list is cached from ComplexAttributes on first read. This type
 					// has no constructor here that creates that collection.
-					children = new ObservableCollection<DataUnit>(ComplexAttributes);
+					children = new ObservableCollection<DataUnit>(ComplexAttributes ?? Enumerable.Empty<ComplexAttrib>());
 				}
 				return children;
 			}
