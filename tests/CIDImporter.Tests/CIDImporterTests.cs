@@ -5,6 +5,7 @@ using System.Xml.Serialization;
 using CIDImporter.Operators;
 using CIDImporter.ViewModels;
 using Cymemex.Common.ICFDataManager.Models;
+using Cymemex.Common.ICFDataManager.Operators;
 using Cymemex.Common.ICFDataManager.Views;
 using Cymemex.Common.Infrastructure.DependencyInjection;
 using Microsoft.Practices.Unity;
@@ -163,6 +164,24 @@ namespace CIDImporter.Tests
             Assert.Equal(new[] { "0,P,MS,2,1,0,2,1", "1,P,Q,MS,2,0,1", "2,P,T,MS,2,0,1" }, mapping.Map.Select(m => m.TextCFG));
             Assert.Equal(new[] { "0", "1" }, signals.Take(2).Select(s => s.GetAttribByName("Index")._value));
             Assert.Equal("RO", signals[0].GetAttribByName("Index").ValKind);
+        }
+
+        [Fact]
+        public void ReimportOfACid_KeepsTheSignalsValuesOfAnAttributeThatIsNotChosenByDefault()
+        {
+            // ctlModel offers two values; only "direct-with-normal-security" has a signal in the controller.
+            string cid = Cid.Replace(@"<EnumVal ord=""0"">status-only</EnumVal>",
+                @"<EnumVal ord=""0"">status-only</EnumVal><EnumVal ord=""1"">direct-with-normal-security</EnumVal>");
+            IED controller = Controller(out _);
+            RsGroup single = ((ResourceGroup)DataOperators.GetReferencedElement("%$.Resources.SubstDataBase.SubstDigSig.SubstSingleDig%", controller)).Groups.Single();
+            single.Items.Add(It("CTRL/XCBR1.Pos.ctlModel/1", At("Index", "10")));
+
+            var dialog = new MainViewModel(Parse(cid), controller, false);
+
+            DAVM ctlModel = dialog.IEDList.Single().LDevices.Single().LNodesWithRCB.Single().ReportControlBlocks.Single()
+                .DataSet.FCDAs.Single().PointedDO.DAs.Single(da => da.Model.name == "ctlModel");
+            Assert.Equal(true, ctlModel.IsSelected);
+            Assert.Equal(new[] { "direct-with-normal-security" }, ctlModel.ValuesForDai.Where(val => val.IsSelected).Select(val => val.Value));
         }
     }
 }
