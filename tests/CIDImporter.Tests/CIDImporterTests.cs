@@ -183,5 +183,16 @@ namespace CIDImporter.Tests
             Assert.Equal(true, ctlModel.IsSelected);
             Assert.Equal(new[] { "direct-with-normal-security" }, ctlModel.ValuesForDai.Where(val => val.IsSelected).Select(val => val.Value));
         }
+
+        [Fact]
+        public void ImportIntoAControllerThatLacksTheIEDsCounterGroup_MarksTheIEDInvalid()
+        {
+            IED controller = Controller(out _);
+            ((ResourceGroup)DataOperators.GetReferencedElement("%$.Resources.SubstDataBase.SubstDigCounters.SubstDigCounters%", controller)).Groups.Clear();
+
+            var dialog = new MainViewModel(Parse(Cid), controller, false);
+
+            Assert.True(Assert.Single(dialog.IEDList).InvalidIED);
+        }
     }
 }
