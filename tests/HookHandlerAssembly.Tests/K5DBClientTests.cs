@@ -54,5 +54,21 @@ namespace HookHandlerAssembly.Tests
                 Assert.Equal(new[] { "TRIP" }, client.GetReadOnlyVarDescList().ToArray());
             }
         }
+
+        [Fact]
+        public void SettingAnotherPropertyLeavesTheWriteableFlag()
+        {
+            using (K5DBClient client = new K5DBClient(projectPath))
+            {
+                client.GetVarTypes();
+                Assert.NotEqual(0U, client.AddVariable("(Global)", "TRIP", K5DBClient.VarTypeBool, "trip order", "Protection", 0U, false));
+                Assert.True(client.SetVarProperty("TRIP", MainProgram.WriteableProperty, "false"));
+
+                // 256 is the variable's user group.
+                Assert.True(client.SetVarProperty("TRIP", 256U, "Control"));
+
+                Assert.Equal(new[] { "TRIP" }, client.GetReadOnlyVarDescList().ToArray());
+            }
+        }
     }
 }
