@@ -185,6 +185,18 @@ namespace CIDImporter.Tests
         }
 
         [Fact]
+        public void PositionsInADataObjectWhoseSubObjectTheFileLeavesOut_CountOnlyTheAttributes()
+        {
+            // Pos's type starts with a sub object for which the file's instance of Pos holds no SDI.
+            string cid = Cid.Replace(@"<DOType id=""DPC_T"" cdc=""DPC"">", @"<DOType id=""DPC_T"" cdc=""DPC""><SDO name=""sub"" type=""SUB_T"" />")
+                .Replace(@"<EnumType ", @"<DOType id=""SUB_T"" cdc=""SPS""><DA name=""stVal"" fc=""ST"" bType=""BOOLEAN"" /></DOType><EnumType ");
+            var dialog = new MainViewModel(Parse(cid), Controller(out _), false);
+            DOVM pos = dialog.IEDList.Single().LDevices.Single().LNodesWithRCB.Single().ReportControlBlocks.Single().DataSet.FCDAs.Single().PointedDO;
+
+            Assert.Equal(new[] { "0", "1", "2" }, new[] { "stVal", "q", "t" }.Select(name => pos.DAs.Single(da => da.Model.name == name).GetPosition()));
+        }
+
+        [Fact]
         public void ImportIntoAControllerThatLacksTheIEDsCounterGroup_MarksTheIEDInvalid()
         {
             IED controller = Controller(out _);
