@@ -111,5 +111,28 @@ namespace ConfigComparison.Tests
             Assert.Equal(new[] { ldA.Nodes[0], valueA }, changed.Select(d => d.trA));
             Assert.Empty(ExportDiference.FilterListExportDiff(ExportDiference.DiffClasses.MissingData, SCLnodo));
         }
+
+        [Fact]
+        public void ComparisonGivesPlaceholdersForChildrenThatOnlyOneSideHas()
+        {
+            // Against B, A has two DAIs under Mod, where B's Mod has none.
+            const string Ld = "<ConfigToCompare><Header><ModelName>M1</ModelName></Header>" +
+                "<SCL version=\"2007\" revision=\"B\"><IED name=\"IED1\" type=\"T1\"><AccessPoint name=\"S1\"><Server><LDevice inst=\"CTRL\">" +
+                "<LN0 lnClass=\"LLN0\" inst=\"\" lnType=\"LLN0_1\">{0}</LN0>" +
+                "</LDevice></Server></AccessPoint></IED></SCL></ConfigToCompare>";
+            TreeView treeA = Tree("A.xml", string.Format(Ld, "<DOI name=\"Mod\"><DAI name=\"ctlModel\"><Val>1</Val></DAI><DAI name=\"stVal\"><Val>on</Val></DAI></DOI>"));
+            TreeView treeB = Tree("B.xml", string.Format(Ld, "<DOI name=\"Mod\" />"));
+            var colorsA = new Dictionary<TreeNode, List<TreeNodeColorFragment>>();
+            var colorsB = new Dictionary<TreeNode, List<TreeNodeColorFragment>>();
+
+            CompareTreeView compare = new CompareTreeView(0);
+            compare.ComparaTree(treeA, treeB, ref colorsA, ref colorsB, string.Empty);
+            compare.ComparaTree(treeB, treeA, ref colorsB, ref colorsA, string.Empty);
+
+            TreeNode modA = LDevice(treeA).Nodes[0].Nodes[0], modB = LDevice(treeB).Nodes[0].Nodes[0];
+            Assert.Equal(new[] { EmptyNode, EmptyNode }, modB.Nodes.Cast<TreeNode>().Select(n => n.Tag));
+            Assert.Equal(modA.Nodes.Cast<TreeNode>(),
+                ExportDiference.FilterListExportDiff(ExportDiference.DiffClasses.ExclusiveData, SCLnodo).Select(d => d.trA));
+        }
     }
 }
