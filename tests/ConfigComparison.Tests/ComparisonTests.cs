@@ -134,5 +134,20 @@ namespace ConfigComparison.Tests
             Assert.Equal(modA.Nodes.Cast<TreeNode>(),
                 ExportDiference.FilterListExportDiff(ExportDiference.DiffClasses.ExclusiveData, SCLnodo).Select(d => d.trA));
         }
+
+        [Fact]
+        public void ValKindIsRemovedFromAWorkingCopy()
+        {
+            string path = Path.Combine(folder, "A.xml");
+            File.WriteAllText(path, "<SCL><DA name=\"a\" valKind=\"RO\" /><DA name=\"b\" /><DA name=\"c\" valKind=\"Set\" /></SCL>");
+            string copy = "";
+
+            DeleteAttr deleteAttr = new DeleteAttr(path, TIPO_ELIMINAATTR, ref copy);
+
+            Assert.Equal(2, deleteAttr.EliminaAtributo("valKind"));
+            Assert.Equal(Path.Combine(folder, "A-AT00.xml"), copy);
+            Assert.DoesNotContain("valKind", File.ReadAllText(copy));
+            Assert.Contains("valKind", File.ReadAllText(path));
+        }
     }
 }
