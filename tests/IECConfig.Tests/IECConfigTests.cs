@@ -102,6 +102,22 @@ namespace IECConfig.Tests
         }
 
         [Fact]
+        public void IecTree_SkipsSettingAndLogControlsThatTheServicesDoNotOffer()
+        {
+            UnitySingleton.Container.RegisterInstance<IEventAggregator>(new EventAggregator());
+            IED ied = LoadIED();
+            var ln0 = ied.RelatedSCL.IED[0].AccessPoint[0].Server[0].LDevice[0].LN0;
+            ln0.SettingControl = new tSettingControl { numOfSGs = 2 };
+            ln0.LogControl = new[] { new tLogControl { name = "log01", datSet = "DS1" } };
+
+            var root = new IECInfo(ied);
+
+            Assert.Null(root.SGCB);
+            Assert.Null(root.LCB);
+            Assert.IsType<tReportControl>(((IECElementVM)Assert.Single(root.RCB.Children)).Element);
+        }
+
+        [Fact]
         public void SoEMeasGroups_AddTakesTheFirstFreeIdAndRemoveDropsTheSignalsReferences()
         {
             UnitySingleton.Container.RegisterInstance<IEventAggregator>(new EventAggregator());
