@@ -180,6 +180,28 @@ namespace IECConfig.Tests
         }
 
         [Fact]
+        public void AccessPoints_ShowAnAccessPointWithoutGatewayAndKeepTheMissingAddressReadOnly()
+        {
+            IED ied = LoadIED();
+            ied.RelatedSCL.Communication.SubNetwork[0].ConnectedAP[0].Address = new[]
+            {
+                new tP { type = "IP", Value = "10.0.0.1" },
+                new tP { type = "IP-SUBNET", Value = "255.255.255.0" }
+            };
+
+            var editor = new CommunicationSettingsVM(ied);
+
+            var ap = Assert.IsType<CommunicationSettingsVM.ConnectedAPVM>(Assert.Single(editor.Items));
+            var ip = ap.Children.Cast<IECAttributeVM>().Single(a => a.Desc == "Ip");
+            var gateway = ap.Children.Cast<IECAttributeVM>().Single(a => a.Desc == "Gateway");
+            Assert.Equal("10.0.0.1", ip.Value);
+            Assert.False(ip.IsReadOnly);
+            Assert.Null(gateway.Value);
+            Assert.True(gateway.IsReadOnly);
+            Assert.Equal("LAN1", ap.Children.Cast<IECAttributeVM>().Single(a => a.Desc == "Subnetwork").Value);
+        }
+
+        [Fact]
         public void PublisherAPs_ListOtherIEDsAccessPointsAndMoveThemToAnotherSubnetwork()
         {
             IED ied = LoadIED();
