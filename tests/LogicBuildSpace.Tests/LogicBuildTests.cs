@@ -109,6 +109,15 @@ namespace LogicBuildSpace.Tests
         }
 
         [Fact]
+        public void MetaVars_AreReplacedWhenTheNameHasSpacesAroundIt()
+        {
+            var metaVars = new metaVar();
+            metaVars.Set("bay", "Bay 1");
+
+            Assert.Equal("Name: Bay 1", metaVars.ResolveMetaVars("Name: $metaVar( bay )"));
+        }
+
+        [Fact]
         public void ArrayFormats_WriteTheMemoryBlockOfTheLastArrayFunctionOnlyWhenItSucceeded()
         {
             typeof(LogicBuild).GetField("IntMemBlock", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(build, new uint[] { 0x8001, 0x0002 });
