@@ -57,5 +57,33 @@ namespace SaveConfigFiles.Tests
                 Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(folder)), true);
             }
         }
+
+        [Fact]
+        public void Generate_HandsTheLrbacFileToTheBuildForADeviceWhosePreferencesHoldNoLrbacEntry()
+        {
+            var ied = new IED
+            {
+                Header = new IED.IEDHeader { SupportedExportFormats = new _SupportedExportFormats() },
+                DevicePreferences = new DevicePreferences { Id = "PrefRelay" },
+            };
+            ied.Header.SupportedExportFormats.Formats.Add(new _Format { Name = "LRBAC", Template = "lrbac.tpl" });
+            ExportInfo sent = null;
+            EventAggregator.GetEvent<ExportConfigEvent>().Subscribe(info => sent = info, ThreadOption.PublisherThread, true);
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "Bay1") + Path.DirectorySeparatorChar;
+
+            try
+            {
+                Assert.True(SaveConfigFilesModule.Generate(ied, Consts.LRBAC, folder, "Bay1-LRBAC"));
+
+                Assert.Same(ied, sent.UnIED);
+                Assert.Equal(folder + "Bay1-LRBAC.XML", sent.RutaDest);
+                Assert.Equal("LRBAC", sent.FormatoExport);
+                Assert.Equal("lrbac.tpl", sent.Template);
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(folder)), true);
+            }
+        }
     }
 }
