@@ -180,5 +180,18 @@ namespace Cymemex.Common.ICFDataManager.Tests
             Assert.True(SyncIEDWithCID.SyncCIDwithICFData(ied, scl));
             Assert.Equal("direct-with-normal-security", scl.IED[0].AccessPoint[0].Server[0].LDevice[0].LN0.DOI[0].GetDAI("ctlModel").GetValue(0));
         }
+
+        [Fact]
+        public void InitializeCID_LeavesTheValueOfAnAttribWhosePathEndsAtALogicalNode()
+        {
+            UnitySingleton.Container.RegisterInstance<IUIWindowDialogService>(new NoDialogs());
+            var attrib = new Attrib { Id = "XCBR1", Name = "XCBR1", _value = "on", _sclpath = "IED/AccessPoint/Server/LDevice[@inst='LD0']/LN[@lnClass='XCBR' and @inst='1']" };
+            var ied = new IED { Features = new Features { Id = "Features" } };
+            ied.Features.Attributes.Add(attrib);
+            ied.SetHierarchy();
+
+            SyncIEDWithCID.InitializeCID(Parse(Cid), ied);
+            Assert.Equal("on", attrib._value);
+        }
     }
 }
