@@ -113,9 +113,9 @@ namespace CYMEMEX.DrameNia.Editor
             // The instance is registered only after the document region is found; a missing region
             // stops Initialize before anything is registered.
             container.RegisterInstance("HMIEditor", (IModulePresentation)this);
-            // Container-controlled lifetime makes every resolve of "EditorConsolaView" return the
-            // same instance, so View always gives the one view.
-            container.RegisterType<IView, EditorConsolaView>("EditorConsolaView", new ContainerControlledLifetimeManager());
+            // The view registered under "EditorConsolaView" is the main view added to the working
+            // region below, so View gives that one view.
+            container.RegisterInstance<IView>("EditorConsolaView", EditorConsola.mainView, new ContainerControlledLifetimeManager());
 
 			try
             {
