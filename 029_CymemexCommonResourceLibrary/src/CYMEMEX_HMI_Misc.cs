@@ -267,11 +267,9 @@ namespace Cymemex.Common.ResourceLibrary
         {
             // Retrieve the data as string path
             PathFigureCollectionConverter pathFigureCollectionConverter = new PathFigureCollectionConverter();
-            // The converter formats with the current culture. Where the decimal separator is a
-            // comma, points come out like "1,5;2", so commas are first turned into dots and the
-            // semicolons into commas, giving "1.5,2". The order of the two replaces matters:
-            // swapped, every separator would end up as a dot.
-            return (pathFigureCollectionConverter.ConvertToString(dataGeometry)).ToString().Replace(",", ".").Replace(";", ",");
+            // The converter formats with the invariant culture: dots for decimals and commas
+            // between coordinates, as in "1.5,2", whatever the current culture is.
+            return (pathFigureCollectionConverter.ConvertToString(null, System.Globalization.CultureInfo.InvariantCulture, dataGeometry)).ToString();
         }
 
         public static PathGeometry ExpandPolyLines2LineSegments(PathGeometry pathGeom)
