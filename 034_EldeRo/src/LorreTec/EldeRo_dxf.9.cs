@@ -60,10 +60,9 @@ namespace LorreTec
                     // Color de relleno
                     path_el._fill = CYMEMEX_HMI_Converters.StringColor2StringSVG(path_comp.FillColor.ToString());
 
-                    // Inside the geometry string, commas are decimal separators and semicolons
-                    // separate coordinates. The two replacements must run in this order, or the
-                    // commas just produced from semicolons would be turned into dots.
-                    path_el._data = path_comp.Geom.ToString().Replace(',', '.').Replace(';', ',');
+                    // The geometry string is written with the invariant culture: dots for
+                    // decimals and commas between coordinates, whatever the current culture is.
+                    path_el._data = path_comp.Geom.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                     SacaDXF_pathElement(dxf_entidades, nivel_svg, path_el, EsSVGDeRele);
                 }
