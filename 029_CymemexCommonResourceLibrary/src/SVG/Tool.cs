@@ -75,12 +75,6 @@ namespace Cymemex.Common.ResourceLibrary.SVG
         FREE_LINE,
         FREEFORM,
         FreeForm,
-        ftEllipse,
-        ftGeometry,
-        ftImage,
-        ftLine,
-        ftRectangle,
-        ftText,
         ftUnknown,
         grafico,
         HIGHLIGHTERTEXT,
@@ -201,6 +195,12 @@ namespace Cymemex.Common.ResourceLibrary.SVG
         NONE = None,
         PENCIL = Pencil,
         TEXTO = Texto,
+        ftEllipse = Elipse,
+        ftGeometry = Path,
+        ftImage = Image,
+        ftLine = Linea,
+        ftRectangle = Rectangulo,
+        ftText = Texto,
     }
 
 }
