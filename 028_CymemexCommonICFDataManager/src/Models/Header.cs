@@ -177,7 +177,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                 {
                 if (children == null)
                     {
-                    children = new ObservableCollection<DataUnit>(Pars.Cast<DataUnit>());
+                    children = new ObservableCollection<DataUnit>(Pars.OfType<DataUnit>());
                     }
                 return children;
                 }
