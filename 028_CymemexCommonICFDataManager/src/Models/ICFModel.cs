@@ -224,10 +224,9 @@ namespace Cymemex.Common.ICFDataManager.Models
                     {
                         if (children == null)
                         {
-                            // ConnToC does not derive from DataUnit in the shown code, so casting
-                            // a non-empty ConnTo list to DataUnit throws an InvalidCastException
-                            // at enumeration.
-                            children = new ObservableCollection<DataUnit>(ConnTo.Cast<DataUnit>());
+                            // ConnToC does not derive from DataUnit in the shown code, so only
+                            // entries that are DataUnits are taken as children.
+                            children = new ObservableCollection<DataUnit>(ConnTo.OfType<DataUnit>());
                         }
                         return children;
                     }
