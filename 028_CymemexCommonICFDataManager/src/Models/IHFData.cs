@@ -264,7 +264,9 @@ namespace Cymemex.Common.ICFDataManager.Models
       }
 
       // pos is 1-based and inclusive; with range 3 to 4 this takes model2test.Substring(2, 2). A
-      // model shorter than maxPos throws.
+      // model shorter than maxPos fails.
+      if (model2test.Length < maxPos)
+        return false;
       val2test = model2test.Substring(minPos - 1, maxPos - minPos + 1);
       for (int i = 0; i < Values.Count; ++i)
       {
