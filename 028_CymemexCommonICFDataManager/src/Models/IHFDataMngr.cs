@@ -57,6 +57,8 @@ namespace Cymemex.Common.ICFDataManager.Models
                     max = min = Int32.Parse(tmparray[0]);
                     break;
                 case 2:
+                    if (tmparray[0].Length == 0 || tmparray[1].Length == 0)
+                        return false;
                     min = Int32.Parse(tmparray[0]);
                     max = Int32.Parse(tmparray[1]);
 
