@@ -410,13 +410,13 @@ namespace Cymemex.Common.ICFDataManager.Models
                 {
                     (newObj as SVGGroup).ID = ((newParent as SLDsList).Parent as HMI).GetUniqueID("SLDiagram");
                     (newObj as SVGGroup).Parent = newParent as SLDsList;
-                    // newParent is an SLDsList here, so the cast to SVGGroup gives null.
-                    lock (newParent as SVGGroup)
+                    // newParent is an SLDsList here, whose Parent is the HMI.
+                    lock (newParent as SLDsList)
                     {
-                        HMIDataObjMngr.AddSLDiagram2SLDList(newObj as SLDiagram, (((newParent as SVGGroup).Parent as HMI).SLDList));
+                        HMIDataObjMngr.AddSLDiagram2SLDList(newObj as SLDiagram, (((newParent as SLDsList).Parent as HMI).SLDList));
                     }
-                    DataOperators.SetHierarchy(newParent as HMI);
-                    DataOperators.SetStereotypeModels(newParent as HMI);
+                    DataOperators.SetHierarchy((newParent as SLDsList).Parent as HMI);
+                    DataOperators.SetStereotypeModels((newParent as SLDsList).Parent as HMI);
                     return true;
                 }
                 else
