@@ -214,8 +214,8 @@ namespace Cymemex.Common.ICFDataManager.Models
                         }
                     }
 
-                    // The restore sits outside the loop, so it runs whether or not a pair matched.
-                    // It is skipped only when an exception jumps to the catch.
+                    // The restore sits outside the loop, so it runs whether or not a pair matched;
+                    // the catch restores it too.
                     DataOperators.TriggersEnabled = triggersEnabledInit;
                 }
                 //Fin de comprobación de tipo fileset
@@ -224,6 +224,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             }
             catch (Exception ex)
             {
+                DataOperators.TriggersEnabled = triggersEnabledInit;
                 CentralConsoleAndErrorManager.ThrowErrorDeveloper(
                     "OnTrigger - UpdateValueWithRelatedSettings - Excepcion :" + ex.Message);
                 return false;
@@ -284,8 +285,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                     .OfType<Item>().SingleOrDefault(item => item.IntId == intIDSelector).
                     GetAttribValue("Value");
                 // Triggers are off while the caller's Value is set, so the write cannot
-                // re-trigger. An exception on the assignment line skips the restore of the
-                // previous state.
+                // re-trigger. The catch restores the previous state too.
                 DataOperators.TriggersEnabled = false;
                 xAttrib.Value = attribValueString;
                 DataOperators.TriggersEnabled = triggersEnabledInit;
@@ -294,6 +294,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             }
             catch (Exception ex)
             {
+                DataOperators.TriggersEnabled = triggersEnabledInit;
                 CentralConsoleAndErrorManager.ThrowErrorDeveloper(
                     "OnTrigger - UpdateValueWithRelatedSettings - Excepcion :" + ex.Message);
                 return false;
@@ -357,10 +358,10 @@ namespace Cymemex.Common.ICFDataManager.Models
                     Attrib att = (Attrib)attList;
                     if (ExtMethodsForDataunit.LaunchingTriggerAllowed(caller, att))
                     {
-                        // The parent name is upper-cased and tested for "ON" anywhere in it, so
-                        // any parent name containing those letters takes the BayControlOn branch.
+                        // The parent name is upper-cased and tested for a leading "ON", so
+                        // any parent name starting with those letters takes the BayControlOn branch.
                         // Every other name uses BayControlOff.
-                        if (att.Parent.Name.ToUpper().Contains("ON"))
+                        if (att.Parent.Name.ToUpper().StartsWith("ON"))
                         {
                             // SingleOrDefault throws when more than one unit name contains the
                             // pattern. The exception is reported by the catch, and the method
