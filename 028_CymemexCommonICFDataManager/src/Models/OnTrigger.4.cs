@@ -148,7 +148,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                                     // SingleOrDefault throws when more than one VNRT attribute
                                     // holds the caller reference. The catch below then ends the
                                     // whole trigger with false, not just this element.
-                                    var refsInSource = sourceVNRTsettings.GetAllChildrenDeep().OfType<Attrib>().Where(at => at._value.Trim().ToString() == callerReference.Trim()).SingleOrDefault(); //search in VNRT
+                                    var refsInSource = sourceVNRTsettings.GetAllChildrenDeep().OfType<Attrib>().Where(at => at._value != null && at._value.Trim().ToString() == callerReference.Trim()).SingleOrDefault(); //search in VNRT
                                     if (refsInSource == null)
                                         continue;
                                 }
@@ -703,6 +703,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 
                 //get the reference groups - MXU/Default
                 var referenceGroups = iec61850Config.ReferenceGroups.Where(rf => rf.Name == "LD");
+                bool usedInAnyGroup = false;
 
                 foreach (var referenceGroup in referenceGroups)
                 {
@@ -732,6 +733,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                             //Analog signal is used in a dataset
                             if (fcdaUsingThisAnalogSignal.Count > 0)
                             {
+                                usedInAnyGroup = true;
                                 string oldValue = inFCDAnew._value;
                                 inFCDAnew.Value = "true";
                                 UndoActionsCommands.Push(new SimpleActionCommand(() => { inFCDAnew.Value = oldValue; }));
@@ -745,7 +747,8 @@ namespace Cymemex.Common.ICFDataManager.Models
                             else
                             {
                                 //analog signal is not used, set to false. This is to be used by directories to check whether to include it in DOI or nots
-                                inFCDAnew.Value = "false";
+                                if (!usedInAnyGroup)
+                                    inFCDAnew.Value = "false";
                             }
                         }
                     }
