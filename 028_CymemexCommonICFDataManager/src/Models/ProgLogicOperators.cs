@@ -84,9 +84,9 @@ namespace Cymemex.Common.ICFDataManager.Models
                 Var2HighlightW = inputVar.Symbol;
               }
             }
-            // varBox.First() throws when the target is not a function box, e.g. a duplicate into a
-            // corner, and the outer catch then ends the whole check.
-            ErrorMessageList.Add(progName + ":  " + Var2HighlightW + " " + Translation.UITextLookupConverter.Traduccion("VarAssignedToTheSameInput") + " " + Translation.UITextLookupConverter.Traduccion("opcode") + ": " + varBox.First().Type + ". " + Translation.UITextLookupConverter.Traduccion("UnexpectedBehaviourCanOccur"));
+            // opCode stays empty when the target is not a function box, e.g. a duplicate into a
+            // corner.
+            ErrorMessageList.Add(progName + ":  " + Var2HighlightW + " " + Translation.UITextLookupConverter.Traduccion("VarAssignedToTheSameInput") + " " + Translation.UITextLookupConverter.Traduccion("opcode") + ": " + opCode + ". " + Translation.UITextLookupConverter.Traduccion("UnexpectedBehaviourCanOccur"));
           }
         }
       }
