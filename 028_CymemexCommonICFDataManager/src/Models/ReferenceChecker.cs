@@ -127,7 +127,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                 }
                 foreach (var progLogicInfo in info.UsedInProgrammableLogic.ToList())
                 {
-                    RemoveAttribInProGrammableLogic(element.GetReferenceToElement());
+                    RemoveAttribInProGrammableLogic(progLogicInfo.Item1.GetReferenceToElement());
                 }
             }
 
@@ -175,7 +175,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             result.AttribsWithReferences = new ObservableCollection<Attrib>(allAttribs.Where(attrib => result.ReferableElements.Contains(attrib.ReferencedElement) && usedReferences.Contains(attrib._value) && !excludedAttribs.Contains(attrib)));
 
             // ToList forces the lazy logic search to run now, before the cursor is restored.
-            result.UsedInProgrammableLogic= CheckWhereUsedInProGrammableLogic(elements).ToList();
+            result.UsedInProgrammableLogic= CheckWhereUsedInProGrammableLogic(elements.Union(result.ReferableElements)).ToList();
 
             MouseExt.SafeOverrideCursor(prevCursor);
 
@@ -190,7 +190,10 @@ namespace Cymemex.Common.ICFDataManager.Models
         private IEnumerable<Tuple<DataUnit, string, string>> CheckWhereUsedInProGrammableLogic(IEnumerable<DataUnit> referableElements)
         {
 
-            var elementsRef = referableElements.Select(el => el.GetReferenceToElement()).ToList();
+            // A use names the searched element itself; looking its reference up again finds
+            // nothing once the element is detached for removal.
+            var referables = referableElements.ToList();
+            var elementsRef = referables.Select(el => el.GetReferenceToElement()).ToList();
       
             IEnumerable<String> intersect;
 
@@ -204,12 +207,15 @@ namespace Cymemex.Common.ICFDataManager.Models
                     {
 
 
+                        if (pou.SourceFBD == null)
+                            continue;
+
                         // "$" in a symbol stands for the owning IED id, so "$/X" inside an IED
                         // with Id "A" is compared as "A/X". Null symbols are skipped.
                         intersect = pou.SourceFBD.FBDList.OfType<FBDvarbox>().Select((FBDvarbox vb) => vb.Symbol).Where(sy=>sy!=null).Select((string sy) => sy.Replace("$", iedId)).ToList().Intersect(elementsRef);
                         foreach (var e in intersect)
                         {
-                            yield return new Tuple<DataUnit, string, string>(e.GetReferencedElement(), ied.Desc, pou.Name);
+                            yield return new Tuple<DataUnit, string, string>(referables[elementsRef.IndexOf(e)], ied.Desc, pou.Name);
 
                         }
                  
@@ -228,6 +234,8 @@ namespace Cymemex.Common.ICFDataManager.Models
                 if (ied.ProgrammableLogic != null)
                     foreach (var pou in ied.ProgrammableLogic.Programs.Pous)
                     {
+                        if (pou.SourceFBD == null)
+                            continue;
                         // A snapshot is iterated because matching varboxes and their lines are
                         // removed from the same list.
                         foreach (var varbox in pou.SourceFBD.FBDList.OfType<FBDvarbox>().ToList())
