@@ -110,7 +110,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                             string[] condition = daiAt.DAName.Condition.Split(':');
                             DAI referenceDai = DAI.SingleOrDefault(d => d.Name == condition[0]);
                             daiCondition = cdcTemplate.At.First(at => at.Name == condition[0]);
-                            string value = referenceDai.value;
+                            string value = referenceDai == null ? null : referenceDai.value;
                             // BOOLEAN values stored as 1 or 0 are turned into true or false so
                             // they compare with the condition text, which is case-insensitive.
                             if (daiCondition.Btype == "BOOLEAN")
@@ -120,9 +120,8 @@ namespace Cymemex.Common.ICFDataManager.Models
                                 else if (value == "0")
                                     value = "false";
                             }
-                            // A null referenced value throws here, so the condition DAI must carry
-                            // a value.
-                            if (condition[1].ToLower() == value.ToLower())
+                            // A missing condition DAI, or one without a value, does not match.
+                            if (value != null && condition[1].ToLower() == value.ToLower())
                             {
                                 name = daiAt.DAName.AlternateName;
 
