@@ -513,7 +513,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             // A pass clears this message's pending entry. A failure records a pending entry.
             if (bValor)
             {
-                QuitaDePendientes(errorMessage, elem, CentralConsoleAndErrorManager.ErrorType.ValidationError, CentralConsoleAndErrorManager.ErrorDetails.WarningMin);
+                QuitaDePendientes(UITextLookupConverter.Traduccion(errorMessage) + " " + mas_info, elem, CentralConsoleAndErrorManager.ErrorType.ValidationError, CentralConsoleAndErrorManager.ErrorDetails.WarningMin);
                 return true;
             }
             else
@@ -619,9 +619,9 @@ namespace Cymemex.Common.ICFDataManager.Models
             if (val_inf.Length > 0 && val_sup.Length > 0 && paso_minimo.Length > 0)
             {
                 if (valor <= limite_superior && valor >= limite_inferior &&
-                    (valor / paso) % 1 == 0)
+                    valor % paso == 0)
                 {
-                    QuitaDePendientes(errorMessage, elem, CentralConsoleAndErrorManager.ErrorType.ValidationError, CentralConsoleAndErrorManager.ErrorDetails.WarningMin);
+                    QuitaDePendientes(UITextLookupConverter.Traduccion(errorMessage), elem, CentralConsoleAndErrorManager.ErrorType.ValidationError, CentralConsoleAndErrorManager.ErrorDetails.WarningMin);
                     return true;
                 }
                 else
@@ -639,9 +639,9 @@ namespace Cymemex.Common.ICFDataManager.Models
             }
             if (val_inf.Length > 0 && paso_minimo.Length > 0)
             {
-                if (valor <= limite_superior && (valor / paso) % 1 == 0)
+                if (valor <= limite_superior && valor % paso == 0)
                 {
-                    QuitaDePendientes(errorMessage, elem, CentralConsoleAndErrorManager.ErrorType.ValidationError, CentralConsoleAndErrorManager.ErrorDetails.WarningMin);
+                    QuitaDePendientes(UITextLookupConverter.Traduccion(errorMessage), elem, CentralConsoleAndErrorManager.ErrorType.ValidationError, CentralConsoleAndErrorManager.ErrorDetails.WarningMin);
                     return true;
                 }
                 else
@@ -653,9 +653,9 @@ namespace Cymemex.Common.ICFDataManager.Models
             }
             if (val_sup.Length > 0 && paso_minimo.Length > 0)
             {
-                if (valor >= limite_inferior && (valor / paso) % 1 == 0)
+                if (valor >= limite_inferior && valor % paso == 0)
                 {
-                    QuitaDePendientes(errorMessage, elem, CentralConsoleAndErrorManager.ErrorType.ValidationError, CentralConsoleAndErrorManager.ErrorDetails.WarningMin);
+                    QuitaDePendientes(UITextLookupConverter.Traduccion(errorMessage), elem, CentralConsoleAndErrorManager.ErrorType.ValidationError, CentralConsoleAndErrorManager.ErrorDetails.WarningMin);
                     return true;
                 }
                 else
@@ -667,9 +667,9 @@ namespace Cymemex.Common.ICFDataManager.Models
             }
             if (paso_minimo.Length > 0)
             {
-                if ((valor / paso) % 1 == 0)
+                if (valor % paso == 0)
                 {
-                    QuitaDePendientes(errorMessage, elem, CentralConsoleAndErrorManager.ErrorType.ValidationError, CentralConsoleAndErrorManager.ErrorDetails.WarningMin);
+                    QuitaDePendientes(UITextLookupConverter.Traduccion(errorMessage), elem, CentralConsoleAndErrorManager.ErrorType.ValidationError, CentralConsoleAndErrorManager.ErrorDetails.WarningMin);
                     return true;
                 }
                 else
@@ -683,7 +683,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             {
                 if (valor <= limite_superior && valor >= limite_inferior)
                 {
-                    QuitaDePendientes(errorMessage, elem, CentralConsoleAndErrorManager.ErrorType.ValidationError, CentralConsoleAndErrorManager.ErrorDetails.WarningMin);
+                    QuitaDePendientes(UITextLookupConverter.Traduccion(errorMessage), elem, CentralConsoleAndErrorManager.ErrorType.ValidationError, CentralConsoleAndErrorManager.ErrorDetails.WarningMin);
                     return true;
                 }
                 else
@@ -697,7 +697,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             {
                 if (valor <= limite_superior)
                 {
-                    QuitaDePendientes(errorMessage, elem, CentralConsoleAndErrorManager.ErrorType.ValidationError, CentralConsoleAndErrorManager.ErrorDetails.WarningMin);
+                    QuitaDePendientes(UITextLookupConverter.Traduccion(errorMessage), elem, CentralConsoleAndErrorManager.ErrorType.ValidationError, CentralConsoleAndErrorManager.ErrorDetails.WarningMin);
                     return true;
                 }
                 else
@@ -711,7 +711,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             {
                 if (valor >= limite_inferior)
                 {
-                    QuitaDePendientes(errorMessage, elem, CentralConsoleAndErrorManager.ErrorType.ValidationError, CentralConsoleAndErrorManager.ErrorDetails.WarningMin);
+                    QuitaDePendientes(UITextLookupConverter.Traduccion(errorMessage), elem, CentralConsoleAndErrorManager.ErrorType.ValidationError, CentralConsoleAndErrorManager.ErrorDetails.WarningMin);
                     return true;
                 }
                 else
@@ -1204,7 +1204,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 
         /// <summary>
         /// Passes when no other element in zpath Params[1] holds the resolved Params[0]. Attribute
-        /// results are compared with the unresolved Params[0] text. Other results are searched deep
+        /// results are compared with the resolved Params[0] value. Other results are searched deep
         /// for an attribute named Params[2]. The optional Params[3] must parse as a boolean and
         /// turns on case sensitivity; other text throws and fails.
         /// </summary>
@@ -1256,12 +1256,12 @@ namespace Cymemex.Common.ICFDataManager.Models
                             {
                                 if (caseSensitive)
                                 {
-                                    if ((atributo.Value.ToString()).Trim() == e1.Trim())
+                                    if ((atributo.Value.ToString()).Trim() == par1.Trim())
                                     {
                                         cont++;
                                     }
                                 }
-                                else if ((atributo.Value.ToString()).ToUpper().Trim() == e1.ToUpper().Trim())
+                                else if ((atributo.Value.ToString()).ToUpper().Trim() == par1.ToUpper().Trim())
                                 {
                                     cont++;
                                 }
@@ -1352,7 +1352,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                     {
                         if (elem is Attrib)
                         {
-                            if (elem as Attrib != caller as Attrib && (elem as Attrib).Value.ToString().Trim() == e1.Trim())
+                            if (elem as Attrib != caller as Attrib && (elem as Attrib).Value.ToString().Trim() == par1.Trim())
                             {
                                 cont++;
                             }
