@@ -294,23 +294,29 @@ namespace Cymemex.Common.ICFDataManager.Models
             bool isValid = true;
             // The list is reset and collection mode is switched on before any check runs. &= is
             // used, not &&, so later sections are still validated after an earlier failure. If a
-            // check throws, isSendToErrorList stays true.
+            // check throws, isSendToErrorList is still reset.
             XNamesSOE.ErrorList = new List<Tuple<string, Constants.ErrorType>>();
             XNamesSOE.isSendToErrorList = true;
-            isValid &= ValidateTVersion(this.TVersion, throwError);
-            isValid &= ValidateFileType(this.FileType, throwError);
-            isValid &= this.General.ValidateGeneral(throwError);
-            isValid &= this.Syslog.ValidateSyslog(throwError);
-            isValid &= this.MeasGroups.ValidateMeasGroups(throwError);
-            isValid &= this.Signals.ValidateSignals(this.MeasGroups, throwError);
-
-            // Collected errors are copied out only on failure. An error added while isValid stays
-            // true would be dropped.
-            if (!isValid)
+            try
             {
-                errorList.AddRange(XNamesSOE.ErrorList);
+                isValid &= ValidateTVersion(this.TVersion, throwError);
+                isValid &= ValidateFileType(this.FileType, throwError);
+                isValid &= this.General.ValidateGeneral(throwError);
+                isValid &= this.Syslog.ValidateSyslog(throwError);
+                isValid &= this.MeasGroups.ValidateMeasGroups(throwError);
+                isValid &= this.Signals.ValidateSignals(this.MeasGroups, throwError);
+
+                // Collected errors are copied out only on failure. An error added while isValid stays
+                // true would be dropped.
+                if (!isValid)
+                {
+                    errorList.AddRange(XNamesSOE.ErrorList);
+                }
             }
-            XNamesSOE.isSendToErrorList = false;
+            finally
+            {
+                XNamesSOE.isSendToErrorList = false;
+            }
             return isValid;
         }
 
