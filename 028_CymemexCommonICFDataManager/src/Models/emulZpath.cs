@@ -295,8 +295,8 @@ namespace Cymemex.Common.ICFDataManager.Models
         }
         else if (Nodo.StartsWith ("following::"))
         {
-          Nodo = NomNodo.Substring ("following-sibling::".Length);
-          Tipo = eje.following_sibling;
+          Nodo = NomNodo.Substring ("following::".Length);
+          Tipo = eje.following;
         }
         else if (Nodo.StartsWith ("parent::"))
         {
@@ -316,7 +316,7 @@ namespace Cymemex.Common.ICFDataManager.Models
         }
         else if (Nodo.StartsWith ("self::"))
         {
-          Nodo = NomNodo.Substring ("preceding-self::".Length);
+          Nodo = NomNodo.Substring ("self::".Length);
           Tipo = eje.xself;
         }
         if (NomNodo.Contains ("["))
@@ -479,7 +479,7 @@ namespace Cymemex.Common.ICFDataManager.Models
         Num += "-";
         s = s.Substring (1);
       }
-      while (i < s.Length && ObtTipoCar (s[i]) == tipoCar.numero)
+      while (i < s.Length && (ObtTipoCar (s[i]) == tipoCar.numero || s[i] == '.'))
         Num += s[i++].ToString ();
       return Num;
     }
@@ -753,9 +753,8 @@ namespace Cymemex.Common.ICFDataManager.Models
             PosDollar = PosDollarParentesis;
             continue;
           }
-          // Reads the seven characters after the '(' index; the s.Length guard only protects very
-          // short strings.
-          if (s.Length > 6 && s.Substring (PosDollar + 1, 7).Equals ("Literal"))
+          // Only "$Literal(" with at least one character after the word is a literal macro.
+          if (s.Length - PosDollarParentesis - 1 > "Literal".Length && s.Substring (PosDollarParentesis + 1, "Literal".Length).Equals ("Literal"))
           {
             TmpNodo = NodoObjetoActualViendose;
             string Exp = ExtraeParentesis (s, PosDollar);
@@ -811,7 +810,8 @@ namespace Cymemex.Common.ICFDataManager.Models
             if (EsLogica)
               c = "'" + c + "'";
             //Fin añadido comillas simples
-            s = s.Substring (0, PosDollar - 1) + c + s.Substring ((PosDollar - 1) + Exp.Length + 3 - 2);
+            s = s.Substring (0, PosDollarParentesis) + c + s.Substring (PosDollar + Exp.Length);
+            PosDollar = PosDollarParentesis + 1;
           }
           else
           {
@@ -1007,9 +1007,9 @@ namespace Cymemex.Common.ICFDataManager.Models
             s1 = s.Substring (0, PosDollar - 1 - LongitudPalabraLiteral) + ContenidoResultado + s.Substring (PosDollar - 4 + Exp.Length + 4);
           else
             s1 = ContenidoResultado + s.Substring (Exp.Length + 1 + LongitudPalabraLiteral);
-          // Rescans from the new string, so the rightmost remaining "$(" is handled next and a
-          // macro inside an inserted value is expanded too.
-          PosDollar = s1.LastIndexOf ("$(");
+          // Rescans from the new string, so the rightmost remaining "$(" or "$Literal" is handled
+          // next and a macro inside an inserted value is expanded too.
+          PosDollar = Math.Max (s1.LastIndexOf ("$("), s1.LastIndexOf ("$Literal"));
           s = s1;
         }
         return s;
@@ -1051,7 +1051,7 @@ namespace Cymemex.Common.ICFDataManager.Models
     }
     public unidadEvaluable ParserExpres (string s, bool ConValorLiteral)
     {
-      return ParserExpres (s, false, false);
+      return ParserExpres (s, ConValorLiteral, false);
     }
 
     public unidadEvaluable ParserExpres (string s, bool ConValorLiteral, bool ModoRapido)
@@ -1144,7 +1144,7 @@ namespace Cymemex.Common.ICFDataManager.Models
           }
           else if (CadAnal.Contains ("./") || CadAnal.Contains ("../") || CadAnal.Contains ("/") || CadAnal.Contains ("::") || CadAnal.Equals ("."))
           {
-            string tmpStr = ObtAtributoOValorDeRuta (s, NodoObjetoActualViendose, ModoRapido);
+            string tmpStr = ObtAtributoOValorDeRuta (s.Substring (i), NodoObjetoActualViendose, ModoRapido);
             if (tmpStr == null)
             {
               CentralConsoleAndErrorManager.ThrowWarningDeveloper ("Zpath - ParserExpress -  @atributo o Value = NULL convertido a cadena vacia !!\r\n\"" + CadAnal + "\"  Expresion original:\"" + CadOrig + "\"");
@@ -1653,6 +1653,8 @@ namespace Cymemex.Common.ICFDataManager.Models
             return Haz_ZpathStringCompare (Params);
           case "firstFreeIndex":
             return Haz_ZpathFirstFreeIndex (Params);
+          case "last":
+            return Haz_ZpathLast (Params);
 
           // An unknown name or an exception in a function is logged and gives an ERROR unit.
           default:
@@ -3293,7 +3295,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 
         ue.Tipo = tipoEval.numero;
         // "R" keeps full round-trip precision.
-        ue.Cont = ret.ToString ("R") ?? "";
+        ue.Cont = ret.ToString ("R", FormatoAmericano) ?? "";
       }
       catch (Exception e)
       {
@@ -3427,7 +3429,7 @@ namespace Cymemex.Common.ICFDataManager.Models
         }
 
         ue.Tipo = tipoEval.numero;
-        ue.Cont = ret.ToString ("R");
+        ue.Cont = ret.ToString ("R", FormatoAmericano);
       }
       catch (Exception e)
       {
@@ -4691,7 +4693,7 @@ namespace Cymemex.Common.ICFDataManager.Models
         }
         if (param_at_name != -1 && init_name_at != -1)
         {
-          int finii_name_at = Nz.CadExprEvaluable.LastIndexOf ("'");
+          int finii_name_at = Nz.CadExprEvaluable.IndexOf ("'", init_name_at + 1);
           Param_at_name = Nz.CadExprEvaluable.Substring (init_name_at + 1, finii_name_at - init_name_at - 1);
         }
 
