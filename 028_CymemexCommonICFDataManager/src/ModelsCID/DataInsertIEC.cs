@@ -145,7 +145,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                     {
                         // SingleOrDefault throws if two source resources share the same IntId.
                         // That exception is not caught here.
-                        DataUnit resMatch = externalresources.SingleOrDefault(res => res.IntId.Equals(resRef));
+                        DataUnit resMatch = externalresources.SingleOrDefault(res => res.IntId == resRef);
                         if (resMatch != null)
                         {
                             NeededIECResources.AddUnique(resMatch);
@@ -164,8 +164,8 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
             {
                 foreach (tSDI subDOI in targetDOI.SDI)
                 {
-                    // Recursion only enters SDIs that have their own SDI children.
-                    if (subDOI.SDI != null)
+                    // Recursion enters every SDI, leaf or not.
+                    if (subDOI != null)
                     {
                         CopyUserDOIs(subDOI);
                     }
@@ -178,7 +178,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
         /// </summary>
         public void CopyLNData(tAnyLN sourceLN, tAnyLN targetLN)
         {
-            foreach (tDOI sourceDOI in sourceLN.DOI)
+            foreach (tDOI sourceDOI in sourceLN.DOI ?? new tDOI[0])
             {
                 tDOI targetDOI = targetLN.GetDOI(sourceDOI.name);
                 if (targetDOI != null)
@@ -244,7 +244,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                     {
                         // A source FCDA is appended only when no target FCDA has the same path, so
                         // repeated imports do not add duplicates.
-                        if (!rtn.FCDA.All(targetfcda => sourcefcda.GetFCDAPath() != targetfcda.GetFCDAPath()))
+                        if (rtn.FCDA != null && !rtn.FCDA.All(targetfcda => sourcefcda.GetFCDAPath() != targetfcda.GetFCDAPath()))
                         {
                             continue;
                         }
@@ -311,7 +311,8 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                         // Before a same-named block is overwritten, each client LN of the incoming
                         // block is removed from the existing one through the target SCL. This
                         // happens before the array slot is replaced.
-                        if (actualRCB.RptEnabled != null && actualRCB.RptEnabled.ClientLN != null)
+                        if (actualRCB.RptEnabled != null && actualRCB.RptEnabled.ClientLN != null &&
+                            newRCB.RptEnabled != null && newRCB.RptEnabled.ClientLN != null)
                         {
                             foreach (tClientLN cLN in newRCB.RptEnabled.ClientLN)
                             {
