@@ -567,9 +567,9 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                     }
                     else
                     {
-                        // Here sGroup is index, but the branch below uses index + 1, so the
-                        // setting group numbering depends on which path is taken.
-                        val.sGroup = Convert.ToUInt16(index);
+                        // Here sGroup is index + 1, matching the branch below, so the setting
+                        // group numbering is the same whichever path is taken.
+                        val.sGroup = Convert.ToUInt16(index + 1);
                         val.sGroupSpecified = true;
                         da.Val = da.Val.AddToArray(val);
                     }
@@ -634,7 +634,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                     }
                     else
                     {
-                        val.sGroup = Convert.ToUInt16(index);
+                        val.sGroup = Convert.ToUInt16(index + 1);
                         val.sGroupSpecified = true;
                         dai.Val = dai.Val.AddToArray(val);
                     }
