@@ -603,8 +603,8 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
 
         public static bool CanAddRemoveGCBs(this tServices services)
         {
-            return (services.ReportSettings != null &&
-                services.ReportSettings.cbName != tServiceSettingsNoDynEnum.Fix);
+            return (services.GSESettings != null &&
+                services.GSESettings.cbName != tServiceSettingsNoDynEnum.Fix);
         }
 
         public static bool CanAddRemoveLCBs(this tServices services)
