@@ -44,11 +44,11 @@ public static partial class ExtMthds
 				dataSetName = control.datSet;
 			}
 			var dataset = lDevice.LN0.DataSet.Single(dse => dse.name == dataSetName);
-			// Each key compares with null and empty treated as equal. An FCDA with no daName
+			// Each key compares with null and empty treated as equal. An FCDA or extRef with no daName
 			// covers the whole data object. Otherwise the extRef daName must begin with the FCDA
 			// daName, so FCDA "mag" matches extRef "mag.f". The first matching FCDA is returned.
 			var fcda = dataset.FCDA.First(fcda => (fcda.ldInst ?? "") == (extRef.ldInst ?? "") && (fcda.prefix ?? "") == (extRef.prefix ?? "") && (fcda.lnClass ?? "") == (extRef.lnClass ?? "")
-						&& (fcda.lnInst ?? "") == (extRef.lnInst ?? "") && (fcda.doName ?? "") == (extRef.doName ?? "") && ((string.IsNullOrEmpty(fcda.daName) || extRef.daName.StartsWith(fcda.daName))));
+						&& (fcda.lnInst ?? "") == (extRef.lnInst ?? "") && (fcda.doName ?? "") == (extRef.doName ?? "") && ((string.IsNullOrEmpty(fcda.daName) || string.IsNullOrEmpty(extRef.daName) || extRef.daName.StartsWith(fcda.daName))));
 			return fcda;
 		}
 		catch (Exception ex)
