@@ -72,6 +72,9 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
             // every FCDA still resolves in scl.
             List<tFCDA> removedFCDAs = new List<tFCDA>();
 
+            if (dataSet.FCDA == null)
+                return removedFCDAs;
+
             foreach (var fcda in dataSet.FCDA)
             {
                 if (CheckFCDA(fcda, scl) == false)
@@ -176,6 +179,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
             {
                 var allDOIs = ied.GetAllLDevices()
                 .SelectMany(ld => ld.GetAllLNodes())
+                .Where(ln => ln.DOI != null)
                 .SelectMany(ln => ln.DOI);
 
                 List<tDOI> dois = new List<tDOI>();
@@ -444,7 +448,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
 
                 tLN currSCLInst = null;
                 if (currSCLap.LN != null)
-                    currSCLInst = currSCLap.LN.SingleOrDefault(ch => ch.lnClass == clientLN.lnClass);
+                    currSCLInst = currSCLap.LN.SingleOrDefault(ch => ch.lnClass == clientLN.lnClass && ch.inst == clientLN.lnInst && ch.prefix == clientLN.prefix);
                 if (currSCLInst == null)
                 {
                     currSCLInst = new tLN();                    
