@@ -181,7 +181,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
             tAnyLN lnode = ied.GetAllLDevices().Single(ld => ld.inst == ldInst).FindAnyLNode(lnClass, lnInst, prefix);
             if (lnode == null) { CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.Error, CentralConsoleAndErrorManager.ErrorDetails.Normal, $"LNode referenced in FCDA not found {prefix}{lnClass}{lnInst}"); return string.Empty; }
 
-            if (doName == string.Empty)
+            if (string.IsNullOrEmpty(doName))
             {
                 return lnode.desc;
             }
@@ -189,7 +189,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
             // The first element names the DOI, and each later element names an SDI nested inside
             // the previous one. Single throws when a level is missing.
             string[] dois = doName.Split(separator: '.');
-            tDOI doi = lnode.DOI.SingleOrDefault(doi => doi.name == dois[0]);
+            tDOI doi = lnode.DOI?.SingleOrDefault(doi => doi.name == dois[0]);
             if (doi != null)
             {
                 tSDI c = null;
@@ -202,8 +202,8 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
 
 
                 // Only a DO or SDO description is returned; a reference that names a DA yields an
-                // empty string. A null daName passes this test.
-                if (daName != string.Empty) return string.Empty;
+                // empty string. A null daName is treated as empty.
+                if (!string.IsNullOrEmpty(daName)) return string.Empty;
                 tDAI d;
 
                 if (c != null)
