@@ -597,9 +597,10 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                         // The first ldName.Length characters are taken to be the old ldName and
                         // are replaced by the new name. Example: ldName "BayA" and value
                         // "BayA/LLN0.gcb1" with new name "BayB" give "BayB/LLN0.gcb1". This needs
-                        // the value to start with ldName; a value matched by inst instead is still
-                        // cut at ldName.Length.
-                        lVal.Key.Value = newName + lVal.Key.Value.Substring(lDevice.ldName.Length);
+                        // the value to start with ldName; a value matched by inst instead keeps
+                        // its text.
+                        if (lVal.Key.Value.StartsWith(lDevice.ldName + "/"))
+                            lVal.Key.Value = newName + lVal.Key.Value.Substring(lDevice.ldName.Length);
                         break;
                     case ORGTypes.GrRef:
                         lVal.Key.Value = newName;
@@ -760,9 +761,9 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
             {
                 foreach (var cap in sn.ConnectedAP)
                 {
-                    // A connected AP matches on the IED name OR on the access point name, so an AP
-                    // with the same name under another IED also matches.
-                    if (cap.iedName == myIED.name || cap.apName == myAP.name)
+                    // A connected AP matches on the IED name only; its apName may name an AP
+                    // that reaches the server through ServerAt.
+                    if (cap.iedName == myIED.name)
                     {
                         if (cap.GSE != null)
                         {
@@ -836,7 +837,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                 if (!excludeItsef || lDevice.inst != ld.inst || ied.name != current.name)
                 {
                     //Check in LN0
-                    foreach (var doEntry in ld.LN0.DOI)
+                    foreach (var doEntry in ld.LN0.DOI ?? Enumerable.Empty<tDOI>())
                     {
                         List<tUnNaming> path = new List<tUnNaming>();
                         path.Add(doEntry);
@@ -846,7 +847,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                     //Check in each LN
                     foreach (var ln in ld.LN)
                     {
-                        foreach (var doEntry in ln.DOI)
+                        foreach (var doEntry in ln.DOI ?? Enumerable.Empty<tDOI>())
                         {
                             List<tUnNaming> path = new List<tUnNaming>();
                             path.Add(doEntry);
@@ -974,9 +975,8 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
             {
                 foreach (var sdi in tdoi.SDI)
                 {
-                    // Only SDIs that have child SDIs of their own are visited, so leaf SDIs never
-                    // add a mapping.
-                    if (sdi.SDI != null)
+                    // Every SDI is visited, including leaf SDIs.
+                    if (sdi != null)
                     {
                         AddDOIMapping(sdi, path, doimapping);
                     }
