@@ -239,6 +239,13 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
         #region Validation
         private bool PerformValidation(Models.IED ied, bool flagEditMode, fileType type)
         {
+            if (ied == null)
+            {
+                validationErrorMessages.Clear();
+                AddError(ValidationErrorMsgs.VALERROR_NULLIEDPOINTER, ErrorType.Error);
+                return false;
+            }
+
             this.targetIED = ied;
             // Only resources with a non-empty IntId are kept, so every IntId lookup below sees
             // just these.
@@ -283,12 +290,6 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
             smvControlList.Clear();
 
 
-
-            if (ied == null)
-            {
-                AddError(ValidationErrorMsgs.VALERROR_NULLIEDPOINTER, ErrorType.Error);
-                return false;
-            }
 
             if (isCID && (this.tIED.name == "TEMPLATE"))
             {
@@ -652,13 +653,12 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
             bool hasHealth = false;
             isRootLD = true;
 
-            // An LN0 with no DOI returns at once. Its inputs, control blocks, data sets and
-            // SettingControl are then not checked and not counted.
-            if (ln0 == null || ln0.DOI == null) return true;
+            // A null LN0 returns at once.
+            if (ln0 == null) return true;
 
             tLNodeType lnodetype = targetIED.RelatedSCL.DataTypeTemplates.GetLNodeType(ln0.lnType);
 
-            foreach (tDOI doi in ln0.DOI)
+            foreach (tDOI doi in ln0.DOI ?? new tDOI[0])
             {
                 if (doi != null)
                 {
