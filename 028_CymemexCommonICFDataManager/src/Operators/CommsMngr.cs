@@ -213,8 +213,8 @@ namespace Cymemex.Common.ICFDataManager.Operators
 		
 		/// <summary>
 		/// True only when some control unit's device table holds an item with this identifier. The
-		/// walk stops with false at the first control unit that is in legacy mode or whose table
-		/// path does not resolve to exactly one element.
+		/// walk skips devices in legacy mode and stops with false at the first control unit whose
+		/// table path does not resolve to exactly one element.
 		/// </summary>
 		public static bool IsIEDReferencedByIdentifier_AtSCUDB(string IEDIdentifier)
 		{			
@@ -227,7 +227,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
 			{
 				if (IsLegacyMode(DataSource.ICF.IEDs[iedIdx]))
 				{
-					return false;
+					continue;
 				}
 				IEnumerable<IICFElement> foundIEDs = ZpathOperators.ZPathEvaluate(DataOperators.GetZPath2ReferenceDBFromSCU(DataSource.ICF.IEDs[iedIdx]), DataSource.ICF.IEDs[iedIdx]);
 				if (foundIEDs == null || foundIEDs.Count() != 1)
@@ -1600,6 +1600,10 @@ namespace Cymemex.Common.ICFDataManager.Operators
 		public static bool SetConnectionAtComms(IED scuIED, Item itemTIED, string newValue)
 		{
 			ConnectivityNode ref2ConnectivityNode = (ConnectivityNode)DataOperators.GetReferencedElement(GetConnNodeForAbsReference(newValue), null, false, true);
+			if (ref2ConnectivityNode == null)
+			{
+				return false;
+			}
 			if (string.IsNullOrEmpty(ref2ConnectivityNode.ConnectivityNodePath))
 			{
 				ref2ConnectivityNode.ConnectivityNodePath = DataOperators.GetReferenceToElement(ref2ConnectivityNode, null);
@@ -1607,6 +1611,10 @@ namespace Cymemex.Common.ICFDataManager.Operators
 			Attrib attIdfier = DataOperators.GetAttribByName_FromItem(itemTIED, TagIEDIdentfier);
 
 			ConnectivityNode tmpConnNode = 	GetFirstCompatiblePortFromIED(scuIED, ref2ConnectivityNode, attIdfier.Value.ToString());
+			if (tmpConnNode == null)
+			{
+				return false;
+			}
 			if (string.IsNullOrEmpty(tmpConnNode.ConnectivityNodePath))
 			{
 				IED theIED = GetIED_ReferencedByItem_FromICF(itemTIED);
@@ -1732,7 +1740,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
 					bool isVirtualOfSCU = false;
 					for (int scuIdx = 0; scuIdx < scuIEDs.Count() && !isVirtualOfSCU; scuIdx++)						
 					{
-						if (!IsLegacyMode(scuIEDs[scuIdx]))
+						if (!IsLegacyMode(scuIEDs[scuIdx]) && scuIEDs[scuIdx].VirtualIEDs != null)
 						{
 							for (int virtIre = 0; virtIre < scuIEDs[scuIdx].VirtualIEDs.virtIEDs.Count; virtIre++)
 							{
@@ -2034,7 +2042,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
 
 		public static void RemoveVirtualIEDReferencedByString_FromSCU(string identifier, IED scuIED)
 		{
-			for (int virtIedIdx = 0; virtIedIdx < scuIED.VirtualIEDs.virtIEDs.Count(); virtIedIdx++)
+			for (int virtIedIdx = 0; scuIED.VirtualIEDs != null && scuIED.VirtualIEDs.virtIEDs != null && virtIedIdx < scuIED.VirtualIEDs.virtIEDs.Count(); virtIedIdx++)
 			{
 				if (string.Compare(identifier, scuIED.VirtualIEDs.virtIEDs.ElementAt(virtIedIdx)._id, true) == 0)
 				{
@@ -3289,7 +3297,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
 					}
 					else if (!DataOperators.IsSCU(tmporal))
 					{
-						ConnectIndirectlyUCSandRelayAtDB(iedUCS, iedRelay, tmporal, candidateConns[candidateIdx], ref2portOnIED, func);
+						ConnectIndirectlyUCSandRelayAtDB(iedUCS, iedRelay, tmporal, ref2portOnIED, candidateConns[candidateIdx], func);
 					}
 				}
 				return true;
