@@ -371,7 +371,8 @@ namespace Cymemex.Common.ICFDataManager.Operators
                         // becomes "%7.Grp.9.A%" when the clone's Id is 9.
                         if (at._value.StartsAndEndsWith("%"))
                         {
-                            if (at._value.StartsWith(idPath))
+                            if (at._value.StartsWith(idPath) &&
+                                (at._value[idPath.Length] == IdsSeparator || at._value[idPath.Length] == referencesDelimiter))
                             {
                                 at._value = at._value.Replace(idPath, newidPath);
                             }
