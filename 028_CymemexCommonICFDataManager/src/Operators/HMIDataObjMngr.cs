@@ -913,9 +913,9 @@ namespace Cymemex.Common.ICFDataManager.Operators
                     // Clearing homePositionSVG here sends the button to the SLD branch below
                     // instead of the position page.
                     homePositionSVG = null; // Si no voy a localización, me quedo en el SLD.
-                    // If the referenced element is not an SVG this cast yields null and the member
-                    // access throws, so a tBUTTONPos link must resolve to an SVG.
-                    linkId = (toolTipObj as SVG).Id; // Id de la locaclizacion a la que te lleva el botón
+                    // If the referenced element is not an SVG, linkId stays null and the error
+                    // below is logged.
+                    linkId = (toolTipObj is SVG) ? (toolTipObj as SVG).Id : null; // Id de la locaclizacion a la que te lleva el botón
                     if (string.IsNullOrEmpty(linkId))
                     {
                         CentralConsoleAndErrorManager.AddErrorDeveloper(CentralConsoleAndErrorManager.ErrorType.Critical, CentralConsoleAndErrorManager.ErrorDetails.DataInconsistence, "InsertDataObjectIntoPage: linkID at tBUTTONPos cannot be null !! ");
@@ -926,8 +926,9 @@ namespace Cymemex.Common.ICFDataManager.Operators
                 {
                     tipo = BotonPasoA.BotonPasoARepresentado; // Ver codOrdEjecucion.pal
                     homePositionSVG = null; // Si no voy a localización, me quedo en el SLD.
-                    // The same holds here: a tBUTTONFromSldToSld link must resolve to an SVGGroup.
-                    linkId = (toolTipObj as SVGGroup).ID; // Id de la locaclizacion a la que te lleva el botón
+                    // The same holds here: a tBUTTONFromSldToSld link that does not resolve to an
+                    // SVGGroup leaves linkId null.
+                    linkId = (toolTipObj is SVGGroup) ? (toolTipObj as SVGGroup).ID : null; // Id de la locaclizacion a la que te lleva el botón
                     if (string.IsNullOrEmpty(linkId))
                     {
                         CentralConsoleAndErrorManager.AddErrorDeveloper(CentralConsoleAndErrorManager.ErrorType.Critical, CentralConsoleAndErrorManager.ErrorDetails.DataInconsistence, "InsertDataObjectIntoPage: linkID at tBUTTONFromSldToSld cannot be null !! ");
