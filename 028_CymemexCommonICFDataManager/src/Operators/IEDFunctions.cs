@@ -69,9 +69,9 @@ namespace Cymemex.Common.ICFDataManager.Operators
             {
                 foreach (DataUnit child in children)
                 {
-                    // Userdata is used without a null check, so an element with no Userdata throws
-                    // here. The catch then stops the whole remaining walk.
-                    if (child.Userdata.Equals("false"))
+                    // An element with no Userdata is treated as "false", as in
+                    // BuscaElemUserdataFalse.
+                    if (child.Userdata == null || child.Userdata.Equals("false"))
                     {
                         listaFalse.Add(child);
                     }
@@ -156,7 +156,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
         {
             foreach (DataUnit child in children)
             {
-                if (child.Userdata.Equals("true") == false)
+                if (child.Userdata != "true")
                 {
                     if (isDynamicModel == false || String.IsNullOrEmpty(child.Sclpath) == true)
                     {
@@ -430,10 +430,8 @@ namespace Cymemex.Common.ICFDataManager.Operators
 
             for (int nf = 0; nf < valuesAtICF.Count(); nf++)
             {
-                // This check returns rather than continues: the first non-string field ends the
-                // comparison of every later field. So the order that GetFields returns decides
-                // which attributes get compared.
-                if (Type.GetTypeCode(valuesAtICF[nf].FieldType) != typCode) return;
+                // Non-string fields are skipped; every later string field is still compared.
+                if (Type.GetTypeCode(valuesAtICF[nf].FieldType) != typCode) continue;
                 if (!ignoreFields.Contains(valuesAtICF[nf].Name.ToLower()))
                 {
                     for (int indexAtIDF = 0; indexAtIDF < valuesAtIDF.Count(); indexAtIDF++)
@@ -726,12 +724,12 @@ namespace Cymemex.Common.ICFDataManager.Operators
                         auxStr += c;
                         int pos = 0;
                         // Example: stereotype="tEnum_$$$_42" gives auxStr "\"tEnum_$$$_42\"",
-                        // which is cut to "\"tEnum". The closing quote is lost with the cut, so
-                        // the output holds stereotype="tEnum with no closing quote.
+                        // which is cut to "\"tEnum" and then given back its closing quote, so
+                        // the output holds stereotype="tEnum".
                         pos = auxStr.IndexOf("_$$$_");
                         if ( pos != -1)
                         {
-                            auxStr = auxStr.Substring(0, pos);
+                            auxStr = auxStr.Substring(0, pos) + "\"";
                         }
                         foreach (char cc in auxStr)
                         {
@@ -761,9 +759,10 @@ namespace Cymemex.Common.ICFDataManager.Operators
                 }
             }
             Byte[] bytes2 = new Byte[j];
-            // Only j-1 bytes are copied into a buffer of length j, so the final '>' of the closing
-            // tag is left as a zero byte.
-            Array.Copy(bytes, bytes2, j-1);//sin el final '>'
+            // After the break at the closing tag all j bytes are copied, its final '>' included.
+            // When the loop ran to the end of the buffer, its last byte was read past the stream
+            // and is left as a zero byte.
+            Array.Copy(bytes, bytes2, (j < bytes.Length) ? j : j-1);
             return bytes2;
         }
 
