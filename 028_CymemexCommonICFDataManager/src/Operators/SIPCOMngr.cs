@@ -174,9 +174,11 @@ namespace Cymemex.Common.ICFDataManager.Operators
             }
             HMIDataObject hdoHeader = DataOperators.AddDataUnit(LoadedGrp, "tSIPCOHEADER", null, null) as HMIDataObject;
             hdoHeader.UpdateID();
-            // This path assumes the parent is an HMI with sipcoProp set. Unlike the device path,
-            // it does not check for null.
+            // Like the device path, the texts are skipped when the parent is not an HMI or has
+            // no sipcoProp.
             var parentHmi = LoadedGrp.Parent as HMI;
+            if (parentHmi == null || parentHmi.sipcoProp == null)
+                return true;
             var refSCUModelAttrib = parentHmi.sipcoProp.refSCUModelAttrib;
             var refSCUNameAttrib = parentHmi.sipcoProp.refSCUNameAttrib;
             // Both texts are set only when both attributes are configured. A single one on its own
