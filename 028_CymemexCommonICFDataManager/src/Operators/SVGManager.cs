@@ -509,11 +509,14 @@ CentralConsoleAndErrorManager.ErrorDetails.Parameter, "ToSVGFile: parameters can
                 return;
             }
 
+            FontFam = new FontFamily(Constants.DefPageFontFamily);
+
             // For other pages the first font definition of the HMI screen properties supplies the
             // family, size, weight and scale factors. An empty scale string counts as 1.
             if (svgPage.getHMI().screenProp != null && 
                 svgPage.getHMI().screenProp.Fonts != null && 
-                svgPage.getHMI().screenProp.Fonts._FontDefList != null)
+                svgPage.getHMI().screenProp.Fonts._FontDefList != null &&
+                svgPage.getHMI().screenProp.Fonts._FontDefList.Count() > 0)
             {
                 if (svgPage.getHMI().screenProp.Fonts._FontDefList.Count() > 0)
                 {
@@ -535,7 +538,7 @@ CentralConsoleAndErrorManager.ErrorDetails.Parameter, "ToSVGFile: parameters can
                     fontWeight = (FontWeight)new FontWeightConverter().ConvertFromString(svgPage.getHMI().screenProp.Fonts._FontDefList[0]._FontWeight);
                 }
 
-                dictSVGFontWeight.Add(svgPage, fontWeight);
+                dictSVGFontWeight[svgPage] = fontWeight;
 
                 if (svgPage.getHMI().screenProp.Fonts._FontDefList[0]._FontSizeList != null &&
                    svgPage.getHMI().screenProp.Fonts._FontDefList[0]._FontSizeList.Count() > 0)
@@ -584,7 +587,7 @@ CentralConsoleAndErrorManager.ErrorDetails.Parameter, "ToSVGFile: parameters can
                 // The text after "scale(" up to the closing parenthesis is read as one number with
                 // the neutral culture. A two-factor form such as "scale(1,2)" does not parse as a
                 // single value.
-                retScale = System.Convert.ToDouble(scale.Substring("scale(".Length).Replace(")", ""), Constants.cultureNeutral);
+                retScale = System.Convert.ToDouble(scale.Substring(scale.IndexOf("scale(") + "scale(".Length).Split(')')[0], Constants.cultureNeutral);
             }
 
             return retScale;
@@ -1149,7 +1152,7 @@ CentralConsoleAndErrorManager.ErrorDetails.Parameter, "ToSVGFile: parameters can
                 ref imgEl._width, ref imgEl._height);
             
             // This writes scale(...) into the transform only when the scale is positive and not 1.
-            ProcessScaleOnSave(imgEl, graphPosition.scale);
+            ProcessScaleOnSave(imgEl, scale);
             ConvertLabelPosFromConsole2SVG(workingSVG, imgEl, scale, graphPosition.labelPosX, graphPosition.labelPosY, graphPosition.labelBackColor, graphPosition.labelFrontColor);
 
             if (linkedRef != 0)
@@ -1622,7 +1625,10 @@ CentralConsoleAndErrorManager.ErrorDetails.Parameter, "ToSVGFile: parameters can
                         CentralConsoleAndErrorManager.ThrowErrorDeveloper("AddUse2SVG -  : LoadCatalogFromFile returned null catalog\r\n");
                     }
                     GraphDef defGRelem = GetSVGDefFromCatalog(catalogoSVG, null, linkID);
-                    orgSVG.GetDefs().elemComp.Add(defGRelem);
+                    if (defGRelem != null)
+                    {
+                        orgSVG.GetDefs().elemComp.Add(defGRelem);
+                    }
                 }
 
             }
