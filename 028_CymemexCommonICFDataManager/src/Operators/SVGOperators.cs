@@ -250,9 +250,8 @@ namespace Cymemex.Common.ICFDataManager.Operators
                     // the right type matches.
                     if (flgTipoEncontrado && CoincideNodoAttrib(svg, at, atVal))
                     {
-                        // Only the last segment collects every match. Any earlier segment descends
-                        // into the first matching child and returns its result, so sibling
-                        // branches are never searched.
+                        // The last segment collects every match. Any earlier segment descends
+                        // into each matching child and gathers the matches found beneath them.
                         if (Niv == (Nodos.Length - 1))
                         {
                             //FIN DE LA CADENA XPATH: AGREGO A LA LISTA DE RESPUESTA
@@ -261,7 +260,11 @@ namespace Cymemex.Common.ICFDataManager.Operators
                         else
                         {
                             // LLAMO RECURSIVO PARA SEGUIR PROCESANDO LAS CADENAS XPATH
-                            return SVGGetChildren(svg, Nodos, Niv + 1);
+                            object sub = SVGGetChildren(svg, Nodos, Niv + 1);
+                            if (sub is List<object>)
+                                rdo.AddRange(sub as List<object>);
+                            else if (sub != null)
+                                return sub;
                         }
                     }
                 }
@@ -441,14 +444,14 @@ namespace Cymemex.Common.ICFDataManager.Operators
                 case "isl:label_bgcolor": return objImg.label_bgcolor;
                 case "isl:label_fgcolor": return objImg.label_fgcolor;
 
-                // The transform is assumed to be exactly "scale(...)". For "scale(0.5)" the result
-                // is "0.5", and a missing scale counts as "1".
+                // The value is read from the "scale(...)" part of the transform, wherever it stands.
+                // For "scale(0.5)" the result is "0.5", and a missing scale counts as "1".
                 case "transform:scale":
 
                     if ((objImg._transform != null) && (objImg._transform.Contains("scale(")))
                     {
-                        string r = objImg._transform.Substring("scale(".Length);
-                        r = r.Substring(0, r.Length - 1);
+                        string r = objImg._transform.Substring(objImg._transform.IndexOf("scale(") + "scale(".Length);
+                        r = r.Split(')')[0];
                         return r;
                     }
                     else
@@ -485,8 +488,8 @@ namespace Cymemex.Common.ICFDataManager.Operators
                 case "transform:scale":
                     if ((objUse._transform != null) && (objUse._transform.Contains("scale(")))
                     {
-                        string r = objUse._transform.Substring("scale(".Length);
-                        r = r.Substring(0, r.Length - 1);
+                        string r = objUse._transform.Substring(objUse._transform.IndexOf("scale(") + "scale(".Length);
+                        r = r.Split(')')[0];
                         return r;
                     }
                     else
@@ -577,8 +580,8 @@ namespace Cymemex.Common.ICFDataManager.Operators
                     // Unlike images and uses, a rect with no scale returns "" instead of "1".
                     if ((objRect._transform != null) && (objRect._transform.Contains("scale(")))
                     {
-                        string r = objRect._transform.Substring("scale(".Length);
-                        r = r.Substring(0, r.Length - 1);
+                        string r = objRect._transform.Substring(objRect._transform.IndexOf("scale(") + "scale(".Length);
+                        r = r.Split(')')[0];
                         return r;
                     }
                     else
@@ -713,9 +716,8 @@ namespace Cymemex.Common.ICFDataManager.Operators
                     //Para que las cordenadas sean las del rectangulo circundante (en vez del centro y el radio de la elipse)
                     ry = TextOperators.ParseaNumero(objEllipse._ry);
                     strw = TextOperators.ParseaNumero(objEllipse._StrokeWidth);
-                    // Height goes through ToString and is not formatted to two decimals like
-                    // width, so its text form can differ.
-                    return ((2.0 * (ry + strw / 2.0))).ToString();
+                    // Height is formatted to two decimals, the same as width.
+                    return CYMEMEX_HMI_Parse.GetDoubleAsString(2.0 * (ry + strw / 2.0), 2);
 
                 default: return "";
 
