@@ -40,11 +40,12 @@ namespace Cymemex.Common.ResourceLibrary
                     double dim = 0;
                     char[] array = new char[] { ' ', ',', '(', ')' };
                     int idI = str2conv.IndexOf(strToSearch);
-                    // Points just past the first "(" after "scale". For example, in "scale(2,3)"
-                    // parts becomes ["2","3",""].
+                    // Points just past the first "(" after "scale". For example, in "scale(2, 3)"
+                    // parts becomes ["2","3"]: only the text up to ")" is split, and repeated
+                    // separators count as one.
                     int idxChar = 1 + idI + strToSearch.Length + str2conv.Substring(idI + strToSearch.Length).IndexOf('(');
 
-                    parts = str2conv.Substring(idxChar).Split(array);
+                    parts = str2conv.Substring(idxChar).Split(')')[0].Split(array, StringSplitOptions.RemoveEmptyEntries);
                     switch (pet)
                     {
                         case Constants.Coordenates.x:
@@ -208,9 +209,8 @@ namespace Cymemex.Common.ResourceLibrary
                     string StrRemove = strDsc.Substring(index);
                     int startBrackets = 1 + StrRemove.IndexOf("(");
                     int endBrackets = StrRemove.IndexOf(")");
-                    // Splits on both spaces and commas. A mix such as "1, 0" yields empty items,
-                    // so the count check fails.
-                    string[] items = StrRemove.Substring(startBrackets, endBrackets - startBrackets).ToString().Split(" ,".ToCharArray());
+                    // Splits on both spaces and commas. A mix such as "1, 0" counts as one separator.
+                    string[] items = StrRemove.Substring(startBrackets, endBrackets - startBrackets).ToString().Split(" ,".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                     if (items.Length != 6)
                         return (false);
                     double[] val = new double[6];
@@ -260,7 +260,8 @@ namespace Cymemex.Common.ResourceLibrary
                     {
                         // Rotation
                         rot = System.Math.Acos((double)val[0]);
-                        System.Math.Asin((double)val[1]);
+                        if (System.Math.Asin((double)val[1]) < 0)
+                            rot = -rot;
                         return(false);
                     }
                     // Handle not processed cases
