@@ -193,7 +193,7 @@ namespace Cymemex.Common.ResourceLibrary
             BrushConverter bc = new BrushConverter();
             string str = bc.ConvertToString(brushColor);
 
-            if (flgSVGVers)
+            if (flgSVGVers && !String.IsNullOrEmpty(str))
                 return (str.Substring(0, 1) + str.Substring(3));   // Remove alpha
 
             return (str);
