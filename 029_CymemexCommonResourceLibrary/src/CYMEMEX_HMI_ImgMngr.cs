@@ -240,9 +240,10 @@ public static class CYMEMEX_HMI_ImgMngr
         }
         else
         {
-          if (CYMEMEX_Path.CopyImageFile2TempDir(imgFullPath) != null)
+          string tmpImgFullPath = CYMEMEX_Path.CopyImageFile2TempDir(imgFullPath);
+          if (tmpImgFullPath != null)
           {
-            System.Windows.Size imageSizeFromImageFile = CYMEMEX_HMI_ImgMngr.GetImageSizeFromImageFile(GlobalVariables.IToolTempImagesFolderPath + (svgFile2AnyFig.ListaComponentes[0] as Comp_Image).Source);
+            System.Windows.Size imageSizeFromImageFile = CYMEMEX_HMI_ImgMngr.GetImageSizeFromImageFile(tmpImgFullPath);
             svgFile2AnyFig.SetViewBoxParam(imageSizeFromImageFile);
             (svgFile2AnyFig.ListaComponentes[0] as Comp_Image).ImgSize = imageSizeFromImageFile;
             SVG_Mngr.SaveAnyFig2SVGFile(GlobalVariables.IToolTempImagesFolderPath + fileName, svgFile2AnyFig);
@@ -829,9 +830,8 @@ public static class CYMEMEX_HMI_ImgMngr
       RenderOptions.SetBitmapScalingMode((DependencyObject) imgsrc, BitmapScalingMode.NearestNeighbor);
       PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
       BitmapSource bitmapSource = (BitmapSource) imgsrc;
-      // The returned 1-bpp bitmap is discarded, so the PNG is encoded from the original colour
-      // source.
-      CYMEMEX_HMI_ImgMngr.Convierte1bpp(bitmapSource);
+      // The PNG is encoded from the 1-bpp conversion of the rendered source.
+      bitmapSource = CYMEMEX_HMI_ImgMngr.Convierte1bpp(bitmapSource);
       pngBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource, bitmapSource));
       byte[] buffer;
       using (MemoryStream memoryStream = new MemoryStream())
@@ -1123,19 +1123,19 @@ public static class CYMEMEX_HMI_ImgMngr
   /// <summary>
   /// Forces every pixel to pure white or black. Only values above the threshold, or equal to
   /// uint.MaxValue, stay white. Everything else, including exactly the threshold, becomes black.
-  /// Each pixel is read as 32 bits, so the result depends on a 32-bit source format.
+  /// The source is first converted to 32-bit BGRA, so each pixel is read as 32 bits.
   /// </summary>
   private static void SetBlackAndWhite(ref BitmapSource bmp)
   {
-    // Buffer length comes from the DIP Width and Height rounded, while stride comes from
-    // PixelWidth. The two agree only at 96 DPI.
-    uint[] pixels = new uint[(int) ((double) bmp.Width + 0.5) * (int) ((double) bmp.Height + 0.5)];
+    // Buffer length and stride both come from the pixel dimensions.
+    bmp = (BitmapSource) new FormatConvertedBitmap(bmp, PixelFormats.Bgra32, (BitmapPalette) null, 0.0);
+    uint[] pixels = new uint[bmp.PixelWidth * bmp.PixelHeight];
     int stride = (bmp.PixelWidth * bmp.Format.BitsPerPixel + 7) / 8;
     bmp.CopyPixels((Array) pixels, stride, 0);
     uint num1 = 4293848814;
     uint num2 = 4278190080;
     List<uint> source = new List<uint>();
-    for (int index = 0; (double) index < (double) ((int) ((double) bmp.Width + 0.5) * (int) ((double) bmp.Height + 0.5)); ++index)
+    for (int index = 0; index < pixels.Length; ++index)
     {
       if (!source.Contains(pixels[index]))
         source.Add(pixels[index]);
