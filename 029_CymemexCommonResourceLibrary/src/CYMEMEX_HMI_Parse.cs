@@ -25,11 +25,11 @@ namespace Cymemex.Common.ResourceLibrary
         {   // str with x y w h
             if (string.IsNullOrEmpty(strVal))
                 return false;
-            // Commas become spaces. Repeated separators produce empty items, so the count check
-            // fails and false is returned.
+            // Commas become spaces. Repeated separators are treated as one, so empty items are
+            // dropped before the count check.
             strVal = strVal.Replace(',', ' ');
             char[] arrC = { ' ' };
-            string[] items = strVal.Split(arrC);
+            string[] items = strVal.Split(arrC, StringSplitOptions.RemoveEmptyEntries);
             double[] values = { 0, 0, 0, 0 };
             if (items.Length != 4)
                 return false;
@@ -144,17 +144,14 @@ namespace Cymemex.Common.ResourceLibrary
             {
                 if (NumDec >= 0)
                 {
-                    // As Double is conversion problem recalculate number to get no rounded candidates
                     string strFmt = "0.";
-                    double dCompens = 0.1;
                     for (int i = 0; i < NumDec; i++)
                     {
                         strFmt += "#";
-                        dCompens /= 10;
                     }
                     // The "0.#" format drops trailing zeros, so the output has at most NumDec
                     // decimals.
-                    strVal = ((dVal - dCompens).ToString(strFmt, Constants.cultureNeutral));
+                    strVal = ((dVal).ToString(strFmt, Constants.cultureNeutral));
                 }
                 else
                 {
