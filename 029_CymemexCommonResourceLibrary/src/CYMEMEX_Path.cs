@@ -18,14 +18,15 @@ namespace Cymemex.Common.ResourceLibrary
         /// <param name="newExt"></param>
         public static void ReplaceFileExtension(ref string fullFileName, string newExt)
         {
-            // Stays empty when there is no dot, and then the replace below looks for a plain "."
-            // instead.
+            // Stays empty when there is no dot, and then newExt is appended to the name.
             string name = "", extension = "";
             SplitExtensionFromFilename(fullFileName, ref name, ref extension);
-            // newExt must include its own leading dot. Replace changes every occurrence of ".ext"
-            // in the full path, not only the last one, so a folder name containing the same text
-            // is changed as well.
-            fullFileName = fullFileName.Replace("." + extension, newExt);
+            // newExt must include its own leading dot. Only the extension at the end of the path
+            // is changed; folder names are left as they are.
+            if (fullFileName.EndsWith("." + extension))
+                fullFileName = fullFileName.Substring(0, fullFileName.Length - extension.Length - 1) + newExt;
+            else
+                fullFileName = fullFileName + newExt;
         }
 
         /// <summary>
@@ -104,8 +105,10 @@ namespace Cymemex.Common.ResourceLibrary
 
             int lastSlash = fullFile.LastIndexOf("\\");
 
-            // When there is no separator, the whole input is returned as the path, not an empty
-            // string.
+            // When there is no separator, there is no path and an empty string is returned.
+            if (lastSlash < 0)
+                return "";
+
             if (lastSlash <= 0)  // Not Filename found (maybe path ?)
                 return fullFile;
 
@@ -370,8 +373,7 @@ namespace Cymemex.Common.ResourceLibrary
                 }
 
                 string dirName = ExtractPathFromFullPath(fileFullName);
-                // A bare file name with no folder gets the file name itself back as its "path",
-                // which then passes the folder check.
+                // A bare file name has no folder, so only the file name is checked.
                 if (!string.IsNullOrEmpty(dirName) && !IsValidDirectoryName(dirName))
                 {
                     return false;
