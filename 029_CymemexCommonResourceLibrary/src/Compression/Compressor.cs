@@ -32,7 +32,8 @@ namespace Cymemex.Common.ResourceLibrary.Compression
                 
                 using (var inStream = new MemoryStream(bufIn))
                 {
-                    TryToCompress(inStream, ref outStream);   
+                    if (!TryToCompress(inStream, ref outStream))
+                        return null;
                 }
                 
                 outStream.Seek(0, SeekOrigin.Begin);
@@ -177,6 +178,7 @@ namespace Cymemex.Common.ResourceLibrary.Compression
                         catch (Exception e)
                         {
                             CentralConsoleAndErrorManager.AddErrorDeveloper(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.EXCEPTION, "Compressor - DecompressToStream - Exception : " + e.Message);
+                            return false;
                         }
                         extractor.Dispose();
                     }
@@ -311,7 +313,8 @@ namespace Cymemex.Common.ResourceLibrary.Compression
                 Buffer.BlockCopy(buf_in, 0, buf, 0, siz + sizeCab + 8);
 
                 var ms = new MemoryStream();
-                DecompressICFToStream(buf, flgDataMasked, ref ms);
+                if (!DecompressICFToStream(buf, flgDataMasked, ref ms))
+                    return null;
 
                 var stream = new StreamReader(ms);
                 IsStreamReaderOnCompressed = true;
@@ -544,7 +547,8 @@ namespace Cymemex.Common.ResourceLibrary.Compression
                     iG += inBuf.Length;
 
                     MemoryStream ms = new MemoryStream();
-                    DecompressICFToStream(inBuf, flgDataMasked, ref ms);
+                    if (!DecompressICFToStream(inBuf, flgDataMasked, ref ms))
+                        return false;
 
                     byte[] regres = new byte[ms.Length];
                     ms.Read(regres, 0, regres.Length);
