@@ -301,13 +301,16 @@ namespace Cymemex.Common.Infrastructure.Services
 
                     string cadenaExpresion = s.Substring(0, pos);
                     string retorno = "";
+                    int inicio = 0;
 
                     foreach (string pSubst in substitute)
                     {
-                        pos = cadenaExpresion.IndexOf("%s");
+                        pos = cadenaExpresion.IndexOf("%s", inicio);
                         if (pos != -1)
                         {
-                            retorno += cadenaExpresion.Substring(0, pos) + pSubst + cadenaExpresion.Substring(pos + 2);
+                            cadenaExpresion = cadenaExpresion.Substring(0, pos) + pSubst + cadenaExpresion.Substring(pos + 2);
+                            inicio = pos + pSubst.Length;
+                            retorno = cadenaExpresion;
                         }
                     }
                     // If the text before the marker has no %s, nothing was replaced, so the input
