@@ -203,11 +203,14 @@ namespace Cymemex.Common.ResourceLibrary.FileParsers
 					// A setting keeps its name without the "AJ" prefix; for example "AJTIME}"
 					// gives Value "TIME".
 					Value = input.TrimEnd(CharConstClose).Replace(SETTING_HEADER, "");
+					Negated = Value.StartsWith(NEGATED);
+					Value = Value.TrimStart(CharNegated);
 				}
 				else
 				{
 					Type = IODataTypes.CONSTANT;
-					Value = input.TrimEnd(CharConstClose);
+					Negated = input.StartsWith(NEGATED);
+					Value = input.TrimEnd(CharConstClose).TrimStart(CharNegated);
 				}
 			}
 			public void CopyFromIO(IOData io)
@@ -321,8 +324,12 @@ namespace Cymemex.Common.ResourceLibrary.FileParsers
 						if (currentLine.Contains(INLINECOMMENT))
 						{
 							// Text after "//" is dropped; a line that only had a comment becomes
-							// empty and is still passed to AddOperation.
+							// empty and is skipped.
 							currentLine = currentLine.Substring(0, currentLine.IndexOf(INLINECOMMENT)).Trim();
+							if (string.IsNullOrEmpty(currentLine))
+							{
+								continue;
+							}
 						}
 						currentProgram.AddOperation(currentLine);
 					}
