@@ -36,12 +36,12 @@ namespace Cymemex.Common.ResourceLibrary.FileParsers
         private static string[] elementsInLine;
         public static string string_line = "";
 
-        private static Dictionary<string, string> cfgDefaultParams = new Dictionary<string, string> { {"SEPARATOR",","}, {"LINECOMMENT","#"}, {"COMMENT","//"}, {"TAB","/t"}, {"TRIMDATA","true"} };
+        private static Dictionary<string, string> cfgDefaultParams = new Dictionary<string, string> { {"SEPARATOR",","}, {"LINECOMMENT","#"}, {"COMMENT","//"}, {"TAB","\t"}, {"TRIMDATA","true"} };
         /// <summary>
         /// Callers may change these before Abre; Cierra restores the defaults, so the changes last
         /// for one file only.
         /// </summary>
-        public static Dictionary<string, string> cfgReadingParams  = new Dictionary<string, string> { {"SEPARATOR",","}, {"LINECOMMENT","#"}, {"COMMENT","//"}, {"TAB","/t"}, {"TRIMDATA","true"} };
+        public static Dictionary<string, string> cfgReadingParams  = new Dictionary<string, string> { {"SEPARATOR",","}, {"LINECOMMENT","#"}, {"COMMENT","//"}, {"TAB","\t"}, {"TRIMDATA","true"} };
         
         /// <summary>
         /// Only the first character of SEPARATOR is used for counting and locating the last
@@ -59,6 +59,7 @@ namespace Cymemex.Common.ResourceLibrary.FileParsers
             {
                 currentLine = "";
                 ContLin = 0;
+                myStreamPosition = 0;
                 numElementsInLine = 0;
                 elementsInLine = null;
                 num_element = 0;
@@ -139,12 +140,13 @@ namespace Cymemex.Common.ResourceLibrary.FileParsers
         {
             if (!cfgFile.EndOfStream)
             {
-                currentLine = cfgFile.ReadLine().Trim();
+                string linea = cfgFile.ReadLine();
+                currentLine = linea.Trim();
                 if (currentLine != null)
                 {
                     // Assumes every line ends with the set ending length; the running count drifts
-                    // if the file mixes endings or had surrounding spaces trimmed.
-                    myStreamPosition += currentLine.Length + myLineEndingCharacterLength;
+                    // if the file mixes endings.
+                    myStreamPosition += linea.Length + myLineEndingCharacterLength;
                 }
                 ContLin++;
             }
@@ -347,9 +349,9 @@ namespace Cymemex.Common.ResourceLibrary.FileParsers
             // it.
             ReadLine();
 
-            // This is the base stream position, which runs ahead of the logical line because of
-            // buffering; SetPosition to this value may not resume at the next line.
-            sectionPosition = cfgFile.BaseStream.Position;
+            // The position is counted from the lines read, since the base stream position runs
+            // ahead of the logical line because of buffering.
+            sectionPosition = myStreamPosition;
 
             return true;
         }
