@@ -170,7 +170,14 @@ namespace Cymemex.Common.ResourceLibrary.FileParsers
 				return null;
 			}
 			for (c = LeeChar(); c != ']'; c = LeeChar())
+			{
+				if (ConError || c == '\uffff')
+				{
+					Error("A la seccion le falta el cierre ']'");
+					return null;
+				}
 				elem.Cont += c;
+			}
 			return elem;
 		}
 
