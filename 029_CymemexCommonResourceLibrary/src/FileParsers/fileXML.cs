@@ -439,7 +439,7 @@ namespace Cymemex.Common.ResourceLibrary.FileParsers
                                                                       " : " + ex.Message + "\r\n" + ex.StackTrace);
             }
 
-            return newV?.ToString() ?? string.Empty;
+            return newV?.Document != null ? newV.ToString() : string.Empty;
         }
     }
 }
