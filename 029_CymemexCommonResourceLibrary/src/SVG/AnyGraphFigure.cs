@@ -300,8 +300,8 @@ namespace Cymemex.Common.ResourceLibrary.SVG
 
                                     // Fills are compared by their string form, case-insensitively,
                                     // so only a brush that prints the same as Transparent is left
-                                    // unfilled. A FillColor that is still null throws here.
-                                    if (string.Compare(rectComp.FillColor.ToString(), Brushes.Transparent.ToString(), true) != 0)
+                                    // unfilled. A FillColor that is still null counts as not Transparent here.
+                                    if (string.Compare(rectComp.FillColor?.ToString(), Brushes.Transparent.ToString(), true) != 0)
                                     {
                                         fillcolorBrush = _strokeColor;
                                     }
@@ -310,7 +310,7 @@ namespace Cymemex.Common.ResourceLibrary.SVG
                                 {
                                     pen = new Pen(rectComp.GraphStrokeBrush, rectComp.GraphStrokeWidth);
 
-                                    if (string.Compare(rectComp.FillColor.ToString(), Brushes.Transparent.ToString(), true) != 0)
+                                    if (string.Compare(rectComp.FillColor?.ToString(), Brushes.Transparent.ToString(), true) != 0)
                                     {
                                         fillcolorBrush = rectComp.FillColor;
                                     }
@@ -333,7 +333,7 @@ namespace Cymemex.Common.ResourceLibrary.SVG
                                 {
                                     pen = new Pen(_strokeColor, el.GraphStrokeWidth);
 
-                                    if (string.Compare(el.FillColor.ToString(), Brushes.Transparent.ToString(), true) != 0)
+                                    if (string.Compare(el.FillColor?.ToString(), Brushes.Transparent.ToString(), true) != 0)
                                     {
                                         fillcolorBrush = _strokeColor;
                                     }
@@ -343,7 +343,7 @@ namespace Cymemex.Common.ResourceLibrary.SVG
 
                                     pen = new Pen(el.GraphStrokeBrush, el.GraphStrokeWidth);
 
-                                    if (string.Compare(el.FillColor.ToString(), Brushes.Transparent.ToString(), true) != 0)
+                                    if (string.Compare(el.FillColor?.ToString(), Brushes.Transparent.ToString(), true) != 0)
                                     {
                                         fillcolorBrush = el.FillColor;
                                     }
@@ -381,7 +381,7 @@ namespace Cymemex.Common.ResourceLibrary.SVG
                                 {
                                     pen = new Pen(_strokeColor, p.GraphStrokeWidth);
 
-                                    if (string.Compare(p.FillColor.ToString(), Brushes.Transparent.ToString(), true) != 0)
+                                    if (string.Compare(p.FillColor?.ToString(), Brushes.Transparent.ToString(), true) != 0)
                                     {
                                         fillcolorBrush = _strokeColor;
                                     }
@@ -390,7 +390,7 @@ namespace Cymemex.Common.ResourceLibrary.SVG
                                 {
                                     pen = new Pen(p.GraphStrokeBrush, p.GraphStrokeWidth);
 
-                                    if (string.Compare(p.FillColor.ToString(), Brushes.Transparent.ToString(), true) != 0)
+                                    if (string.Compare(p.FillColor?.ToString(), Brushes.Transparent.ToString(), true) != 0)
                                     {
                                         fillcolorBrush = p.FillColor;
                                     }
@@ -442,11 +442,14 @@ namespace Cymemex.Common.ResourceLibrary.SVG
                                     case -90:
                                         CenterPoint = new System.Windows.Point(text.TextPos.Y, -(text.TextPos.X + text.FormText.Baseline));
                                         break;
-                                    // Any angle that is not a multiple of 90 only shows a message
-                                    // box; the text is then drawn at (0,0) with the rotation.
+                                    // Any angle that is not a multiple of 90 gets its start point
+                                    // from the general rotation of TextPos.
                                     default:
-                                        Xceed.Wpf.Toolkit.MessageBox.Show(System.Windows.Application.Current.MainWindow, "!! ERROR !!");
-                                        break;
+                                        {
+                                            double rad = text.AngDeg * System.Math.PI / 180.0;
+                                            CenterPoint = new System.Windows.Point(text.TextPos.X * System.Math.Cos(rad) - text.TextPos.Y * System.Math.Sin(rad), text.TextPos.X * System.Math.Sin(rad) + text.TextPos.Y * System.Math.Cos(rad) - text.FormText.Baseline);
+                                            break;
+                                        }
                                 }
 
                                 if (text.AngDeg!=0)
