@@ -111,13 +111,14 @@ namespace Cymemex.Common.ResourceLibrary.SVG
                 // holds an identical file with that name.
                 if (File.Exists(ImgSource))
                     {
-                    // Only the ref parameter gets the new short name here, not _Source.
+                    // Both the ref parameter and _Source get the new short name here.
                     if (!File.Exists(neucustomfilename) || !FileUtils.FilesAreEqual(ImgSource, neucustomfilename))
                         {
                         // Copiar el fichero origen al directorio temporal
                         neucustomfilename = CYMEMEX_Path.CopyImageFile2TempDir(ImgSource);
                         // Dejar en ImgSource pero sólo el Nombre del fichero, sin el path
                         ImgSource = CYMEMEX_Path.ExtractFilenameFromFullPath(neucustomfilename);
+                        _Source = ImgSource;
                     }
                 }
             }
