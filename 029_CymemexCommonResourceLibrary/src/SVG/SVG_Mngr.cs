@@ -179,12 +179,12 @@ namespace Cymemex.Common.ResourceLibrary.SVG
 					swFile.WriteLine(docHeader);
 
 					String s = docOpenSVGString;
-					// The numbers use the current culture, so on locales with a comma decimal
-					// separator the viewBox is written with commas.
-					s = s.Replace(TAG_POSX, af.ViewBoxPos.X.ToString());
-					s = s.Replace(TAG_POSY, af.ViewBoxPos.Y.ToString());
-					s = s.Replace(TAG_VIEWX, af.ViewBoxSize.Width.ToString());
-					s = s.Replace(TAG_VIEWY, af.ViewBoxSize.Height.ToString());
+					// The numbers use the invariant culture, so the viewBox is always written with
+					// a dot as decimal separator.
+					s = s.Replace(TAG_POSX, af.ViewBoxPos.X.ToString(CultureInfo.InvariantCulture));
+					s = s.Replace(TAG_POSY, af.ViewBoxPos.Y.ToString(CultureInfo.InvariantCulture));
+					s = s.Replace(TAG_VIEWX, af.ViewBoxSize.Width.ToString(CultureInfo.InvariantCulture));
+					s = s.Replace(TAG_VIEWY, af.ViewBoxSize.Height.ToString(CultureInfo.InvariantCulture));
 
 					swFile.WriteLine(s);
 
@@ -239,8 +239,8 @@ namespace Cymemex.Common.ResourceLibrary.SVG
 		private static void SaveSVGImage(StreamWriter swFile, Comp_Image img)
 		{
 			// The source is written unescaped, so a quote or ampersand in it would break the XML.
-			String s = "\t<image x=\"" + img.Position.X.ToString() + "\" y=\"" + img.Position.Y.ToString() + "\" width=\"" +
-				img.ImgSize.Width.ToString() + "\" height=\"" + img.ImgSize.Height.ToString() + "\" xlink:href=\"" + img.Source + "\"" + "/>";
+			String s = "\t<image x=\"" + img.Position.X.ToString(CultureInfo.InvariantCulture) + "\" y=\"" + img.Position.Y.ToString(CultureInfo.InvariantCulture) + "\" width=\"" +
+				img.ImgSize.Width.ToString(CultureInfo.InvariantCulture) + "\" height=\"" + img.ImgSize.Height.ToString(CultureInfo.InvariantCulture) + "\" xlink:href=\"" + img.Source + "\"" + "/>";
 			swFile.WriteLine(s);
 		}
 
@@ -341,7 +341,8 @@ namespace Cymemex.Common.ResourceLibrary.SVG
 				tr.Close();
 
 			// hay que actualizar el fichero que acabamos de leer
-			UpdateSVGFile(filesName, dictConver); // reemplaza las imagenes con el fichero convertido
+			if (string.IsNullOrEmpty(directory))
+				UpdateSVGFile(filesName, dictConver); // reemplaza las imagenes con el fichero convertido
 
 			return af;
 		}
@@ -906,7 +907,8 @@ namespace Cymemex.Common.ResourceLibrary.SVG
 
 			// visibilidad
 			if (!string.IsNullOrEmpty(visibilitystring))
-				af.Visibility = Convert.ToBoolean(visibilitystring);
+				af.Visibility = bool.TryParse(visibilitystring, out bool flgVisible) ? flgVisible :
+					!(string.Compare(visibilitystring, "hidden", true) == 0 || string.Compare(visibilitystring, "collapse", true) == 0);
 
 			return af;
 		}
