@@ -73,8 +73,9 @@ namespace Cymemex.ConfigTool.OutPutWindow.ViewModels
 			} while(dardo == null) ; // busco el info source ascendiendo en el árbol de DataUnits hasta que encuentro uno. esto me da el module y el visualtype
 			DataUnit ms = sel ;
 			// Only ms climbs further; sel stays as the ancestor found above.
-			while (string.IsNullOrEmpty(dardo.Module)) { // si el module no está informado debo dar un paso más adelante.
+			while (dardo == null || string.IsNullOrEmpty(dardo.Module)) { // si el module no está informado debo dar un paso más adelante.
 				ms = ms.Parent ;
+				if  (ms == null) return ;
 				dardo = CentralConsoleAndErrorManager.ObtPseudoInfoSource( ms.GetType().Name) ;
 			}
 			src.ModuleName = dardo.Module ;
