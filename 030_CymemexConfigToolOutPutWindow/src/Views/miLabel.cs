@@ -6,8 +6,8 @@ using System.Windows.Media;
 namespace Cymemex.ConfigTool.OutPutWindow.Views
 {
 	/// <summary>
-	/// Read-only text box hidden in each error cell; it carries the row's AlternationIndex so
-	/// Click_Line can read it from Dato.
+	/// Read-only text box hidden in each error cell; it carries the row's AlternationIndex in
+	/// Dato.
 	/// </summary>
 	public class miLabel : TextBox
 	{

@@ -115,9 +115,6 @@ public partial class tablaErroresView : ViewControl
 		{
 			
 			StackPanel cab = (StackPanel)sender ;
-			// The first child is the hidden miLabel. AlternationCount equals the item count, so
-			// its AlternationIndex is the row's position in display order.
-			miLabel col = (miLabel)cab.Children[0] ;
 			
 			ulong tic = (ulong)DateTime.Now.Ticks ;
 			// Ticks are 100 ns units, so dividing by 10000 gives milliseconds: clicks at 1000 ms
@@ -127,7 +124,7 @@ public partial class tablaErroresView : ViewControl
 			// the time test fails before UltSender, still null, is used.
 			if ( (tic - msUltClick) < 300 && UltSender.Equals(cab) ) { // Doble click o no ?
 				if (DataContext != null) {
-					((TablaErroresVM)DataContext).DisparaLinea( int.Parse( col.Dato ) ) ;
+					((TablaErroresVM)DataContext).DisparaLinea( ((System.Collections.IList)((TablaErroresVM)DataContext).ListaErrores).IndexOf( cab.DataContext ) ) ;
 					e.Handled = true ;
 				}
 			}
