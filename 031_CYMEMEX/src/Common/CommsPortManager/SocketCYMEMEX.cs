@@ -186,7 +186,10 @@ namespace CYMEMEX.Common.CommsPortManager
                             actLong = sslStream.Read(buf, longitud, (buf.Length - longitud));
                             generada_IOException = false;
                         }
-                        actLong = sslStream.Read(buf, longitud, (buf.Length - longitud));
+                        else
+                        {
+                            actLong = sslStream.Read(buf, longitud, (buf.Length - longitud));
+                        }
                     }
                     else
                     {
@@ -203,7 +206,7 @@ namespace CYMEMEX.Common.CommsPortManager
                     }
 
                     //Verification of the end of the frame
-                    if (fTestFinFrame != null)
+                    if (fTestFinFrame != null && actLong != 0)
                     {
                         StatusLeido status;
                         status = fTestFinFrame(buf, longitud,0);
