@@ -133,7 +133,7 @@ namespace CYMEMEX.Common.CommsPortManager
                     }
 
                     //Verification of the end of the frame
-                    if (fTestFinFrame != null)
+                    if (fTestFinFrame != null && actLong != 0)
                     {
                         StatusLeido status;
                         status = fTestFinFrame(RxBuf, longitud,0);
@@ -283,7 +283,7 @@ namespace CYMEMEX.Common.CommsPortManager
             pos += sizeof(short);
 
             // pos is 10 here, so only bytes after the header are copied into buf.
-            length -= pos;
+            length = Math.Max(length - pos, 0);
             Array.Copy(rxMsg, pos, buf, 0, length);
             
             return scuHeader.Resultado;
