@@ -6,8 +6,8 @@ namespace CYMEMEX.Framework
     public class TimerCYMEMEX
     {
         /// <summary>
-        /// The timer is static, so each new instance replaces it while the earlier one keeps
-        /// running and firing.
+        /// The timer is static, so each new instance replaces it after stopping and disposing
+        /// the earlier one.
         /// </summary>
         static Timer _timer;
 
@@ -16,6 +16,11 @@ namespace CYMEMEX.Framework
 
         public TimerCYMEMEX()
         {
+            if (_timer != null)
+            {
+                _timer.Stop();
+                _timer.Dispose();
+            }
             _timer = new System.Timers.Timer(1000);
             _timer.AutoReset = true;
             _timer.Elapsed += new ElapsedEventHandler(TimerTick); 
