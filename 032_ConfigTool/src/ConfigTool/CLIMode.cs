@@ -189,7 +189,7 @@ namespace ConfigTool
         // false true false true
         if (isPreviusArgument == isArgument)
         {
-          int CicloAnterior = (int)Consts.typeCLIModeArg.typeResultFile;
+          int CicloAnterior = (int)Consts.typeCLIModeArg.other;
           typeCLIModeArgument = (Consts.typeCLIModeArg)CicloAnterior;
           typeCLIModeArgument = (Consts.typeCLIModeArg)CicloAnterior;
           // Two options in a row means the previous option has no value, giving 31. If that
