@@ -142,9 +142,9 @@ namespace AlneVio {
                     dest_matrix[i_ied, col] = element;
                 }
             }
-            Excel.Range begin = excelWorksheet_destino.Cells[ind_fila_destino + 1, 1];
-            Excel.Range end = excelWorksheet_destino.Cells[ind_fila_destino + m_cas.Count, n_columns];
-            // The block fills rows ind_fila_destino+1 to ind_fila_destino+Count from column A. For
+            Excel.Range begin = excelWorksheet_destino.Cells[ind_fila_destino + 1, excelColumn_ini_Index];
+            Excel.Range end = excelWorksheet_destino.Cells[ind_fila_destino + m_cas.Count, excelColumn_ini_Index + n_columns - 1];
+            // The block fills rows ind_fila_destino+1 to ind_fila_destino+Count from the first used column. For
             // example, 5 elements at destination index 9 fill rows 10 to 14.
             excelWorksheet_destino.Range[begin, end].Value2 = dest_matrix;
             return m_cas.Count;
@@ -242,8 +242,8 @@ namespace AlneVio {
                     tabla_carteles_destino[fila, col] = valor;
                 }
             }
-            Excel.Range begin = excelWorksheet_destino.Cells[ind_fila_destino + 1, 1];
-            Excel.Range end = excelWorksheet_destino.Cells[ind_fila_destino + max_carteles, n_cols];
+            Excel.Range begin = excelWorksheet_destino.Cells[ind_fila_destino + 1, excelColumn_ini_Index];
+            Excel.Range end = excelWorksheet_destino.Cells[ind_fila_destino + max_carteles, excelColumn_ini_Index + n_cols - 1];
             excelWorksheet_destino.Range[begin, end].Value2 = tabla_carteles_destino;
             return max_carteles;
         }
