@@ -76,8 +76,8 @@ namespace AlneVio
             // Abrimos el excel inicial            
             // ------------------------                        
             oDynamic.Visible = false;
-            // Opened read-only (third argument true); the workbook is never closed here and the
-            // Excel instance is never quit.
+            // Opened read-only (third argument true); the workbook is closed and the Excel
+            // instance quit once the sheet values have been read.
             Excel.Workbook workBook = oDynamic.Workbooks.Open(file_names[0],
                 Type.Missing, true, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
@@ -85,6 +85,8 @@ namespace AlneVio
             // creamos una matriz de objetos con los valores del excel
             // ------------------------
             System.Array value = ((Excel.Worksheet)workBook.Sheets[1]).UsedRange.Value2 as System.Array;
+            workBook.Close(false, Type.Missing, Type.Missing);
+            oDynamic.Quit();
             // Value2 returns a 1-based array, so row 1 holds language codes, row 2 icons, row 3
             // names, and text entries start at row 4; column 1 holds the entry ids.
             int rows = value.GetLength(0);
