@@ -295,6 +295,7 @@ internal class CustomDataDxf : Form
 
     text_box.Location = new System.Drawing.Point(xpos_show + ancho_item + ancho_num_rev, ypos_show);
     text_box.Size = new System.Drawing.Size(ancho_item + ancho_revision + ancho_carteles, alto_item);
+    text_box.TextChanged += t_b_TextChanged;
     num_item = 16;
     text_box.Tag = num_item;
     text_box.MouseEnter += t_b_MouseEnter;
