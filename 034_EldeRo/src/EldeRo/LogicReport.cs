@@ -693,9 +693,9 @@ namespace EldeRo
                 }
                 else
                 {
-                    // Two more characters are dropped to leave room for the dots. If fewer than
-                    // two characters were accepted, Remove throws.
-                    sb.Remove(sb.Length - 2, 2);
+                    // Up to two more characters are dropped to leave room for the dots. If fewer
+                    // than two characters were accepted, all of them are dropped.
+                    sb.Remove(Math.Max(0, sb.Length - 2), Math.Min(2, sb.Length));
                     text = sb + "...";
                     break;
                 }
