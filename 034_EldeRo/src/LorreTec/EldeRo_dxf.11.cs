@@ -380,6 +380,9 @@ namespace LorreTec
                         break;
                     case TipoAttribInfo.MultiplesLineas:
                         {
+                            if (dejar_media_linea)
+                                cajas.Last().offset_vert += alto_celda;
+                            dejar_media_linea = false;
                             for (int ind_cads_desc = 0; ind_cads_desc < ai.cads_desc.Count; ind_cads_desc++)
                             {
                                 String cad = ai.cads_desc[ind_cads_desc];
