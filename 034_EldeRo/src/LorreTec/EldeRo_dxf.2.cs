@@ -170,8 +170,8 @@ namespace LorreTec
 
         private static void InsertaDxfEnDxf(DxfDocument dxf_anfitrion, DxfDocument dxf_huesped, System.Windows.Point p_insercion)
         {
-            // The default scale is 1 in X and Y, and Z is 0 because everything is drawn flat.
-            InsertaDxfEnDxf(dxf_anfitrion, dxf_huesped, p_insercion, new Vector3(1, 1, 0));
+            // The default scale is 1 in X, Y and Z.
+            InsertaDxfEnDxf(dxf_anfitrion, dxf_huesped, p_insercion, new Vector3(1, 1, 1));
         }
         private static void InsertaDxfEnDxf(DxfDocument dxf_anfitrion, DxfDocument dxf_huesped, System.Windows.Point p_insercion, Vector3 scale)
         {
@@ -718,6 +718,7 @@ namespace LorreTec
             List<List<string>> index = new List<List<string>>();
             int next_pagina = 2;
             StringBuilder sb_ficheros_generados = new StringBuilder();
+            int ind_ultima_pag = list_svg_publicados.FindLastIndex(svg => svg.ShowEdit != "false");
             for (int i = 0; i < list_svg_publicados.Count; i++)
             {
                 // DoEvents keeps the Windows Forms UI responsive while each page is generated.
@@ -738,7 +739,7 @@ namespace LorreTec
                 // next_pagina advances by whatever SVGPanelDxf returns. The index list is filled
                 // through the call, and the last argument tells it whether this is the final page.
                 next_pagina += SVGPanelDxf(index, ied, Template_path_abs, current_icd_dxf_file_dir, svg, list_svg_publicados.Count,
-                                           ficheros_generados, etiqueta_texto_glo, f_c_not_addr_1st3chr, next_pagina, update_dxf, text_busy_dxf, i == list_svg_publicados.Count - 1);
+                                           ficheros_generados, etiqueta_texto_glo, f_c_not_addr_1st3chr, next_pagina, update_dxf, text_busy_dxf, i == ind_ultima_pag);
                 
             }
             return index;
