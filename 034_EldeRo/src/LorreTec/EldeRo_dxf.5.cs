@@ -489,6 +489,7 @@ namespace LorreTec
             int cont_c__str_names = 2;
             subdir_equ_destino = subdir_equ_destino.Substring(0, subdir_equ_destino.LastIndexOf("\\"));
             var path__dxfpaginas_en_listado = path_destino + subdir_equ_destino;
+            int ind_ultima_pag = svgUnifilar_pags.FindLastIndex(svg => svg.ShowEdit != "false");
             for (int i = 0; i < svgUnifilar_pags.Count; i++)
             {
                 System.Windows.Forms.Application.DoEvents();
@@ -504,7 +505,7 @@ namespace LorreTec
                 // SVGDxf returns how many names it used, and the running counter starts at 2. The
                 // last flag marks the final page so it can be finished.
                 cont_c__str_names += SVGDxf(l_l_i, ied, tp_ied_dxf.Template_path_abs, path__dxfpaginas_en_listado, svg_pag, svgUnifilar_pags.Count, ficheros_generados,
-                                            etiqueta_texto_glo, sb_cod.ToString(), cont_c__str_names, update_dxf, text_busy_dxf, 2, (i == svgUnifilar_pags.Count - 1));
+                                            etiqueta_texto_glo, sb_cod.ToString(), cont_c__str_names, update_dxf, text_busy_dxf, 2, (i == ind_ultima_pag));
             }
 
             return l_l_i;
