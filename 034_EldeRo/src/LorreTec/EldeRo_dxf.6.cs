@@ -258,7 +258,7 @@ namespace LorreTec
 			// spare dimension. That sheet is saved at once, and the tables start on a fresh sheet
 			// with 6 columns.
 			if( svg_pag.IsSLD || svg_pag.IsPosition ) {
-                ins2.Scale = new Vector3( dxf_scale, dxf_scale, 0 );
+                ins2.Scale = new Vector3( dxf_scale, dxf_scale, 1 );
 
 				if( rotar_dxf_para_encajar_en_fase == false) {
 					double diff_y1 = ht - ( svg_pag.Height * dxf_scale );
@@ -311,8 +311,8 @@ namespace LorreTec
 
 				linea_top_to_ins = 6;
                 posicion_H_comienza_a_insertar=xi+incremento;
-			} else if( ied.IEDType == "Relay") {
-                ins2.Scale = new Vector3( dxf_scale, dxf_scale, 0 );
+			} else {
+                ins2.Scale = new Vector3( dxf_scale, dxf_scale, 1 );
 
                 ins2.Position = new Vector3( xi + incremento, yi + incremento, 0 );
 				dxfDoc2.AddEntity(ins2);
