@@ -45,7 +45,7 @@ namespace LorreTec
                 // Black and white foregrounds are dropped, leaving ttfColor null so the text takes
                 // the default entity colour. This keeps labels readable after the black/white swap
                 // applied to the shapes.
-                if (scb.Color == Colors.Black || scb.Color == Colors.White)
+                if (scb != null && (scb.Color == Colors.Black || scb.Color == Colors.White))
                 {
                     scb = null;
                 }
