@@ -87,10 +87,10 @@ namespace LorreTec {
 
 				// No fill is drawn for transparent, black or white backgrounds.
 				if(scb_b.Color != System.Windows.Media.Colors.Transparent && scb_b.Color != System.Windows.Media.Colors.Black && scb_b.Color != System.Windows.Media.Colors.White) {
-					Vector2 v2_l_s = new Vector2(pos_ini.X, pos_ini.Y);
-					Vector2 v2_l_i = new Vector2(pos_ini.X, pos_ini.Y + t_alto2);
-					Vector2 v2_r_i = new Vector2(pos_ini.X + t_ancho2, pos_ini.Y + t_alto2);
-					Vector2 v2_r_s = new Vector2(pos_ini.X + t_ancho2, pos_ini.Y);
+					Vector2 v2_l_s = new Vector2(pos_ini.X, -pos_ini.Y);
+					Vector2 v2_l_i = new Vector2(pos_ini.X, -pos_ini.Y + t_alto2);
+					Vector2 v2_r_i = new Vector2(pos_ini.X + t_ancho2, -pos_ini.Y + t_alto2);
+					Vector2 v2_r_s = new Vector2(pos_ini.X + t_ancho2, -pos_ini.Y);
 					// A DXF solid joins its third and fourth points crosswise, so the vertices are
 					// passed in zigzag order to get a plain rectangle.
 					var sld_2_list_entidades = new Solid(v2_l_s, v2_l_i, v2_r_s, v2_r_i);
@@ -101,7 +101,7 @@ namespace LorreTec {
 			//---------------------------------------------------------- Letra
 			var f = CYMEMEX_HMI_Converters.GetBrushFromString(t_element._Fill);
 			System.Windows.Media.SolidColorBrush scb_f = f as System.Windows.Media.SolidColorBrush;
-			System.Windows.Media.Color c_letra = scb_f.Color;
+			System.Windows.Media.Color c_letra = scb_f != null ? scb_f.Color : System.Windows.Media.Colors.Black;
 
 			// Y is negated because screen Y grows downward and DXF Y grows upward.
 			var t = new Text(t_element.TextData, new Vector2(pos_ini.X, -pos_ini.Y), textFontSize*0.68, new TextStyle("ROMANS"));
@@ -454,6 +454,14 @@ namespace LorreTec {
 			}
 
 			Bitmap bmp = new Bitmap(source.PixelWidth, source.PixelHeight, pf);
+			if(source.Palette != null) {
+				ColorPalette pal = bmp.Palette;
+				for(int i = 0; i < pal.Entries.Length && i < source.Palette.Colors.Count; i++) {
+					var pc = source.Palette.Colors[i];
+					pal.Entries[i] = System.Drawing.Color.FromArgb(pc.A, pc.R, pc.G, pc.B);
+				}
+				bmp.Palette = pal;
+			}
 
 			// Lock the bits.
 			System.Drawing.Imaging.BitmapData bmpData = bmp.LockBits(
