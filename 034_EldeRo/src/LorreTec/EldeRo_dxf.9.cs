@@ -340,8 +340,8 @@ namespace LorreTec
             for (var x = 0; x < cajas.Count; x++)
             {
                 var supercajas = new Insert(Block.Create(cajas[x].dxf_caja, BlockName.UniqueBlockName()));
-                // The Z scale is 0 because every box is flat, in the XY plane.
-                supercajas.Scale = new Vector3(1, 1, 0);
+                // Every box is flat, in the XY plane, and is inserted at unit scale.
+                supercajas.Scale = new Vector3(1, 1, 1);
                 supercajas.Position = new Vector3(0, -acum, 0);
                 c.dxf_caja.AddEntity(supercajas);
                 acum += cajas[x].offset_vert;
