@@ -290,7 +290,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                     string rptEnabledScl = scl.Remove(scl.LastIndexOf('/'));
                     tRptEnabled rptEnabled = CIDOperators.FindEquivalentInSCL(caller, rptEnabledScl, true) as tRptEnabled;
                     if (rptEnabled != null)
-                        rptEnabled.ClientLN = new[] { client };
+                        rptEnabled.ClientLN = rptEnabled.ClientLN == null ? new[] { client } : rptEnabled.ClientLN.AddToArray(client);
                     else
                     {
                         string reportControlScl = rptEnabledScl.Remove(rptEnabledScl.LastIndexOf('/'));
@@ -428,7 +428,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                 theExtRef.daName = daName;
                 theExtRef.serviceTypeSpecified = true;
                 theExtRef.serviceType = tServiceType.GOOSE;
-                tLN nodeLN = new tLN();
+                tLN nodeLN = CIDOperators.FindEquivalentInSCL(parent, referenceGroupScl, true) as tLN;
                 // "false" uses the given address alone; any other value appends the internal
                 // address.
                 if (removeAttributego == "false")
@@ -454,8 +454,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                 if (!inputs.ExtRef.Any(extref => ExtMthds.CompareExtRef(theExtRef, extref, false, false)))
                 {
                     inputs.ExtRef = inputs.ExtRef.AddToArray(theExtRef);
-                    // nodeLN is a fresh, unattached node when Inputs already existed, so the undo
-                    // acts on that node rather than the LN holding the ExtRef.
+                    // The undo acts on the LN holding the ExtRef.
                     UndoActionsCommands.Push(new SimpleActionCommand(() => ExtMthds.RemoveExtRef(nodeLN, theExtRef.intAddr, ied.RelatedSCL)));
                 }
 
