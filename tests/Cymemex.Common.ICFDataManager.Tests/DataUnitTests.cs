@@ -48,5 +48,14 @@ namespace Cymemex.Common.ICFDataManager.Tests
             dummyElsewhere.Parent.SetChildrenAttribsValueToDefaultValue();
             Assert.Equal("3", dummyElsewhere._value);
         }
+
+        [Fact]
+        public void ActionWithParameters_ListsItsChildrenWithoutThrowing()
+        {
+            // A header action's parameters are no data units, so they are no children in the tree.
+            _Action action = new _Action();
+            action.Pars.Add(new _Par { Id = "1", Valor = "x" });
+            Assert.Empty(action.getAllChildren);
+        }
     }
 }
