@@ -104,7 +104,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
 
                 // SingleOrDefault throws if two logical nodes hold a DOI with the same internal
                 // id.
-                TargetLNode = lnodes.SingleOrDefault(ln => ln.DOI.Any(d => d.GetIntId() == intID));
+                TargetLNode = lnodes.SingleOrDefault(ln => ln.DOI.AnyAndNotNull(d => d.GetIntId() == intID));
                 if (TargetLNode == null)
                 {
                     CentralConsoleAndErrorManager.ThrowWarningDeveloper("DO not found lnode in IntID: " + intID);
