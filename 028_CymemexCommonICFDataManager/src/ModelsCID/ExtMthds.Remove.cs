@@ -512,7 +512,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                 {
                    
                    
-                    var goCBrefs = allLGOS.SelectMany(at => at.DOI.Where(doi => doi.name == "GoCBRef"));
+                    var goCBrefs = allLGOS.SelectMany(at => (at.DOI ?? new tDOI[0]).Where(doi => doi.name == "GoCBRef"));
                     foreach (var gocbRef in goCBrefs)
                     {
                         var setSrcRef = gocbRef.DAI.SingleOrDefault(at => at.name == "setSrcRef" && at.GetValue(0) == oldValue);
@@ -545,7 +545,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                 {
 
 
-                    var svRefs = allLSVS.SelectMany(at => at.DOI.Where(doi => doi.name == "SvCBRef"));
+                    var svRefs = allLSVS.SelectMany(at => (at.DOI ?? new tDOI[0]).Where(doi => doi.name == "SvCBRef"));
                     foreach (var svcbRef in svRefs)
                     {
                         var setSrcRef = svcbRef.DAI.SingleOrDefault(at => at.name == "setSrcRef" && at.GetValue(0)==oldValue);
