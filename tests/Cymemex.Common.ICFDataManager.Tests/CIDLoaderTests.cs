@@ -193,5 +193,42 @@ namespace Cymemex.Common.ICFDataManager.Tests
             SyncIEDWithCID.InitializeCID(Parse(Cid), ied);
             Assert.Equal("on", attrib._value);
         }
+
+        [Fact]
+        public void GetSourceFCDA_ExtRefToAWholeDO_FindsTheFCDAOfThatDO()
+        {
+            SCL scl = Parse(Cid);
+            var extRef = new tExtRef
+            {
+                iedName = "IED1", ldInst = "LD0", prefix = "", lnClass = "XCBR", lnInst = "1", doName = "Pos",
+                serviceType = tServiceType.GOOSE, serviceTypeSpecified = true, srcLDInst = "LD0", srcCBName = "GCB1"
+            };
+
+            tFCDA fcda = extRef.GetSourceFCDA(scl);
+
+            Assert.Same(scl.IED[0].AccessPoint[0].Server[0].LDevice[0].LN0.DataSet[0].FCDA[0], fcda);
+        }
+
+        [Fact]
+        public void GetDOIDictionary_LogicalNodeWithoutDOIs_StillIndexesTheOtherDOIs()
+        {
+            SCL scl = Parse(Cid);
+            tDOI mod = scl.IED[0].AccessPoint[0].Server[0].LDevice[0].LN0.DOI[0];
+            mod.SetIntId("ID_MOD");
+
+            ILookup<string, tDOI> dois = scl.IED[0].GetDOIDictionary();
+
+            Assert.Same(mod, dois["ID_MOD"].Single());
+        }
+
+        [Fact]
+        public void SetValue_SettingGroupPastTheLastValue_StoresTheOneBasedGroupNumber()
+        {
+            var dai = new tDAI { Val = new[] { new tVal { sGroup = 1, sGroupSpecified = true, Value = "10" } } };
+
+            Assert.True(dai.SetValue("30", 2));
+
+            Assert.Equal(3u, dai.Val.Last().sGroup);
+        }
     }
 }
