@@ -42,6 +42,7 @@ namespace Cymemex.Common.ResourceLibrary
             for (i = 0; i < dataGeometry.Figures.Count; i++)
             {
                 PathFigure pathFigure = new PathFigure();
+                pathFigure.IsClosed = dataGeometry.Figures[i].IsClosed;
                 
                 dataGeometryNew.Figures.Add(pathFigure);
 
@@ -87,8 +88,8 @@ namespace Cymemex.Common.ResourceLibrary
                         Size sizeNew = new Size(Math.Abs(arcSegment.Size.Width * scaleX), Math.Abs(arcSegment.Size.Height * scaleY));
                         arcSegment.Size = sizeNew;
                         Point pointGeomNew = new Point(arcSegment.Point.X * scaleX + transX, arcSegment.Point.Y * scaleY + transY);
-                        // Check if the vertical scale is flipping the arc sweep direction
-                        if ( scaleY < 0)
+                        // Check if a mirror on exactly one axis is flipping the arc sweep direction
+                        if ((scaleX < 0) != (scaleY < 0))
                         {
                             if (arcSegment.SweepDirection == SweepDirection.Clockwise)
                             {
@@ -284,14 +285,14 @@ namespace Cymemex.Common.ResourceLibrary
             j = 0;
             for (; i < pathGeom.Figures.Count; i++)
             {
+                // A new output figure is added for each source figure. It starts at the
+                // source figure's start point.
+                PathFigure tmpPathFigure = new PathFigure();
+                pathGeomNew.Figures.Add(tmpPathFigure);
+                pathGeomNew.Figures[j].StartPoint = new Point(pathGeom.Figures[i].StartPoint.X, pathGeom.Figures[i].StartPoint.Y);
+
                 foreach (PathSegment pathSegment in pathGeom.Figures[i].Segments)
                 {
-                    // A new output figure is added for each source segment. It starts at the
-                    // source figure's start point.
-                    PathFigure tmpPathFigure = new PathFigure();
-                    pathGeomNew.Figures.Add(tmpPathFigure);
-                    pathGeomNew.Figures[j].StartPoint = new Point(pathGeom.Figures[i].StartPoint.X, pathGeom.Figures[i].StartPoint.Y);
-
                     if (pathSegment is LineSegment)
                     {
                         LineSegment lineSegment = pathSegment as LineSegment;
