@@ -101,6 +101,30 @@ namespace CYMEMEX.Tests
         }
 
         [Fact]
+        public void SocketCYMEMEX_ReturnsWhenPeerClosesMidFrame()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                // the peer sends the first 3 bytes of a short frame and closes the connection
+                var peer = Peer(listener, s => s.Write(ShortFrame, 0, 3));
+                var port = new SocketCYMEMEX(3000, "127.0.0.1", false, ((IPEndPoint)listener.LocalEndpoint).Port, 3000);
+                port.DelegadoTrazas = (f, a) => { };
+                port.DelegadoTestFinFrame = FinFrame(0);
+                Assert.True(port.OpenPort());
+                Assert.True(peer.Wait(5000));
+
+                int n = -1;
+                var receive = Task.Run(() => port.ReceiveFrame(new byte[261], out n));
+                Assert.True(receive.Wait(5000));
+                port.ClosePort();
+                Assert.Equal(3, n);
+            }
+            finally { listener.Stop(); }
+        }
+
+        [Fact]
         public void SocketZIVSCU_AddsGatewayHeaderPerFrameType()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -176,6 +200,30 @@ namespace CYMEMEX.Tests
 
                 Assert.Equal(LongFrame.Length, n);
                 Assert.Equal(LongFrame, new ArraySegment<byte>(rx, 0, n));
+            }
+            finally { listener.Stop(); }
+        }
+
+        [Fact]
+        public void SocketZIVSCU_ReturnsWhenPeerClosesMidHeader()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                // the peer sends 4 bytes of the 10-byte gateway header and closes the connection
+                var peer = Peer(listener, s => s.Write(new byte[] { 0x01, 0x00, 0x00, 0x00 }, 0, 4));
+                var port = new SocketZIVSCU(3000, "127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 3000);
+                port.DelegadoTrazas = (f, a) => { };
+                port.DelegadoTestFinFrame = FinFrame(10);
+                Assert.True(port.OpenPort());
+                Assert.True(peer.Wait(5000));
+
+                int n = -1;
+                var receive = Task.Run(() => port.ReceiveFrame(new byte[271], out n));
+                Assert.True(receive.Wait(5000));
+                port.ClosePort();
+                Assert.Equal(0, n);
             }
             finally { listener.Stop(); }
         }
