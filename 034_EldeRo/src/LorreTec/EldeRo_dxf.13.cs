@@ -93,7 +93,7 @@ namespace LorreTec
                         // origin goes to its place on the page, mirrored against the page height.
                         double x0 = pos_ini.X + traslacion.X;
                         double y0 = pos_ini.Y + traslacion.Y;
-                        InsertaDxfEnDxf(dxf_unifilar, dxf_elemento, new Point(x0, svg_pag.Height - y0), new Vector3(escala_x, escala_y, 0));
+                        InsertaDxfEnDxf(dxf_unifilar, dxf_elemento, new Point(x0, svg_pag.Height - y0), new Vector3(escala_x, escala_y, 1));
                         if (r_local.Width > 0 || r_local.Height > 0)
                             r_elemento = new Rect(x0 + escala_x * r_local.X, svg_pag.Height - (y0 + escala_y * r_local.Y),
                                 Math.Abs(escala_x * r_local.Width), Math.Abs(escala_y * r_local.Height));
