@@ -382,7 +382,7 @@ namespace LorreTec
                 // than the frame; the leftover width is split evenly to center the drawing
                 // horizontally.
                 double scale = ((-rabit_size + l_ddp[ind_ct].rect_diag_roja.Height - rabit_size) / l_ddp[ind_ct].size_canvas.Height);
-                ins.Scale = new netDxf.Vector3(scale, scale, 0);
+                ins.Scale = new netDxf.Vector3(scale, scale, 1);
                 double dif_width = ((-rabit_size + l_ddp[ind_ct].rect_diag_roja.Width - rabit_size) - l_ddp[ind_ct].size_canvas.Width * scale);
                 ins.Position = new netDxf.Vector3(l_ddp[ind_ct].rect_diag_roja.Left + rabit_size + (dif_width / 2), l_ddp[ind_ct].rect_diag_roja.Top + rabit_size, 0);
                 l_ddp[ind_ct].dxf_completo.AddEntity(ins);
