@@ -354,7 +354,8 @@ namespace Cymemex.Common.ICFDataManager.Models
                     }
 
                     // Si el valor del attrib contiene una referencia a otro Dataunit configurado
-                    if (valorOrigen.StartsAndEndsWith("%") && !valorOrigen.StartsWith(rootSourceRef))
+                    if (valorOrigen.StartsAndEndsWith("%") && !(valorOrigen.StartsWith(rootSourceRef) &&
+                        (valorOrigen[rootSourceRef.Length] == DataOperators.IdsSeparator || valorOrigen[rootSourceRef.Length] == DataOperators.referencesDelimiter)))
                     {
                         valueIsRef = true;
                         // A reference to the root of the logic programs is never copied. The
