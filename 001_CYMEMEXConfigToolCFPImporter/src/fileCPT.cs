@@ -290,8 +290,7 @@ namespace CYMEMEX.ConfigTool.CFPImporter
                 // Process data.
                 //
                 MemoryStream data = new MemoryStream();
-                Cymemex.Common.ResourceLibrary.Compression.Compressor.DecompressICFToStream(tmpBuffer, flgDataMasked, ref data);
-                if (data == null)
+                if (!Cymemex.Common.ResourceLibrary.Compression.Compressor.DecompressICFToStream(tmpBuffer, flgDataMasked, ref data))
                     return false;
 
                 data.Position = 0;
