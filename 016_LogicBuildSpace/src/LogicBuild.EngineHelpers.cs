@@ -1,4 +1,4 @@
-// LogicBuild members that the other LogicBuild files call and no file of the first commit holds, written from their callers.
+// LogicBuild helpers that the other LogicBuild files call: expression evaluation, bracket checks, byte writing, the build log and the template test.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -26,7 +26,7 @@ namespace LogicBuildSpace
     public partial class LogicBuild : IModule
     {
 
-#if false // repeat of the fields declared in LogicBuild.cs and LogicBuild.36.cs
+#if false // repeat of the fields declared in LogicBuild.cs and LogicBuild.FieldsAndObjectProcessing.cs
         public IED IED_compilandose ;
         private buildElement CurrentBuildElement;
 
