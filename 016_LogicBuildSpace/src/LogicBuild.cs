@@ -343,9 +343,9 @@ namespace LogicBuildSpace
             // and they are used to restore the order after the CFP has been written.
             var refGroupsByRefGroupsAndDataunits =
                     referenceGroupsByChildren.ToDictionary<KeyValuePair<ObservableCollection<ReferenceGroup>, ReferenceGroup>,
-                            ObservableCollection<ReferenceGroup>, e<ObservableCollection<ReferenceGroup>,
+                            ObservableCollection<ReferenceGroup>, SavedGroupOrder<ObservableCollection<ReferenceGroup>,
                                 ObservableCollection<DataUnit>>>(entry => entry.Key,
-                            entry => new e<ObservableCollection<ReferenceGroup>, ObservableCollection<DataUnit>>
+                            entry => new SavedGroupOrder<ObservableCollection<ReferenceGroup>, ObservableCollection<DataUnit>>
                                  (
                                      new ObservableCollection<ReferenceGroup>(entry.Value.ReferenceGroups),
                                      new ObservableCollection<DataUnit>(entry.Value.getAllChildren)

@@ -4,9 +4,9 @@ namespace LogicBuildSpace
     /// A pair of collections kept together: a group's reference groups and its children, saved
     /// so that their order can be put back after a sort.
     /// </summary>
-    public class e<A, B>
+    public class SavedGroupOrder<A, B>
     {
-        public e(A referenceGroups, B children)
+        public SavedGroupOrder(A referenceGroups, B children)
         {
             ReferenceGroups = referenceGroups;
             Children = children;
