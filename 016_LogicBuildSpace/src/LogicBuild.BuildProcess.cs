@@ -78,7 +78,7 @@ namespace LogicBuildSpace
 			}
 			catch (Exception e)
 			{
-				AñadeAListaAvisosDeveloper("Build - BuscaMarca - Fichero XML : " + BuildXMLFile + " - Excepcion : " + e.Message, 2, CurrentBuildElement.Linea);
+				AñadeAListaAvisosDeveloper("Build - BuscaMarca - Fichero XML : " + BuildXMLFile + " - Excepcion : " + e.Message, ERROR, CurrentBuildElement.Linea);
 				ErrorXML = true;
 				return "???";
 			}
@@ -324,7 +324,7 @@ namespace LogicBuildSpace
 			}
 			catch (Exception e)
 			{
-				AñadeAListaAvisosDeveloper("Build - Carga Build XML - Excepcion : " + e.Message + Cymemex.Common.ResourceLibrary.Constants.NewLineLineFeedString + e.StackTrace, 2,
+				AñadeAListaAvisosDeveloper("Build - Carga Build XML - Excepcion : " + e.Message + Cymemex.Common.ResourceLibrary.Constants.NewLineLineFeedString + e.StackTrace, ERROR,
 					LectorXML.LineNumber);
 				return false;
 			}

@@ -433,7 +433,7 @@ namespace LogicBuildSpace
                 //Comprobar que los parámetros son correctos
                 if (sparams.Length != 13)
                 {
-                    AñadeAListaAvisosDeveloper("LogicBuild - HazAddNewSLDObjectAndSetInSLD - La función no tiene 12 parámetros. Expresión : " + s, 2, CurrentBuildElement.Linea);
+                    AñadeAListaAvisosDeveloper("LogicBuild - HazAddNewSLDObjectAndSetInSLD - La función no tiene 12 parámetros. Expresión : " + s, ERROR, CurrentBuildElement.Linea);
                     UltimaOperFuncOK = false;
                     return RESULT_FAIL;
                 }
@@ -566,7 +566,7 @@ namespace LogicBuildSpace
                 //Comprobar que los parámetros son correctos
                 if (sparams.Length != 24)
                 {
-                    AñadeAListaAvisosDeveloper("LogicBuild - HazAddNewSLDObjectAndSetInSLDAndPosition - La función no tiene 24 parámetros. Expresión : " + s, 2, CurrentBuildElement.Linea);
+                    AñadeAListaAvisosDeveloper("LogicBuild - HazAddNewSLDObjectAndSetInSLDAndPosition - La función no tiene 24 parámetros. Expresión : " + s, ERROR, CurrentBuildElement.Linea);
                     UltimaOperFuncOK = false;
                     return RESULT_FAIL;
                 }
@@ -736,7 +736,7 @@ namespace LogicBuildSpace
             //Comprobar los parámetros
             if (GetParametersAddElemFn(s, ref className, ref icfobj, ref metaref, ref AttribParams, ref assocattribParams) == false)
             {
-                AñadeAListaAvisosDeveloper("ERROR - LogicBuild - HazAddNewSLDObject - Problemas en la obtención de los parámetros", 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("ERROR - LogicBuild - HazAddNewSLDObject - Problemas en la obtención de los parámetros", ERROR, CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return RESULT_FAIL;
             }

@@ -278,7 +278,7 @@ namespace LogicBuildSpace
 
             catch (Exception Ex)
             {
-                AñadeAListaAvisosDeveloper("ERROR - Build - Excepcion : " + Ex.Message + Constants.NewLineLineFeedString + Ex.StackTrace, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("ERROR - Build - Excepcion : " + Ex.Message + Constants.NewLineLineFeedString + Ex.StackTrace, ERROR, CurrentBuildElement.Linea);
                 foreach (string s in BloqueInfosGlobal)
                     SacaLogTxt(s);
                 CierraLogs();
@@ -341,7 +341,7 @@ namespace LogicBuildSpace
             }
             catch (Exception Ex)
             {
-                AñadeAListaAvisosDeveloper("ERROR - Build - Excepcion : " + Ex.Message + Constants.NewLineLineFeedString + Ex.StackTrace, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("ERROR - Build - Excepcion : " + Ex.Message + Constants.NewLineLineFeedString + Ex.StackTrace, ERROR, CurrentBuildElement.Linea);
                 foreach (string s in BloqueInfosGlobal)
                     SacaLogTxt(s);
                 CierraLogs();
@@ -362,7 +362,7 @@ namespace LogicBuildSpace
                 CentralConsoleAndErrorManager.FileLogsEnable = true;
                 DataOperators.ConstraintsEnabled = true;
                 FinalizeBuildProcess(false, true);
-                AñadeAListaAvisosDeveloper("Importar CFP - ImportaSQL - Fallo al procesar - Excepcion : " + ex.Message + Constants.NewLineLineFeedString + ex.StackTrace, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Importar CFP - ImportaSQL - Fallo al procesar - Excepcion : " + ex.Message + Constants.NewLineLineFeedString + ex.StackTrace, ERROR, CurrentBuildElement.Linea);
                 return false;
             }
         }
@@ -380,7 +380,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - ImportaDesdeFich - Fallo al Guardar - Excepcion : " + ex.Message + Constants.NewLineLineFeedString + ex.StackTrace, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - ImportaDesdeFich - Fallo al Guardar - Excepcion : " + ex.Message + Constants.NewLineLineFeedString + ex.StackTrace, ERROR, CurrentBuildElement.Linea);
                 Xceed.Wpf.Toolkit.MessageBox.Show(Application.Current.MainWindow, UITextLookupConverter.Traduccion("ValidateFail"));
                 return false;
             }
@@ -417,7 +417,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - ExportaAFich - Fallo al Guardar - Excepcion : " + ex.Message, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - ExportaAFich - Fallo al Guardar - Excepcion : " + ex.Message, ERROR, CurrentBuildElement.Linea);
                 return false;
             }
         }

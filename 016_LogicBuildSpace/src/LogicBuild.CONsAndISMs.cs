@@ -141,7 +141,7 @@ namespace LogicBuildSpace
             {
                 if (defaultValue.Length == 0)
                 {
-                    AñadeAListaAvisosDeveloper("No se encontro ni 'true' ni 'false': " + boolString, 2, CurrentBuildElement.Linea);
+                    AñadeAListaAvisosDeveloper("No se encontro ni 'true' ni 'false': " + boolString, ERROR, CurrentBuildElement.Linea);
                     // Marks the last operation as failed so the caller can detect the "??" output.
                     UltimaOperFuncOK = false;
                     return "??";
@@ -170,7 +170,7 @@ namespace LogicBuildSpace
             {
                 if (defaultValue.Length == 0)
                 {
-                    AñadeAListaAvisosDeveloper("No se encontro ni 'true' ni 'false': " + boolString, 2, CurrentBuildElement.Linea);
+                    AñadeAListaAvisosDeveloper("No se encontro ni 'true' ni 'false': " + boolString, ERROR, CurrentBuildElement.Linea);
                     UltimaOperFuncOK = false;
                     return "??";
                 }

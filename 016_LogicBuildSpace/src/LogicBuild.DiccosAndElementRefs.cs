@@ -711,7 +711,7 @@ namespace LogicBuildSpace
                             }
                             else
                             {
-                                AñadeAListaAvisosDeveloper("WARNING - HazFindElementAndGetReference - No se ha podido encontrar ningun elemento que case con los términos de búsqueda.\r\nParametros: " + s, 1, CurrentBuildElement.Linea);
+                                AñadeAListaAvisosDeveloper("WARNING - HazFindElementAndGetReference - No se ha podido encontrar ningun elemento que case con los términos de búsqueda.\r\nParametros: " + s, AVISO, CurrentBuildElement.Linea);
                                 return "";
                             }
                         }
@@ -738,7 +738,7 @@ namespace LogicBuildSpace
                         }
                         else
                         {
-                            AñadeAListaAvisosDeveloper("WARNING - HazFindElementAndGetReference - No se ha podido encontrar ningun elemento que case con los términos de búsqueda.\r\nParametros: " + s, 1, CurrentBuildElement.Linea);
+                            AñadeAListaAvisosDeveloper("WARNING - HazFindElementAndGetReference - No se ha podido encontrar ningun elemento que case con los términos de búsqueda.\r\nParametros: " + s, AVISO, CurrentBuildElement.Linea);
                             return "";
                         }
                     }
@@ -783,7 +783,7 @@ namespace LogicBuildSpace
                     }
                 }
 
-                AñadeAListaAvisosDeveloper("WARNING - LogicBuild - HazFindElementAndGetReference - No se ha podido encontrar ningun elemento que case con los términos de búsqueda.\r\nParametros: " + s, 1, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("WARNING - LogicBuild - HazFindElementAndGetReference - No se ha podido encontrar ningun elemento que case con los términos de búsqueda.\r\nParametros: " + s, AVISO, CurrentBuildElement.Linea);
                 return "";
             }
 

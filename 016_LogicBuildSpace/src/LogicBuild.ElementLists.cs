@@ -69,7 +69,7 @@ namespace LogicBuildSpace
 
             catch (Exception e)
             {
-                AñadeAListaAvisosDeveloper("LogicBuild - HazGetListOfElementsWithDifValue -" + e.Message + " . Expresion : " + s, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("LogicBuild - HazGetListOfElementsWithDifValue -" + e.Message + " . Expresion : " + s, ERROR, CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return RESULT_FAIL;
             }
@@ -104,7 +104,7 @@ namespace LogicBuildSpace
 
             catch (Exception e)
             {
-                AñadeAListaAvisosDeveloper("LogicBuild - HazGetListOfElementsWithAttribValue -" + e.Message + " . Expresion : " + s, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("LogicBuild - HazGetListOfElementsWithAttribValue -" + e.Message + " . Expresion : " + s, ERROR, CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return RESULT_FAIL;
             }
@@ -152,7 +152,7 @@ namespace LogicBuildSpace
 
             catch (Exception e)
             {
-                AñadeAListaAvisosDeveloper("LogicBuild - HazGetListOfElementsWithChildAttribWithValue -" + e.Message + " . Expresion : " + s, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("LogicBuild - HazGetListOfElementsWithChildAttribWithValue -" + e.Message + " . Expresion : " + s, ERROR, CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return RESULT_FAIL;
             }
@@ -202,7 +202,7 @@ namespace LogicBuildSpace
 
             catch (Exception e)
             {
-                AñadeAListaAvisosDeveloper("LogicBuild - HazGetValueMostUsedInAttribList -" + e.Message + " . Expresion : " + s, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("LogicBuild - HazGetValueMostUsedInAttribList -" + e.Message + " . Expresion : " + s, ERROR, CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return RESULT_FAIL;
             }
@@ -291,7 +291,7 @@ namespace LogicBuildSpace
 
             catch (Exception e)
             {
-                AñadeAListaAvisosDeveloper("LogicBuild - HazGetListOfElementsWithAttribValues -" + e.Message + " . Expresion : " + s, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("LogicBuild - HazGetListOfElementsWithAttribValues -" + e.Message + " . Expresion : " + s, ERROR, CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return RESULT_FAIL;
             }

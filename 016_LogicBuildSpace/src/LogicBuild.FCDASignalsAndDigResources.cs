@@ -124,7 +124,7 @@ namespace LogicBuildSpace
             {
                 // Also shown as a developer warning at level 1, with the build line that asked for
                 // it.
-                AñadeAListaAvisosDeveloper("LogicBuild - : " + mensaje + " " + stopwatch.Elapsed.TotalSeconds.ToString() + " s", 1, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("LogicBuild - : " + mensaje + " " + stopwatch.Elapsed.TotalSeconds.ToString() + " s", AVISO, CurrentBuildElement.Linea);
             }
 
             return ("");
@@ -433,7 +433,7 @@ namespace LogicBuildSpace
                     // operation as failed. Signals already added stay in the list.
                     if (digSigOfRelay == null)
                     {
-                        AñadeAListaAvisosDeveloper("ICF file created with an older and not compatible version of idf file", 2, CurrentBuildElement.Linea);
+                        AñadeAListaAvisosDeveloper("ICF file created with an older and not compatible version of idf file", ERROR, CurrentBuildElement.Linea);
                         string shortName = digSig.Attributes.Single(at => at.Id == "ShortName").Value.ToString();
                         AñadeAvisoUsuario((UITextLookupConverter.Traduccion("Signal") + ": " + digSig.Id + " =" + shortName + " " + UITextLookupConverter.Traduccion("isNoLongerValid") + "; " + UITextLookupConverter.Traduccion("doesnotExist") +" in " + idfPath), "ERROR");
                         UltimaOperFuncOK = false;   //para que salgan los mensajes

@@ -1443,7 +1443,7 @@ namespace LogicBuildSpace
                 // Severity 1 and the script line of CurrentBuildElement go with the warning; the
                 // unresolved text is still returned, so the caller goes on with it as a literal
                 // value.
-                AñadeAListaAvisosDeveloper(UITextLookupConverter.Traduccion("Export - Unknown build function") + " <" + s + "> " + nom_f, 1, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper(UITextLookupConverter.Traduccion("Export - Unknown build function") + " <" + s + "> " + nom_f, AVISO, CurrentBuildElement.Linea);
             }
             // When no branch matches, f is the trimmed input, so leading and trailing blanks are
             // dropped from an unresolved call even though the early exit above returns s

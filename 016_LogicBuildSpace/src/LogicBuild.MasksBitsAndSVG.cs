@@ -43,7 +43,7 @@ public partial class LogicBuild : IModule
             return s.Substring(num + 1, num2 - num - 1);
         }
 
-        AñadeAListaAvisosDeveloper(UITextLookupConverter.Traduccion("Export - Brackets ( ) syntax error") + s, 2, CurrentBuildElement.Linea);
+        AñadeAListaAvisosDeveloper(UITextLookupConverter.Traduccion("Export - Brackets ( ) syntax error") + s, ERROR, CurrentBuildElement.Linea);
         return s;
     }
 
@@ -71,7 +71,7 @@ public partial class LogicBuild : IModule
         }
         catch (Exception ex)
         {
-            AñadeAListaAvisosDeveloper("Build - GetSetIdIndirectHex_1000 - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, 2, CurrentBuildElement.Linea);
+            AñadeAListaAvisosDeveloper("Build - GetSetIdIndirectHex_1000 - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, ERROR, CurrentBuildElement.Linea);
             UltimaOperFuncOK = false;
             return "";
         }
@@ -134,7 +134,7 @@ public partial class LogicBuild : IModule
         }
         catch (Exception ex)
         {
-            AñadeAListaAvisosDeveloper("Build - HazGetSignalMask - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, 2, CurrentBuildElement.Linea);
+            AñadeAListaAvisosDeveloper("Build - HazGetSignalMask - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, ERROR, CurrentBuildElement.Linea);
             UltimaOperFuncOK = false;
             return "";
         }
@@ -317,7 +317,7 @@ public partial class LogicBuild : IModule
         }
         catch (Exception ex)
         {
-            AñadeAListaAvisosDeveloper("Build - GetSetIdIndirect - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, 2, CurrentBuildElement.Linea);
+            AñadeAListaAvisosDeveloper("Build - GetSetIdIndirect - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, ERROR, CurrentBuildElement.Linea);
             UltimaOperFuncOK = false;
             return "";
         }
@@ -377,7 +377,7 @@ public partial class LogicBuild : IModule
         catch (Exception ex)
         {
             AñadeAvisoUsuario(UITextLookupConverter.Traduccion("InvalidDataValue") + ": " + text + " " + UITextLookupConverter.Traduccion("InElement") + ": " + dataUnit?.Desc, "ERROR");
-            AñadeAListaAvisosDeveloper("Build - GetSetIdIndirectHex - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, 2, CurrentBuildElement.Linea);
+            AñadeAListaAvisosDeveloper("Build - GetSetIdIndirectHex - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, ERROR, CurrentBuildElement.Linea);
             UltimaOperFuncOK = false;
             return "";
         }
@@ -427,7 +427,7 @@ public partial class LogicBuild : IModule
         }
         catch (Exception ex)
         {
-            AñadeAListaAvisosDeveloper("Build - GetSetIdIndirectHex_1000 - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, 2, CurrentBuildElement.Linea);
+            AñadeAListaAvisosDeveloper("Build - GetSetIdIndirectHex_1000 - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, ERROR, CurrentBuildElement.Linea);
             UltimaOperFuncOK = false;
             return "";
         }
@@ -460,7 +460,7 @@ public partial class LogicBuild : IModule
             // method log the message and return an empty string.
             if (num3 > 16)
             {
-                AñadeAListaAvisosDeveloper(MensajeError, 1, LectorXML.LineNumber);
+                AñadeAListaAvisosDeveloper(MensajeError, AVISO, LectorXML.LineNumber);
                 return "";
             }
         }
@@ -492,7 +492,7 @@ public partial class LogicBuild : IModule
             i++;
             if (i > 16)
             {
-                AñadeAListaAvisosDeveloper(MensajeError, 1, LectorXML.LineNumber);
+                AñadeAListaAvisosDeveloper(MensajeError, AVISO, LectorXML.LineNumber);
                 return "";
             }
         }
@@ -534,14 +534,14 @@ public partial class LogicBuild : IModule
                 num3++;
                 if (num3 > 32)
                 {
-                    AñadeAListaAvisosDeveloper(MensajeError, 1, LectorXML.LineNumber);
+                    AñadeAListaAvisosDeveloper(MensajeError, AVISO, LectorXML.LineNumber);
                     return "";
                 }
             }
         }
         catch (Exception ex)
         {
-            AñadeAListaAvisosDeveloper("Build - ObtMascaraDeZpath32 - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, 2, CurrentBuildElement.Linea);
+            AñadeAListaAvisosDeveloper("Build - ObtMascaraDeZpath32 - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, ERROR, CurrentBuildElement.Linea);
             UltimaOperFuncOK = false;
             return "";
         }
@@ -618,7 +618,7 @@ public partial class LogicBuild : IModule
         }
         catch (Exception ex)
         {
-            AñadeAListaAvisosDeveloper("Build - HazBitIntTest - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, 2, CurrentBuildElement.Linea);
+            AñadeAListaAvisosDeveloper("Build - HazBitIntTest - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, ERROR, CurrentBuildElement.Linea);
             return "";
         }
     }
@@ -667,7 +667,7 @@ public partial class LogicBuild : IModule
             // single leading "-" to be accepted.
             if (array.Length != 2)
             {
-                AñadeAListaAvisosDeveloper("Build - HazIsNumeric - La función debe tener 2 parametros : " + text, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazIsNumeric - La función debe tener 2 parametros : " + text, ERROR, CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }
@@ -704,7 +704,7 @@ public partial class LogicBuild : IModule
         }
         catch (Exception ex)
         {
-            AñadeAListaAvisosDeveloper("Build - HazHexToUint16 - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, 2, CurrentBuildElement.Linea);
+            AñadeAListaAvisosDeveloper("Build - HazHexToUint16 - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, ERROR, CurrentBuildElement.Linea);
             UltimaOperFuncOK = false;
             return "";
         }
@@ -724,7 +724,7 @@ public partial class LogicBuild : IModule
             // returned, with no exception.
             if (!text.StartsWith("0x"))
             {
-                AñadeAListaAvisosDeveloper("Build - HazHexToUint16 - No hex number found. Found: " + text + "  Path:" + s, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazHexToUint16 - No hex number found. Found: " + text + "  Path:" + s, ERROR, CurrentBuildElement.Linea);
                 return "";
             }
 
@@ -734,7 +734,7 @@ public partial class LogicBuild : IModule
         }
         catch (Exception ex)
         {
-            AñadeAListaAvisosDeveloper("Build - HazHexToUint16 - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, 2, CurrentBuildElement.Linea);
+            AñadeAListaAvisosDeveloper("Build - HazHexToUint16 - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, ERROR, CurrentBuildElement.Linea);
             UltimaOperFuncOK = false;
             return "";
         }
@@ -750,7 +750,7 @@ public partial class LogicBuild : IModule
         }
         catch (Exception ex)
         {
-            AñadeAListaAvisosDeveloper("Build - HazHexToUint - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, 2, CurrentBuildElement.Linea);
+            AñadeAListaAvisosDeveloper("Build - HazHexToUint - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, ERROR, CurrentBuildElement.Linea);
             UltimaOperFuncOK = false;
             return "";
         }
@@ -795,7 +795,7 @@ public partial class LogicBuild : IModule
         }
         catch (Exception ex)
         {
-            AñadeAListaAvisosDeveloper("Build - HazGetHex32 - Exception : " + ex.Message, 2, CurrentBuildElement.Linea);
+            AñadeAListaAvisosDeveloper("Build - HazGetHex32 - Exception : " + ex.Message, ERROR, CurrentBuildElement.Linea);
             UltimaOperFuncOK = false;
             return "";
         }
@@ -838,7 +838,7 @@ public partial class LogicBuild : IModule
         }
         catch (Exception ex)
         {
-            AñadeAListaAvisosDeveloper("Build - HazGetHex16 - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, 2, CurrentBuildElement.Linea);
+            AñadeAListaAvisosDeveloper("Build - HazGetHex16 - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, ERROR, CurrentBuildElement.Linea);
             UltimaOperFuncOK = false;
             return "";
         }
@@ -860,7 +860,7 @@ public partial class LogicBuild : IModule
         }
         catch (Exception ex)
         {
-            AñadeAListaAvisosDeveloper("Build - HazGetDec16 - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, 2, CurrentBuildElement.Linea);
+            AñadeAListaAvisosDeveloper("Build - HazGetDec16 - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, ERROR, CurrentBuildElement.Linea);
             UltimaOperFuncOK = false;
             return "";
         }
@@ -886,7 +886,7 @@ public partial class LogicBuild : IModule
         }
         catch (Exception ex)
         {
-            AñadeAListaAvisosDeveloper("Build - HazGetDec32 - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, 2, CurrentBuildElement.Linea);
+            AñadeAListaAvisosDeveloper("Build - HazGetDec32 - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, ERROR, CurrentBuildElement.Linea);
             UltimaOperFuncOK = false;
             return "";
         }
@@ -904,7 +904,7 @@ public partial class LogicBuild : IModule
         }
         catch (Exception ex)
         {
-            AñadeAListaAvisosDeveloper("Build - HazGetDecRGB - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, 2, CurrentBuildElement.Linea);
+            AñadeAListaAvisosDeveloper("Build - HazGetDecRGB - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nCadena entrada:" + s, ERROR, CurrentBuildElement.Linea);
             UltimaOperFuncOK = false;
             return "";
         }

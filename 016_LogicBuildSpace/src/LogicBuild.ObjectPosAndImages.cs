@@ -336,7 +336,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("CopyImageOnImageFolder - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nImage <" + ImageName + "> flag:" + upperFlg, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("CopyImageOnImageFolder - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\nImage <" + ImageName + "> flag:" + upperFlg, ERROR, CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return RESULT_FAIL;
             }
@@ -384,7 +384,7 @@ namespace LogicBuildSpace
             {
                 // A null parent or an Element that is not a DataUnit lands here and returns an
                 // empty string.
-                AñadeAListaAvisosDeveloper("GetPositionBetweenBrothersSameKind - Exception : " + ex.Message + "\r\n" + ex.StackTrace, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("GetPositionBetweenBrothersSameKind - Exception : " + ex.Message + "\r\n" + ex.StackTrace, ERROR, CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }

@@ -496,7 +496,7 @@ namespace LogicBuildSpace
             }
             catch (Exception e)
             {
-                AñadeAListaAvisosDeveloper("Build - HazGetFromSVGElement_fixShowRef - Exception : " + e.Message + "\r\n" + e.StackTrace + "\r\nCadena entrada:" + s, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazGetFromSVGElement_fixShowRef - Exception : " + e.Message + "\r\n" + e.StackTrace + "\r\nCadena entrada:" + s, ERROR, CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }
@@ -703,7 +703,7 @@ namespace LogicBuildSpace
             }
             catch (Exception e)
             {
-                AñadeAListaAvisosDeveloper("Build - ManageObj2states - Exception : " + e.Message + "\r\n" + e.StackTrace + "\r\nParameters: " + Pedido + " " + ShowRef + " " + ShowRef_2, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - ManageObj2states - Exception : " + e.Message + "\r\n" + e.StackTrace + "\r\nParameters: " + Pedido + " " + ShowRef + " " + ShowRef_2, ERROR, CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }

@@ -101,7 +101,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - HazGetConnectArray - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazGetConnectArray - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
 
                 UltimaOperFuncOK = false;
                 return "array:FAIL";
@@ -155,7 +155,7 @@ namespace LogicBuildSpace
                         // The buffer is left partly filled.
                         if (Element >= IntMemBlock.Length)
                         {
-                            AñadeAListaAvisosDeveloper("Signal's private identifier is greater than expected. Id signal:" + value + "  Max expected value: " + IntMemBlock.Length * 16, 2, this.CurrentBuildElement.Linea);
+                            AñadeAListaAvisosDeveloper("Signal's private identifier is greater than expected. Id signal:" + value + "  Max expected value: " + IntMemBlock.Length * 16, ERROR, this.CurrentBuildElement.Linea);
 
                             UltimaOperFuncOK = false;
                             return "array:FAIL";
@@ -173,7 +173,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - HazGetConnectArray - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazGetConnectArray - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
 
                 UltimaOperFuncOK = false;
                 return "array:FAIL";
@@ -247,7 +247,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - AnalogId - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - AnalogId - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }
@@ -312,7 +312,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - HazGetIdIndirectByPos - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazGetIdIndirectByPos - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }
@@ -346,7 +346,7 @@ namespace LogicBuildSpace
                 {
                     // An empty path result returns "" after logging, but UltimaOperFuncOK is left
                     // as it was.
-                    AñadeAListaAvisosDeveloper("Build - HazGetPositionBetweenBrothersSameKind - No se encuentra nada en la ruta: \"" + path +"\"", 2, this.CurrentBuildElement.Linea);
+                    AñadeAListaAvisosDeveloper("Build - HazGetPositionBetweenBrothersSameKind - No se encuentra nada en la ruta: \"" + path +"\"", ERROR, this.CurrentBuildElement.Linea);
                     return "";
                 }
 
@@ -385,7 +385,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - HazGetPositionBetweenBrothersSameKind - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + z, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazGetPositionBetweenBrothersSameKind - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + z, ERROR, this.CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }
@@ -402,7 +402,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - HazCleanPercentMarks - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazCleanPercentMarks - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }
@@ -425,7 +425,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - HazWriteBufferToFile - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazWriteBufferToFile - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }
@@ -443,7 +443,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - HazClearMetaVars - Exception : " + ex.Message + "\r\n" + ex.StackTrace, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazClearMetaVars - Exception : " + ex.Message + "\r\n" + ex.StackTrace, ERROR, this.CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }
@@ -463,7 +463,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - HazClearMetaRefs - Exception : " + ex.Message + "\r\n" + ex.StackTrace, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazClearMetaRefs - Exception : " + ex.Message + "\r\n" + ex.StackTrace, ERROR, this.CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }
@@ -547,7 +547,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - GetCOTMask - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - GetCOTMask - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }
@@ -660,7 +660,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("InitializeIntMemBlock - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("InitializeIntMemBlock - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
 
                 UltimaOperFuncOK = false;
                 return "ARRAY:FAIL";
@@ -703,7 +703,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - HazGetCOTIdentifiers - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazGetCOTIdentifiers - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
 
                 UltimaOperFuncOK = false;
                 return "ARRAY:FAIL";
@@ -747,7 +747,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - GetNumberActDeactEvents - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - GetNumberActDeactEvents - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
 
                 UltimaOperFuncOK = false;
                 return "";
@@ -780,7 +780,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - HazIsSet - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazIsSet - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }
@@ -810,7 +810,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - HazIsNotSet - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazIsNotSet - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }
@@ -879,7 +879,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - HazForceTriggerOnModify - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazForceTriggerOnModify - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
                 DataOperators.TriggersEnabled = prev;
                 UltimaOperFuncOK = false;
                 return "";
@@ -936,7 +936,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - IsContainedStrictCase - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - IsContainedStrictCase - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }
@@ -959,7 +959,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - HazIsContained - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazIsContained - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }
@@ -987,7 +987,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("Build - HazIsNotContained - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazIsNotContained - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }
@@ -1024,7 +1024,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("HazCheckValuesAndExecuteAND - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("HazCheckValuesAndExecuteAND - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return RESULT_FAIL;
             }
@@ -1060,7 +1060,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("HazCheckValuesAndExecuteOR - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("HazCheckValuesAndExecuteOR - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return RESULT_FAIL;
             }
@@ -1095,7 +1095,7 @@ namespace LogicBuildSpace
             }
             catch (Exception ex)
             {
-                AñadeAListaAvisosDeveloper("HazCheckValuesAndExecuteNOR - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, 2, this.CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("HazCheckValuesAndExecuteNOR - Exception : " + ex.Message + "\r\n" + ex.StackTrace + "\r\n" + "Cadena entrada:" + s, ERROR, this.CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return RESULT_FAIL;
             }

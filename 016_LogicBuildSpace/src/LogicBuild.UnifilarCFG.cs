@@ -136,7 +136,7 @@ namespace LogicBuildSpace
             {
                 // The exception is recorded as a developer warning and the flag is cleared, but
                 // the method still writes the files and returns "OK".
-                AñadeAListaAvisosDeveloper("Exception " + ex1.Message, 2, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Exception " + ex1.Message, ERROR, CurrentBuildElement.Linea);
                 this.UltimaOperFuncOK = false;
             }
 
