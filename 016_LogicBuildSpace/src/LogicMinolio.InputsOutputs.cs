@@ -414,32 +414,32 @@ namespace LogicBuildSpace
                             // case whichever byte went out.
                             if (symbol.Contains("0xf17fff"))
                             {
-                                BinaryStream.Add(0xF0);
-                                FlujoBytesToChkLogic.Add(0xF0);
+                                BinaryStream.Add(DigSigTypeId);
+                                FlujoBytesToChkLogic.Add(DigSigTypeId);
                             }
                             else
                             {
-                                BinaryStream.Add(0xF1);
-                                FlujoBytesToChkLogic.Add(0xF1);
+                                BinaryStream.Add(DigSigNegTypeId);
+                                FlujoBytesToChkLogic.Add(DigSigNegTypeId);
                             }
 
-                            WriteIDSignalToLog(BloqueInfos, symbol, DigSig[symbol], Convert.ToString(0xF1), negated, IED_Actual);
+                            WriteIDSignalToLog(BloqueInfos, symbol, DigSig[symbol], Convert.ToString(DigSigNegTypeId), negated, IED_Actual);
                         }
                         else
                         {
                             if (symbol.Contains("0xf17fff"))
                             {
-                                BinaryStream.Add(0xF1);
-                                FlujoBytesToChkLogic.Add(0xF1);
+                                BinaryStream.Add(DigSigNegTypeId);
+                                FlujoBytesToChkLogic.Add(DigSigNegTypeId);
 
-                                WriteIDSignalToLog(BloqueInfos, symbol, DigSig[symbol], Convert.ToString(0xF1), negated, IED_Actual);
+                                WriteIDSignalToLog(BloqueInfos, symbol, DigSig[symbol], Convert.ToString(DigSigNegTypeId), negated, IED_Actual);
                             }
                             else
                             {
-                                BinaryStream.Add(0xF0);
-                                FlujoBytesToChkLogic.Add(0xF0);
+                                BinaryStream.Add(DigSigTypeId);
+                                FlujoBytesToChkLogic.Add(DigSigTypeId);
 
-                                WriteIDSignalToLog(BloqueInfos, symbol, DigSig[symbol], Convert.ToString(0xF0), negated, IED_Actual);
+                                WriteIDSignalToLog(BloqueInfos, symbol, DigSig[symbol], Convert.ToString(DigSigTypeId), negated, IED_Actual);
                             }
                         }
                         LogMap.AddToCMPVarInfoDicco(DigSig[symbol], varInfo, (UInt16)0);
@@ -454,10 +454,10 @@ namespace LogicBuildSpace
                         WriteInListFunctions.WriteUint16(BinaryStream, Convert.ToUInt16((AnalogSig[symbol])));
                         WriteInListFunctions.WriteInt32(FlujoBytesToChkLogic, Convert.ToInt32(AnalogSigChk[symbol]));
                         
-                        BinaryStream.Add(0xF2);
-                        FlujoBytesToChkLogic.Add(0xF2);
+                        BinaryStream.Add(AnalogSigTypeId);
+                        FlujoBytesToChkLogic.Add(AnalogSigTypeId);
 
-                        WriteIDSignalToLog(BloqueInfos, symbol, AnalogSig[symbol], Convert.ToString(0xF2), negated, IED_Actual);
+                        WriteIDSignalToLog(BloqueInfos, symbol, AnalogSig[symbol], Convert.ToString(AnalogSigTypeId), negated, IED_Actual);
                         LogMap.AddToCMPVarInfoDicco(AnalogSig[symbol], varInfo, (UInt16)2);
                     }
                     //Settings ->  % $Resources.Settings.
@@ -469,7 +469,7 @@ namespace LogicBuildSpace
                         // The 0xF3 type byte goes only to BinaryStream; the checksum stream gets
                         // just the 16-bit setting index, unlike the other branches, which add the
                         // type byte to both streams.
-                        BinaryStream.Add(0xF3);
+                        BinaryStream.Add(SettingTypeId);
                         // A negated setting is rejected after its bytes are already in
                         // BinaryStream and the checksum stream. The caller turns codError 4 into
                         // the "setting cannot be negated" message.
@@ -479,7 +479,7 @@ namespace LogicBuildSpace
                             return false;
                         }
 
-                        WriteIDSignalToLog(BloqueInfos, symbol, Settings[symbol], Convert.ToString(0xF3),negated, IED_Actual);
+                        WriteIDSignalToLog(BloqueInfos, symbol, Settings[symbol], Convert.ToString(SettingTypeId),negated, IED_Actual);
                         LogMap.AddToCMPVarInfoDicco(Settings[symbol], varInfo, (UInt16)3);
                     }
                     //Constantes ->  % K
@@ -492,10 +492,10 @@ namespace LogicBuildSpace
                         WriteInListFunctions.WriteUint16(BinaryStream, Convert.ToUInt16((CtesDicco[symbol])));
                         WriteInListFunctions.WriteInt32(FlujoBytesToChkLogic, Convert.ToInt32(CtesDiccoChk[symbol]));
                         
-                        BinaryStream.Add(0xF4);
-                        FlujoBytesToChkLogic.Add(0xF4);
+                        BinaryStream.Add(CteTypeId);
+                        FlujoBytesToChkLogic.Add(CteTypeId);
 
-                        WriteIDSignalToLog(BloqueInfos, symbol, CtesDicco[symbol], Convert.ToString(0xF4), negated, IED_Actual);
+                        WriteIDSignalToLog(BloqueInfos, symbol, CtesDicco[symbol], Convert.ToString(CteTypeId), negated, IED_Actual);
                         LogMap.AddToCMPVarInfoDicco(CtesDicco[symbol], varInfo, (UInt16)4);
                     }
                 }

@@ -93,18 +93,18 @@ namespace LogicBuildSpace
                     if (symbol.StartsWith(RefToDigCmdsParent.Remove(
                                          RefToDigCmdsParent.Length - 2)))
                     {
-                        grpActionRef = 0xf6;
+                        grpActionRef = DigCmdTypeId;
                         // 0xf6 marks a digital command reference. Written here as the text "0xf6"
                         // for the log.
-                        aux1 = "0x" + Convert.ToString(Convert.ToUInt16((byte)246), 16);
+                        aux1 = "0x" + Convert.ToString(Convert.ToUInt16(DigCmdTypeId), 16);
                     }
 
                     if (symbol.StartsWith(RefToAnalogCmdsParent.Remove(
                                           RefToAnalogCmdsParent.Length - 2)))
                     {
-                        grpActionRef = 0xf7;
+                        grpActionRef = AnalogCmdTypeId;
                         // 0xf7 marks an analogue command reference.
-                        aux1 = "0x" + Convert.ToString(Convert.ToUInt16((byte)247), 16);
+                        aux1 = "0x" + Convert.ToString(Convert.ToUInt16(AnalogCmdTypeId), 16);
                     }
 
                     // Buscamos la referencia al elemento ActionIdentifier
@@ -244,16 +244,16 @@ namespace LogicBuildSpace
 
             if (negated == true)
             {
-                BinaryStream.Add((byte)0xF1);
-                FlujoBytesToChkLogic.Add((byte)0xF1);
+                BinaryStream.Add(DigRegNegTypeId);
+                FlujoBytesToChkLogic.Add(DigRegNegTypeId);
                 // The log shows the marker and the register in hex. For example, register 16384
                 // logs as "0xf14000,".
                 CYMEMEX_Log.AddToLogList(BloqueInfos, "0xf1" + Convert.ToString(Convert.ToInt64(index), 16) + ",");
             }
             else
             {
-                BinaryStream.Add((byte)0xF0);
-                FlujoBytesToChkLogic.Add((byte)0xF0);
+                BinaryStream.Add(DigRegTypeId);
+                FlujoBytesToChkLogic.Add(DigRegTypeId);
                 CYMEMEX_Log.AddToLogList(BloqueInfos, "0xf0" + Convert.ToString(Convert.ToInt64(index), 16) + ",");
             }
         }
@@ -276,8 +276,8 @@ namespace LogicBuildSpace
             if (!LogMap.CMPAnalogRegList.Contains(uno))
                 LogMap.CMPAnalogRegList.Add(uno);
 
-            BinaryStream.Add((byte)0xF5);
-            FlujoBytesToChkLogic.Add((byte)0xF5);
+            BinaryStream.Add(AnalogRegTypeId);
+            FlujoBytesToChkLogic.Add(AnalogRegTypeId);
             CYMEMEX_Log.AddToLogList(BloqueInfos, "0xf5" + Convert.ToString(Convert.ToInt64(index), 16) + ",");
             
         }
