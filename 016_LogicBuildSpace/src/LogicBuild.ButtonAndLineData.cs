@@ -292,7 +292,7 @@ namespace LogicBuildSpace
                 // nos quitamos los datos de transparencia
                 ColorRes = ColorRes & 16777215;
                 // The mask keeps only the low 24 bits. Example: 0x80FF0000 gives 16711680.
-                return ColorRes.ToString() ?? "";
+                return ColorRes.ToString();
             }
             catch (Exception ex)
             {

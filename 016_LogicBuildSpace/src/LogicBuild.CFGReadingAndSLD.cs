@@ -158,7 +158,7 @@ namespace LogicBuildSpace
         //Usual
         private string HazGetNumDataInCFGLine()
         {
-            return fileCFG.numElementsInLine.ToString() ?? "";
+            return fileCFG.numElementsInLine.ToString();
 
         }
 
@@ -238,7 +238,7 @@ namespace LogicBuildSpace
         //Usual
         private string HazIsNotEndOfCFGFile()
         {
-            return (!fileCFG.TerminoFichero()).ToString().ToLower() ?? "";
+            return (!fileCFG.TerminoFichero()).ToString().ToLower();
         }
 
         //Usual

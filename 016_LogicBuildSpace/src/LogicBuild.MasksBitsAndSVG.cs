@@ -67,7 +67,7 @@ public partial class LogicBuild : IModule
 
             s = s.Trim();
             IntermediateValue = s;
-            return AñadeATextoBuild(s).ToString() ?? "";
+            return AñadeATextoBuild(s).ToString();
         }
         catch (Exception ex)
         {
@@ -130,7 +130,7 @@ public partial class LogicBuild : IModule
                 num2 *= 2;
             }
 
-            return num.ToString() ?? "";
+            return num.ToString();
         }
         catch (Exception ex)
         {
@@ -195,7 +195,7 @@ public partial class LogicBuild : IModule
         {
             ComplexAttrib lehijo = item as ComplexAttrib;
             Attrib obj = ZpathOperators.ZPathEvaluate(operacion, lehijo).ElementAt(0) as Attrib;
-            string text2 = ((DataUnit)lehijo).Id.Trim();
+            string text2 = lehijo.Id.Trim();
             // The bit position comes from the element's numeric Id and not from its place in the
             // list. An Id of "3" gives 2^3 = 8. A non-numeric Id makes int.Parse throw, and this
             // method has no catch, so the exception reaches the caller. Ids of 31 or more overflow
@@ -224,7 +224,7 @@ public partial class LogicBuild : IModule
             }
         }
 
-        return num3.ToString() ?? "";
+        return num3.ToString();
     }
 
     private string HazGetByteValue(string s)
@@ -242,7 +242,6 @@ public partial class LogicBuild : IModule
         // When several pairs match, the last match wins, because the loop does not break. If
         // nothing matches, an empty string is returned.
         int num = s.IndexOf('{');
-        s.LastIndexOf('}');
         string s2 = s.Substring(num);
         ParseaLlaves(s2);
         if (ParametrosFuncion.SoyDatoUnico)
@@ -313,7 +312,7 @@ public partial class LogicBuild : IModule
             string text = ZpathOperators.ZpathObtResultado(array[1], iICFElementFromString).Trim();
             text = text.Trim();
             IntermediateValue = text;
-            return AñadeATextoBuild(text).ToString() ?? "";
+            return AñadeATextoBuild(text).ToString();
         }
         catch (Exception ex)
         {
@@ -372,7 +371,7 @@ public partial class LogicBuild : IModule
 
             // The value is read as hex, so "1A" becomes "26". Text that is not valid hex ends in
             // the catch, which also warns the user and names the element.
-            return Convert.ToInt32(text, 16).ToString() ?? "";
+            return Convert.ToInt32(text, 16).ToString();
         }
         catch (Exception ex)
         {
@@ -423,7 +422,7 @@ public partial class LogicBuild : IModule
             // parsing, and the OR still applies. A value above 0xFFFF throws.
             int num = Convert.ToInt16(text, 16);
             num |= 0x1000;
-            return num.ToString() ?? "";
+            return num.ToString();
         }
         catch (Exception ex)
         {
@@ -449,7 +448,7 @@ public partial class LogicBuild : IModule
         {
             // Bit n is set when element n holds the text "true". Any other value leaves the bit
             // clear. If an element is not an Attrib, the code throws.
-            if (((string)((item as Attrib).Value as object)).Trim().Equals("true"))
+            if (((string)(item as Attrib).Value).Trim().Equals("true"))
             {
                 num2 |= num;
             }
@@ -465,7 +464,7 @@ public partial class LogicBuild : IModule
             }
         }
 
-        return num2.ToString() ?? "";
+        return num2.ToString();
     }
 
     private string ObtMascaraDeZpath_bitDefecto1(string s, string MensajeError)
@@ -483,7 +482,7 @@ public partial class LogicBuild : IModule
         int i = 0;
         foreach (IICFElement item in iICFElementListFromString)
         {
-            if (((string)((item as Attrib).Value as object)).Trim().Equals("true"))
+            if (((string)(item as Attrib).Value).Trim().Equals("true"))
             {
                 num2 |= num;
             }
@@ -505,7 +504,7 @@ public partial class LogicBuild : IModule
             num *= 2;
         }
 
-        return num2.ToString() ?? "";
+        return num2.ToString();
     }
 
     private string ObtMascaraDeZpath32(string s, string MensajeError)
@@ -525,7 +524,7 @@ public partial class LogicBuild : IModule
 
             foreach (IICFElement item in iICFElementListFromString)
             {
-                if (((string)((item as Attrib).Value as object)).Trim().Equals("true"))
+                if (((string)(item as Attrib).Value).Trim().Equals("true"))
                 {
                     num2 |= num;
                 }
@@ -546,7 +545,7 @@ public partial class LogicBuild : IModule
             return "";
         }
 
-        return num2.ToString() ?? "";
+        return num2.ToString();
     }
 
     private string HazGetCanOperMask(string s)
@@ -730,7 +729,7 @@ public partial class LogicBuild : IModule
 
             // Values above 0x7FFFFFFF throw inside ToInt32, and the result is not limited to 16
             // bits.
-            return Convert.ToInt32(text, 16).ToString() ?? "";
+            return Convert.ToInt32(text, 16).ToString();
         }
         catch (Exception ex)
         {
@@ -856,7 +855,7 @@ public partial class LogicBuild : IModule
             num = ((!s2.StartsWith("0x")) ? int.Parse(s2) : Convert.ToInt32(s2, 16));
             // Only the low 16 bits are kept. For example, 70000 gives 4464, and -1 gives 65535.
             int num2 = num & 0xFFFF;
-            return num2.ToString() ?? "";
+            return num2.ToString();
         }
         catch (Exception ex)
         {
@@ -882,7 +881,7 @@ public partial class LogicBuild : IModule
             }
 
             num = ((!s2.StartsWith("0x")) ? uint.Parse(s2) : Convert.ToUInt32(s2, 16));
-            return num.ToString() ?? "";
+            return num.ToString();
         }
         catch (Exception ex)
         {
@@ -917,8 +916,7 @@ public partial class LogicBuild : IModule
         if (array.Length != 2)
         {
             string text = "LogicBuild - HazSVGGet - La funcion no tiene 2 parametros ! :";
-            string[] array2 = array;
-            foreach (string text2 in array2)
+            foreach (string text2 in array)
             {
                 text = text + "\r\n" + text2;
             }
@@ -946,8 +944,7 @@ public partial class LogicBuild : IModule
         if (array.Length != 2)
         {
             string text = "LogicBuild - HazUpdateBackGround - La funcion no tiene 2 parametros ! :";
-            string[] array2 = array;
-            foreach (string text2 in array2)
+            foreach (string text2 in array)
             {
                 text = text + "\r\n" + text2;
             }
@@ -985,8 +982,7 @@ public partial class LogicBuild : IModule
         if (array.Length < 9)
         {
             string text = "LogicBuild - HazAddSVG - La funcion no tiene 9 parametros ! :";
-            string[] array3 = array;
-            foreach (string text2 in array3)
+            foreach (string text2 in array)
             {
                 text = text + "\r\n" + text2;
             }
@@ -1032,7 +1028,7 @@ public partial class LogicBuild : IModule
         // The optional tenth argument sets the order. Any arguments after the tenth are ignored.
         if (array.Length == 10)
         {
-            ((DataUnit)sVG)._order = array[9];
+            sVG._order = array[9];
         }
 
         string text3 = array[8].Trim();
@@ -1052,8 +1048,7 @@ public partial class LogicBuild : IModule
         if (array.Length != 2)
         {
             string text = "LogicBuild - HazSVGExists - La funcion no tiene 2 parametros ! :";
-            string[] array2 = array;
-            foreach (string text2 in array2)
+            foreach (string text2 in array)
             {
                 text = text + "\r\n" + text2;
             }
@@ -1093,8 +1088,7 @@ public partial class LogicBuild : IModule
         if (array.Length != 2)
         {
             string text = "LogicBuild - HazSVGGetXTranslate - La funcion no tiene 2 parametros ! :";
-            string[] array2 = array;
-            foreach (string text2 in array2)
+            foreach (string text2 in array)
             {
                 text = text + "\r\n" + text2;
             }

@@ -378,7 +378,7 @@ namespace LogicBuildSpace
                     }
                 }
 
-                return num.ToString() ?? "";
+                return num.ToString();
             }
             catch (Exception ex)
             {
