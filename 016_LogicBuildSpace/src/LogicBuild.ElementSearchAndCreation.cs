@@ -684,37 +684,38 @@ namespace LogicBuildSpace
             try
             {
                 // Everything before the first '{' holds the parent and stereotype, and the brace
-                // text holds the attribute lists. If no brace is present, llavepos is -1, so str1
-                // stays empty and ar1[0] and ar1[1] index into an empty split.
+                // text holds the attribute lists. If no brace is present, llavepos is -1, so
+                // parentAndStereotype stays empty and parentAndStereotypeParts[0] and [1] index
+                // into an empty split.
                 int llavepos = s.IndexOfAny("{".ToCharArray());
-                string str1 = "";
+                string parentAndStereotype = "";
                 if (llavepos > -1)
                 {
-                    str1 = s.Substring(0, llavepos).Trim();
+                    parentAndStereotype = s.Substring(0, llavepos).Trim();
                     // This drops the separator between the stereotype and the brace lists, so the
                     // split does not yield an empty third item.
-                    if (str1.EndsWith(","))//el remove else , 
+                    if (parentAndStereotype.EndsWith(","))//el remove else , 
                     { 
-                        str1 = str1.Remove(str1.Length - 1);
+                        parentAndStereotype = parentAndStereotype.Remove(parentAndStereotype.Length - 1);
                     }
                 }
 
-                string[] ar1 = str1.SpecialSplitCSVParam(false);
+                string[] parentAndStereotypeParts = parentAndStereotype.SpecialSplitCSVParam(false);
                 // Substring(-1) throws when there is no brace. The catch reports it as an
                 // exception.
-                string str2 = s.Substring(llavepos).Trim();
+                string attribLists = s.Substring(llavepos).Trim();
 
 
-                string padre = ar1[0];
+                string padre = parentAndStereotypeParts[0];
                 IICFElement elemento = null;
                 elemento = GetIICFElementFromString(padre, IED_compilandose);
 
-                string stereotype = (ar1[1]);
+                string stereotype = (parentAndStereotypeParts[1]);
                 stereotype = ObtValor(stereotype, 0, false);
 
                 // The first brace list gives the initial attributes and the second gives the
                 // result attributes. A list that is missing or empty is passed on as null.
-                List<List<TextOperators.parString>> parlistas = TextOperators.ObtListasParamLlaves(str2);
+                List<List<TextOperators.parString>> parlistas = TextOperators.ObtListasParamLlaves(attribLists);
 
                 if (elemento == null)
                 {

@@ -36,11 +36,11 @@ public partial class LogicBuild : IModule
 
     private string EntreParent(string s)
     {
-        int num = s.IndexOf("(");
-        int num2 = s.LastIndexOf(")");
-        if (num != -1 && num2 != -1)
+        int open = s.IndexOf("(");
+        int close = s.LastIndexOf(")");
+        if (open != -1 && close != -1)
         {
-            return s.Substring(num + 1, num2 - num - 1);
+            return s.Substring(open + 1, close - open - 1);
         }
 
         AñadeAListaAvisosDeveloper(UITextLookupConverter.Traduccion("Export - Brackets ( ) syntax error") + s, ERROR, CurrentBuildElement.Linea);
@@ -110,27 +110,27 @@ public partial class LogicBuild : IModule
             }
 
             IEnumerable<IICFElement> iICFElementListFromString = GetIICFElementListFromString(ParametrosFuncion.Hijos[0].DatoUnico, IED_compilandose);
-            int num = 0;
-            int num2 = 1;
+            int mask = 0;
+            int bit = 1;
             foreach (IICFElement item in iICFElementListFromString)
             {
-                string text = ((item as Attrib).Value as string).Trim();
+                string value = ((item as Attrib).Value as string).Trim();
                 foreach (elemListaLlaves hijo in ParametrosFuncion.Hijos[1].Hijos)
                 {
-                    if (text.Equals(hijo.DatoUnico.Trim()))
+                    if (value.Equals(hijo.DatoUnico.Trim()))
                     {
                         // Bits are set by list position. The first element is bit 0 (value 1), the
                         // second is bit 1 (value 2), and so on. If signals two and three match,
-                        // the result is 2|4 = 6. More than 31 elements overflow num2.
-                        num |= num2;
+                        // the result is 2|4 = 6. More than 31 elements overflow bit.
+                        mask |= bit;
                         break;
                     }
                 }
 
-                num2 *= 2;
+                bit *= 2;
             }
 
-            return num.ToString();
+            return mask.ToString();
         }
         catch (Exception ex)
         {
@@ -151,12 +151,12 @@ public partial class LogicBuild : IModule
         }
 
         s = EntreParent(s);
-        int num = s.IndexOf(',');
+        int firstComma = s.IndexOf(',');
         // The text is split at the first two commas. Everything before the first comma is the
         // zpath, the middle part is the operation, and the rest is the brace table. Both the zpath
         // and the operation must therefore be free of commas.
-        int num2 = s.IndexOf(',', num + 1);
-        string s2 = s.Substring(num2 + 1);
+        int secondComma = s.IndexOf(',', firstComma + 1);
+        string s2 = s.Substring(secondComma + 1);
         ParseaLlaves(s2);
         if (ParametrosFuncion.SoyDatoUnico)
         {
@@ -186,22 +186,22 @@ public partial class LogicBuild : IModule
             return "";
         }
 
-        string text = s.Substring(0, num).Trim();
-        string operacion = s.Substring(num + 1, num2 - num - 1).Trim();
-        IEnumerable<IICFElement> source = GetIICFElementListFromString(text, IED_compilandose);
-        int num3 = 0;
-        int num4 = 1;
+        string zpath = s.Substring(0, firstComma).Trim();
+        string operacion = s.Substring(firstComma + 1, secondComma - firstComma - 1).Trim();
+        IEnumerable<IICFElement> source = GetIICFElementListFromString(zpath, IED_compilandose);
+        int mask = 0;
+        int bit = 1;
         foreach (IICFElement item in source)
         {
             ComplexAttrib lehijo = item as ComplexAttrib;
             Attrib obj = ZpathOperators.ZPathEvaluate(operacion, lehijo).ElementAt(0) as Attrib;
-            string text2 = lehijo.Id.Trim();
+            string bitPos = lehijo.Id.Trim();
             // The bit position comes from the element's numeric Id and not from its place in the
             // list. An Id of "3" gives 2^3 = 8. A non-numeric Id makes int.Parse throw, and this
             // method has no catch, so the exception reaches the caller. Ids of 31 or more overflow
             // the int cast.
-            num4 = (int)Math.Pow(2.0, int.Parse(text2));
-            string e = (obj.Value as string).Trim();
+            bit = (int)Math.Pow(2.0, int.Parse(bitPos));
+            string value = (obj.Value as string).Trim();
             foreach (elemListaLlaves hijo in ParametrosFuncion.Hijos[0].Hijos)
             {
                 if (!hijo.Hijos[0].SoyDatoUnico || !hijo.Hijos[1].SoyDatoUnico)
@@ -216,15 +216,15 @@ public partial class LogicBuild : IModule
                 // A bit is set only when the evaluated value matches the first item of a pair and
                 // that pair's flag is exactly "1". Any other flag is skipped without setting the
                 // bit.
-                if (e.Equals(datoUnico) && datoUnico2.Equals("1"))
+                if (value.Equals(datoUnico) && datoUnico2.Equals("1"))
                 {
-                    num3 |= num4;
+                    mask |= bit;
                     break;
                 }
             }
         }
 
-        return num3.ToString();
+        return mask.ToString();
     }
 
     private string HazGetByteValue(string s)
@@ -241,9 +241,9 @@ public partial class LogicBuild : IModule
         // The table starts at the first "{", and the zpath is the text before the first comma.
         // When several pairs match, the last match wins, because the loop does not break. If
         // nothing matches, an empty string is returned.
-        int num = s.IndexOf('{');
-        string s2 = s.Substring(num);
-        ParseaLlaves(s2);
+        int tableStart = s.IndexOf('{');
+        string table = s.Substring(tableStart);
+        ParseaLlaves(table);
         if (ParametrosFuncion.SoyDatoUnico)
         {
             ErrorSintacticoParamFunc = true;
@@ -271,7 +271,7 @@ public partial class LogicBuild : IModule
 
         string operacion = s.Substring(0, s.IndexOf(',')).Trim();
         string result = ZpathOperators.ZpathObtResultado(operacion);
-        string result2 = "";
+        string matched = "";
         foreach (elemListaLlaves hijo in ParametrosFuncion.Hijos[0].Hijos)
         {
             if (!hijo.Hijos[0].SoyDatoUnico || !hijo.Hijos[1].SoyDatoUnico)
@@ -285,11 +285,11 @@ public partial class LogicBuild : IModule
             string datoUnico2 = hijo.Hijos[1].DatoUnico.Trim();
             if (result.Equals(datoUnico))
             {
-                result2 = datoUnico2;
+                matched = datoUnico2;
             }
         }
 
-        return result2;
+        return matched;
     }
 
     private string HazGetSetIdIndirect(string s)
@@ -441,30 +441,30 @@ public partial class LogicBuild : IModule
             return "0";
         }
 
-        int num = 1;
-        int num2 = 0;
-        int num3 = 0;
+        int bit = 1;
+        int mask = 0;
+        int count = 0;
         foreach (IICFElement item in iICFElementListFromString)
         {
             // Bit n is set when element n holds the text "true". Any other value leaves the bit
             // clear. If an element is not an Attrib, the code throws.
             if (((string)(item as Attrib).Value).Trim().Equals("true"))
             {
-                num2 |= num;
+                mask |= bit;
             }
 
-            num *= 2;
-            num3++;
+            bit *= 2;
+            count++;
             // The count is checked after the increment, so 16 elements pass and the 17th makes the
             // method log the message and return an empty string.
-            if (num3 > 16)
+            if (count > 16)
             {
                 AñadeAListaAvisosDeveloper(MensajeError, AVISO, LectorXML.LineNumber);
                 return "";
             }
         }
 
-        return num2.ToString();
+        return mask.ToString();
     }
 
     private string ObtMascaraDeZpath_bitDefecto1(string s, string MensajeError)
@@ -477,17 +477,17 @@ public partial class LogicBuild : IModule
             return "65535";
         }
 
-        int num = 1;
-        int num2 = 0;
+        int bit = 1;
+        int mask = 0;
         int i = 0;
         foreach (IICFElement item in iICFElementListFromString)
         {
             if (((string)(item as Attrib).Value).Trim().Equals("true"))
             {
-                num2 |= num;
+                mask |= bit;
             }
 
-            num *= 2;
+            bit *= 2;
             i++;
             if (i > 16)
             {
@@ -500,25 +500,25 @@ public partial class LogicBuild : IModule
         // "true,false,true", the result is 0b1111111111111101 = 65533.
         for (; i < 16; i++)
         {
-            num2 |= num;
-            num *= 2;
+            mask |= bit;
+            bit *= 2;
         }
 
-        return num2.ToString();
+        return mask.ToString();
     }
 
     private string ObtMascaraDeZpath32(string s, string MensajeError)
     {
-        int num = 1;
-        int num2 = 0;
-        int num3 = 0;
+        int bit = 1;
+        int mask = 0;
+        int count = 0;
         try
         {
             IEnumerable<IICFElement> iICFElementListFromString = GetIICFElementListFromString(s, IED_compilandose);
             if (iICFElementListFromString == null || iICFElementListFromString.Count() == 0)
             {
                 // Unlike the 16-bit variant, an empty list gives an empty string here and not "0".
-                // Bit 31 makes num2 negative, so 32 "true" values return "-1".
+                // Bit 31 makes mask negative, so 32 "true" values return "-1".
                 return "";
             }
 
@@ -526,12 +526,12 @@ public partial class LogicBuild : IModule
             {
                 if (((string)(item as Attrib).Value).Trim().Equals("true"))
                 {
-                    num2 |= num;
+                    mask |= bit;
                 }
 
-                num *= 2;
-                num3++;
-                if (num3 > 32)
+                bit *= 2;
+                count++;
+                if (count > 32)
                 {
                     AñadeAListaAvisosDeveloper(MensajeError, AVISO, LectorXML.LineNumber);
                     return "";
@@ -545,7 +545,7 @@ public partial class LogicBuild : IModule
             return "";
         }
 
-        return num2.ToString();
+        return mask.ToString();
     }
 
     private string HazGetCanOperMask(string s)
@@ -566,9 +566,9 @@ public partial class LogicBuild : IModule
     /// </summary>
     private bool BitIntTest(uint varInt, int ipos)
     {
-        uint num = 1u;
-        num <<= ipos;
-        if ((varInt & num) > 0)
+        uint bit = 1u;
+        bit <<= ipos;
+        if ((varInt & bit) > 0)
         {
             return true;
         }
@@ -578,9 +578,9 @@ public partial class LogicBuild : IModule
 
     private uint BitIntTest_ToNum(uint varInt, int ipos)
     {
-        uint num = 1u;
-        num <<= ipos;
-        if ((varInt & num) != 0)
+        uint bit = 1u;
+        bit <<= ipos;
+        if ((varInt & bit) != 0)
         {
             return 1u;
         }
@@ -590,16 +590,16 @@ public partial class LogicBuild : IModule
 
     private uint BitInt(uint varInt, int pos, uint valor)
     {
-        uint num = 1u;
-        num <<= pos;
+        uint bit = 1u;
+        bit <<= pos;
         if (valor == 1u)
         {
-            varInt |= num;
+            varInt |= bit;
         }
         else
         {
             // Any valor other than 1 clears the bit, including 2.
-            varInt &= ~num;
+            varInt &= ~bit;
         }
 
         return varInt;
@@ -655,8 +655,8 @@ public partial class LogicBuild : IModule
 
     private string HazIsNumeric(string s)
     {
-        string text = s;
-        int num = 0;
+        string original = s;
+        int start = 0;
         s = EntreParent(s);
         s = s.Trim();
         try
@@ -666,36 +666,36 @@ public partial class LogicBuild : IModule
             // single leading "-" to be accepted.
             if (array.Length != 2)
             {
-                AñadeAListaAvisosDeveloper("Build - HazIsNumeric - La función debe tener 2 parametros : " + text, ERROR, CurrentBuildElement.Linea);
+                AñadeAListaAvisosDeveloper("Build - HazIsNumeric - La función debe tener 2 parametros : " + original, ERROR, CurrentBuildElement.Linea);
                 UltimaOperFuncOK = false;
                 return "";
             }
 
             array[0] = array[0].Trim();
             array[1] = array[1].Trim();
-            string text2 = ObtValor(array[0], 0, false);
-            string text3 = ObtValor(array[1], 0, false);
-            text3 = text3.ToLower();
-            text2 = text2.ToLower();
-            if (string.IsNullOrEmpty(text2))
+            string value = ObtValor(array[0], 0, false);
+            string allowNegative = ObtValor(array[1], 0, false);
+            allowNegative = allowNegative.ToLower();
+            value = value.ToLower();
+            if (string.IsNullOrEmpty(value))
             {
                 return "";
             }
 
-            if (text3.Equals("true") && text2.StartsWith("-"))
+            if (allowNegative.Equals("true") && value.StartsWith("-"))
             {
-                num = 1;
+                start = 1;
             }
             else
             {
-                num = 0;
+                start = 0;
             }
 
             // Only digits are allowed, so "1.5" and "+3" give "false". A lone "-" with negatives
             // allowed gives "true", because no characters remain to check.
-            for (int i = num; i < text2.Length; i++)
+            for (int i = start; i < value.Length; i++)
             {
-                if (!char.IsDigit(text2, i))
+                if (!char.IsDigit(value, i))
                 {
                     return "false";
                 }
@@ -763,34 +763,34 @@ public partial class LogicBuild : IModule
             s = EntreParent(s);
             text = ObtValor(s, 0, false);
             text = text.ToLower();
-            string text2 = text.StartsWith("0x") ? text.Substring(2) : text;
+            string hex = text.StartsWith("0x") ? text.Substring(2) : text;
             if (!text.StartsWith("0x"))
             {
                 // Decimal input is turned into hex. A negative number produces 8 hex digits in
                 // two's complement form.
-                text2 = Convert.ToString(int.Parse(text), 16);
+                hex = Convert.ToString(int.Parse(text), 16);
             }
 
-            string text3 = "";
+            string zeros = "";
             // The value is padded to 8 digits, or cut down to its last 8. For example, 255 gives
-            // "0x000000FF". A "0x" input has its prefix removed from text2 before padding, so
+            // "0x000000FF". A "0x" input has its prefix removed from hex before padding, so
             // "0x1f" becomes "0x0000001F".
-            if (text2.Length < 8)
+            if (hex.Length < 8)
             {
-                int num = 8 - text2.Length;
-                for (int i = 0; i < num; i++)
+                int missing = 8 - hex.Length;
+                for (int i = 0; i < missing; i++)
                 {
-                    text3 += "0";
+                    zeros += "0";
                 }
 
-                text2 = text3 + text2;
+                hex = zeros + hex;
             }
-            else if (text2.Length > 8)
+            else if (hex.Length > 8)
             {
-                text2 = text2.Substring(text2.Length - 8);
+                hex = hex.Substring(hex.Length - 8);
             }
 
-            return "0x" + text2.ToUpper();
+            return "0x" + hex.ToUpper();
         }
         catch (Exception ex)
         {
@@ -808,32 +808,32 @@ public partial class LogicBuild : IModule
             s = EntreParent(s);
             text = ObtValor(s, 0, false);
             text = text.ToLower();
-            string text2 = text.StartsWith("0x") ? text.Substring(2) : text;
+            string hex = text.StartsWith("0x") ? text.Substring(2) : text;
             if (!text.StartsWith("0x"))
             {
                 // Decimal input is parsed as a float and truncated, so 12.7 gives "c".
-                text2 = Convert.ToString((int)float.Parse(text), 16);
+                hex = Convert.ToString((int)float.Parse(text), 16);
             }
 
-            string text3 = "";
+            string zeros = "";
             // The value is padded or cut to 4 hex digits. For example, 300 gives "0x012C", and
             // 70000 keeps "0x1170".
-            if (text2.Length < 4)
+            if (hex.Length < 4)
             {
-                int num = 4 - text2.Length;
-                for (int i = 0; i < num; i++)
+                int missing = 4 - hex.Length;
+                for (int i = 0; i < missing; i++)
                 {
-                    text3 += "0";
+                    zeros += "0";
                 }
 
-                text2 = text3 + text2;
+                hex = zeros + hex;
             }
-            else if (text2.Length > 4)
+            else if (hex.Length > 4)
             {
-                text2 = text2.Substring(text2.Length - 4);
+                hex = hex.Substring(hex.Length - 4);
             }
 
-            return "0x" + text2.ToUpper();
+            return "0x" + hex.ToUpper();
         }
         catch (Exception ex)
         {
@@ -851,11 +851,11 @@ public partial class LogicBuild : IModule
             s = EntreParent(s);
             s2 = ObtValor(s, 0, false);
             s2 = s2.ToLower();
-            int num = 0;
-            num = ((!s2.StartsWith("0x")) ? int.Parse(s2) : Convert.ToInt32(s2, 16));
+            int value = 0;
+            value = ((!s2.StartsWith("0x")) ? int.Parse(s2) : Convert.ToInt32(s2, 16));
             // Only the low 16 bits are kept. For example, 70000 gives 4464, and -1 gives 65535.
-            int num2 = num & 0xFFFF;
-            return num2.ToString();
+            int low16 = value & 0xFFFF;
+            return low16.ToString();
         }
         catch (Exception ex)
         {
@@ -873,15 +873,15 @@ public partial class LogicBuild : IModule
             s = EntreParent(s);
             s2 = ObtValor(s, 0, false);
             s2 = s2.ToLower();
-            uint num = 0u;
+            uint value = 0u;
             // A leading "#" is treated as hex. "#ff" gives 255. Negative decimals throw.
             if (s2.StartsWith("#"))
             {
                 s2 = "0x" + s2.Substring(1);
             }
 
-            num = ((!s2.StartsWith("0x")) ? uint.Parse(s2) : Convert.ToUInt32(s2, 16));
-            return num.ToString();
+            value = ((!s2.StartsWith("0x")) ? uint.Parse(s2) : Convert.ToUInt32(s2, 16));
+            return value.ToString();
         }
         catch (Exception ex)
         {
