@@ -372,13 +372,13 @@ namespace LogicBuildSpace
                                                          List<string> BloqueInfos, IED currentIED, string varRef = "")
         {
             // Add a new element with the type of the output
-            byte typeIndicator = 0;
+            byte typeIndicator = FLOAT_BYTE_INDICATOR;
             // OpcodesDictionary must contain opcType, or the indexer throws.
             if (DefOpcodesWithAnalogOutput.Contains(byte.Parse(OpcodesDictionary[opcType])))
             {
                 if (DefOpcodesWithIntegerOutput.Contains(opcType))
                 {
-                    typeIndicator = 1;
+                    typeIndicator = INTEGER_BYTE_INDICATOR;
                 }
                 else
                 {
@@ -393,13 +393,13 @@ namespace LogicBuildSpace
                             switch (varRefStruct.getAllChildren.OfType<Attrib>().Single(at => at.Name == "dataType")._value)
                             {
                                 case "0":
-                                    typeIndicator = 0;
+                                    typeIndicator = FLOAT_BYTE_INDICATOR;
                                     break;
                                 case "1":
-                                    typeIndicator = 1;
+                                    typeIndicator = INTEGER_BYTE_INDICATOR;
                                     break;
                                 default:
-                                    typeIndicator = 0;
+                                    typeIndicator = FLOAT_BYTE_INDICATOR;
                                     break;
                             }
                         }
