@@ -224,7 +224,7 @@ namespace LogicBuildSpace
                 // The resolved text loses its first two characters. If more than four remain, two
                 // more are dropped, and the rest is read as hex. For example, "0x1A2B" becomes
                 // "1A2B", which is 6699.
-                string analogId = ZpathOperators.ZpathObtResultado((string)("#" + Params[0] + "/" + Params[1] + "#")).Trim().Substring(2);
+                string analogId = ZpathOperators.ZpathObtResultado("#" + Params[0] + "/" + Params[1] + "#").Trim().Substring(2);
                 // IntermediateValue keeps the text before the optional second cut, with a leading
                 // space.
                 IntermediateValue = " " + analogId;
@@ -237,7 +237,7 @@ namespace LogicBuildSpace
 
                 // Any type other than FLOAT32 sets bit 15. For example, 6699 becomes 6699 | 32768
                 // = 39467.
-                if (!ZpathOperators.ZpathObtResultado((string)("#" + Params[0] + "/" + Params[2] + "#")).Trim().Equals("FLOAT32"))
+                if (!ZpathOperators.ZpathObtResultado("#" + Params[0] + "/" + Params[2] + "#").Trim().Equals("FLOAT32"))
                 {
                     Return |= 1 << 15;
                 }
@@ -515,7 +515,7 @@ namespace LogicBuildSpace
                 // Loop 
                 foreach (IICFElement item in matches)
                 {
-                    idRefValue2 = ZpathOperators.ZpathObtResultado((string)("#./Attrib[@name='idref']#"), item);
+                    idRefValue2 = ZpathOperators.ZpathObtResultado("#./Attrib[@name='idref']#", item);
                     // Items whose idref has no numeric entry in the dictionary are skipped. The
                     // numeric value is used directly as the index into Uint32MemBlock.
                     if (int.TryParse(GetValueFromDicco(DIGSIGDICCO, idRefValue2), out identifier_int))

@@ -150,7 +150,7 @@ namespace LogicBuildSpace
                         {
                             // This cast throws for a node that is not a DataUnit; the catch below
                             // then reports it and returns null.
-                            DataUnit DU = (DataUnit)(object)Cymemex.Common.ICFDataManager.Models.ZpathOperators.UltimoNodoZpathEvaluado;
+                            DataUnit DU = (DataUnit)Cymemex.Common.ICFDataManager.Models.ZpathOperators.UltimoNodoZpathEvaluado;
 
                             if (DU.Use != null && DU.Use.Length > 0 && DU.Use.Equals("required"))
                             {
