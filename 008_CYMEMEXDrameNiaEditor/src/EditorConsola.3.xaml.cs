@@ -131,7 +131,7 @@ namespace CYMEMEX.DrameNia.Editor
             }
         }
 
-#if false // repeat of RefsValComun in EditorConsola.13.cs (that copy builds: it keeps the first value, as RecalculaValor and AddListRec expect)
+#if false // repeat of RefsValComun in EditorConsola.CommonAttribs.cs (that copy builds: it keeps the first value, as RecalculaValor and AddListRec expect)
         /// <summary>
         /// This is a struct, so AddRef changes _value only on the instance it is called on. Copies
         /// share the same refs list, though, so an added reference shows up in every copy.

@@ -24,7 +24,7 @@ namespace CYMEMEX.DrameNia.Editor {
     /// Clase para el control del usuario : EditorConsola
     /// </summary>
     public partial class EditorConsola : System.Windows.Controls.UserControl {
-#if false // repeat of the fields declared in EditorConsola.10.cs and EditorConsola.cs (those copies compile)
+#if false // repeat of the fields declared in EditorConsola.Init.cs and EditorConsola.cs (those copies compile)
         public static ToolBoxView toolBoxView { get; set; }
         public static StatusView statView { get; set; }
         public BlockPagesContainer superBlockPagesList;
