@@ -42,50 +42,20 @@ namespace HookHandlerAssembly
             uint handleProgram = Programs.K5DB_FindProgram(hClient, hProject, ProgramName);
             // The code is kept in result; only 0 is treated as success.
             result = Programs.K5DB_ExportProgram(hClient, hProject, handleProgram, ExportedFilePath);
-            bool flag = result == 0U;
-            bool flag2;
-            if (flag)
-            {
-                flag2 = true;
-            }
-            else
-            {
-                flag2 = false;
-            }
-            return flag2;
+            return result == 0U;
         }
 
         public bool ImportProgram(string ImportedFilePath, string NewProgramName)
         {
             result = Programs.K5DB_ImportProgram(hClient, hProject, ImportedFilePath, NewProgramName);
-            bool flag = result == 0U;
-            bool flag2;
-            if (flag)
-            {
-                flag2 = true;
-            }
-            else
-            {
-                flag2 = false;
-            }
-            return flag2;
+            return result == 0U;
         }
         public bool ImportGroupVariables(string ImportFilePath, string GroupName)
         {
             // Works from the project path, not the open handles. The relative log name resolves
             // against the current working directory.
             result = K5Cmp.K5CmpImportVariables(projectPath, GroupName, ImportFilePath, "ziverror.log", 1U, 0U);
-            bool flag = result == 0U;
-            bool flag2;
-            if (flag)
-            {
-                flag2 = true;
-            }
-            else
-            {
-                flag2 = false;
-            }
-            return flag2;
+            return result == 0U;
         }
 
         /// <summary>
@@ -98,8 +68,7 @@ namespace HookHandlerAssembly
             uint newVarHandle = Variables.CreateVar(hClient, hProject, handleGroup, -1, VarType, 0U, 0U, dwFlags, VarName);
             Comments.SetComment(hClient, hProject, newVarHandle, 1U, VarTag);
             Properties.SetProperty(hClient, hProject, newVarHandle, 256U, VarUserGroup);
-            bool @lock = Lock;
-            if (@lock)
+            if (Lock)
             {
                 Variables.LockVar(hClient, hProject, handleGroup, newVarHandle);
             }
@@ -113,8 +82,7 @@ namespace HookHandlerAssembly
             Comments.SetComment(hClient, hProject, newVarHandle, 1U, VarTag);
             Properties.SetProperty(hClient, hProject, newVarHandle, 256U, VarUserGroup);
             Properties.SetProperty(hClient, hProject, newVarHandle, 4096U, EMBEBED);
-            bool @lock = Lock;
-            if (@lock)
+            if (Lock)
             {
                 Variables.LockVar(hClient, hProject, handleGroup, newVarHandle);
             }
