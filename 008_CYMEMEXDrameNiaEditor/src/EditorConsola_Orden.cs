@@ -183,7 +183,7 @@ namespace CYMEMEX.DrameNia.Editor {
         //Obtener y ordenar los elementos del SVG actual
         public void OrderElementsAtCurrentPage() {
             string TextLangKey = "";
-            string text = "";
+            string toolTipText = "";
             Image imageRepresentation = null;
             int additionalBaseOrderElementsAtSVG = 0;
 
@@ -200,19 +200,19 @@ namespace CYMEMEX.DrameNia.Editor {
                         if (HMIDataObj.linkedElemDib == null) {
                             additionalBaseOrderElementsAtSVG++;
                         } else if (HMIDataObj.linkedElemDib is ElemDibujo) {
-                            // text is not reset inside the loop, so an element without a tooltip
+                            // toolTipText is not reset inside the loop, so an element without a tooltip
                             // shows the tooltip of the previous one.
                             if ((HMIDataObj.linkedElemDib as ElemDibujo).elem.ToolTip != null)
-                                text = (HMIDataObj.linkedElemDib as ElemDibujo).elem.ToolTip.ToString();
+                                toolTipText = (HMIDataObj.linkedElemDib as ElemDibujo).elem.ToolTip.ToString();
 
                             CYMEMEX_ImgMngr.ToImage(GetActivePage().drSurface, (HMIDataObj.linkedElemDib as ElemDibujo).elem, out imageRepresentation);
 
-                            string text2 = text;
+                            string elementName = toolTipText;
                             object signalRef = HMIDataObjMngr.GetSignalRefAttrib(HMIDataObj);
                             if (signalRef != null)
-                                text2 = text + " : " + (signalRef as Attrib).Value?.ToString();
+                                elementName = toolTipText + " : " + (signalRef as Attrib).Value?.ToString();
 
-                            ElementDataOrder element = new ElementDataOrder(HMIDataObj.Order, "", text2, TextLangKey, "", imageRepresentation);
+                            ElementDataOrder element = new ElementDataOrder(HMIDataObj.Order, "", elementName, TextLangKey, "", imageRepresentation);
                             element.Code = HMIDataObj.GetHashCode();
                             listElemDataOrder.Add(element);
                         }
