@@ -863,12 +863,7 @@ namespace CYMEMEX.DrameNia.Editor
 
         public static bool SimulaBooleano()
         {
-            int num;
-            if (CYMEMEX_Misc.rand.Next(0, 2) != 0)
-                num = 1;
-            else
-                num = 0;
-            return num != 0;
+            return CYMEMEX_Misc.rand.Next(0, 2) != 0;
         }
         public static string TextBackGroundColor(ScreenDef scrProp,string color)
         {
