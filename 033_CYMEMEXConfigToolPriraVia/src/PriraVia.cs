@@ -182,7 +182,7 @@ namespace CYMEMEX.ConfigTool.PriraVia
                 cmpBuild.ResetBuild(IED_Actual, "CPT", ref buildPath);
                 cmpBuild.InitializeBuildProccess();
 
-                _Format cptFormat = IED_Actual.Header.SupportedExportFormats.Formats.SingleOrDefault(format => (format as DataUnit).Name == "CPT");
+                _Format cptFormat = IED_Actual.Header.SupportedExportFormats.Formats.SingleOrDefault(format => format.Name == "CPT");
                 if (cptFormat != null)
                 {
                     buildPath = cptFormat.Template;
@@ -195,18 +195,18 @@ namespace CYMEMEX.ConfigTool.PriraVia
 
 
                 //Checksum to send:ConfigName_Version_ResumeCMP_CRCIED
-                DataUnit configInfo = IED_Actual.Header.Info.Groups.Single(grp => (grp as DataUnit).Name == "ConfigInfo");
-                string configName = configInfo.getAllChildren.OfType<Attrib>().Single(at => (at as DataUnit).Name == "configName").Value.ToString();
+                DataUnit configInfo = IED_Actual.Header.Info.Groups.Single(grp => grp.Name == "ConfigInfo");
+                string configName = configInfo.getAllChildren.OfType<Attrib>().Single(at => at.Name == "configName").Value.ToString();
                 ExtMethodsForICF.UpdateChecksumWithoutSaving(DataSource.ICF);
                 // The checksum argument is configName_configVersion.00_IED-CRC. The resume variant
                 // swaps in the CMP checksum.
-                string checksum = configName + "_" + configInfo.getAllChildren.OfType<Attrib>().Single(at => (at as DataUnit).Name == "configVersion").Value?.ToString() + ".00_" + Checksum.ChecksumAttrib(IED_Actual).Value?.ToString();
+                string checksum = configName + "_" + configInfo.getAllChildren.OfType<Attrib>().Single(at => at.Name == "configVersion").Value?.ToString() + ".00_" + Checksum.ChecksumAttrib(IED_Actual).Value?.ToString();
                 if (checksumCMPcFile == 0)
                     checksumresume = checksum;
                 else
                 {
                     Checksum.ChecksumResumeCMPAttrib(IED_Actual).Value = checksumCMPcFile.ToString() ?? "";
-                    checksumresume = configName + "_" + configInfo.getAllChildren.OfType<Attrib>().Single(at => (at as DataUnit).Name == "configVersion").Value?.ToString() + ".00_" + Checksum.ChecksumResumeCMPAttrib(IED_Actual).Value?.ToString();
+                    checksumresume = configName + "_" + configInfo.getAllChildren.OfType<Attrib>().Single(at => at.Name == "configVersion").Value?.ToString() + ".00_" + Checksum.ChecksumResumeCMPAttrib(IED_Actual).Value?.ToString();
                 }
 
                 string iecFolder = ProfilesFunctions.GetIECFolder(IED_Actual.ModelType.Trim());
@@ -341,7 +341,7 @@ namespace CYMEMEX.ConfigTool.PriraVia
             cmpBuild.FillResourcesDicco(LogicBuild.diccos);
             if (cmpBuild.SacaBytesPara_CMP(ref cmpInfo) == true)
             {                
-                DataUnit configInfo = ied.Header.Info.Groups.Single(grp => (grp as DataUnit).Name == "ConfigInfo");
+                DataUnit configInfo = ied.Header.Info.Groups.Single(grp => grp.Name == "ConfigInfo");
                 // A missing ResumeCmp attribute gives 0, which callers read as "no CMP checksum".
                 if (configInfo.GetAllChildrenDeep().SingleOrDefault(at => at.Name == "ResumeCmp") != null)
                     checksumCMP = configInfo.GetAllChildrenDeep().OfType<Attrib>().Single(at => at.Name == "ResumeCmp").Value.ToString();
@@ -1371,7 +1371,7 @@ namespace CYMEMEX.ConfigTool.PriraVia
                         {
                             if (string.IsNullOrEmpty(data.nFunConv) == false && data.nFunConv != "NULL" && data.nFunConv != "null" && data.nFunConv != "0")
                             {
-                                convertedValue = (string)ConvertValueZPToCIDFormat(data.nFunConv, sourceValue, data, ntable);
+                                convertedValue = ConvertValueZPToCIDFormat(data.nFunConv, sourceValue, data, ntable);
 
                             }
                             else
@@ -1445,7 +1445,7 @@ namespace CYMEMEX.ConfigTool.PriraVia
                             }
                             else
                             {
-                                value = TypeConversions.OctetStringToUInt16Array((string)sourceValue);
+                                value = TypeConversions.OctetStringToUInt16Array(sourceValue);
 
                             }
                             for (int i = 0; i < value.Length; i++)
@@ -1838,7 +1838,7 @@ namespace CYMEMEX.ConfigTool.PriraVia
                     {
                         Attrib featureAttrib = element as Attrib;
                         object numTabla = featureAttrib.SCLConvFromCID();
-                        if (numTabla != null && featureAttrib.Value.ToString().Trim() != (string)numTabla.ToString().Trim())
+                        if (numTabla != null && featureAttrib.Value.ToString().Trim() != numTabla.ToString().Trim())
                             featureAttrib.Value = numTabla.ToString();
                     }
 
