@@ -292,7 +292,7 @@ namespace CYMEMEX.DrameNia.Editor
             repFig.HorizontalAlignment = HorizontalAlignment.Center;
             repFig.Stretch = Stretch.Uniform;
             repFig.VerticalAlignment = VerticalAlignment.Center;
-            repFig.Source = ((Visual)drFig).BitmapSource();
+            repFig.Source = drFig.BitmapSource();
 
             Canvas.SetLeft(drFig, src.X);
             Canvas.SetTop(drFig, src.Y);

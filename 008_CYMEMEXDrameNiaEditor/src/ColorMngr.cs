@@ -288,19 +288,19 @@ namespace CYMEMEX.DrameNia.Editor
                     {
                         // Each SLD entry is cast to SVGGroup. An entry of any other type would
                         // throw here.
-                        for (int j = 0; j < ((Cymemex.Common.ICFDataManager.Models.SVGGroup)hmi.SLDList.SLDs[i]).SVGs.Count; j++)
+                        for (int j = 0; j < hmi.SLDList.SLDs[i].SVGs.Count; j++)
                         {
                             // Se deben actualizar también la definiciones de SVGs
-                            Cymemex.Common.ICFDataManager.Operators.SVGManager.SetBackGroundColorAtDef(((Cymemex.Common.ICFDataManager.Models.SVGGroup)hmi.SLDList.SLDs[i]).SVGs[j].svgListElements, newColor);
+                            Cymemex.Common.ICFDataManager.Operators.SVGManager.SetBackGroundColorAtDef(hmi.SLDList.SLDs[i].SVGs[j].svgListElements, newColor);
 
                             // SVGs without an open DrawingPage only get their definition updated
                             // above.
-                            if (((Cymemex.Common.ICFDataManager.Models.SVGGroup)hmi.SLDList.SLDs[i]).SVGs[j].linkedDrPage == null) continue;
-                            if (!(((Cymemex.Common.ICFDataManager.Models.SVGGroup)hmi.SLDList.SLDs[i]).SVGs[j].linkedDrPage is DrawingPage)) continue;
+                            if (hmi.SLDList.SLDs[i].SVGs[j].linkedDrPage == null) continue;
+                            if (!(hmi.SLDList.SLDs[i].SVGs[j].linkedDrPage is DrawingPage)) continue;
                             // The starting page may come up again in this loop. By then its colour
                             // already equals newColor, so no second undo entry is written for it.
                             // Every other page gets its own undo entry.
-                            UpdateColorBackGroundAtPage(ed, ((Cymemex.Common.ICFDataManager.Models.SVGGroup)hmi.SLDList.SLDs[i]).SVGs[j].linkedDrPage as DrawingPage, newColor);
+                            UpdateColorBackGroundAtPage(ed, hmi.SLDList.SLDs[i].SVGs[j].linkedDrPage as DrawingPage, newColor);
                         }
                     }
                 }

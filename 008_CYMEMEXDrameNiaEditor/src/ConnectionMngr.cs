@@ -37,7 +37,7 @@ namespace CYMEMEX.DrameNia.Editor
             // is the same instance wins, and null is returned when none matches.
             List<ElemDibujo> FEligados = new List<ElemDibujo>();
             // Todos los elementos debajo de FEparent
-            GestionDibujos.ObtenElementosEnCanvas(drSurface as Canvas, FEligados, true, GestionDibujos.EsDeTipo, Tool.Ficha);
+            GestionDibujos.ObtenElementosEnCanvas(drSurface, FEligados, true, GestionDibujos.EsDeTipo, Tool.Ficha);
             for (int i = 0;i < FEligados.Count;i++)
             {
                 if (FEligados[i].comsConn!=null && FEligados[i].comsConn.ied!=null)

@@ -519,7 +519,7 @@ namespace CYMEMEX.DrameNia.Editor
                                 if ((lstParam[0] as Attrib).Old_value != null) // Es un string
                                 {
                                     String psrt = (lstParam[0] as Attrib).Old_value.ToString();
-                                    Object obj = DataOperators.GetReferencedElement(psrt, (DataUnit)(lstParam[0] as Attrib), false, true);
+                                    Object obj = DataOperators.GetReferencedElement(psrt, lstParam[0] as Attrib, false, true);
                                     if (obj != null)
                                         pref = (obj as Item).Desc;
                                 }

@@ -550,7 +550,7 @@ namespace CYMEMEX.DrameNia.Editor
                     // Figures are redrawn on the target surface using the active page's stroke
                     // colour and monochrome setting, not the colour of the original.
                     actEl = new ElemDibujo(refEditorHMI,
-                                            ((origElem as FrameworkElement).Tag as ElemDibujo).tipo_elem,
+                                            (origElem.Tag as ElemDibujo).tipo_elem,
                                             newPage.drSurface.DrawNewAnyGraphFigure(origElem.DefFigure,
                                                                                     newPage.drSurface.Background,
                                                                                     CYMEMEX_HMI_Converters.GetBrushFromString(refEditorHMI.superBlockPagesList.ActiveBlockPage.GetListAvailableColors(PrgConst.ListColor.stroke, 0)),

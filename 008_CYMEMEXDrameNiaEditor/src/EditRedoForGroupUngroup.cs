@@ -840,7 +840,7 @@ namespace CYMEMEX.DrameNia.Editor {
         public ImgChangeCommand(Image img, Uri oldUri, Uri newUri, DrawingSurface container) {
             this._NumLevel = 1;
             // Elemts stays empty because the image control is not kept as an ElemDibujo.
-            this._FmElement = img as Image;
+            this._FmElement = img;
             this._oldUri = oldUri;
             this._newUri = newUri;
             this._Container = container;            

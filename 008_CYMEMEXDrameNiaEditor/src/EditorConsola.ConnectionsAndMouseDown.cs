@@ -606,7 +606,7 @@ namespace CYMEMEX.DrameNia.Editor
         {
             TracerScreen.WriteLine("drSurface_MouseWheel(),e.Delta={0}", e.Delta);
             // Only Ctrl+wheel zooms; a plain wheel is left unhandled so the page can scroll.
-            bool bCtrl = (((ModifierKeys)Keyboard.Modifiers & ModifierKeys.Control) > 0);
+            bool bCtrl = ((Keyboard.Modifiers & ModifierKeys.Control) > 0);
 
             if( !bCtrl )
                 return;

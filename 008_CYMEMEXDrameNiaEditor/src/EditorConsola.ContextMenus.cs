@@ -526,8 +526,8 @@ namespace CYMEMEX.DrameNia.Editor
                     // otherwise the stereotype must be allowed and visible on both the "SLD" and
                     // "Position" page types.
                     if (sh == null ||
-                        (HMIDataObjMngr.IsStereotypeAllowedAndVisible(sh, (GestionDibujos.GetDataObject(fwelem) as HMIDataObject).Stereotype, "SLD") &&
-                        HMIDataObjMngr.IsStereotypeAllowedAndVisible(sh, (GestionDibujos.GetDataObject(fwelem) as HMIDataObject).Stereotype, "Position")))
+                        (HMIDataObjMngr.IsStereotypeAllowedAndVisible(sh, GestionDibujos.GetDataObject(fwelem).Stereotype, "SLD") &&
+                        HMIDataObjMngr.IsStereotypeAllowedAndVisible(sh, GestionDibujos.GetDataObject(fwelem).Stereotype, "Position")))
                          AddPositionVisibilityOptionsMenuItem(elemContextMenu, fwelem);
                 }
 

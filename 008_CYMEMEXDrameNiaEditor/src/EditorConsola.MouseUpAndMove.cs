@@ -231,7 +231,7 @@ namespace CYMEMEX.DrameNia.Editor
             try
             {
                 // para mostrar la posición del cursor en la Status bar
-                Point rel2CanvasPoint = args.GetPosition((IInputElement)superBlockPagesList.ActiveBlockPage.ActivePage.drSurface);
+                Point rel2CanvasPoint = args.GetPosition(superBlockPagesList.ActiveBlockPage.ActivePage.drSurface);
 
                 // acotar a página / Canvas, porque el IsMouseCapture en Move no parece hacerlo
                 if (rel2CanvasPoint.X < 0)

@@ -153,7 +153,7 @@ namespace CYMEMEX.DrameNia.Editor
                 double agfAngDeg = anyGraphFig.GetRotDeg();
                 AnyGraphFigure newGraphFigure = new AnyGraphFigure(newAnyFig, superBlockPagesList.ActiveBlockPage.Background,
                     superBlockPagesList.ActiveBlockPage.Foreground, superBlockPagesList.ActiveBlockPage.IsMonoChrome);
-                GestionDibujos.ReplaceElem(((anyGraphFig as FrameworkElement).Tag as ElemDibujo), newGraphFigure);
+                GestionDibujos.ReplaceElem((anyGraphFig.Tag as ElemDibujo), newGraphFigure);
                 // The original scale is reapplied to the new figure so that its on-screen size is
                 // preserved.
                 newGraphFigure.Scale = scale;
@@ -566,7 +566,7 @@ namespace CYMEMEX.DrameNia.Editor
 
                 // An element entry of the original's type is built for the new figure. This
                 // requires the original's Tag to be an ElemDibujo.
-                ElemDibujo elem = new ElemDibujo(this, ((anyGraphFig as FrameworkElement).Tag as ElemDibujo).tipo_elem, newGraphFigure);
+                ElemDibujo elem = new ElemDibujo(this, (anyGraphFig.Tag as ElemDibujo).tipo_elem, newGraphFigure);
                 // Layout is updated so the new figure has measured sizes before it is added to the
                 // selection group.
                 UpdateLayout();                

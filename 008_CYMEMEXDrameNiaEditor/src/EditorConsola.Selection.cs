@@ -36,8 +36,8 @@ namespace CYMEMEX.DrameNia.Editor
                 case 1:
                     //Posicionamos la barra de estado
                     statView.UpdateMsgAtStatus(
-                        "x:" + Canvas.GetLeft((UIElement)GetElementFromSelectionAtIndex(0)).ToString() +
-                        " y:" + Canvas.GetTop((UIElement)GetElementFromSelectionAtIndex(0)).ToString());
+                        "x:" + Canvas.GetLeft(GetElementFromSelectionAtIndex(0)).ToString() +
+                        " y:" + Canvas.GetTop(GetElementFromSelectionAtIndex(0)).ToString());
                     //Escalado
                     if (GestionDibujos.CanObjectBeScaled(GetActivePage().Svg, listSelectedItems[0]))
                         SetScaleOfElement(listSelectedItems[0]);
@@ -465,9 +465,9 @@ namespace CYMEMEX.DrameNia.Editor
                         if (fmEle.Visibility == Visibility.Visible)
                             elements2Hide.Add(fmEle);
                         if (ed.elemLabel.Visibility == Visibility.Visible)
-                            elements2Hide.Add(ed.elemLabel as FrameworkElement);
+                            elements2Hide.Add(ed.elemLabel);
                         if (ed.warningIndic.Visibility == Visibility.Visible)
-                            elements2Hide.Add(ed.warningIndic as FrameworkElement);
+                            elements2Hide.Add(ed.warningIndic);
                         if (ed.sideImg._img.Visibility == Visibility.Visible)
                             elements2Hide.Add(ed.sideImg._img);
                     }
@@ -606,7 +606,7 @@ namespace CYMEMEX.DrameNia.Editor
                     if (objDataDef.fixedX && objDataDef.fixedY)
                     {
                         errList.Add(PrgDef.PosError.NoMove);
-                        CentralConsoleAndErrorManager.ThrowWarning(((DataUnit)GestionDibujos.GetDataObject(fmEle)).Desc + ": " + Translation.UITextLookupConverter.Traduccion("MsgObjectCannotBeMoved"));
+                        CentralConsoleAndErrorManager.ThrowWarning(GestionDibujos.GetDataObject(fmEle).Desc + ": " + Translation.UITextLookupConverter.Traduccion("MsgObjectCannotBeMoved"));
                         continue; //No movemos este objeto
                     }
                 }

@@ -45,7 +45,7 @@ namespace CYMEMEX.DrameNia.Editor
 
             // Only figures with no object definition, or with neither fixedX nor fixedY set, can
             // be rotated; if either axis is fixed the call does nothing and gives no beep.
-            if (GetDataObjectDef(f_e) == null || (!GetDataObjectDef((FrameworkElement)f_e).fixedX && !GetDataObjectDef((FrameworkElement)f_e).fixedY))
+            if (GetDataObjectDef(f_e) == null || (!GetDataObjectDef(f_e).fixedX && !GetDataObjectDef(f_e).fixedY))
             {
                 switch (GestionDibujos.GetTipo(f_e))
                 {
@@ -141,7 +141,7 @@ namespace CYMEMEX.DrameNia.Editor
 
             // Flipping follows the same rule as rotation: a figure with fixedX or fixedY set is
             // left untouched.
-            if (GetDataObjectDef(f_e) == null || (!GetDataObjectDef((FrameworkElement)f_e).fixedX && !GetDataObjectDef((FrameworkElement)f_e).fixedY))
+            if (GetDataObjectDef(f_e) == null || (!GetDataObjectDef(f_e).fixedX && !GetDataObjectDef(f_e).fixedY))
             {
                 switch (GestionDibujos.GetTipo(f_e))
                 {
@@ -211,7 +211,7 @@ namespace CYMEMEX.DrameNia.Editor
 
             // Flipping follows the same rule as rotation: a figure with fixedX or fixedY set is
             // left untouched.
-            if (GetDataObjectDef(f_e) == null || (!GetDataObjectDef((FrameworkElement)f_e).fixedX && !GetDataObjectDef((FrameworkElement)f_e).fixedY))
+            if (GetDataObjectDef(f_e) == null || (!GetDataObjectDef(f_e).fixedX && !GetDataObjectDef(f_e).fixedY))
             {
                 switch (GestionDibujos.GetTipo(f_e))
                 {

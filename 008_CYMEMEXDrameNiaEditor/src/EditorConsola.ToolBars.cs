@@ -89,7 +89,7 @@ namespace CYMEMEX.DrameNia.Editor
             if (myForeground != null)
                 txtBlk2customize.Foreground = myForeground;
             else
-                txtBlk2customize.Foreground = (Brush)CYMEMEX_HMI_Converters.GetBrushFromString(superBlockPagesList.ActiveBlockPage.SettingRanges.TextColor);
+                txtBlk2customize.Foreground = CYMEMEX_HMI_Converters.GetBrushFromString(superBlockPagesList.ActiveBlockPage.SettingRanges.TextColor);
 
             txtBlk2customize.FontFamily = new FontFamily(GetFontFamily());
             txtBlk2customize.FontSize = GetFontSize();

@@ -202,7 +202,7 @@ public partial class EditorConsola : UserControl
 		for(int i=0; i<LoadedGrp.HMIDataObjectList.Count; i++)
 			if( String.Compare(LoadedGrp.HMIDataObjectList[i].Stereotype, "tSIPCOHEADER", true)==0)
 			{
-				hmi_do_b=(LoadedGrp.HMIDataObjectList[i] as HMIDataObject);
+				hmi_do_b=LoadedGrp.HMIDataObjectList[i];
 				break;
 			}
 

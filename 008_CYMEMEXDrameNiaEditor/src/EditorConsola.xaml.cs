@@ -455,9 +455,9 @@ namespace CYMEMEX.DrameNia.Editor
             HMI h = null;
 
             if (superBlockPagesList.ActiveBlockPage._Ancestor is HMI)
-                h = (HMI)superBlockPagesList.ActiveBlockPage._Ancestor as HMI;
+                h = (HMI)superBlockPagesList.ActiveBlockPage._Ancestor;
             else if (superBlockPagesList.ActiveBlockPage._Ancestor is SLDiagram)
-                h = (HMI)((SVGGroup)superBlockPagesList.ActiveBlockPage._Ancestor as SLDiagram).getHMI();
+                h = ((SVGGroup)superBlockPagesList.ActiveBlockPage._Ancestor as SLDiagram).getHMI();
 
             if (h != null)
             {
@@ -755,13 +755,13 @@ namespace CYMEMEX.DrameNia.Editor
                 return;
             for (i = 0; i < refHMI.SLDList.SLDs.Count; i++)
             {
-                if (((SVGGroup)refHMI.SLDList.SLDs[i]).SVGs.Count > 0)
+                if (refHMI.SLDList.SLDs[i].SVGs.Count > 0)
                 {
                     npDef.SizeEnabled = false;
-                    npDef.Width = ((SVGGroup)refHMI.SLDList.SLDs[i]).SVGs[0].Width;
-                    npDef.Height = ((SVGGroup)refHMI.SLDList.SLDs[i]).SVGs[0].Height;
+                    npDef.Width = refHMI.SLDList.SLDs[i].SVGs[0].Width;
+                    npDef.Height = refHMI.SLDList.SLDs[i].SVGs[0].Height;
 
-                    if (String.IsNullOrEmpty(((SVGGroup)refHMI.SLDList.SLDs[i]).SVGs[0]._border))
+                    if (String.IsNullOrEmpty(refHMI.SLDList.SLDs[i].SVGs[0]._border))
                         npDef.Header = false;
                     else
                         npDef.Header = true;

@@ -421,17 +421,17 @@ namespace CYMEMEX.DrameNia.Editor
 					bool? resultShow;
 					string sldName = "";
 					string sldDesc = "";
-					string Id = ((SVG)drPage.Svg).Id;
+					string Id = drPage.Svg.Id;
 					bool isSLD = false;
 					// In autolink mode, diagram pages edit the group name and description through
 					// the diagram dialog. In that case Id is the diagram's ID, not the SVG's.
 					if (superBlockPagesList.ActiveBlockPage.pageDefinitions.IsAutolinkMode() && drPage.Svg.IsSLD)
 					{
-						if (((SVG)drPage.Svg).Parent is SLDiagram)
+						if (drPage.Svg.Parent is SLDiagram)
 						{
-							sldName = ((SLDiagram)((SVG)drPage.Svg).Parent as SLDiagram).GrpName;
-							sldDesc = ((SLDiagram)((SVG)drPage.Svg).Parent as SLDiagram).GrpDesc;
-							Id = ((SLDiagram)((SVG)drPage.Svg).Parent as SLDiagram).ID;
+							sldName = ((SLDiagram)drPage.Svg.Parent).GrpName;
+							sldDesc = ((SLDiagram)drPage.Svg.Parent).GrpDesc;
+							Id = ((SLDiagram)drPage.Svg.Parent).ID;
 						}
 						pageGrpDef = new PageGrpDefinition(sldName, sldDesc, pageDef);
 						resultShow = ShowSLDPageInfo(pageGrpDef);
@@ -443,10 +443,10 @@ namespace CYMEMEX.DrameNia.Editor
 					{
 						if (isSLD)
 						{
-							if (((SVG)drPage.Svg).Parent is SLDiagram)
+							if (drPage.Svg.Parent is SLDiagram)
 							{
-								((SLDiagram)((SVG)drPage.Svg).Parent as SLDiagram).GrpName = pageGrpDef.Name;
-								((SLDiagram)((SVG)drPage.Svg).Parent as SLDiagram).GrpDesc = pageGrpDef.Desc;
+								((SLDiagram)drPage.Svg.Parent).GrpName = pageGrpDef.Name;
+								((SLDiagram)drPage.Svg.Parent).GrpDesc = pageGrpDef.Desc;
 							}
 							// Buttons that refer to the diagram are renamed only when the group
 							// name actually changed.

@@ -57,7 +57,7 @@ namespace CYMEMEX.DrameNia.Editor
                 // The figure is built with the page background and the first stroke colour of the
                 // block page's palette, and honours the monochrome setting, so its preview matches
                 // what the page will render.
-                FrameworkElement draggedControl = new AnyGraphFigure(anyFig, superBlockPagesList.ActiveBlockPage.ActivePage.drSurface.Background, (Brush)CYMEMEX_HMI_Converters.GetBrushFromString(superBlockPagesList.ActiveBlockPage.GetListAvailableColors(PrgConst.ListColor.stroke, 0)), superBlockPagesList.ActiveBlockPage.IsMonoChrome);
+                FrameworkElement draggedControl = new AnyGraphFigure(anyFig, superBlockPagesList.ActiveBlockPage.ActivePage.drSurface.Background, CYMEMEX_HMI_Converters.GetBrushFromString(superBlockPagesList.ActiveBlockPage.GetListAvailableColors(PrgConst.ListColor.stroke, 0)), superBlockPagesList.ActiveBlockPage.IsMonoChrome);
                 elemArrastrando = new ElemDibujo(this, Tool.grafico, draggedControl);
                 // The catalog ID is stored as ToolTip and Name, and Tag points back to the
                 // ElemDibujo wrapper, which later code reads to get from the WPF element to its
@@ -351,11 +351,11 @@ namespace CYMEMEX.DrameNia.Editor
             // step.
             ElemDibujo elemDrawn = BuildHMIDataObjectAvatar(drpage, dataObject, defRep, insertionPoint);
             ColorMngr.ModifyBackColorIfNecesary(elemDrawn);
-            double step = CYMEMEX_Utils.GetFrameworkStepX(elemDrawn.elem as FrameworkElement, superBlockPagesList.ActiveBlockPage.SettingRanges);
+            double step = CYMEMEX_Utils.GetFrameworkStepX(elemDrawn.elem, superBlockPagesList.ActiveBlockPage.SettingRanges);
             // X and Y are snapped independently, each with a step derived from the element and the
             // block page's setting ranges together with the page step.
             insertionPoint.X = CYMEMEX_Utils.Adjust2Step(insertionPoint.X, step, drpage.Step);
-            step = CYMEMEX_Utils.GetFrameworkStepY(elemDrawn.elem as FrameworkElement, superBlockPagesList.ActiveBlockPage.SettingRanges);
+            step = CYMEMEX_Utils.GetFrameworkStepY(elemDrawn.elem, superBlockPagesList.ActiveBlockPage.SettingRanges);
             insertionPoint.Y = CYMEMEX_Utils.Adjust2Step(insertionPoint.Y, step, drpage.Step);
             Canvas.SetLeft(elemDrawn.elem, insertionPoint.X);
             Canvas.SetTop(elemDrawn.elem, insertionPoint.Y);
@@ -377,7 +377,7 @@ namespace CYMEMEX.DrameNia.Editor
             BringElement2Front(drpage, elemDrawn.elem, 0, toUndoRedo: false);
             // Button objects are not put in undo, which matches the warning shown for them. Other
             // objects number their linked copies 1..n and the main element n+1.
-            if (!elemDrawn.isDataObject || !(elemDrawn.dataObject as HMIDataObject).Stereotype.StartsWith("tBUTTON"))
+            if (!elemDrawn.isDataObject || !elemDrawn.dataObject.Stereotype.StartsWith("tBUTTON"))
             {
                 int k = 0;
                 if (listElemsLinked2SLD != null)

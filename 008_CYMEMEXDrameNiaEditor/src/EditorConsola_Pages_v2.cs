@@ -296,7 +296,7 @@ namespace CYMEMEX.DrameNia.Editor
 			}
 			// The SLD is looked up again by group name in the HMI's SLD info, so the diagram that
 			// gets deleted is the one held by the HMI, not the page's parent object.
-			string sldName = ((svg.Parent as SLDiagram) as SVGGroup).GrpName;
+			string sldName = (svg.Parent as SLDiagram).GrpName;
 			List<GeneralDef> SldDefList = GetActivePage().Hmi.GetSLDInfo();
 			SLDiagram refSLD = null;
 			for (int idx = 0; idx < SldDefList.Count; idx++)
@@ -566,12 +566,12 @@ namespace CYMEMEX.DrameNia.Editor
 					if (superBlockPagesList.ActiveBlockPage._Ancestor is GraphicalDiagrams)
 					{
 						if (OrderPagesAtPageBlock(
-							((superBlockPagesList.ActiveBlockPage._Ancestor as GraphicalDiagrams) as SVGGroup).SVGs))
+							(superBlockPagesList.ActiveBlockPage._Ancestor as GraphicalDiagrams).SVGs))
 							(superBlockPagesList.ActiveBlockPage._Ancestor as GraphicalDiagrams).ReorderSVGOs(DataOperators.IsRelay(refIED) ? 0 : 1);
 					}
 					else if (superBlockPagesList.ActiveBlockPage._Ancestor is HMI)
 					{
-						IED hmiRefIED = ((superBlockPagesList.ActiveBlockPage._Ancestor as HMI) as DataUnit).GetParent<IED>() as IED;
+						IED hmiRefIED = (superBlockPagesList.ActiveBlockPage._Ancestor as HMI).GetParent<IED>();
 						HMI activeHMI = superBlockPagesList.ActiveBlockPage._Ancestor as HMI;
 						// With no SLD list, or an empty one, there is nothing to order, so the
 						// user hears a beep instead.
@@ -592,7 +592,7 @@ namespace CYMEMEX.DrameNia.Editor
 					else if (superBlockPagesList.ActiveBlockPage._Ancestor is SLDiagram)
 					{
 						if (OrderPagesAtPageBlock(
-							((GetActivePage().Svg.Parent as SLDiagram) as SVGGroup).SVGs))
+							(GetActivePage().Svg.Parent as SLDiagram).SVGs))
 							(GetActivePage().Svg.Parent as SLDiagram).ReorderSVGOs(0);
 					}
 				}

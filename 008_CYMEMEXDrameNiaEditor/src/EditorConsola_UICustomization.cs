@@ -455,7 +455,7 @@ namespace CYMEMEX.DrameNia.Editor
                     oldFSize = currText.FontSize;
                     // The size is looked up in the list of the family currently chosen in the
                     // family box. Both indexes must point into the same fontOptList entry.
-                    currText.FontSize = (double)this.superBlockPagesList.ActiveBlockPage.SettingRanges.fontOptList[FontFamilyCBox.SelectedIndex].FontSize[thisCombo.SelectedIndex];
+                    currText.FontSize = this.superBlockPagesList.ActiveBlockPage.SettingRanges.fontOptList[FontFamilyCBox.SelectedIndex].FontSize[thisCombo.SelectedIndex];
 
                     // As with the family, an unchanged size records no undo step and saves
                     // nothing.

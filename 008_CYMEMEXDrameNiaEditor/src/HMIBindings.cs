@@ -58,7 +58,7 @@ public class Str2ButtonConverter : IValueConverter
 
         // The element's "refAttribToShow" attribute picks which attribute of the referenced unit
         // becomes the caption, with "Name" used when it is empty.
-        string description = (string)HMIDataObjMngr.GetAttribValueByName(((ElemDibujo)ptr.Tag).dataObject, "refAttribToShow");
+        string description = HMIDataObjMngr.GetAttribValueByName(((ElemDibujo)ptr.Tag).dataObject, "refAttribToShow");
         if (string.IsNullOrEmpty(description))
         {
             description = "Name";
@@ -80,9 +80,9 @@ public class Str2ButtonConverter : IValueConverter
                 /// By this way we assure that we force the refresh
                 if (referenced != null && referenced is SVG)
                 {
-                    if (!DrawingPageMngr.IsSVGLoaded(ptr.HomeEditor, ((DataUnit)((SVG)referenced)).Id))
+                    if (!DrawingPageMngr.IsSVGLoaded(ptr.HomeEditor, ((SVG)referenced).Id))
                     {
-                        SVG svgToLoad = ptr.HomeEditor.GetActivePage().Hmi.GetSVGByID(((DataUnit)((SVG)referenced)).Id);
+                        SVG svgToLoad = ptr.HomeEditor.GetActivePage().Hmi.GetSVGByID(((SVG)referenced).Id);
                         if (ptr.HomeEditor.FuncActivatePageinBlock(ptr.HomeEditor.GetActiveBlockPage(), svgToLoad, null))
                         {
                             needToLoadInitialSVG = true;
@@ -133,7 +133,7 @@ public class Str2ButtonConverter : IValueConverter
         }
 
         // An empty attribute value falls back to the caption "BUTTON".
-        ptr.Text = ((object)obj.Value) == null ? "" : ((object)obj.Value).ToString();
+        ptr.Text = obj.Value == null ? "" : obj.Value.ToString();
         if (string.IsNullOrEmpty(ptr.Text))
         {
             ptr.Text = "BUTTON";
@@ -193,7 +193,7 @@ public class StrDec2StrConverter : IValueConverter
             // While the position page's SVG is loaded, its reference element is updated directly.
             // Otherwise the text is written only to the linked drawing element found in the
             // position.
-            if (DrawingPageMngr.IsSVGLoaded(ed.mainEditor, ((DataUnit)posInfo.positionPage).Id) &&
+            if (DrawingPageMngr.IsSVGLoaded(ed.mainEditor, posInfo.positionPage.Id) &&
                 posInfo.refElemDib != null)
             {
 
@@ -601,7 +601,7 @@ public class Str2StrWithSizeConverter : IValueConverter
                 returningSize = size.Value;
             }
 
-            if (valueToConvert.Length > ((int?)size))
+            if (valueToConvert.Length > size)
             {
                 valueToConvert = valueToConvert.ToString().Substring(0, returningSize);
             }

@@ -15,7 +15,7 @@ namespace CYMEMEX.DrameNia.Editor
 		{
 			get
 			{
-				return (bool)(cbMapSwitch.IsChecked == true);
+				return cbMapSwitch.IsChecked == true;
 			}
 		}
 		public string OrgName

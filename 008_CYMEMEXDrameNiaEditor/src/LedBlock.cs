@@ -256,8 +256,8 @@ namespace CYMEMEX.DrameNia.Editor
             _elementTopMargin = intYSep;
             _ColumsWidth = ColumnW;
             _LinesHeight = LineH;
-            Background = (Brush)Cymemex.Common.ResourceLibrary.CYMEMEX_HMI_Converters.GetBrushFromString(Cymemex.Common.ResourceLibrary.Constants.DefBackground);
-            Background = (Brush)Cymemex.Common.ResourceLibrary.CYMEMEX_HMI_Converters.GetBrushFromString(Cymemex.Common.ResourceLibrary.Constants.DefBackground);
+            Background = Cymemex.Common.ResourceLibrary.CYMEMEX_HMI_Converters.GetBrushFromString(Cymemex.Common.ResourceLibrary.Constants.DefBackground);
+            Background = Cymemex.Common.ResourceLibrary.CYMEMEX_HMI_Converters.GetBrushFromString(Cymemex.Common.ResourceLibrary.Constants.DefBackground);
 
             _foregroundColor = PanelsDef._DefForeground;
 
@@ -271,7 +271,7 @@ namespace CYMEMEX.DrameNia.Editor
             this.KeyDown += new KeyEventHandler(LedBlock_KeyDown);
 
             _BorderLedBlock = new Border();
-            _BorderLedBlock.Background = (Brush)Cymemex.Common.ResourceLibrary.CYMEMEX_HMI_Converters.GetBrushFromString(Cymemex.Common.ResourceLibrary.Constants.DefBackground);
+            _BorderLedBlock.Background = Cymemex.Common.ResourceLibrary.CYMEMEX_HMI_Converters.GetBrushFromString(Cymemex.Common.ResourceLibrary.Constants.DefBackground);
             _BorderLedBlock.BorderBrush = _foregroundColor;
             _BorderLedBlock.BorderThickness = new Thickness(_BorderThickness);
             ElemDibujo _bordereDibujoLedBlock = new ElemDibujo(homeLedsBlockPage.Editor, Cymemex.Common.ResourceLibrary.SVG.Tool.LedBlockBorder, _BorderLedBlock);

@@ -288,7 +288,7 @@ namespace CYMEMEX.DrameNia.Editor
             if (numColumns == _maxColums) return (int)_realSize.Width;
             if (numColumns == 1) return columnWidth;
 
-            return (int)(columnWidth*numColumns + _columSep * (numColumns - 1));
+            return columnWidth*numColumns + _columSep * (numColumns - 1);
         }
         public int GetHPos(bool Left, double horSiz)
         {
@@ -302,7 +302,7 @@ namespace CYMEMEX.DrameNia.Editor
             if (numLines == _maxLines) return (int)_realSize.Height;
             if (numLines == 1) return lineHeight;
 
-            return (int)(lineHeight*numLines + _lineSep*(numLines - 1));
+            return lineHeight*numLines + _lineSep*(numLines - 1);
         }
         public int GetVPos(bool Top, double verSiz)
         {

@@ -718,7 +718,7 @@ namespace CYMEMEX.DrameNia.Editor
 		{
 			bool isPosition = true;
 			if (drPage.isPosition) isPosition = false;
-			SelectPageGrp sel = new SelectPageGrp("QuerySelectSLD", (((drPage.Svg as SVG).Parent) as SLDiagram).ID, isPosition, currentHMI.GetSLDInfo(), selectedID);
+			SelectPageGrp sel = new SelectPageGrp("QuerySelectSLD", ((drPage.Svg.Parent) as SLDiagram).ID, isPosition, currentHMI.GetSLDInfo(), selectedID);
 			if (sel.GetNumberOfOptions() > 0)
 			{
 				bool? ret = sel.ShowDialog();
@@ -749,7 +749,7 @@ namespace CYMEMEX.DrameNia.Editor
 		/// </summary>
 		public bool SelectLedPage(HMI currentHMI, DrawingPage drPage, string selectedID)
 		{
-			SelectPageGrp sel = new SelectPageGrp("QuerySelectLEDPage", (((drPage.Svg as SVG).Parent) as SLDiagram).ID, false, currentHMI.GetLedsPagesList(), selectedID);
+			SelectPageGrp sel = new SelectPageGrp("QuerySelectLEDPage", ((drPage.Svg.Parent) as SLDiagram).ID, false, currentHMI.GetLedsPagesList(), selectedID);
 			if (sel.GetNumberOfOptions() > 0)
 			{
 				bool? ret = sel.ShowDialog();

@@ -530,28 +530,28 @@ namespace CYMEMEX.DrameNia.Editor
                 string objColorStr = objValue as string;
                 if (remoteElemDibujo.elem is Line)
                 {
-                    (remoteElemDibujo.elem as Line).Stroke = (Brush)CYMEMEX_HMI_Converters.GetBrushFromString(objColorStr);
+                    (remoteElemDibujo.elem as Line).Stroke = CYMEMEX_HMI_Converters.GetBrushFromString(objColorStr);
                 }
                 else if (remoteElemDibujo.elem is Rectangle)
                 {
                     if (string.Compare(info, Constants.ColorOpts.Foreground.ToString()) == 0 || string.Compare(info, Constants.ColorOpts.Both.ToString()) == 0)
-                        (remoteElemDibujo.elem as Rectangle).Stroke = (Brush)CYMEMEX_HMI_Converters.GetBrushFromString(objColorStr);
+                        (remoteElemDibujo.elem as Rectangle).Stroke = CYMEMEX_HMI_Converters.GetBrushFromString(objColorStr);
                     if (string.Compare(info, Constants.ColorOpts.Background.ToString()) == 0 || string.Compare(info, Constants.ColorOpts.Both.ToString()) == 0)
-                        (remoteElemDibujo.elem as Rectangle).Fill = (Brush)CYMEMEX_HMI_Converters.GetBrushFromString(objColorStr);
+                        (remoteElemDibujo.elem as Rectangle).Fill = CYMEMEX_HMI_Converters.GetBrushFromString(objColorStr);
                 }
                 else if (remoteElemDibujo.elem is Ellipse)
                 {
                     if (string.Compare(info, Constants.ColorOpts.Foreground.ToString()) == 0 || string.Compare(info, Constants.ColorOpts.Both.ToString()) == 0)
-                        (remoteElemDibujo.elem as Ellipse).Stroke = (Brush)CYMEMEX_HMI_Converters.GetBrushFromString(objColorStr);
+                        (remoteElemDibujo.elem as Ellipse).Stroke = CYMEMEX_HMI_Converters.GetBrushFromString(objColorStr);
                     if (string.Compare(info, Constants.ColorOpts.Background.ToString()) == 0 || string.Compare(info, Constants.ColorOpts.Both.ToString()) == 0)
-                        (remoteElemDibujo.elem as Ellipse).Fill = (Brush)CYMEMEX_HMI_Converters.GetBrushFromString(objColorStr);
+                        (remoteElemDibujo.elem as Ellipse).Fill = CYMEMEX_HMI_Converters.GetBrushFromString(objColorStr);
                 }
                 else if (remoteElemDibujo.elem is ExtendedTextBlock)
                 {
                     if (string.Compare(info, Constants.ColorOpts.Foreground.ToString()) == 0 || string.Compare(info, Constants.ColorOpts.Both.ToString()) == 0)
-                        (remoteElemDibujo.elem as ExtendedTextBlock).Foreground = (Brush)CYMEMEX_HMI_Converters.GetBrushFromString(objColorStr);
+                        (remoteElemDibujo.elem as ExtendedTextBlock).Foreground = CYMEMEX_HMI_Converters.GetBrushFromString(objColorStr);
                     if (string.Compare(info, Constants.ColorOpts.Background.ToString()) == 0 || string.Compare(info, Constants.ColorOpts.Both.ToString()) == 0)
-                        (remoteElemDibujo.elem as ExtendedTextBlock).Background = (Brush)CYMEMEX_HMI_Converters.GetBrushFromString(objColorStr);
+                        (remoteElemDibujo.elem as ExtendedTextBlock).Background = CYMEMEX_HMI_Converters.GetBrushFromString(objColorStr);
                 }
             }
         }
@@ -625,7 +625,7 @@ namespace CYMEMEX.DrameNia.Editor
             HMIDataObject hdo = null;
             if (orgDibujo.isDataObject)
             {
-                hdo = orgPage.GetDataObject(orgDibujo.elem) as HMIDataObject;
+                hdo = orgPage.GetDataObject(orgDibujo.elem);
                 // The stereotype filter is checked before anything is created, so disallowed
                 // elements leave the target page untouched.
                 if (!HMIDataObjMngr.IsStereotypeAllowed(insertionDrPage.Hmi.HMIDataObjectsDesc, hdo.Stereotype, insertionDrPage.pageSubType))
@@ -1107,7 +1107,7 @@ namespace CYMEMEX.DrameNia.Editor
             {
                 for (int i = 0; i < listAttribsNulled.Count; i++)
                 {
-                    HMIDataObject miHDO = (ExtMethodsForDataunit.GetParent<HMIDataObject>((DataUnit)listAttribsNulled[i]));
+                    HMIDataObject miHDO = (ExtMethodsForDataunit.GetParent<HMIDataObject>(listAttribsNulled[i]));
                     if (miHDO.Stereotype == Constants.LedLineStereotype)
                     {
                         HMIDataObject hdoLedLine = miHDO.Parent as HMIDataObject;
@@ -1286,7 +1286,7 @@ namespace CYMEMEX.DrameNia.Editor
 
                 // Only led-line data objects are detached from their parent; other nulled
                 // attributes stay in place with an empty value.
-                HMIDataObject miHDO = (ExtMethodsForDataunit.GetParent<HMIDataObject>((DataUnit)lstAttribsNulled[i]));
+                HMIDataObject miHDO = (ExtMethodsForDataunit.GetParent<HMIDataObject>(lstAttribsNulled[i]));
                 if (miHDO.Stereotype == Constants.LedLineStereotype)
                 {
                     HMIDataObject hdoLedLine = miHDO.Parent as HMIDataObject;
