@@ -50,8 +50,8 @@ namespace CYMEMEX.DrameNia.Editor
             else gps.visible = true;
             gps.elems = new List<FrameworkElement>();
 
-            bool pos_equ_fueradepag = false;
-            Point pos_bloque = CalculaPosicionBloque(3, out pos_equ_fueradepag);
+            bool rabo_corto = false;
+            Point pos_bloque = CalculaPosicionBloque(3, out rabo_corto);
             double pos_ini_x;
             pos_ini_x = pos_bloque.X;
             double pos_ini_y;
@@ -108,8 +108,8 @@ namespace CYMEMEX.DrameNia.Editor
             else consola_remota.visible = true;
             consola_remota.elems = new List<FrameworkElement>();
 
-            bool pos_equ_fueradepag = false;
-            Point pos_bloque = CalculaPosicionBloque(3, out pos_equ_fueradepag);
+            bool rabo_corto = false;
+            Point pos_bloque = CalculaPosicionBloque(3, out rabo_corto);
             double pos_ini_x;
             pos_ini_x = pos_bloque.X;
             double pos_ini_y;
@@ -196,8 +196,8 @@ namespace CYMEMEX.DrameNia.Editor
             else consola.visible = true;
             consola.elems = new List<FrameworkElement>();
 
-            bool pos_equ_fueradepag = false;
-            Point pos_bloque = CalculaPosicionBloque(1, out pos_equ_fueradepag);
+            bool rabo_corto = false;
+            Point pos_bloque = CalculaPosicionBloque(1, out rabo_corto);
             double pos_ini_x;
             pos_ini_x = pos_bloque.X;
             double pos_ini_y;
@@ -281,8 +281,8 @@ namespace CYMEMEX.DrameNia.Editor
             else impresora.visible = true;
             impresora.elems = new List<FrameworkElement>();
 
-            bool pos_equ_fueradepag = false;
-            Point pos_bloque = CalculaPosicionBloque(1, out pos_equ_fueradepag);
+            bool rabo_corto = false;
+            Point pos_bloque = CalculaPosicionBloque(1, out rabo_corto);
             double pos_ini_x;
             pos_ini_x = pos_bloque.X;
             double pos_ini_y;

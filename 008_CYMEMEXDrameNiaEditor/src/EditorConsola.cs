@@ -298,14 +298,14 @@ public partial class EditorConsola : UserControl
 		if(ind_sig==LoadedGrp.SVGs.Count) ind_sig=0;
 
 		//	El botón para el siguiente se pondrá debajo de la cabecera.
-		bool tmp;
+		bool rabo_corto;
 		Point pt;
 		// The buttons sit 30 px right of the first block and 30 px below a short block. On later
 		// pages that first block is the first device of the page.
 		if(ind_pag==0)
-			pt=CalculaPosicionBloque(0, out tmp);
+			pt=CalculaPosicionBloque(0, out rabo_corto);
 		else
-			pt=CalculaPosicionBloqueResto(n_equs_pag[0], out tmp);
+			pt=CalculaPosicionBloqueResto(n_equs_pag[0], out rabo_corto);
 		int mov_x=(int)pt.X+gap_alto_a_cabecera;
 		int mov_y=(int)pt.Y+alto_bloque_equipo_corto+gap_alto_a_cabecera;
 
@@ -744,9 +744,9 @@ public partial class EditorConsola : UserControl
 
 		//	los swichers de control telem me los pongo en el sipco, en la parte inferior
 		//	inicialmente la posición 4ª es la correspondiente a los TELEMANDO
-		bool tmp=false;
+		bool rabo_corto=false;
 		// Uses the same anchor block as the UCS graphic, so both groups line up on the header.
-		Point pt_posic=CalculaPosicionBloque(3, out tmp);
+		Point pt_posic=CalculaPosicionBloque(3, out rabo_corto);
 
 		double pos_x=pt_posic.X;
 		double pos_y=pt_posic.Y;
