@@ -1810,26 +1810,26 @@ namespace CYMEMEX.ConfigTool.PriraVia
                 settingControlPath = "IED[@name='" + IEDName + "']/AccessPoint/Server/LDevice[@inst='" + LD1 + "']/LN0/SettingControl";
             }
             object tSetControl = iedSCL.FindEquivalentInSCL(settingControlPath);
-            UInt16 aux = 1;
-            if (UInt16.TryParse(tableInfo[2], out aux) == true)
+            UInt16 activeTable = 1;
+            if (UInt16.TryParse(tableInfo[2], out activeTable) == true)
             {
                 if (tSetControl is tSettingControl)
                 {
-                    if ((tSetControl as tSettingControl).actSG != aux)
+                    if ((tSetControl as tSettingControl).actSG != activeTable)
                     {
 
                         // The active group is only changed within the number of groups the control
                         // block declares. A larger value is reported and left unchanged.
-                        if ((tSetControl as tSettingControl).numOfSGs >= aux)
+                        if ((tSetControl as tSettingControl).numOfSGs >= activeTable)
                         {
-                            (tSetControl as tSettingControl).actSG = aux;
+                            (tSetControl as tSettingControl).actSG = activeTable;
                             if (updateParamRev == true)
                             {
                                 CIDOperators.UpdateParamRev(iedSCL, settingControlPath);
                             }
                         }
                         else
-                            CentralConsoleAndErrorManager.ThrowError("Invalid value for active table:" + aux + " Value out of range");
+                            CentralConsoleAndErrorManager.ThrowError("Invalid value for active table:" + activeTable + " Value out of range");
                     }
                     // After switching, the feature attribute is brought back in line with the SCL
                     // value so the two views agree.
@@ -1847,7 +1847,7 @@ namespace CYMEMEX.ConfigTool.PriraVia
             }
             else
             {
-                CentralConsoleAndErrorManager.ThrowError("Invalid value for active table:" + aux + " Value is not an integer");
+                CentralConsoleAndErrorManager.ThrowError("Invalid value for active table:" + activeTable + " Value is not an integer");
             }
         }
 
