@@ -700,7 +700,7 @@ namespace CYMEMEX.ConfigTool.PriraVia
                 // Adds the active setting group as a pseudo-setting with table index -1 and the
                 // acronym ID_TABLAACTIVA, so it travels in the same exchange file as the ordinary
                 // settings.
-                sw.WriteLine("{0,-" + 100 + "}" + ",{1}" + ",\t{2}" + ",\t{3}"+",\t{4}" + ",\t{5}" + ",\t{6}", activePath, -1, numActiveTable, "ID_TABLAACTIVA", 0, 0, "");
+                sw.WriteLine("{0,-" + 100 + "}" + ",{1}" + ",\t{2}" + ",\t{3}"+",\t{4}" + ",\t{5}" + ",\t{6}", activePath, -1, numActiveTable, ACTIVETABLEACRONYM, 0, 0, "");
             }
         }
 
