@@ -1,4 +1,4 @@
-// The rest of the PriraVia module: reads back the settings file the external settings editor writes and puts its values into the CID and the ICF.
+// Part of the PriraVia module: reads back the settings file the external settings editor writes and puts its values into the CID and the ICF.
 using System;
 using System.Collections.Generic;
 using System.IO;
