@@ -389,7 +389,7 @@ namespace LorreTec
 
             if (anyFig.ListaComponentes.Count == 0)
             {
-                // (al): #76#77153 - El editor no se bloqueaba al no encontrar la imagen
+                // El editor no se bloqueaba al no encontrar la imagen
                 retf = new Image
                 {
                     Name = "IMAGE",
@@ -406,7 +406,6 @@ namespace LorreTec
             // stroke colour, in which case the first one is used.
             var StrokeColores = "transparent";
 
-            // (h): #76#74147
             if (Main_hmi.screenProp != null &&
                 Main_hmi.screenProp.Colors != null &&
                 Main_hmi.screenProp.Colors.StrokeColors != null &&
