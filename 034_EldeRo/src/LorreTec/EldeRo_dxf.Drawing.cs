@@ -95,8 +95,8 @@ namespace LorreTec
             alto_cabezera = alto - (1 + n_lineas_index) * alto_celda;
             // This is a ceiling division. 150 rows at 70 rows per page give 2 pages with a
             // remainder of 10, so 3 pages.
-            int n_index = (int)index.Count / n_lineas_index;
-            if ((int)index.Count % n_lineas_index != 0) n_index++;   //Hay index de 1 o restantes, por tema decimales
+            int n_index = index.Count / n_lineas_index;
+            if (index.Count % n_lineas_index != 0) n_index++;   //Hay index de 1 o restantes, por tema decimales
 
             Dictionary<string, string> etiqueta_index = new Dictionary<string, string>();
             etiqueta_index.Add("a19", "");
@@ -136,7 +136,7 @@ namespace LorreTec
                 //Pongo Textos del Index
                 //LLamo Funcion que. Me pone el index en pagina
                 CajaDxfGenerica caja_index_dxf = ObtenCajaGenerica(font, ancho_guion, alto_celda, ancho/2, index_current);
-                PonTextoCentradoEnDxf(dxf_modificable, "ÍNDICE", new System.Windows.Point(x_min + ancho / 2, y_max - alto_cabezera / 2), null, (double)6.0, "ROMANS");
+                PonTextoCentradoEnDxf(dxf_modificable, "ÍNDICE", new System.Windows.Point(x_min + ancho / 2, y_max - alto_cabezera / 2), null, 6.0, "ROMANS");
                 PonLineaRecta(dxf_modificable, new System.Windows.Point(x_min, y_max - alto_cabezera),
                               new System.Windows.Point(x_min + ancho, y_max - alto_cabezera), null, 0, 0);
                 // The table's top-left corner is placed on the separator line drawn just above.

@@ -162,7 +162,7 @@ namespace LorreTec
             p_y -= 2 * 10;
             string TextoGPS = cab_sipco.GetAttribValueByName("TextoGPS");
             SIPCOMngr.GetReferencedAttrib(ref TextoGPS, cab_sipco);
-            PonLineaTextoEnDxf(dxf_docpath.dxf_canvas, TextoGPS, new System.Windows.Point((double)p_x + offset_texto, (double)dxf_docpath.size_canvas.Height - p_y), null, 6.0, "ROMANS", 1.0, grosor_con_transp);
+            PonLineaTextoEnDxf(dxf_docpath.dxf_canvas, TextoGPS, new System.Windows.Point(p_x + offset_texto, dxf_docpath.size_canvas.Height - p_y), null, 6.0, "ROMANS", 1.0, grosor_con_transp);
             return;
         }
 
@@ -252,14 +252,14 @@ namespace LorreTec
                 // barras_resto_pag boundary do not touch.
                 System.Windows.Point P1 = new System.Windows.Point(12, (d_p[ind_doc].size_canvas.Height - (barras_resto_pag[0] - 1)));
                 System.Windows.Point P2 = new System.Windows.Point(12, (d_p[ind_doc].size_canvas.Height - (barras_resto_pag[1] + 1)));
-                PonLineaRecta(d_p[ind_doc].dxf_canvas, P1, P2, null, 3, transparency: (short)0);
+                PonLineaRecta(d_p[ind_doc].dxf_canvas, P1, P2, null, 3, transparency: 0);
             }
 
             if (barra2)
             {
                 System.Windows.Point P1 = new System.Windows.Point(12, (d_p[ind_doc].size_canvas.Height - (barras_resto_pag[1] - 1)));
                 System.Windows.Point P2 = new System.Windows.Point(12, (d_p[ind_doc].size_canvas.Height - (barras_resto_pag[2] + 1)));
-                PonLineaRecta(d_p[ind_doc].dxf_canvas, P1, P2, null, 3, transparency: (short)0);
+                PonLineaRecta(d_p[ind_doc].dxf_canvas, P1, P2, null, 3, transparency: 0);
             }
         }
 
@@ -310,7 +310,7 @@ namespace LorreTec
             // Texto1
             string TextoCONSOLA = cab_sipco.GetAttribValueByName("TextoCONSOLA");
             SIPCOMngr.GetReferencedAttrib(ref TextoCONSOLA, cab_sipco);
-            PonLineaTextoEnDxf(dxf_docpath.dxf_canvas, TextoCONSOLA, new System.Windows.Point(p_x - sz_consola.Width / 2 + offset_texto, (double)dxf_docpath.size_canvas.Height - (p_y - sz_consola.Height - 10)), null, 6.0, "ROMANS", 1.0, grosor_con_transp);
+            PonLineaTextoEnDxf(dxf_docpath.dxf_canvas, TextoCONSOLA, new System.Windows.Point(p_x - sz_consola.Width / 2 + offset_texto, dxf_docpath.size_canvas.Height - (p_y - sz_consola.Height - 10)), null, 6.0, "ROMANS", 1.0, grosor_con_transp);
 
             
             System.Windows.Point P1 = new System.Windows.Point(p_x, dxf_docpath.size_canvas.Height - p_y);
