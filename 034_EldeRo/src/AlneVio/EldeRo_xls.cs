@@ -139,7 +139,7 @@ namespace AlneVio
                     TracerScreen.WriteLine("\tDictionnary: {0}", s2);
 
 
-                    var fh = new CSVHelper((limpiar)3, s2, ",");
+                    var fh = new CSVHelper(limpiar.blancos_comillas_y_blancos, s2, ",");
 
                     foreach (string[] ss in fh)
                     {
