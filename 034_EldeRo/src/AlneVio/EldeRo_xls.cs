@@ -126,20 +126,20 @@ namespace AlneVio
 
             int num_tam_dicts_origen = EldeRo.EldeRo.path_dir_Dictionaries.Split(separador).Length;
 
-            foreach (var s in dicts)
+            foreach (var dir_dicc in dicts)
             {
                 // Only the root and folders at most three levels below it are read. With root C:\D
                 // (2 segments), C:\D\a\b\c (5 segments, difference 3) is read, while C:\D\a\b\c\d
                 // (difference 4) is skipped.
-                if ((s.Split(separador).Length - num_tam_dicts_origen) > 3) continue;
+                if ((dir_dicc.Split(separador).Length - num_tam_dicts_origen) > 3) continue;
 
-                string s2 = s + "\\" + dicc_csv;
-                if (File.Exists(s2))
+                string fichero_dicc = dir_dicc + "\\" + dicc_csv;
+                if (File.Exists(fichero_dicc))
                 {
-                    TracerScreen.WriteLine("\tDictionnary: {0}", s2);
+                    TracerScreen.WriteLine("\tDictionnary: {0}", fichero_dicc);
 
 
-                    var fh = new CSVHelper(limpiar.blancos_comillas_y_blancos, s2, ",");
+                    var fh = new CSVHelper(limpiar.blancos_comillas_y_blancos, fichero_dicc, ",");
 
                     foreach (string[] ss in fh)
                     {
@@ -154,7 +154,7 @@ namespace AlneVio
                                 "{1}", 
                                 String.Join(",\n\t",ss),
                                 text), 
-                                String.Format("Error in dictionary {0}", s2));
+                                String.Format("Error in dictionary {0}", fichero_dicc));
 
                             continue;
                         }
@@ -162,14 +162,14 @@ namespace AlneVio
 
                         string clave = ss[0];
 
-                        string xx1 = ss[1];
+                        string nombre_tipo = ss[1];
 
                         // The type name is matched case-insensitively, so "list_text" and
                         // "LIST_TEXT" both parse.
-                        var ret_ok = EnumTryParse<TipoElemXls>(xx1, out TipoElemXls tipo_elemento_xls);
+                        var ret_ok = EnumTryParse<TipoElemXls>(nombre_tipo, out TipoElemXls tipo_elemento_xls);
                         if (!ret_ok)
                         {
-                            string text = String.Format("'{0}', Unknown type of element", xx1);
+                            string text = String.Format("'{0}', Unknown type of element", nombre_tipo);
                             MessageBox.Show(String.Format("Line:\n" +
                                 "\t" +
                                 "{0}" +
@@ -179,7 +179,7 @@ namespace AlneVio
                                 "{1}",
                                 String.Join(",\n\t", ss),
                                 text), 
-                                String.Format("Error in dictionary {0}", s2));
+                                String.Format("Error in dictionary {0}", fichero_dicc));
 
                             continue;
                         }
@@ -208,7 +208,7 @@ namespace AlneVio
                         // ElemXls reports through ok whether inf_adic has enough parameters for
                         // its type. A bad line is shown to the user and skipped, and loading
                         // continues.
-                        var elemento_xls = new ElemXls(clave, s, tipo_elemento_xls, inf_adic, out Boolean ok, out Int32 num_params_esperados);
+                        var elemento_xls = new ElemXls(clave, dir_dicc, tipo_elemento_xls, inf_adic, out Boolean ok, out Int32 num_params_esperados);
                         if (!ok)
                         {
                             String text = String.Format($"Insuficient number of parameters, expected {num_params_esperados} parameters");
@@ -221,7 +221,7 @@ namespace AlneVio
                                 "{1}",
                                 String.Join(",\n\t", ss),
                                 text),
-                                String.Format("Error in dictionary {0}", s2));
+                                String.Format("Error in dictionary {0}", fichero_dicc));
                             continue;
                         }
 

@@ -320,13 +320,11 @@ namespace LorreTec
 				double offset_y = 6;
 				// Usable LED width is ancho - 7, which is a left inset of 4 plus a right inset of
 				// 3, split evenly across the columns.
-				double offset_x = -((offset_y * 2) / 3) + ancho - offset_y/2;
+				double ancho_leds = -((offset_y * 2) / 3) + ancho - offset_y/2;
 
-				int n_leds_ancho_entre_ancho = n_elems_ancho;
-				int n_leds_alto_entre_alto = n_elems_alto;
-				double ancho_por_led = offset_x / n_leds_ancho_entre_ancho;
-				int xx=0;
-				int yy=0;
+				double ancho_por_led = ancho_leds / n_elems_ancho;
+				int fila=0;
+				int columna=0;
 				for (int i = 0; i < lin_leds.Count; i++)
 				{
 					// In vertical mode LEDs fill each column top to bottom before moving right.
@@ -334,16 +332,16 @@ namespace LorreTec
 					// does.
 					if (en_vertical)
 					{
-						xx = i % n_leds_alto_entre_alto;
-						yy = i / n_leds_alto_entre_alto;
+						fila = i % n_elems_alto;
+						columna = i / n_elems_alto;
 					}
 					else
 					{
-						yy = i % n_leds_ancho_entre_ancho;
-						xx = i / n_leds_ancho_entre_ancho;
+						columna = i % n_elems_ancho;
+						fila = i / n_elems_ancho;
 					}
-					double x = offset_y * 2 / 3 + yy * ancho_por_led;
-					double y = -offset_y - xx * 2 * esp_leds;
+					double x = offset_y * 2 / 3 + columna * ancho_por_led;
+					double y = -offset_y - fila * 2 * esp_leds;
 					// Numbers start at ind_base_XX + 1, so numbering stays continuous across
 					// panels.
 					SacaLedEnPanel(cj.dxf_caja, x, y, esp_leds, lin_leds[i].etiqueta, ind_base_XX + i + 1);

@@ -25,19 +25,19 @@ namespace LorreTec
         /// </summary>
         private static void PonCONSOLAREMOTA(DxfDocPath dxf_docpath, HMIDataObject cab_sipco, System.Windows.Size sz_ucs)
         {
-            string telemando_visible_txt = cab_sipco.GetAttribValueByName("CONSOLAREMOTA_visible");
-            bool telemando_visible = true;
+            string consola_remota_visible_txt = cab_sipco.GetAttribValueByName("CONSOLAREMOTA_visible");
+            bool consola_remota_visible = true;
             // A missing or unparsable flag counts as visible. TryParse sets its out value to false
             // on failure, so the explicit reset to true is needed.
-            if (telemando_visible_txt != null)
-                if (!bool.TryParse(telemando_visible_txt, out telemando_visible))
-                    telemando_visible = true;
+            if (consola_remota_visible_txt != null)
+                if (!bool.TryParse(consola_remota_visible_txt, out consola_remota_visible))
+                    consola_remota_visible = true;
                 else ;
             else
-                telemando_visible = true;
+                consola_remota_visible = true;
 
             short grosor_con_transp;
-            if (telemando_visible == true)
+            if (consola_remota_visible == true)
                 grosor_con_transp = 0;
             else
                 grosor_con_transp = gap_alto_a_cabecera;
@@ -173,17 +173,17 @@ namespace LorreTec
         /// </summary>
         private static void PonImpresora(DxfDocPath dxf_docpath, HMIDataObject cab_sipco, System.Windows.Size sz_consola)
         {
-            string telemando_visible_txt = cab_sipco.GetAttribValueByName("IMPRESORA_visible");
-            bool telemando_visible = true;
-            if (telemando_visible_txt != null)
-                if (!bool.TryParse(telemando_visible_txt, out telemando_visible))
-                    telemando_visible = true;
+            string impresora_visible_txt = cab_sipco.GetAttribValueByName("IMPRESORA_visible");
+            bool impresora_visible = true;
+            if (impresora_visible_txt != null)
+                if (!bool.TryParse(impresora_visible_txt, out impresora_visible))
+                    impresora_visible = true;
                 else ;
             else
-                telemando_visible = true;
+                impresora_visible = true;
 
             short grosor_con_transp;
-            if (telemando_visible == true)
+            if (impresora_visible == true)
                 grosor_con_transp = 0;
             else
                 grosor_con_transp = 70;
@@ -270,17 +270,17 @@ namespace LorreTec
         /// </summary>
         private static System.Windows.Size PonCONSOLA(DxfDocPath dxf_docpath, HMIDataObject cab_sipco)
         {
-            string telemando_visible_txt = cab_sipco.GetAttribValueByName("CONSOLA_visible");
-            bool telemando_visible = true;
-            if (telemando_visible_txt != null)
-                if (!bool.TryParse(telemando_visible_txt, out telemando_visible))
-                    telemando_visible = true;
+            string consola_visible_txt = cab_sipco.GetAttribValueByName("CONSOLA_visible");
+            bool consola_visible = true;
+            if (consola_visible_txt != null)
+                if (!bool.TryParse(consola_visible_txt, out consola_visible))
+                    consola_visible = true;
                 else ;
             else
-                telemando_visible = true;
+                consola_visible = true;
 
             short grosor_con_transp;
-            if (telemando_visible == true)
+            if (consola_visible == true)
                 grosor_con_transp = 0;
             else
                 grosor_con_transp = 70;
