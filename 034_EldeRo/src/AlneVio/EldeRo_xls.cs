@@ -291,17 +291,16 @@ namespace AlneVio
         /// </summary>
         static public Boolean EnumTryParse<T>(string strType, out T result)
         {
-            String str = strType;
-            if (Enum.IsDefined(typeof(T), str))
+            if (Enum.IsDefined(typeof(T), strType))
             {
-                result = (T)Enum.Parse(typeof(T), str, true);
+                result = (T)Enum.Parse(typeof(T), strType, true);
                 return true;
             }
             else
             {
                 foreach (string value in Enum.GetNames(typeof(T)))
                 {
-                    if (value.Equals(str, StringComparison.OrdinalIgnoreCase))
+                    if (value.Equals(strType, StringComparison.OrdinalIgnoreCase))
                     {
                         result = (T)Enum.Parse(typeof(T), value);
                         return true;

@@ -65,8 +65,7 @@ namespace LorreTec
             }
             cabezera_index[4] += " " + path_index;
 
-            string Template_path_abs = Template_path_abs_par;
-            DxfDocument dxf_empty = DxfDocument.Load(Template_path_abs);
+            DxfDocument dxf_empty = DxfDocument.Load(Template_path_abs_par);
 
             // The template must contain a red line, because its endpoints are read right away.
             Line line_diag = LocalizaDiagonalRoja(dxf_empty);
@@ -111,7 +110,7 @@ namespace LorreTec
                 // The template is loaded again for every page, because texts are replaced and
                 // entities are added in place. Reusing one document would carry the previous page
                 // into the next.
-                DxfDocument dxf_modificable = DxfDocument.Load(Template_path_abs);
+                DxfDocument dxf_modificable = DxfDocument.Load(Template_path_abs_par);
                 Line line_diag2 = LocalizaDiagonalRoja(dxf_modificable);
                 // The red marker must not reach the saved drawing.
                 dxf_modificable.RemoveEntity(line_diag2);
@@ -127,8 +126,7 @@ namespace LorreTec
                 ReemplazaTextosDXF(dxf_modificable, etiqueta_texto.Union(etiqueta_index).ToDictionary(k => k.Key, v => v.Value), 0);
 
                 //Solo los que queremos para el index actual
-                int inf_index = ind;
-                List<List<string>> index_current = index.GetRange(inf_index, Math.Min(n_lineas_index, index.Count - ind));
+                List<List<string>> index_current = index.GetRange(ind, Math.Min(n_lineas_index, index.Count - ind));
                 // GetRange returns a new list, so inserting the header row here leaves the
                 // caller's index untouched. Every page gets its own header row on top of at most
                 // n_lineas_index rows.

@@ -137,10 +137,9 @@ namespace LorreTec
                 }
                 else if (comp is Comp_Texto)
                 {
-                    var text_comp = comp as Comp_Texto;
+                    var text = comp as Comp_Texto;
                     var text_el = new textElement();
 
-                    var text = text_comp;
                     text_el._x = text.TextPos.X.ToString("0.##").Replace(',', '.');
                     text_el._y = text.TextPos.Y.ToString("0.##").Replace(',', '.');
 
@@ -158,10 +157,9 @@ namespace LorreTec
                 }
                 else if (comp is Comp_Image)
                 {
-                    var img_comp = comp as Comp_Image;
+                    var img = comp as Comp_Image;
                     var img_el = new imgElement();
 
-                    var img = img_comp;
                     // pongo el nombre de la imagen completo con la ruta, no es igual que en el otro caso.
                     var full_img_fname = GlobalVariables.IToolTempImagesFolderPath + img.Source;
 

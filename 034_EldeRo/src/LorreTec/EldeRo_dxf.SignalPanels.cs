@@ -390,8 +390,7 @@ namespace LorreTec
 			// magenta number follows the measured label width.
 			offset_x += (alto_fuente_leds + alto_fuente_leds + 0.5);
 			offset_y -= alto_fuente_leds / 2;
-			string translatedValue = etiqueta;
-			SizeF ret_labview = PonLineaTextoEnDxf(dxf, translatedValue, new Point(offset_x, offset_y), null, alto_fuente_leds, "ROMANS", 1, 0);
+			SizeF ret_labview = PonLineaTextoEnDxf(dxf, etiqueta, new Point(offset_x, offset_y), null, alto_fuente_leds, "ROMANS", 1, 0);
 
 			CajaDxfGenerica index_xx = ObtenEtiquetaNumerica(num_xx, alto_fuente_leds, Color.Fuchsia, "ROMANS");
 			InsertaDxfEnDxf(dxf, index_xx.dxf_caja, new Point(offset_x + ret_labview.Width + 0.5, offset_y + (alto_fuente_leds + alto_fuente_leds / 4)));

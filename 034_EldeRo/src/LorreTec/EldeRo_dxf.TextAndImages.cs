@@ -195,22 +195,20 @@ namespace LorreTec {
 			string file_name_destino_bmp_wf_dir = Path.GetDirectoryName(FullFileName_bmp) + @"\" + file_name_sin_extension;			
 			string file_name_svg = file_name_destino_bmp_wf_dir + "_factor_8.svg";
 
-			string fname_destino_svg = file_name_svg;
 			// The finished SVG is cached by name. While the _factor_8.svg file exists, the source
 			// bitmap is not read again and the _colores_16.bmp is not rebuilt.
-			if(File.Exists(fname_destino_svg)) {
+			if(File.Exists(file_name_svg)) {
 				return file_name_svg;
 			}
 
-			string fname_source_16_bmp = FullFileName_bmp;		
 			string fname_destino_16_bmp = file_name_destino_bmp_wf_dir + "_colores_16.bmp";
 
 			if(!File.Exists(fname_destino_16_bmp)) {
 				//--------------------------- 16 color bitmap
-				if(!File.Exists(fname_source_16_bmp)) {
+				if(!File.Exists(FullFileName_bmp)) {
 					return null;
 				}
-				var img2 = Image.FromFile(fname_source_16_bmp);
+				var img2 = Image.FromFile(FullFileName_bmp);
 
 				Bitmap bmp = new Bitmap(img2, new System.Drawing.Size(img2.Width, img2.Height));
 				Bitmap bmp_16 = null;
@@ -252,7 +250,7 @@ namespace LorreTec {
 			}
 			sb_xml += "</svg>";
 
-			StreamWriter sw = new StreamWriter(fname_destino_svg);
+			StreamWriter sw = new StreamWriter(file_name_svg);
 			sw.WriteLine(sb_xml);
 			sw.Flush();
 			sw.Close();
