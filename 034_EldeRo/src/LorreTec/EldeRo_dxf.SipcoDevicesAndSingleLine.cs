@@ -514,7 +514,6 @@ namespace LorreTec
         private static List<List<string>> DXF_SCUSingleLineDiagram(IED ied, List<SLDiagram> slds, string Template_path_abs, string dir_current_listados_time, string IEDName, string path_listado_destino, Dictionary<string, string> etiqueta_texto_glo, EldeRo.EldeRo.UpdateDelegate update_dxf, EldeRo.TextoBusy text_busy_dxf, List<string> ficheros_generados)
         {
             string path_destino = dir_current_listados_time + "\\" + IEDName;
-            List<SVG> svgUnifilar_pags;
             StringBuilder texto = new StringBuilder();
             string razon_social = etiqueta_texto_glo["a21"];
             etiqueta_texto_glo["a21"] = "3X" + "F" + razon_social;

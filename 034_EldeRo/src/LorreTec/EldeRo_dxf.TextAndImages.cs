@@ -79,12 +79,6 @@ namespace LorreTec {
 				TracerScreen.WriteLine("scb_b.Color.ToString()={0}", scb_b.Color.ToString());
 				TracerScreen.WriteLine("Colors.Transparent.ToString()={0}", System.Windows.Media.Colors.Transparent.ToString());
 
-				System.Windows.Media.Color c = scb_b.Color;
-				bool eq_white = (c == System.Windows.Media.Colors.White);
-				eq_white = c.Equals(System.Windows.Media.Colors.White);
-				bool eq_trans = (c == System.Windows.Media.Colors.Transparent);
-				eq_trans = c.Equals(System.Windows.Media.Colors.Transparent);
-
 				// No fill is drawn for transparent, black or white backgrounds.
 				if(scb_b.Color != System.Windows.Media.Colors.Transparent && scb_b.Color != System.Windows.Media.Colors.Black && scb_b.Color != System.Windows.Media.Colors.White) {
 					Vector2 v2_l_s = new Vector2(pos_ini.X, -pos_ini.Y);
