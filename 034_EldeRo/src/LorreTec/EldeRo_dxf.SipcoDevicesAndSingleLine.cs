@@ -132,9 +132,9 @@ namespace LorreTec
                 grosor_con_transp = 70;
 
             bool Puerto_E_S_en_pagina = false;
-            System.Drawing.Point p_consolaremota = CalculaPosicionBloque(3, ref Puerto_E_S_en_pagina);
-            double p_x = p_consolaremota.X;
-            double p_y = p_consolaremota.Y;
+            System.Drawing.Point p_ucs = CalculaPosicionBloque(3, ref Puerto_E_S_en_pagina);
+            double p_x = p_ucs.X;
+            double p_y = p_ucs.Y;
             p_y -= 6 * 10;
             System.Windows.Point P1 = new System.Windows.Point(p_x, dxf_docpath.size_canvas.Height - p_y);
             // The line ends at 88 minus half the UCS width past the block origin, which is the
@@ -189,9 +189,9 @@ namespace LorreTec
                 grosor_con_transp = 70;
 
             bool Puerto_E_S_en_pagina = false;
-            System.Drawing.Point p_consolaremota = CalculaPosicionBloque(1, ref Puerto_E_S_en_pagina);
-            double p_x = p_consolaremota.X;
-            double p_y = p_consolaremota.Y;
+            System.Drawing.Point p_consola = CalculaPosicionBloque(1, ref Puerto_E_S_en_pagina);
+            double p_x = p_consola.X;
+            double p_y = p_consola.Y;
             p_y -= 6 * 10 - 1;
             p_x -= sz_consola.Width / 2;
             System.Windows.Point P1 = new System.Windows.Point(p_x, dxf_docpath.size_canvas.Height - p_y);
@@ -349,9 +349,9 @@ namespace LorreTec
                 grosor_con_transp = 70;
 
             bool Puerto_E_S_en_pagina = false;
-            System.Drawing.Point p_consolaremota = CalculaPosicionBloque(3, ref Puerto_E_S_en_pagina);
-            double p_x = p_consolaremota.X;
-            double p_y = p_consolaremota.Y;
+            System.Drawing.Point p_ucs = CalculaPosicionBloque(3, ref Puerto_E_S_en_pagina);
+            double p_x = p_ucs.X;
+            double p_y = p_ucs.Y;
             p_x += 88;
             p_y -= 40;
             System.Windows.Point P1 = new System.Windows.Point(p_x, dxf_docpath.size_canvas.Height - p_y);
