@@ -136,7 +136,6 @@ namespace LorreTec
             alto_celda *= 3d / 4d;
 
             cajas.Last().offset_vert += margen_por_cada_nivel / 2;
-            List<string> lista = new List<string>();
 
             // Measuring font matches the drawn text (ROMANS, height 1.5), so underlines match the
             // text width.
@@ -222,12 +221,11 @@ namespace LorreTec
                             l1.Color = acicolor_depurar;
                             cajas.Last().dxf_caja.AddEntity(l1);
 
-                            var ai_t_a_i = ai.t_a_i;
-                            if (ai_t_a_i == TipoAttribInfo.UnaLineaConImagen)
+                            if (ai.t_a_i == TipoAttribInfo.UnaLineaConImagen)
                             {
                                 LineaTextoOImagen(ai.attrib_local.Desc, ai.attrib_local, cajas, alto_celda, margen_actual, ancho_actual);
                             }
-                            if (ai_t_a_i == TipoAttribInfo.UnaLineaConColor)
+                            if (ai.t_a_i == TipoAttribInfo.UnaLineaConColor)
                             {//MARCAR_COLORES
                                 // The colour sample starts at the middle of the box, or further
                                 // right if the description text is wider, so it never covers the
@@ -293,7 +291,6 @@ namespace LorreTec
         private static void AtributosIniDXFGrafico(List<Attrib> ats
             , List<Caja> cajas, double alto_celda, double ancho_por_caja)
         {
-            List<string> lista = new List<string>();
             List<AttribInfo> l_a_i = new List<AttribInfo>();
             for (int ind_ats = 0; ind_ats < ats.Count; ind_ats++)
             {
