@@ -1139,7 +1139,7 @@ CentralConsoleAndErrorManager.ErrorDetails.Parameter, "ToSVGFile: parameters can
 
             double scale= 1;
 
-            //no scale if svgPG not a position #2351
+            //no scale if svgPG not a position
             if (workingSVG.IsPosition && graphPosition != null && 
                 graphPosition.scale > 0 && graphPosition.scale < 100)
             {
