@@ -638,7 +638,7 @@ namespace Cymemex.Common.ICFDataManager.Models
         public static void ReplaceSVG(object objParent, System.Collections.ObjectModel.ObservableCollection<SVG> SVGs, SVG newSVG)
         {
             HMI hMI = null;
-            bool flag = false;
+            bool hmiNotFound = false;
             if (!string.IsNullOrEmpty(newSVG.Id))
             {
                 for (int i = 0; i < SVGs.Count; i++)
@@ -673,10 +673,10 @@ namespace Cymemex.Common.ICFDataManager.Models
                 }
                 else
                 {
-                    flag = true;
+                    hmiNotFound = true;
                 }
             }
-            if (flag)
+            if (hmiNotFound)
             {
                 CentralConsoleAndErrorManager.AddErrorDeveloper(CentralConsoleAndErrorManager.ErrorType.Developer, CentralConsoleAndErrorManager.ErrorDetails.NullReference, "ReplaceSVG - ancestor HMI not found!", null);
                 return;

@@ -2026,7 +2026,7 @@ namespace Cymemex.Common.ICFDataManager.Models
         {
             try
             {
-                double num1 = 0, num2 = 0;
+                double limitValue = 0, checkedValue = 0;
 
                 if (String.IsNullOrEmpty(errorMessage)) errorMessage = "InvalidValueOrElement";
 
@@ -2082,7 +2082,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                 {
                     try
                     {
-                        num2 = Double.Parse(e2.Trim(), FormatoAmericano);
+                        checkedValue = Double.Parse(e2.Trim(), FormatoAmericano);
                     }
                     catch (Exception)
                     {
@@ -2094,9 +2094,9 @@ namespace Cymemex.Common.ICFDataManager.Models
                 {
                     try
                     {
-                        num1 = Double.Parse(elementoResult.Trim(), FormatoAmericano);
+                        limitValue = Double.Parse(elementoResult.Trim(), FormatoAmericano);
 
-                        if (num1 == 0)
+                        if (limitValue == 0)
                         {
                             AnadeFalloCheckLimits(UITextLookupConverter.Traduccion(errorMessage), caller);
                             return false;
@@ -2110,7 +2110,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 
                 if (e2.Length > 0 && elementoResult.Length > 0)
                 {
-                    return num2 <= num1;
+                    return checkedValue <= limitValue;
                 }
 
                 return true;
@@ -2577,9 +2577,9 @@ namespace Cymemex.Common.ICFDataManager.Models
             // The owning Item is left out of the comparison.
             var caller_aux = DataOperators.GetParent(caller, typeof(Item));
 
-            String val1 = ZpathOperators.ZpathObtResultado(Params[2], caller);
+            String par3 = ZpathOperators.ZpathObtResultado(Params[2], caller);
 
-            var evElems = ZpathOperators.ZPathEvaluate(Params[0].Replace("$par(3)", val1), caller);
+            var evElems = ZpathOperators.ZPathEvaluate(Params[0].Replace("$par(3)", par3), caller);
             if (evElems == null)
                 return true;
 
