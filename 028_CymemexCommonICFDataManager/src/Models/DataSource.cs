@@ -627,12 +627,12 @@ namespace Cymemex.Common.ICFDataManager.Models
 
         public static void ReplaceSVGAtSLD(SVGGroup objSLD, SVG newSVG)
         {
-            ReplaceSVG((object)objSLD, objSLD.SVGs, newSVG);
+            ReplaceSVG(objSLD, objSLD.SVGs, newSVG);
         }
 
         public static void ReplaceSVGAtHMI(HMI objHMI, SVG newSVG)
         {
-            ReplaceSVG((object)objHMI, objHMI.SVGs, newSVG);
+            ReplaceSVG(objHMI, objHMI.SVGs, newSVG);
         }
 
         public static void ReplaceSVG(object objParent, System.Collections.ObjectModel.ObservableCollection<SVG> SVGs, SVG newSVG)

@@ -73,19 +73,18 @@ namespace Cymemex.Common.ICFDataManager.Models
                 // The foreach casts every element to Attrib, so the first ZPath must return only
                 // Attribs. Any other element throws, and the catch block turns that into a false
                 // result.
-                foreach (Attrib attList in xListElementsAttrib)
+                foreach (Attrib att in xListElementsAttrib)
                 {
-                    Attrib att = (Attrib) attList;
                     if (ExtMethodsForDataunit.LaunchingTriggerAllowed(caller, att))
                     {
                         // The match is by name only, from each source unit's Name to the attrib's
                         // parent Name. If several units share a name, the first one wins.
                         IICFElement el = xListElementsAssignAttrib.Find(it =>
-                            ((DataUnit) (object) it).Name == ((Attrib) att).Parent.Name);
+                            ((DataUnit) it).Name == att.Parent.Name);
                         string valkindToSet;
                         if (el != null)
                         {
-                            refereceTypeID = DataOperators.GetReferenceToElement((DataUnit) (object) el, null);
+                            refereceTypeID = DataOperators.GetReferenceToElement((DataUnit) el, null);
                             valkindToSet = "RO";
                         }
                         else

@@ -764,17 +764,14 @@ namespace Cymemex.Common.ICFDataManager.Models
 
         public static bool UpdateConfRev(DataUnit caller, string[] Params, string errorMessage, DataUnit rxUnit)
         {
-            IICFElement callerElementToUseAsSF = null;
-            callerElementToUseAsSF = caller;
+            IICFElement callerElementToUseAsSF = caller;
 
             IED ied = caller.GetParent<IED>(); //get parent of the element, find and update the confrev.
-            DataUnit IEC61850IsEnabled = null;
             DataUnit is61850Enabled = DataOperators.GetReferencedElement(REF_IS61850, ied); //Gets a reference to user selected IEC61850 value: true/false
-            IEC61850IsEnabled = is61850Enabled;
 
             // Updating is skipped only when the flag exists and equals exactly "false". A missing
             // flag lets the update go on.
-            if (is61850Enabled != null && ((IEC61850IsEnabled as Attrib).Value.Equals("false")))
+            if (is61850Enabled != null && ((is61850Enabled as Attrib).Value.Equals("false")))
             {
                 return true;
             }
