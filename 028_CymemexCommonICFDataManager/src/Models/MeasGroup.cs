@@ -105,12 +105,12 @@ namespace Cymemex.Common.ICFDataManager.Models
                 repeatedValues.ForEach(path => XNamesSOE.ThrowError("RepeatedValue", path, "SoEMeaPath", additionalInfo));
             }
 
-            if (meas.Count > 32 && throwError)
+            if (meas.Count > XNamesSOE.MaxNumMeas && throwError)
             {
                 XNamesSOE.ThrowError("SoEInvalidNumMeasOfGroup", "", "", additionalInfo);
             }
 
-            return !(repeatedValues.Any() || meas.Count > 32);
+            return !(repeatedValues.Any() || meas.Count > XNamesSOE.MaxNumMeas);
         }
     }
 }

@@ -57,12 +57,12 @@ namespace Cymemex.Common.ICFDataManager.Models
                 repeatedDescs.ForEach(id => XNamesSOE.ThrowError("SoERepeatedDescGroup", id, "", additionalInfo));
             }
 
-            if (measgroup.Count > 20 && throwError)
+            if (measgroup.Count > XNamesSOE.MaxNumMeasGroup && throwError)
             {
                 XNamesSOE.ThrowError("SoEInvalidNumMeasGroup", measgroup.Count.ToString(), "", additionalInfo);
             }
 
-            return !(repeatedGroDds.Any() || repeatedDescs.Any() || measgroup.Count > 20);
+            return !(repeatedGroDds.Any() || repeatedDescs.Any() || measgroup.Count > XNamesSOE.MaxNumMeasGroup);
         }
     }
 }

@@ -332,7 +332,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             // Both out calls write the same variable, so on success the returned path is the
             // database path, not the program path. The database check runs only when the version
             // check returns 0.
-            if (CheckExistanceOfZIvercomplusAndVersion(out zivercomPlusPath, ref l_errors, true) == 0 &&
+            if (CheckExistanceOfZIvercomplusAndVersion(out zivercomPlusPath, ref l_errors, true) == ZPlusInstalledAndVersion_OK &&
                 CheckExistanceOfZIvercomplusDataBase(out zivercomPlusPath, ref l_errors, true))
             {
                 return zivercomPlusPath;

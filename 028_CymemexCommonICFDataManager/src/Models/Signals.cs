@@ -65,7 +65,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             if (throwError)
             {
                 // Número de signals correcto
-                if (SignalsList.Count > 2048)
+                if (SignalsList.Count > XNamesSOE.MaxNumSignals)
                 {
                     XNamesSOE.ThrowError("SoEInvalidNumSignals", "", "", additionalInfo);
                 }
@@ -73,7 +73,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                 repeatedGroups.ForEach(path => XNamesSOE.ThrowError("RepeatedValue", path, "SoESignalPath", additionalInfo));
             }
 
-            return !repeatedGroups.Any() && !(SignalsList.Count > 2048);
+            return !repeatedGroups.Any() && !(SignalsList.Count > XNamesSOE.MaxNumSignals);
         }
     }
 }
