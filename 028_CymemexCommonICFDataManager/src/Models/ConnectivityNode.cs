@@ -49,8 +49,8 @@ namespace Cymemex.Common.ICFDataManager.Models
                     if (_Mstereotype == null)
                         {
                         if (stereotype == null) { return (null); }
-                        String[] xxx = this.stereotype.Split(':');
-                        this._Mstereotype = xxx[xxx.Length - 1];
+                        String[] stereotypeParts = this.stereotype.Split(':');
+                        this._Mstereotype = stereotypeParts[stereotypeParts.Length - 1];
                         }
                     return (_Mstereotype);
                     }
@@ -71,8 +71,8 @@ namespace Cymemex.Common.ICFDataManager.Models
                     if (_Mstereotype == null)
                         {
                         if (stereotype == null) { return (null); }
-                        String[] xxx = this.stereotype.Split(':');
-                        this._Mstereotype = xxx[xxx.Length - 1];
+                        String[] stereotypeParts = this.stereotype.Split(':');
+                        this._Mstereotype = stereotypeParts[stereotypeParts.Length - 1];
                         }
                     return (_Mstereotype);
                     }

@@ -1153,7 +1153,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
         private bool PerformInputsValidation(tAnyLN ln)
         {
             bool success = true;
-            int numError = 0;
+            int errorFlags = 0;
             // All ExtRefs of the SCL are collected for every LN, including LNs without inputs,
             // because this call comes before the null guard.
             List<tExtRef> extrefsFound = targetIED.RelatedSCL.GetAllExtRefs();
@@ -1179,7 +1179,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                     success = false;
                     addToExtRefs = false;
                     InvalidExtRefList.Add(extRef);
-                    numError |= INVALIDEXTREF;
+                    errorFlags |= INVALIDEXTREF;
                 }
                 else
                 {
@@ -1202,7 +1202,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                             success = false;
                             addToExtRefs = false;
                             AddError(extRef.ToXElement(true).ToString(), ErrorType.LaterBinding);
-                            numError |= EXTREF_LATEBINDING;
+                            errorFlags |= EXTREF_LATEBINDING;
                         }
                     }
                     else
@@ -1211,7 +1211,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                         addToExtRefs = false;
                         InvalidExtRefList.Add(extRef);
                         AddError(extRef.ToXElement(true).ToString(), ErrorType.Warning);
-                        numError |= INVALIDEXTREF;
+                        errorFlags |= INVALIDEXTREF;
                     }              
                 }
 
@@ -1242,9 +1242,9 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
             // disallowed serviceType adds its own error and produces no header.
             if (!success)
             {
-                if (numError != 0)
+                if (errorFlags != 0)
                 {
-                    ProcessInvalidExtrefs(ln, numMsg, numError);
+                    ProcessInvalidExtrefs(ln, numMsg, errorFlags);
                 }
 
             }
@@ -1900,23 +1900,23 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
             return true;
         }
 
-        private void ProcessInvalidExtrefs(tAnyLN ln, int numError, int flag)
+        private void ProcessInvalidExtrefs(tAnyLN ln, int numMsg, int errorFlags)
         {
             ErrorType invalidExtRefType = ErrorType.LaterBinding;
             // If any ExtRef in the LN is invalid, the header is a Warning. If only late-binding
             // ExtRefs failed, the header keeps the LaterBinding type.
-            if ((flag & INVALIDEXTREF) == INVALIDEXTREF)
+            if ((errorFlags & INVALIDEXTREF) == INVALIDEXTREF)
             {
                 invalidExtRefType = ErrorType.Warning;
             }
             else invalidExtRefType = ErrorType.LaterBinding;
 
             Tuple<string, ErrorType> msgHeader = new Tuple<string, ErrorType>(GetPath(ln) + " " + ValidationErrorMsgs.VALERROR_INVALIDEXREF, invalidExtRefType);
-            // The numError argument here is the message count captured before this LN's inputs
+            // The numMsg argument here is the message count captured before this LN's inputs
             // were checked, not the flag set. Inserting at that index places the header ahead of
             // this LN's ExtRef messages. For example, with 5 messages before the LN and 2 ExtRef
             // messages added, the header lands at index 5 and the ExtRef messages move to 6 and 7.
-            validationErrorMessages.Insert(numError, msgHeader);
+            validationErrorMessages.Insert(numMsg, msgHeader);
 
             /////REMOVAL OF THE INVALID EXTREFS/////
             if (InvalidExtRefList.Count > 0 && FlagEditMode)
