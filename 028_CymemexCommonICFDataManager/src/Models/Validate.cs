@@ -456,9 +456,9 @@ namespace Cymemex.Common.ICFDataManager.Models
             {
                 if (valor <= limite_superior && valor >= limite_inferior && limite_superior >= limite_inferior)
                 {
-                    decimal v = (valor - limite_inferior) / paso;
-                    decimal vv = (limite_superior - limite_inferior) / paso;
-                    if (v % 1 == 0 && vv % 1 == 0)
+                    decimal pasos_valor = (valor - limite_inferior) / paso;
+                    decimal pasos_rango = (limite_superior - limite_inferior) / paso;
+                    if (pasos_valor % 1 == 0 && pasos_rango % 1 == 0)
                     {
                         bValor = true;
                     }
@@ -2802,8 +2802,8 @@ namespace Cymemex.Common.ICFDataManager.Models
                 #endregion
 
                 var ev = ZpathOperators.ZPathEvaluate(e1, caller) as List<IICFElement>;
-                var evaluation2 = new List<IICFElement>();
-                var evaluation3 = new List<IICFElement>();
+                var evaluationFiltered = new List<IICFElement>();
+                var evaluationDistinct = new List<IICFElement>();
                 int num_elementos = 0;
                 if (ev != null)
                 {
@@ -2817,35 +2817,35 @@ namespace Cymemex.Common.ICFDataManager.Models
                             case "NotEquals":
                                 if (evaluation.ElementAt(a) is Attrib && (((evaluation.ElementAt(a)) as Attrib)._value != condicion))
                                 {
-                                    evaluation2.Add(evaluation.ElementAt(a));
+                                    evaluationFiltered.Add(evaluation.ElementAt(a));
                                 }
                                 break;
                             case "Equals":
                                 if (evaluation.ElementAt(a) is Attrib && (((evaluation.ElementAt(a)) as Attrib)._value == condicion))
                                 {
-                                    evaluation2.Add(evaluation.ElementAt(a));
+                                    evaluationFiltered.Add(evaluation.ElementAt(a));
                                 }
                                 break;
                             case "Ignore":
                             default:
-                                evaluation2.Add(evaluation.ElementAt(a));
+                                evaluationFiltered.Add(evaluation.ElementAt(a));
                                 break;
                         }
                     }
 
-                    for (int a = 0; a < evaluation2.Count(); a++)
+                    for (int a = 0; a < evaluationFiltered.Count(); a++)
                     {
                         // The first element is seeded before the loop, and the inner loop then
                         // finds it, so it is not added twice.
                         if (a == 0)
                         {
-                            evaluation3.Add(evaluation2.ElementAt(0));
+                            evaluationDistinct.Add(evaluationFiltered.ElementAt(0));
                         }
 
                         bool esta = false;
-                        for (int b = 0; b < evaluation3.Count(); b++)
+                        for (int b = 0; b < evaluationDistinct.Count(); b++)
                         {
-                            if (String.Compare((evaluation2.ElementAt(a) as Attrib)._value, (evaluation3.ElementAt(b) as Attrib)._value, true) == 0)
+                            if (String.Compare((evaluationFiltered.ElementAt(a) as Attrib)._value, (evaluationDistinct.ElementAt(b) as Attrib)._value, true) == 0)
                             {
                                 esta = true;
                             }
@@ -2853,12 +2853,12 @@ namespace Cymemex.Common.ICFDataManager.Models
 
                         if (!esta)
                         {
-                            evaluation3.Add(evaluation2.ElementAt(a));
+                            evaluationDistinct.Add(evaluationFiltered.ElementAt(a));
                         }
                     }
 
                     //Cuenta los elementos que cumplen la propiedad
-                    num_elementos = evaluation3.Count();
+                    num_elementos = evaluationDistinct.Count();
                 }
 
                 //Ahora comparamos los elementos que cumplen la propiedad con el parámetro pasado
