@@ -352,9 +352,8 @@ namespace Cymemex.Common.ICFDataManager.Models
                 List<IICFElement> xListElementsAttrib = ZpathOperators.ZPathEvaluate(Params[0], RxUnit).ToList();
                 List<IICFElement> xListElementsAssignAttrib = ZpathOperators.ZPathEvaluate(Params[1], RxUnit).ToList();
 
-                foreach (Attrib attList in xListElementsAttrib)
+                foreach (Attrib att in xListElementsAttrib)
                 {
-                    Attrib att = (Attrib)attList;
                     if (ExtMethodsForDataunit.LaunchingTriggerAllowed(caller, att))
                     {
                         // The parent name is upper-cased and tested for a leading "ON", so

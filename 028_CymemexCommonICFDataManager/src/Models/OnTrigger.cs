@@ -215,7 +215,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                                 // Every OID-ISC entry links to the ISC found or created for the
                                 // same signal and port.
                                 at_configElemList[2].Value = refIsc;
-                                DataOperators.AddDataUnit((DataUnit)oidisclist, "tOIDISC", null, at_configElemList.ToList());
+                                DataOperators.AddDataUnit(oidisclist, "tOIDISC", null, at_configElemList.ToList());
                                 GenericAppStatusInfo.Instance.UpdateDetail(statusMessage + " OIDISC " + at_configElemList[0].Value);
                                 #endregion
 
@@ -260,7 +260,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 
                                     at_oidmeaElemList[0].Value = SNMPISCs[j][2] + i;
                                     at_oidmeaElemList[1].Value = refMea;
-                                    DataOperators.AddDataUnit((DataUnit)oidmealist, "tOIDMEA", null, at_oidmeaElemList.ToList());
+                                    DataOperators.AddDataUnit(oidmealist, "tOIDMEA", null, at_oidmeaElemList.ToList());
                                     resultstatus = "OIDMEA " + at_oidmeaElemList[0].Value;
                                     GenericAppStatusInfo.Instance.UpdateDetail(statusMessage + " " + resultstatus);
                                 }

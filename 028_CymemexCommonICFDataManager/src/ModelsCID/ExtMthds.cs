@@ -158,8 +158,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
             // LN0 but no LN list returns null before LN0 is checked.
             if (ldevice.LN0.lnClass == lnClass) return ldevice.LN0;
 
-            tAnyLN tLN0 = ldevice.FindLNode(lnClass, instance, prefix);
-            return tLN0;
+            return ldevice.FindLNode(lnClass, instance, prefix);
         }
         #endregion tLDevice
         #region TFCDA And Desc, Extref

@@ -267,9 +267,9 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
             if (sclDev != null)
             {
                 if (sclDev.LN != null)
-                    return new List<tAnyLN>(sclDev.LN.Where(ln => validlnTypes.Contains(ln.lnType))) { (tAnyLN)sclDev.LN0 };
+                    return new List<tAnyLN>(sclDev.LN.Where(ln => validlnTypes.Contains(ln.lnType))) { sclDev.LN0 };
                 else
-                    return new List<tAnyLN>() { (tAnyLN)sclDev.LN0 };
+                    return new List<tAnyLN>() { sclDev.LN0 };
             }
 
             return null;
@@ -841,7 +841,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                     {
                         List<tUnNaming> path = new List<tUnNaming>();
                         path.Add(doEntry);
-                        AddOrgsThatReferencesLDevice(lDevice, scl, ied, (tAnyLN)ld.LN0, doEntry, path, result);
+                        AddOrgsThatReferencesLDevice(lDevice, scl, ied, ld.LN0, doEntry, path, result);
                     }
 
                     //Check in each LN
