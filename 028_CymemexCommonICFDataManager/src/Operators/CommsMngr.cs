@@ -1686,8 +1686,8 @@ namespace Cymemex.Common.ICFDataManager.Operators
 				comsSVG.Name = UITextLookupConverter.Traduccion("MsgConnections");
 				comsSVG.Desc = UITextLookupConverter.Traduccion("MsgConnectionDiagram");
 				comsSVG._Version = DateTime.Now.ToString();
-				comsSVG._Width = 1400.ToString();
-				comsSVG._Height = 800.ToString();
+				comsSVG._Width = Constants.DefPageComsWidth.ToString();
+				comsSVG._Height = Constants.DefPageComsHeight.ToString();
 				
 				Defs sysDef = new Defs();
 				SVGManager.SaveBackGroundDef(Constants.DefComsPageBackground, sysDef.elemComp);

@@ -930,8 +930,8 @@ CentralConsoleAndErrorManager.ErrorDetails.Parameter, "ToSVGFile: parameters can
                     SaveBackGroundDef(Constants.DefBackground, svgDef.elemComp);
                     newSVG.svgListElements.Add(svgDef);
                     SaveBackGroundUse(newSVG.svgListElements);
-                    newSVG._Width = (1024).ToString();
-                    newSVG._Height = (768).ToString();
+                    newSVG._Width = Constants.DefPageWidth.ToString();
+                    newSVG._Height = Constants.DefPageHeight.ToString();
                     newSVG._screenType = subtype;
                     int nButPanel = theHmi.GetNumberOfPanelButtons();
                     // The front panel gets one LED panel button for each panel button the HMI
@@ -946,8 +946,8 @@ CentralConsoleAndErrorManager.ErrorDetails.Parameter, "ToSVGFile: parameters can
                     SaveBackGroundDef(Constants.DefBackground, svgDef.elemComp);
                     newSVG.svgListElements.Add(svgDef);
                     SaveBackGroundUse(newSVG.svgListElements);
-                    newSVG._Width = (1024).ToString();
-                    newSVG._Height = (768).ToString();
+                    newSVG._Width = Constants.DefPageWidth.ToString();
+                    newSVG._Height = Constants.DefPageHeight.ToString();
                     HMIDataObject ledStatus = (HMIDataObject)DataOperators.AddDataUnit(newSVG, Cymemex.Common.ResourceLibrary.Constants.LedBlockStereotype, null, null);
                     HMIDataObjMngr.SetAttribValueByName(ledStatus, "ID", "STLED");
                     HMIDataObjMngr.SetAttribValueByName(ledStatus, "Label", UITextLookupConverter.Traduccion("STATUS"));
