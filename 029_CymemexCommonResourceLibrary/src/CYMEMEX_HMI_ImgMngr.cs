@@ -174,21 +174,21 @@ public static class CYMEMEX_HMI_ImgMngr
   public static string ModifyViewportSizeInSVGFileIfNecessary(string fullFile)
   {
     System.Windows.Size sz = new System.Windows.Size(0.0, 0.0);
-    string fileNameUpper = CYMEMEX_Path.ExtractFilenameFromFullPath(fullFile);
-    CYMEMEX_HMI_ImgMngr.ModifyViewportSizeInTempSVGFileIfNecessary(fileNameUpper, ref sz);
-    return GlobalVariables.IToolTempImagesFolderPath + fileNameUpper;
+    string fileName = CYMEMEX_Path.ExtractFilenameFromFullPath(fullFile);
+    CYMEMEX_HMI_ImgMngr.ModifyViewportSizeInTempSVGFileIfNecessary(fileName, ref sz);
+    return GlobalVariables.IToolTempImagesFolderPath + fileName;
   }
 
   public static List<string> GetInternalImagesReference(string fileName)
   {
     List<string> imagesReference = new List<string>();
-    string str = CYMEMEX_Path.ExtractPathFromFullPath(fileName);
+    string folder = CYMEMEX_Path.ExtractPathFromFullPath(fileName);
     string fullName = null;
     string Extension = null;
     CYMEMEX_Path.SplitExtensionFromFilename(fileName, ref fullName, ref Extension);
     try
     {
-      AnyFigure svgFile2AnyFig = SVG_Mngr.LoadSVGFile2AnyFig(fullName + "." + Extension, str + "\\");
+      AnyFigure svgFile2AnyFig = SVG_Mngr.LoadSVGFile2AnyFig(fullName + "." + Extension, folder + "\\");
       if (svgFile2AnyFig == null)
       {
         CentralConsoleAndErrorManager.ThrowErrorDeveloper("GetInternalImagesReference - error loading svg file <" + fileName + ">");
@@ -271,14 +271,14 @@ public static class CYMEMEX_HMI_ImgMngr
     try
     {
       string[] strArray = fileRef.ToString().Split(':');
-      string str1 = path + strArray[2].ToUpper();
-      string str2 = strArray[2];
-      string str3 = strArray[2].ToUpper().Replace(".BMP", ".svg");
-      string svgFilename = (str3.Replace(".PNG", ".svg").Replace(".GIF", ".svg")).Replace(".JPG", ".svg");
+      string imgFullPath = path + strArray[2].ToUpper();
+      string imgName = strArray[2];
+      string upperName = strArray[2].ToUpper().Replace(".BMP", ".svg");
+      string svgFilename = (upperName.Replace(".PNG", ".svg").Replace(".GIF", ".svg")).Replace(".JPG", ".svg");
       string filename = path + svgFilename;
-      System.Windows.Size imageSizeFromImageFile = CYMEMEX_HMI_ImgMngr.GetImageSizeFromImageFile(str1);
+      System.Windows.Size imageSizeFromImageFile = CYMEMEX_HMI_ImgMngr.GetImageSizeFromImageFile(imgFullPath);
       AnyFigure anyFig = new AnyFigure("", "");
-      anyFig.AddConstructorImage(new System.Windows.Point(0.0, 0.0), imageSizeFromImageFile, ref str2);
+      anyFig.AddConstructorImage(new System.Windows.Point(0.0, 0.0), imageSizeFromImageFile, ref imgName);
       anyFig.SetViewBoxParam(imageSizeFromImageFile);
       (anyFig.ListaComponentes[0] as Comp_Image).ImgSize = imageSizeFromImageFile;
       SVG_Mngr.SaveAnyFig2SVGFile(filename, anyFig);
@@ -452,13 +452,13 @@ public static class CYMEMEX_HMI_ImgMngr
     {
       case CYMEMEX_HMI_ImgMngr.imgOrigen.Catalog:
       case CYMEMEX_HMI_ImgMngr.imgOrigen.Accessories:
-        AnyFigure anyFigureID1 = Catalog_Mngr.SearchElementAtCatalog(elemCat, anyFigureID);
-        if (anyFigureID1 == null)
+        AnyFigure anyFigure = Catalog_Mngr.SearchElementAtCatalog(elemCat, anyFigureID);
+        if (anyFigure == null)
         {
           CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_ARGUMENT, "GetSVGAsFrameworkElement: ID <" + anyFigureID + "> not found at catalog", (object) null);
           return (FrameworkElement) CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
         }
-        return (FrameworkElement) new AnyGraphFigure(anyFigureID1, bkColor, fgColor, flgMono)
+        return (FrameworkElement) new AnyGraphFigure(anyFigure, bkColor, fgColor, flgMono)
         {
           ToolTip = (object) anyFigureID,
           Name = anyFigureID
@@ -636,7 +636,7 @@ public static class CYMEMEX_HMI_ImgMngr
     try
     {
       string[] strArray = value.ToString().Split(':');
-      string str1 = string.Empty;
+      string resultName = string.Empty;
       if (!destPath.EndsWith("\\"))
         destPath += "\\";
       string str2 = strArray[0].ToLower();
@@ -646,12 +646,12 @@ public static class CYMEMEX_HMI_ImgMngr
           if (strArray[1] == "file")
           {
             string fileName = GlobalVariables.IToolTempImagesFolderPath + strArray[2];
-            string str3 = strArray[2];
+            string destName = strArray[2];
             if (!string.IsNullOrEmpty(destFilename))
-              str3 = destFilename;
+              destName = destFilename;
             if (FileNameUpper)
-              str3 = str3.ToUpper();
-            str1 = str3;
+              destName = destName.ToUpper();
+            resultName = destName;
             // Rewrites every image href into the no-namespace "href" attribute and saves the file
             // in place before copying it.
             if (newconsole)
@@ -679,12 +679,12 @@ public static class CYMEMEX_HMI_ImgMngr
             // destPath differs from the file.
             if (string.Compare(fileName, destPath, true) != 0)
             {
-              if (!CYMEMEXFileMngr.Try2FileCopy(fileName, destPath + str3, true, false))
-                str1 = string.Empty;
+              if (!CYMEMEXFileMngr.Try2FileCopy(fileName, destPath + destName, true, false))
+                resultName = string.Empty;
               else if (strArray[2].ToLower().EndsWith(".svg"))
                 SVG_Mngr.CopyFilesReferencedInSVGToDestiny(fileName, destPath);
             }
-            return str1;
+            return resultName;
           }
           return "??";
         case "svg":
@@ -695,27 +695,27 @@ public static class CYMEMEX_HMI_ImgMngr
             BmpBitmapEncoder bmpBitmapEncoder = new BmpBitmapEncoder();
             BitmapSource bitmapSource = (BitmapSource) imageSource1;
             bmpBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource, bitmapSource));
-            byte[] numArray;
+            byte[] bmpBytes;
             int Length;
             using (MemoryStream memoryStream = new MemoryStream())
             {
               bmpBitmapEncoder.Save((Stream) memoryStream);
               ((Stream) memoryStream).Position = 0L;
-              numArray = memoryStream.ToArray();
+              bmpBytes = memoryStream.ToArray();
               Length = (int) ((Stream) memoryStream).Length;
             }
-            string text = strArray[2] + Constants.lowerBMPFileDotExtension;
+            string bmpName = strArray[2] + Constants.lowerBMPFileDotExtension;
             if (!string.IsNullOrEmpty(destFilename))
-              text = destFilename;
+              bmpName = destFilename;
             if (FileNameUpper)
-              text = text.ToUpper();
+              bmpName = bmpName.ToUpper();
             try
             {
-              if (!File.Exists(destPath + text))
+              if (!File.Exists(destPath + bmpName))
               {
-                using (FileStream fileStream = new FileStream(destPath + text, FileMode.Create))
+                using (FileStream fileStream = new FileStream(destPath + bmpName, FileMode.Create))
                 {
-                  ((Stream) fileStream).Write(numArray, 0, Length);
+                  ((Stream) fileStream).Write(bmpBytes, 0, Length);
                   ((Stream) fileStream).Close();
                 }
               }
@@ -725,7 +725,7 @@ public static class CYMEMEX_HMI_ImgMngr
               CentralConsoleAndErrorManager.ThrowErrorDeveloper("ValueConverters - ToBMPFile - Exception : " + ex.Message + "\r\n" + ex.StackTrace);
               return "??";
             }
-            return text;
+            return bmpName;
           }
           return "??";
       }
@@ -939,14 +939,14 @@ public static class CYMEMEX_HMI_ImgMngr
     try
     {
       string[] strArray = RefImage_o_SVG.Split(':');
-      byte[] numArray;
+      byte[] fileBytes;
       using (FileStream fileStream = new FileStream(GlobalVariables.IToolTempImagesFolderPath + strArray[2], FileMode.Open, FileAccess.Read))
       {
-        numArray = new byte[((Stream) fileStream).Length];
-        ((Stream) fileStream).Read(numArray, 0, numArray.Length);
+        fileBytes = new byte[((Stream) fileStream).Length];
+        ((Stream) fileStream).Read(fileBytes, 0, fileBytes.Length);
         ((Stream) fileStream).Close();
       }
-      return numArray;
+      return fileBytes;
     }
     catch (Exception ex)
     {
@@ -1132,19 +1132,19 @@ public static class CYMEMEX_HMI_ImgMngr
     uint[] pixels = new uint[bmp.PixelWidth * bmp.PixelHeight];
     int stride = (bmp.PixelWidth * bmp.Format.BitsPerPixel + 7) / 8;
     bmp.CopyPixels((Array) pixels, stride, 0);
-    uint num1 = 4293848814;
-    uint num2 = 4278190080;
+    uint whiteThreshold = 4293848814;
+    uint opaqueBlack = 4278190080;
     List<uint> source = new List<uint>();
     for (int index = 0; index < pixels.Length; ++index)
     {
       if (!source.Contains(pixels[index]))
         source.Add(pixels[index]);
-      if ((uint) pixels[index] > num1)
+      if ((uint) pixels[index] > whiteThreshold)
         pixels[index] = uint.MaxValue;
-      else if ((int) pixels[index] == (int) num1)
-        pixels[index] = num2;
+      else if ((int) pixels[index] == (int) whiteThreshold)
+        pixels[index] = opaqueBlack;
       else if (pixels[index] != uint.MaxValue)
-        pixels[index] = num2;
+        pixels[index] = opaqueBlack;
     }
     bmp = BitmapSource.Create((int) ((double) bmp.PixelWidth + 0.5), (int) ((double) bmp.PixelHeight + 0.5), bmp.DpiX, bmp.DpiY, bmp.Format, bmp.Palette, (Array) pixels, stride);
   }
@@ -1197,15 +1197,15 @@ public static class CYMEMEX_HMI_ImgMngr
     }
     else if (string.IsNullOrEmpty(fileRefOut))
     {
-      int num = 0;
+      int suffix = 0;
       string filename = CYMEMEX_Path.ExtractFilenameFromFullPath(fileRefIn);
-      string str = CYMEMEX_Path.ExtractPathFromFullPath(fileRefIn);
+      string folder = CYMEMEX_Path.ExtractPathFromFullPath(fileRefIn);
       while (true)
       {
         ref string local = ref fileRefOut;
         string[] strArray = new string[6]
         {
-          str,
+          folder,
           "\\",
           filename,
           "_",
@@ -1213,8 +1213,8 @@ public static class CYMEMEX_HMI_ImgMngr
           null
         };
         int index = 4;
-        int num1 = num + 1;
-        num = num1;
+        int num1 = suffix + 1;
+        suffix = num1;
         string str1 = num1.ToString();
         strArray[index] = str1;
         strArray[5] = Constants.lowerBMPFileDotExtension;
@@ -1304,10 +1304,10 @@ public static class CYMEMEX_HMI_ImgMngr
     // Byte index is row * bytes-per-row + column/8. The bit is taken MSB first, so column 0 is bit
     // 7 of its byte. Example: n=8, cntLine=2, cntBit=10 reads byte 17, bit 5.
     int index = n * cntLine + cntBit / 8;
-    byte num1 = pu8Bit[index];
-    byte num2 = (byte) (cntBit % 8);
+    byte pixelByte = pu8Bit[index];
+    byte bitInByte = (byte) (cntBit % 8);
     // Always returns 0 or 1, whatever the shift leaves in the high bits.
-    return ((byte) ((int) num1 >> 7 - (int) num2) & 1) == (byte) 0 ? (byte) 0 : (byte) 1;
+    return ((byte) ((int) pixelByte >> 7 - (int) bitInByte) & 1) == (byte) 0 ? (byte) 0 : (byte) 1;
   }
 
   /// <summary>
@@ -1368,14 +1368,14 @@ public static class CYMEMEX_HMI_ImgMngr
   /// </summary>
   public static void InitBase(double displayHeight, double displayWidth)
   {
-    int length1 = Convert.ToInt32(displayWidth);
-    int length2 = Convert.ToInt32(displayHeight);
-    int length3 = Math.Max(length1, length2);
+    int width = Convert.ToInt32(displayWidth);
+    int height = Convert.ToInt32(displayHeight);
+    int side = Math.Max(width, height);
     if (CYMEMEX_HMI_ImgMngr.bBase == null || CYMEMEX_HMI_ImgMngr.bBase.Length == 0)
     {
-      if (length3 > 0)
+      if (side > 0)
       {
-        CYMEMEX_HMI_ImgMngr.bBase = new byte[length3, length3];
+        CYMEMEX_HMI_ImgMngr.bBase = new byte[side, side];
         return;
       }
     }
@@ -1412,13 +1412,13 @@ public static class CYMEMEX_HMI_ImgMngr
     IncrLy = -1;
     int DestX = Convert.ToInt32(displayWidth);
     int DestY = Convert.ToInt32(displayHeight);
-    int length = Math.Max(DestX, DestY);
+    int canvasSize = Math.Max(DestX, DestY);
     // Square working canvas sized by the larger display dimension, so the same index order works
     // for both orientations.
-    byte[,] numArray = new byte[length, length];
+    byte[,] canvas = new byte[canvasSize, canvasSize];
     if (CYMEMEX_HMI_ImgMngr.bBase == null || CYMEMEX_HMI_ImgMngr.bBase.Length == 0)
-      CYMEMEX_HMI_ImgMngr.bBase = new byte[length, length];
-    int length2 = 0;
+      CYMEMEX_HMI_ImgMngr.bBase = new byte[canvasSize, canvasSize];
+    int pixelDataLength = 0;
     byte[] pu8Datos;
     try
     {
@@ -1443,7 +1443,7 @@ public static class CYMEMEX_HMI_ImgMngr
           bmpBitmapEncoder1.Frames.Add(BitmapFrame.Create(frame1));
           using (MemoryStream memoryStream = new MemoryStream())
             bmpBitmapEncoder1.Save((Stream) memoryStream);
-          int num1 = 0;
+          int expectedBytes = 0;
           BitmapSource Bs;
           if (frame1.Format.BitsPerPixel != 1)
           {
@@ -1456,11 +1456,11 @@ public static class CYMEMEX_HMI_ImgMngr
             Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tBs.PixelWidth={0}", (object) Bs.PixelWidth);
             Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tBs.PixelHeight={0}", (object) Bs.PixelHeight);
             int pixelWidth = Bs.PixelWidth;
-            int num2 = Bs.PixelHeight / 8;
+            int byteRows = Bs.PixelHeight / 8;
             if (Bs.PixelHeight % 8 != 0)
-              ++num2;
-            num1 = pixelWidth * num2;
-            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\ttot_bytes_inicial_calculado={0}", (object) num1);
+              ++byteRows;
+            expectedBytes = pixelWidth * byteRows;
+            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\ttot_bytes_inicial_calculado={0}", (object) expectedBytes);
           }
           BmpBitmapEncoder bmpBitmapEncoder2 = new BmpBitmapEncoder();
           bmpBitmapEncoder2.Frames.Add(BitmapFrame.Create(Bs));
@@ -1481,38 +1481,38 @@ public static class CYMEMEX_HMI_ImgMngr
           {
             // The BMP file header keeps the offset of the pixel data as a 32-bit value at byte 10.
             // Everything before that offset (headers and palette) is skipped.
-            int index1 = BitConverter.ToInt32(buffer, 10);
+            int pixelOffset = BitConverter.ToInt32(buffer, 10);
             int CoordX = Coordx;
             int CoordY = Coordy;
-            int num3 = CoordX + Bs.PixelWidth;
-            if (num3 > DestX)
-              num3 = DestX;
-            int num4 = No_hay_base ? CoordY + Bs.PixelHeight : CoordY + Bs.PixelHeight;
-            if (num4 > DestY)
-              num4 = DestY;
-            length2 = buffer.Length - index1;
-            byte[] numArray1 = new byte[length2];
-            for (int index2 = 0; index2 < length2; ++index2)
-              numArray1[index2] = buffer[index1 + index2];
-            for (int index3 = 0; (double) index3 < displayHeight; ++index3)
+            int endX = CoordX + Bs.PixelWidth;
+            if (endX > DestX)
+              endX = DestX;
+            int endY = No_hay_base ? CoordY + Bs.PixelHeight : CoordY + Bs.PixelHeight;
+            if (endY > DestY)
+              endY = DestY;
+            pixelDataLength = buffer.Length - pixelOffset;
+            byte[] pixelData = new byte[pixelDataLength];
+            for (int i = 0; i < pixelDataLength; ++i)
+              pixelData[i] = buffer[pixelOffset + i];
+            for (int row = 0; (double) row < displayHeight; ++row)
             {
-              for (int index4 = 0; (double) index4 < displayHeight; ++index4)
-                numArray[index3, index4] = (byte) 0;
+              for (int col = 0; (double) col < displayHeight; ++col)
+                canvas[row, col] = (byte) 0;
             }
             // BMP rows are padded to a multiple of 4 bytes, so this is the stored row length. For
             // a 1-bit image 33 pixels wide: (33*1-1)/32*4+4 = 8 bytes per row, not 5.
-            int ind = (Bs.PixelWidth * Bs.Format.BitsPerPixel - 1) / 32 * 4 + 4;
-            // BMP pixel rows are stored bottom-up, so source row h lands on canvas row num4-h-1. A
+            int bmpRowBytes = (Bs.PixelWidth * Bs.Format.BitsPerPixel - 1) / 32 * 4 + 4;
+            // BMP pixel rows are stored bottom-up, so source row h lands on canvas row endY-h-1. A
             // bit of 0 becomes 1 on the canvas, so the encoded image is inverted against the
             // stored bits.
             for (int h = Bs.PixelHeight - 1; h >= 0; --h)
             {
               for (int w = Bs.PixelWidth - 1; w >= 0; --w)
               {
-                if ((int) CYMEMEX_HMI_ImgMngr.ObtenBit(ind, h, w, numArray1) == 0)
-                  numArray[num4 - h - 1, CoordX + w] = (byte) 1;
+                if ((int) CYMEMEX_HMI_ImgMngr.ObtenBit(bmpRowBytes, h, w, pixelData) == 0)
+                  canvas[endY - h - 1, CoordX + w] = (byte) 1;
                 else
-                  numArray[num4 - h - 1, CoordX + w] = (byte) 0;
+                  canvas[endY - h - 1, CoordX + w] = (byte) 0;
               }
             }
             int DestX1;
@@ -1520,11 +1520,11 @@ public static class CYMEMEX_HMI_ImgMngr
             int width;
             if (Es_Display_vertical)
             {
-              int num5 = CoordY;
-              DestX1 = num4;
+              int imageTopY = CoordY;
+              DestX1 = endY;
               // Rounds the bottom edge up to the next multiple of 8, because vertical displays
               // pack 8 rows per byte. Example: 13 becomes 16, 16 stays 16.
-              num4 = DestX1 % 8 <= 0 ? DestX1 : (DestX1 / 8 + 1) * 8;
+              endY = DestX1 % 8 <= 0 ? DestX1 : (DestX1 / 8 + 1) * 8;
               // Rounds the top edge down to a multiple of 8. Example: 13 becomes 8.
               CoordY = CoordY / 8 * 8;
               int num6 = 0;
@@ -1533,31 +1533,31 @@ public static class CYMEMEX_HMI_ImgMngr
               // instead of clearing it.
               if (!No_hay_base)
               {
-                if (num5 - CoordY > 0 && CoordY >= 0)
+                if (imageTopY - CoordY > 0 && CoordY >= 0)
                 {
-                  int index5 = CoordY;
-                  int index6 = 0;
-                  for (int index7 = 0; index7 < DestY * (num5 - CoordY); ++index7)
+                  int row = CoordY;
+                  int col = 0;
+                  for (int n = 0; n < DestY * (imageTopY - CoordY); ++n)
                   {
-                    numArray[index5, index6] = CYMEMEX_HMI_ImgMngr.bBase[index5, index6];
-                    if (++index6 > displayHeight - 1.0)
+                    canvas[row, col] = CYMEMEX_HMI_ImgMngr.bBase[row, col];
+                    if (++col > displayHeight - 1.0)
                     {
-                      index6 = 0;
-                      ++index5;
+                      col = 0;
+                      ++row;
                     }
                   }
                 }
-                if (num4 + num6 - DestX1 > 0)
+                if (endY + num6 - DestX1 > 0)
                 {
-                  int index10 = DestX1;
-                  int index11 = 0;
-                  for (int index12 = 0; index12 < DestY * (num4 - DestX1 + num6); ++index12)
+                  int row = DestX1;
+                  int col = 0;
+                  for (int n = 0; n < DestY * (endY - DestX1 + num6); ++n)
                   {
-                    numArray[index10, index11] = CYMEMEX_HMI_ImgMngr.bBase[index10, index11];
-                    if (++index11 > displayHeight - 1.0)
+                    canvas[row, col] = CYMEMEX_HMI_ImgMngr.bBase[row, col];
+                    if (++col > displayHeight - 1.0)
                     {
-                      index11 = 0;
-                      ++index10;
+                      col = 0;
+                      ++row;
                     }
                   }
                 }
@@ -1566,17 +1566,17 @@ public static class CYMEMEX_HMI_ImgMngr
               {
                 // With no base, the current canvas becomes the new base for later calls. Only the
                 // displayHeight x displayHeight square is copied.
-                for (int index13 = 0; (double) index13 < displayHeight; ++index13)
+                for (int row = 0; (double) row < displayHeight; ++row)
                 {
-                  for (int index14 = 0; (double) index14 < displayHeight; ++index14)
-                    CYMEMEX_HMI_ImgMngr.bBase[index13, index14] = numArray[index13, index14];
+                  for (int col = 0; (double) col < displayHeight; ++col)
+                    CYMEMEX_HMI_ImgMngr.bBase[row, col] = canvas[row, col];
                 }
               }
               height = Bs.PixelWidth;
-              if ((num4 - CoordY) % 8 > 0)
-                width = (num4 - CoordY) / 8 + 1;
+              if ((endY - CoordY) % 8 > 0)
+                width = (endY - CoordY) / 8 + 1;
               else
-                width = (num4 - CoordY) / 8;
+                width = (endY - CoordY) / 8;
             }
             else
             {
@@ -1584,48 +1584,48 @@ public static class CYMEMEX_HMI_ImgMngr
               // right edge rounds up to byte boundaries. Example: x 5..20 becomes 0..24, which is
               // 3 bytes per row.
               CoordX = CoordX / 8 * 8;
-              if (num3 % 8 > 0)
-                num3 = (num3 / 8 + 1) * 8;
+              if (endX % 8 > 0)
+                endX = (endX / 8 + 1) * 8;
               height = Bs.PixelHeight;
-              width = (num3 - CoordX) / 8;
+              width = (endX - CoordX) / 8;
             }
-            byte[] numArray2 = new byte[width * height];
-            for (int index = 0; index < numArray2.Length; ++index)
-              numArray2[index] = (byte) 0;
-            int num7 = 0;
-            byte num8 = 0;
-            byte num9 = 0;
+            byte[] packed = new byte[width * height];
+            for (int index = 0; index < packed.Length; ++index)
+              packed[index] = (byte) 0;
+            int packedIndex = 0;
+            byte bit = 0;
+            byte packedByte = 0;
             // The end bounds become inclusive last indices for the packing loops below.
-            --num3;
-            --num4;
+            --endX;
+            --endY;
             // Vertical packing walks columns from right to left. Each column packs rows top to
             // bottom, 8 per byte, MSB first. A column's last byte is flushed even when it holds
             // fewer than 8 bits.
             if (Es_Display_vertical)
             {
-              height = num3;
+              height = endX;
               for (; height >= CoordX; --height)
               {
                 DestX1 = CoordY;
-                int num10 = 0;
-                for (; DestX1 <= num4; ++DestX1)
+                int bitCount = 0;
+                for (; DestX1 <= endY; ++DestX1)
                 {
                   // CoordY can be negative after rounding. Rows above the canvas are emitted as 0
                   // bits rather than indexing out of range.
                   if (DestX1 < 0)
-                    num8 = (byte) 0;
+                    bit = (byte) 0;
                   else
-                    num8 = numArray[DestX1, height];
-                  num8 <<= 7 - num10;
-                  ++num10;
-                  num9 |= num8;
-                  if (num10 == 8 || DestX1 == num4)
+                    bit = canvas[DestX1, height];
+                  bit <<= 7 - bitCount;
+                  ++bitCount;
+                  packedByte |= bit;
+                  if (bitCount == 8 || DestX1 == endY)
                   {
-                    num10 = 0;
-                    numArray2[num7] = num9;
-                    num8 = (byte) 0;
-                    num9 = (byte) 0;
-                    ++num7;
+                    bitCount = 0;
+                    packed[packedIndex] = packedByte;
+                    bit = (byte) 0;
+                    packedByte = (byte) 0;
+                    ++packedIndex;
                   }
                 }
               }
@@ -1633,53 +1633,53 @@ public static class CYMEMEX_HMI_ImgMngr
             else
             {
               height = CoordY;
-              for (; height <= num4; ++height)
+              for (; height <= endY; ++height)
               {
                 DestX1 = CoordX;
-                int num15 = 0;
-                for (; DestX1 <= num3; ++DestX1)
+                int bitCount = 0;
+                for (; DestX1 <= endX; ++DestX1)
                 {
-                  num8 = numArray[height, DestX1];
-                  num8 <<= 7 - num15;
-                  ++num15;
-                  num9 |= num8;
-                  if (num15 == 8 || DestX1 == num3)
+                  bit = canvas[height, DestX1];
+                  bit <<= 7 - bitCount;
+                  ++bitCount;
+                  packedByte |= bit;
+                  if (bitCount == 8 || DestX1 == endX)
                   {
-                    num15 = 0;
-                    numArray2[num7] = num9;
-                    num8 = (byte) 0;
-                    num9 = (byte) 0;
-                    ++num7;
+                    bitCount = 0;
+                    packed[packedIndex] = packedByte;
+                    bit = (byte) 0;
+                    packedByte = (byte) 0;
+                    ++packedIndex;
                   }
                 }
               }
             }
             if (Es_Display_vertical)
             {
-              IncrLy = num3 + 1 - CoordX;
+              IncrLy = endX + 1 - CoordX;
               IncrLx = width;
               // Output Y is measured from the opposite edge of the display: display width minus
               // the last used column.
-              CoordLy = DestX - num3 - 1;
+              CoordLy = DestX - endX - 1;
               CoordLx = CoordY < 0 ? 0 : CoordY / 8;
             }
             else
             {
-              IncrLx = (num3 + 1 - CoordX) / 8;
-              IncrLy = num4 + 1 - CoordY;
-              CoordLy = DestY - num4 - 1;
+              IncrLx = (endX + 1 - CoordX) / 8;
+              IncrLy = endY + 1 - CoordY;
+              CoordLy = DestY - endY - 1;
               if (CoordX % 8 > 0)
                 CoordX = (CoordX / 8 - 1) * 8;
               CoordLx = CoordX / 8;
             }
             Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\toutput=CoordLx={0}, CoordLy={1}, IncrLx={2}, IncrLy={3}, ", (object) CoordLx, (object) CoordLy, (object) IncrLx, (object) IncrLy);
-            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\ttotal bytes salida : pu8Datos.Length={0}", (object) numArray2.Length);
-            // num1 is set only for images already at 1 bpp. For converted images it stays 0, so
+            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\ttotal bytes salida : pu8Datos.Length={0}", (object) packed.Length);
+            // expectedBytes is set only for images already at 1 bpp. For converted images it stays 0, so
             // this trace fires whenever output is produced.
-            if (numArray2.Length != num1)
+            if (packed.Length != expectedBytes)
               Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tDISCREPANCIA!!");
             Cymemex.Common.TracerScreen.TracerScreen.WriteLine("");
-            pu8Datos = numArray2;
+            pu8Datos = packed;
           }
         }
       }
@@ -1698,30 +1698,30 @@ public static class CYMEMEX_HMI_ImgMngr
   /// </summary>
   private static void VolcarDibujoATrazas(byte[] pu8Datos, int Width)
   {
-    int num1 = pu8Datos.Length / Width * 8;
+    int rows = pu8Datos.Length / Width * 8;
     int num2 = Width;
-    int num3 = pu8Datos.Length / Width * 8;
+    int bitsPerColumn = pu8Datos.Length / Width * 8;
     StringBuilder stringBuilder = new StringBuilder();
     stringBuilder.Clear();
     stringBuilder.AppendFormat("{0}", (object) ' ');
     for (int index = 0; index < num2; ++index)
       stringBuilder.AppendFormat("{0}", (object) (index % 10));
     Cymemex.Common.TracerScreen.TracerScreen.WriteLine(stringBuilder.ToString());
-    for (int index1 = 0; index1 < num1; ++index1)
+    for (int row = 0; row < rows; ++row)
     {
       stringBuilder.Clear();
       stringBuilder.AppendFormat("|");
-      for (int index2 = 0; index2 < num2; ++index2)
+      for (int col = 0; col < num2; ++col)
       {
-        int index3 = (num2 - index2 - 1) * num3 + index1;
-        int ind = index3 / 8;
-        int ind_bit = index3 % 8;
+        int bitIndex = (num2 - col - 1) * bitsPerColumn + row;
+        int ind = bitIndex / 8;
+        int ind_bit = bitIndex % 8;
         if (CYMEMEX_HMI_ImgMngr.esta_a_uno(pu8Datos, ind, ind_bit))
           stringBuilder.AppendFormat("{0}", (object) '■');
         else
           stringBuilder.AppendFormat("{0}", (object) '·');
       }
-      stringBuilder.AppendFormat("| {0:D3}", (object) index1);
+      stringBuilder.AppendFormat("| {0:D3}", (object) row);
       Cymemex.Common.TracerScreen.TracerScreen.WriteLine(stringBuilder.ToString());
     }
     stringBuilder.Clear();
