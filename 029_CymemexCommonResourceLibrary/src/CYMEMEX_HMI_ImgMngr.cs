@@ -874,7 +874,7 @@ public static class CYMEMEX_HMI_ImgMngr
             {
               destFile = destPath + "\\" + ToLower + ".png";
               PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
-              pngBitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource) bitmapSource));
+              pngBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource));
               using (FileStream fileStream2 = new FileStream(destFile, FileMode.Create))
                 pngBitmapEncoder.Save((Stream) fileStream2);
               break;
@@ -883,25 +883,25 @@ public static class CYMEMEX_HMI_ImgMngr
             break;
           case "png":
             PngBitmapEncoder pngBitmapEncoder1 = new PngBitmapEncoder();
-            pngBitmapEncoder1.Frames.Add(BitmapFrame.Create((BitmapSource) bitmapSource));
+            pngBitmapEncoder1.Frames.Add(BitmapFrame.Create(bitmapSource));
             using (FileStream fileStream3 = new FileStream(destFile, FileMode.Create))
               pngBitmapEncoder1.Save((Stream) fileStream3);
             break;
           case "gif":
             GifBitmapEncoder gifBitmapEncoder = new GifBitmapEncoder();
-            gifBitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource) bitmapSource));
+            gifBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource));
             using (FileStream fileStream4 = new FileStream(destFile, FileMode.Create))
               gifBitmapEncoder.Save((Stream) fileStream4);
             break;
           case "bmp":
             BmpBitmapEncoder bmpBitmapEncoder = new BmpBitmapEncoder();
-            bmpBitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource) bitmapSource));
+            bmpBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource));
             using (FileStream fileStream5 = new FileStream(destFile, FileMode.Create))
               bmpBitmapEncoder.Save((Stream) fileStream5);
             break;
           case "jpg":
             JpegBitmapEncoder jpegBitmapEncoder = new JpegBitmapEncoder();
-            jpegBitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource) bitmapSource));
+            jpegBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource));
             using (FileStream fileStream6 = new FileStream(destFile, FileMode.Create))
               jpegBitmapEncoder.Save((Stream) fileStream6);
             break;
@@ -1139,9 +1139,9 @@ public static class CYMEMEX_HMI_ImgMngr
     {
       if (!source.Contains(pixels[index]))
         source.Add(pixels[index]);
-      if ((uint) pixels[index] > whiteThreshold)
+      if (pixels[index] > whiteThreshold)
         pixels[index] = uint.MaxValue;
-      else if ((int) pixels[index] == (int) whiteThreshold)
+      else if (pixels[index] == whiteThreshold)
         pixels[index] = opaqueBlack;
       else if (pixels[index] != uint.MaxValue)
         pixels[index] = opaqueBlack;
@@ -1175,13 +1175,13 @@ public static class CYMEMEX_HMI_ImgMngr
     if (bmp.Format.BitsPerPixel != 1)
     {
       CYMEMEX_HMI_ImgMngr.SetBlackAndWhite(ref bmp);
-      bitmapSource = (BitmapSource) CYMEMEX_HMI_ImgMngr.Convierte1bpp(bmp);
+      bitmapSource = CYMEMEX_HMI_ImgMngr.Convierte1bpp(bmp);
       RenderOptions.SetBitmapScalingMode((DependencyObject) bitmapSource, BitmapScalingMode.HighQuality);
     }
     else
       bitmapSource = bmp;
     BmpBitmapEncoder bmpBitmapEncoder = new BmpBitmapEncoder();
-    bmpBitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource) bitmapSource));
+    bmpBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource));
     byte[] buffer;
     int length;
     using (MemoryStream memoryStream = new MemoryStream())
@@ -1307,7 +1307,7 @@ public static class CYMEMEX_HMI_ImgMngr
     byte pixelByte = pu8Bit[index];
     byte bitInByte = (byte) (cntBit % 8);
     // Always returns 0 or 1, whatever the shift leaves in the high bits.
-    return ((byte) ((int) pixelByte >> 7 - (int) bitInByte) & 1) == (byte) 0 ? (byte) 0 : (byte) 1;
+    return ((pixelByte >> 7 - bitInByte) & 1) == 0 ? (byte) 0 : (byte) 1;
   }
 
   /// <summary>
@@ -1447,7 +1447,7 @@ public static class CYMEMEX_HMI_ImgMngr
           BitmapSource Bs;
           if (frame1.Format.BitsPerPixel != 1)
           {
-            Bs = (BitmapSource) CYMEMEX_HMI_ImgMngr.Convierte1bpp(frame1);
+            Bs = CYMEMEX_HMI_ImgMngr.Convierte1bpp(frame1);
             RenderOptions.SetBitmapScalingMode((DependencyObject) Bs, BitmapScalingMode.NearestNeighbor);
           }
           else
@@ -1494,9 +1494,9 @@ public static class CYMEMEX_HMI_ImgMngr
             byte[] pixelData = new byte[pixelDataLength];
             for (int i = 0; i < pixelDataLength; ++i)
               pixelData[i] = buffer[pixelOffset + i];
-            for (int row = 0; (double) row < displayHeight; ++row)
+            for (int row = 0; row < displayHeight; ++row)
             {
-              for (int col = 0; (double) col < displayHeight; ++col)
+              for (int col = 0; col < displayHeight; ++col)
                 canvas[row, col] = (byte) 0;
             }
             // BMP rows are padded to a multiple of 4 bytes, so this is the stored row length. For
@@ -1509,7 +1509,7 @@ public static class CYMEMEX_HMI_ImgMngr
             {
               for (int w = Bs.PixelWidth - 1; w >= 0; --w)
               {
-                if ((int) CYMEMEX_HMI_ImgMngr.ObtenBit(bmpRowBytes, h, w, pixelData) == 0)
+                if (CYMEMEX_HMI_ImgMngr.ObtenBit(bmpRowBytes, h, w, pixelData) == 0)
                   canvas[endY - h - 1, CoordX + w] = (byte) 1;
                 else
                   canvas[endY - h - 1, CoordX + w] = (byte) 0;
@@ -1566,9 +1566,9 @@ public static class CYMEMEX_HMI_ImgMngr
               {
                 // With no base, the current canvas becomes the new base for later calls. Only the
                 // displayHeight x displayHeight square is copied.
-                for (int row = 0; (double) row < displayHeight; ++row)
+                for (int row = 0; row < displayHeight; ++row)
                 {
-                  for (int col = 0; (double) col < displayHeight; ++col)
+                  for (int col = 0; col < displayHeight; ++col)
                     CYMEMEX_HMI_ImgMngr.bBase[row, col] = canvas[row, col];
                 }
               }
@@ -1734,7 +1734,7 @@ public static class CYMEMEX_HMI_ImgMngr
   private static bool esta_a_uno(byte[] pu8Datos, int ind_byte, int ind_bit)
   {
     // espejo maps bit index 0 to the top bit, matching the MSB-first packing.
-    return ((int) pu8Datos[ind_byte] & (int) (byte) (1 << CYMEMEX_HMI_ImgMngr.espejo[ind_bit])) != 0;
+    return (pu8Datos[ind_byte] & (1 << CYMEMEX_HMI_ImgMngr.espejo[ind_bit])) != 0;
   }
 
   public enum imgOrigen
