@@ -554,8 +554,7 @@ public static class CYMEMEX_HMI_ImgMngr
   public static object ToImageSource(object value)
   {
     string[] strArray = value.ToString().Split(':');
-    string str = strArray[0].ToLower();
-    switch (str)
+    switch (strArray[0].ToLower())
     {
       case "svg":
         ImageSource imageSource = CYMEMEX_HMI_ImgMngr.AnyGraphFigureElement2BitmapSource(CYMEMEX_HMI_ImgMngr.GetFrameworkElementFromReference(value.ToString()));
@@ -639,8 +638,7 @@ public static class CYMEMEX_HMI_ImgMngr
       string resultName = string.Empty;
       if (!destPath.EndsWith("\\"))
         destPath += "\\";
-      string str2 = strArray[0].ToLower();
-      switch (str2)
+      switch (strArray[0].ToLower())
       {
         case "image":
           if (strArray[1] == "file")
@@ -1202,7 +1200,6 @@ public static class CYMEMEX_HMI_ImgMngr
       string folder = CYMEMEX_Path.ExtractPathFromFullPath(fileRefIn);
       while (true)
       {
-        ref string local = ref fileRefOut;
         string[] strArray = new string[6]
         {
           folder,
@@ -1212,14 +1209,10 @@ public static class CYMEMEX_HMI_ImgMngr
           null,
           null
         };
-        int index = 4;
-        int num1 = suffix + 1;
-        suffix = num1;
-        string str1 = num1.ToString();
-        strArray[index] = str1;
+        ++suffix;
+        strArray[4] = suffix.ToString();
         strArray[5] = Constants.lowerBMPFileDotExtension;
-        string str2 = string.Concat(strArray);
-        local = str2;
+        fileRefOut = string.Concat(strArray);
         if (File.Exists(fileRefOut))
           continue;
         break;
@@ -1699,21 +1692,20 @@ public static class CYMEMEX_HMI_ImgMngr
   private static void VolcarDibujoATrazas(byte[] pu8Datos, int Width)
   {
     int rows = pu8Datos.Length / Width * 8;
-    int num2 = Width;
     int bitsPerColumn = pu8Datos.Length / Width * 8;
     StringBuilder stringBuilder = new StringBuilder();
     stringBuilder.Clear();
     stringBuilder.AppendFormat("{0}", (object) ' ');
-    for (int index = 0; index < num2; ++index)
+    for (int index = 0; index < Width; ++index)
       stringBuilder.AppendFormat("{0}", (object) (index % 10));
     Cymemex.Common.TracerScreen.TracerScreen.WriteLine(stringBuilder.ToString());
     for (int row = 0; row < rows; ++row)
     {
       stringBuilder.Clear();
       stringBuilder.AppendFormat("|");
-      for (int col = 0; col < num2; ++col)
+      for (int col = 0; col < Width; ++col)
       {
-        int bitIndex = (num2 - col - 1) * bitsPerColumn + row;
+        int bitIndex = (Width - col - 1) * bitsPerColumn + row;
         int ind = bitIndex / 8;
         int ind_bit = bitIndex % 8;
         if (CYMEMEX_HMI_ImgMngr.esta_a_uno(pu8Datos, ind, ind_bit))
@@ -1726,7 +1718,7 @@ public static class CYMEMEX_HMI_ImgMngr
     }
     stringBuilder.Clear();
     stringBuilder.AppendFormat("{0}", (object) ' ');
-    for (int index = 0; index < num2; ++index)
+    for (int index = 0; index < Width; ++index)
       stringBuilder.AppendFormat("{0}", (object) (index % 10));
     Cymemex.Common.TracerScreen.TracerScreen.WriteLine(stringBuilder.ToString());
   }
