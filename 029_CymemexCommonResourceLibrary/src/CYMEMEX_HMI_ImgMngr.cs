@@ -476,7 +476,7 @@ public static class CYMEMEX_HMI_ImgMngr
   /// </summary>
   public static FrameworkElement GetImageFileAsFrameworkElement(string fileRef, bool flgMono)
   {
-    Image img1 = new Image();
+    Image img = new Image();
     Uri imgUri;
     try
     {
@@ -494,11 +494,11 @@ public static class CYMEMEX_HMI_ImgMngr
     {
       return (FrameworkElement) CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
     }
-    CYMEMEX_HMI_ImgMngr.SetBitmapImageTestingMonochrome(flgMono, imgUri, img1);
-    img1.Stretch = Stretch.Uniform;
-    img1.Height = img1.Source.Height;
-    img1.Width = img1.Source.Width;
-    return (FrameworkElement) img1;
+    CYMEMEX_HMI_ImgMngr.SetBitmapImageTestingMonochrome(flgMono, imgUri, img);
+    img.Stretch = Stretch.Uniform;
+    img.Height = img.Source.Height;
+    img.Width = img.Source.Width;
+    return (FrameworkElement) img;
   }
 
   public static ImageSource AnyGraphFigureElement2BitmapSource(FrameworkElement drFig)
@@ -659,11 +659,11 @@ public static class CYMEMEX_HMI_ImgMngr
                 where el.Name.LocalName == "image"
                 select el)
               {
-                XAttribute xattribute1 = xelement.Attributes().SingleOrDefault<XAttribute>((Func<XAttribute, bool>) (at => at.Name.LocalName == "href"));
-                if (xattribute1 != null)
+                XAttribute hrefAttribute = xelement.Attributes().SingleOrDefault<XAttribute>((Func<XAttribute, bool>) (at => at.Name.LocalName == "href"));
+                if (hrefAttribute != null)
                 {
                   xelement.Attributes().SingleOrDefault<XAttribute>((Func<XAttribute, bool>) (at => at.Name.LocalName == "href")).Remove();
-                  XAttribute content = new XAttribute((XName) "href", (object) xattribute1.Value);
+                  XAttribute content = new XAttribute((XName) "href", (object) hrefAttribute.Value);
                   xelement.Add((object) content);
                 }
               }
@@ -686,12 +686,12 @@ public static class CYMEMEX_HMI_ImgMngr
           }
           return "??";
         case "svg":
-          ImageSource imageSource1 = CYMEMEX_HMI_ImgMngr.AnyGraphFigureElement2BitmapSource(CYMEMEX_HMI_ImgMngr.GetFrameworkElementFromReference(value.ToString()));
-          if (imageSource1 != null)
+          ImageSource imageSource = CYMEMEX_HMI_ImgMngr.AnyGraphFigureElement2BitmapSource(CYMEMEX_HMI_ImgMngr.GetFrameworkElementFromReference(value.ToString()));
+          if (imageSource != null)
           {
-            RenderOptions.SetBitmapScalingMode((DependencyObject) imageSource1, BitmapScalingMode.NearestNeighbor);
+            RenderOptions.SetBitmapScalingMode((DependencyObject) imageSource, BitmapScalingMode.NearestNeighbor);
             BmpBitmapEncoder bmpBitmapEncoder = new BmpBitmapEncoder();
-            BitmapSource bitmapSource = (BitmapSource) imageSource1;
+            BitmapSource bitmapSource = (BitmapSource) imageSource;
             bmpBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource, bitmapSource));
             byte[] bmpBytes;
             int Length;
@@ -808,14 +808,14 @@ public static class CYMEMEX_HMI_ImgMngr
   public static string ToPNGMonocromeFile(string value, string Dest, bool flgOnlyCopyFile)
   {
     value.ToString().Split(':');
-    string ToLower = "";
+    string lowerName = "";
     string Extension = "";
     CYMEMEX_HMI_ImgMngr.imgOrigen origen;
     CYMEMEX_HMI_ImgMngr.imgType type;
     string valRef;
     if (!CYMEMEX_HMI_ImgMngr.GetInfoFromRef(value.ToString(), out type, out origen, out valRef))
       return (string) null;
-    CYMEMEX_Path.SplitExtensionFromFilename(valRef.ToLower(), ref ToLower, ref Extension);
+    CYMEMEX_Path.SplitExtensionFromFilename(valRef.ToLower(), ref lowerName, ref Extension);
     if (flgOnlyCopyFile)
     {
       if (origen == CYMEMEX_HMI_ImgMngr.imgOrigen.File)
@@ -838,7 +838,7 @@ public static class CYMEMEX_HMI_ImgMngr
         ((Stream) memoryStream).Position = 0L;
         buffer = memoryStream.ToArray();
       }
-      CYMEMEX_HMI_ImgMngr.ImageFileCopy(buffer, Dest, ToLower, "." + Extension);
+      CYMEMEX_HMI_ImgMngr.ImageFileCopy(buffer, Dest, lowerName, "." + Extension);
     }
     return valRef.ToLower();
   }
@@ -851,11 +851,11 @@ public static class CYMEMEX_HMI_ImgMngr
   {
     try
     {
-      string ToLower = "";
+      string lowerName = "";
       string Extension = "";
       string destFile;
-      CYMEMEX_Path.SplitExtensionFromFilename(srcFullFilename.ToLower(), ref ToLower, ref Extension);
-      if (string.IsNullOrEmpty(ToLower) || string.IsNullOrEmpty(Extension))
+      CYMEMEX_Path.SplitExtensionFromFilename(srcFullFilename.ToLower(), ref lowerName, ref Extension);
+      if (string.IsNullOrEmpty(lowerName) || string.IsNullOrEmpty(Extension))
       {
         CentralConsoleAndErrorManager.ThrowErrorDeveloper("PNGfileToImgfile - filename and extension cannot be empty <" + srcFullFilename + ">");
         return (string) null;
@@ -864,13 +864,13 @@ public static class CYMEMEX_HMI_ImgMngr
       {
         BitmapSource bitmapSource = new PngBitmapDecoder((Stream) input, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad).Frames[0];
         FileStream fileStream1 = (FileStream) null;
-        destFile = destPath + "\\" + ToLower + "." + Extension;
+        destFile = destPath + "\\" + lowerName + "." + Extension;
         switch (Extension)
         {
           case "svg":
             if (includeSVG)
             {
-              destFile = destPath + "\\" + ToLower + ".png";
+              destFile = destPath + "\\" + lowerName + ".png";
               PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
               pngBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource));
               using (FileStream fileStream2 = new FileStream(destFile, FileMode.Create))
