@@ -1520,7 +1520,6 @@ public static class CYMEMEX_HMI_ImgMngr
               endY = DestX1 % 8 <= 0 ? DestX1 : (DestX1 / 8 + 1) * 8;
               // Rounds the top edge down to a multiple of 8. Example: 13 becomes 8.
               CoordY = CoordY / 8 * 8;
-              int num6 = 0;
               // When a base exists, the rows added by rounding to whole bytes, above and below the
               // image, are filled from bBase. This keeps the earlier drawing in those bands
               // instead of clearing it.
@@ -1540,11 +1539,11 @@ public static class CYMEMEX_HMI_ImgMngr
                     }
                   }
                 }
-                if (endY + num6 - DestX1 > 0)
+                if (endY - DestX1 > 0)
                 {
                   int row = DestX1;
                   int col = 0;
-                  for (int n = 0; n < DestY * (endY - DestX1 + num6); ++n)
+                  for (int n = 0; n < DestY * (endY - DestX1); ++n)
                   {
                     canvas[row, col] = CYMEMEX_HMI_ImgMngr.bBase[row, col];
                     if (++col > displayHeight - 1.0)
