@@ -177,10 +177,10 @@ namespace Cymemex.Common.ResourceLibrary
                 // The values must be comma-separated. "translate(10 20)" has no comma, throws
                 // inside the try, and yields (0,0).
                 string subpath = StrRemove.Substring(startBrackets, endBrackets - startBrackets);
-                int index2 = subpath.IndexOf(",");
-                CYMEMEX_HMI_Parse.GetDouble(subpath.Substring(0, index2), ref val);
+                int commaIndex = subpath.IndexOf(",");
+                CYMEMEX_HMI_Parse.GetDouble(subpath.Substring(0, commaIndex), ref val);
                 point.X = val;
-                CYMEMEX_HMI_Parse.GetDouble(subpath.Substring(index2 + 1), ref val);
+                CYMEMEX_HMI_Parse.GetDouble(subpath.Substring(commaIndex + 1), ref val);
                 point.Y = val;
             }
             catch
