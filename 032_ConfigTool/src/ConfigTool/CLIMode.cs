@@ -153,13 +153,13 @@ namespace ConfigTool
         {
           // An unknown command gives 5 and a missing one gives 31. Parsing still goes on, so the
           // other argument errors are collected as well.
-          dataInfo.returnCode = 5;
-          ListError.Add("[" + (5).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[5]) + " (-cmd " + commandOption + ")");
+          dataInfo.returnCode = Constants.INVALIDPARAMETERS;
+          ListError.Add("[" + Constants.INVALIDPARAMETERS.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.INVALIDPARAMETERS]) + " (-cmd " + commandOption + ")");
         }
         else
         {
-          dataInfo.returnCode = 31;
-          ListError.Add("[" + (31).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[31]) + " (-cmd )");
+          dataInfo.returnCode = Constants.MISSING_INPUTPARAM;
+          ListError.Add("[" + Constants.MISSING_INPUTPARAM.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.MISSING_INPUTPARAM]) + " (-cmd )");
         }
 
       }
@@ -197,13 +197,13 @@ namespace ConfigTool
           // reported with 5 instead of a second 31.
           if (isArgument && isArgOK)
           {
-            dataInfo.returnCode = 31;
-            ListError.Add("[" + (31).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[31]) + " (" + previusArgument + ")");
+            dataInfo.returnCode = Constants.MISSING_INPUTPARAM;
+            ListError.Add("[" + Constants.MISSING_INPUTPARAM.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.MISSING_INPUTPARAM]) + " (" + previusArgument + ")");
           }
           else
           {
-            dataInfo.returnCode = 5;
-            ListError.Add("[" + (5).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[5]) + " (" + item + ")");
+            dataInfo.returnCode = Constants.INVALIDPARAMETERS;
+            ListError.Add("[" + Constants.INVALIDPARAMETERS.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.INVALIDPARAMETERS]) + " (" + item + ")");
           }
         }
 
@@ -220,8 +220,8 @@ namespace ConfigTool
             // still runs, so the value after it is still stored.
             if (Consts.CliCommands[commandOption.ToUpper()].AnyAndNotNull(s => s == argumento) == false)
             {
-              dataInfo.returnCode = 5;
-              ListError.Add("[" + (5).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[5]) + " (" + item + ")");
+              dataInfo.returnCode = Constants.INVALIDPARAMETERS;
+              ListError.Add("[" + Constants.INVALIDPARAMETERS.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.INVALIDPARAMETERS]) + " (" + item + ")");
               isArgOK = false;
             }
           }
@@ -368,8 +368,8 @@ namespace ConfigTool
       // here, because isArgument starts true, and it reports 31 with an empty name.
       if (isArgument && isArgOK)
       {
-        dataInfo.returnCode = 31;
-        ListError.Add("[" + (31).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[31]) + " (" + previusArgument + ")");
+        dataInfo.returnCode = Constants.MISSING_INPUTPARAM;
+        ListError.Add("[" + Constants.MISSING_INPUTPARAM.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.MISSING_INPUTPARAM]) + " (" + previusArgument + ")");
       }
 
       return dataInfo;
@@ -438,35 +438,35 @@ namespace ConfigTool
         // keeps the last one.
         if (String.IsNullOrEmpty(info.username))
         {
-          errorCode = 31;
-          CentralConsoleAndErrorManager.AddErrorCLIMode("[" + (31).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[31]) + " (-u)", CentralConsoleAndErrorManager.ErrorType.Error);
+          errorCode = Constants.MISSING_INPUTPARAM;
+          CentralConsoleAndErrorManager.AddErrorCLIMode("[" + Constants.MISSING_INPUTPARAM.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.MISSING_INPUTPARAM]) + " (-u)", CentralConsoleAndErrorManager.ErrorType.Error);
         }
 
         if (String.IsNullOrEmpty(info.password))
         {
-          errorCode = 31;
-          CentralConsoleAndErrorManager.AddErrorCLIMode("[" + (31).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[31]) + " (-psw)", CentralConsoleAndErrorManager.ErrorType.Error);
+          errorCode = Constants.MISSING_INPUTPARAM;
+          CentralConsoleAndErrorManager.AddErrorCLIMode("[" + Constants.MISSING_INPUTPARAM.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.MISSING_INPUTPARAM]) + " (-psw)", CentralConsoleAndErrorManager.ErrorType.Error);
         }
 
         IPAddress ip;
         if (String.IsNullOrEmpty(info.ipAddress))
         {
-          errorCode = 31;
-          CentralConsoleAndErrorManager.AddErrorCLIMode("[" + (31).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[31]) + " (-ip)", CentralConsoleAndErrorManager.ErrorType.Error);
+          errorCode = Constants.MISSING_INPUTPARAM;
+          CentralConsoleAndErrorManager.AddErrorCLIMode("[" + Constants.MISSING_INPUTPARAM.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.MISSING_INPUTPARAM]) + " (-ip)", CentralConsoleAndErrorManager.ErrorType.Error);
         }
         else
         {
           if (info.ipAddress.Split('.').Length != 4 || !IPAddress.TryParse(info.ipAddress, out ip))
           {
-            errorCode = 5;
-            CentralConsoleAndErrorManager.AddErrorCLIMode("[" + (5).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[5]) + " (-ip " + info.ipAddress + ")", CentralConsoleAndErrorManager.ErrorType.Error);
+            errorCode = Constants.INVALIDPARAMETERS;
+            CentralConsoleAndErrorManager.AddErrorCLIMode("[" + Constants.INVALIDPARAMETERS.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.INVALIDPARAMETERS]) + " (-ip " + info.ipAddress + ")", CentralConsoleAndErrorManager.ErrorType.Error);
           }
         }
 
         if (String.IsNullOrEmpty(info.model))
         {
-          errorCode = 31;
-          CentralConsoleAndErrorManager.AddErrorCLIMode("[" + (31).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[31]) + " (-model)", CentralConsoleAndErrorManager.ErrorType.Error);
+          errorCode = Constants.MISSING_INPUTPARAM;
+          CentralConsoleAndErrorManager.AddErrorCLIMode("[" + Constants.MISSING_INPUTPARAM.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.MISSING_INPUTPARAM]) + " (-model)", CentralConsoleAndErrorManager.ErrorType.Error);
         }
 
         ushort nPort;
@@ -475,8 +475,8 @@ namespace ConfigTool
         {
           if (!UInt16.TryParse(info.nPort, out nPort))
           {
-            errorCode = 5;
-            CentralConsoleAndErrorManager.AddErrorCLIMode("[" + (5).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[5]) + " (-nport " + info.nPort + ")", CentralConsoleAndErrorManager.ErrorType.Error);
+            errorCode = Constants.INVALIDPARAMETERS;
+            CentralConsoleAndErrorManager.AddErrorCLIMode("[" + Constants.INVALIDPARAMETERS.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.INVALIDPARAMETERS]) + " (-nport " + info.nPort + ")", CentralConsoleAndErrorManager.ErrorType.Error);
           }
         }
 
@@ -484,16 +484,16 @@ namespace ConfigTool
         {
           if (String.IsNullOrEmpty(info.varName))
           {
-            errorCode = 31;
-            CentralConsoleAndErrorManager.AddErrorCLIMode("[" + (31).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[31]) + " (-var)", CentralConsoleAndErrorManager.ErrorType.Error);
+            errorCode = Constants.MISSING_INPUTPARAM;
+            CentralConsoleAndErrorManager.AddErrorCLIMode("[" + Constants.MISSING_INPUTPARAM.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.MISSING_INPUTPARAM]) + " (-var)", CentralConsoleAndErrorManager.ErrorType.Error);
           }
         }
         else
         {
           if (String.IsNullOrEmpty(info.fileType))
           {
-            errorCode = 31;
-            CentralConsoleAndErrorManager.AddErrorCLIMode("[" + (31).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[31]) + " (-fileType)", CentralConsoleAndErrorManager.ErrorType.Error);
+            errorCode = Constants.MISSING_INPUTPARAM;
+            CentralConsoleAndErrorManager.AddErrorCLIMode("[" + Constants.MISSING_INPUTPARAM.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.MISSING_INPUTPARAM]) + " (-fileType)", CentralConsoleAndErrorManager.ErrorType.Error);
           }
 
           if (info.commandType == "GETFILES")
@@ -507,14 +507,14 @@ namespace ConfigTool
             // Exactly one of -rt and -destfolder must be given: neither gives 31, both give 5.
             if (String.IsNullOrEmpty(info.destinationFolder) && String.IsNullOrEmpty(info.fileFullName))
             {
-              errorCode = 31;
+              errorCode = Constants.MISSING_INPUTPARAM;
               nombreParametro = "-rt, -destfolder";
             }
             else
             {
               if (!String.IsNullOrEmpty(info.destinationFolder) && !String.IsNullOrEmpty(info.fileFullName))
               {
-                errorCode = 5;
+                errorCode = Constants.INVALIDPARAMETERS;
                 nombreParametro = "-rt, -destfolder";
               }
               else
@@ -528,7 +528,7 @@ namespace ConfigTool
                   // write permission on its folder, otherwise 1007.
                   if (Directory.Exists(info.fileFullName) || String.IsNullOrEmpty(path) || String.IsNullOrEmpty(filename))
                   {
-                    errorCode = 5;
+                    errorCode = Constants.INVALIDPARAMETERS;
                   }
                   else
                   {
@@ -540,7 +540,7 @@ namespace ConfigTool
                     {
                       if (!CYMEMEX_Path.HasWritePermissionOnDirectory(path))
                       {
-                        errorCode = 1007;
+                        errorCode = Constants.DIR_UNREACHABLE_INVALID;
                       }
                     }
                   }
@@ -554,7 +554,7 @@ namespace ConfigTool
                   {
                     if (!CYMEMEX_Path.HasWritePermissionOnDirectory(path))
                     {
-                      errorCode = 1007;
+                      errorCode = Constants.DIR_UNREACHABLE_INVALID;
                     }
                   }
                 }
@@ -579,13 +579,13 @@ namespace ConfigTool
             // gives 1006.
             if (String.IsNullOrEmpty(info.fileFullName))
             {
-              errorCode = 31;
+              errorCode = Constants.MISSING_INPUTPARAM;
             }
             else
             {
               if (!File.Exists(info.fileFullName))
               {
-                errorCode = 1006;
+                errorCode = Constants.FILE_UNREACHABLE_NOTFOUND;
               }
             }
             if (errorCode != 0)
@@ -612,7 +612,7 @@ namespace ConfigTool
       string pathDPFFile = string.Empty;
       string pathDTACFile = string.Empty;
       // 5 remains the code for any file type not listed below.
-      int errorCode = 5;
+      int errorCode = Constants.INVALIDPARAMETERS;
       bool error = false;
       bool showError = true;
       string schemaPath = string.Empty;
@@ -708,23 +708,23 @@ namespace ConfigTool
         // Error codes per file type: DPF 22, LRBAC 21, ST 10, CID 8, TCF 1003.
         if (info.fileType == "DPF")
         {
-          errorCode = 22;
+          errorCode = Constants.INVALIDDPF;
         }
         if (info.fileType == "LRBAC")
         {
-          errorCode = 21;
+          errorCode = Constants.INVALIDLRBAC;
         }
         if (info.fileType == "ST")
         {
-          errorCode = 10;
+          errorCode = Constants.INVALIDFILESET;
         }
         if (info.fileType == "CID")
         {
-          errorCode = 8;
+          errorCode = Constants.INVALIDBINFILE;
         }
         if(info.fileType == "TCF")
         {
-          errorCode = 1003;
+          errorCode = Constants.INVALIDTCF;
         }
         if (showError == true)
         {
@@ -745,20 +745,20 @@ namespace ConfigTool
       // (1006), -model given (31).
       if (String.IsNullOrEmpty(info.fileFullName))
       {
-        CentralConsoleAndErrorManager.AddErrorCLIMode("[" + (31).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[31]) + " (-FileName)", CentralConsoleAndErrorManager.ErrorType.Error);
-        info.returnCode = 31;
+        CentralConsoleAndErrorManager.AddErrorCLIMode("[" + Constants.MISSING_INPUTPARAM.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.MISSING_INPUTPARAM]) + " (-FileName)", CentralConsoleAndErrorManager.ErrorType.Error);
+        info.returnCode = Constants.MISSING_INPUTPARAM;
         return false;
       }
       if (!File.Exists(info.fileFullName))
       {
-        info.returnCode = 1006;
-        CentralConsoleAndErrorManager.AddErrorCLIMode("[" + (1006).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[1006]) + " (-FileName)", CentralConsoleAndErrorManager.ErrorType.Error);
+        info.returnCode = Constants.FILE_UNREACHABLE_NOTFOUND;
+        CentralConsoleAndErrorManager.AddErrorCLIMode("[" + Constants.FILE_UNREACHABLE_NOTFOUND.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.FILE_UNREACHABLE_NOTFOUND]) + " (-FileName)", CentralConsoleAndErrorManager.ErrorType.Error);
         return false;
       }
       if (String.IsNullOrEmpty(info.model))
       {
-        info.returnCode = 31;
-        CentralConsoleAndErrorManager.AddErrorCLIMode("[" + (31).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[31]) + " (-model)", CentralConsoleAndErrorManager.ErrorType.Error);
+        info.returnCode = Constants.MISSING_INPUTPARAM;
+        CentralConsoleAndErrorManager.AddErrorCLIMode("[" + Constants.MISSING_INPUTPARAM.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.MISSING_INPUTPARAM]) + " (-model)", CentralConsoleAndErrorManager.ErrorType.Error);
         return false;
       }
       return true;        
@@ -774,7 +774,7 @@ namespace ConfigTool
         // Here fileFullName is the copy destination. If it is a directory, the code is 1009.
         if (Directory.Exists(info.fileFullName))
         {
-          errorCode = 1009;
+          errorCode = Constants.INVALID_DESTFILE;
         }
         else
         {
@@ -790,7 +790,7 @@ namespace ConfigTool
             }
             else
             {
-              errorCode = 1006;
+              errorCode = Constants.FILE_UNREACHABLE_NOTFOUND;
             }
           }
 
@@ -801,7 +801,7 @@ namespace ConfigTool
       {
         // Any failure while copying gives 1008, and the exception text is logged as a summary
         // line.
-        errorCode = 1008;
+        errorCode = Constants.UNABLEWRITE_DESTFILE;
         CentralConsoleAndErrorManager.AddErrorCLIMode(ex.Message, CentralConsoleAndErrorManager.ErrorType.Resumen);
       }
 
@@ -844,21 +844,21 @@ namespace ConfigTool
               }
               else
               {
-                info.returnCode = 5;
+                info.returnCode = Constants.INVALIDPARAMETERS;
                 CentralConsoleAndErrorManager.AddErrorCLIMode(UITextLookupConverter.Traduccion("trl:UnHandledIEDType") + ":" + info.model, CentralConsoleAndErrorManager.ErrorType.Error);
-                CentralConsoleAndErrorManager.AddErrorCLIMode("[" + (5).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[5]), CentralConsoleAndErrorManager.ErrorType.Error);
+                CentralConsoleAndErrorManager.AddErrorCLIMode("[" + Constants.INVALIDPARAMETERS.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.INVALIDPARAMETERS]), CentralConsoleAndErrorManager.ErrorType.Error);
               }
             }
             else
             {
-              info.returnCode = 1005;
-              CentralConsoleAndErrorManager.AddErrorCLIMode("[" + (1005).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[1005]), CentralConsoleAndErrorManager.ErrorType.Error);
+              info.returnCode = Constants.MODEL_NOTDATABASE;
+              CentralConsoleAndErrorManager.AddErrorCLIMode("[" + Constants.MODEL_NOTDATABASE.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.MODEL_NOTDATABASE]), CentralConsoleAndErrorManager.ErrorType.Error);
             }
           }
           else
           {
-            info.returnCode = 1005;
-            CentralConsoleAndErrorManager.AddErrorCLIMode("[" + (1005).ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[1005]), CentralConsoleAndErrorManager.ErrorType.Error);
+            info.returnCode = Constants.MODEL_NOTDATABASE;
+            CentralConsoleAndErrorManager.AddErrorCLIMode("[" + Constants.MODEL_NOTDATABASE.ToString() + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.MODEL_NOTDATABASE]), CentralConsoleAndErrorManager.ErrorType.Error);
           }
         }
       }
@@ -882,7 +882,7 @@ namespace ConfigTool
 
             if (!error)
             {
-              info.returnCode = 1016;
+              info.returnCode = Constants.UNABLEDTOCREATETCF;
             }
 
           }
@@ -893,7 +893,7 @@ namespace ConfigTool
 
             if (!error)
             {
-              info.returnCode = 1015;
+              info.returnCode = Constants.UNABLEDTOUPDATETCF;
             }
           }
           
@@ -904,7 +904,7 @@ namespace ConfigTool
         {
           // The file set is checked against its schema first. The data check runs only if that
           // passes, and a schema failure gives 10.
-          bool isValidSetaXsd = TCFFunctions.checkValid(info.fileFullName, Constants.FileSetSchemaPath, UITextLookupConverter.Traduccion(Constants.ErrorCodes[10]));
+          bool isValidSetaXsd = TCFFunctions.checkValid(info.fileFullName, Constants.FileSetSchemaPath, UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.INVALIDFILESET]));
           int errorCode = 0;
           if(isValidSetaXsd)
           {
@@ -920,7 +920,7 @@ namespace ConfigTool
           }
           else
           {
-            info.returnCode = 10;
+            info.returnCode = Constants.INVALIDFILESET;
           }
         }
         if(info.commandType == "GETICTLOGFILE")
