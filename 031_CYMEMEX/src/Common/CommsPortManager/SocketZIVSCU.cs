@@ -220,17 +220,17 @@ namespace CYMEMEX.Common.CommsPortManager
                         scuHeader.nTipoMsj = CommsConstants.PROCOME_FTV_68H;
                         scuHeader.nTxFunN2 = Convert.ToUInt16(buf[4] & 0xF);
                         // buf[1] is the frame's L field. Example: L = 0x0A gives nLongMsj 16.
-                        scuHeader.nLongMsj = Convert.ToUInt16(buf[1] + 6);
+                        scuHeader.nLongMsj = Convert.ToUInt16(buf[1] + CommsConstants.PROCOME_FTV_HEADER_SIZE);
                         break;
                     case 0x10: //Procome Frame Type F
                         scuHeader.nTipoMsj = CommsConstants.PROCOME_FTF_10H;
                         scuHeader.nTxFunN2 = Convert.ToUInt16(buf[1] & 0xF);
-                        scuHeader.nLongMsj = 5;
+                        scuHeader.nLongMsj = CommsConstants.PROCOME_FTF_HEADER_SIZE;
                         break;
                     case 0xE5: //Only for E5
                         scuHeader.nTipoMsj = CommsConstants.PROCOME_FTC_E5H;
                         scuHeader.nTxFunN2 = 0;
-                        scuHeader.nLongMsj = 1;
+                        scuHeader.nLongMsj = CommsConstants.PROCOME_E5_HEADER_SIZE;
                         break;
                     default:
                         fWriteLineSup("Unsupported Type Frame:" + buf[0].ToString());
