@@ -161,7 +161,7 @@ namespace CYMEMEX.Common.CommsPortManager
             {
                 // longitud keeps any bytes read before the timeout. ErrorCode 1 is the only error
                 // this method reports.
-                ErrorCode = 1;
+                ErrorCode = (int)ErroresComms.TIMEOUT;
             }
             catch (System.IO.IOException)
             {
