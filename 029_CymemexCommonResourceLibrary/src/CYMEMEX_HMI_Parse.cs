@@ -102,7 +102,7 @@ namespace Cymemex.Common.ResourceLibrary
         public static double GetPxFromPc(double pc)
         {   // Pica= 12 Points || Point =1/72 inch || So 1 pica=1/6 inch h=12*(1/72)=1/6 Inch 
             // And SVG Resolution for Screen is 96 pixels/Inch
-            double px = 12 * pc * 96 / 72;
+            double px = 12 * pc * Constants.defaultDPI / 72;
             // For example, 1 pc = 12 × 96 / 72 = 16 px.
             return (px);
         }
@@ -110,26 +110,26 @@ namespace Cymemex.Common.ResourceLibrary
         // Convert To Pixel (PX) Point (pt) to use in SVG format
         public static double GetPxFromPt(double pt)
         {   // Point h=1/72 inch;; And SVG Resolution for Screen is 96 pixels/Inch
-            pt = pt * 96 / 72;
+            pt = pt * Constants.defaultDPI / 72;
             return (pt);
         }
         //------------------------------------------------------------
         // Convert from INCH (in) to use in SVG format
         public static double GetPxFromInch(double inch)
         {   // As SVG default DPI is 96 simple multiply
-            return (inch * 96);
+            return (inch * Constants.defaultDPI);
         }
         //------------------------------------------------------------
         // Convert from Centimeters (cm) to use in SVG format
         public static double GetPxFromCm(double cm)
         {   // Inch=2.54 cm and DPI is 96 to calculate pixels
-            return ((cm / 2.54) * 96);
+            return ((cm / 2.54) * Constants.defaultDPI);
         }
         //------------------------------------------------------------
         // Convert from Millimeters (mm) to use in SVG format
         public static double GetPxFromMm(double mm)
         {   // Inch=25.4 mm and DPI is 96 to calculate pixels
-            return ((mm / 25.4) * 96);
+            return ((mm / 25.4) * Constants.defaultDPI);
         }
         //--------------
 
