@@ -461,8 +461,8 @@ namespace Cymemex.Common.ResourceLibrary.SVG
 		{
 			tr = null;
 			// These are the default page dimensions used when the header gives none.
-			PageWidth = 1024;
-			PageHeight = 768;
+			PageWidth = Constants.DefPageWidth;
+			PageHeight = Constants.DefPageHeight;
 			screenType = HMIConstants.pageSubtypeList[HMIConstants.DefIdxPageSubtypeList];
 
 			// Lee la cabecera
@@ -506,8 +506,8 @@ namespace Cymemex.Common.ResourceLibrary.SVG
 			string pageLevel = HMIConstants.pageSubtypeList[HMIConstants.DefIdxPageSubtypeList];
 
 			// valores por defecto si los parámetros no se encuentran o hay algo mal hecho
-			width = 1024;
-			height = 768;
+			width = Constants.DefPageWidth;
+			height = Constants.DefPageHeight;
 			pgLevel = pageLevel;
 
 			try
@@ -526,9 +526,9 @@ namespace Cymemex.Common.ResourceLibrary.SVG
 							// Any height or width that fails to parse falls back to its own
 							// default without affecting the other value.
 							if (!CYMEMEX_HMI_Parse.GetDouble(CYMEMEX_HMI_Parse.GetVal(tr, "height"), ref height))
-								height = 768;
+								height = Constants.DefPageHeight;
 							if (!CYMEMEX_HMI_Parse.GetDouble(CYMEMEX_HMI_Parse.GetVal(tr, "width"), ref width))
-								width = 1024;
+								width = Constants.DefPageWidth;
 						}
 						catch
 						{
