@@ -479,7 +479,7 @@ namespace ConfigTool.Gui.Controls
 
         private void MenuItemLang_SubmenuOpened(object sender, RoutedEventArgs e)
         {
-            string s;
+            string languageCode;
             // Holding Left Shift while the submenu opens writes all translatable strings to a text
             // file. The check marks are not refreshed in that case.
             if (Keyboard.IsKeyDown(Key.LeftShift))
@@ -490,13 +490,13 @@ namespace ConfigTool.Gui.Controls
             }
             else
             {
-                s = (MainMenu.DataContext as ShellViewModel).Model.CurrentLanguageCode;
+                languageCode = (MainMenu.DataContext as ShellViewModel).Model.CurrentLanguageCode;
 
                 // Checks exactly the entry whose code matches the current language, and unchecks
                 // the rest.
                 for (int i = 0; i < MenuItemLang.Items.Count; i++)
                 {
-                    if (((LanguagesViewModel)MenuItemLang.Items[i]).languageCode == s)
+                    if (((LanguagesViewModel)MenuItemLang.Items[i]).languageCode == languageCode)
                         ((LanguagesViewModel)MenuItemLang.Items[i]).IsSelected = true;
                     else
                         ((LanguagesViewModel)MenuItemLang.Items[i]).IsSelected = false;
@@ -514,8 +514,8 @@ namespace ConfigTool.Gui.Controls
                 {
                     moduleManager.LoadModule(ModuleOptionsName);
                 }
-                string s = "";
-                // The language is matched by its displayed name. If no name matches, s stays empty
+                string languageCode = "";
+                // The language is matched by its displayed name. If no name matches, languageCode stays empty
                 // and that is what gets assigned.
                 string languageName = ((MenuItem)sender).Header.ToString();
 
@@ -523,14 +523,14 @@ namespace ConfigTool.Gui.Controls
                 for (int i = 0; i < MenuItemLang.Items.Count; i++)
                 {
                     if (((LanguagesViewModel)MenuItemLang.Items[i]).languageName == languageName)
-                        s = ((LanguagesViewModel)MenuItemLang.Items[i]).languageCode;
+                        languageCode = ((LanguagesViewModel)MenuItemLang.Items[i]).languageCode;
                     else
                         ((LanguagesViewModel)MenuItemLang.Items[i]).IsSelected = false;
                 }
                 ((MenuItem)e.Source).IsChecked = true;
 
                 shellViewModel = (MainMenu.DataContext as ShellViewModel);
-                shellViewModel.Model.CurrentLanguageCode = s;
+                shellViewModel.Model.CurrentLanguageCode = languageCode;
             }
         }
         private void ClickErrorList(object sender, RoutedEventArgs e)
