@@ -595,8 +595,8 @@ public static class CYMEMEX_HMI_ImgMngr
       {
         BitmapEncoder bitmapEncoder = (BitmapEncoder) new BmpBitmapEncoder();
         bitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource) imgsrc));
-        bitmapEncoder.Save((Stream) stream);
-        ((Stream) stream).Close();
+        bitmapEncoder.Save(stream);
+        stream.Close();
       }
       return true;
     }
@@ -697,10 +697,10 @@ public static class CYMEMEX_HMI_ImgMngr
             int Length;
             using (MemoryStream memoryStream = new MemoryStream())
             {
-              bmpBitmapEncoder.Save((Stream) memoryStream);
-              ((Stream) memoryStream).Position = 0L;
+              bmpBitmapEncoder.Save(memoryStream);
+              memoryStream.Position = 0L;
               bmpBytes = memoryStream.ToArray();
-              Length = (int) ((Stream) memoryStream).Length;
+              Length = (int) memoryStream.Length;
             }
             string bmpName = strArray[2] + Constants.lowerBMPFileDotExtension;
             if (!string.IsNullOrEmpty(destFilename))
@@ -713,8 +713,8 @@ public static class CYMEMEX_HMI_ImgMngr
               {
                 using (FileStream fileStream = new FileStream(destPath + bmpName, FileMode.Create))
                 {
-                  ((Stream) fileStream).Write(bmpBytes, 0, Length);
-                  ((Stream) fileStream).Close();
+                  fileStream.Write(bmpBytes, 0, Length);
+                  fileStream.Close();
                 }
               }
             }
@@ -763,10 +763,10 @@ public static class CYMEMEX_HMI_ImgMngr
       byte[] bytes;
       using (MemoryStream memoryStream = new MemoryStream())
       {
-        gifBitmapEncoder.Save((Stream) memoryStream);
-        ((Stream) memoryStream).Position = 0L;
+        gifBitmapEncoder.Save(memoryStream);
+        memoryStream.Position = 0L;
         bytes = memoryStream.ToArray();
-        Length = (int) ((Stream) memoryStream).Length;
+        Length = (int) memoryStream.Length;
       }
       string lowerBmpRef = strArray[2];
       lowerBmpRef = lowerBmpRef.ToLower().Replace(Constants.lowerBMPFileDotExtension, Constants.lowerGIFFileDotExtension);
@@ -782,8 +782,8 @@ public static class CYMEMEX_HMI_ImgMngr
       {
         using (FileStream fileStream = new FileStream(Dest + "\\" + upper, FileMode.Create))
         {
-          ((Stream) fileStream).Write(bytes, 0, Length);
-          ((Stream) fileStream).Close();
+          fileStream.Write(bytes, 0, Length);
+          fileStream.Close();
         }
       }
       catch (Exception ex)
@@ -834,8 +834,8 @@ public static class CYMEMEX_HMI_ImgMngr
       byte[] buffer;
       using (MemoryStream memoryStream = new MemoryStream())
       {
-        pngBitmapEncoder.Save((Stream) memoryStream);
-        ((Stream) memoryStream).Position = 0L;
+        pngBitmapEncoder.Save(memoryStream);
+        memoryStream.Position = 0L;
         buffer = memoryStream.ToArray();
       }
       CYMEMEX_HMI_ImgMngr.ImageFileCopy(buffer, Dest, lowerName, "." + Extension);
@@ -862,7 +862,7 @@ public static class CYMEMEX_HMI_ImgMngr
       }
       using (FileStream input = new FileStream(srcFullFilename, FileMode.Open, FileAccess.Read))
       {
-        BitmapSource bitmapSource = new PngBitmapDecoder((Stream) input, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad).Frames[0];
+        BitmapSource bitmapSource = new PngBitmapDecoder(input, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad).Frames[0];
         FileStream fileStream1 = (FileStream) null;
         destFile = destPath + "\\" + lowerName + "." + Extension;
         switch (Extension)
@@ -874,7 +874,7 @@ public static class CYMEMEX_HMI_ImgMngr
               PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
               pngBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource));
               using (FileStream fileStream2 = new FileStream(destFile, FileMode.Create))
-                pngBitmapEncoder.Save((Stream) fileStream2);
+                pngBitmapEncoder.Save(fileStream2);
               break;
             }
             CYMEMEXFileMngr.Try2FileCopy(srcFullFilename, destFile, true, false);
@@ -883,25 +883,25 @@ public static class CYMEMEX_HMI_ImgMngr
             PngBitmapEncoder pngBitmapEncoder1 = new PngBitmapEncoder();
             pngBitmapEncoder1.Frames.Add(BitmapFrame.Create(bitmapSource));
             using (FileStream fileStream3 = new FileStream(destFile, FileMode.Create))
-              pngBitmapEncoder1.Save((Stream) fileStream3);
+              pngBitmapEncoder1.Save(fileStream3);
             break;
           case "gif":
             GifBitmapEncoder gifBitmapEncoder = new GifBitmapEncoder();
             gifBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource));
             using (FileStream fileStream4 = new FileStream(destFile, FileMode.Create))
-              gifBitmapEncoder.Save((Stream) fileStream4);
+              gifBitmapEncoder.Save(fileStream4);
             break;
           case "bmp":
             BmpBitmapEncoder bmpBitmapEncoder = new BmpBitmapEncoder();
             bmpBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource));
             using (FileStream fileStream5 = new FileStream(destFile, FileMode.Create))
-              bmpBitmapEncoder.Save((Stream) fileStream5);
+              bmpBitmapEncoder.Save(fileStream5);
             break;
           case "jpg":
             JpegBitmapEncoder jpegBitmapEncoder = new JpegBitmapEncoder();
             jpegBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource));
             using (FileStream fileStream6 = new FileStream(destFile, FileMode.Create))
-              jpegBitmapEncoder.Save((Stream) fileStream6);
+              jpegBitmapEncoder.Save(fileStream6);
             break;
           default:
             CentralConsoleAndErrorManager.ThrowErrorDeveloper("ValueConverters - PNGfileToImgFile - Unsoported Format <" + Extension + ">");
@@ -940,9 +940,9 @@ public static class CYMEMEX_HMI_ImgMngr
       byte[] fileBytes;
       using (FileStream fileStream = new FileStream(GlobalVariables.IToolTempImagesFolderPath + strArray[2], FileMode.Open, FileAccess.Read))
       {
-        fileBytes = new byte[((Stream) fileStream).Length];
-        ((Stream) fileStream).Read(fileBytes, 0, fileBytes.Length);
-        ((Stream) fileStream).Close();
+        fileBytes = new byte[fileStream.Length];
+        fileStream.Read(fileBytes, 0, fileBytes.Length);
+        fileStream.Close();
       }
       return fileBytes;
     }
@@ -1162,7 +1162,7 @@ public static class CYMEMEX_HMI_ImgMngr
     BmpBitmapDecoder bitmapDecoder;
     using (FileStream input = new FileStream(fileRefIn, FileMode.Open, FileAccess.Read))
     {
-      bitmapDecoder = new BmpBitmapDecoder((Stream) input, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+      bitmapDecoder = new BmpBitmapDecoder(input, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
       input.Close();
     }
     if (bitmapDecoder == null)
@@ -1184,10 +1184,10 @@ public static class CYMEMEX_HMI_ImgMngr
     int length;
     using (MemoryStream memoryStream = new MemoryStream())
     {
-      bmpBitmapEncoder.Save((Stream) memoryStream);
-      ((Stream) memoryStream).Position = 0L;
+      bmpBitmapEncoder.Save(memoryStream);
+      memoryStream.Position = 0L;
       buffer = memoryStream.ToArray();
-      length = (int) ((Stream) memoryStream).Length;
+      length = (int) memoryStream.Length;
     }
     if (overwrite)
     {
@@ -1220,8 +1220,8 @@ public static class CYMEMEX_HMI_ImgMngr
     }
     using (FileStream fileStream = new FileStream(fileRefOut, FileMode.Create))
     {
-      ((Stream) fileStream).Write(buffer, 0, length);
-      ((Stream) fileStream).Close();
+      fileStream.Write(buffer, 0, length);
+      fileStream.Close();
     }
     return true;
   }
@@ -1424,7 +1424,7 @@ public static class CYMEMEX_HMI_ImgMngr
       {
         BmpBitmapDecoder bitmapDecoder;
         using (FileStream input = new FileStream(filename, FileMode.Open, FileAccess.Read))
-          bitmapDecoder = new BmpBitmapDecoder((Stream) input, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+          bitmapDecoder = new BmpBitmapDecoder(input, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
         if (bitmapDecoder == null)
         {
           pu8Datos = (byte[]) null;
@@ -1435,7 +1435,7 @@ public static class CYMEMEX_HMI_ImgMngr
           BmpBitmapEncoder bmpBitmapEncoder1 = new BmpBitmapEncoder();
           bmpBitmapEncoder1.Frames.Add(BitmapFrame.Create(frame1));
           using (MemoryStream memoryStream = new MemoryStream())
-            bmpBitmapEncoder1.Save((Stream) memoryStream);
+            bmpBitmapEncoder1.Save(memoryStream);
           int expectedBytes = 0;
           BitmapSource Bs;
           if (frame1.Format.BitsPerPixel != 1)
@@ -1460,7 +1460,7 @@ public static class CYMEMEX_HMI_ImgMngr
           byte[] buffer;
           using (MemoryStream memoryStream = new MemoryStream())
           {
-            bmpBitmapEncoder2.Save((Stream) memoryStream);
+            bmpBitmapEncoder2.Save(memoryStream);
             // GetBuffer returns the stream's whole internal buffer, which can be longer than the
             // data written. The pixel copy below therefore can include trailing bytes past the
             // real image end.
