@@ -1448,11 +1448,10 @@ public static class CYMEMEX_HMI_ImgMngr
             Bs = frame1;
             Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tBs.PixelWidth={0}", (object) Bs.PixelWidth);
             Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tBs.PixelHeight={0}", (object) Bs.PixelHeight);
-            int pixelWidth = Bs.PixelWidth;
             int byteRows = Bs.PixelHeight / 8;
             if (Bs.PixelHeight % 8 != 0)
               ++byteRows;
-            expectedBytes = pixelWidth * byteRows;
+            expectedBytes = Bs.PixelWidth * byteRows;
             Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\ttot_bytes_inicial_calculado={0}", (object) expectedBytes);
           }
           BmpBitmapEncoder bmpBitmapEncoder2 = new BmpBitmapEncoder();
