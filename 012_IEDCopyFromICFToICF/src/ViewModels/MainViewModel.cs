@@ -145,7 +145,7 @@ namespace IEDCopyFromICFToICF.ViewModels
 
         private void CopyIEDsData()
         {
-            // Desktop View Swapping Fix #47
+            // Desktop View Swapping
             GlobalCommands.EnableWindow(GlobalVariables.GetAppWindowHandler(), false);
 
             // The copy runs on a BackgroundWorker. When it is started from the UI thread,
