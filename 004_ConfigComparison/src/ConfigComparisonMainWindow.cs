@@ -1758,10 +1758,10 @@ namespace ConfigComparison
                 {
                     if (circlesToPaint.Keys.Contains(i))
                     {
-                        int rectSize = (int)5;
-                        int circlePositionX = (int)e.Node.Bounds.X - this.indentCompensator - 22 - (drawedCircles * ((int)rectSize * 2)), circlePositionY = e.Node.Bounds.Y + e.Node.Bounds.Height / 3;
-                        this.DrawRect(sender, e, -22 - (drawedCircles * ((int)rectSize * 2) + (int)rectSize), (int)rectSize * 2, circlesToPaint[i].backgroundColor);
-                        e.Graphics.FillEllipse(circlesToPaint[i].circleColor, circlePositionX - (int)rectSize, circlePositionY, (int)rectSize + (int)rectSize, (int)rectSize + (int)rectSize);
+                        int rectSize = 5;
+                        int circlePositionX = e.Node.Bounds.X - this.indentCompensator - 22 - (drawedCircles * (rectSize * 2)), circlePositionY = e.Node.Bounds.Y + e.Node.Bounds.Height / 3;
+                        this.DrawRect(sender, e, -22 - (drawedCircles * (rectSize * 2) + rectSize), rectSize * 2, circlesToPaint[i].backgroundColor);
+                        e.Graphics.FillEllipse(circlesToPaint[i].circleColor, circlePositionX - rectSize, circlePositionY, rectSize + rectSize, rectSize + rectSize);
                         drawedCircles++;
                     }
                 }
