@@ -49,7 +49,7 @@ namespace IECConfig.ViewModels
 				dropInfo.DropTargetAdorner = CanReorderItems ? DropTargetAdorners.Insert : null;
 			}
 			// global drag from GooseSubscriberTree
-			else if (((IDropValidation)(object)this).ValidateDragValues(sourceItem))
+			else if (((IDropValidation)this).ValidateDragValues(sourceItem))
 			{
 				dropInfo.Effects = DragDropEffects.Copy;
 				dropInfo.DropTargetAdorner = CanReorderItems ? DropTargetAdorners.Insert : null;
@@ -87,7 +87,7 @@ namespace IECConfig.ViewModels
 			// global drag from GooseSubscriberTree
 			else 
 			{
-				((IDropValidation)(object) this).ApplyDragValues(insertIndex, dropInfo.DragInfo.Data);
+				((IDropValidation)this).ApplyDragValues(insertIndex, dropInfo.DragInfo.Data);
 			}
 		}
 

@@ -253,12 +253,12 @@ namespace IECConfig.ViewModels
 
             Children.Add(new IECAttributeVM("SoEEventBySyslog", 
                 valueGetter:() => soeEvent.SendBySyslog == "Yes", 
-                valueSetter: val => soeEvent.SendBySyslog = (string)boolConvertYesNo(val))
+                valueSetter: val => soeEvent.SendBySyslog = boolConvertYesNo(val))
                 {BType = "BOOLEAN"});
 
             Children.Add(new IECAttributeVM("SoEEventInfile", 
                 valueGetter:() => soeEvent.StoreInFile == "Yes",
-                valueSetter: val => soeEvent.StoreInFile = (string)boolConvertYesNo(val))
+                valueSetter: val => soeEvent.StoreInFile = boolConvertYesNo(val))
                 {BType = "BOOLEAN"});
 
             Children.Add(new IECAttributeVM("SoEEventIdSyslog", 
