@@ -626,12 +626,12 @@ namespace IECDynamicModel.ViewModels
             {
                 if (node.GetType() == typeof(tSDO))
                 {
-                    unnamings += ((tSDO)(object)node).name + "_" + ((tSDO)(object)node).type;
+                    unnamings += ((tSDO)node).name + "_" + ((tSDO)node).type;
                 }
                 else if (node.GetType() == typeof(tDA))
                 {
-                    string type = ((tDA)(object)node).type != null ? ((tDA)(object)node).type: ((tDA)(object)node).bType;
-                    unnamings += ((tDA)(object)node).name + "_" + type + "_" + ((tDA)(object)node).valKind + "_" + ((tDA)(object)node).valImport+"_" + ((tDA)(object)node).fc.ToString();
+                    string type = ((tDA)node).type != null ? ((tDA)node).type: ((tDA)node).bType;
+                    unnamings += ((tDA)node).name + "_" + type + "_" + ((tDA)node).valKind + "_" + ((tDA)node).valImport+"_" + ((tDA)node).fc.ToString();
                 }
             }
 
