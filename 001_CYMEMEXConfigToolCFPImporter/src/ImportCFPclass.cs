@@ -149,7 +149,7 @@ namespace CYMEMEX.ConfigTool.CFPImporter
 
         private bool ImportCFP_IToolFormat(ImportInfo CFPInfo)
         {
-            Boolean flag = true;
+            Boolean synced = true;
             try
             {
                 //rev4.81
@@ -175,13 +175,13 @@ namespace CYMEMEX.ConfigTool.CFPImporter
                         case fileType.iid:
                         case fileType.icd:
                         case fileType.scd:
-                            flag = SyncIEDWithCID.SyncIEDWithCIDData(CFPDataImported.IED, CFPInfo.importingFileExtension, FlagEditMode);
+                            synced = SyncIEDWithCID.SyncIEDWithCIDData(CFPDataImported.IED, CFPInfo.importingFileExtension, FlagEditMode);
 
                             //rev4.81
                             ErrorList = SyncIEDWithCID.ErrorList;
                             break;
                         default:
-                            flag = SyncIEDWithCID.SyncCIDwithICFData(CFPDataImported.IED, CFPInfo.relatedSCL as SCL);
+                            synced = SyncIEDWithCID.SyncCIDwithICFData(CFPDataImported.IED, CFPInfo.relatedSCL as SCL);
                             break;
                     }
                     // FlagEditMode is reset to true after each import, successful or not, so a
@@ -197,7 +197,7 @@ namespace CYMEMEX.ConfigTool.CFPImporter
                         ICF_Data.props.ProjectFileName = CFPInfo.CIDsourceFile;
                     }
                     DataOperators.CheckReferencesOnRemoveDataUnitEnabled = true;
-                    return flag;
+                    return synced;
                 }
                 DataOperators.CheckReferencesOnRemoveDataUnitEnabled = true;               
             }
