@@ -1048,7 +1048,7 @@ namespace CIDImporter.Operators
             public List<InfoTxtCFG> Map = new List<InfoTxtCFG>();
             public void InsertDataInCPT(DOVM dotype, DAVM davm = null)
             {
-                bool flag = false;
+                bool anyDataMapped = false;
                 List<DAVM> containedData = new List<DAVM>();
                 bool IsPSetOrPSP = false;
                 if (davm == null)
@@ -1076,7 +1076,7 @@ namespace CIDImporter.Operators
                 containedData.Where(da => da.IsSelected == false).RemoveSignalsInCPT();
                 foreach (DAVM da in containedData.Where(da => da.IsSpecialBtype == false && da.IsSelected == true && da.ValuesForDai.Any(val => val.IsSelected)))
                 {
-                    flag = true;
+                    anyDataMapped = true;
                     if (dotype.IsCON)
                     {
                         ProcessCON(dotype, da);
@@ -1102,7 +1102,7 @@ namespace CIDImporter.Operators
                     Map.Add(new InfoTxtCFG("origin.orCat", origin));
                 }
 
-                if (flag)
+                if (anyDataMapped)
                 {
                     // Quality and time DAs are only described when a data signal was mapped in
                     // this DO; they reference every index inserted so far.
@@ -1122,7 +1122,7 @@ namespace CIDImporter.Operators
                         {
                             pos = pos + "," + type + ",";
                         }
-                        // Aggregate needs at least one index; flag being true guarantees one was
+                        // Aggregate needs at least one index; anyDataMapped being true guarantees one was
                         // inserted.
                         pos = pos + insertedSignalIndexes.Aggregate((ind, ind1) => ind + "," + ind1);
                         Map.Add(new InfoTxtCFG(SpecialBtype.FullName, pos));
