@@ -41,7 +41,7 @@ namespace ConfigComparison
         /// </summary>
         public int EliminaAtributo(string _attr)
         {
-            int num = 0;
+            int removed = 0;
             if (fileDestino != "")
             {
                 if (_attr != null && _attr != "")
@@ -54,7 +54,7 @@ namespace ConfigComparison
                         foreach (XmlNode xn in xnl)
                         {
                             xn.Attributes.RemoveNamedItem(_attr);
-                            num++;
+                            removed++;
                         }
                     }
                     catch (Exception e2)
@@ -68,7 +68,7 @@ namespace ConfigComparison
                 else errMessage += "El atributo para borrar está vacío.\r\n";
             }
             else errMessage += "No se ha iniciado fichero SCL.\r\n";
-            return num;
+            return removed;
         }
         /// <summary>
         /// Returns every message gathered since the last call and clears them.
