@@ -73,14 +73,14 @@ namespace IEDFeatures.ViewModels
 		{
 			// The cast requires the default view to be a ListCollectionView; any other view type
 			// throws InvalidCastException.
-			var aux1 = (ListCollectionView)CollectionViewSource.GetDefaultView(list);
+			var view = (ListCollectionView)CollectionViewSource.GetDefaultView(list);
 			// Any pending edit is ended first, because Refresh throws while an edit or a new item
 			// is still open.
-			if (aux1.IsAddingNew)
-				aux1.CommitNew();
-			aux1.CommitEdit();
-			aux1.CancelEdit();
-			aux1.Refresh();
+			if (view.IsAddingNew)
+				view.CommitNew();
+			view.CommitEdit();
+			view.CancelEdit();
+			view.Refresh();
 		}
 		public static bool CheckAttribs (this IList<AttributeVM> attribList)
 		{
