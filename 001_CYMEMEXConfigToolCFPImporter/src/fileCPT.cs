@@ -884,8 +884,7 @@ namespace CYMEMEX.ConfigTool.CFPImporter
             {
                 byte[] b = new byte[4];
                 f.Read(b, 0, 4);
-                int n = System.BitConverter.ToInt32(b, 0);
-                return n;
+                return System.BitConverter.ToInt32(b, 0);
             }
             catch (Exception e)
             {
@@ -920,8 +919,7 @@ namespace CYMEMEX.ConfigTool.CFPImporter
             {
                 byte[] b = new byte[4];
                 Ms.Read(b, 0, 4);
-                int n = System.BitConverter.ToInt32(b, 0);
-                return n;
+                return System.BitConverter.ToInt32(b, 0);
             }
             catch (Exception e)
             {
