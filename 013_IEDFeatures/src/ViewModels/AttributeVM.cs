@@ -87,8 +87,7 @@ namespace IEDFeatures.ViewModels
         {
             get
             {
-                var o = _attribute._value;
-                return o;
+                return _attribute._value;
             }
             // Unlike Value, this setter ignores HasInitialValue and writes percent-wrapped text
             // too.
