@@ -70,7 +70,7 @@ namespace CYMEMEX.ConfigTool.CFPImporter
                 // leemos tamaño seccion cmp y la saltamos
                 int size = LeeEnteroDeFich(f);
                 // The CMP section is not used, so only its size is read to jump past it.
-                f.Seek((long)size, SeekOrigin.Current);
+                f.Seek(size, SeekOrigin.Current);
                 b = (byte)f.ReadByte();
                 // b = 'Z' --> intelliTool
                 // b = 'I' --> nuevo format
