@@ -235,8 +235,7 @@ namespace ConfigComparison
         public string selectedSyncFullPath = string.Empty;
 
         /// <summary>
-        /// The literal values in the handlers match these constants: 0x01 is REGLSTENUM, 0x02
-        /// REGLSTDAT, 0x04 REGLSTDOT, 0x08 REGLSTLNT, 0x10 REGCAMBIOSENUM and 0x20
+        /// Holds the bits REGLSTENUM, REGLSTDAT, REGLSTDOT, REGLSTLNT, REGCAMBIOSENUM and
         /// PARARELLDEPLOYMENT.
         /// </summary>
         private Int32 ProgramOptions; // Bits flags in OR
@@ -288,11 +287,11 @@ namespace ConfigComparison
             // set.
             if (this.MenuItemOptionsParalellDep.Checked)
             {
-                this.ProgramOptions |= 0x20;
+                this.ProgramOptions |= PARARELLDEPLOYMENT;
             }
             else
             {
-                this.ProgramOptions &= ~(0x20);
+                this.ProgramOptions &= ~(PARARELLDEPLOYMENT);
             }
 
             // Each text is looked up by a key equal to the control's name and replaces the
@@ -744,12 +743,12 @@ namespace ConfigComparison
             if (this.MenuItemOptionsParalellDep.Checked == true)
             {
                 this.MenuItemOptionsParalellDep.Checked = false;
-                this.ProgramOptions &= ~(0x20);
+                this.ProgramOptions &= ~(PARARELLDEPLOYMENT);
             }
             else
             {
                 this.MenuItemOptionsParalellDep.Checked = true;
-                this.ProgramOptions |= 0x20;
+                this.ProgramOptions |= PARARELLDEPLOYMENT;
             }
 
         }
@@ -764,10 +763,10 @@ namespace ConfigComparison
             // 0x20 as they are.
             if (this.MenuItemOptionsRegisterAllList.Checked == false)
             {
-                this.ProgramOptions |= 0x01;
-                this.ProgramOptions |= 0x02;
-                this.ProgramOptions |= 0x04;
-                this.ProgramOptions |= 0x08;
+                this.ProgramOptions |= REGLSTENUM;
+                this.ProgramOptions |= REGLSTDAT;
+                this.ProgramOptions |= REGLSTDOT;
+                this.ProgramOptions |= REGLSTLNT;
 
                 RecalculaTodasNingunaLista();
             }
@@ -781,10 +780,10 @@ namespace ConfigComparison
             // Clears the four list bits and leaves 0x10 and 0x20 as they are.
             if (this.MenuItemOptionsRegisterNoList.Checked == false)
             {
-                this.ProgramOptions &= ~(0x01);
-                this.ProgramOptions &= ~(0x02);
-                this.ProgramOptions &= ~(0x04);
-                this.ProgramOptions &= ~(0x08);
+                this.ProgramOptions &= ~(REGLSTENUM);
+                this.ProgramOptions &= ~(REGLSTDAT);
+                this.ProgramOptions &= ~(REGLSTDOT);
+                this.ProgramOptions &= ~(REGLSTLNT);
 
                 RecalculaTodasNingunaLista();
             }            
@@ -797,12 +796,12 @@ namespace ConfigComparison
             if (this.MenuItemOptionsRegisterChanges.Checked == true)
             {
                 this.MenuItemOptionsRegisterChanges.Checked = false;
-                this.ProgramOptions &= ~(0x10);
+                this.ProgramOptions &= ~(REGCAMBIOSENUM);
             }
             else
             {
                 this.MenuItemOptionsRegisterChanges.Checked = true;
-                this.ProgramOptions |= 0x10;
+                this.ProgramOptions |= REGCAMBIOSENUM;
             }
         }
 
@@ -814,12 +813,12 @@ namespace ConfigComparison
             {
                 this.MenuItemOptionsSelectListListed.Checked = false;
 
-                this.ProgramOptions &= ~(0x01);
+                this.ProgramOptions &= ~(REGLSTENUM);
             }
             else
             {
                 this.MenuItemOptionsSelectListListed.Checked = true;
-                this.ProgramOptions |= 0x01;
+                this.ProgramOptions |= REGLSTENUM;
             }
 
             RecalculaTodasNingunaLista();
@@ -830,12 +829,12 @@ namespace ConfigComparison
             if (this.MenuItemOptionsSelectListListedDATypes.Checked == true)
             {
                 this.MenuItemOptionsSelectListListedDATypes.Checked = false;
-                this.ProgramOptions &= ~(0x02);
+                this.ProgramOptions &= ~(REGLSTDAT);
             }
             else
             {
                 this.MenuItemOptionsSelectListListedDATypes.Checked = true;
-                this.ProgramOptions |= 0x02;
+                this.ProgramOptions |= REGLSTDAT;
             }
 
             RecalculaTodasNingunaLista();
@@ -846,12 +845,12 @@ namespace ConfigComparison
             if (this.MenuItemOptionsSelectListListedlNode.Checked == true)
             {
                 this.MenuItemOptionsSelectListListedlNode.Checked = false;
-                this.ProgramOptions &= ~(0x08);
+                this.ProgramOptions &= ~(REGLSTLNT);
             }
             else
             {
                 this.MenuItemOptionsSelectListListedlNode.Checked = true;
-                this.ProgramOptions |= 0x08;
+                this.ProgramOptions |= REGLSTLNT;
             }
 
             RecalculaTodasNingunaLista();
@@ -1182,7 +1181,7 @@ namespace ConfigComparison
 
                 // ProgramOptions & 0x20 passes either 0 or 0x20, the PARARELLDEPLOYMENT bit on its
                 // own.
-                CompareTreeView cTViewA = new CompareTreeView(this.ProgramOptions & 0x20);
+                CompareTreeView cTViewA = new CompareTreeView(this.ProgramOptions & PARARELLDEPLOYMENT);
 
                 // Cleared before the two passes, so colours from a previous comparison are not
                 // drawn on the new nodes.
@@ -1244,7 +1243,7 @@ namespace ConfigComparison
 
                 ccLW.RefreshProgessBar();
 
-                CompareTreeView cTViewA = new CompareTreeView(this.ProgramOptions & 0x20);
+                CompareTreeView cTViewA = new CompareTreeView(this.ProgramOptions & PARARELLDEPLOYMENT);
 
                 ccLW.Controls["panel1"].Controls["LabelLoadProgress"].Text = Cymemex.Common.ResourceLibrary.Translation.UITextLookupConverter.Traduccion("CompreTree") + " 1 - 2...";
 
@@ -1482,7 +1481,7 @@ namespace ConfigComparison
             // Mirrors only when the PARARELLDEPLOYMENT bit (0x20) is set and a comparison has
             // built both trees. MoviendoTViewA is true while tree 1 is being moved from tree 2's
             // handler. Skipping in that case stops the change from bouncing back.
-            if (((this.ProgramOptions & 0x20) != 0) && TreeCIDB && TreeCIDA && !MoviendoTViewA)
+            if (((this.ProgramOptions & PARARELLDEPLOYMENT) != 0) && TreeCIDB && TreeCIDA && !MoviendoTViewA)
             {
                 // Set before tree 2 is moved, so the events tree 2 raises are ignored by its own
                 // handler, and cleared once the move is done.
@@ -1498,7 +1497,7 @@ namespace ConfigComparison
         {
             // Counterpart of the tree 1 handler. MoviendoTViewB is true while tree 2 is being
             // moved to follow tree 1.
-            if (((this.ProgramOptions & 0x20) != 0) && TreeCIDB && TreeCIDA && !MoviendoTViewB)
+            if (((this.ProgramOptions & PARARELLDEPLOYMENT) != 0) && TreeCIDB && TreeCIDA && !MoviendoTViewB)
             {
                 this.MoviendoTViewA = true;
 
