@@ -1,7 +1,6 @@
 namespace FWToolWrapper {
     /// <summary>
-    /// These values match the bitmask returned by opt_parser. InitLibrary compares against the same
-    /// numbers written as literals.
+    /// These values match the bitmask returned by opt_parser.
     /// </summary>
     internal static class Constants {
         public const int ENCRYPT_MASK = 1;

@@ -398,7 +398,7 @@ namespace FWToolWrapper
                     }
 
                     // Help prints the usage text and returns 0 without running anything else.
-                    if (operation == 0x40)
+                    if (operation == Constants.HELP_MASK)
                     {
                         if (quiet != 1)
                         {
@@ -408,7 +408,7 @@ namespace FWToolWrapper
                     }
                     // This is a bit test, so encrypt runs for any operation value with bit 0x01
                     // set, not only for 0x01 and 0x03.
-                    if (!aborted && (operation & 0x01) == 0x01)
+                    if (!aborted && (operation & Constants.ENCRYPT_MASK) == Constants.ENCRYPT_MASK)
                     {
                         if (in_file == null || out_file == null || encert == null)
                         {
@@ -430,7 +430,7 @@ namespace FWToolWrapper
                     }
                     // Verify runs only alone (0x08) or together with decrypt (0x18). Other
                     // combinations that include 0x08 skip it.
-                    if (!aborted && (operation == 0x08 || operation == 0x18))
+                    if (!aborted && (operation == Constants.VERIFY_MASK || operation == 0x18))
                     {
                         if (in_file == null || CAfile == null)
                         {
@@ -448,7 +448,7 @@ namespace FWToolWrapper
                             wstatus = verify(quiet, in_file, out_file, policy, CAfile, CRLfile);
                         }
                     }
-                    if (!aborted && (operation & 0x10) == 0x10)
+                    if (!aborted && (operation & Constants.DECRYPT_MASK) == Constants.DECRYPT_MASK)
                     {
                         if (in_file == null || out_file == null || inkey == null)
                         {
@@ -468,7 +468,7 @@ namespace FWToolWrapper
                         }
                     }
 
-                    if (!aborted && (operation & 0x02) == 0x02)
+                    if (!aborted && (operation & Constants.SIGN_MASK) == Constants.SIGN_MASK)
                     {
                         if (in_file == null || out_file == null || inkey == null || signer == null)
                         {
@@ -488,7 +488,7 @@ namespace FWToolWrapper
                     }
                     // Resign runs only when it is the sole operation selected. Any combination
                     // with another bit never reaches it.
-                    if (!aborted && operation == 0x04)
+                    if (!aborted && operation == Constants.RESIGN_MASK)
                     {
                         if (in_file == null || out_file == null || inkey == null || signer == null)
                         {
@@ -503,7 +503,7 @@ namespace FWToolWrapper
 
                     // Info runs only when it is the sole operation. It requires -manifest, which
                     // is passed as info's output file.
-                    if (!aborted && operation == 0x20)
+                    if (!aborted && operation == Constants.INFO_MASK)
                     {
                         if (in_file == null || manifest == null || CAfile == null)
                         {
@@ -534,7 +534,7 @@ namespace FWToolWrapper
                         Console.Write("Error ");
                         // The message words are chosen by exact operation values, so the wording
                         // only covers the single and the two combined operations listed.
-                        if (operation == 0x01)
+                        if (operation == Constants.ENCRYPT_MASK)
                         {
                             Console.Write("Encrypting");
                         }
@@ -542,7 +542,7 @@ namespace FWToolWrapper
                         {
                             Console.Write("Encrypting and ");
                         }
-                        if (operation == 0x10)
+                        if (operation == Constants.DECRYPT_MASK)
                         {
                             Console.Write("Decrypting");
                         }
@@ -550,15 +550,15 @@ namespace FWToolWrapper
                         {
                             Console.Write("Decrypting and ");
                         }
-                        if (operation == 0x02)
+                        if (operation == Constants.SIGN_MASK)
                         {
                             Console.Write("Signing");
                         }
-                        if (operation == 0x08)
+                        if (operation == Constants.VERIFY_MASK)
                         {
                             Console.Write("Verify");
                         }
-                        if (operation == 0x20)
+                        if (operation == Constants.INFO_MASK)
                         {
                             Console.Write("Extracting Info from");
                         }
