@@ -116,8 +116,8 @@ namespace IECConfig.ViewModels
 
         public void GenerateAcronymEventColumns()
         {
-            // Acronym columns start after the fixed columns; matches SignalVM.AcronymsColumnIndex.
-            short miBaseIndex = 9;
+            // Acronym columns start after the fixed columns.
+            short miBaseIndex = SignalVM.AcronymsColumnIndex;
 
             // Ordinals are taken in ascending order so the columns appear sorted, e.g. ords 3,1,3
             // give A1,E1,A3,E3.
