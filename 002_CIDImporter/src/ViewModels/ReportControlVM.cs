@@ -236,15 +236,15 @@ namespace CIDImporter.ViewModels
 
         private void SetEquivalentInICF(DataSetVM dataSet)
         {
-            var parameter1 = dataSet.Parent as ReportControlVM;
+            var reportControl = dataSet.Parent as ReportControlVM;
 
-            FCDAInICF = parameter1.FCDAsInICF.SingleOrDefault(it => it.Attributes.Any(at => at.Name == "FCDAPath" && at._value == FCDAPath));
+            FCDAInICF = reportControl.FCDAsInICF.SingleOrDefault(it => it.Attributes.Any(at => at.Name == "FCDAPath" && at._value == FCDAPath));
 
             if (FCDAInICF != null)
             {
                 // Must run before the removal so the DO's values are set from this matched FCDA.
                 PointedDO.SetValuesSignalsAndSelect();
-                parameter1.FCDAsMissingInCID.Remove(FCDAInICF);
+                reportControl.FCDAsMissingInCID.Remove(FCDAInICF);
             }
         }
     }
