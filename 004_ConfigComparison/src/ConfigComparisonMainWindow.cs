@@ -632,7 +632,7 @@ namespace ConfigComparison
                     // case-sensitive, so '.SCD' is sent to preparation.
                     int res1 = PrepareConfigurationFile(this.mainFileConfigurationPath1, CONFIGURATION_FILE_1, RESULTS_FILE_1, false);
                     ccLW.RefreshProgessBar();
-                    if (res1 == 0)
+                    if (res1 == ERROR_NOERROR)
                     {
                         // The converted copy replaces the chosen path for every later step: tree
                         // building, reloads and the ord and valKind tools. The folder path is
@@ -661,7 +661,7 @@ namespace ConfigComparison
 
                     int res2 = PrepareConfigurationFile(this.mainFileConfigurationPath2, CONFIGURATION_FILE_2, RESULTS_FILE_2, false);
                     ccLW.RefreshProgessBar();
-                    if (res2 == 0)
+                    if (res2 == ERROR_NOERROR)
                     {
                         this.mainFileConfigurationPath2 = Cymemex.Common.ResourceLibrary.GlobalVariables.IToolComparisonTempFolderPath + CONFIGURATION_FILE_2;
                     }
