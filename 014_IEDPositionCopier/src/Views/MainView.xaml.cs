@@ -74,11 +74,11 @@ namespace IEDPositionCopier.Views
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            int num;
+            int parsed;
 
-            if (value != null && int.TryParse(value.ToString(), out num))
+            if (value != null && int.TryParse(value.ToString(), out parsed))
             {
-                return num;
+                return parsed;
             }
 
             return null;
@@ -91,11 +91,11 @@ namespace IEDPositionCopier.Views
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            int num;
+            int parsed;
 
-            if (value != null && int.TryParse(value.ToString(), out num))
+            if (value != null && int.TryParse(value.ToString(), out parsed))
             {
-                return num;
+                return parsed;
             }
 
             return null;
