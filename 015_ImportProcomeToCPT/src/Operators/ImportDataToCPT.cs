@@ -69,7 +69,7 @@ namespace ImportProcomeToCPT.Operators
         {
             Mouse.OverrideCursor = Cursors.Wait;
 
-            bool modigied = false;
+            bool modified = false;
             CPT = targetIED;
 
             // Constraint checks are switched off for the bulk insert and the previous value is
@@ -99,13 +99,13 @@ namespace ImportProcomeToCPT.Operators
 
                         // Accumulates with OR so that a single new relay is enough to report the
                         // insertion as finished.
-                        modigied |= InsertIEDProcomeData(ied);
+                        modified |= InsertIEDProcomeData(ied);
                     }
                     
                 }
                 Mouse.OverrideCursor = null;
 
-                if (modigied)
+                if (modified)
                 {                    
                     MessageBox.Show(UITextLookupConverter.Traduccion("InsertionFinished"));
                 }
