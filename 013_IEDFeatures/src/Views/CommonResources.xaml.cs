@@ -367,16 +367,16 @@ namespace IEDFeatures.Views
                         var setAttrib = parentItem.GetAttribByName("setRef");
                         string checkDSref = DataOperators.GetValueOfAttrib("%$.Features.AJS.GOOSEINATTRIBS.checkDSREF%", parentItem);
                         string checkConfigRev = DataOperators.GetValueOfAttrib("%$.Features.AJS.GOOSEINATTRIBS.checkConfigRev%", parentItem);
-                        string temp = fcda.SetRef;
+                        string setRef = fcda.SetRef;
 
                         // Feature flags decide whether DSRef and ConfRev are appended to setRef.
                         // Convert.ToBoolean throws on text other than "True" or "False".
                         if (!string.IsNullOrEmpty(checkDSref) && Convert.ToBoolean(checkDSref))
-                            temp += fcda.DSRef;
+                            setRef += fcda.DSRef;
                         if (!string.IsNullOrEmpty(checkConfigRev) && Convert.ToBoolean(checkConfigRev))
-                            temp += fcda.ConfRev;
+                            setRef += fcda.ConfRev;
 
-                        setAttrib.Value = temp;
+                        setAttrib.Value = setRef;
                         if (ied.IEDType == "SCU")
                         {
                             // The GOOSE id is the part of SetRef before ';'. A matching info item

@@ -121,12 +121,12 @@ namespace IEDFeatures._Library
 
                 // Values fill the columns left to right. Values past the last column are dropped.
                 // A column without a CustomViewModelBase tag is skipped but still uses up a value.
-                for (int temp = 0, col = icol; col < maxCol && temp < clipboardData[i].Length; col++, temp++)
+                for (int valueIndex = 0, col = icol; col < maxCol && valueIndex < clipboardData[i].Length; col++, valueIndex++)
                 {
                     CustomViewModelBase colTag = ColumnFromDisplayIndex(col).GetValue(FrameworkElement.TagProperty) as CustomViewModelBase;
                     if (colTag != null)
                     {
-                        CopyToCell(Items[row], colTag.Name, clipboardData[i][temp]);
+                        CopyToCell(Items[row], colTag.Name, clipboardData[i][valueIndex]);
                     }
                 }
 
