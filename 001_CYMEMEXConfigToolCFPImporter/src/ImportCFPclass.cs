@@ -56,16 +56,16 @@ namespace CYMEMEX.ConfigTool.CFPImporter
             String subType, 
             String cymemexNSprefixInSCL)
         {
-            var o = new Cymemex.Common.ResourceLibrary.ImportInfo();
-            o.ConfigPath = cfpFile;
-            o.IEDProfile = iedProfile;
-            o.ImportType = "ImportTextFile";
-            o.ImportSubType = subType;
-            o.CIDsourceFile = sourceFile;
-            o.relatedSCL = scl;
-            o.importingFileExtension = fileType;
-            o.cymemexNSPrefixCID = cymemexNSprefixInSCL;
-            return ImportCFP(o);
+            var importInfo = new Cymemex.Common.ResourceLibrary.ImportInfo();
+            importInfo.ConfigPath = cfpFile;
+            importInfo.IEDProfile = iedProfile;
+            importInfo.ImportType = "ImportTextFile";
+            importInfo.ImportSubType = subType;
+            importInfo.CIDsourceFile = sourceFile;
+            importInfo.relatedSCL = scl;
+            importInfo.importingFileExtension = fileType;
+            importInfo.cymemexNSPrefixCID = cymemexNSprefixInSCL;
+            return ImportCFP(importInfo);
         }
 
         /// <summary>
