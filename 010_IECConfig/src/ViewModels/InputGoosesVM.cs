@@ -604,11 +604,11 @@ namespace IECConfig.ViewModels
             {
                 // Relies on DragOver having allowed only a single DataUnit; a drop of any other
                 // payload throws here.
-                var res = (dropInfo.DragInfo.Data as IEnumerable<DataUnit>).Single();
+                var resource = (dropInfo.DragInfo.Data as IEnumerable<DataUnit>).Single();
                 // Marks the resource as taken before it is assigned, so other subscriptions see it
                 // as used.
-                res.CanSetValueOccupy("ExtRef");
-                IntId = res.IntId;
+                resource.CanSetValueOccupy("ExtRef");
+                IntId = resource.IntId;
             }
 
             private DataUnit GetResource()
