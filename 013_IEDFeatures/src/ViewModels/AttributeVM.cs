@@ -61,10 +61,10 @@ namespace IEDFeatures.ViewModels
         {
             get
             {
-                var o = _attribute.Value;
+                var attributeValue = _attribute.Value;
                 // A value wrapped in percent signs is shown as empty here; TrueValue exposes the
                 // raw text.
-                return o.ToString().StartsAndEndsWith("%") ? string.Empty : o;
+                return attributeValue.ToString().StartsAndEndsWith("%") ? string.Empty : attributeValue;
             }
             set
             {
