@@ -363,7 +363,7 @@ namespace CommsManager
             }
         }
 
-        protected int TransferFiles(TransferDelegate1 transferDelegate, object fileVM)
+        protected int TransferFiles(FileTransferDelegate transferDelegate, object fileVM)
         {
             IsBusy = true;
 
@@ -460,6 +460,6 @@ namespace CommsManager
         }
         //delegate tranfer
         protected delegate void TransferDelegate(WinSCP.Session session);
-        protected delegate void TransferDelegate1(WinSCP.Session session, object fileVM);
+        protected delegate void FileTransferDelegate(WinSCP.Session session, object fileVM);
     }
 }
