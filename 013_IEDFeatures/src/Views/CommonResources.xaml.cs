@@ -306,10 +306,10 @@ namespace IEDFeatures.Views
                         var control = fcda.GetParent<ControlVM>();
                         // Quality and timestamp partners are looked for among the siblings under
                         // the same parent, or under the control, that share the entry's FCDPath.
-                        var listFCDAs0 = (fcda.ParentFCDVM == null) ? control.FCDAs : fcda.ParentFCDVM.FCDAs;
+                        var siblingFCDAs = (fcda.ParentFCDVM == null) ? control.FCDAs : fcda.ParentFCDVM.FCDAs;
 
-                        FCDAVM qualityElem = listFCDAs0.FirstOrDefault(f => f.IsQuality() && (fcda.FCDPath == f.FCDPath));
-                        FCDAVM timestamElem = listFCDAs0.FirstOrDefault(f => f.IsTimestamp() && (fcda.FCDPath == f.FCDPath));
+                        FCDAVM qualityElem = siblingFCDAs.FirstOrDefault(f => f.IsQuality() && (fcda.FCDPath == f.FCDPath));
+                        FCDAVM timestamElem = siblingFCDAs.FirstOrDefault(f => f.IsTimestamp() && (fcda.FCDPath == f.FCDPath));
 
 
                         Attrib isDaiAttrib = dataSetEntry.GetAttribByName("isDAI");
