@@ -271,9 +271,9 @@ namespace IECDynamicModel.ViewModels
                 // mapping.
                 MainViewModel.UndoRedo.Push(p => MappedElement = p, MappedElement, "MapElement");
                 mapedDOI = value;
-                string value1 = mapedDOI?.DOIorSDI.GetIntId();
+                string sourceIntId = mapedDOI?.DOIorSDI.GetIntId();
                 // Mapping copies the source IntId; setting null clears it.
-                DOIorSDI.SetIntId(value1);
+                DOIorSDI.SetIntId(sourceIntId);
                 if (mapedDOI != null)
                 {
                     mapedDOI.DOIorSDI.CopyDOI(DOIorSDI);

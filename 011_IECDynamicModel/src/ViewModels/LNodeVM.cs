@@ -394,8 +394,8 @@ namespace IECDynamicModel.ViewModels
             ApplyEditionChanges( lnEdition);
             // The DOs are rebuilt by ApplyEditionChanges, so the new DO is looked up again before
             // it is mapped to the dragged DO.
-            var d3= this.DOs.SingleOrDefault(d => d.Name == childDO.Name);
-            d3.MapElement(childDO);
+            var rebuiltDO = this.DOs.SingleOrDefault(d => d.Name == childDO.Name);
+            rebuiltDO.MapElement(childDO);
         }
     }
 }
