@@ -14,10 +14,10 @@ namespace GooseInTree.ViewModels
             ParentSCL = scl;
             // Only logical devices whose LN0 has GSEControl and that yield at least one control
             // with a dataset are kept. They are sorted naturally by inst, so "LD2" comes before
-            // "LD10". LN0 must be a tLN0, or the cast throws.
-            LDevicesGooseIn = ied.GetAllLDevices().Where(ld => ((tLN0)ld.LN0).GSEControl != null).Select(ld => new LDeviceVM(ld, this)).Where(ldgsevm => ldgsevm.Controls.Count > 0).OrderBy(ldev => ldev.Model.inst, new NaturalStringComparer()).ToList();
+            // "LD10".
+            LDevicesGooseIn = ied.GetAllLDevices().Where(ld => ld.LN0.GSEControl != null).Select(ld => new LDeviceVM(ld, this)).Where(ldgsevm => ldgsevm.Controls.Count > 0).OrderBy(ldev => ldev.Model.inst, new NaturalStringComparer()).ToList();
             // Same filter as goose, but on SampledValueControl, with goose set to false.
-            LDevicesSMVIn = ied.GetAllLDevices().Where(ld => ((tLN0)ld.LN0).SampledValueControl != null).Select(ld => new LDeviceVM(ld, this, false)).Where(ldgsevm => ldgsevm.Controls.Count > 0).OrderBy(ldev => ldev.Model.inst, new NaturalStringComparer()).ToList();
+            LDevicesSMVIn = ied.GetAllLDevices().Where(ld => ld.LN0.SampledValueControl != null).Select(ld => new LDeviceVM(ld, this, false)).Where(ldgsevm => ldgsevm.Controls.Count > 0).OrderBy(ldev => ldev.Model.inst, new NaturalStringComparer()).ToList();
             // Without client services on the IED, ClientReportIED stays false.
             if (ied.Services != null && ied.Services.ClientServices != null)
             {

@@ -14,12 +14,12 @@ namespace GooseInTree.ViewModels
             {
                 // Controls without a dataset name are dropped, so a device whose controls all lack
                 // datSet ends up with an empty list and IEDVM filters it out.
-                Controls = ((tLN0)lDevice.LN0).GSEControl.Where(gse => !string.IsNullOrWhiteSpace(gse.datSet)).Select(gse => new ControlVM(gse, this, ied)).ToList() as List<ControlVM>;
+                Controls = lDevice.LN0.GSEControl.Where(gse => !string.IsNullOrWhiteSpace(gse.datSet)).Select(gse => new ControlVM(gse, this, ied)).ToList();
             }
             else
             {
                 // The SMV path applies the same datSet filter to SampledValueControl.
-                Controls = ((tLN0)lDevice.LN0).SampledValueControl.Where(svc => !string.IsNullOrWhiteSpace(svc.datSet)).Select(svc => new ControlVM(svc, this, ied)).ToList() as List<ControlVM>;
+                Controls = lDevice.LN0.SampledValueControl.Where(svc => !string.IsNullOrWhiteSpace(svc.datSet)).Select(svc => new ControlVM(svc, this, ied)).ToList();
             }
         }
 
