@@ -38,12 +38,11 @@ namespace CommsManager.ViewModels
                 ied = value;
                 // Resolves the communications group reference against this IED. If it does not
                 // resolve to a Group, the protocol list and selection keep their previous values.
-                var ccc = DataOperators.GetReferencedElement(RefToCommsGroup, Ied, false, true);
-                var thisIED = ccc as Group;
-                if (thisIED != null)
+                var commsGroup = DataOperators.GetReferencedElement(RefToCommsGroup, Ied, false, true) as Group;
+                if (commsGroup != null)
                 {
                     ProtocolList = new ObservableCollection<ProtocolHandler>();
-                    foreach (Group t in thisIED.Groups)
+                    foreach (Group t in commsGroup.Groups)
                     {
                         // Group ids are matched exactly, and unknown ids are skipped. List order
                         // follows the groups' order, and the same handler class serves different
