@@ -321,7 +321,7 @@ namespace IEDCopyFromICFToICF.ViewModels
             DataOperators.SetNextOrderNumber(newPos);
 
             // Atributo IED_id
-            newPos.GetAttribByName("IED_id")._value = position.NewID.ToString();
+            newPos.GetAttribByName(Consts.IEDIdAttrib)._value = position.NewID.ToString();
 
             // Clonación de elementos referenciados a elementos del IEDUnderTest
             // se elimina el atributo para que el proceso siguiente lo reinserte 
