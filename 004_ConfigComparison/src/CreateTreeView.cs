@@ -99,9 +99,9 @@ namespace ConfigComparison
         /// </summary>
         public string GetLastError()
         {
-            string s2 = errMessage;
+            string lastErrors = errMessage;
             errMessage = "";
-            return s2;
+            return lastErrors;
         }
 
         private TreeNode CreaNodo(ConfigComparisonNode ccnode, Dictionary<string, Dictionary<string, List<DOI>>> _ldLnDois, Dictionary<string, List<DOI>> _lnDois, List<DOI> _dois)

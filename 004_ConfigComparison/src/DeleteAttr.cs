@@ -75,9 +75,9 @@ namespace ConfigComparison
         /// </summary>
         public string GetLastError()
         {
-            string s2 = errMessage;
+            string lastErrors = errMessage;
             errMessage = "";
-            return s2;
+            return lastErrors;
         }
     }
 }
