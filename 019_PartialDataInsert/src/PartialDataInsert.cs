@@ -80,13 +80,13 @@ namespace PartialDataInsert
 
             //BACKUP IED
 
-            IED emptyIED = (IED)DataOperators.CloneDataUnit(targetIED, DataSource.ICF, 1, false).Single();
+            IED backupIED = (IED)DataOperators.CloneDataUnit(targetIED, DataSource.ICF, 1, false).Single();
 
             // RelatedSCL is cloned separately and only when present, so a target with no SCL keeps
             // a null one in the backup.
             if (targetIED.RelatedSCL != null)
             {
-                emptyIED.RelatedSCL = DataOperators.CloneObject<SCL>(targetIED.RelatedSCL, false);
+                backupIED.RelatedSCL = DataOperators.CloneObject<SCL>(targetIED.RelatedSCL, false);
             }
 
 
@@ -141,7 +141,7 @@ namespace PartialDataInsert
                 // UNDO
 
                 DataOperators.RemoveDataUnit(targetIED, true, true);
-                DataOperators.InsertDataUnit(emptyIED, false);
+                DataOperators.InsertDataUnit(backupIED, false);
             }
         }
 
