@@ -24,7 +24,7 @@ namespace PartialDataInsert.ViewModels
             selectedPrefix = ln.GetlnPrefix();
             // An empty instance becomes 0; a non-numeric one makes Int32.Parse throw.
             selectedInst = String.IsNullOrEmpty(ln.GetLNodeInst()) ? 0 : Int32.Parse(ln.GetLNodeInst());
-            Desc = ln.GetPrefixlnClassInst() + " " + ((tUnNaming)ln).desc;
+            Desc = ln.GetPrefixlnClassInst() + " " + ln.desc;
 
             Children.Add(DAIData = new InsertableElementsVM(this, "DAI Data"));
             Children.Add(ExtRefs = new InsertableElementsVM(this, UITextLookupConverter.Traduccion("trl:External Refs")));

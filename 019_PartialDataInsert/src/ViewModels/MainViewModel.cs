@@ -140,8 +140,7 @@ namespace PartialDataInsert.ViewModels
         public IEnumerable<InsertableElementsVM> GetElementsToInsert()
         {
             var wholeModel = ICF.Children.SelectMany(ch => ch.Children).Except(logicList).Except(iecModelList).Except(soeFrList);
-            var result = GetSelected(wholeModel);
-            return result;
+            return GetSelected(wholeModel);
         }
 
         /// <summary>
