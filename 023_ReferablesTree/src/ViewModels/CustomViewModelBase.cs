@@ -186,11 +186,11 @@ namespace ReferablesTree.ViewModels
       }
       // Adding or removing a referable child can change the visibility of every ancestor, so it is
       // recomputed up to the root.
-      var item2 = this;
-      while (item2 != null)
+      var node = this;
+      while (node != null)
       {
-        item2.SetVisibility();
-        item2 = item2.Parent;
+        node.SetVisibility();
+        node = node.Parent;
       }
     }
 
