@@ -89,11 +89,10 @@ namespace ApplicationOptions
 
                 foreach (var at in lAttribs)
                 {
-                    var at2 = ((Attrib)at);
                     // Dictionary.Add throws on a duplicate Name, and ToString throws on a null
                     // Value. Either one ends the loop, and the event below then carries only the
                     // entries added before it.
-                    OpcionesClonNameValue.Add(at2.Name, at2.Value.ToString());
+                    OpcionesClonNameValue.Add(at.Name, at.Value.ToString());
                 }
 
             }
@@ -145,10 +144,9 @@ namespace ApplicationOptions
 
                 foreach (var at in lAttribs)
                 {
-                    var at2 = (Attrib)at;
                     // Attributes without a default keep their current value.
-                    if (at2.DefaultValue != null)
-                        at2.Value = at2.DefaultValue;
+                    if (at.DefaultValue != null)
+                        at.Value = at.DefaultValue;
                 }
 
             }
@@ -170,12 +168,11 @@ namespace ApplicationOptions
 
                 foreach (var at in lAttribs)
                 {
-                    var at2 = (Attrib)at;
                     // The name match ignores case and only the first match is changed. If no
                     // attribute matches, the file is still rewritten unchanged.
-                    if (String.Compare(at2.Name, name, true) == 0)
+                    if (String.Compare(at.Name, name, true) == 0)
                     {
-                        at2.Value = value;
+                        at.Value = value;
                         break;
                     }
                 }
