@@ -71,8 +71,8 @@ namespace ApplicationOptions
             // The options need at least one top-level child, or this index throws.
             info.SelectedElement = OpcionesClon.getAllChildren[0];
 
-            var eventZooom = UnitySingleton.Container.Resolve<IEventAggregator>().GetEvent<ICFSectionViewChangeEvent>();
-            eventZooom.Publish(info);
+            var sectionViewChangeEvent = UnitySingleton.Container.Resolve<IEventAggregator>().GetEvent<ICFSectionViewChangeEvent>();
+            sectionViewChangeEvent.Publish(info);
         }
 
         public static void UpdateOptionsChanges(object obj)
@@ -192,16 +192,16 @@ namespace ApplicationOptions
             TracerScreen.WriteLine("UpdateLanguage(newVal={0})", newVal);
             // The name match here is case-sensitive. SingleOrDefault throws if more than one
             // attribute has this name, and if none has it, nothing is changed or saved.
-            var at2 = ApplicationOptionsManager.AppOptionsManager.CurOpciones.GetAllChildrenDeep().OfType<Attrib>().SingleOrDefault(at => at.Name == "AppLanguageCode");
+            var languageAttrib = ApplicationOptionsManager.AppOptionsManager.CurOpciones.GetAllChildrenDeep().OfType<Attrib>().SingleOrDefault(at => at.Name == "AppLanguageCode");
 
-            if (at2 != null)
+            if (languageAttrib != null)
             {
 
                 // The file is only rewritten when the language actually differs. A null current
                 // Value throws here.
-                if (String.Compare(at2.Value.ToString(), newVal) != 0)
+                if (String.Compare(languageAttrib.Value.ToString(), newVal) != 0)
                 {
-                    at2.Value = newVal;
+                    languageAttrib.Value = newVal;
                     ApplicationOptionsManager.AppOptionsManager.SerializeOptions(GlobalVariables.AppLocalOptionsFile, ApplicationOptionsManager.AppOptionsManager.CurOpciones);
                 }
             }
