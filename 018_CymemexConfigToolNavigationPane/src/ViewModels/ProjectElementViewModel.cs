@@ -307,7 +307,7 @@ namespace Cymemex.ConfigTool.NavigationPane.ViewModels
             {
                 DataUnit dataObj = elementObject as DataUnit;
                 DataUnit duFound = null;
-                var  refD2 = "%$.Features.Security.ImportExport%";
+                var  importExportRef = "%$.Features.Security.ImportExport%";
                 // A DataUnit that is not under DevicePreferences returns false. An element that is
                 // neither a DataUnit nor a DevicePreferences also returns false.
                 DevicePreferences devPrefers = (elementObject as DevicePreferences) ?? dataObj?.GetParent<DevicePreferences>();
@@ -319,7 +319,7 @@ namespace Cymemex.ConfigTool.NavigationPane.ViewModels
                     // this element's Id. SingleOrDefault throws if two Attribs match.
                     duFound =             
                             DataOperators.GetReferencedElement(
-                                refD2
+                                importExportRef
                                 , ied).getAllChildren.OfType<Attrib>().SingleOrDefault(at => at.Value.ToString() == dataObj.Id);
                 }
 

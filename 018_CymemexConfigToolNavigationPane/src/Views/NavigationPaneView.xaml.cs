@@ -142,16 +142,16 @@ namespace Cymemex.ConfigTool.NavigationPane.Views
             if (ieds != null && ieds is List<IED>)
             {
 
-                List<IED> iedList1 = ieds as List<IED>;
+                List<IED> iedList = ieds as List<IED>;
 
                 //Select
                 for (int i = 0; i < (this.NavigationTabControl.SelectedContent as IEDsListView).IEDListView.Items.Count; i++)
                 {
                     int j;
-                    for (j = 0; j < iedList1.Count; j++)
+                    for (j = 0; j < iedList.Count; j++)
                     {
                         IED thisIED = ((this.NavigationTabControl.SelectedContent as IEDsListView).IEDListView.Items[i] as IEDVM).ied;
-                        if (thisIED == iedList1[j])
+                        if (thisIED == iedList[j])
                         {
                             ((this.NavigationTabControl.SelectedContent as IEDsListView).IEDListView.Items[i] as IEDVM).IsSelected = true;
                             break;
@@ -159,7 +159,7 @@ namespace Cymemex.ConfigTool.NavigationPane.Views
                     }
                     // The inner loop ran out without a match, so this device was not in the
                     // incoming selection.
-                    if (j == iedList1.Count)  //No selected
+                    if (j == iedList.Count)  //No selected
                     {
                         ((this.NavigationTabControl.SelectedContent as IEDsListView).IEDListView.Items[i] as IEDVM).IsSelected = false;
                     }
@@ -180,21 +180,21 @@ namespace Cymemex.ConfigTool.NavigationPane.Views
             if (ieds != null && ieds is List<IED>)
             {
 
-                List<IED> iedList1 = ieds as List<IED>;
-                if (iedList1.Count > 0)
+                List<IED> iedList = ieds as List<IED>;
+                if (iedList.Count > 0)
                 {
                     // Declining the prompt cancels every deletion in the batch.
                     if (!GlobalCommands.ConfirmDeleteIEDs()) { return; }
                     //Delete
-                    for (int i = 0; i < iedList1.Count; i++)
+                    for (int i = 0; i < iedList.Count; i++)
                     {
                         // Each device is deleted with false passed, and other modules are told
                         // once afterwards with the whole list.
-                        GlobalCommands.DeleteIED(iedList1[i], false);
+                        GlobalCommands.DeleteIED(iedList[i], false);
                     }
 
                     //Update
-                    GlobalCommands.UpdateSIPCO_CommsPageAndSendEvent(iedList1); //Send iedList to other modules
+                    GlobalCommands.UpdateSIPCO_CommsPageAndSendEvent(iedList); //Send iedList to other modules
                     
                 }
             }
