@@ -403,7 +403,7 @@ namespace Procome
 
                     CommsDetail = UITextLookupConverter.Traduccion("Sending configuration binary data");
                     allOk = EnviaFicheroGenerico(
-                        Convert.ToInt32((byte)0x0b),
+                        0x0b,
                         st_ficheroRX.fich_compilado.datos_fichero,
                         ref codError,
                         false);
@@ -413,7 +413,7 @@ namespace Procome
                         CommsDetail = UITextLookupConverter.Traduccion("Sending configuration ASCII data");
                         ProgressChanged(this, null);
                         allOk = EnviaFicheroGenerico(
-                            Convert.ToInt32((byte)0x0c),
+                            0x0c,
                             st_ficheroRX.fich_configuracion.datos_fichero,
                             ref codError,
                             false);
@@ -482,7 +482,7 @@ namespace Procome
                         TotalBytesToSend = bytesToSend.Length; //reset to provisional size
                         CommsDetail = UITextLookupConverter.Traduccion("Sending configuration binary data");
                         allOk = EnviaFicheroGenerico(
-                            Convert.ToInt32((byte)0x14),
+                            0x14,
                             bytesToSend,
                             ref codError,
                             false);
@@ -602,7 +602,7 @@ namespace Procome
             SalidaSNDCFMREQRSP retVal = SalidaSNDCFMREQRSP.errcomms;
             try {
                 //1 - Request Fun=254 (TNeg), Inf=11h
-                BuildASDUHeader(Convert.ToByte(0xB3), Convert.ToByte(0x81), Convert.ToByte(0xB3), Convert.ToByte(0xFE), Convert.ToByte(0x11)); //nASDU=179, vsq=081,cot=179,fun=254 (TNeg),inf=11
+                BuildASDUHeader(0xB3, 0x81, 0xB3, 0xFE, 0x11); //nASDU=179, vsq=081,cot=179,fun=254 (TNeg),inf=11
                 if((retVal = procome_30s_peticion_datos_mono_multi_mensaje(null, ref datosRX)) == SalidaSNDCFMREQRSP.ok) {
                     if(datosRX != null) {
                         //Extract profile identifier, application id, version and checksum
@@ -808,7 +808,7 @@ namespace Procome
                         GenASDUTX.Datos[0] = num_msj;
                         if (num_msj == 0 || num_msj > 255)
                             GenASDUTX.Datos[0] = 0x81;
-                        GenASDUTX.Datos[0] &= (byte)0x7f;
+                        GenASDUTX.Datos[0] &= 0x7f;
                     }
                     Array.Copy(buftxmsj, 0, GenASDUTX.Datos, 1, buftxmsj.Length);
                     GenASDUTX.u8LongDatos = Convert.ToByte(buftxmsj.Length + 1);
@@ -1063,12 +1063,12 @@ namespace Procome
                                 if(actualT > maxT) {
                                     break;
                                 }
-                                Thread.Sleep((int)TimeBtwRetries);
+                                Thread.Sleep(TimeBtwRetries);
                             } else {
                                 retVal = SalidaSNDCFMREQRSP.errcomms;
                             }
                         } else {
-                            Thread.Sleep((int)TimeBtwRetries);
+                            Thread.Sleep(TimeBtwRetries);
                             retVal = SalidaSNDCFMREQRSP.errcomms;
                         }
                     }
@@ -1260,7 +1260,7 @@ namespace Procome
                             TransmitFrameV(0x53);
                             if(ReceiveFrameF(out longitud, false)) {
                                 fcb ^= 0x20;
-                                Thread.Sleep((int)TimeBtwRetries);//Aseguramos un mínimo (en comms.cs al detectar error ponía un máximo
+                                Thread.Sleep(TimeBtwRetries);//Aseguramos un mínimo (en comms.cs al detectar error ponía un máximo
                             } else {
                                 if(longitud > SHORT_FRAME_LENGTH &&
                                         TestFrame(rxBuffer, rxBuffer[1] + SHORT_FRAME_LENGTH) ==
@@ -1321,9 +1321,9 @@ namespace Procome
                 }
             } else if(buffer[0] == START_LONGFRAME) {
                 if((buffer[0] != buffer[3]) || (buffer[1] != buffer[2]) || (buffer[length - 1] != END_FRAME) ||
-                    (buffer[length - 2] != CalculateChecksum(buffer, 4, length - (int)LONG_HEADER_PLUS_TAIL_LENGTH_NO_C_NO_ADD)) ||
-                    (buffer[1] != (byte)(length - (int)LONG_HEADER_PLUS_TAIL_LENGTH_NO_C_NO_ADD)) ||
-                    (address != Convert.ToByte(buffer[5]))) {
+                    (buffer[length - 2] != CalculateChecksum(buffer, 4, length - LONG_HEADER_PLUS_TAIL_LENGTH_NO_C_NO_ADD)) ||
+                    (buffer[1] != (byte)(length - LONG_HEADER_PLUS_TAIL_LENGTH_NO_C_NO_ADD)) ||
+                    (address != buffer[5])) {
                     retVal = TipoTramaPROCOME.INVALID_FRAME;
                 } else {
                     retVal = TipoTramaPROCOME.VALID_LONGFRAME;
@@ -1534,9 +1534,9 @@ namespace Procome
         }
 
         internal void BuildASDUHeader(byte asdu, byte vsq, byte cot) {
-            GenASDUTX.u8nASDU = (byte)asdu;
-            GenASDUTX.u8VSQ = (byte)vsq;
-            GenASDUTX.u8COT = (byte)cot;
+            GenASDUTX.u8nASDU = asdu;
+            GenASDUTX.u8VSQ = vsq;
+            GenASDUTX.u8COT = cot;
             GenASDUTX.u8FUN = 0;
             GenASDUTX.u8INF = 0;
             GenASDUTX.u8ComAddress = Convert.ToByte(address);
@@ -1545,11 +1545,11 @@ namespace Procome
         }
 
         internal void BuildASDUHeader(byte asdu, byte vsq, byte cot, byte fun, byte inf) {
-            GenASDUTX.u8nASDU = (byte)asdu;
-            GenASDUTX.u8VSQ = (byte)vsq;
-            GenASDUTX.u8COT = (byte)cot;
-            GenASDUTX.u8FUN = (byte)fun;
-            GenASDUTX.u8INF = (byte)inf;
+            GenASDUTX.u8nASDU = asdu;
+            GenASDUTX.u8VSQ = vsq;
+            GenASDUTX.u8COT = cot;
+            GenASDUTX.u8FUN = fun;
+            GenASDUTX.u8INF = inf;
             GenASDUTX.u8ComAddress = Convert.ToByte(address);
             GenASDUTX.u8LongDatos = 0;
             GenASDUTX.Datos = null;
@@ -1680,7 +1680,7 @@ namespace Procome
 
         //T_ConexionConfiguracion
         private void BuildPasswordTxASDU(byte fillingChar) {
-            BuildASDUHeader((byte)0x74, 0x81, 0x74, 0xFF, 0x00);//angular=74h,116
+            BuildASDUHeader(0x74, 0x81, 0x74, 0xFF, 0x00);//angular=74h,116
             GenASDUTX.u8LongDatos = Convert.ToByte(LG_CLAVE_PROCOME);
             GenASDUTX.Datos = new byte[LG_CLAVE_PROCOME];
             if (string.IsNullOrEmpty(password)) {
@@ -1700,7 +1700,7 @@ namespace Procome
         //T_ConexionConfiguracion
         private void BuildUserPasswordTxASDU(byte fillingChar) {
             int i = 0;
-            BuildASDUHeader((byte)0xD8, 0x81, 0xD8, 0xFF, 0x00);//angular=216,D8h
+            BuildASDUHeader(0xD8, 0x81, 0xD8, 0xFF, 0x00);//angular=216,D8h
             GenASDUTX.u8LongDatos = Convert.ToByte(LG_USER_PROCOME + LG_PASSWD_PROCOME);
             GenASDUTX.Datos = new byte[LG_USER_PROCOME + LG_PASSWD_PROCOME];
             if (string.IsNullOrEmpty(user)) {
