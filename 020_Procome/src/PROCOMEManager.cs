@@ -1074,7 +1074,7 @@ namespace Procome
                     }
 
                 }
-                if(retVal == 0) {
+                if(retVal == SalidaSNDCFMREQRSP.errcomms) {
                     UpdateLog("{0}", rxBuffer, MAX_BUF_LENGTH, UITextLookupConverter.Traduccion("Error") + UITextLookupConverter.Traduccion("Invalid frame"));
                 }
             }catch(Exception ex) {
@@ -1528,7 +1528,7 @@ namespace Procome
             GenASDURX.u8ComAddress = rxBuffer[9];
             GenASDURX.u8FUN = rxBuffer[10];
             GenASDURX.u8INF = rxBuffer[11];
-            GenASDURX.u8LongDatos = Convert.ToByte(rxBuffer[1] - 8);
+            GenASDURX.u8LongDatos = Convert.ToByte(rxBuffer[1] - LONG_FRAME_HEADER_PLUS_TAIL_LENGTH);
             GenASDURX.Datos = new byte[GenASDURX.u8LongDatos];
             Array.Copy(rxBuffer, 12, GenASDURX.Datos, 0, GenASDURX.u8LongDatos);
         }
@@ -1565,7 +1565,7 @@ namespace Procome
             reqStruct.Address = address;
             reqStruct.Lrc = CalculateChecksum(TypeConversions.StringToByteArray(Encoding.ASCII, reqStruct.ToString()),
                                             2, Marshal.SizeOf(reqStruct) - 2);
-            reqStruct.End = 0x16;
+            reqStruct.End = END_FRAME;
             Cntrl = reqStruct.Cntrl;
 
             getBytes(reqStruct);
