@@ -78,7 +78,7 @@ namespace SCLDataTree.ViewModels
 
             // For example, prefix "X", class "PTOC", inst "1" and desc "Trip" give "XPTOC1 -
             // Trip".
-            Desc = prefix + lnClass + inst + " - " + ((tUnNaming)lNode).desc;
+            Desc = prefix + lnClass + inst + " - " + lNode.desc;
 
             tLNodeType LNodeType = MainViewModel.SCL.DataTypeTemplates.GetLNodeType(lNode.lnType);
             // Disallowed DOs are dropped here, so DistinctFCs and FCs only reflect DOs that will
