@@ -190,17 +190,17 @@ namespace SCLDataTree.ViewModels
             DAs = new List<DAVM>();
             if (allowed)
             {
-                foreach (tDA del in allDAsInDO)
+                foreach (tDA da in allDAsInDO)
                 {
                     // ModifiedFCs remaps an attribute's declared FC before the allowed-FC check.
                     // The remapped FC is the one stored on the DAVM.
-                    tFCEnum tFCEnum = (MainViewModel.ModifiedFCs != null && MainViewModel.ModifiedFCs.ContainsKey(del.fc))? MainViewModel.ModifiedFCs[del.fc] : del.fc;
-                    if (MainViewModel.AllowedFCs.Contains(tFCEnum))
+                    tFCEnum fc = (MainViewModel.ModifiedFCs != null && MainViewModel.ModifiedFCs.ContainsKey(da.fc))? MainViewModel.ModifiedFCs[da.fc] : da.fc;
+                    if (MainViewModel.AllowedFCs.Contains(fc))
                     {
                         // The indexer on AllowedCDCsAndDAs runs only when the dictionary exists.
                         // The allowed check above has already made sure the CDC is one of its
                         // keys.
-                        DAVM dav = new DAVM(del, tFCEnum, this, MainViewModel.AllowedCDCsAndDAs?[DOType.cdc]);
+                        DAVM dav = new DAVM(da, fc, this, MainViewModel.AllowedCDCsAndDAs?[DOType.cdc]);
                         if (dav.IsAllowed)
                         {
                             DAs.Add(dav);
