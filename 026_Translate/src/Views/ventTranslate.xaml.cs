@@ -425,7 +425,7 @@ namespace Translate.Views
                             // Single() throws if more than one ResourceGroup has Id "Settings".
                             // With none, resSet stays null and the cntResSet check skips that
                             // pass.
-                            resSet = ((DataUnit)rg.Single()).getAllChildren.OfType<RsGroup>();
+                            resSet = rg.Single().getAllChildren.OfType<RsGroup>();
                             cntResSet = resSet.Count();
                         }
 
@@ -454,7 +454,7 @@ namespace Translate.Views
                         foreach (Attrib item in ltmp)
                         {
                             string ParentTrDesc = string.Empty;
-                            string val = ((object)item.Value).ToString();
+                            string val = item.Value.ToString();
                             Microsoft.Office.Interop.Excel.Range foundcell = colTargetLang.Find(val, Type.Missing, Type.Missing, XlLookAt.xlWhole, Type.Missing, XlSearchDirection.xlNext, Type.Missing, Type.Missing, Type.Missing);
                             if (foundcell == null)
                             {
@@ -548,13 +548,13 @@ namespace Translate.Views
                         {
                             foreach (RsGroup rt in resSet)
                             {
-                                string val = ((DataUnit)rt).Desc;
+                                string val = rt.Desc;
 
 
                                 Microsoft.Office.Interop.Excel.Range foundcell = colTargetLang.Find(val, Type.Missing, Type.Missing, XlLookAt.xlWhole, Type.Missing, XlSearchDirection.xlNext, Type.Missing, Type.Missing, Type.Missing);
                                 if (foundcell == null)
                                 {
-                                    string ParentTrDesc = DataOperators.GetChainedParentsDesc((DataUnit)rt);
+                                    string ParentTrDesc = DataOperators.GetChainedParentsDesc(rt);
                                     sw.WriteLine("INPUT {0},{1}", val, ParentTrDesc);
                                 }
                                 else
@@ -562,12 +562,12 @@ namespace Translate.Views
                                     string valueInColumnJ = (string)oSheet.Cells[foundcell.Row, colTarget].VALUE;
                                     if (string.IsNullOrEmpty(valueInColumnJ))
                                     {
-                                        string ParentTrDesc = DataOperators.GetChainedParentsDesc((DataUnit)rt);
+                                        string ParentTrDesc = DataOperators.GetChainedParentsDesc(rt);
                                         sw.WriteLine("OUTPUT {0},{1}", val, ParentTrDesc);
                                     }
                                     else
                                     {
-                                        ((DataUnit)rt).Desc = valueInColumnJ;
+                                        rt.Desc = valueInColumnJ;
                                         contTr++;
                                     }
                                 }
@@ -577,7 +577,7 @@ namespace Translate.Views
                         foreach (Attrib item in descs)
                         {
                             string ParentTrDesc = string.Empty;
-                            string val = ((object)item.Value).ToString();
+                            string val = item.Value.ToString();
                             Microsoft.Office.Interop.Excel.Range foundcell = colTargetLang.Find(val, Type.Missing, Type.Missing, XlLookAt.xlWhole, Type.Missing, XlSearchDirection.xlNext, Type.Missing, Type.Missing, Type.Missing);
                             if (foundcell == null)
                             {
@@ -782,7 +782,7 @@ namespace Translate.Views
                             int cntResSet = default(int);
                             if (rg.Count() != 0)
                             {
-                                resSet = ((DataUnit)rg.Single()).getAllChildren.OfType<RsGroup>();
+                                resSet = rg.Single().getAllChildren.OfType<RsGroup>();
                                 cntResSet = resSet.Count();
                             }
 
@@ -803,7 +803,7 @@ namespace Translate.Views
                             foreach (Attrib item in ltmp)
                             {
                                 string ParentTrDesc = string.Empty;
-                                string val = ((object)item.Value).ToString();
+                                string val = item.Value.ToString();
                                 var tmpRes = DataOperators.GetReferencedElement(val, item);
 
                                 ParentTrDesc = DataOperators.GetChainedParentsDesc(item);
@@ -821,9 +821,9 @@ namespace Translate.Views
                             {
                                 foreach (RsGroup rt in resSet)
                                 {
-                                    string val = ((DataUnit)rt).Desc;
+                                    string val = rt.Desc;
 
-                                    string ParentTrDesc = DataOperators.GetChainedParentsDesc((DataUnit)rt);
+                                    string ParentTrDesc = DataOperators.GetChainedParentsDesc(rt);
                                     sw.WriteLine("{0},{1}", val, ParentTrDesc);
                                 }
                             }
@@ -831,7 +831,7 @@ namespace Translate.Views
                             foreach (Attrib item in descs)
                             {
                                 string ParentTrDesc = string.Empty;
-                                string val = ((object)item.Value).ToString();
+                                string val = item.Value.ToString();
                                 var tmpRes = DataOperators.GetReferencedElement(val, item);
 
                                 ParentTrDesc = DataOperators.GetChainedParentsDesc(item);
