@@ -465,8 +465,8 @@ namespace Translate.Views
                             }
                             else
                             {
-                                string valueInColumnJ = (string)oSheet.Cells[foundcell.Row, colTarget].VALUE;
-                                if (string.IsNullOrEmpty(valueInColumnJ))
+                                string translatedText = (string)oSheet.Cells[foundcell.Row, colTarget].VALUE;
+                                if (string.IsNullOrEmpty(translatedText))
                                 {
                                     // ParentTrDesc is only filled in the INPUT branch, so OUTPUT
                                     // lines for these attributes carry an empty second field.
@@ -490,11 +490,11 @@ namespace Translate.Views
                                         sclPath = sclPath.Replace(@"/@name", "");
                                         tDataSet tds = DataSource.ICF.IEDs[0].SCLNav.SelectedObject(sclPath) as tDataSet;
                                         string parentLNPath = sclPath + "/../..";
-                                        (DataSource.ICF.IEDs[0].SCLNav.SelectedObject(parentLNPath) as tLDevice).LN0.GetContainedCBs(item.Value.ToString()).ForEach(cb => cb.DatSet = valueInColumnJ);
-                                        tds.name = valueInColumnJ;
+                                        (DataSource.ICF.IEDs[0].SCLNav.SelectedObject(parentLNPath) as tLDevice).LN0.GetContainedCBs(item.Value.ToString()).ForEach(cb => cb.DatSet = translatedText);
+                                        tds.name = translatedText;
                                     }
                                     #endregion
-                                    item._value = valueInColumnJ;
+                                    item._value = translatedText;
                                     contTr++;
                                 }
                             }
@@ -511,14 +511,14 @@ namespace Translate.Views
                             }
                             else
                             {
-                                string valueInColumnJ = (string)oSheet.Cells[foundcell.Row, colTarget].VALUE;
-                                if (string.IsNullOrEmpty(valueInColumnJ))
+                                string translatedText = (string)oSheet.Cells[foundcell.Row, colTarget].VALUE;
+                                if (string.IsNullOrEmpty(translatedText))
                                 {
                                     sw.WriteLine("OUTPUT {0},{1}", val, "ProgrammableLogic.Programs.Pou." + val);
                                 }
                                 else
                                 {
-                                    pt.Name = valueInColumnJ;
+                                    pt.Name = translatedText;
                                     contTr++;
                                 }
                             }
@@ -531,14 +531,14 @@ namespace Translate.Views
                             }
                             else
                             {
-                                string valueInColumnJ = (string)oSheet.Cells[foundcell.Row, colTarget].VALUE;
-                                if (string.IsNullOrEmpty(valueInColumnJ))
+                                string translatedText = (string)oSheet.Cells[foundcell.Row, colTarget].VALUE;
+                                if (string.IsNullOrEmpty(translatedText))
                                 {
                                     sw.WriteLine("OUTPUT {0},{1}", valDesc, "ProgrammableLogic.Programs.Pou." + valDesc);
                                 }
                                 else
                                 {
-                                    pt.Desc = valueInColumnJ;
+                                    pt.Desc = translatedText;
                                     contTr++;
                                 }
                             }
@@ -559,15 +559,15 @@ namespace Translate.Views
                                 }
                                 else
                                 {
-                                    string valueInColumnJ = (string)oSheet.Cells[foundcell.Row, colTarget].VALUE;
-                                    if (string.IsNullOrEmpty(valueInColumnJ))
+                                    string translatedText = (string)oSheet.Cells[foundcell.Row, colTarget].VALUE;
+                                    if (string.IsNullOrEmpty(translatedText))
                                     {
                                         string ParentTrDesc = DataOperators.GetChainedParentsDesc(rt);
                                         sw.WriteLine("OUTPUT {0},{1}", val, ParentTrDesc);
                                     }
                                     else
                                     {
-                                        rt.Desc = valueInColumnJ;
+                                        rt.Desc = translatedText;
                                         contTr++;
                                     }
                                 }
@@ -588,14 +588,14 @@ namespace Translate.Views
                             }
                             else
                             {
-                                string valueInColumnJ = (string)oSheet.Cells[foundcell.Row, colTarget].VALUE;
-                                if (string.IsNullOrEmpty(valueInColumnJ))
+                                string translatedText = (string)oSheet.Cells[foundcell.Row, colTarget].VALUE;
+                                if (string.IsNullOrEmpty(translatedText))
                                 {
                                     sw.WriteLine("OUTPUT {0},{1}", val, ParentTrDesc);
                                 }
                                 else
                                 {
-                                    item._value = valueInColumnJ;
+                                    item._value = translatedText;
                                     contTr++;
                                 }
                             }
@@ -615,17 +615,17 @@ namespace Translate.Views
                                 if (foundcell != null)
                                 {
 
-                                    string valueInColumnJ = (string)oSheet.Cells[foundcell.Row, colTarget].VALUE;
-                                    if (!(string.IsNullOrEmpty(valueInColumnJ)))
+                                    string translatedText = (string)oSheet.Cells[foundcell.Row, colTarget].VALUE;
+                                    if (!(string.IsNullOrEmpty(translatedText)))
                                     {
-                                        rt.desc = valueInColumnJ;
+                                        rt.desc = translatedText;
                                         contTr++;
                                     }
                                 }
                             }
                         }
                         #region Modificación del SCL
-                        string[] origanic = { "UpdateSCLAttrib", "UpdateSCLDAIValue", "UpdateSCLText" };
+                        string[] actionNames = { "UpdateSCLAttrib", "UpdateSCLDAIValue", "UpdateSCLText" };
                         // Every attribute with a non-empty Sclpath gets the OnModify trigger with
                         // these three names, after all texts have been replaced. Paths equal to
                         // "/@datSet" are skipped; control block DatSet values were already set
@@ -635,7 +635,7 @@ namespace Translate.Views
 
                             if (attribItem.Sclpath != "/@datSet")
                             {
-                                attribItem.FireTrigger("OnModify", null, origanic);
+                                attribItem.FireTrigger("OnModify", null, actionNames);
                             }
                         }
                         #endregion
