@@ -623,7 +623,7 @@ namespace Wizards
         /// the UI thread and reads isError, which starts as true and is cleared only after both the
         /// configuration and the OnFinal triggers have run.
         /// </summary>
-        internal void AppyChanges()
+        internal void ApplyChanges()
         {
             BackgroundWorker backWorker = new BackgroundWorker();
             busyIndicator = new BusyIndicator();

@@ -41,7 +41,7 @@ namespace Wizards
             // module opened the window and it closed confirmed.
             if (result.CallerModuleName == "Wizards" && (bool?)result.ReturnValue == true)
             {
-                Wizard.AppyChanges();
+                Wizard.ApplyChanges();
             }
         }
 
