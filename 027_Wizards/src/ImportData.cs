@@ -266,7 +266,7 @@ namespace Wizards
                     tLDevice targetLD = IECInsert.GetTargetLD(sourceLD, ap.name);
                     if (targetLD != null)
                     {
-                        string info = targetLD.inst + " - " + ((tUnNaming)ln).desc + ": ";
+                        string info = targetLD.inst + " - " + ln.desc + ": ";
                         tAnyLN found = null;
                         // An LN0 always maps to the target LD's LN0. Other nodes are matched by
                         // class, instance and prefix.

@@ -197,10 +197,10 @@ namespace Wizards
             try
             {
                 var iedOld = DataSource.ICF.IEDWizard.IED;
-                var iedWizard = ((DataUnit)iedOld).CloneDataUnit((DataUnit)wizardICF, 1, false, false).Single();
+                var iedWizard = iedOld.CloneDataUnit(wizardICF, 1, false, false).Single();
                 wizardICF.IEDs[0] = (IED)iedWizard;
 
-                IEnumerable<Item> items = ((DataUnit)wizardICF.IEDs[0]).GetAllChildrenDeep().OfType<Item>();
+                IEnumerable<Item> items = wizardICF.IEDs[0].GetAllChildrenDeep().OfType<Item>();
                 //Deben ser iguales
                 if (items.Count() == DataSource.ICF.IEDs.Count())
                 {
@@ -215,7 +215,7 @@ namespace Wizards
                         // several; the empty catch then leaves completeOK true, which is reported
                         // as a changed configuration.
                         Attrib IedName = atribTriggers.Single(at => at.Name == "IEDName");
-                        IED iedConfig = DataSource.ICF.IEDs.SingleOrDefault(at => at.RelatedSCL.IED[0].name == ((Attrib)IedName).Value.ToString());
+                        IED iedConfig = DataSource.ICF.IEDs.SingleOrDefault(at => at.RelatedSCL.IED[0].name == IedName.Value.ToString());
                         if (iedConfig != null && atribTriggers.All(at => InvokeTrigger(at, iedConfig, OnFinalEvent, OnlyCheck)))
                         {
                             completeOK = false;
@@ -309,7 +309,7 @@ namespace Wizards
                 //Comparar los ieds existentes
                 foreach (var ied in DataSource.ICF.IEDs.ToList())
                 {
-                    if (!iedsWizard.Any(at => ((Attrib)at).Value.ToString() == ied.RelatedSCL.IED[0].name))
+                    if (!iedsWizard.Any(at => at.Value.ToString() == ied.RelatedSCL.IED[0].name))
                     {
                         GlobalCommands.DeleteIED(ied);
                     }
