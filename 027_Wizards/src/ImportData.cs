@@ -428,9 +428,9 @@ namespace Wizards
                     tLDevice TargetLD = iedTarget.RelatedSCL.IED[0].GetLDevice(sourceLD.inst) ?? IECInsert.GetTargetLD(sourceLD, ap.name);
                     // The type pattern is false when LN0 or DataSet is null, so LDs without
                     // datasets are skipped.
-                    if (TargetLD != null && sourceLD.LN0?.DataSet?.Where(ds => ds.FCDA != null) is IEnumerable<tDataSet> enurateDataset)
+                    if (TargetLD != null && sourceLD.LN0?.DataSet?.Where(ds => ds.FCDA != null) is IEnumerable<tDataSet> dataSets)
                     {
-                        foreach (tDataSet dataSet in enurateDataset)
+                        foreach (tDataSet dataSet in dataSets)
                         {
                             // A dataset counts as related when any FCDA points at this LN. Null
                             // parts compare as empty strings on both sides.

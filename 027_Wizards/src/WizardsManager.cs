@@ -256,10 +256,10 @@ namespace Wizards
                     if (iedNew != null)
                     {
                         //Comprobar si existe alguno anterior
-                        var iedConfigExitent = DataSource.ICF?.IEDs?.Select((x, i) => new { Index = i, IED = x }).FirstOrDefault(at => at.Index >= indexNewIED && at.IED.ModelType == iedNew.ModelType && at.IED.fileSetSettingsDicco != null)?.IED;
+                        var existingIED = DataSource.ICF?.IEDs?.Select((x, i) => new { Index = i, IED = x }).FirstOrDefault(at => at.Index >= indexNewIED && at.IED.ModelType == iedNew.ModelType && at.IED.fileSetSettingsDicco != null)?.IED;
 
                         //Si es existente inicializar el DataSetFileSet
-                        if (iedConfigExitent == null)
+                        if (existingIED == null)
                         {
                             if (fileSet.IsFileSetProtectionSettings(iedNew))
                             {
@@ -275,7 +275,7 @@ namespace Wizards
                         {
                             List<string> procErrors = new List<string>();
 
-                            List<fileSet.setting> settings = fileSet.CreateListSettingsFileSet(iedConfigExitent);
+                            List<fileSet.setting> settings = fileSet.CreateListSettingsFileSet(existingIED);
                             fileSet.ProcessFileSet(iedNew, settings, ref procErrors);
                         }
 
@@ -392,7 +392,7 @@ namespace Wizards
                     int indexNewIED = DataSource.ICF?.IEDs != null ? DataSource.ICF.IEDs.Count() : 0;
                     foreach (var iedWizard in iedRefsInTemplate)
                     {
-                        Boolean newIEDAdded = false;
+                        Boolean recreateIED = false;
                         completeOK = true;
                         DataUnit controlBlock = iedWizard.GetParent<DataUnit>();
 
@@ -401,18 +401,18 @@ namespace Wizards
                         if (iedNameWizardAtrib != null)
                         {
                             string iedNameWizard = iedNameWizardAtrib.Value.ToString();
-                            var iedConfigExitent = DataSource.ICF?.IEDs?.SingleOrDefault(at => at.RelatedSCL.IED[0].name == iedNameWizard);
+                            var iedConfig = DataSource.ICF?.IEDs?.SingleOrDefault(at => at.RelatedSCL.IED[0].name == iedNameWizard);
                             // Eliminar el ied cuando no se corresponde con el del ICF
-                            if (iedConfigExitent != null)
+                            if (iedConfig != null)
                             {
                                 // A project IED with the wizard name but built from another
-                                // template is deleted and recreated, and newIEDAdded forces the
+                                // template is deleted and recreated, and recreateIED forces the
                                 // creation below.
-                                if (iedWizard.Value?.ToString() != iedConfigExitent.Template)
+                                if (iedWizard.Value?.ToString() != iedConfig.Template)
                                 {
-                                    GlobalCommands.DeleteIED(iedConfigExitent, false);
-                                    DataSource.ICF.IEDs.Remove(iedConfigExitent);
-                                    newIEDAdded = true;
+                                    GlobalCommands.DeleteIED(iedConfig, false);
+                                    DataSource.ICF.IEDs.Remove(iedConfig);
+                                    recreateIED = true;
                                 }
 
                             }
@@ -424,31 +424,31 @@ namespace Wizards
                                 {
                                     StatusBar.SetBusyContent(busyIndicator, UITextLookupConverter.Traduccion("Configuring") + ": " + iedName);
 
-                                    bool existeIED = false;
+                                    bool newIED = false;
 
                                     // Crear el ied cuando no existe o no se corresponde con el del ICF
-                                    if (iedConfigExitent == null || newIEDAdded)
+                                    if (iedConfig == null || recreateIED)
                                     {
-                                        iedConfigExitent = AddNewIED(iedWizard, indexNewIED);
+                                        iedConfig = AddNewIED(iedWizard, indexNewIED);
                                         // Tells the import that the IED was just created rather
                                         // than reused.
-                                        existeIED = true;
+                                        newIED = true;
                                     }
 
-                                    if (iedConfigExitent != null)
+                                    if (iedConfig != null)
                                     {
                                         //añade en la lista de ieds configuradas
-                                        if (!usedIEDs.ContainsKey(iedConfigExitent))
+                                        if (!usedIEDs.ContainsKey(iedConfig))
                                         {
-                                            usedIEDs.Add(iedConfigExitent, controlBlock);
+                                            usedIEDs.Add(iedConfig, controlBlock);
                                         }
                                         Wizard.Template template = CWC.SelectedWizard.TemplateFiles?.Where(at => at.iedTemplate != null).Where(at => at.iedTemplate.Template == iedWizard.Value.ToString()).WhereNotNull().Single();
                                         IED iedTemplate = template?.iedTemplate;
                                         //Importar los elementos del ied del template al nuevo ied
-                                        ImportData.ImportIECData(iedAtrib.ProcessZpathOrDictionary(iedAtrib.DefaultValue), iedTemplate, iedConfigExitent, controlBlock, existeIED);
+                                        ImportData.ImportIECData(iedAtrib.ProcessZpathOrDictionary(iedAtrib.DefaultValue), iedTemplate, iedConfig, controlBlock, newIED);
 
                                         //Importar los elementos del icf del template al nuevo icf
-                                        ImportData.ImportICFData(iedTemplate, iedConfigExitent, template.name, controlBlock, existeIED);
+                                        ImportData.ImportICFData(iedTemplate, iedConfig, template.name, controlBlock, newIED);
 
                                         // completeOK goes false only when this control block
                                         // produced an IED; otherwise the loop breaks after this
@@ -763,7 +763,7 @@ namespace Wizards
                 for (int i = 0; i < reqIedNames.Count(); i++)
                 {
                     IICFElement itemName = reqIedNames.ElementAt(i);
-                    IICFElement iemtInst = reqIedInsts.ElementAt(i);
+                    IICFElement itemInst = reqIedInsts.ElementAt(i);
                     IICFElement itemRef = null;
 
                     if (reqIedRefs != null)
@@ -777,9 +777,9 @@ namespace Wizards
                         string iedName = atIedName._value;
                         string iedNameDpi = atIedName.ProcessZpathOrDictionary(atIedName.DefaultValue);
 
-                        Attrib atIemtInstDpi = iemtInst as Attrib;
-                        string iemtInstValue = atIemtInstDpi._value;
-                        string iemtInstDpi = atIemtInstDpi.ProcessZpathOrDictionary(atIemtInstDpi.DefaultValue);
+                        Attrib atItemInst = itemInst as Attrib;
+                        string itemInstValue = atItemInst._value;
+                        string itemInstDpi = atItemInst.ProcessZpathOrDictionary(atItemInst.DefaultValue);
 
                         string reqIedRefValue = null, reqIedRefDpi = null;
                         if (reqIedRefs != null)
@@ -791,7 +791,7 @@ namespace Wizards
 
                         // && binds before ||: this fails when the name is empty, or when both
                         // instance and reference are empty.
-                        if (string.IsNullOrEmpty(iedName) || string.IsNullOrEmpty(iemtInstValue) && string.IsNullOrEmpty(reqIedRefValue))
+                        if (string.IsNullOrEmpty(iedName) || string.IsNullOrEmpty(itemInstValue) && string.IsNullOrEmpty(reqIedRefValue))
                         {
                             return false;
                         }
@@ -799,8 +799,8 @@ namespace Wizards
                         IED iedConfig = DataSource.ICF?.IEDs?.SingleOrDefault(at => at.RelatedSCL.IED[0].name == iedName);
                         if (iedConfig != null)
                         {
-                            var senderIED = new Tuple<string, string, string, string>(iedNameDpi, iemtInstDpi, reqIedRefDpi, receiverID);
-                            var receiverIED = new Tuple<string, string, string, string>(iedName, iemtInstValue, reqIedRefValue, receiverFile);
+                            var senderIED = new Tuple<string, string, string, string>(iedNameDpi, itemInstDpi, reqIedRefDpi, receiverID);
+                            var receiverIED = new Tuple<string, string, string, string>(iedName, itemInstValue, reqIedRefValue, receiverFile);
 
                             // Procesar suscripciones entre ieds (goose, smv) en el elemento caller
                             if (!ExtMthds.GetAllExtRefs(iedTarget.RelatedSCL).AnyAndNotNull(ext => ext.iedName == iedName))

@@ -95,13 +95,13 @@ namespace Wizards.ViewModels
             // Wizards under a Select element are moved up into the child's own list, so they later
             // become its children. This assumes every child's Wizards list is non-null when Select
             // is present.
-            foreach (Wizard Wizard in Wizards)
+            foreach (Wizard wizard in Wizards)
             {
-                if(Wizard.SelectList != null)
+                if(wizard.SelectList != null)
                 {
-                    for (int j = 0; j < Wizard.SelectList.WizardChildren.Count(); j++)
+                    for (int j = 0; j < wizard.SelectList.WizardChildren.Count(); j++)
                     {
-                        Wizard.Wizards.Add(Wizard.SelectList.WizardChildren.ElementAt(j));
+                        wizard.Wizards.Add(wizard.SelectList.WizardChildren.ElementAt(j));
                     }
                 }
             }            
@@ -110,16 +110,16 @@ namespace Wizards.ViewModels
             Children = Wizards.Cast<ISelectable>().ToList();
             Children.ForEach(gr => gr.Parent = this);
 
-            foreach (Wizard Wizard in Wizards)
+            foreach (Wizard wizard in Wizards)
             {
                 // Zero means no minimum, so a wizard without the attribute is always enabled.
-                int IsMinVersionValid = 0;
-                if(Wizard.minEnetVersion != null)
+                int minVersionComparison = 0;
+                if(wizard.minEnetVersion != null)
                 {
-                    Version WizardMinVersion = new Version(Wizard.minEnetVersion);
-                    IsMinVersionValid = WizardMinVersion.CompareTo(EnetCurrentVersion);
+                    Version WizardMinVersion = new Version(wizard.minEnetVersion);
+                    minVersionComparison = WizardMinVersion.CompareTo(EnetCurrentVersion);
                 }                
-                Wizard.IsEnabled = IsMinVersionValid <= 0;  
+                wizard.IsEnabled = minVersionComparison <= 0;  
             }
 
             // Recurses depth-first; the lifting and enabling steps above apply at every level.
@@ -174,15 +174,15 @@ namespace Wizards.ViewModels
         /// </summary>
         public IEnumerable<Wizard> GetSelectedWizards()
         {
-            foreach (var Wizard in Wizards)
+            foreach (var wizard in Wizards)
             {
-                if (Wizard.IsSelected == true)
-                    yield return Wizard;
+                if (wizard.IsSelected == true)
+                    yield return wizard;
 
-                if (Wizard.IsSelected != false)
+                if (wizard.IsSelected != false)
                 {
-                    foreach (var schSpecWizardItem in Wizard.GetSelectedWizards())
-                        yield return schSpecWizardItem;
+                    foreach (var descendant in wizard.GetSelectedWizards())
+                        yield return descendant;
                 }
             }
         }
@@ -198,8 +198,8 @@ namespace Wizards.ViewModels
             {
                 yield return parent;
 
-                foreach (var tvi in parent.GetAllAncestors())
-                    yield return tvi;
+                foreach (var ancestor in parent.GetAllAncestors())
+                    yield return ancestor;
             }
         }        
 
