@@ -52,8 +52,8 @@ namespace Cymemex.ConfigTool.NavigationPane.Views
         /// </summary>
         private void NavigationTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            string modType = "";
-            string modName = "";
+            string moduleName = "";
+            string visualType = "";
 
             if (e != null && sender.GetType() == typeof(TabControl))
             {
@@ -111,11 +111,11 @@ namespace Cymemex.ConfigTool.NavigationPane.Views
                             if (DataSource.ICF.IEDs.Count > 0)
                             {
                                 infoModule.SelectedElement = DataSource.ICF.IEDs.ElementAt(0);
-                                // Module type and visual name are derived from the IED's runtime
+                                // Module name and visual type are derived from the IED's runtime
                                 // type.
-                                ICFStructure_utility_fns.GetModuleName(DataSource.ICF.IEDs.ElementAt(0).GetType(), ref modType, ref modName);
-                                infoModule.ModuleName = modType;
-                                infoModule.VisualType = modName;
+                                ICFStructure_utility_fns.GetModuleName(DataSource.ICF.IEDs.ElementAt(0).GetType(), ref moduleName, ref visualType);
+                                infoModule.ModuleName = moduleName;
+                                infoModule.VisualType = visualType;
                             }
                             else
                             {
