@@ -52,7 +52,6 @@ namespace Cymemex.ConfigTool.NavigationPane.ViewModels
         {
             elementObject = icfElement;
             _parent = parent;
-            Type t = icfElement.GetType();
 
             Id = icfElement.Id;
             Name = icfElement.Name;
@@ -60,7 +59,7 @@ namespace Cymemex.ConfigTool.NavigationPane.ViewModels
 
             // Fills the module name and visual type from the element's runtime type. Empty values
             // are inherited from the parent through the getters.
-            ICFStructure_utility_fns.GetModuleName(t, ref _moduleName, ref _visualType);
+            ICFStructure_utility_fns.GetModuleName(icfElement.GetType(), ref _moduleName, ref _visualType);
             IED ied = icfElement.GetParent<IED>();
 
             if (ied!=null && ied.RelatedSCL !=null )

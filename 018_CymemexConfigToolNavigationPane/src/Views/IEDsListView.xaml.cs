@@ -22,8 +22,7 @@ namespace Cymemex.ConfigTool.NavigationPane.Views
         public IEDsListView()
         {
             InitializeComponent();
-            IEDListViewModel ieds = new IEDListViewModel();
-            this.DataContext = ieds;
+            this.DataContext = new IEDListViewModel();
         }
 
         /// <summary>
