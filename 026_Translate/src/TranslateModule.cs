@@ -11,15 +11,15 @@ namespace Translate
     public class TranslateModule : IModule
     {
         private readonly IEventAggregator eventAggregator;
-        private static TranslateManager Translate;
+        private static TranslateManager translateManager;
 
         public TranslateModule()
         {
-            Translate = new TranslateManager();
+            translateManager = new TranslateManager();
             eventAggregator = UnitySingleton.Container.Resolve<IEventAggregator>();
             // Launch runs on the UI thread because it opens windows; the true flag keeps a strong
             // reference to the handler.
-            eventAggregator.GetEvent<TranslateEvent>().Subscribe(Translate.Launch, ThreadOption.UIThread, true);
+            eventAggregator.GetEvent<TranslateEvent>().Subscribe(translateManager.Launch, ThreadOption.UIThread, true);
             eventAggregator.GetEvent<IEDFeaturesModuleWindowClose>().Subscribe(CheckResult);
 
         }
