@@ -23,15 +23,15 @@ namespace Wizards
         /// Static so the static CheckResult handler can reach it; each new module instance replaces
         /// it.
         /// </summary>
-        private static WizardsManager Wizard = null;
+        private static WizardsManager wizardsManager = null;
 
         public WizardsModule()
         { 
-            Wizard = new WizardsManager();
+            wizardsManager = new WizardsManager();
             eventAggregator = UnitySingleton.Container.Resolve<IEventAggregator>();
             // Launch runs on the UI thread and is held by a strong reference, so the manager stays
             // subscribed for the life of the aggregator.
-            eventAggregator.GetEvent<WizardsEvent>().Subscribe(Wizard.Launch, ThreadOption.UIThread, true);
+            eventAggregator.GetEvent<WizardsEvent>().Subscribe(wizardsManager.Launch, ThreadOption.UIThread, true);
             eventAggregator.GetEvent<IEDFeaturesModuleWindowClose>().Subscribe(CheckResult);
         }
 
@@ -41,7 +41,7 @@ namespace Wizards
             // module opened the window and it closed confirmed.
             if (result.CallerModuleName == "Wizards" && (bool?)result.ReturnValue == true)
             {
-                Wizard.ApplyChanges();
+                wizardsManager.ApplyChanges();
             }
         }
 
