@@ -75,9 +75,7 @@ namespace Translate.Views
         {
             TranslateFilePath = TranslateFolderPath + "\\" + TranslateFileName;
             ConfigFile = new System.Windows.Forms.OpenFileDialog();
-            Cursor currOverrideCursor = Mouse.OverrideCursor;
             Mouse.OverrideCursor = Cursors.Wait;
-            string originalTitle = string.Empty;
 
             // The owner must be set for WindowStartupLocation CenterOwner to take effect.
             this.Owner = System.Windows.Application.Current.MainWindow;
@@ -183,7 +181,6 @@ namespace Translate.Views
             string originalTitle = string.Empty;
             FileStream fs = null;
             StreamWriter sw = default(StreamWriter);
-            Cursor currOverrideCursor = Mouse.OverrideCursor;
             Mouse.OverrideCursor = Cursors.Wait;
             MessageBoxResult MBresult = MessageBoxResult.Cancel;
             // dt has the form "_yyyyMMdd_HHmmss", zero-padded. It names the output when the plain
@@ -413,9 +410,8 @@ namespace Translate.Views
                             at.ValKind == "Set" && at.ShowEdit == "true" &&
                             at.Stereotype != null && (at.Stereotype.Contains("VisString") || at.Stereotype == "normalizedString")).ToList();
 
-                        int cntPous = default(int);
                         // Only the first IED is processed, here and in every pass below.
-                        cntPous = DataSource.ICF.IEDs[0].ProgrammableLogic.Programs.Pous.Count();
+                        int cntPous = DataSource.ICF.IEDs[0].ProgrammableLogic.Programs.Pous.Count();
 
                         List<ResourceGroup> rg = DataSource.ICF.IEDs[0].Resources.GetAllChildrenDeep().OfType<ResourceGroup>().WhereNotNull<ResourceGroup>().Where(el => el.Id == "Settings").ToList<ResourceGroup>();
                         IEnumerable<RsGroup> resSet = null;
@@ -738,7 +734,6 @@ namespace Translate.Views
             string originalTitle = string.Empty;
             FileStream fs = null;
             StreamWriter sw = default(StreamWriter);
-            Cursor currOverrideCursor = Mouse.OverrideCursor;
             Mouse.OverrideCursor = Cursors.Wait;
             if (this.ConfigFile.CheckFileExists)
             {
@@ -774,8 +769,7 @@ namespace Translate.Views
                                 at.ValKind == "Set" && at.ShowEdit == "true" &&
                                 at.Stereotype != null && (at.Stereotype.Contains("VisString") || at.Stereotype == "normalizedString")).OrderBy(x => x.Value).ToList();
 
-                            int cntPous = default(int);
-                            cntPous = DataSource.ICF.IEDs[0].ProgrammableLogic.Programs.Pous.Count();
+                            int cntPous = DataSource.ICF.IEDs[0].ProgrammableLogic.Programs.Pous.Count();
 
                             List<ResourceGroup> rg = DataSource.ICF.IEDs[0].Resources.GetAllChildrenDeep().OfType<ResourceGroup>().WhereNotNull<ResourceGroup>().Where(el => el.Id == "Settings").ToList<ResourceGroup>();
                             IEnumerable<RsGroup> resSet = null;
