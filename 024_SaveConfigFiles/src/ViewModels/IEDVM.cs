@@ -57,10 +57,10 @@ namespace SaveConfigFiles.ViewModels
         {
             get
             {
-                DataUnit is61850= DataOperators.GetReferencedElement(REF_IS61850, Ied);
+                DataUnit is61850Attrib= DataOperators.GetReferencedElement(REF_IS61850, Ied);
                 // Counts as true only when the referenced attribute's value equals the exact
                 // string "true".
-                if (is61850 != null && ((is61850 as Attrib).Value).Equals("true")) return true;
+                if (is61850Attrib != null && ((is61850Attrib as Attrib).Value).Equals("true")) return true;
                 return false;
             }
         }
