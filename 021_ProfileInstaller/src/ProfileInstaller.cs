@@ -227,8 +227,7 @@ namespace ProfileInstaller
 
             using (var c = new WebClient() { UseDefaultCredentials = true, Credentials = httpCredentials })
             {
-                var contents = c.DownloadString(remotePath);
-                return contents;
+                return c.DownloadString(remotePath);
             }
         }
 
