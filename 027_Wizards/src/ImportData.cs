@@ -550,7 +550,7 @@ namespace Wizards
             try
             {
                 // If there is no "Num" attribute, the device identifier defaults to 100.
-                int idd_ins = 100;
+                int iedIdentifier = 100;
                 string name = "";
                 if (dataUnit.getAllChildren.OfType<Attrib>().SingleOrDefault(at => at.Name == "Model") is Attrib attrib_Model)
                 {
@@ -566,7 +566,7 @@ namespace Wizards
 
                         if (dataUnit.getAllChildren.OfType<Attrib>().SingleOrDefault(at => at.Name == "Num") is Attrib att_numIED)
                         {
-                            idd_ins = Convert.ToInt32(att_numIED.Value);
+                            iedIdentifier = Convert.ToInt32(att_numIED.Value);
                         }
 
                         IED workingIED = null;
@@ -608,10 +608,10 @@ namespace Wizards
                             }
 
                             workingIED.InitializeCID();
-                            Attrib iedNameAttrib = workingIED.GetIEDIdentifierAttrib_FromIED();
-                            if (iedNameAttrib != null)
+                            Attrib iedIdentifierAttrib = workingIED.GetIEDIdentifierAttrib_FromIED();
+                            if (iedIdentifierAttrib != null)
                             {
-                                iedNameAttrib.Value = idd_ins;
+                                iedIdentifierAttrib.Value = iedIdentifier;
                             }
                             // The name is set even when it is empty, because no "IEDName"
                             // attribute leaves it as "".
