@@ -1,4 +1,3 @@
-// The program's trace output (library missing from the first commit), written from its callers.
 using System;
 using System.Diagnostics;
 using System.Drawing;

@@ -1,4 +1,3 @@
-// The program's build-log kinds (library missing from the first commit), written from their callers.
 namespace Cymemex.Comon.XMLLibrary
 {
     /// <summary>

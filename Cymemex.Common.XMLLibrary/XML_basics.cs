@@ -1,4 +1,3 @@
-// The program's XML helpers (library missing from the first commit), written from their callers.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,4 +1,3 @@
-// The program's XML schema check (library missing from the first commit), written from its callers.
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;

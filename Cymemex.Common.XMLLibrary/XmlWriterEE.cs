@@ -1,4 +1,3 @@
-// The program's full-closing-tag XML writer (library missing from the first commit), written from its caller.
 using System;
 using System.Xml;
 

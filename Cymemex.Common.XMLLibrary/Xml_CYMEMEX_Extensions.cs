@@ -1,4 +1,3 @@
-// The program's XML serialization extensions (library missing from the first commit), written from their callers.
 using System;
 using System.Diagnostics;
 using System.Globalization;
