@@ -45,8 +45,7 @@ namespace LogicBuildSpace.Tests
 
         private bool Write(List<byte> bytes, string format, string value)
         {
-            object[] args = { bytes, format, value };
-            return (bool)Call("WriteValueToByteList", args);
+            return (bool)Call("WriteValueToByteList", bytes, format, value);
         }
 
         [Fact]
