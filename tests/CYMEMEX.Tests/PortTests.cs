@@ -150,9 +150,9 @@ namespace CYMEMEX.Tests
                 // nTipoMsj, nRxFunN2, nTxFunN2 (function code of the control byte), nLongMsj, Resultado = -1
                 AssertHeader(seen[0], CommsConstants.PROCOME_FTV_68H, 0x3, (ushort)LongFrame.Length);
                 Assert.Equal(LongFrame, new ArraySegment<byte>(seen[0], 10, LongFrame.Length));
-                AssertHeader(seen[1], CommsConstants.PROCOME_FTF_10H, 0xA, 5);
+                AssertHeader(seen[1], CommsConstants.PROCOME_FTF_10H, 0xA, CommsConstants.PROCOME_FTF_HEADER_SIZE);
                 Assert.Equal(ShortFrame, new ArraySegment<byte>(seen[1], 10, ShortFrame.Length));
-                AssertHeader(seen[2], CommsConstants.PROCOME_FTC_E5H, 0, 1);
+                AssertHeader(seen[2], CommsConstants.PROCOME_FTC_E5H, 0, CommsConstants.PROCOME_E5_HEADER_SIZE);
                 Assert.Equal(0xE5, seen[2][10]);
             }
             finally { listener.Stop(); }
