@@ -71,25 +71,25 @@ namespace CIDImporter.Tests
                 return (SCL)new XmlSerializer(typeof(SCL)).Deserialize(reader);
         }
 
-        private static Attrib At(string name, string value) => new Attrib { Id = name, Name = name, _value = value };
+        private static Attrib NewAttrib(string name, string value) => new Attrib { Id = name, Name = name, _value = value };
 
-        private static Item It(string tag, params Attrib[] attribs) => new Item { Tag = tag, Attributes = new ObservableCollection<Attrib>(attribs) };
+        private static Item NewItem(string tag, params Attrib[] attribs) => new Item { Tag = tag, Attributes = new ObservableCollection<Attrib>(attribs) };
 
-        private static RsGroup Rs(string id, string name, string tag, params Item[] items)
+        private static RsGroup NewRsGroup(string id, string name, string tag, params Item[] items)
         {
             var group = new RsGroup { Id = id, Name = name, Tag = tag };
             items.ToList().ForEach(group.Items.Add);
             return group;
         }
 
-        private static ResourceGroup ResGrp(string id, params RsGroup[] groups)
+        private static ResourceGroup NewResourceGroup(string id, params RsGroup[] groups)
         {
             var group = new ResourceGroup { Id = id };
             groups.ToList().ForEach(group.Groups.Add);
             return group;
         }
 
-        private static ReferenceGroup RefGrp(string id, string name, string tag, ReferenceGroup[] refGroups, params ResourceGroup[] resGroups)
+        private static ReferenceGroup NewReferenceGroup(string id, string name, string tag, ReferenceGroup[] refGroups, params ResourceGroup[] resGroups)
         {
             var group = new ReferenceGroup { Id = id, Name = name, Tag = tag };
             (refGroups ?? new ReferenceGroup[0]).ToList().ForEach(group.ReferenceGroups.Add);
@@ -105,30 +105,30 @@ namespace CIDImporter.Tests
         {
             signals = new[]
             {
-                It("CTRL/XCBR1.Pos.stVal/1", At("Index", "7")),
-                It("CTRL/XCBR1.Pos.stVal/2", At("Index", "8")),
-                It("CTRL/XCBR1.Old.stVal/0", At("Index", "9")),
+                NewItem("CTRL/XCBR1.Pos.stVal/1", NewAttrib("Index", "7")),
+                NewItem("CTRL/XCBR1.Pos.stVal/2", NewAttrib("Index", "8")),
+                NewItem("CTRL/XCBR1.Old.stVal/0", NewAttrib("Index", "9")),
             };
-            ReferenceGroup rcb = RefGrp("BRCB1", "BRCBRefGrp", "rcb1", new[]
+            ReferenceGroup rcb = NewReferenceGroup("BRCB1", "BRCBRefGrp", "rcb1", new[]
             {
-                RefGrp("Rpt", "Rpt", null, null, ResGrp("FCDAs", Rs("FCDAGrp", "FCDAGrp", null, It(null, At("FCDAPath", "CTRL/XCBR1.Pos")))))
+                NewReferenceGroup("Rpt", "Rpt", null, null, NewResourceGroup("FCDAs", NewRsGroup("FCDAGrp", "FCDAGrp", null, NewItem(null, NewAttrib("FCDAPath", "CTRL/XCBR1.Pos")))))
             });
-            ReferenceGroup ld = RefGrp("LD1", "DispositivosLogicosRefGrp", null, new[] { rcb }, ResGrp("Mandos", Rs("MandosGrp", "MandosGrp", null)));
+            ReferenceGroup ld = NewReferenceGroup("LD1", "DispositivosLogicosRefGrp", null, new[] { rcb }, NewResourceGroup("Mandos", NewRsGroup("MandosGrp", "MandosGrp", null)));
             ld.Features = new Features();
-            ld.Features.Attributes.Add(At("NameDispositivoLogico", "CTRL"));
+            ld.Features.Attributes.Add(NewAttrib("NameDispositivoLogico", "CTRL"));
 
             var references = new References { Id = "References" };
-            references.ReferenceGroups.Add(RefGrp("IEDRefGrp", "IEDRefGrp", null, null,
-                ResGrp("IEDs", Rs("IEDGrp", "IEDGrp", null, It(null, At("IED_name", "BAY1"), At("IED_id", "3"), At("IED_control", "6"))))));
-            references.ReferenceGroups.Add(RefGrp("IEDs61850RefGrp", "IEDs61850RefGrp", null, new[] { RefGrp("IED3", "IED61850RefGrp", "BAY1", new[] { ld }) }));
+            references.ReferenceGroups.Add(NewReferenceGroup("IEDRefGrp", "IEDRefGrp", null, null,
+                NewResourceGroup("IEDs", NewRsGroup("IEDGrp", "IEDGrp", null, NewItem(null, NewAttrib("IED_name", "BAY1"), NewAttrib("IED_id", "3"), NewAttrib("IED_control", "6"))))));
+            references.ReferenceGroups.Add(NewReferenceGroup("IEDs61850RefGrp", "IEDs61850RefGrp", null, new[] { NewReferenceGroup("IED3", "IED61850RefGrp", "BAY1", new[] { ld }) }));
 
-            var substDataBase = RefGrp("SubstDataBase", "SubstDataBase", null, new[]
+            var substDataBase = NewReferenceGroup("SubstDataBase", "SubstDataBase", null, new[]
             {
-                RefGrp("SubstDigSig", null, null, null, ResGrp("SubstSingleDig", Rs("g1", null, "BAY1", signals))),
-                RefGrp("SubstMEAs", null, null, null, ResGrp("SubstMEAs", Rs("g2", null, "BAY1"))),
-                RefGrp("SubstDigCounters", null, null, null, ResGrp("SubstDigCounters", Rs("g3", null, "BAY1"))),
-                RefGrp("SubstDigCmds", null, null, null, ResGrp("SubstDigCmdsResGrp", Rs("g4", null, "BAY1"))),
-                RefGrp("SubstISMs", null, null, null, ResGrp("SubstISMs", Rs("g5", null, "BAY1"))),
+                NewReferenceGroup("SubstDigSig", null, null, null, NewResourceGroup("SubstSingleDig", NewRsGroup("g1", null, "BAY1", signals))),
+                NewReferenceGroup("SubstMEAs", null, null, null, NewResourceGroup("SubstMEAs", NewRsGroup("g2", null, "BAY1"))),
+                NewReferenceGroup("SubstDigCounters", null, null, null, NewResourceGroup("SubstDigCounters", NewRsGroup("g3", null, "BAY1"))),
+                NewReferenceGroup("SubstDigCmds", null, null, null, NewResourceGroup("SubstDigCmdsResGrp", NewRsGroup("g4", null, "BAY1"))),
+                NewReferenceGroup("SubstISMs", null, null, null, NewResourceGroup("SubstISMs", NewRsGroup("g5", null, "BAY1"))),
             });
             var resources = new Resources { Id = "Resources" };
             resources.ReferenceGroups.Add(substDataBase);
@@ -174,7 +174,7 @@ namespace CIDImporter.Tests
                 @"<EnumVal ord=""0"">status-only</EnumVal><EnumVal ord=""1"">direct-with-normal-security</EnumVal>");
             IED controller = Controller(out _);
             RsGroup single = ((ResourceGroup)DataOperators.GetReferencedElement("%$.Resources.SubstDataBase.SubstDigSig.SubstSingleDig%", controller)).Groups.Single();
-            single.Items.Add(It("CTRL/XCBR1.Pos.ctlModel/1", At("Index", "10")));
+            single.Items.Add(NewItem("CTRL/XCBR1.Pos.ctlModel/1", NewAttrib("Index", "10")));
 
             var dialog = new MainViewModel(Parse(cid), controller, false);
 
