@@ -1,3 +1,5 @@
+using System;
+using System.Reflection;
 using System.Reflection.Emit;
 
 namespace Cymemex.Common.SDILReader
@@ -33,12 +35,12 @@ namespace Cymemex.Common.SDILReader
                 case OperandType.InlineBrTarget:
                     return text + string.Format(" IL_{0:x4}", Operand);
                 case OperandType.InlineSwitch:
-                    return text + " (" + string.Join(", ", System.Array.ConvertAll((int[])Operand, t => string.Format("IL_{0:x4}", t))) + ")";
+                    return text + " (" + string.Join(", ", Array.ConvertAll((int[])Operand, t => string.Format("IL_{0:x4}", t))) + ")";
                 case OperandType.InlineMethod:
                 case OperandType.InlineField:
                 case OperandType.InlineType:
                 case OperandType.InlineTok:
-                    System.Reflection.MemberInfo member = Operand as System.Reflection.MemberInfo;
+                    MemberInfo member = Operand as MemberInfo;
                     if (member != null && member.DeclaringType != null)
                     {
                         return text + " " + member.DeclaringType.FullName + "::" + member;

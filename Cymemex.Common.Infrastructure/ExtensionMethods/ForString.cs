@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -28,8 +29,8 @@ namespace Cymemex.Common.Infrastructure.ExtensionMethods
             if (text == null || start == null || end == null)
                 return false;
             return text.Length >= start.Length + end.Length
-                   && text.StartsWith(start, System.StringComparison.Ordinal)
-                   && text.EndsWith(end, System.StringComparison.Ordinal);
+                   && text.StartsWith(start, StringComparison.Ordinal)
+                   && text.EndsWith(end, StringComparison.Ordinal);
         }
 
         /// <summary>
@@ -40,9 +41,9 @@ namespace Cymemex.Common.Infrastructure.ExtensionMethods
         {
             if (text == null)
                 return null;
-            if (text.StartsWith(start, System.StringComparison.Ordinal))
+            if (text.StartsWith(start, StringComparison.Ordinal))
                 text = text.Substring(start.Length);
-            if (text.EndsWith(end, System.StringComparison.Ordinal))
+            if (text.EndsWith(end, StringComparison.Ordinal))
                 text = text.Substring(0, text.Length - end.Length);
             return text;
         }
@@ -156,9 +157,9 @@ namespace Cymemex.Common.Infrastructure.ExtensionMethods
         {
             if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(value))
                 return text;
-            if (text.StartsWith(value, System.StringComparison.Ordinal))
+            if (text.StartsWith(value, StringComparison.Ordinal))
                 text = text.Substring(value.Length);
-            if (text.EndsWith(value, System.StringComparison.Ordinal))
+            if (text.EndsWith(value, StringComparison.Ordinal))
                 text = text.Substring(0, text.Length - value.Length);
             return text;
         }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace Cymemex.Common.Infrastructure.Services
@@ -24,7 +25,7 @@ namespace Cymemex.Common.Infrastructure.Services
             {
                 return false;
             }
-            if (string.Equals(Path.GetFullPath(fileName1), Path.GetFullPath(fileName2), System.StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(Path.GetFullPath(fileName1), Path.GetFullPath(fileName2), StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }

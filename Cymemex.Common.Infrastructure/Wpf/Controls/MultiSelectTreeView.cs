@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -49,7 +50,7 @@ namespace Cymemex.Common.Infrastructure.Wpf.Controls
         /// <summary>
         /// Raised whenever SelectedItems has been set, by the mouse, the keyboard or from code.
         /// </summary>
-        public event System.EventHandler SelectionChanged;
+        public event EventHandler SelectionChanged;
 
         #endregion
 
@@ -148,7 +149,7 @@ namespace Cymemex.Common.Infrastructure.Wpf.Controls
             {
                 updatingSelection = false;
             }
-            SelectionChanged?.Invoke(this, System.EventArgs.Empty);
+            SelectionChanged?.Invoke(this, EventArgs.Empty);
         }
 
         private void Mark(object item, bool selected)
