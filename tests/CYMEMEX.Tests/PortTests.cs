@@ -37,14 +37,14 @@ namespace CYMEMEX.Tests
 
         static byte[] ReadExactly(Stream s, int count)
         {
-            var b = new byte[count];
+            var buffer = new byte[count];
             for (int got = 0; got < count; )
             {
-                int n = s.Read(b, got, count - got);
+                int n = s.Read(buffer, got, count - got);
                 if (n == 0) throw new EndOfStreamException();
                 got += n;
             }
-            return b;
+            return buffer;
         }
 
         // Accepts one connection and runs the peer's side on it.
