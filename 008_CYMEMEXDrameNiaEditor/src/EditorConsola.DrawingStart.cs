@@ -27,7 +27,7 @@ namespace CYMEMEX.DrameNia.Editor
 {
     public partial class EditorConsola : UserControl
     {
-#if false // repeat of the declarations in EditorConsola.cs, EditorConsola.3.xaml.cs, EditorConsola.ConnectionsAndMouseDown.cs and EditorConsola.Init.cs (those copies compile)
+#if false // repeat of the declarations in EditorConsola.cs, EditorConsola.StatesAndAddButtons.cs, EditorConsola.ConnectionsAndMouseDown.cs and EditorConsola.Init.cs (those copies compile)
         private const int gap_empalmar_conex = 32;
         #region DATOS PRIVADOS
         private Point ptStartMouseElDrawing;

@@ -28,7 +28,7 @@ namespace CYMEMEX.DrameNia.Editor
 {
     public partial class EditorConsola : UserControl
     {
-#if false // repeat of conjunto_sipco in EditorConsola.3.xaml.cs (that copy compiles)
+#if false // repeat of conjunto_sipco in EditorConsola.StatesAndAddButtons.cs (that copy compiles)
         public class conjunto_sipco
         {
             public bool visible;
