@@ -109,7 +109,7 @@ namespace CYMEMEX.DrameNia.Editor
             // always receives something it can place.
             if (!CYMEMEX_HMI_ImgMngr.GetInfoFromRef(Ref, out fType, out fOrg, out path))
             {
-                return CYMEMEX_HMI_ImgMngr.GetImageErwanticRef();
+                return CYMEMEX_HMI_ImgMngr.GetImageForErroneousRef();
             }
 
             try
@@ -176,13 +176,13 @@ namespace CYMEMEX.DrameNia.Editor
                         return CYMEMEX_HMI_ImgMngr.GetFrameworkElementFromReference(Ref, bkColor, fgColor, flgMono);
                 }
                 // Any type or origin combination not handled above ends here.
-                return CYMEMEX_HMI_ImgMngr.GetImageErwanticRef();
+                return CYMEMEX_HMI_ImgMngr.GetImageForErroneousRef();
             }
             catch
             {
                 // Any exception during creation is swallowed and replaced by the placeholder, so
                 // failures are visible only as that image.
-                return CYMEMEX_HMI_ImgMngr.GetImageErwanticRef();
+                return CYMEMEX_HMI_ImgMngr.GetImageForErroneousRef();
             }
         }
 

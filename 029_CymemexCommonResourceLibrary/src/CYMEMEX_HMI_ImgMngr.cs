@@ -1051,7 +1051,7 @@ public static class CYMEMEX_HMI_ImgMngr
   /// The placeholder shown for a reference that can't be read or drawn: the image-not-found
   /// picture.
   /// </summary>
-  public static Image GetImageErwanticRef() => CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
+  public static Image GetImageForErroneousRef() => CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
 
   public static Image GetImageForWarning()
   {
