@@ -482,7 +482,7 @@ namespace CYMEMEX.ConfigTool.CFPImporter
                         IICFElement xFaceElementMemory = ZpathOperators.ZpathSingleFastFindByIdName(Zp, IED_BaseCIDSource);
                         if (xDataUnit2Update == null && xFaceElementMemory != null)
                         {
-                            ZpParent = ZpathOperators.ZpathObtRutaRelativaDespuesNodo((IICFElement)xFaceElementMemory.Parent, "IED");
+                            ZpParent = ZpathOperators.ZpathObtRutaRelativaDespuesNodo(xFaceElementMemory.Parent, "IED");
                             IICFElement xDataUnitParentLevelUP = ZpathOperators.ZpathSingleFastFindByIdName(ZpParent, IED_idf);
                             var xItemCIDDataOrig = lstFecDataUnit_Data.ElementAt(i);
                             var strType = ((DataUnit)xItemCIDDataOrig).Stereotype;
@@ -546,7 +546,7 @@ namespace CYMEMEX.ConfigTool.CFPImporter
                     }
                     else
                     {
-                        ZpParent = ZpathOperators.ZpathObtRutaRelativaDespuesNodo((IICFElement)lstFecDataUnit_UserData.ElementAt(i).Parent, "IED");
+                        ZpParent = ZpathOperators.ZpathObtRutaRelativaDespuesNodo(lstFecDataUnit_UserData.ElementAt(i).Parent, "IED");
                         IICFElement xDataUnitParentLevelUP = ZpathOperators.ZpathSingleFastFindByIdName(ZpParent, IED_idf);
                         IICFElement xFaceElementMemory = lstFecDataUnit_UserData.ElementAt(i);
                         var strType = ((DataUnit)xFaceElementMemory).Stereotype;
