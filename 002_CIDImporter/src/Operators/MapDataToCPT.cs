@@ -413,21 +413,21 @@ namespace CIDImporter.Operators
                 }
 
                 // Assumes the RCB model is a control with trigger options.
-                attribs.SingleOrDefault(att => att.Name == "IntgPd").Value = ((tControlWithTriggerOpt)rcb.Model).intgPd.ToString();
+                attribs.SingleOrDefault(att => att.Name == "IntgPd").Value = rcb.Model.intgPd.ToString();
                 attribs.SingleOrDefault(att => att.Name == "Buffered").Value = rcb.Model.buffered ? "1" : "0";
             }
             DataUnit TrgOpt = (iedReportFeatures as Group).Items.SingleOrDefault(item => item.Name == "TriggerOptions");
-            if (TrgOpt != null && ((tControlWithTriggerOpt)rcb.Model).TrgOps != null)
+            if (TrgOpt != null && rcb.Model.TrgOps != null)
             {
-                TrgOpt.getAllChildren.OfType<Attrib>().SingleOrDefault(Att => Att.Name == "Integrity").Value = ((tControlWithTriggerOpt)rcb.Model).TrgOps.period ? "1" : "0";
-                TrgOpt.getAllChildren.OfType<Attrib>().SingleOrDefault(Att => Att.Name == "DataChange").Value = ((tControlWithTriggerOpt)rcb.Model).TrgOps.dchg ? "1" : "0";
-                TrgOpt.getAllChildren.OfType<Attrib>().SingleOrDefault(Att => Att.Name == "QualityChange").Value = ((tControlWithTriggerOpt)rcb.Model).TrgOps.qchg ? "1" : "0";
-                TrgOpt.getAllChildren.OfType<Attrib>().SingleOrDefault(Att => Att.Name == "DataUpdate").Value = ((tControlWithTriggerOpt)rcb.Model).TrgOps.dupd ? "1" : "0";
+                TrgOpt.getAllChildren.OfType<Attrib>().SingleOrDefault(Att => Att.Name == "Integrity").Value = rcb.Model.TrgOps.period ? "1" : "0";
+                TrgOpt.getAllChildren.OfType<Attrib>().SingleOrDefault(Att => Att.Name == "DataChange").Value = rcb.Model.TrgOps.dchg ? "1" : "0";
+                TrgOpt.getAllChildren.OfType<Attrib>().SingleOrDefault(Att => Att.Name == "QualityChange").Value = rcb.Model.TrgOps.qchg ? "1" : "0";
+                TrgOpt.getAllChildren.OfType<Attrib>().SingleOrDefault(Att => Att.Name == "DataUpdate").Value = rcb.Model.TrgOps.dupd ? "1" : "0";
                 // GIEnable and bufOvfl are only present in some templates, so they are written
                 // only when they exist.
                 if (TrgOpt.getAllChildren.OfType<Attrib>().SingleOrDefault(Att => Att.Name == "GIEnable") != null)
                 {
-                    TrgOpt.getAllChildren.OfType<Attrib>().SingleOrDefault(Att => Att.Name == "GIEnable").Value = ((tControlWithTriggerOpt)rcb.Model).TrgOps.gi ? "1" : "0";
+                    TrgOpt.getAllChildren.OfType<Attrib>().SingleOrDefault(Att => Att.Name == "GIEnable").Value = rcb.Model.TrgOps.gi ? "1" : "0";
                 }
             }
             DataUnit OptFlds = (iedReportFeatures as Group).Items.SingleOrDefault(item => item.Name == "OptionalFields");
@@ -929,7 +929,7 @@ namespace CIDImporter.Operators
                 }
                 else
                 {
-                    var afterDA = (current.Model as tUnNaming).desc;
+                    var afterDA = current.Model.desc;
                     desc = (string.IsNullOrEmpty(afterDA) ? current.Model.name : afterDA) + " " + desc;
                 }
                 current = parent as DAVM;

@@ -35,12 +35,12 @@ namespace CIDImporter.ViewModels
                 if (pathCount == 1)
                 {
                     // When the view model has no tDOI, the tSDI is cast to tDOI to reach its DAIs.
-                    tdai = (dovm.tDOI == null ? ((tDOI)dovm.tSDI).DAI : dovm.tDOI.DAI).SingleOrDefault(dai => dai.name == paths[0]);
+                    tdai = (dovm.tDOI == null ? dovm.tSDI.DAI : dovm.tDOI.DAI).SingleOrDefault(dai => dai.name == paths[0]);
                 }
                 //For Path to DA
                 else
                 {
-                    tSDI tsdi = (dovm.tDOI == null ? ((tDOI)dovm.tSDI).SDI : dovm.tDOI.SDI).Single(sdi => sdi.name == paths[0]);
+                    tSDI tsdi = (dovm.tDOI == null ? dovm.tSDI.SDI : dovm.tDOI.SDI).Single(sdi => sdi.name == paths[0]);
                     // A missing intermediate SDI makes tsdi null, and the next lookup throws into
                     // the catch.
                     for (int i = 1; i < pathCount - 1; i++) tsdi = tsdi.SDI.SingleOrDefault(sdi => sdi.name == paths[i]);

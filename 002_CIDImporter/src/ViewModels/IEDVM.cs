@@ -37,7 +37,7 @@ namespace CIDImporter.ViewModels
                 // invalid and leaves it with an empty LDevice list.
                 this.lDevices = tIED.GetAllLDevices()
                    .Select(ld => new LDeviceVM(ld, this))
-                   .OrderBy(ld => ((tUnNaming)ld.Model).desc, DescComparer)
+                   .OrderBy(ld => ld.Model.desc, DescComparer)
                    .ToList();
             }
             catch // If the IED doesn't have any LDevice, it's because there was an error downloading (0-byte file or comms error)
@@ -118,7 +118,7 @@ namespace CIDImporter.ViewModels
             // every configured reference null.
             IEDInCPTList = mainViewModel.IEDListInCPTRsGrp.Items
                 .SingleOrDefault(it => it.Attributes
-                    .Any(at => ((DataUnit)at).Id == "IED_name" && at.Value != null && at.Value.ToString() == IEDName));
+                    .Any(at => at.Id == "IED_name" && at.Value != null && at.Value.ToString() == IEDName));
             if (IEDInCPTList != null)
             {
                 // An existing IED whose IED_control is not "6" is reported as a loading error and
@@ -128,9 +128,9 @@ namespace CIDImporter.ViewModels
                     AddCIDLoadingError(IEDName + " : " + UITextLookupConverter.Traduccion("IEDNameExists"));
                     InvalidIED = true;
                 }
-                IEDIdentifier = IEDInCPTList.Attributes.SingleOrDefault(at => ((DataUnit)at).Id == "IED_id").Value.ToString();
+                IEDIdentifier = IEDInCPTList.Attributes.SingleOrDefault(at => at.Id == "IED_id").Value.ToString();
           
-                TargetIED61850RefGrp = mainViewModel.IED61850RefGrps.ReferenceGroups.SingleOrDefault(rfGrp => ((DataUnit)rfGrp).Tag == IEDName);
+                TargetIED61850RefGrp = mainViewModel.IED61850RefGrps.ReferenceGroups.SingleOrDefault(rfGrp => rfGrp.Tag == IEDName);
 
                 var digRsGrp = DataOperators.GetReferencedElement("%$.Resources.SubstDataBase.SubstDigSig.SubstSingleDig%", iedTarget, false, true);
                 var meaRsGrp = DataOperators.GetReferencedElement("%$.Resources.SubstDataBase.SubstMEAs.SubstMEAs%", iedTarget, false, true);

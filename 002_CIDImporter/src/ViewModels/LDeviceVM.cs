@@ -90,7 +90,7 @@ namespace CIDImporter.ViewModels
 
         public string Desc
         {
-            get { return (((tUnNaming)Model).desc ?? Model.inst); }
+            get { return (Model.desc ?? Model.inst); }
         }
 
         public RsGroup MandosRsGrp
@@ -101,7 +101,7 @@ namespace CIDImporter.ViewModels
                 {
                     // Requires exactly one resource group, holding exactly one "MandosGrp".
                     // Otherwise Single throws.
-                    return LDeviceInICF.ResourceGroups.Single().Groups.Single(rsGrp => ((DataUnit)rsGrp).Name == "MandosGrp");
+                    return LDeviceInICF.ResourceGroups.Single().Groups.Single(rsGrp => rsGrp.Name == "MandosGrp");
 
                 }
                 return null;
@@ -142,7 +142,7 @@ namespace CIDImporter.ViewModels
                     // Throws if a DispositivosLogicosRefGrp has no NameDispositivoLogico
                     // attribute, or if two groups match this Name.
                     ldeviceInICF = iedInICF.ReferenceGroups.SingleOrDefault(rfGrp =>
-                        (((DataUnit)rfGrp).Name == "DispositivosLogicosRefGrp" && ((Group)rfGrp.Features).Attributes.Single(at => ((DataUnit)at).Name == "NameDispositivoLogico").Value.ToString() == this.Name)
+                        (rfGrp.Name == "DispositivosLogicosRefGrp" && rfGrp.Features.Attributes.Single(at => at.Name == "NameDispositivoLogico").Value.ToString() == this.Name)
                     );
 
                     if (ldeviceInICF == null)

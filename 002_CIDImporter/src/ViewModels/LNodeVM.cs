@@ -46,7 +46,7 @@ namespace CIDImporter.ViewModels
             }
             // Example: prefix "Q0", class "XCBR", inst "1" with desc "Breaker" gives "Q0XCBR1 -
             // Breaker".
-            this.Desc = Prefix + LNClass + Inst + (string.IsNullOrEmpty(((tUnNaming)lNode).desc) ? "" : " - " + ((tUnNaming)lNode).desc);
+            this.Desc = Prefix + LNClass + Inst + (string.IsNullOrEmpty(lNode.desc) ? "" : " - " + lNode.desc);
             this.SCLPath = "LN[@prefix='" + Prefix + "' and @lnClass='" + LNClass + "' and @inst='" + Inst + "']";
             // Example: LDevice inst "CTRL" gives "CTRL/Q0XCBR1". Commands are matched against this
             // path.
@@ -58,18 +58,18 @@ namespace CIDImporter.ViewModels
             {
                 this.reportControlBlocks = lNode.ReportControl
                     .Select(rc => new ReportControlVM(rc, this))
-                    .OrderBy(rc => ((tControl)rc.Model).name, CustomViewModelBase<tAnyLN>.DescComparer)
+                    .OrderBy(rc => rc.Model.name, CustomViewModelBase<tAnyLN>.DescComparer)
                     .ToList();
             }
 
             // Throws at the loop below if no LNodeType has this lnType id.
-            LNodeType = types.LNodeType.SingleOrDefault(nty => ((tIDNaming)nty).id == lNode.lnType);
+            LNodeType = types.LNodeType.SingleOrDefault(nty => nty.id == lNode.lnType);
 
             foreach (var dio in LNodeType.DO)
             {
                 // DOI may be absent. The DO is then built from its type alone and doi is null.
                 var doi = (lNode.DOI == null) ? null : lNode.DOI.SingleOrDefault(d => d.name == dio.name);
-                var tDoType = types.DOType.SingleOrDefault(dty => ((tIDNaming)dty).id == dio.type);
+                var tDoType = types.DOType.SingleOrDefault(dty => dty.id == dio.type);
                 var doiVM = new DOVM(tDoType, this, ParentIED, false, dio, doi);
                 DOs.Add(doiVM);
 
