@@ -425,13 +425,13 @@ namespace CommsManager
             {
                 // The mode Id decides which of the mode-specific attributes are read below.
                 // Attributes belonging to other modes are left unchanged in the manager.
-                procomeManager.CommsType = ((DataUnit)SelectedProtocolMode).Id;
+                procomeManager.CommsType = SelectedProtocolMode.Id;
                 procomeManager.password = Password.Value.ToString();
                 procomeManager.user = User.Value.ToString();
                 // Convert.ToUInt16 throws on non-numeric or out-of-range text. The catch below
                 // logs the message and reports failure, so no transfer starts.
                 procomeManager.address = Convert.ToUInt16(Address.Value);
-                switch (((DataUnit)SelectedProtocolMode).Id)
+                switch (SelectedProtocolMode.Id)
                 {
                     case "DIRECT-RS232-PROCOME":
 
@@ -489,7 +489,7 @@ namespace CommsManager
                         {
                             AddToLog(UITextLookupConverter.Traduccion("Procome initialization Error") + " "
                                      + UITextLookupConverter.Traduccion("Unsupported type of communication") + ": "
-                                     + ((DataUnit)SelectedProtocolMode).Id, false);
+                                     + SelectedProtocolMode.Id, false);
                         }
                         return false;
                 }
@@ -582,7 +582,7 @@ namespace CommsManager
             LogEnabled = false;
             MouseExt.SafeOverrideCursor(Cursors.Wait);
 
-            procomeManager.CommsType = ((DataUnit)SelectedProtocolMode).Id;
+            procomeManager.CommsType = SelectedProtocolMode.Id;
             procomeManager.address = Convert.ToUInt16(Address.Value);
 
             try
