@@ -117,39 +117,39 @@ namespace ConfigComparison
             BtnCancel.Text = UITextLookupConverter.Traduccion("Cancel");
 
             //Fonts of the form
-            lblFileSelectionWindowTitle.Font = new Font("Segoe UI", (float)9);
+            lblFileSelectionWindowTitle.Font = new Font("Segoe UI", 9);
 
-            lblConfiguration1.Font = new Font("Segoe UI", (float)9);
-            lblConfiguration2.Font = new Font("Segoe UI", (float)9);
-            lblChooseOption1.Font = new Font("Segoe UI", (float)9);
-            lblChooseOption2.Font = new Font("Segoe UI", (float)9);
+            lblConfiguration1.Font = new Font("Segoe UI", 9);
+            lblConfiguration2.Font = new Font("Segoe UI", 9);
+            lblChooseOption1.Font = new Font("Segoe UI", 9);
+            lblChooseOption2.Font = new Font("Segoe UI", 9);
 
-            RdbLocalConfiguration1.Font = new Font("Segoe UI", (float)9);
-            RdbLocalConfiguration2.Font = new Font("Segoe UI", (float)9);
-            lblLocalPath1.Font = new Font("Segoe UI", (float)9);
-            lblLocalPath2.Font = new Font("Segoe UI", (float)9);
+            RdbLocalConfiguration1.Font = new Font("Segoe UI", 9);
+            RdbLocalConfiguration2.Font = new Font("Segoe UI", 9);
+            lblLocalPath1.Font = new Font("Segoe UI", 9);
+            lblLocalPath2.Font = new Font("Segoe UI", 9);
 
-            RdbRemoteConfiguration1.Font = new Font("Segoe UI", (float)9);
-            RdbRemoteConfiguration2.Font = new Font("Segoe UI", (float)9);
-            lblFileTypeRemote1.Font = new Font("Segoe UI", (float)9);
-            lblFileTypeRemote2.Font = new Font("Segoe UI", (float)9);
-            lblServerIPRemote1.Font = new Font("Segoe UI", (float)9);
-            lblServerIPRemote2.Font = new Font("Segoe UI", (float)9);
-            lblPortRemote1.Font = new Font("Segoe UI", (float)9);
-            lblPortRemote2.Font = new Font("Segoe UI", (float)9);
-            lblUserRemote1.Font = new Font("Segoe UI", (float)9);
-            lblUserRemote2.Font = new Font("Segoe UI", (float)9);
-            lblPasswordRemote1.Font = new Font("Segoe UI", (float)9);
-            lblPasswordRemote2.Font = new Font("Segoe UI", (float)9);
-            lblPathRemote1.Font = new Font("Segoe UI", (float)9);
-            lblPathRemote2.Font = new Font("Segoe UI", (float)9);
-            btnRemoteDownload1.Font = new Font("Segoe UI", (float)9);
-            btnRemoteDownload2.Font = new Font("Segoe UI", (float)9);
+            RdbRemoteConfiguration1.Font = new Font("Segoe UI", 9);
+            RdbRemoteConfiguration2.Font = new Font("Segoe UI", 9);
+            lblFileTypeRemote1.Font = new Font("Segoe UI", 9);
+            lblFileTypeRemote2.Font = new Font("Segoe UI", 9);
+            lblServerIPRemote1.Font = new Font("Segoe UI", 9);
+            lblServerIPRemote2.Font = new Font("Segoe UI", 9);
+            lblPortRemote1.Font = new Font("Segoe UI", 9);
+            lblPortRemote2.Font = new Font("Segoe UI", 9);
+            lblUserRemote1.Font = new Font("Segoe UI", 9);
+            lblUserRemote2.Font = new Font("Segoe UI", 9);
+            lblPasswordRemote1.Font = new Font("Segoe UI", 9);
+            lblPasswordRemote2.Font = new Font("Segoe UI", 9);
+            lblPathRemote1.Font = new Font("Segoe UI", 9);
+            lblPathRemote2.Font = new Font("Segoe UI", 9);
+            btnRemoteDownload1.Font = new Font("Segoe UI", 9);
+            btnRemoteDownload2.Font = new Font("Segoe UI", 9);
 
-            grpbOptions.Font = new Font("Segoe UI", (float)9);
-            chkbxCYMEMEXIdentifiers.Font = new Font("Segoe UI", (float)9);
-            BtnAccept.Font = new Font("Segoe UI", (float)9, FontStyle.Regular);
-            BtnCancel.Font = new Font("Segoe UI", (float)9, FontStyle.Regular);
+            grpbOptions.Font = new Font("Segoe UI", 9);
+            chkbxCYMEMEXIdentifiers.Font = new Font("Segoe UI", 9);
+            BtnAccept.Font = new Font("Segoe UI", 9, FontStyle.Regular);
+            BtnCancel.Font = new Font("Segoe UI", 9, FontStyle.Regular);
             //Fonts of the form
         }
         #endregion FORM CONSTRUCTOR

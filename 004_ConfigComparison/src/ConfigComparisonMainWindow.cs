@@ -394,9 +394,9 @@ namespace ConfigComparison
             #region their configuration windows
 
             // Panel Conf 1
-            this.treeViewConf1.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+            this.treeViewConf1.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
                         | System.Windows.Forms.AnchorStyles.Left)
-                        | System.Windows.Forms.AnchorStyles.Right)));
+                        | System.Windows.Forms.AnchorStyles.Right);
             // With OwnerDrawText, the tree raises DrawNode for each node's text, which the
             // DrawNode handlers paint from the colour dictionaries. Lines, buttons and icons are
             // still drawn by the control.
@@ -417,9 +417,9 @@ namespace ConfigComparison
             this.treeViewConf1.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.treeViewConf1_AfterExpandOrCollapseOrSelect);
 
             // Panel Conf 2
-            this.treeViewConf2.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+            this.treeViewConf2.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
                         | System.Windows.Forms.AnchorStyles.Left)
-                        | System.Windows.Forms.AnchorStyles.Right)));
+                        | System.Windows.Forms.AnchorStyles.Right);
             this.treeViewConf2.DrawMode = System.Windows.Forms.TreeViewDrawMode.OwnerDrawText;
             this.treeViewConf2.Indent = 61;
             this.treeViewConf2.Margin = new System.Windows.Forms.Padding(2);
