@@ -922,7 +922,7 @@ namespace ConfigToolCommons.Functions
 							DataUnit sDeviceDPF = DataOperators.GetReferencedElement("%$.devicePreferences%", IEDTCF, false, true);
 							if (sDeviceDPF != null)
 							{
-								((CompositePresentationEvent<Cymemex.Common.ResourceLibrary.ResultOpInfo>)EventAggregator.GetEvent<EndOperationEvent>()).Subscribe(DPFValidate);
+								EventAggregator.GetEvent<EndOperationEvent>().Subscribe(DPFValidate);
 								GlobalCommands.CallImportDevicePreferenceEvent(IEDTCF, fileNameDPF, sDeviceDPF, false);
 								flagError = false;
 							}
@@ -1015,13 +1015,13 @@ namespace ConfigToolCommons.Functions
 
 					Mouse.OverrideCursor = null;
 				}
-				((CompositePresentationEvent<object>)EventAggregator.GetEvent<FinCLIModeEvent>()).Publish(Constants.UpdateTCFFileError);
+				EventAggregator.GetEvent<FinCLIModeEvent>().Publish(Constants.UpdateTCFFileError);
 			}
 			else // si no hay error 
 			{
 				if (!GlobalVariables.CLIMode)
 				{
-					((CompositePresentationEvent<string>)EventAggregator.GetEvent<OpenFileEvent>()).Publish("");
+					EventAggregator.GetEvent<OpenFileEvent>().Publish("");
 					TCFView.CloseAction();
 				}
 			}
@@ -1402,7 +1402,7 @@ namespace ConfigToolCommons.Functions
 				DataUnit sDeviceDPF = DataOperators.GetReferencedElement("%$.devicePreferences%", IEDTCF, false, true);
 				if (sDeviceDPF != null)
 				{
-					((CompositePresentationEvent<Cymemex.Common.ResourceLibrary.ResultOpInfo>)EventAggregator.GetEvent<EndOperationEvent>()).Subscribe(DPFValidate);
+					EventAggregator.GetEvent<EndOperationEvent>().Subscribe(DPFValidate);
 					GlobalCommands.CallImportDevicePreferenceEvent(IEDTCF, fileNameDPF, sDeviceDPF, false);
 				}
 			}
@@ -1482,7 +1482,7 @@ namespace ConfigToolCommons.Functions
 				{
 					if (!GlobalVariables.CLIMode)
 					{
-						((CompositePresentationEvent<string>)EventAggregator.GetEvent<OpenFileEvent>()).Publish("");
+						EventAggregator.GetEvent<OpenFileEvent>().Publish("");
 						TCFView.CloseAction();
 					}
 				}
@@ -1499,7 +1499,7 @@ namespace ConfigToolCommons.Functions
 					Mouse.OverrideCursor = null;
 				}
 
-				((CompositePresentationEvent<object>)EventAggregator.GetEvent<FinCLIModeEvent>()).Publish(Constants.CreateTCFFileError);
+				EventAggregator.GetEvent<FinCLIModeEvent>().Publish(Constants.CreateTCFFileError);
 			}
 
 			return !flagError;
@@ -1581,7 +1581,7 @@ namespace ConfigToolCommons.Functions
 		/// </summary>
 		private static void DPFValidate(ResultOpInfo resInfo)
 		{
-			((CompositePresentationEvent<ResultOpInfo>)EventAggregator.GetEvent<EndOperationEvent>()).Unsubscribe(DPFValidate);
+			EventAggregator.GetEvent<EndOperationEvent>().Unsubscribe(DPFValidate);
 			if (resInfo.success == true)
 			{
 				Mouse.OverrideCursor = Cursors.Wait;
@@ -1597,7 +1597,7 @@ namespace ConfigToolCommons.Functions
 			else
 			{
 				CentralConsoleAndErrorManager.AddErrorCLIMode("[" + Constants.DPFValidationError + "] " + UITextLookupConverter.Traduccion(Constants.ErrorCodes[Constants.DPFValidationError]), CentralConsoleAndErrorManager.ErrorType.ERROR);
-				((CompositePresentationEvent<object>)EventAggregator.GetEvent<FinCLIModeEvent>()).Publish(Constants.DPFValidationError);
+				EventAggregator.GetEvent<FinCLIModeEvent>().Publish(Constants.DPFValidationError);
 			}
 		}
 
