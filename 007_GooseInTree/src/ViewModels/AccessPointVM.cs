@@ -77,7 +77,7 @@ namespace GooseInTree.ViewModels
         /// <summary>
         /// LNodes takes priority. When neither list is filled, this returns null.
         /// </summary>
-        public IEnumerable<CustomViewModelBase> Descendants => LNodes == null ? (IEnumerable < CustomViewModelBase > )LDevices : (IEnumerable<CustomViewModelBase>) LNodes;
+        public IEnumerable<CustomViewModelBase> Descendants => LNodes == null ? LDevices : LNodes;
         #endregion
     }
 }
