@@ -33,7 +33,7 @@ namespace IECConfig.ViewModels
         {
             get
             {
-                return Items.Any() ? Items.Cast<BaseSubscriptionVM>().All(subscr => subscr.IsComplete) : (bool?)null;
+                return Items.Any() ? Items.Cast<BaseSubscriptionVM>().All(subscr => subscr.IsComplete) : null;
             }
         }
 

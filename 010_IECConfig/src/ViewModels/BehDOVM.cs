@@ -31,7 +31,7 @@ namespace IECConfig.ViewModels
             DOVM.UserDOI.DAI.AddRange(signalsList.SignalsListDAIs);
             // The int id is calculated only after both lists are merged, so it covers every DAI
             // that gets saved.
-            DOVM.UserDOI.CalculateIntId((tUnNaming)DOVM.DOIorSDI);
+            DOVM.UserDOI.CalculateIntId(DOVM.DOIorSDI);
             DOVM.SaveUserDOI();
         }
     }

@@ -78,9 +78,9 @@ namespace IECConfig.ViewModels
                 var listPossibleValues = Enum.GetNames(typeof(tRedProtEnum));
 
                 Children.Add(new IECAttributeVM("AccessPoint Name", () => Model.apName));
-                Children.Add(new IECAttributeVM("Ip", () => IP?.Value, IP == null ? (SetValue)null : val => { IP.Value = val == null ? "" : val.ToString(); }) { BType = "IPv4" });
-                Children.Add(new IECAttributeVM("Subnet", () => IPSUBNET?.Value, IPSUBNET == null ? (SetValue)null : val => { IPSUBNET.Value = val == null ? "" : val.ToString(); }) { BType = "IPv4" });
-                Children.Add(new IECAttributeVM("Gateway", () => IPGATEWAY?.Value, IPGATEWAY == null ? (SetValue)null : val => { IPGATEWAY.Value = val == null ? "" : val.ToString(); }) { BType = "IPv4" });
+                Children.Add(new IECAttributeVM("Ip", () => IP?.Value, IP == null ? null : val => { IP.Value = val == null ? "" : val.ToString(); }) { BType = "IPv4" });
+                Children.Add(new IECAttributeVM("Subnet", () => IPSUBNET?.Value, IPSUBNET == null ? null : val => { IPSUBNET.Value = val == null ? "" : val.ToString(); }) { BType = "IPv4" });
+                Children.Add(new IECAttributeVM("Gateway", () => IPGATEWAY?.Value, IPGATEWAY == null ? null : val => { IPGATEWAY.Value = val == null ? "" : val.ToString(); }) { BType = "IPv4" });
                 Children.Add(new IECAttributeVM("Redundancy", () => GetRedundancy(), setValue, listPossibleValues));
                 Children.Add(new IECAttributeVM("Subnetwork", () => GetSubNet(ied)));
 
@@ -105,13 +105,13 @@ namespace IECConfig.ViewModels
                 // The profile group is found by Id "ports" here but by Name "ports" further down,
                 // so both must hold that text.
                 var complexAttrs =
-                    ((Cymemex.Common.ICFDataManager.Models.Group)ied.Features).Groups.Single(c => c.Id == "ports").ComplexAttributes.SingleOrDefault(cat => cat.Attributes.Single(at => at.Id == "AP").Value.Equals(ap.apName));
+                    ied.Features.Groups.Single(c => c.Id == "ports").ComplexAttributes.SingleOrDefault(cat => cat.Attributes.Single(at => at.Id == "AP").Value.Equals(ap.apName));
                 // Every access point being edited needs an entry in the profile's ports group.
                 if (complexAttrs == null) throw new Exception("IDF profile incomplete");
                 if (complexAttrs.GetAttribByName("Main").Value.Equals("true"))
                 {
                     var lan = complexAttrs.GetAttribByName("Associated")._value;
-                    var LineBoardcomplexAttribute = ((Cymemex.Common.ICFDataManager.Models.Group)ied.Features).Groups.SingleOrDefault(grp => grp.Name == "ports").ComplexAttributes.SingleOrDefault(cat => cat.Id == lan);
+                    var LineBoardcomplexAttribute = ied.Features.Groups.SingleOrDefault(grp => grp.Name == "ports").ComplexAttributes.SingleOrDefault(cat => cat.Id == lan);
                     if (LineBoardcomplexAttribute != null)
                     {
                         var apToRemove = LineBoardcomplexAttribute.GetAttribByName("AP").Value.ToString();

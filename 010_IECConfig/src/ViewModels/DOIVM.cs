@@ -274,13 +274,13 @@ namespace IECConfig.ViewModels
             this.dynDOVM = dynDOVM;
             UserCDC dynUserCdc = dynDOVM.UserCDC;
             dynDOVM.InitializeUserDOI(MainViewModel.IED, dynUserCdc);
-            IEnumerable<tDA> dtTemplateUserCdcDAs = ((CustomViewModel<tDOType>) dynDOVM).Model.Items.OfType<tDA>();
+            IEnumerable<tDA> dtTemplateUserCdcDAs = dynDOVM.Model.Items.OfType<tDA>();
             // Attributes with the DC functional constraint come first and are bound to the
             // template DAI directly.
             foreach (tDA iedUserCdcDA in dtTemplateUserCdcDAs.Where(da => da.fc == tFCEnum.DC))
             {
-                tDAI iedDai = dynDOVM.GetDAI(((tAbstractDataAttribute) iedUserCdcDA).name);
-                Children.Add(new IECAttributeVM(iedDai.name, iedDai, (tAbstractDataAttribute) iedUserCdcDA));
+                tDAI iedDai = dynDOVM.GetDAI(iedUserCdcDA.name);
+                Children.Add(new IECAttributeVM(iedDai.name, iedDai, iedUserCdcDA));
             }
 
             foreach (AT at in dynUserCdc.At)
@@ -347,7 +347,7 @@ namespace IECConfig.ViewModels
                     else if (dtTemplateUserCdcDAs.Any(da => at.Name.StartsWith(da.name)))
                     {
                         tDAI dai = dynDOVM.GetDAI(at.Name);
-                        tAbstractDataAttribute iedUserCdcDA = ((CustomViewModel<tDOType>) dynDOVM).Model.GetDA(MainViewModel.IED.RelatedSCL.DataTypeTemplates, at.Name);
+                        tAbstractDataAttribute iedUserCdcDA = dynDOVM.Model.GetDA(MainViewModel.IED.RelatedSCL.DataTypeTemplates, at.Name);
                         if (dai != null)
                         {
                             if (at.Type == "61850Ref")

@@ -27,7 +27,7 @@ namespace IECConfig.ViewModels
         {
             // The device's advertised attribute limit for a data set; Drop refuses any insertion
             // that would push the member count past it.
-            maxFCDAs = ((tServiceWithMaxAndMaxAttributes) MainViewModel.ParentIED.Services.ConfDataSet).maxAttributes;
+            maxFCDAs = MainViewModel.ParentIED.Services.ConfDataSet.maxAttributes;
             Desc = "FCDAResGrp".Traduccion();
             Model = dataSet;
             // A data set read without members has no FCDA array; it gets an empty one, as a new

@@ -33,8 +33,8 @@ namespace IECConfig.ViewModels
             List<tFCEnum> allowedfcs = ExtMthdsICF.GetAllowedFCsForGCBs(MainViewModel.IED);
             // Only data sets whose every member has a functional constraint allowed for these
             // blocks are offered. A data set with no members passes the All check and is listed.
-            IEnumerable<string> dataSetNames = ((tAnyLN)Parent.LN).DataSet == null ? Enumerable.Empty<string>() :
-                from ds in ((tAnyLN)Parent.LN).DataSet
+            IEnumerable<string> dataSetNames = Parent.LN.DataSet == null ? Enumerable.Empty<string>() :
+                from ds in Parent.LN.DataSet
                 where ds.FCDA == null || ds.FCDA.All(fcda => allowedfcs.Contains(fcda.fc))
                 select ds.name;
             // The uniqueness check runs against all block names in the logical node, including

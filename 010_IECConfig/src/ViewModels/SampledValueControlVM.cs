@@ -32,7 +32,7 @@ namespace IECConfig.ViewModels
         }
         internal void LoadData()
         {
-            Attributes.Add(new IECAttributeVM("ConfRev", () => ((tControlWithIEDName)Model).confRev, null, (CheckValue)null));
+            Attributes.Add(new IECAttributeVM("ConfRev", () => Model.confRev, null, (CheckValue)null));
             // This line dereferences RelatedSCL before the null check on the next line, so that
             // check cannot protect an SCL-less IED here.
             var ied = MainViewModel.IED.RelatedSCL.IED[0];
@@ -43,7 +43,7 @@ namespace IECConfig.ViewModels
             IEnumerable<string> sourceValuesAP = MainViewModel.IED.RelatedSCL != null ? MainViewModel.IED.RelatedSCL.GetConnectedAP(MainViewModel.ParentIED.name).Select(ds => ds.apName).ToList() : Enumerable.Empty<string>();
             Attributes.Add(new IECAttributeVM("AppConected", () => GetAP(), ChangeAPLocal, sourceValuesAP));
 
-            Items.Add(SmvData = new SampledValueControlDataVM(this, Model as tSampledValueControl));
+            Items.Add(SmvData = new SampledValueControlDataVM(this, Model));
             Items.Add(OptFields = new SampledValueOptFieldsVM(this, Model.SmvOpts));
             // The SMV entry is looked up by IED name, logical device instance and block name, so
             // it must be resolved after Model is assigned.
