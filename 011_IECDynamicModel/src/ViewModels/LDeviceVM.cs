@@ -47,10 +47,10 @@ namespace IECDynamicModel.ViewModels
         {
             // Shows inst followed by desc, or by ldName when desc is null; with inst "LD0" and no
             // desc this gives "LD0  " plus ldName.
-            get { return this.Model.inst + "  " + (((tUnNaming)Model).desc ?? this.Model.ldName); }
+            get { return this.Model.inst + "  " + (Model.desc ?? this.Model.ldName); }
             set
             {
-                ((tUnNaming)Model).desc = value;
+                Model.desc = value;
                 OnPropertyChanged("Desc");
             }
         }

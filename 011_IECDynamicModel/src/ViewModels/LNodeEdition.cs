@@ -63,7 +63,7 @@ namespace IECDynamicModel.ViewModels
             SelectedLNClassName = lnodeVM.LNclassNSD.Name;
             // int.Parse throws on a non-numeric Inst. An empty Inst maps to 0.
             selectedInst = string.IsNullOrEmpty(lnodeVM.Inst) ? 0 : int.Parse(lnodeVM.Inst);
-            SelectedLNDesc = (lnodeVM.Model as tUnNaming).desc;
+            SelectedLNDesc = lnodeVM.Model.desc;
             SelectedPrefix = lnodeVM.Prefix;
             IsPrefInstClassEnabled = !(lnodeVM.Model is tLN0);
             // Each existing DO is matched by exact name. An extended ("E") DO not found in the

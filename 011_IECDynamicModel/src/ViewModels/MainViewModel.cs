@@ -294,10 +294,10 @@ namespace IECDynamicModel.ViewModels
                     }
                     else if (v.MappedElement != null)
                     {
-                        doNode.type = ((tIDNaming)v.MappedElement.Model).id;
+                        doNode.type = v.MappedElement.Model.id;
                         // A mapped DO keeps the predefined model's DO type id, so that type and
                         // its dependencies are copied into the user's templates.
-                        SCL.DataTypeTemplates.ImportDOType(predefinedModel.dataTypeTemplates, ((tIDNaming)v.MappedElement.Model).id);
+                        SCL.DataTypeTemplates.ImportDOType(predefinedModel.dataTypeTemplates, v.MappedElement.Model.id);
                     }
                     else
                     {
