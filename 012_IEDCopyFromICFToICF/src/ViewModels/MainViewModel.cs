@@ -71,7 +71,7 @@ namespace IEDCopyFromICFToICF.ViewModels
 
             // Single throws if the header has no "ConfigInfo" group or no "configName" attribute,
             // or has more than one of either.
-            this.ConfigName = fileName + "  -  " + ((Group)((Header)icfExterno.Header).Info).Groups.Single(grp => grp.Name == "ConfigInfo").Attributes.Single(at => at.Id == "configName").Value;
+            this.ConfigName = fileName + "  -  " + icfExterno.Header.Info.Groups.Single(grp => grp.Name == "ConfigInfo").Attributes.Single(at => at.Id == "configName").Value;
 
             this.iedsGroup = DataOperators.GetReferencedElement("%$.References.IEDRefGrp.IEDs.IEDGrp%", targetUCS, false, true) as RsGroup;
             // One target group per entry in SubstSignalGroupsRefs, in the same order.
