@@ -62,12 +62,12 @@ namespace IEDFeatures.Views
                 if (RefTreeDropSources.Where(newr => newr.Scope == "IED").All(newr => newr.GetParent<IED>() == targetAttribParentIED))// All refs are in the same IED
                 {
                     targetAttrib.SetGroupOfElementAsSelected();
-                    var suportedTypes = ((DataUnit)targetAttrib.ModelAtrib).reftype.Split(',');
+                    var suportedTypes = targetAttrib.ModelAtrib.reftype.Split(',');
 
                     // A reftype of "*" accepts any reference. Otherwise reftype is a
                     // comma-separated list, and each source's _userdata must start with one entry.
                     // If the list contains "Image", every source passes.
-                    if ((((DataUnit)targetAttrib.ModelAtrib).reftype == "*") || RefTreeDropSources.All(r => suportedTypes.Any(st => r._userdata.ToString().StartsWith(st) || st == "Image")))
+                    if ((targetAttrib.ModelAtrib.reftype == "*") || RefTreeDropSources.All(r => suportedTypes.Any(st => r._userdata.ToString().StartsWith(st) || st == "Image")))
                     {
                         // With Ctrl held, the first source is written into the group's dummy item.
                         // Copy is offered only if the group can take another item. Without Ctrl,
@@ -94,7 +94,7 @@ namespace IEDFeatures.Views
                     // Reftypes not listed here reject drops from the SCL tree. The _ST, _MX and
                     // _MX_BCR types also need a non-empty DAName, so entries without one are
                     // refused.
-                    switch (((DataUnit)targetAttrib.ModelAtrib).reftype)
+                    switch (targetAttrib.ModelAtrib.reftype)
                     {
                         case "tDatoCID":
                             res = true;
@@ -120,7 +120,7 @@ namespace IEDFeatures.Views
                         e.Effects = DragDropEffects.Copy;
                 }
             }
-            else if (e.Data.GetDataPresent("FromGooseInTree") && ((DataUnit)targetAttrib.ModelAtrib).reftype == "tDatoCID")
+            else if (e.Data.GetDataPresent("FromGooseInTree") && targetAttrib.ModelAtrib.reftype == "tDatoCID")
             {
                 var FromGooseInTree = e.Data.GetData("FromGooseInTree") as List<FCDAVM>;
                 if (FromGooseInTree != null && FromGooseInTree.Any())
@@ -184,7 +184,7 @@ namespace IEDFeatures.Views
             }
             else if (e.Data.GetDataPresent("FromLNodesTree"))
             {
-                if (((DataUnit)targetAttrib.ModelAtrib).Id == "ClientLN")
+                if (targetAttrib.ModelAtrib.Id == "ClientLN")
                     e.Effects = DragDropEffects.Move;
             }
             
@@ -267,7 +267,7 @@ namespace IEDFeatures.Views
                 var sTdropsources = (IEnumerable<IFCDA>)e.Data.GetData("FromSCLTree");
                 if (sTdropsources.Any())
                 {
-                    switch (((DataUnit)targetAttrib.ModelAtrib).reftype)
+                    switch (targetAttrib.ModelAtrib.reftype)
                     {
                         case "tDatoCID":
                             IED61850Particular.AddFCDAItem(targetAttrib.GetParent<StereotypedGroup>(), sTdropsources);
