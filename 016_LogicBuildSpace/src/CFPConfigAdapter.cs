@@ -185,7 +185,7 @@ namespace LogicBuildSpace
                     var freeAttrib = SetGGIOXX_ElementsofThisDataType.FirstOrDefault(it => (it.getAllChildren.OfType<Attrib>().SingleOrDefault(at => at.Id == "SignalRef")).Value.ToString() == string.Empty);
                     if (freeAttrib != null)
                     {
-                        setGGIO_RG = setGGIOXXInstance as ReferenceGroup;
+                        setGGIO_RG = setGGIOXXInstance;
                         return freeAttrib.getAllChildren.OfType<Attrib>().Single(at => at.Id == "SignalRef");
                     }
                 }
@@ -216,11 +216,11 @@ namespace LogicBuildSpace
             switch (dataType)
             {
                 case 0: // analog
-                    return (setGGIORefGrp.getAllChildren.OfType<ReferenceGroup>().Single(rg => rg.Id == "AnalogueSettingsRefGrp") as ReferenceGroup).ResourceGroups[0].Groups[0].getAllChildren;
+                    return setGGIORefGrp.getAllChildren.OfType<ReferenceGroup>().Single(rg => rg.Id == "AnalogueSettingsRefGrp").ResourceGroups[0].Groups[0].getAllChildren;
                 case 1: // integer
-                    return (setGGIORefGrp.getAllChildren.OfType<ReferenceGroup>().Single(rg => rg.Id == "IntegerSettingsRefGrp") as ReferenceGroup).ResourceGroups[0].Groups[0].getAllChildren;
+                    return setGGIORefGrp.getAllChildren.OfType<ReferenceGroup>().Single(rg => rg.Id == "IntegerSettingsRefGrp").ResourceGroups[0].Groups[0].getAllChildren;
                 case 3: // logic
-                    return (setGGIORefGrp.getAllChildren.OfType<ReferenceGroup>().Single(rg => rg.Id == "LogicSettingsRefGrp") as ReferenceGroup).ResourceGroups[0].Groups[0].getAllChildren;
+                    return setGGIORefGrp.getAllChildren.OfType<ReferenceGroup>().Single(rg => rg.Id == "LogicSettingsRefGrp").ResourceGroups[0].Groups[0].getAllChildren;
                 // Any other data type has no slot list, so callers treat it as having no free
                 // slot.
                 default:

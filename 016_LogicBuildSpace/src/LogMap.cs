@@ -119,8 +119,8 @@ namespace LogicBuildSpace
       logMapTxt.AppendLine(idSigDigUsed.ToString());
       // Each feature lookup uses Single, so the ResourcesOffset group and each attribute must
       // occur exactly once or an exception escapes this method.
-      UInt16 UserSDoff = Convert.ToUInt16(((Attrib)((Group)ied.Features).Groups.Where(grp => grp.Name == "ResourcesOffset").Single().Attributes.Where(att => att.Name == "UserSD_Offset").Single()).Value.ToString());
-      UInt16 UserSDmax = Convert.ToUInt16(((Attrib)((Group)ied.Features).Groups.Where(grp=>grp.Name == "ResourcesOffset").Single().Attributes.Where(att=>att.Name == "UserSD_Maxnum").Single()).Value.ToString());
+      UInt16 UserSDoff = Convert.ToUInt16(ied.Features.Groups.Where(grp => grp.Name == "ResourcesOffset").Single().Attributes.Where(att => att.Name == "UserSD_Offset").Single().Value.ToString());
+      UInt16 UserSDmax = Convert.ToUInt16(ied.Features.Groups.Where(grp=>grp.Name == "ResourcesOffset").Single().Attributes.Where(att=>att.Name == "UserSD_Maxnum").Single().Value.ToString());
       // Highest valid id is offset plus count minus one, e.g. offset 100 and max 50 give 149.
       LogMapStream.Write(Convert.ToUInt16(UserSDoff + UserSDmax - 1)); //Máx Id permitido para Senial Digital - (getSimbol(id).Nº start)
       logMapTxt.Append("máx Id válido para Senial digital : ");
@@ -130,8 +130,8 @@ namespace LogicBuildSpace
       LogMapStream.Write(idSigDigUsed); //A Número de ID senial Analogica usado
       logMapTxt.Append("último Id Senial analógica : ");
       logMapTxt.AppendLine(idSigDigUsed.ToString());
-      UInt16 UserSAoff = Convert.ToUInt16(((Attrib)((Group)ied.Features).Groups.Where(grp => grp.Name == "ResourcesOffset").Single().Attributes.Where(att => att.Name == "UserSA_Offset").Single()).Value.ToString());
-      UInt16 UserSAmax = Convert.ToUInt16(((Attrib)((Group)ied.Features).Groups.Where(grp => grp.Name == "ResourcesOffset").Single().Attributes.Where(att => att.Name == "UserSA_Maxnum").Single()).Value.ToString());
+      UInt16 UserSAoff = Convert.ToUInt16(ied.Features.Groups.Where(grp => grp.Name == "ResourcesOffset").Single().Attributes.Where(att => att.Name == "UserSA_Offset").Single().Value.ToString());
+      UInt16 UserSAmax = Convert.ToUInt16(ied.Features.Groups.Where(grp => grp.Name == "ResourcesOffset").Single().Attributes.Where(att => att.Name == "UserSA_Maxnum").Single().Value.ToString());
       LogMapStream.Write(Convert.ToUInt16(UserSAoff + UserSAmax - 1)); //Máx Id permitido para Senial Analógica - (getSimbol(id).Nº start)
       logMapTxt.Append("máx Id válido para Senial analógica : ");
       logMapTxt.AppendLine((UserSAoff + UserSAmax - 1).ToString());

@@ -64,7 +64,7 @@ namespace LogicBuildSpace
                     // taken in Order. The result therefore depends on this filter and sort and not
                     // on the raw Order value. SingleOrDefault throws if more than one "Panel"
                     // screen exists.
-                    hmiDataObjsList = ((SVG)LEDPanels.getAllChildren.OfType<SVG>().SingleOrDefault(svg => svg._screenType == "Panel")).getAllChildren.OfType<HMIDataObject>()
+                    hmiDataObjsList = LEDPanels.getAllChildren.OfType<SVG>().SingleOrDefault(svg => svg._screenType == "Panel").getAllChildren.OfType<HMIDataObject>()
                                                  .Where(hmd => (hmd.Attributes.SingleOrDefault(at => at.Id == "link")).Value.ToString() != string.Empty)  // seleccionamos solo las que estan vinculadas a alguna pagina
                                                  .OrderBy(hmd => hmd.Order).ToList();
                     // FindIndex returns -1 when no linked panel entry points at this diagram, and
@@ -143,7 +143,7 @@ namespace LogicBuildSpace
             dataCFG.WriteLine(Coord_CFG_X1.ToString(Constants.cultureNeutral) + "," + Coord_CFG_Y1.ToString(Constants.cultureNeutral) + ",//Coord. de la línea en la posición");
 
             // Acceder a la línea del diagrama unifilar vinculado y calcular su tamaño
-            var relatedSLD = (SVG)(page.Parent.getAllChildren.OfType<SVG>().SingleOrDefault(svg => svg.IsSLD));
+            var relatedSLD = page.Parent.getAllChildren.OfType<SVG>().SingleOrDefault(svg => svg.IsSLD);
             // The line's copy on the diagram is keyed as "pageId.lineId".
             lineElement sldLne = SVGManager.GetGraphElementFromSVGByRef(relatedSLD, page.Id + '.' + line.Id) as lineElement;
 

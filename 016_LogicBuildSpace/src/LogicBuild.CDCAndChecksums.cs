@@ -49,7 +49,7 @@ namespace LogicBuildSpace
                 valToReturn = ((uint)(ipAddr.GetAddressBytes()[0]) << 24) |
                     ((uint)(ipAddr.GetAddressBytes()[1]) << 16) |
                     ((uint)(ipAddr.GetAddressBytes()[2]) << 8) |
-                    ((uint)(ipAddr.GetAddressBytes()[3]));
+                    ipAddr.GetAddressBytes()[3];
 
                 return valToReturn.ToString();
             }
@@ -466,7 +466,7 @@ namespace LogicBuildSpace
                     if (CAResumeOfSoE_FR == null)
                     {
                         CAResumeOfSoE_FR = AddNewObjectWithStereotype("#./Header/Info/Group[@id='0']/Group[@id='Checksums']#", "tCAChkSoE_FR") as ComplexAttrib;
-                        (CAResumeOfSoE_FR as DataUnit).Desc = "SoE_FR";
+                        CAResumeOfSoE_FR.Desc = "SoE_FR";
                     }
 
 
@@ -896,7 +896,7 @@ namespace LogicBuildSpace
                 if (signalTypeStr == "Analog")
                 {
                     ReferenceGroup analogGroup = DataOperators.GetReferencedElement("%$.Resources.AnalogCmds%", IED_compilandose, false, true).getAllChildren.Single(du => du.IntId == referenceIntIdStr) as ReferenceGroup;
-                    Attrib command = ((Group)analogGroup.Features).Attributes.Single(at => at.Id == signalStereotypeStr);
+                    Attrib command = analogGroup.Features.Attributes.Single(at => at.Id == signalStereotypeStr);
                     return (command.ReferencedElement.IntId);
                 }
 

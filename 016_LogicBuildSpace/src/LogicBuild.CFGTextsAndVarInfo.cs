@@ -269,7 +269,7 @@ namespace LogicBuildSpace
 
                 // Convert.ToUInt16 throws OverflowException once the position passes 65535. That
                 // exception lands in the catch below.
-                CMPVarInfo varInfo = new CMPVarInfo((uint)Convert.ToUInt16(FlujoBytesTrabajo.Count() + VarOffset),
+                CMPVarInfo varInfo = new CMPVarInfo(Convert.ToUInt16(FlujoBytesTrabajo.Count() + VarOffset),
                                     varSigned,
                                     Convert.ToUInt16(CurrentBuildAction.BlockCode),
                                     Convert.ToUInt16(CurrentBuildAction.BlockSubCode),

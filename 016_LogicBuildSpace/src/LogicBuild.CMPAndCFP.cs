@@ -222,7 +222,7 @@ namespace LogicBuildSpace
                             // Each char is written as a single byte, so the character counts used
                             // in LengthTexts match the bytes written only while the texts fit in
                             // one byte per char.
-                            WriteInListFunctions.WriteUchar(FlujoBytesSalida, (int)c);
+                            WriteInListFunctions.WriteUchar(FlujoBytesSalida, c);
                             Pos_Aux++;
                         }
                         WriteInListFunctions.WriteUchar(FlujoBytesSalida, 0);

@@ -103,7 +103,7 @@ namespace LogicBuildSpace
                         // pointing at target X ends up as "%$.HMI.SLDsList.HMI_BLK_X%".
                         linkedId += ObtValor(d[22], 0) + "%";
                         if ((dataObj.getAllChildren.OfType<Cymemex.Common.ICFDataManager.Models.Attrib>()
-                            .Where(att => ((Cymemex.Common.ICFDataManager.Models.DataUnit)att).Name == Constants.TagAttrib_linkedID)) !=null)
+                            .Where(att => att.Name == Constants.TagAttrib_linkedID)) !=null)
                         {
                             (dataObj as Cymemex.Common.ICFDataManager.Models.HMIDataObject).SetAttribValueByName(Cymemex.Common.ResourceLibrary.Constants.TagAttrib_linkedID, linkedId);
                         }
@@ -669,7 +669,7 @@ namespace LogicBuildSpace
                         {
                             foreach (IICFElement elementInColumn in handlelist)
                             {
-                                var aux = (elementInColumn as DataUnit).GetAllChildrenDeep().OfType<Attrib>().Where(at => ((DataUnit)at).Name == AttribName).Select(val => val._value).Distinct().ToList();
+                                var aux = (elementInColumn as DataUnit).GetAllChildrenDeep().OfType<Attrib>().Where(at => at.Name == AttribName).Select(val => val._value).Distinct().ToList();
                                 if (aux != null)
                                     foreach (string value in aux)
                                     {
@@ -687,7 +687,7 @@ namespace LogicBuildSpace
                     // A single handle counts the distinct values among the attributes with that
                     // name anywhere below it.
                     list_of_values = (GetIICFElementFromString(d[0], IED_compilandose) as DataUnit).GetAllChildrenDeep().OfType<Attrib>()
-                                        .Where(at => ((DataUnit)at).Name == AttribName).Select(val => val._value).Distinct().ToList();
+                                        .Where(at => at.Name == AttribName).Select(val => val._value).Distinct().ToList();
                     if (list_of_values != null) count = list_of_values.Count();
                 }
 

@@ -49,9 +49,9 @@ namespace LogicBuildSpace
                 // Any search type other than exactly "intId" returns the second tuple element, the
                 // path.
                 if (strSearchType == "intId")
-                    return (string)doiMapping[iSelectedDOI].Item1;
+                    return doiMapping[iSelectedDOI].Item1;
                 else
-                    return (string)doiMapping[iSelectedDOI].Item2;
+                    return doiMapping[iSelectedDOI].Item2;
             }
             else
             {
@@ -793,7 +793,7 @@ namespace LogicBuildSpace
 
             if (iselement != null)
             {
-                string referenceToElement = DataOperators.GetReferenceToElement(iselement as DataUnit, (IED_compilandose as DataUnit));
+                string referenceToElement = DataOperators.GetReferenceToElement(iselement as DataUnit, IED_compilandose);
                 CFPConfigAdapter.AddToSettingsUsedIn61850Dicco(settingName, referenceToElement, IED_compilandose);
                 return RESULT_OK;
             }

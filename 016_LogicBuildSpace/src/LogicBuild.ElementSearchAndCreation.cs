@@ -136,7 +136,7 @@ namespace LogicBuildSpace
                             // descendant Attrib with both the given name and value. A candidate
                             // whose attribute has a null _value throws, and the empty catch skips
                             // that candidate silently.
-                            if(e.GetAllChildrenDeep().OfType<Attrib>().Where(at => ((DataUnit)at).Name.Trim() == Attrib_name && at._value.Trim() == Attrib_value).FirstOrDefault()!=null)
+                            if(e.GetAllChildrenDeep().OfType<Attrib>().Where(at => at.Name.Trim() == Attrib_name && at._value.Trim() == Attrib_value).FirstOrDefault()!=null)
                             {
                                 this.BuildMetaRef.Set(id, e);
                                 return(e.Name);
@@ -189,7 +189,7 @@ namespace LogicBuildSpace
                     // If no child has the name, or the child is not an Attrib, the result is null
                     // and .Value throws. SingleOrDefault also throws when two children share the
                     // name. None of these is caught here.
-                    value = ((DataUnit)((IICFElement)o).getAllChildren.SingleOrDefault(chl => chl.Name.Trim() == nom_Attrib.Trim())  as Attrib).Value.ToString();
+                    value = (((IICFElement)o).getAllChildren.SingleOrDefault(chl => chl.Name.Trim() == nom_Attrib.Trim())  as Attrib).Value.ToString();
                 }
 
             }

@@ -345,7 +345,7 @@ namespace LogicBuildSpace
                     case "char":
                         if (valor.Length == 1 && !char.IsDigit(valor[0]))
                         {
-                            WriteInListFunctions.WriteUchar(flujo, (int)valor[0]);
+                            WriteInListFunctions.WriteUchar(flujo, valor[0]);
                             return true;
                         }
                         if (!LeeEntero(valor, sbyte.MinValue, byte.MaxValue, out entero))

@@ -352,12 +352,12 @@ namespace LogicBuildSpace
             string[] aux0List = s.SpecialSplitCSVParam();
             // Single throws unless exactly one resource group has the Id "Dig". Only groups of
             // kind "Set" are read.
-            IEnumerable<RsGroup> iicfDigSigs = (IED_compilandose.Resources.getAllChildren.OfType<ResourceGroup>().Single(el => ((ResourceGroup)el).Id == "Dig")).getAllChildren.OfType<RsGroup>().Where(rs => ((RsGroup)rs).ValKind.ToString() == "Set");
+            IEnumerable<RsGroup> iicfDigSigs = (IED_compilandose.Resources.getAllChildren.OfType<ResourceGroup>().Single(el => el.Id == "Dig")).getAllChildren.OfType<RsGroup>().Where(rs => rs.ValKind.ToString() == "Set");
             foreach (RsGroup rsGrup in iicfDigSigs) //it's a gsegroup
             {
                 // Only items with ShowEdit "true" are counted, and this count opens the section as
                 // its header line.
-                cuantos += rsGrup.Items.Where(it => ((Item)it).ShowEdit == "true").Count();
+                cuantos += rsGrup.Items.Where(it => it.ShowEdit == "true").Count();
             }
             cfpString += cuantos + " #Number of digital signals" + Constants.NewLineLineFeedString;
             WriteCFPUserDigitalSignals(ref cfpString, iicfDigSigs);
@@ -383,10 +383,10 @@ namespace LogicBuildSpace
             CYMEMEXRegisterTime.StopAndLog(stopwatch);
             numDigValues = relayModifedDigSig.Count();
 
-            IEnumerable<RsGroup> iicfDigSigs = (IED_compilandose.Resources.getAllChildren.OfType<ResourceGroup>().Single(el => ((ResourceGroup)el).Id == "Dig")).getAllChildren.OfType<RsGroup>().Where(rs => ((RsGroup)rs).ValKind.ToString() == "Set");
+            IEnumerable<RsGroup> iicfDigSigs = (IED_compilandose.Resources.getAllChildren.OfType<ResourceGroup>().Single(el => el.Id == "Dig")).getAllChildren.OfType<RsGroup>().Where(rs => rs.ValKind.ToString() == "Set");
             foreach (RsGroup rsGrup in iicfDigSigs) //it's a gsegroup
             {
-                cuantos += rsGrup.Items.Where(it => ((Item)it).ShowEdit == "true").Count();
+                cuantos += rsGrup.Items.Where(it => it.ShowEdit == "true").Count();
             }
 
             // The header counts modified relay signals plus editable user signals, but the meta
@@ -394,7 +394,7 @@ namespace LogicBuildSpace
             cfpString += (numDigValues + cuantos) + " #Number of digital signals" + Constants.NewLineLineFeedString;
 
             // Modified signals are written in description order, before the user signals.
-            var relayFunc = relayModifedDigSig.OrderBy(it => ((Item)it)._desc);
+            var relayFunc = relayModifedDigSig.OrderBy(it => it._desc);
             //add all modified relay digital signals to the cfp string
             WriteCFPRelaysModifiedDigitalSignal((relayFunc).ToList(), ref cfpString);
             WriteCFPUserDigitalSignals(ref cfpString, iicfDigSigs);
@@ -417,10 +417,10 @@ namespace LogicBuildSpace
             {
                 // The model file is read once, and only its first IED is used. Groups of kind
                 // "Set" are skipped here and in the loop below.
-                relayDigSig = ((((ICFModel)serializer.Deserialize(reader)).IEDs[0].Resources).getAllChildren.OfType<ResourceGroup>().Single(el => ((ResourceGroup)el).Id == "Dig")).getAllChildren.OfType<RsGroup>().Where(rs => ((RsGroup)rs).ValKind.ToString() != "Set");
+                relayDigSig = ((((ICFModel)serializer.Deserialize(reader)).IEDs[0].Resources).getAllChildren.OfType<ResourceGroup>().Single(el => el.Id == "Dig")).getAllChildren.OfType<RsGroup>().Where(rs => rs.ValKind.ToString() != "Set");
             }
 
-            foreach (RsGroup relayDigRsGrp in IED_compilandose.Resources.getAllChildren.OfType<ResourceGroup>().Single(el => ((ResourceGroup)el).Id == "Dig").getAllChildren.OfType<RsGroup>().Where(rs => ((RsGroup)rs).ValKind.ToString() != "Set"))
+            foreach (RsGroup relayDigRsGrp in IED_compilandose.Resources.getAllChildren.OfType<ResourceGroup>().Single(el => el.Id == "Dig").getAllChildren.OfType<RsGroup>().Where(rs => rs.ValKind.ToString() != "Set"))
             {
                 // Single throws if the model has no group with this Id, or has more than one.
                 RsGroup rsGroupOfRelay = relayDigSig.Single(rs => rs.Id == relayDigRsGrp.Id);

@@ -482,10 +482,10 @@ namespace LogicBuildSpace
                 Fs.Write(ObtBytesString("C"), 0, 1);
                 // The block length counts the 4-byte data length and the 2-byte CRC ahead of the
                 // data, hence the +6. With 1000 bytes of data this writes 1006.
-                Fs.Write(BitConverter.GetBytes((int)DatosCMP.Length + 6), 0, 4);
-                Fs.Write(BitConverter.GetBytes((int)DatosCMP.Length), 0, 4);
+                Fs.Write(BitConverter.GetBytes(DatosCMP.Length + 6), 0, 4);
+                Fs.Write(BitConverter.GetBytes(DatosCMP.Length), 0, 4);
                 ushort ChkSum = Checksum.CRC_Zplus(DatosCMP);
-                Fs.Write(BitConverter.GetBytes((ushort)ChkSum), 0, 2);
+                Fs.Write(BitConverter.GetBytes(ChkSum), 0, 2);
                 Fs.Write(DatosCMP, 0, DatosCMP.Length);
 
                 //2º Bloque
@@ -515,7 +515,7 @@ namespace LogicBuildSpace
                 for (int i = 0; i < ConfigName.Length && i < dima; i++)
                     Fs.WriteByte((byte)ConfigName[i]);
                 for (int i = 0; i < quitarEspaciosLeyenda; i++)
-                    Fs.WriteByte((byte)0);
+                    Fs.WriteByte(0);
                 Fs.WriteByte(0);
 
                 if (Vp.Length == 0)
@@ -547,7 +547,7 @@ namespace LogicBuildSpace
                 int initialLength2 = Convert.ToInt32(wholeFile.Length);
                 byte[] buffer2 = new byte[initialLength2];             // write the required bytes
                 wholeFile.Read(buffer2, 0, initialLength2);
-                Fs.Write((byte[])(buffer2), 0, initialLength2);
+                Fs.Write(buffer2, 0, initialLength2);
                 
 
 
@@ -556,7 +556,7 @@ namespace LogicBuildSpace
 
                 // The size check runs after the file is closed, so an oversized configuration
                 // still leaves the file written on disk, even though the method returns false.
-                if (!CheckConfigurationSize(DatosCMP, (Stream)wholeFile, IED_compilandose))
+                if (!CheckConfigurationSize(DatosCMP, wholeFile, IED_compilandose))
                     return false;
 
             }

@@ -428,8 +428,8 @@ namespace LogicBuildSpace
             ushort crc = 0;
             crc = Checksum.OperacionCRC (strChecksumCID);
 
-            IICFElement itemChkCIDAtt = ZpathOperators.ZPathEvaluateGetFirst("#./Header/Info/Group[@id='0']/ComplexAttrib[@name='chkCIDAtt']#", IED_Actual) as IICFElement;
-            IICFElement itemInfo0 = ZpathOperators.ZPathEvaluateGetFirst("#./Header/Info/Group[@id='0']#", IED_Actual) as IICFElement;
+            IICFElement itemChkCIDAtt = ZpathOperators.ZPathEvaluateGetFirst("#./Header/Info/Group[@id='0']/ComplexAttrib[@name='chkCIDAtt']#", IED_Actual);
+            IICFElement itemInfo0 = ZpathOperators.ZPathEvaluateGetFirst("#./Header/Info/Group[@id='0']#", IED_Actual);
 
             DataUnit comparticionModelo = null;
 
@@ -483,8 +483,8 @@ namespace LogicBuildSpace
             ushort crc = 0;
             crc = Checksum.OperacionCRC (nodo_a_comprobar);
 
-            IICFElement itemChkCIDWithoutPrivateAtt = ZpathOperators.ZPathEvaluateGetFirst("#./Header/Info/Group[@id='0']/ComplexAttrib[@name='chkCIDAtt']#", IED_Actual) as IICFElement;
-            IICFElement itemInfo0 = ZpathOperators.ZPathEvaluateGetFirst("#./Header/Info/Group[@id='0']#", IED_Actual) as IICFElement;
+            IICFElement itemChkCIDWithoutPrivateAtt = ZpathOperators.ZPathEvaluateGetFirst("#./Header/Info/Group[@id='0']/ComplexAttrib[@name='chkCIDAtt']#", IED_Actual);
+            IICFElement itemInfo0 = ZpathOperators.ZPathEvaluateGetFirst("#./Header/Info/Group[@id='0']#", IED_Actual);
 
             // The same rule applies as for CommParams: a non-zero CRC is written and may create
             // tchkCIDAtt, while zero only clears an existing CIDWithoutPrivate value.

@@ -49,14 +49,14 @@ namespace LogicBuildSpace
             object oGraph;
             if (inCurrentPage)
             {
-                oGraph = SVGManager.GetGraphElementFromSVGByRef(parent, ((DataUnit)hmiObject).Id);
+                oGraph = SVGManager.GetGraphElementFromSVGByRef(parent, hmiObject.Id);
             }
             else
             {
                 // Outside the current page the object is looked up in the parent's single one-line
                 // SVG under the compound reference "<parent Id>.<object Id>". SingleOrDefault
                 // throws if the parent holds more than one one-line SVG.
-                oGraph = SVGManager.GetGraphElementFromSVGByRef(((System.Collections.IEnumerable)((DataUnit)parent).Parent.getAllChildren).OfType<SVG>().SingleOrDefault((SVG svg) => svg.IsSLD), string.Concat(((DataUnit)parent).Id, ".", ((DataUnit)hmiObject).Id));
+                oGraph = SVGManager.GetGraphElementFromSVGByRef(parent.Parent.getAllChildren.OfType<SVG>().SingleOrDefault((SVG svg) => svg.IsSLD), string.Concat(parent.Id, ".", hmiObject.Id));
             }
 
             // A missing graphic aborts the whole build and reports the error to both the user and
@@ -64,8 +64,8 @@ namespace LogicBuildSpace
             if (oGraph == null)
             {
                 Abortar = true;
-                AñadeAvisoUsuario(string.Concat((string)UITextLookupConverter.Traduccion("UnifilarError"), " ", ((DataUnit)parent).Parent.Name, " ", (string)UITextLookupConverter.Traduccion("Position"), " ", ((DataUnit)parent).Name, " ", (string)UITextLookupConverter.Traduccion("ContactCYMEMEX")), "ERROR");
-                CentralConsoleAndErrorManager.ThrowErrorDeveloper("Unable to obtain the graphical object related to the HMIDataObject Id: " + ((DataUnit)hmiObject).Id + " Name: " + ((DataUnit)hmiObject).Name + " in SVG: " + ((DataUnit)parent).Id);
+                AñadeAvisoUsuario(string.Concat(UITextLookupConverter.Traduccion("UnifilarError"), " ", parent.Parent.Name, " ", UITextLookupConverter.Traduccion("Position"), " ", parent.Name, " ", UITextLookupConverter.Traduccion("ContactCYMEMEX")), "ERROR");
+                CentralConsoleAndErrorManager.ThrowErrorDeveloper("Unable to obtain the graphical object related to the HMIDataObject Id: " + hmiObject.Id + " Name: " + hmiObject.Name + " in SVG: " + parent.Id);
                 return;
             }
 
@@ -81,12 +81,12 @@ namespace LogicBuildSpace
             }
 
             double y = 0;
-            if (HMIDataObjMngr.TestStereotype("tMEASURE", ((DataUnit)hmiObject).Stereotype) || HMIDataObjMngr.TestStereotype("tCOUNTER", ((DataUnit)hmiObject).Stereotype) || HMIDataObjMngr.TestStereotype("tTOMA", ((DataUnit)hmiObject).Stereotype) || HMIDataObjMngr.TestStereotype("tSETTING", ((DataUnit)hmiObject).Stereotype) || HMIDataObjMngr.TestStereotype("tAnalogSetPoint", ((DataUnit)hmiObject).Stereotype))
+            if (HMIDataObjMngr.TestStereotype("tMEASURE", hmiObject.Stereotype) || HMIDataObjMngr.TestStereotype("tCOUNTER", hmiObject.Stereotype) || HMIDataObjMngr.TestStereotype("tTOMA", hmiObject.Stereotype) || HMIDataObjMngr.TestStereotype("tSETTING", hmiObject.Stereotype) || HMIDataObjMngr.TestStereotype("tAnalogSetPoint", hmiObject.Stereotype))
             {
                 textElement tData = oGraph as textElement;
                 posX = tData._x;
                 posY = tData._y;
-                if (HMIDataObjMngr.TestStereotype("tTOMA", ((DataUnit)hmiObject).Stereotype))
+                if (HMIDataObjMngr.TestStereotype("tTOMA", hmiObject.Stereotype))
                 {
                     // tTOMA carries no decimals attribute, and its label sits on the value itself.
                     numDec = 0;
@@ -105,7 +105,7 @@ namespace LogicBuildSpace
                 // For value objects the X coordinate goes through the stereotype and decimals
                 // adjustment. The label X is passed on unchanged from the SVG.
                 y = Convert.ToDouble(posX, Constants.cultureNeutral);
-                CYMEMEX_HMI_Converters.AdjustXTextAndLabelElementsConsolaAnd2SVG(((DataUnit)hmiObject).Stereotype, bEsSingleLineBay, numDec, labelTxt, OrgConsole: false, ref y);
+                CYMEMEX_HMI_Converters.AdjustXTextAndLabelElementsConsolaAnd2SVG(hmiObject.Stereotype, bEsSingleLineBay, numDec, labelTxt, OrgConsole: false, ref y);
                 posX = CYMEMEX_HMI_Parse.GetDoubleAsString(y, 2);
                 // The label Y is converted before posY is overwritten, because both conversions
                 // write into the shared variable y.
@@ -114,7 +114,7 @@ namespace LogicBuildSpace
                 CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(posY, Constants.cultureNeutral), tData.TextData, tData._FontFamily, tData._FontSize.ParseaNumero(), Brushes.White, ref y);
                 posY = CYMEMEX_HMI_Parse.GetDoubleAsString(y, 2);
             }
-            else if (HMIDataObjMngr.TestStereotype("tTEXT", ((DataUnit)hmiObject).Stereotype))
+            else if (HMIDataObjMngr.TestStereotype("tTEXT", hmiObject.Stereotype))
             {
                 textElement tData = oGraph as textElement;
                 posX = tData._x;
@@ -208,7 +208,7 @@ namespace LogicBuildSpace
                 double labelY = 0.0;
                 // Frames, two-input breakers and circles return with posX and posY still in SVG
                 // coordinates. Only the label Y is converted.
-                if (HMIDataObjMngr.TestStereotype("tFRAME", ((DataUnit)hmiObject).Stereotype) || HMIDataObjMngr.TestStereotype("tHMICBR_2I", ((DataUnit)hmiObject).Stereotype) || HMIDataObjMngr.TestStereotype("tCIRCLE", ((DataUnit)hmiObject).Stereotype))
+                if (HMIDataObjMngr.TestStereotype("tFRAME", hmiObject.Stereotype) || HMIDataObjMngr.TestStereotype("tHMICBR_2I", hmiObject.Stereotype) || HMIDataObjMngr.TestStereotype("tCIRCLE", hmiObject.Stereotype))
                 {
                     // With no label text, the placeholder "TEST" is measured instead, so the
                     // height conversion always has a string to measure.
@@ -224,7 +224,7 @@ namespace LogicBuildSpace
                     posLabelY = CYMEMEX_HMI_Parse.GetDoubleAsString(y, 2);
                     return;
                 }
-                else if (HMIDataObjMngr.TestStereotype("tINTERNALCLOCK", ((DataUnit)hmiObject).Stereotype) || HMIDataObjMngr.TestStereotype("tGPSCLOCK", ((DataUnit)hmiObject).Stereotype))
+                else if (HMIDataObjMngr.TestStereotype("tINTERNALCLOCK", hmiObject.Stereotype) || HMIDataObjMngr.TestStereotype("tGPSCLOCK", hmiObject.Stereotype))
                 {
                     // Clocks use the conversion for use-referenced images. Their label keeps its
                     // SVG X.
@@ -280,9 +280,9 @@ namespace LogicBuildSpace
                     bool newconsole = true;
                     // Only CPT models read NewFormatProtecFich from the ExternalPrograms group.
                     // This throws if that group is absent.
-                    if (IED_compilandose.ModelFamily == "CPT" && ((IEnumerable<ReferenceGroup>)IED_compilandose.HMI.ReferenceGroups).SingleOrDefault((ReferenceGroup rf) => rf.Name == "ExternalPrograms").Features != null)
+                    if (IED_compilandose.ModelFamily == "CPT" && IED_compilandose.HMI.ReferenceGroups.SingleOrDefault((ReferenceGroup rf) => rf.Name == "ExternalPrograms").Features != null)
                     {
-                        newconsole = Convert.ToBoolean(((Group)((IEnumerable<ReferenceGroup>)IED_compilandose.HMI.ReferenceGroups).SingleOrDefault((ReferenceGroup rf) => rf.Name == "ExternalPrograms").Features).Attributes.SingleOrDefault((Attrib at) => at.Name == "NewFormatProtecFich").Value.ToString());
+                        newconsole = Convert.ToBoolean(IED_compilandose.HMI.ReferenceGroups.SingleOrDefault((ReferenceGroup rf) => rf.Name == "ExternalPrograms").Features.Attributes.SingleOrDefault((Attrib at) => at.Name == "NewFormatProtecFich").Value.ToString());
                     }
 
                     // The converter runs through the app dispatcher. ret is read only after this
@@ -356,7 +356,7 @@ namespace LogicBuildSpace
                 IEnumerable<DataUnit> lElems = null;
                 // With an empty stereotype all siblings are counted. Otherwise only siblings with
                 // exactly that stereotype string are counted.
-                lElems = ((!string.IsNullOrEmpty(stereotype)) ? ((IEnumerable<DataUnit>)((Element as DataUnit).Parent.getAllChildren)).Where((DataUnit att) => att.Stereotype == stereotype) : (Element as DataUnit).Parent.getAllChildren);
+                lElems = ((!string.IsNullOrEmpty(stereotype)) ? (Element as DataUnit).Parent.getAllChildren.Where((DataUnit att) => att.Stereotype == stereotype) : (Element as DataUnit).Parent.getAllChildren);
                 int elemCount = lElems.Count();
                 int num = 0;
                 // ElementAt on a lazy Where query re-enumerates from the start on each call, so

@@ -77,10 +77,10 @@ namespace LogicBuildSpace
                     if (((Attrib)item).Value?.ToString().Trim() != "true")
                     {
                         //Contact is set to 0
-                        IntMemBlock[ixIntMemBlock] |= (UInt32)Mask;
+                        IntMemBlock[ixIntMemBlock] |= Mask;
                     }
 
-                    Mask = (UInt32)(Mask << 2);
+                    Mask = Mask << 2;
                     nbitsorden++;
 
                     // After 16 items the block is logged, the mask goes back to 0x8000 and filling
@@ -533,11 +533,11 @@ namespace LogicBuildSpace
                         {
                             // The Activate value must parse as a boolean. Any other text throws,
                             // and the function returns "".
-                            if (bool.Parse(ZpathOperators.ZpathObtResultado((string)"#./Attrib[@name='Activate']#", item1)))
+                            if (bool.Parse(ZpathOperators.ZpathObtResultado("#./Attrib[@name='Activate']#", item1)))
                             {
                                 MskAssociatedCOT = MskAssociatedCOT | cotIdentifier;
                             }
-                            cotIdentifier = (uint)cotIdentifier * 2;
+                            cotIdentifier = cotIdentifier * 2;
                         }
 
                         Uint32MemBlock[identifier_int] = MskAssociatedCOT;
@@ -695,7 +695,7 @@ namespace LogicBuildSpace
                 {
 
                     // Identifiers must parse as UInt16.
-                    idValueConv = UInt16.Parse(ZpathOperators.ZpathObtResultado((string)"#./Attrib[@name='Identifier']#", item).Trim());
+                    idValueConv = UInt16.Parse(ZpathOperators.ZpathObtResultado("#./Attrib[@name='Identifier']#", item).Trim());
                     bytecli[ix++] = Convert.ToChar(idValueConv);
                 }
                 return new String(bytecli);
@@ -728,8 +728,8 @@ namespace LogicBuildSpace
 
                 foreach (IICFElement item in matches)
                 {
-                    valueact = ZpathOperators.ZpathObtResultado((string)"#$(./Attrib[@name='Activation'])#", item).Trim().ToLower();
-                    valuedeact = ZpathOperators.ZpathObtResultado((string)"#$(./Attrib[@name='Deactivation'])#", item).Trim().ToLower();
+                    valueact = ZpathOperators.ZpathObtResultado("#$(./Attrib[@name='Activation'])#", item).Trim().ToLower();
+                    valuedeact = ZpathOperators.ZpathObtResultado("#$(./Attrib[@name='Deactivation'])#", item).Trim().ToLower();
 
                     // Activation and deactivation are counted separately, so one item adds 0, 1 or
                     // 2 events. The comparison ignores case.
@@ -924,7 +924,7 @@ namespace LogicBuildSpace
                 // lowercases both values before comparing.
                 if (strictcase)
                 {
-                    if (Value2.Contains((String)(Value1.Trim())))
+                    if (Value2.Contains(Value1.Trim()))
                         return "true";
                 }
                 else

@@ -356,7 +356,7 @@ namespace LogicBuildSpace
         List<string> pathvalor = new List<string>();
         foreach (IICFElement ooo in ZpathOperators.ZPathEvaluate(s, this.IED_compilandose))
         {
-          string valor = (string)((Attrib)ooo)._value;
+          string valor = ((Attrib)ooo)._value;
           if (valor != null)
           {
             // Keeps only distinct, non-empty values, in the order they first appear. Example: a,

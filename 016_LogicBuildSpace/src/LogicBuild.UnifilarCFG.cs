@@ -51,7 +51,7 @@ namespace LogicBuildSpace
 
             // This lookup sits outside the try block, so a missing group, item or attribute throws
             // out of the method before anything is written.
-            string Subs = ((IED_compilandose.HMI.Features as Cymemex.Common.ICFDataManager.Models.Group).Groups.SingleOrDefault(grp => (grp.Name == "Caracteristicas")).Items.SingleOrDefault(it => it.Name == "Generic").Attributes.SingleOrDefault(
+            string Subs = (IED_compilandose.HMI.Features.Groups.SingleOrDefault(grp => (grp.Name == "Caracteristicas")).Items.SingleOrDefault(it => it.Name == "Generic").Attributes.SingleOrDefault(
                       at => at.Name == "Substation").Value).ToString();
 
             stWriteUnifDataCFG.WriteLine("#  Configuracion de Subestación");

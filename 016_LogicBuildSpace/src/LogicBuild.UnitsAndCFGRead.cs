@@ -272,9 +272,9 @@ public partial class LogicBuild: IModule
             }
 
             // A single Attrib with no value still exists if it has a default value.
-            if (coincidencias.Count() == 1 && ((IICFElement)IE).GetType() == typeof(Attrib) && ((IICFElement)IE as Attrib)._value == null)
+            if (coincidencias.Count() == 1 && IE.GetType() == typeof(Attrib) && (IE as Attrib)._value == null)
             {
-                if (((IICFElement)IE as Attrib)._defaultValue == null)
+                if ((IE as Attrib)._defaultValue == null)
                     return "false";
                 else
                     return "true";
@@ -313,9 +313,9 @@ public partial class LogicBuild: IModule
 
             // An Attrib with no value but with a default value counts as present, so the result is
             // "false".
-            if (coincidencias.Count() == 1 && ((IICFElement)coincidencias.ElementAt(0)).GetType() == typeof(Attrib) && ((IICFElement)coincidencias.ElementAt(0) as Attrib)._value == null)
+            if (coincidencias.Count() == 1 && coincidencias.ElementAt(0).GetType() == typeof(Attrib) && (coincidencias.ElementAt(0) as Attrib)._value == null)
             {
-                if (((IICFElement)coincidencias.ElementAt(0) as Attrib)._defaultValue == null)
+                if ((coincidencias.ElementAt(0) as Attrib)._defaultValue == null)
                     return "true";
                 else
                     return "false";
@@ -679,7 +679,7 @@ public partial class LogicBuild: IModule
             }
 
             // Only an exact Attrib type is accepted, not derived types.
-            if (((IICFElement)el).GetType() != typeof(Attrib))
+            if (el.GetType() != typeof(Attrib))
             {
                 AñadeAListaAvisosDeveloper("ERROR - LogicBuild - HazReadCFGElementAndWriteOnZpath - Se intenta escribir mediante Zpath en un elemento que no es Attrib", ERROR, CurrentBuildElement.Linea);
                 return "";
@@ -768,7 +768,7 @@ public partial class LogicBuild: IModule
                 return "";
             }
 
-            if (((IICFElement)el).GetType() != typeof(Attrib))
+            if (el.GetType() != typeof(Attrib))
             {
                 AñadeAListaAvisosDeveloper("ERROR - LogicBuild - HazReadCFGElementAndConvertToBoolAndWriteOnZpath - Se intenta escribir mediante Zpath en un elemento que no es Attrib", ERROR, CurrentBuildElement.Linea);
                 return "";

@@ -174,8 +174,8 @@ namespace LogicBuildSpace
                 else
                 {
                     dataImport = new DataImport(ProfilesFunctions.GetIDFFile(info.IEDProfile), null, info.CIDsourceFile);
-                    DataOperators.SetHierarchy(((IED)dataImport.IED).Parent as ICFModel);
-                    DataOperators.SetStereotypeModels(((IED)dataImport.IED).Parent as ICFModel);
+                    DataOperators.SetHierarchy(dataImport.IED.Parent as ICFModel);
+                    DataOperators.SetStereotypeModels(dataImport.IED.Parent as ICFModel);
                 }
 
                 dataImport.DataUnit = info.dataUnit;
@@ -217,7 +217,7 @@ namespace LogicBuildSpace
                 // format.
                 if (dataImport.IED.Header.SupportedImportFormats.Formats.Count > 1)
                 {
-                    Cymemex.Common.ICFDataManager.Models._Format formatoImport = ((IEnumerable<Cymemex.Common.ICFDataManager.Models._Format>)dataImport.IED.Header.SupportedImportFormats.Formats).SingleOrDefault((Cymemex.Common.ICFDataManager.Models._Format format) => format.Name == info.ImportSubType);
+                    Cymemex.Common.ICFDataManager.Models._Format formatoImport = dataImport.IED.Header.SupportedImportFormats.Formats.SingleOrDefault((Cymemex.Common.ICFDataManager.Models._Format format) => format.Name == info.ImportSubType);
                     if (formatoImport != null)
                     {
                         plantilla = formatoImport.Template;
@@ -287,7 +287,7 @@ namespace LogicBuildSpace
                     // exception is not caught in this method.
                     if (IEDParaCompilar.Header.SupportedExportFormats.Formats.Count >= 1)
                     {
-                        Cymemex.Common.ICFDataManager.Models._Format formatoExport = ((IEnumerable<Cymemex.Common.ICFDataManager.Models._Format>)IEDParaCompilar.Header.SupportedExportFormats.Formats).SingleOrDefault((Cymemex.Common.ICFDataManager.Models._Format format) => format.Name == info.FormatoExport);
+                        Cymemex.Common.ICFDataManager.Models._Format formatoExport = IEDParaCompilar.Header.SupportedExportFormats.Formats.SingleOrDefault((Cymemex.Common.ICFDataManager.Models._Format format) => format.Name == info.FormatoExport);
                         if (formatoExport != null)
                         {
                             plantilla = formatoExport.Template;

@@ -24,7 +24,7 @@ namespace LogicBuildSpace
             sIedName = dIED.Tag; 
 
             // Obtener la id de la subestación a la que pertenece el IED y la convierte a string
-            string sNameSubstation = ((IED_compilandose.HMI.Features as Group).Groups.SingleOrDefault(grp => grp.Name == "Caracteristicas").Items.SingleOrDefault(it => it.Name == "Generic").Attributes.SingleOrDefault(at => at.Name == "Substation").Value).ToString();
+            string sNameSubstation = (IED_compilandose.HMI.Features.Groups.SingleOrDefault(grp => grp.Name == "Caracteristicas").Items.SingleOrDefault(it => it.Name == "Generic").Attributes.SingleOrDefault(at => at.Name == "Substation").Value).ToString();
 
             List<ReferenceGroup> lRefGrp = IED_compilandose.References.ReferenceGroups.ToList();
             ResourceGroup rgIEDs;
@@ -38,7 +38,7 @@ namespace LogicBuildSpace
             if (rgIED != null)
             {
                 //En caso de que el IED sea redundante, se obtiene la razón de la redundancia
-                sIsRedundant = (rgIED.Features as Group).Groups.SingleOrDefault(grp => grp.Name == "RedundancyMode").Attributes.SingleOrDefault(at => at.Name == "RedundancyType").Value.ToString();
+                sIsRedundant = rgIED.Features.Groups.SingleOrDefault(grp => grp.Name == "RedundancyMode").Attributes.SingleOrDefault(at => at.Name == "RedundancyType").Value.ToString();
             }
 
             //Realizar la búsqueda del IED en los IEDs para obtener sus attributos necesarios sea la IP y su nombre
@@ -111,7 +111,7 @@ namespace LogicBuildSpace
                     oStrSecondary.WriteLine("#  Configuracion IED");
 
                     //Se guarda todos los ReferenceGroup que hay en la referencia
-                    List<ReferenceGroup> referenceGroups = ((DataUnit)dIED).getAllChildren.OfType<ReferenceGroup>().Where(rf => rf.Stereotype == "tDispositivosLogicosRefGrp").ToList();
+                    List<ReferenceGroup> referenceGroups = dIED.getAllChildren.OfType<ReferenceGroup>().Where(rf => rf.Stereotype == "tDispositivosLogicosRefGrp").ToList();
 
                     string s1 = string.Empty;
 
@@ -139,7 +139,7 @@ namespace LogicBuildSpace
 
                     // This cast assumes the element being compiled is a ReferenceGroup that has a
                     // Communications child.
-                    DataUnit communDataContainer = ((dIED as ReferenceGroup).Features.getAllChildren.SingleOrDefault(grp => grp.Name == "Communications")) as DataUnit;//Obtiene el Dataunit que lo contiene
+                    DataUnit communDataContainer = (dIED as ReferenceGroup).Features.getAllChildren.SingleOrDefault(grp => grp.Name == "Communications");//Obtiene el Dataunit que lo contiene
 
 
                     s1 = (communDataContainer.getAllChildren.OfType<Attrib>().SingleOrDefault(at => at.Name == "Subnet")).Value.ToString();
@@ -167,7 +167,7 @@ namespace LogicBuildSpace
                     oStrMain.WriteLine("# Configuración de los BUFFERED-REPORT-CONTROL-BLOCKS (BRCBs)");
                     oStrSecondary.WriteLine("# Configuración de los BUFFERED-REPORT-CONTROL-BLOCKS (BRCBs)");
 
-                    List<ReferenceGroup> brcbReferenceGroups = (((DataUnit)dIED).GetAllChildrenDeep().OfType<ReferenceGroup>().Where(rf => rf.Name == "BRCBRefGrp")).ToList();
+                    List<ReferenceGroup> brcbReferenceGroups = (dIED.GetAllChildrenDeep().OfType<ReferenceGroup>().Where(rf => rf.Name == "BRCBRefGrp")).ToList();
                     // This count comes from a deep search of the whole IED, but the blocks below
                     // are written only from the direct children of each logical-device group. If a
                     // BRCBRefGrp sits anywhere else, the count will not match the number of blocks
@@ -185,7 +185,7 @@ namespace LogicBuildSpace
                             oStrSecondary.WriteLine("# BRCB");
                             oStrSecondary.WriteLine("# Referencia del BRCB");
 
-                            Group grupArrel = (brcbs.Features as Group).Groups.SingleOrDefault(gr => gr.Name == "Report");
+                            Group grupArrel = brcbs.Features.Groups.SingleOrDefault(gr => gr.Name == "Report");
                             Item itemGen = grupArrel.Items.SingleOrDefault(it => it.Name == "ReportControlBlock");
                             string sLDarea = itemGen.Attributes.SingleOrDefault(at => at.Name == "LogNodeName").Value.ToString();
                             string sRepCB = itemGen.Attributes.SingleOrDefault(at => at.Name == "ReportName").Value.ToString();
@@ -346,7 +346,7 @@ namespace LogicBuildSpace
                                 List<Item> fCDAs = FCDAGrp.Items.Where(at => at.Name == "FCDA").OrderBy(it => it.Attributes.SingleOrDefault(at => at.Id == "Index").Value.ToString(), new NaturalStringComparer()).ToList();
 
                                 //Se guarda la cantidad que hay en fCDAs
-                                cantidad = ((datSetRefGrp.Features as Group).Attributes.Single(at => at.Id == "numFCDAsInDS").Value).ToString();
+                                cantidad = (datSetRefGrp.Features.Attributes.Single(at => at.Id == "numFCDAsInDS").Value).ToString();
 
                                 //Imprimimos el nombre del LD/LN.DataSet
                                 oStrMain.WriteLine("{0}/{1}.{2},{3},", ldName, sLDarea, (itemGen.Attributes.SingleOrDefault(at => at.Name == "DataSet").Value).ToString(), cantidad);
@@ -391,7 +391,7 @@ namespace LogicBuildSpace
                     oStrMain.WriteLine("# Configuración de los UNBUFFERED-REPORT-CONTROL-BLOCKS (URCBs)");
                     oStrSecondary.WriteLine("# Configuración de los UNBUFFERED-REPORT-CONTROL-BLOCKS (URCBs)");
 
-                    List<ReferenceGroup> urcbReferenceGroups = (((DataUnit)dIED).GetAllChildrenDeep().OfType<ReferenceGroup>().Where(rf => rf.Name == "URCBRefGrp")).ToList();
+                    List<ReferenceGroup> urcbReferenceGroups = (dIED.GetAllChildrenDeep().OfType<ReferenceGroup>().Where(rf => rf.Name == "URCBRefGrp")).ToList();
                     // This count has the same rule as the BRCB count: a deep search is written
                     // here, while the loop below writes only the URCBs directly under each logical
                     // device.
@@ -408,7 +408,7 @@ namespace LogicBuildSpace
 
                             oStrSecondary.WriteLine("# URCB");
                             oStrSecondary.WriteLine("# Referencia del URCB");
-                            Group grupArrel = (urcbs.Features as Group).Groups.SingleOrDefault(gr => gr.Name == "Report");
+                            Group grupArrel = urcbs.Features.Groups.SingleOrDefault(gr => gr.Name == "Report");
                             Item itemGen = grupArrel.Items.SingleOrDefault(it => it.Name == "ReportControlBlock");
                             string sLDarea = itemGen.Attributes.SingleOrDefault(at => at.Name == "LogNodeName").Value.ToString();
                             string sRepCB = itemGen.Attributes.SingleOrDefault(at => at.Name == "ReportName").Value.ToString();
@@ -531,7 +531,7 @@ namespace LogicBuildSpace
                                 List<Item> fCDAs = FCDAGrp.Items.Where(at => at.Name == "FCDA").ToList();
 
                                 //Se guarda la cantidad que hay en fCDAs
-                                cantidad = ((datSetRefGrp.Features as Group).Attributes.Single(at => at.Id == "numFCDAsInDS").Value).ToString();
+                                cantidad = (datSetRefGrp.Features.Attributes.Single(at => at.Id == "numFCDAsInDS").Value).ToString();
 
                                 //Imprimimos el nombre del LD/LN.DataSet
                                 oStrMain.WriteLine("{0}/{1}.{2},{3},", ldName, sLDarea, (itemGen.Attributes.SingleOrDefault(at => at.Name == "DataSet").Value).ToString(), cantidad);
@@ -584,7 +584,7 @@ namespace LogicBuildSpace
                     // The number of Mando items comes from a deep search, but the lines below come
                     // only from MandosGrp items, and they are not filtered by the name "Mando".
                     // The count and the written lines match only when those two sets are the same.
-                    List<Item> mandos = (((DataUnit)dIED).GetAllChildrenDeep().OfType<Item>().Where(rf => rf.Name == "Mando")).ToList();
+                    List<Item> mandos = (dIED.GetAllChildrenDeep().OfType<Item>().Where(rf => rf.Name == "Mando")).ToList();
                     oStrMain.WriteLine("# Nº de Mandos");
                     oStrMain.WriteLine("{0},", mandos.Count);
                     oStrMain.WriteLine("# Objeto controlable,CDC ...");

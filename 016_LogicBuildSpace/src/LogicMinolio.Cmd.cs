@@ -269,7 +269,7 @@ namespace LogicBuildSpace
             CYMEMEX_Log.AddToLogList(BloqueInfos, "[");
             if (sourceIsSignal || sourceIsRegister)
             {
-                if (!AddSignalIdentifier(sourceSymbol, negated, BinaryStream, BloqueInfos, false, IED_Actual, sourceIsRegister ? (bool?)null : analogue, ref codError))
+                if (!AddSignalIdentifier(sourceSymbol, negated, BinaryStream, BloqueInfos, false, IED_Actual, sourceIsRegister ? null : analogue, ref codError))
                 {
                     result = false;
                 }
@@ -349,7 +349,7 @@ namespace LogicBuildSpace
         /// </summary>
         private static void SingleOutputOpcodeWithMultipleOutputs(byte OpId, string opID, string OpType, ref List<byte> BinaryStream, ref List<string> BloqueInfos, IED IED_Actual)
         {
-            bool analogue = DefOpcodesWithAnalogOutput.Contains((ushort)OpId);
+            bool analogue = DefOpcodesWithAnalogOutput.Contains(OpId);
             List<FBDline> outputLines = lines.Where(ln => ln.IdFrom == opID).ToList();
 
             int nPins = outputLines.Select(ln => int.Parse(ln.PInFrom) + 1).DefaultIfEmpty(0).Max();

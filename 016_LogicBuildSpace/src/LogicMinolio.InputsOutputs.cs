@@ -442,7 +442,7 @@ namespace LogicBuildSpace
                                 WriteIDSignalToLog(BloqueInfos, symbol, DigSig[symbol], Convert.ToString(DigSigTypeId), negated, IED_Actual);
                             }
                         }
-                        LogMap.AddToCMPVarInfoDicco(DigSig[symbol], varInfo, (UInt16)0);
+                        LogMap.AddToCMPVarInfoDicco(DigSig[symbol], varInfo, 0);
                     }
                     //Analógico ->  % $Resources.Analog.
                     else if (symbol.StartsWith("%$.Resources.Analog"))
@@ -458,7 +458,7 @@ namespace LogicBuildSpace
                         FlujoBytesToChkLogic.Add(AnalogSigTypeId);
 
                         WriteIDSignalToLog(BloqueInfos, symbol, AnalogSig[symbol], Convert.ToString(AnalogSigTypeId), negated, IED_Actual);
-                        LogMap.AddToCMPVarInfoDicco(AnalogSig[symbol], varInfo, (UInt16)2);
+                        LogMap.AddToCMPVarInfoDicco(AnalogSig[symbol], varInfo, 2);
                     }
                     //Settings ->  % $Resources.Settings.
                     else if (symbol.StartsWith("%$.Resources.Settings"))
@@ -480,7 +480,7 @@ namespace LogicBuildSpace
                         }
 
                         WriteIDSignalToLog(BloqueInfos, symbol, Settings[symbol], Convert.ToString(SettingTypeId),negated, IED_Actual);
-                        LogMap.AddToCMPVarInfoDicco(Settings[symbol], varInfo, (UInt16)3);
+                        LogMap.AddToCMPVarInfoDicco(Settings[symbol], varInfo, 3);
                     }
                     //Constantes ->  % K
                     else
@@ -496,7 +496,7 @@ namespace LogicBuildSpace
                         FlujoBytesToChkLogic.Add(CteTypeId);
 
                         WriteIDSignalToLog(BloqueInfos, symbol, CtesDicco[symbol], Convert.ToString(CteTypeId), negated, IED_Actual);
-                        LogMap.AddToCMPVarInfoDicco(CtesDicco[symbol], varInfo, (UInt16)4);
+                        LogMap.AddToCMPVarInfoDicco(CtesDicco[symbol], varInfo, 4);
                     }
                 }
                 else

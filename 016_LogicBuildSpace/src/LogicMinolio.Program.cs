@@ -450,7 +450,7 @@ namespace LogicBuildSpace
                             isQualityOutput = false;
                             // Opcodes with an analog output have their output processed as a
                             // quality output.
-                            if (DefOpcodesWithAnalogOutput.Contains((ushort)OpId))
+                            if (DefOpcodesWithAnalogOutput.Contains(OpId))
                             {
                                 isQualityOutput = true;
                             }

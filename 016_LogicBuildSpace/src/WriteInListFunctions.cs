@@ -98,7 +98,7 @@ namespace LogicBuildSpace
                 }
                 else
                 {
-                    WriteUchar(FlujoBytes, (int)byteArray[i]);
+                    WriteUchar(FlujoBytes, byteArray[i]);
                 }
                 maxlength++;
             }
@@ -123,7 +123,7 @@ namespace LogicBuildSpace
             }
             else
             {
-                foreach (UInt32 elem in (UInt32[])IntMemBlock)
+                foreach (UInt32 elem in IntMemBlock)
                 {
                     int oo = (int)elem;
                     WriteUint16(FlujoBytes, oo);
@@ -139,14 +139,14 @@ namespace LogicBuildSpace
         {
             if (!SacarArrayEnCols)
             {
-                foreach (UInt32 elem in (UInt32[])Uint32MemBlock)
+                foreach (UInt32 elem in Uint32MemBlock)
                 {
                     WriteUint32(FlujoBytes, elem);
                 }
             }
             else
             {
-                foreach (UInt32 elem in (UInt32[])Uint32MemBlock)
+                foreach (UInt32 elem in Uint32MemBlock)
                 {
                     WriteUint32(FlujoBytes, elem);
                 }
