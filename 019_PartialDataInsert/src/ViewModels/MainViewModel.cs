@@ -25,7 +25,7 @@ namespace PartialDataInsert.ViewModels
             TargetIED = target;
             // Throws unless the header has exactly one "ConfigInfo" group holding exactly one
             // "configName" attribute; a null value leaves only the file name and separator.
-            ConfigName = fileName + "  -  " + (from grp in ((Header)icfExterno.Header).Info.Groups where grp.Name == "ConfigInfo" select grp).Single().Attributes.Where(at => at.Id == "configName").Single().Value?.ToString();
+            ConfigName = fileName + "  -  " + (from grp in icfExterno.Header.Info.Groups where grp.Name == "ConfigInfo" select grp).Single().Attributes.Where(at => at.Id == "configName").Single().Value?.ToString();
             bool hasIecModel = false;
             if (target.RelatedSCL != null)
             {
