@@ -212,7 +212,7 @@ namespace Procome
                             validIdentifier = IsValidIdentifier(modelId);
                         }
                     }
-                } while(Control.IsBitSet((int)PROCOMEConstants.controlBitPosDicco["ACD"]) && allOk != false);
+                } while(Control.IsBitSet(PROCOMEConstants.controlBitPosDicco["ACD"]) && allOk != false);
                 if(validIdentifier) {
                     allOk = SendPasswordIfRequested();
                 } else {
@@ -638,7 +638,7 @@ namespace Procome
                 fich_compacto.size_nomperfil = BitConverter.ToInt32(pivote, 0);
 
                 fich_compacto.nomperfil = new byte[fich_compacto.size_nomperfil];
-                fsOrigen.Read(fich_compacto.nomperfil, 0, (int)fich_compacto.size_nomperfil);
+                fsOrigen.Read(fich_compacto.nomperfil, 0, fich_compacto.size_nomperfil);
 
                 fsOrigen.Read(pivote, 0, 4);
                 fich_compacto.numchks = (uint)BitConverter.ToInt32(pivote, 0);
