@@ -113,7 +113,7 @@ namespace SCLDataTree
                 {
                     // The cast assumes the group's iecInfo is a GenericElementGroupVM. Any other
                     // type throws an InvalidCastException here.
-                    sourceIED = ((GenericElementGroupVM)genericElement.Group.iecInfo).ParentIED;
+                    sourceIED = genericElement.Group.iecInfo.ParentIED;
 
                     if (genericElement.Element is tDataSet)
                     {
