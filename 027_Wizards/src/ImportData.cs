@@ -376,7 +376,7 @@ namespace Wizards
             {
                 // The LD is chosen by GSEControl name within LN0. SingleOrDefault throws if two
                 // LDs hold a control block with the same name.
-                tLDevice sourceLD = ap.Server[0].LDevice.SingleOrDefault(at => ((tLN0)at.LN0).GetGSEControl(gseControl.name) != null);
+                tLDevice sourceLD = ap.Server[0].LDevice.SingleOrDefault(at => at.LN0.GetGSEControl(gseControl.name) != null);
                 if (sourceLD != null)
                 {
                     // An existing target LD with the same inst is preferred. GetTargetLD is only a
@@ -389,7 +389,7 @@ namespace Wizards
 
                     if (targetLD != null)
                     {
-                        IECInsert.ImportGCBs(ap, sourceLD, (tLN0)sourceLD.LN0, (tLN0)targetLD.LN0);
+                        IECInsert.ImportGCBs(ap, sourceLD, sourceLD.LN0, targetLD.LN0);
                     }
                 }
             }
@@ -401,7 +401,7 @@ namespace Wizards
             {
                 // The same rules apply as for GSE import. The SV control block name must be unique
                 // across the access point's LDs.
-                tLDevice sourceLD = ap.Server[0].LDevice.SingleOrDefault(at => ((tLN0)at.LN0).GetSVControl(smvControl.name) != null);
+                tLDevice sourceLD = ap.Server[0].LDevice.SingleOrDefault(at => at.LN0.GetSVControl(smvControl.name) != null);
                 if (sourceLD != null)
                 {
                     tLDevice targetLD = iedTarget.RelatedSCL.IED[0].GetAllLDevices().SingleOrDefault(ld => ld.inst == sourceLD.inst);
@@ -412,7 +412,7 @@ namespace Wizards
 
                     if (targetLD != null)
                     {
-                        IECInsert.ImportSMVs(ap, sourceLD, (tLN0)sourceLD.LN0, (tLN0)targetLD.LN0);
+                        IECInsert.ImportSMVs(ap, sourceLD, sourceLD.LN0, targetLD.LN0);
                     }
                 }
             }
