@@ -140,7 +140,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             }
             // Snapshot of the destination device taken before any background work starts. If the
             // dialog closes with anything but true, the device is swapped back to this copy.
-            var iedCopy = IEDDest.CloneDataUnit((DataUnit)DataSource.ICF, 1, false).Single() as IED;
+            var iedCopy = IEDDest.CloneDataUnit(DataSource.ICF, 1, false).Single() as IED;
             var waitWindow = new VentAvisoImport("PartInsStatus", listaAvisosUsuario, true)
             {
                 Width = 800, Height = 600
@@ -468,7 +468,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                 }
             }
 
-            var reportControlDest = iecData.CloneObject(false) as tReportControl;
+            var reportControlDest = iecData.CloneObject(false);
             tReportControl copyOfReportControl = null;
             if (lnDest.ReportControl != null)
             {
@@ -526,7 +526,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             // the source GSE exist.
             if (ln0Dest != null && cAPDest != null && gseOrigin != null)
             {
-                var gSEControlDest = iecData.CloneObject(false) as tGSEControl;
+                var gSEControlDest = iecData.CloneObject(false);
                 tDataSet datasetOrigin = null;
                 tDataSet datasetDest = null;
                 if (!string.IsNullOrEmpty(iecData.datSet))
@@ -558,7 +558,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                     }
                     // The matching GSE communication entry is copied with the control block, by
                     // ldInst and cbName, replacing any existing entry.
-                    var newGse = gseOrigin.CloneObject(false) as tGSE;
+                    var newGse = gseOrigin.CloneObject(false);
                     var origGse = ExtMthds.GetGSE(cAPDest, newGse.ldInst, newGse.cbName);
                     if (origGse != null)
                     {
@@ -576,7 +576,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 
         private void ProcessLNode(tLN iecData, tLDevice ldDest)
         {
-            var lNodeDest = iecData.CloneObject(false) as tLN;
+            var lNodeDest = iecData.CloneObject(false);
             var find = ldDest.LN0.lnClass != iecData.GetlnClass() ?
                 ldDest.FindLNode(iecData.GetlnClass(), iecData.GetLNodeInst(), iecData.GetlnPrefix()) : ldDest.LN0 as object;
             // An LN is added only if the target does not already have it and the target templates
@@ -603,7 +603,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                 return;
             }
 
-            var dataSetDest = iecData.CloneObject(false) as tDataSet;
+            var dataSetDest = iecData.CloneObject(false);
             tDataSet targetDataset = null;
             if (lnDest.DataSet != null)
             {
@@ -683,7 +683,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                             // The publisher is registered in the target before the ref is cloned,
                             // so the target knows the sending access point.
                             extref.AddPublisherReference(IEDDest, cAPorigin.apName);
-                            var copyExt = extref.CloneObject(false) as tExtRef;
+                            var copyExt = extref.CloneObject(false);
                             if (lnDest.Inputs == null)
                             {
                                 lnDest.Inputs = new tInputs();
@@ -720,7 +720,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                 }
             }
 
-            var logControlDest = logControl.CloneObject(false) as tLogControl;
+            var logControlDest = logControl.CloneObject(false);
 
             if (lnDest.LogControl != null)
             {

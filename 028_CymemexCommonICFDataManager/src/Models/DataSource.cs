@@ -309,7 +309,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             if (obj.GetType() == typeof(Attrib))
             {
                 var myatt = obj as Attrib;
-                string value = (string)myatt._value;
+                string value = myatt._value;
 
                 if (value != null)
                 {

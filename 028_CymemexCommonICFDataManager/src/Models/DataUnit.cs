@@ -468,7 +468,7 @@ namespace Cymemex.Common.ICFDataManager.Models
         {
             // Numeric base types read as 0 when empty, and all other types read as an empty
             // string.
-            return bType.StartsWith("INT") || bType.StartsWith("FLOAT") ? 0 : (object)string.Empty;
+            return bType.StartsWith("INT") || bType.StartsWith("FLOAT") ? 0 : string.Empty;
         }
 
         [XmlIgnore]

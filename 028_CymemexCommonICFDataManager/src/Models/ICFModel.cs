@@ -51,7 +51,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                     // Children are all IEDs followed by the header as last entry. Communication,
                     // the wizard template and stereotypes are not part of this tree. A null IEDs
                     // throws here.
-                    children = new ObservableCollection<DataUnit>(IEDs.Cast<DataUnit>().ConcatSingle((DataUnit)Header));
+                    children = new ObservableCollection<DataUnit>(IEDs.Cast<DataUnit>().ConcatSingle(Header));
                 }
                 return children;
             }

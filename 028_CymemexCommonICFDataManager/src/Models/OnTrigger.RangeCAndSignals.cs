@@ -124,7 +124,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                         DataUnit sourceMeasureDataUnit = null;
                         //source refers to the measurement information that has to be checked to find out whether its modified
                         //search attribute in DOI/SDI which has reference to measurement item
-                        var sourceReferenceAttribSA = (RngElement.getAllChildren).OfType<Attrib>().Where(el => (el as Attrib).Id == attribIdToMeasureReference).SingleOrDefault();
+                        var sourceReferenceAttribSA = (RngElement.getAllChildren).OfType<Attrib>().Where(el => el.Id == attribIdToMeasureReference).SingleOrDefault();
 
                         //SourceReference in DOI/SDI found                   
                         if (sourceReferenceAttribSA != null && sourceReferenceAttribSA._value != null)
@@ -156,7 +156,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                                 // Single throws if the VNRT settings have no TM attribute or more
                                 // than one. That aborts every remaining range element through the
                                 // catch.
-                                var axSUnit = sourceVNRTsettings.getAllChildren.OfType<Attrib>().Where(at => (at as Attrib).Name == "TM").Single();
+                                var axSUnit = sourceVNRTsettings.getAllChildren.OfType<Attrib>().Where(at => at.Name == "TM").Single();
                                 var sourceMeasureType = axSUnit.Value.ToString(); //get Transmission mode (mesasurement type)
 
                                 //check from the mapping table to determine the target attributes to assign the values of measurement. 
@@ -295,7 +295,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             {
                 for (int i = 0; i < IntIDMeas.Count(); i++)
                 {
-                    AnalogResourceChild = ((AnalogResource as DataUnit)
+                    AnalogResourceChild = (AnalogResource
                         .getAllChildren).OfType<Item>().Where
                         (item => item.IntId == IntIDMeas[i])
                         .SingleOrDefault();
@@ -304,9 +304,9 @@ namespace Cymemex.Common.ICFDataManager.Models
                     {
                         // SingleOrDefault followed by getAllChildren throws if an item has no
                         // VNRTSettings. The exception is not caught in this method.
-                        measureTypeExtracted = ((AnalogResourceChild as DataUnit).getAllChildren)
+                        measureTypeExtracted = (AnalogResourceChild.getAllChildren)
                                 .OfType<ComplexAttrib>().Where(lst => lst.Name == "VNRTSettings").SingleOrDefault()
-                                .getAllChildren.OfType<Attrib>().Where(at => (at as Attrib).Name == "TM")
+                                .getAllChildren.OfType<Attrib>().Where(at => at.Name == "TM")
                                 .Single().Value.ToString();
 
                         if (measureTypes.Contains(measureTypeExtracted))

@@ -219,11 +219,11 @@ namespace Cymemex.Common.ICFDataManager.Models
                         if (datsets.Any())
                         {
                             string datsetList = string.Empty;
-                            datsets.ForEach((Action<string>)(ds => datsetList = datsetList + "   - " + ds + Constants.NewLineString));
+                            datsets.ForEach(ds => datsetList = datsetList + "   - " + ds + Constants.NewLineString);
                             // A null override cursor shows the normal pointer while the dialog is
                             // open. Cancelling returns false before any FCDA or LN has been
                             // removed.
-                            using (new OverrideCursor((System.Windows.Input.Cursor)null))
+                            using (new OverrideCursor(null))
                             {
                                 if (Xceed.Wpf.Toolkit.MessageBox.Show(Application.Current.MainWindow, UITextLookupConverter.Traduccion("UsedFCDAs") + Constants.NewLineString + Constants.NewLineString + 
                                     UITextLookupConverter.Traduccion("DatasetsAffected") + Constants.NewLineString + 

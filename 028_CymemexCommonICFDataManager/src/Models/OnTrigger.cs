@@ -51,13 +51,13 @@ namespace Cymemex.Common.ICFDataManager.Models
                     {
                         // Convert.ToInt16 throws on non-numeric text or on counts above 32767; the
                         // catch below turns that into a logged error and a false result.
-                        p_newQty = (int)Convert.ToInt16((caller as Attrib).Value);
+                        p_newQty = Convert.ToInt16((caller as Attrib).Value);
                     }
                     // An empty or null old value counts as 0 ports, so a first assignment is
                     // handled as growth from zero.
                     if (!string.IsNullOrEmpty((caller as Attrib).Old_value))
                     {
-                        p_oldQty = (int)Convert.ToInt16((caller as Attrib).Old_value);
+                        p_oldQty = Convert.ToInt16((caller as Attrib).Old_value);
                     }
                 }
 

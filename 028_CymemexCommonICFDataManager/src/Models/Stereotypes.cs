@@ -201,7 +201,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                 // the dictionary.
                 stereotypeUnit.GetAllChildrenDeep().ForEach(child =>
                 {
-                    if (AsignStereotypeModel((DataUnit)child))
+                    if (AsignStereotypeModel(child))
                     {
                         child.SetChildrenStereotypeModel();
                     }

@@ -1730,7 +1730,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 
                 var e1 = Params[0];
 
-                var atributo1 = (Attrib)attribElem; //caller
+                var atributo1 = attribElem; //caller
 
                 // Outside an Item there is nothing to compare, and the check passes.
                 if (attribElem.Parent is Item == false) //No estamos trabajando con un item
@@ -2886,7 +2886,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                     return false;
                 }
 
-                return ((decimal)num_elementos <= resultado);
+                return (num_elementos <= resultado);
             }
             catch (Exception e)
             {

@@ -478,7 +478,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 			// different namespaces all match.
 			if (ElemOrig.GetType().Name.Equals(TypeName))
 			{
-				DataUnit objeto = (DataUnit)ElemOrig;
+				DataUnit objeto = ElemOrig;
 				bool ParejasCoinciden = true;
 
 				for (int i = 0; i < Pares.Count(); i++)
@@ -759,7 +759,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 					{
 						// Descriptions written as '#...#' expressions are evaluated against the
 						// original element e, not the ancestor currently being described.
-						Desc = ZpathObtResultado(Desc, (IICFElement)e);
+						Desc = ZpathObtResultado(Desc, e);
 					}
 
 					Entradas.Add(Desc);
@@ -790,12 +790,12 @@ namespace Cymemex.Common.ICFDataManager.Models
 		/// <returns></returns>
 		public static IEnumerable<IICFElement> ZPathEvaluate(string ExpresionXpath)
 		{
-			return ZPathEvaluate(ExpresionXpath, (IICFElement)DataSource.ICF);
+			return ZPathEvaluate(ExpresionXpath, DataSource.ICF);
 		}
 
 		public static IEnumerable<IICFElement> ZPathEvaluate(string ExpresionXpath, bool SacarNulosOutput, bool NoLimpiarErroresZpath)
 		{
-			return ZPathEvaluate(ExpresionXpath, (IICFElement)DataSource.ICF, SacarNulosOutput, NoLimpiarErroresZpath);
+			return ZPathEvaluate(ExpresionXpath, DataSource.ICF, SacarNulosOutput, NoLimpiarErroresZpath);
 		}
 		/// <summary>
 		/// Busqueda rapida de un unico elemento por id/nombre siguiendo la ruta dada.
@@ -1300,7 +1300,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 		/// <returns></returns>
 		public static string ZpathObtResultado(string Exp)
 		{
-			return ZpathObtResultado(Exp, (IICFElement)DataSource.ICF);
+			return ZpathObtResultado(Exp, DataSource.ICF);
 		}
 
 		public static string AñadeAlmohadillas(string Exp)

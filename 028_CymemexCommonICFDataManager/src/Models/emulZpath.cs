@@ -4048,7 +4048,7 @@ namespace Cymemex.Common.ICFDataManager.Models
             }
           }
           // The ancestor walk recurses one level up per call and stops at the global model root.
-          if ((object)Origen == (object)DataSource.ICF)
+          if (Origen == DataSource.ICF)
             return null;
           return BuscaNodoApuntadoPorElemRutaZ (Origen, RutaRef, NivBusq);
         }

@@ -1890,7 +1890,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                     }
 
 
-                    var automode = setting.GetAllChildrenDeep().OfType<Attrib>().Where(at => at.Id == "dataType").SingleOrDefault() as Attrib;
+                    var automode = setting.GetAllChildrenDeep().OfType<Attrib>().Where(at => at.Id == "dataType").SingleOrDefault();
                     // automode, and the max, min and stepsize attributes below, are not
                     // null-checked; a missing one throws and ends in the catch below, which
                     // reports only the id.
@@ -1904,7 +1904,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                                 l_errores.Add(new Tuple<string, Constants.ErrorType>(UITextLookupConverter.Traduccion("Error Setting: Incorrect Value:") + " " + setting.Parent.Desc + " " + setting.Desc, Constants.ErrorType.Critic));
                                 return false;
                             }
-                            string strVal = (string)settingValues[i];
+                            string strVal = settingValues[i];
                             if (strVal != "0" && strVal != "1")
                             {
                                 l_errores.Add(new Tuple<string, Constants.ErrorType>(UITextLookupConverter.Traduccion("Error Setting: Incorrect Value:") + " " + setting.Parent.Desc + " " + setting.Desc + " Val: " + strVal, Constants.ErrorType.Critic));
@@ -1914,9 +1914,9 @@ namespace Cymemex.Common.ICFDataManager.Models
                     }
                     if (strAutomode == "0" || strAutomode == "1")
                     {
-                        var max = ((Attrib)setting.GetAllChildrenDeep().OfType<Attrib>().Where(at => at.Id == "max").SingleOrDefault()).Value.ToString();
-                        var min = ((Attrib)setting.GetAllChildrenDeep().OfType<Attrib>().Where(at => at.Id == "min").SingleOrDefault()).Value.ToString();
-                        var stepSize = ((Attrib)setting.GetAllChildrenDeep().OfType<Attrib>().Where(at => at.Id == "stepsize").SingleOrDefault()).Value.ToString();
+                        var max = setting.GetAllChildrenDeep().OfType<Attrib>().Where(at => at.Id == "max").SingleOrDefault().Value.ToString();
+                        var min = setting.GetAllChildrenDeep().OfType<Attrib>().Where(at => at.Id == "min").SingleOrDefault().Value.ToString();
+                        var stepSize = setting.GetAllChildrenDeep().OfType<Attrib>().Where(at => at.Id == "stepsize").SingleOrDefault().Value.ToString();
                         decimal value_de = 0;
                         decimal max_de = 0;
                         decimal min_de = 0;
@@ -1946,7 +1946,7 @@ namespace Cymemex.Common.ICFDataManager.Models
                                 l_errores.Add(new Tuple<string, Constants.ErrorType>(UITextLookupConverter.Traduccion("Error Setting: Incorrect Value:") + " " + setting.Parent.Desc + " " + setting.Desc, Constants.ErrorType.Critic));
                                 return false;
                             }
-                            strValue = (string)settingValues[i];
+                            strValue = settingValues[i];
                             if (strValue.Length > 0 && !decimal.TryParse(strValue.Trim(), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out value_de))
                             {
                                 l_errores.Add(new Tuple<string, Constants.ErrorType>(UITextLookupConverter.Traduccion("Error Setting: Incorrect Value:") + " " + setting.Parent.Desc + " " + setting.Desc + "  " + strValue, Constants.ErrorType.Critic));

@@ -193,7 +193,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                         foreach (var sdi in doi.SDI)
                         {
                             if (sdi.GetIntId() != null)
-                                dois.Add((tDOI)sdi);
+                                dois.Add(sdi);
                         }
                     }
                 }

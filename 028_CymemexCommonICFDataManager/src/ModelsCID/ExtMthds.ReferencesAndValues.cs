@@ -102,7 +102,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
                             {
                                 // Control blocks are repointed before the data set itself is
                                 // renamed, because GetContainedCBs finds them by the old name.
-                                ld.LN0.GetContainedCBs(oldDataSet.name).ForEach(cb => { (cb as tControl).DatSet = newDataSet.name; });
+                                ld.LN0.GetContainedCBs(oldDataSet.name).ForEach(cb => { cb.DatSet = newDataSet.name; });
                                 ds.name = newDataSet.name;
                             }
                             if (oldDataSet.desc != newDataSet.desc)

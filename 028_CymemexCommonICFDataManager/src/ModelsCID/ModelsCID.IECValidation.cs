@@ -249,7 +249,7 @@ namespace Cymemex.Common.ICFDataManager.ModelsCID
             this.targetIED = ied;
             // Only resources with a non-empty IntId are kept, so every IntId lookup below sees
             // just these.
-            this.iedResources = ((List<Models.DataUnit>)targetIED.Resources.GetAllChildrenDeep())
+            this.iedResources = targetIED.Resources.GetAllChildrenDeep()
                                                                            .Where(res => !string.IsNullOrEmpty(res.IntId))
                                                                            .ToList();
             this.tIED = ied.RelatedSCL.IED[0];

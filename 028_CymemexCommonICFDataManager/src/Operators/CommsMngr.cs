@@ -735,7 +735,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
 							{
 								if (string.Compare(DataSource.ICF.IEDs[iedIdx].PhyInterfaces.PhysDataBinding.ConnectivityNodes[conNodeIdx].LogicIFPath, refPath, true) == 0)
 								{
-									return DataOperators.GetReferenceToElement(DataSource.ICF.IEDs[iedIdx].PhyInterfaces.PhysDataBinding.ConnectivityNodes[conNodeIdx] as DataUnit, null);
+									return DataOperators.GetReferenceToElement(DataSource.ICF.IEDs[iedIdx].PhyInterfaces.PhysDataBinding.ConnectivityNodes[conNodeIdx], null);
 								}
 							}
 						}
@@ -1026,7 +1026,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
 			{
 				if (string.Compare(scuIED.VirtualIEDs.virtIEDs.ElementAt(virtIedIdx).Id, iedID, true) == 0)
 				{
-					return GetFirstCompatiblePortFromIED(scuIED.VirtualIEDs.virtIEDs.ElementAt(virtIedIdx) as IED, refCNode);
+					return GetFirstCompatiblePortFromIED(scuIED.VirtualIEDs.virtIEDs.ElementAt(virtIedIdx), refCNode);
 				}
 			}
 			return null;

@@ -225,14 +225,14 @@ namespace Cymemex.Common.ICFDataManager.Operators
             XmlNode entryNode = XML_basics.SerializeObjectToXmlNode(entryHDO);
             retHDO = (HMIDataObject)XML_basics.DeSerializeXmlNodeToObject(entryNode, typeof(HMIDataObject));
 
-            (retHDO as HMIDataObject).StereotypeModel = entryHDO.StereotypeModel;
-            (retHDO as HMIDataObject)._showRef = entryHDO._showRef;
-            (retHDO as HMIDataObject)._signalRef = entryHDO._signalRef;
+            retHDO.StereotypeModel = entryHDO.StereotypeModel;
+            retHDO._showRef = entryHDO._showRef;
+            retHDO._signalRef = entryHDO._signalRef;
 
-            (retHDO as HMIDataObject).Parent = entryHDO.Parent;
-            (retHDO as HMIDataObject)._stereotype = entryHDO._stereotype;
+            retHDO.Parent = entryHDO.Parent;
+            retHDO._stereotype = entryHDO._stereotype;
 
-            (retHDO as HMIDataObject).SetChildrenStereotypeModel(false);
+            retHDO.SetChildrenStereotypeModel(false);
             // Hierarchy and stereotype models are rebuilt on the clone after the members are
             // copied, so its children point at the clone and not the source.
             DataOperators.SetHierarchy(retHDO);
@@ -314,7 +314,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
             }
             // Let's try xpath ...
             IEnumerable<IICFElement> dataUnits;
-            dataUnits = ZpathOperators.ZPathEvaluate(idStereotype, hdo as HMIDataObject);
+            dataUnits = ZpathOperators.ZPathEvaluate(idStereotype, hdo);
             // Anything other than exactly one match returns null, so an ambiguous path is treated
             // like a missing one.
             if ((dataUnits != null) && (dataUnits.Count() == 1))
@@ -1619,16 +1619,16 @@ namespace Cymemex.Common.ICFDataManager.Operators
                 {
                     return null;
                 }
-                (retVal as HMIDataObject)._stereotype = stereotype;
+                retVal._stereotype = stereotype;
                 // A new object goes on top of its page or group: one more than the highest
                 // existing order.
                 if (parent is SVG)
                 {
-                    (retVal as HMIDataObject).Order = 1 + HMIDataObjMngr.GetCurrentMaxHMIDataObjectOrder((parent as SVG).HMIDataObjectList);
+                    retVal.Order = 1 + HMIDataObjMngr.GetCurrentMaxHMIDataObjectOrder((parent as SVG).HMIDataObjectList);
                 }
                 else if (parent is SVGGroup)
                 {
-                    (retVal as HMIDataObject).Order = 1 + HMIDataObjMngr.GetCurrentMaxHMIDataObjectOrder((parent as SVGGroup).HMIDataObjectList);
+                    retVal.Order = 1 + HMIDataObjMngr.GetCurrentMaxHMIDataObjectOrder((parent as SVGGroup).HMIDataObjectList);
                 }
 
             }
@@ -1650,7 +1650,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
             // This path always returns false, even after the complex attribute has been added.
             if (hdo.ICF.Stereotypes.StereotypesDictionary.ContainsKey(ListComplexAttribName))
             {
-                DataOperators.AddDataUnit(hdo as DataUnit, ListComplexAttribName, null, null);
+                DataOperators.AddDataUnit(hdo, ListComplexAttribName, null, null);
             }
             else
             {

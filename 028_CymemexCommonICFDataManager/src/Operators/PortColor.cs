@@ -11,7 +11,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
 {
 	public static class PortColor
 	{
-		public static Brush BrushVirtualPort = (Brush)Brushes.BlueViolet;
+		public static Brush BrushVirtualPort = Brushes.BlueViolet;
 
 		/// <summary>
 		/// Keys are IFType strings such as "0". IFSubType only decides whether the port is virtual
@@ -19,10 +19,10 @@ namespace Cymemex.Common.ICFDataManager.Operators
 		/// </summary>
 		static Dictionary<string, Brush> dicFondosConectores = new Dictionary<string, Brush>
         {
-            {"0",(Brush)Brushes.Maroon},
-            {"1",(Brush)Brushes.YellowGreen},
-            {"2",(Brush)Brushes.Blue},
-            {"3",(Brush)Brushes.Coral}
+            {"0",Brushes.Maroon},
+            {"1",Brushes.YellowGreen},
+            {"2",Brushes.Blue},
+            {"3",Brushes.Coral}
         };
 		public static Brush GetBackground(string IFType, string IFSubType)
 		{

@@ -26,7 +26,7 @@ namespace Cymemex.Common.ICFDataManager.Operators
                 foreach(var ied in DataSource.ICF.IEDs.Where((ied) => ied.IEDType == "SCU"))
                 {
                     if(ied.HMI != null && ied.HMI.sipco != null)
-                        retVal &= UpdateSIPCOHMIDataObjects((SVGGroup)ied.HMI.sipco);
+                        retVal &= UpdateSIPCOHMIDataObjects(ied.HMI.sipco);
                 }
             }
             return retVal;

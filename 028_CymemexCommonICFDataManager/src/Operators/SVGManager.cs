@@ -441,7 +441,7 @@ CentralConsoleAndErrorManager.ErrorDetails.Parameter, "ToSVGFile: parameters can
             {
                 if (workingSVG.svgListElements[i] is ElementoBaseDibujo && String.Compare((workingSVG.svgListElements[i] as ElementoBaseDibujo).objId, id) == 0)
                 {
-                    return workingSVG.svgListElements[i] as Object;
+                    return workingSVG.svgListElements[i];
                 }
             }
             return null;
@@ -1843,7 +1843,7 @@ CentralConsoleAndErrorManager.ErrorDetails.Parameter, "ToSVGFile: parameters can
                 //1 = 0 apuntamos al SLD actual, 1 no lo estamos representado
                 if (ebDefinition.objId != null && ebDefinition.objId.Length > 0)
                 {
-                    int linkedFlg = (int)ebDefinition.objId.IndexOf('.');
+                    int linkedFlg = ebDefinition.objId.IndexOf('.');
 
 
 
