@@ -324,7 +324,7 @@ namespace Cymemex.Common.ResourceLibrary
         {   // With OffSet to remove an initial header
             using (System.IO.FileStream outStream = new System.IO.FileStream(filename, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None))
             {
-                outStream.Write(data, offset, ((int)data.Length - offset));
+                outStream.Write(data, offset, (data.Length - offset));
                 outStream.Close();
             }
 

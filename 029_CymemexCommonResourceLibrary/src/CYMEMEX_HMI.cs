@@ -233,22 +233,22 @@ namespace Cymemex.Common.ResourceLibrary
                     // Special cases matrix all transaltion Rotation = 1 0 0 1
                     if (val[0] == 1 && val[1] == 0 && val[2] == 0 && val[3] == 1)
                     {
-                        offsetX = (double)val[4];
-                        offsetY = (double)val[5];
+                        offsetX = val[4];
+                        offsetY = val[5];
                         return(true);// matrix(1 0 0 1 tx ty) means (translation with tx and ty).
                     }
                     // Scale
                     if (val[1] == 0 && val[2] == 0 && val[4] == 0 && val[5] == 0)
                     {
-                        scaleX = (double)val[0];
-                        scaleY = (double)val[3];
+                        scaleX = val[0];
+                        scaleY = val[3];
                         return(true);
                     }
                     // Handle case for X / Y Scaling with driven values in X/Y 
                     if (val[1] == 0 && val[2] == 0)
                     {
-                        scaleX = (double)val[0];
-                        scaleY = (double)val[3];
+                        scaleX = val[0];
+                        scaleY = val[3];
                         offsetX = val[4];
                         offsetY = val[5];
                         return (true);
@@ -259,14 +259,14 @@ namespace Cymemex.Common.ResourceLibrary
                         val[4] == 0 && val[5] == 0)
                     {
                         // Rotation
-                        rot = System.Math.Acos((double)val[0]);
-                        if (System.Math.Asin((double)val[1]) < 0)
+                        rot = System.Math.Acos(val[0]);
+                        if (System.Math.Asin(val[1]) < 0)
                             rot = -rot;
                         return(false);
                     }
                     // Handle not processed cases
                     if (mt != null)
-                        mt = new System.Windows.Media.MatrixTransform((double)val[0], (double)val[1], (double)val[2], (double)val[3], (double)val[4], (double)val[5]);
+                        mt = new System.Windows.Media.MatrixTransform(val[0], val[1], val[2], val[3], val[4], val[5]);
                 }
                 catch
                 {

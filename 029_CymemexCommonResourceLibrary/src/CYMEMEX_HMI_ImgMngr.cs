@@ -29,7 +29,7 @@ public static class CYMEMEX_HMI_ImgMngr
   /// <summary>
   /// Optional renderer for Accessories SVG figures. Without it those references render as null.
   /// </summary>
-  private static Func<string, Brush, Brush, bool, FrameworkElement> cbDrawSVGFromHMI = (Func<string, Brush, Brush, bool, FrameworkElement>) null;
+  private static Func<string, Brush, Brush, bool, FrameworkElement> cbDrawSVGFromHMI = null;
   private static byte[] BytesBMPRaw = new byte[0];
   private static int[] espejo = new int[8]
   {
@@ -55,7 +55,7 @@ public static class CYMEMEX_HMI_ImgMngr
 
   public static FrameworkElement GetFrameworkElementFromReference(string Ref)
   {
-    return CYMEMEX_HMI_ImgMngr.GetFrameworkElementFromReference(Ref, (Brush) Brushes.Black, (Brush) Brushes.White, false);
+    return CYMEMEX_HMI_ImgMngr.GetFrameworkElementFromReference(Ref, Brushes.Black, Brushes.White, false);
   }
 
   /// <summary>
@@ -73,12 +73,12 @@ public static class CYMEMEX_HMI_ImgMngr
     CYMEMEX_HMI_ImgMngr.imgType type;
     string valRef;
     if (!CYMEMEX_HMI_ImgMngr.GetInfoFromRef(Ref, out type, out origen, out valRef))
-      return (FrameworkElement) null;
+      return null;
     if (type != CYMEMEX_HMI_ImgMngr.imgType.Image)
     {
       if (type == CYMEMEX_HMI_ImgMngr.imgType.SVG)
       {
-        FrameworkElement el = (FrameworkElement) null;
+        FrameworkElement el = null;
         switch (origen)
         {
           case CYMEMEX_HMI_ImgMngr.imgOrigen.Accessories:
@@ -92,8 +92,8 @@ public static class CYMEMEX_HMI_ImgMngr
             Catalog catalog = new Catalog();
             if (!Catalog_Mngr.ReadCatalog(catalog, Constants.DefaultCatalogFullName))
             {
-              CentralConsoleAndErrorManager.AddErrorDeveloper(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_ARGUMENT, "GetFrameworkElementFromReference: error loading catalog <" + origen.ToString() + ">", (object) null);
-              return (FrameworkElement) null;
+              CentralConsoleAndErrorManager.AddErrorDeveloper(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_ARGUMENT, "GetFrameworkElementFromReference: error loading catalog <" + origen.ToString() + ">", null);
+              return null;
             }
             el = CYMEMEX_HMI_ImgMngr.GetSVGAsFrameworkElement(catalog, origen, valRef, bkColor, fgColor, flgMono);
             break;
@@ -108,17 +108,17 @@ public static class CYMEMEX_HMI_ImgMngr
       if (CYMEMEX_HMI_ImgMngr.IsSVGFile(valRef))
       {
         AnyFigure svgFile2AnyFig = SVG_Mngr.LoadSVGFile2AnyFig(valRef);
-        return svgFile2AnyFig != null ? (FrameworkElement) new AnyGraphFigure(svgFile2AnyFig) : (FrameworkElement) null;
+        return svgFile2AnyFig != null ? new AnyGraphFigure(svgFile2AnyFig) : (FrameworkElement) null;
       }
       // Relative file names are always resolved under the temp images folder.
       FrameworkElement frameworkElement = CYMEMEX_HMI_ImgMngr.GetImageFileAsFrameworkElement(GlobalVariables.IToolTempImagesFolderPath + valRef, flgMono);
       // Runs before the null check. A null element here would reach SetBitmapScalingMode.
-      RenderOptions.SetBitmapScalingMode((DependencyObject) frameworkElement, BitmapScalingMode.NearestNeighbor);
+      RenderOptions.SetBitmapScalingMode(frameworkElement, BitmapScalingMode.NearestNeighbor);
       if (frameworkElement != null)
         return frameworkElement;
-      CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_ARGUMENT, "GetFrameworkElementFromReference: <" + GlobalVariables.IToolTempImagesFolderPath + valRef + "> not found", (object) null);
+      CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_ARGUMENT, "GetFrameworkElementFromReference: <" + GlobalVariables.IToolTempImagesFolderPath + valRef + "> not found", null);
     }
-    return (FrameworkElement) CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
+    return CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
   }
 
   /// <summary>
@@ -256,7 +256,7 @@ public static class CYMEMEX_HMI_ImgMngr
       }
       catch (Exception ex)
       {
-        CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.EXCEPTION, "ModifyViewportSizeInSVGFileIfNecessary exception: " + ex.Message, (object) null);
+        CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.EXCEPTION, "ModifyViewportSizeInSVGFileIfNecessary exception: " + ex.Message, null);
       }
     }
   }
@@ -286,7 +286,7 @@ public static class CYMEMEX_HMI_ImgMngr
     }
     catch (Exception ex)
     {
-      CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.EXCEPTION, "SaveImage2SVGFile exception: " + ex.Message, (object) null);
+      CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.EXCEPTION, "SaveImage2SVGFile exception: " + ex.Message, null);
     }
     return "";
   }
@@ -309,7 +309,7 @@ public static class CYMEMEX_HMI_ImgMngr
     Image img;
     if (!File.Exists(fullFilename))
     {
-      img = (Image) null;
+      img = null;
     }
     else
     {
@@ -354,7 +354,7 @@ public static class CYMEMEX_HMI_ImgMngr
   {
     origen = CYMEMEX_HMI_ImgMngr.imgOrigen.Undefined;
     type = CYMEMEX_HMI_ImgMngr.imgType.Undefined;
-    valRef = (string) null;
+    valRef = null;
     string[] Separator = new string[1]{ ":" };
     try
     {
@@ -411,7 +411,7 @@ public static class CYMEMEX_HMI_ImgMngr
       return CYMEMEX_HMI_ImgMngr.imgType.SVG;
     if (string.Compare(Ref, "image", true) == 0)
       return CYMEMEX_HMI_ImgMngr.imgType.Image;
-    CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_ARGUMENT, "GetImgType: <" + Ref + "> not found", (object) null);
+    CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_ARGUMENT, "GetImgType: <" + Ref + "> not found", null);
     return CYMEMEX_HMI_ImgMngr.imgType.Undefined;
   }
 
@@ -423,7 +423,7 @@ public static class CYMEMEX_HMI_ImgMngr
       RefOut = strArray[2];
       return true;
     }
-    CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.WARNING, CentralConsoleAndErrorManager.ErrorDetails.ERROR_ARGUMENT, "GetImgRef: incomplete reference <" + RefIn + ">", (object) null);
+    CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.WARNING, CentralConsoleAndErrorManager.ErrorDetails.ERROR_ARGUMENT, "GetImgRef: incomplete reference <" + RefIn + ">", null);
     return false;
   }
 
@@ -455,19 +455,19 @@ public static class CYMEMEX_HMI_ImgMngr
         AnyFigure anyFigure = Catalog_Mngr.SearchElementAtCatalog(elemCat, anyFigureID);
         if (anyFigure == null)
         {
-          CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_ARGUMENT, "GetSVGAsFrameworkElement: ID <" + anyFigureID + "> not found at catalog", (object) null);
-          return (FrameworkElement) CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
+          CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_ARGUMENT, "GetSVGAsFrameworkElement: ID <" + anyFigureID + "> not found at catalog", null);
+          return CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
         }
-        return (FrameworkElement) new AnyGraphFigure(anyFigure, bkColor, fgColor, flgMono)
+        return new AnyGraphFigure(anyFigure, bkColor, fgColor, flgMono)
         {
-          ToolTip = (object) anyFigureID,
+          ToolTip = anyFigureID,
           Name = anyFigureID
         };
       default:
-        return (FrameworkElement) null;
+        return null;
       case CYMEMEX_HMI_ImgMngr.imgOrigen.File:
       case CYMEMEX_HMI_ImgMngr.imgOrigen.Internal:
-        return (FrameworkElement) CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
+        return CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
     }
   }
 
@@ -486,19 +486,19 @@ public static class CYMEMEX_HMI_ImgMngr
       }
       else
       {
-        CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_FILE_OPS, "GetImageFileAsFrameworkElement: <" + fileRef + "> not found", (object) null);
-        return (FrameworkElement) CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
+        CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_FILE_OPS, "GetImageFileAsFrameworkElement: <" + fileRef + "> not found", null);
+        return CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
       }
     }
     catch
     {
-      return (FrameworkElement) CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
+      return CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound();
     }
     CYMEMEX_HMI_ImgMngr.SetBitmapImageTestingMonochrome(flgMono, imgUri, img);
     img.Stretch = Stretch.Uniform;
     img.Height = img.Source.Height;
     img.Width = img.Source.Width;
-    return (FrameworkElement) img;
+    return img;
   }
 
   public static ImageSource AnyGraphFigureElement2BitmapSource(FrameworkElement drFig)
@@ -516,19 +516,19 @@ public static class CYMEMEX_HMI_ImgMngr
     WindowStyle ws)
   {
     if (drFig == null)
-      return (ImageSource) null;
+      return null;
     Window window = new Window();
     window.WindowStyle = ws;
     window.SnapsToDevicePixels = true;
     Canvas canvas = new Canvas();
     canvas.SnapsToDevicePixels = true;
-    canvas.Children.Add((UIElement) drFig);
+    canvas.Children.Add(drFig);
     drFig.SnapsToDevicePixels = true;
-    Canvas.SetLeft((UIElement) drFig, 0.0);
-    Canvas.SetTop((UIElement) drFig, 0.0);
+    Canvas.SetLeft(drFig, 0.0);
+    Canvas.SetTop(drFig, 0.0);
     drFig.UpdateLayout();
     canvas.UpdateLayout();
-    window.Content = (object) canvas;
+    window.Content = canvas;
     window.SizeToContent = SizeToContent.WidthAndHeight;
     window.ShowActivated = false;
     window.Focusable = false;
@@ -536,7 +536,7 @@ public static class CYMEMEX_HMI_ImgMngr
     window.Show();
     BitmapSource bitmapSource = drFig.BitmapSource();
     window.Close();
-    return (ImageSource) bitmapSource;
+    return bitmapSource;
   }
 
   public static void ToImageSource(object value, List<ImageSource> elems)
@@ -560,8 +560,8 @@ public static class CYMEMEX_HMI_ImgMngr
         ImageSource imageSource = CYMEMEX_HMI_ImgMngr.AnyGraphFigureElement2BitmapSource(CYMEMEX_HMI_ImgMngr.GetFrameworkElementFromReference(value.ToString()));
         if (imageSource != null)
         {
-          RenderOptions.SetBitmapScalingMode((DependencyObject) imageSource, BitmapScalingMode.NearestNeighbor);
-          return (object) imageSource;
+          RenderOptions.SetBitmapScalingMode(imageSource, BitmapScalingMode.NearestNeighbor);
+          return imageSource;
         }
         break;
       case "image":
@@ -573,18 +573,18 @@ public static class CYMEMEX_HMI_ImgMngr
             ImageSource imgsrc = CYMEMEX_HMI_ImgMngr.AnyGraphFigureElement2BitmapSource(CYMEMEX_HMI_ImgMngr.GetFrameworkElementFromReference(value.ToString()));
             if (imgsrc != null)
             {
-              RenderOptions.SetBitmapScalingMode((DependencyObject) imgsrc, BitmapScalingMode.NearestNeighbor);
-              return (object) imgsrc;
+              RenderOptions.SetBitmapScalingMode(imgsrc, BitmapScalingMode.NearestNeighbor);
+              return imgsrc;
             }
-            return (object) CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound().Source;
+            return CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound().Source;
           }
           if (!File.Exists(GlobalVariables.IToolTempImagesFolderPath + strArray[2]))
-            return (object) CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound().Source;
-          return (object) CYMEMEX_HMI_ImgMngr.BitmapFromUri(new Uri(GlobalVariables.IToolTempImagesFolderPath + strArray[2]));
+            return CYMEMEX_HMI_ImgMngr.GetImageForImageNotFound().Source;
+          return CYMEMEX_HMI_ImgMngr.BitmapFromUri(new Uri(GlobalVariables.IToolTempImagesFolderPath + strArray[2]));
         }
         break;
     }
-    return (object) "/IEDFeatures;component/Images/question-small.jpg";
+    return "/IEDFeatures;component/Images/question-small.jpg";
   }
 
   public static bool ToBMPFile(ImageSource imgsrc, string fullFileName, bool newconsole)
@@ -593,7 +593,7 @@ public static class CYMEMEX_HMI_ImgMngr
     {
       using (FileStream stream = new FileStream(fullFileName, FileMode.Create))
       {
-        BitmapEncoder bitmapEncoder = (BitmapEncoder) new BmpBitmapEncoder();
+        BitmapEncoder bitmapEncoder = new BmpBitmapEncoder();
         bitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource) imgsrc));
         bitmapEncoder.Save(stream);
         stream.Close();
@@ -609,7 +609,7 @@ public static class CYMEMEX_HMI_ImgMngr
 
   public static string ToBMPFile(string value, string Dest, bool newconsole)
   {
-    return CYMEMEX_HMI_ImgMngr.ToBMPFile(value, Dest, (string) null, true, newconsole);
+    return CYMEMEX_HMI_ImgMngr.ToBMPFile(value, Dest, null, true, newconsole);
   }
 
   public static string ToBMPFile(
@@ -618,7 +618,7 @@ public static class CYMEMEX_HMI_ImgMngr
     bool FileNameUpper,
     bool newconsole)
   {
-    return CYMEMEX_HMI_ImgMngr.ToBMPFile(value, destPath, (string) null, FileNameUpper, newconsole);
+    return CYMEMEX_HMI_ImgMngr.ToBMPFile(value, destPath, null, FileNameUpper, newconsole);
   }
 
   /// <summary>
@@ -659,12 +659,12 @@ public static class CYMEMEX_HMI_ImgMngr
                 where el.Name.LocalName == "image"
                 select el)
               {
-                XAttribute hrefAttribute = xelement.Attributes().SingleOrDefault<XAttribute>((Func<XAttribute, bool>) (at => at.Name.LocalName == "href"));
+                XAttribute hrefAttribute = xelement.Attributes().SingleOrDefault<XAttribute>(at => at.Name.LocalName == "href");
                 if (hrefAttribute != null)
                 {
-                  xelement.Attributes().SingleOrDefault<XAttribute>((Func<XAttribute, bool>) (at => at.Name.LocalName == "href")).Remove();
-                  XAttribute content = new XAttribute((XName) "href", (object) hrefAttribute.Value);
-                  xelement.Add((object) content);
+                  xelement.Attributes().SingleOrDefault<XAttribute>(at => at.Name.LocalName == "href").Remove();
+                  XAttribute content = new XAttribute((XName) "href", hrefAttribute.Value);
+                  xelement.Add(content);
                 }
               }
               XmlWriterSettings settings = fileXML.DefaultSettings();
@@ -689,7 +689,7 @@ public static class CYMEMEX_HMI_ImgMngr
           ImageSource imageSource = CYMEMEX_HMI_ImgMngr.AnyGraphFigureElement2BitmapSource(CYMEMEX_HMI_ImgMngr.GetFrameworkElementFromReference(value.ToString()));
           if (imageSource != null)
           {
-            RenderOptions.SetBitmapScalingMode((DependencyObject) imageSource, BitmapScalingMode.NearestNeighbor);
+            RenderOptions.SetBitmapScalingMode(imageSource, BitmapScalingMode.NearestNeighbor);
             BmpBitmapEncoder bmpBitmapEncoder = new BmpBitmapEncoder();
             BitmapSource bitmapSource = (BitmapSource) imageSource;
             bmpBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource, bitmapSource));
@@ -756,7 +756,7 @@ public static class CYMEMEX_HMI_ImgMngr
     int Length = 0;
     if (imageSource != null)
     {
-      RenderOptions.SetBitmapScalingMode((DependencyObject) imageSource, BitmapScalingMode.NearestNeighbor);
+      RenderOptions.SetBitmapScalingMode(imageSource, BitmapScalingMode.NearestNeighbor);
       GifBitmapEncoder gifBitmapEncoder = new GifBitmapEncoder();
       BitmapSource bitmapSource = (BitmapSource) imageSource;
       gifBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource, bitmapSource));
@@ -814,7 +814,7 @@ public static class CYMEMEX_HMI_ImgMngr
     CYMEMEX_HMI_ImgMngr.imgType type;
     string valRef;
     if (!CYMEMEX_HMI_ImgMngr.GetInfoFromRef(value.ToString(), out type, out origen, out valRef))
-      return (string) null;
+      return null;
     CYMEMEX_Path.SplitExtensionFromFilename(valRef.ToLower(), ref lowerName, ref Extension);
     if (flgOnlyCopyFile)
     {
@@ -825,7 +825,7 @@ public static class CYMEMEX_HMI_ImgMngr
     ImageSource imgsrc = CYMEMEX_HMI_ImgMngr.AnyGraphFigureElement2BitmapSource(CYMEMEX_HMI_ImgMngr.GetFrameworkElementFromReference(value.ToString()));
     if (imgsrc != null)
     {
-      RenderOptions.SetBitmapScalingMode((DependencyObject) imgsrc, BitmapScalingMode.NearestNeighbor);
+      RenderOptions.SetBitmapScalingMode(imgsrc, BitmapScalingMode.NearestNeighbor);
       PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
       BitmapSource bitmapSource = (BitmapSource) imgsrc;
       // The PNG is encoded from the 1-bpp conversion of the rendered source.
@@ -858,12 +858,12 @@ public static class CYMEMEX_HMI_ImgMngr
       if (string.IsNullOrEmpty(lowerName) || string.IsNullOrEmpty(Extension))
       {
         CentralConsoleAndErrorManager.ThrowErrorDeveloper("PNGfileToImgfile - filename and extension cannot be empty <" + srcFullFilename + ">");
-        return (string) null;
+        return null;
       }
       using (FileStream input = new FileStream(srcFullFilename, FileMode.Open, FileAccess.Read))
       {
         BitmapSource bitmapSource = new PngBitmapDecoder(input, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad).Frames[0];
-        FileStream fileStream1 = (FileStream) null;
+        FileStream fileStream1 = null;
         destFile = destPath + "\\" + lowerName + "." + Extension;
         switch (Extension)
         {
@@ -909,7 +909,7 @@ public static class CYMEMEX_HMI_ImgMngr
               fileStream1.Close();
             if (input != null)
               input.Close();
-            return (string) null;
+            return null;
         }
         if (fileStream1 != null)
           fileStream1.Close();
@@ -921,7 +921,7 @@ public static class CYMEMEX_HMI_ImgMngr
     catch (Exception ex)
     {
       CentralConsoleAndErrorManager.ThrowErrorDeveloper("ValueConverters - PNGfileToImgFile - Exception : " + ex.Message + "\r\n" + ex.StackTrace);
-      return (string) null;
+      return null;
     }
   }
 
@@ -949,7 +949,7 @@ public static class CYMEMEX_HMI_ImgMngr
     catch (Exception ex)
     {
       CentralConsoleAndErrorManager.ThrowErrorDeveloper("ValueConverters - ObtBMPBufferDesdeReferencia- Excepcion : " + ex.Message);
-      return (byte[]) null;
+      return null;
     }
   }
 
@@ -994,7 +994,7 @@ public static class CYMEMEX_HMI_ImgMngr
     {
       if (!File.Exists(fileRef))
       {
-        CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_FILE_OPS, "GetImageSize: <" + fileRef + "> not found", (object) null);
+        CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_FILE_OPS, "GetImageSize: <" + fileRef + "> not found", null);
         return size;
       }
       if (CYMEMEX_HMI_ImgMngr.IsSVGFile(fileRef))
@@ -1021,7 +1021,7 @@ public static class CYMEMEX_HMI_ImgMngr
     }
     catch
     {
-      CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_FILE_OPS, "GetImageSize: catch trying to get size from file <" + fileRef + ">", (object) null);
+      CentralConsoleAndErrorManager.AddError(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_FILE_OPS, "GetImageSize: catch trying to get size from file <" + fileRef + ">", null);
     }
     return size;
   }
@@ -1074,7 +1074,7 @@ public static class CYMEMEX_HMI_ImgMngr
     }
     catch
     {
-      return (System.Drawing.Bitmap) null;
+      return null;
     }
   }
 
@@ -1114,7 +1114,7 @@ public static class CYMEMEX_HMI_ImgMngr
     bmp.UriSource = new Uri(urilocation);
     bmp.CacheOption = BitmapCacheOption.OnLoad;
     bmp.EndInit();
-    BitmapSource bitmapSource = (BitmapSource) bmp;
+    BitmapSource bitmapSource = bmp;
     CYMEMEX_HMI_ImgMngr.SetBlackAndWhite(ref bitmapSource);
   }
 
@@ -1126,10 +1126,10 @@ public static class CYMEMEX_HMI_ImgMngr
   private static void SetBlackAndWhite(ref BitmapSource bmp)
   {
     // Buffer length and stride both come from the pixel dimensions.
-    bmp = (BitmapSource) new FormatConvertedBitmap(bmp, PixelFormats.Bgra32, (BitmapPalette) null, 0.0);
+    bmp = new FormatConvertedBitmap(bmp, PixelFormats.Bgra32, null, 0.0);
     uint[] pixels = new uint[bmp.PixelWidth * bmp.PixelHeight];
     int stride = (bmp.PixelWidth * bmp.Format.BitsPerPixel + 7) / 8;
-    bmp.CopyPixels((Array) pixels, stride, 0);
+    bmp.CopyPixels(pixels, stride, 0);
     uint whiteThreshold = 4293848814;
     uint opaqueBlack = 4278190080;
     List<uint> source = new List<uint>();
@@ -1144,7 +1144,7 @@ public static class CYMEMEX_HMI_ImgMngr
       else if (pixels[index] != uint.MaxValue)
         pixels[index] = opaqueBlack;
     }
-    bmp = BitmapSource.Create((int) ((double) bmp.PixelWidth + 0.5), (int) ((double) bmp.PixelHeight + 0.5), bmp.DpiX, bmp.DpiY, bmp.Format, bmp.Palette, (Array) pixels, stride);
+    bmp = BitmapSource.Create((int) (bmp.PixelWidth + 0.5), (int) (bmp.PixelHeight + 0.5), bmp.DpiX, bmp.DpiY, bmp.Format, bmp.Palette, pixels, stride);
   }
 
   /// <summary>
@@ -1156,7 +1156,7 @@ public static class CYMEMEX_HMI_ImgMngr
   {
     if (!File.Exists(fileRefIn))
     {
-      CentralConsoleAndErrorManager.AddErrorDeveloper(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_FILE_OPS, "File <" + fileRefIn + "> not found!!!", (object) null);
+      CentralConsoleAndErrorManager.AddErrorDeveloper(CentralConsoleAndErrorManager.ErrorType.ERROR, CentralConsoleAndErrorManager.ErrorDetails.ERROR_FILE_OPS, "File <" + fileRefIn + "> not found!!!", null);
       return false;
     }
     BmpBitmapDecoder bitmapDecoder;
@@ -1174,7 +1174,7 @@ public static class CYMEMEX_HMI_ImgMngr
     {
       CYMEMEX_HMI_ImgMngr.SetBlackAndWhite(ref bmp);
       bitmapSource = CYMEMEX_HMI_ImgMngr.Convierte1bpp(bmp);
-      RenderOptions.SetBitmapScalingMode((DependencyObject) bitmapSource, BitmapScalingMode.HighQuality);
+      RenderOptions.SetBitmapScalingMode(bitmapSource, BitmapScalingMode.HighQuality);
     }
     else
       bitmapSource = bmp;
@@ -1245,7 +1245,7 @@ public static class CYMEMEX_HMI_ImgMngr
       if (askUser && Xceed.Wpf.Toolkit.MessageBox.Show(Application.Current.MainWindow, UITextLookupConverter.Traduccion("ErrorMsgBMPColorNotSupported") + Constants.NewLineString + UITextLookupConverter.Traduccion("QueryConvert2Monochrome"), "", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
         return false;
       CYMEMEX_HMI_ImgMngr.ImgColorConversion(imageSource as BitmapImage, ref convertedBitmap);
-      img.Source = (ImageSource) convertedBitmap;
+      img.Source = convertedBitmap;
     }
     else
       img.Source = imageSource;
@@ -1262,7 +1262,7 @@ public static class CYMEMEX_HMI_ImgMngr
     // Freezing makes the bitmap usable across threads. OnLoad decodes it at once, so the file is
     // not kept open.
     bitmapImage.Freeze();
-    return (ImageSource) bitmapImage;
+    return bitmapImage;
   }
 
   public static bool IsImgColorConversionNeeded(bool monochrome, BitmapImage testBitmap)
@@ -1277,16 +1277,16 @@ public static class CYMEMEX_HMI_ImgMngr
     ref FormatConvertedBitmap convertedBitmap)
   {
     convertedBitmap.BeginInit();
-    convertedBitmap.DestinationPalette = new BitmapPalette((IList<System.Windows.Media.Color>) CYMEMEX_HMI_ImgMngr.GetBNPalette());
+    convertedBitmap.DestinationPalette = new BitmapPalette(CYMEMEX_HMI_ImgMngr.GetBNPalette());
     convertedBitmap.DestinationFormat = PixelFormats.Indexed1;
-    convertedBitmap.Source = (BitmapSource) testBitmap;
+    convertedBitmap.Source = testBitmap;
     convertedBitmap.EndInit();
     return true;
   }
 
   public static IList<System.Windows.Media.Color> GetBNPalette()
   {
-    IList<System.Windows.Media.Color> bnPalette = (IList<System.Windows.Media.Color>) new List<System.Windows.Media.Color>();
+    IList<System.Windows.Media.Color> bnPalette = new List<System.Windows.Media.Color>();
     bnPalette.Add(System.Windows.Media.Colors.Black);
     bnPalette.Add(System.Windows.Media.Colors.White);
     return bnPalette;
@@ -1331,20 +1331,20 @@ public static class CYMEMEX_HMI_ImgMngr
         {
           filename = GlobalVariables.IToolTempImagesFolderPath + valRef + Constants.lowerBMPFileDotExtension;
           List<ImageSource> elems = new List<ImageSource>();
-          GlobalVariables.GetAppDispatcher().InvokeInBackgroundIfRequired((Action) (() => CYMEMEX_HMI_ImgMngr.ToImageSource((object) refFile, elems)));
+          GlobalVariables.GetAppDispatcher().InvokeInBackgroundIfRequired(() => CYMEMEX_HMI_ImgMngr.ToImageSource(refFile, elems));
           // Exactly one rendered source is expected. Anything else means the render failed.
           if (elems.Count != 1)
             return false;
           ImageSource src = elems[0];
           string fileName = filename;
-          GlobalVariables.GetAppDispatcher().InvokeInBackgroundIfRequired((Action) (() => CYMEMEX_HMI_ImgMngr.ToBMPFile(src, fileName, newconsole)));
+          GlobalVariables.GetAppDispatcher().InvokeInBackgroundIfRequired(() => CYMEMEX_HMI_ImgMngr.ToBMPFile(src, fileName, newconsole));
           break;
         }
         filename = GlobalVariables.IToolTempImagesFolderPath + valRef;
         break;
       case CYMEMEX_HMI_ImgMngr.imgType.SVG:
         string name = valRef + Constants.lowerBMPFileDotExtension;
-        GlobalVariables.GetAppDispatcher().InvokeInBackgroundIfRequired((Action) (() => CYMEMEX_HMI_ImgMngr.ToBMPFile(refFile, GlobalVariables.IToolTempImagesFolderPath, name, false, newconsole)));
+        GlobalVariables.GetAppDispatcher().InvokeInBackgroundIfRequired(() => CYMEMEX_HMI_ImgMngr.ToBMPFile(refFile, GlobalVariables.IToolTempImagesFolderPath, name, false, newconsole));
         filename = GlobalVariables.IToolTempImagesFolderPath + name;
         break;
       default:
@@ -1373,7 +1373,7 @@ public static class CYMEMEX_HMI_ImgMngr
       }
     }
     if (CYMEMEX_HMI_ImgMngr.bBase != null)
-      Array.Clear((Array) CYMEMEX_HMI_ImgMngr.bBase, 0, CYMEMEX_HMI_ImgMngr.bBase.Length);
+      Array.Clear(CYMEMEX_HMI_ImgMngr.bBase, 0, CYMEMEX_HMI_ImgMngr.bBase.Length);
   }
 
   /// <summary>
@@ -1396,9 +1396,9 @@ public static class CYMEMEX_HMI_ImgMngr
     double displayWidth,
     bool newconsole)
   {
-    Cymemex.Common.TracerScreen.TracerScreen.WriteLine("refFile={0}", (object) refFile);
-    Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tinput= Coordx={0}, Coordy={1}", (object) Coordx, (object) Coordy);
-    Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tEs_Display_vertical={0}, No_hay_base={1}", (object) Es_Display_vertical, (object) No_hay_base);
+    Cymemex.Common.TracerScreen.TracerScreen.WriteLine("refFile={0}", refFile);
+    Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tinput= Coordx={0}, Coordy={1}", Coordx, Coordy);
+    Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tEs_Display_vertical={0}, No_hay_base={1}", Es_Display_vertical, No_hay_base);
     CoordLx = -1;
     CoordLy = -1;
     IncrLx = -1;
@@ -1418,7 +1418,7 @@ public static class CYMEMEX_HMI_ImgMngr
       string filename;
       if (!CYMEMEX_HMI_ImgMngr.preprocessPasarBmpALst(refFile, out filename, newconsole))
       {
-        pu8Datos = (byte[]) null;
+        pu8Datos = null;
       }
       else
       {
@@ -1427,7 +1427,7 @@ public static class CYMEMEX_HMI_ImgMngr
           bitmapDecoder = new BmpBitmapDecoder(input, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
         if (bitmapDecoder == null)
         {
-          pu8Datos = (byte[]) null;
+          pu8Datos = null;
         }
         else
         {
@@ -1441,18 +1441,18 @@ public static class CYMEMEX_HMI_ImgMngr
           if (frame1.Format.BitsPerPixel != 1)
           {
             Bs = CYMEMEX_HMI_ImgMngr.Convierte1bpp(frame1);
-            RenderOptions.SetBitmapScalingMode((DependencyObject) Bs, BitmapScalingMode.NearestNeighbor);
+            RenderOptions.SetBitmapScalingMode(Bs, BitmapScalingMode.NearestNeighbor);
           }
           else
           {
             Bs = frame1;
-            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tBs.PixelWidth={0}", (object) Bs.PixelWidth);
-            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tBs.PixelHeight={0}", (object) Bs.PixelHeight);
+            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tBs.PixelWidth={0}", Bs.PixelWidth);
+            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\tBs.PixelHeight={0}", Bs.PixelHeight);
             int byteRows = Bs.PixelHeight / 8;
             if (Bs.PixelHeight % 8 != 0)
               ++byteRows;
             expectedBytes = Bs.PixelWidth * byteRows;
-            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\ttot_bytes_inicial_calculado={0}", (object) expectedBytes);
+            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\ttot_bytes_inicial_calculado={0}", expectedBytes);
           }
           BmpBitmapEncoder bmpBitmapEncoder2 = new BmpBitmapEncoder();
           bmpBitmapEncoder2.Frames.Add(BitmapFrame.Create(Bs));
@@ -1467,7 +1467,7 @@ public static class CYMEMEX_HMI_ImgMngr
           }
           if (buffer.Length == 0)
           {
-            pu8Datos = (byte[]) null;
+            pu8Datos = null;
           }
           else
           {
@@ -1489,7 +1489,7 @@ public static class CYMEMEX_HMI_ImgMngr
             for (int row = 0; row < displayHeight; ++row)
             {
               for (int col = 0; col < displayHeight; ++col)
-                canvas[row, col] = (byte) 0;
+                canvas[row, col] = 0;
             }
             // BMP rows are padded to a multiple of 4 bytes, so this is the stored row length. For
             // a 1-bit image 33 pixels wide: (33*1-1)/32*4+4 = 8 bytes per row, not 5.
@@ -1502,9 +1502,9 @@ public static class CYMEMEX_HMI_ImgMngr
               for (int w = Bs.PixelWidth - 1; w >= 0; --w)
               {
                 if (CYMEMEX_HMI_ImgMngr.ObtenBit(bmpRowBytes, h, w, pixelData) == 0)
-                  canvas[endY - h - 1, CoordX + w] = (byte) 1;
+                  canvas[endY - h - 1, CoordX + w] = 1;
                 else
-                  canvas[endY - h - 1, CoordX + w] = (byte) 0;
+                  canvas[endY - h - 1, CoordX + w] = 0;
               }
             }
             int DestX1;
@@ -1582,7 +1582,7 @@ public static class CYMEMEX_HMI_ImgMngr
             }
             byte[] packed = new byte[width * height];
             for (int index = 0; index < packed.Length; ++index)
-              packed[index] = (byte) 0;
+              packed[index] = 0;
             int packedIndex = 0;
             byte bit = 0;
             byte packedByte = 0;
@@ -1604,7 +1604,7 @@ public static class CYMEMEX_HMI_ImgMngr
                   // CoordY can be negative after rounding. Rows above the canvas are emitted as 0
                   // bits rather than indexing out of range.
                   if (DestX1 < 0)
-                    bit = (byte) 0;
+                    bit = 0;
                   else
                     bit = canvas[DestX1, height];
                   bit <<= 7 - bitCount;
@@ -1614,8 +1614,8 @@ public static class CYMEMEX_HMI_ImgMngr
                   {
                     bitCount = 0;
                     packed[packedIndex] = packedByte;
-                    bit = (byte) 0;
-                    packedByte = (byte) 0;
+                    bit = 0;
+                    packedByte = 0;
                     ++packedIndex;
                   }
                 }
@@ -1638,8 +1638,8 @@ public static class CYMEMEX_HMI_ImgMngr
                   {
                     bitCount = 0;
                     packed[packedIndex] = packedByte;
-                    bit = (byte) 0;
-                    packedByte = (byte) 0;
+                    bit = 0;
+                    packedByte = 0;
                     ++packedIndex;
                   }
                 }
@@ -1663,8 +1663,8 @@ public static class CYMEMEX_HMI_ImgMngr
                 CoordX = (CoordX / 8 - 1) * 8;
               CoordLx = CoordX / 8;
             }
-            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\toutput=CoordLx={0}, CoordLy={1}, IncrLx={2}, IncrLy={3}, ", (object) CoordLx, (object) CoordLy, (object) IncrLx, (object) IncrLy);
-            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\ttotal bytes salida : pu8Datos.Length={0}", (object) packed.Length);
+            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\toutput=CoordLx={0}, CoordLy={1}, IncrLx={2}, IncrLy={3}, ", CoordLx, CoordLy, IncrLx, IncrLy);
+            Cymemex.Common.TracerScreen.TracerScreen.WriteLine("\t\ttotal bytes salida : pu8Datos.Length={0}", packed.Length);
             // expectedBytes is set only for images already at 1 bpp. For converted images it stays 0, so
             // this trace fires whenever output is produced.
             if (packed.Length != expectedBytes)
@@ -1678,7 +1678,7 @@ public static class CYMEMEX_HMI_ImgMngr
     catch (Exception ex)
     {
       CentralConsoleAndErrorManager.ThrowErrorDeveloper("ValueConverters - PasarBmpALst - Excepcion : " + ex.Message);
-      pu8Datos = (byte[]) null;
+      pu8Datos = null;
     }
     return pu8Datos;
   }
@@ -1693,9 +1693,9 @@ public static class CYMEMEX_HMI_ImgMngr
     int bitsPerColumn = pu8Datos.Length / Width * 8;
     StringBuilder stringBuilder = new StringBuilder();
     stringBuilder.Clear();
-    stringBuilder.AppendFormat("{0}", (object) ' ');
+    stringBuilder.AppendFormat("{0}", ' ');
     for (int index = 0; index < Width; ++index)
-      stringBuilder.AppendFormat("{0}", (object) (index % 10));
+      stringBuilder.AppendFormat("{0}", index % 10);
     Cymemex.Common.TracerScreen.TracerScreen.WriteLine(stringBuilder.ToString());
     for (int row = 0; row < rows; ++row)
     {
@@ -1707,17 +1707,17 @@ public static class CYMEMEX_HMI_ImgMngr
         int ind = bitIndex / 8;
         int ind_bit = bitIndex % 8;
         if (CYMEMEX_HMI_ImgMngr.esta_a_uno(pu8Datos, ind, ind_bit))
-          stringBuilder.AppendFormat("{0}", (object) '■');
+          stringBuilder.AppendFormat("{0}", '■');
         else
-          stringBuilder.AppendFormat("{0}", (object) '·');
+          stringBuilder.AppendFormat("{0}", '·');
       }
-      stringBuilder.AppendFormat("| {0:D3}", (object) row);
+      stringBuilder.AppendFormat("| {0:D3}", row);
       Cymemex.Common.TracerScreen.TracerScreen.WriteLine(stringBuilder.ToString());
     }
     stringBuilder.Clear();
-    stringBuilder.AppendFormat("{0}", (object) ' ');
+    stringBuilder.AppendFormat("{0}", ' ');
     for (int index = 0; index < Width; ++index)
-      stringBuilder.AppendFormat("{0}", (object) (index % 10));
+      stringBuilder.AppendFormat("{0}", index % 10);
     Cymemex.Common.TracerScreen.TracerScreen.WriteLine(stringBuilder.ToString());
   }
 

@@ -296,7 +296,7 @@ namespace Cymemex.Common.ResourceLibrary
                     if (pathSegment is LineSegment)
                     {
                         LineSegment lineSegment = pathSegment as LineSegment;
-                        pathGeomNew.Figures[j].Segments.Add(lineSegment.Clone() as PathSegment);
+                        pathGeomNew.Figures[j].Segments.Add(lineSegment.Clone());
                     }
                     else if (pathSegment is PolyLineSegment)
                     {

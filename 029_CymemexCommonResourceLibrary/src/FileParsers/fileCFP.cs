@@ -21,8 +21,8 @@ namespace Cymemex.Common.ResourceLibrary.FileParsers
 		private static Stream f;
 		private static int ContLin = 0;
 		private static bool ConError = false;
-		private static char LastChar = (char)' ';
-		private static char LastChar_1 = (char)' ';
+		private static char LastChar = ' ';
+		private static char LastChar_1 = ' ';
 
 		public enum dataType
 		{
@@ -98,7 +98,7 @@ namespace Cymemex.Common.ResourceLibrary.FileParsers
 					if (f.Position == f.Length)
 					{
 						ConError = true;
-						return (char)' ';
+						return ' ';
 					}
 				}
 				// LastChar and LastChar_1 keep the last two non-whitespace characters;
@@ -110,7 +110,7 @@ namespace Cymemex.Common.ResourceLibrary.FileParsers
 			catch (Exception exc)
 			{
 				CentralConsoleAndErrorManager.ThrowException("fileCFP - LeeChar - Exception : " + exc.Message + "\r\n" + exc.StackTrace);
-				return (char)' ';
+				return ' ';
 			}
 		}
 
