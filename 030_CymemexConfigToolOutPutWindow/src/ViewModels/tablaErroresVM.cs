@@ -61,7 +61,7 @@ namespace Cymemex.ConfigTool.OutPutWindow.ViewModels
 			// SelectedElementDetail must be a DataUnit or null.
 			DataUnit ou = (DataUnit)src.SelectedElementDetail ;
 			if (ou == null) return ; // El detalle vendría null para los erroes de developper... (y supongo que para alguno más)
-			DataUnit sel = ou as DataUnit ;
+			DataUnit sel = ou ;
 			CentralConsoleAndErrorManager.pseudoInfoSource dardo ;
 			// The walk starts from the parent, not the element itself, and returns silently on
 			// reaching the root. Example: element, parent A with no entry, grandparent B with one:

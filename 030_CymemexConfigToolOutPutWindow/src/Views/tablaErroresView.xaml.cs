@@ -155,7 +155,7 @@ public partial class tablaErroresView : ViewControl
 			string Madrina = ApplicationOptionsManager.AppOptionsManager.GetOption("ERROR_LIST_FONT_SIZE") ;
 			// A font value wrapped in double dashes is treated as unset. The size applies only
 			// when given, truncated to an integer.
-			if ( ((string)Padrino).StartsWith("--") && ((string)Padrino).EndsWith("--") ) Padrino = "" ;
+			if (Padrino.StartsWith("--") && Padrino.EndsWith("--") ) Padrino = "" ;
 			VistaLista.FontFamily = new FontFamily(Padrino) ;
 			if ( Madrina.Length > 0 ) {
 				VistaLista.FontSize = (int)TextOperators.ParseaNumero(Madrina) ;
