@@ -10,12 +10,12 @@ namespace CYMEMEX.Common.CommsPortManager
     {
         #region PUBLIC CONSTANTS
         // Constantes de Comandos del PLC
-        public const byte PLC_CONNECT = (byte)135;
-        public const byte PLC_DISCONNECT = (byte)137;
+        public const byte PLC_CONNECT = 135;
+        public const byte PLC_DISCONNECT = 137;
         public const int MAX_PLC_LENGTH = 5;
-        public const byte PLC_RESPOND_ERROR = (byte)02;
-        public const byte PLC_RESPOND_CONNECTED = (byte)08;
-        public const byte PLC_RESPOND_DISCONNECTED = (byte)10;
+        public const byte PLC_RESPOND_ERROR = 02;
+        public const byte PLC_RESPOND_CONNECTED = 08;
+        public const byte PLC_RESPOND_DISCONNECTED = 10;
         #endregion PUBLIC CONSTANTS
 
         #region PUBLIC
