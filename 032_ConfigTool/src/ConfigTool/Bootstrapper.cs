@@ -52,7 +52,7 @@ namespace ConfigTool
                     }
                 }
             }
-            return (DependencyObject)shell;
+            return shell;
         }
 
         /// <summary>
