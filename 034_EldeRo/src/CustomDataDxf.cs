@@ -451,7 +451,7 @@ internal class CustomDataDxf : Form
         TreeNode n_node_tid = n_file.Nodes[j];
         // Device-type nodes are matched by DataUnit.Id. Plans of the same type collect in one
         // child, whose Tag lists their indices.
-        if (n_node_tid.Name == ((Cymemex.Common.ICFDataManager.Models.DataUnit)l_tp_ied_dxf[i].ied).Id)
+        if (n_node_tid.Name == l_tp_ied_dxf[i].ied.Id)
         {
           n_tid = n_node_tid;
           break;
@@ -460,8 +460,8 @@ internal class CustomDataDxf : Form
       if (n_tid == null)
       {
         n_tid = new TreeNode();
-        n_tid.Text = ((Cymemex.Common.ICFDataManager.Models.DataUnit)l_tp_ied_dxf[i].ied).GenericDesc;
-        n_tid.Name = ((Cymemex.Common.ICFDataManager.Models.DataUnit)l_tp_ied_dxf[i].ied).Id;
+        n_tid.Text = l_tp_ied_dxf[i].ied.GenericDesc;
+        n_tid.Name = l_tp_ied_dxf[i].ied.Id;
         n_tid.Tag = new List<int>();
         n_file.Nodes.Add(n_tid);
       }
@@ -541,7 +541,7 @@ internal class CustomDataDxf : Form
   private void tv_AfterSelect(object sender, TreeViewEventArgs e)
   {
 
-    TreeNode new_node = e.Node as TreeNode;
+    TreeNode new_node = e.Node;
     if (cur_node != null)
     {
       TracerScreen.WriteLine("old handle={0}, new handle={1}", cur_node.Handle, new_node.Handle);
@@ -662,6 +662,6 @@ internal class CustomDataDxf : Form
     // Index -8 sets the owner window, so the WinForms dialog stays above the WPF main window. The
     // handle is passed as a 32-bit value.
     SetWindowLong(new System.Runtime.InteropServices.HandleRef(form,
-        form.Handle), (int)-8, helper.Handle.ToInt32());
+        form.Handle), -8, helper.Handle.ToInt32());
   }
 }

@@ -266,10 +266,10 @@ namespace EldeRo
                 // ToDictionary would then throw.
                 LorreTec.EldeRo_dxf.ReemplazaTextosDXF(dxf, etiqueta_texto_glo.Union(tga_dxf_desc).ToDictionary(k => k.Key, v => v.Value));
 
-                XMin = (double)Math.Min(lineRed.StartPoint.X, lineRed.EndPoint.X);
-                XMax = (double)Math.Max(lineRed.StartPoint.X, lineRed.EndPoint.X);
-                YMin = (double)Math.Min(lineRed.StartPoint.Y, lineRed.EndPoint.Y);
-                YMax = (double)Math.Max(lineRed.StartPoint.Y, lineRed.EndPoint.Y);
+                XMin = Math.Min(lineRed.StartPoint.X, lineRed.EndPoint.X);
+                XMax = Math.Max(lineRed.StartPoint.X, lineRed.EndPoint.X);
+                YMin = Math.Min(lineRed.StartPoint.Y, lineRed.EndPoint.Y);
+                YMax = Math.Max(lineRed.StartPoint.Y, lineRed.EndPoint.Y);
 
                 dxf.RemoveEntity(lineRed);
 

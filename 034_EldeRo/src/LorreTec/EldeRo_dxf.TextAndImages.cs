@@ -75,7 +75,7 @@ namespace LorreTec {
 			//---------------------------------------------------------- Relleno
 			var b = CYMEMEX_HMI_Converters.GetBrushFromString(t_element._Background);
 			if(b != null) {
-				System.Windows.Media.SolidColorBrush scb_b = b as System.Windows.Media.SolidColorBrush;
+				System.Windows.Media.SolidColorBrush scb_b = b;
 				TracerScreen.WriteLine("scb_b.Color.ToString()={0}", scb_b.Color.ToString());
 				TracerScreen.WriteLine("Colors.Transparent.ToString()={0}", System.Windows.Media.Colors.Transparent.ToString());
 
@@ -94,7 +94,7 @@ namespace LorreTec {
 			}
 			//---------------------------------------------------------- Letra
 			var f = CYMEMEX_HMI_Converters.GetBrushFromString(t_element._Fill);
-			System.Windows.Media.SolidColorBrush scb_f = f as System.Windows.Media.SolidColorBrush;
+			System.Windows.Media.SolidColorBrush scb_f = f;
 			System.Windows.Media.Color c_letra = scb_f != null ? scb_f.Color : System.Windows.Media.Colors.Black;
 
 			// Y is negated because screen Y grows downward and DXF Y grows upward.

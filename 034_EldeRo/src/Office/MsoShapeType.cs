@@ -2,7 +2,7 @@ namespace Office {
 	/// <summary>
 	/// The enumeration MsoShapeType contains the following values: msoAutoShape, msoCallout, msoChart, msoComment, msoEmbeddedOLEObject, msoFormControl, msoFreeform, msoGroup, msoLine, msoLinkedOLEObject, msoLinkedPicture, msoMedia, msoOLEControlObject, msoPicture, msoPlaceholder, msoScriptAnchor, msoShapeTypeMixed, msoTable, msoTextBox, msoTextEffect.
 	/// </summary>
-	[System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(256)))]
+	[System.Runtime.InteropServices.TypeLibTypeAttribute(256)]
 	[System.Runtime.InteropServices.TypeIdentifierAttribute("2df8d04c-5bfa-101b-bde5-00aa0044de52", "Office.MsoShapeType")]
 	public enum MsoShapeType {
 		
