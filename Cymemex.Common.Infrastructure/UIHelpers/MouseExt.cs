@@ -22,7 +22,7 @@ namespace Cymemex.Common.Infrastructure.UIHelpers
             {
                 return Mouse.OverrideCursor;
             }
-            return (Cursor)dispatcher.Invoke(new Func<Cursor>(() => Mouse.OverrideCursor));
+            return dispatcher.Invoke(new Func<Cursor>(() => Mouse.OverrideCursor));
         }
 
         /// <summary>
