@@ -84,7 +84,7 @@ namespace Cymemex.Common.SDILReader
                         instruction.Operand = position + shortDelta;
                         break;
                     case OperandType.ShortInlineI:
-                        instruction.Operand = code == OpCodes.Ldc_I4_S ? (object)(sbyte)il[position] : il[position];
+                        instruction.Operand = code == OpCodes.Ldc_I4_S ? (sbyte)il[position] : il[position];
                         position++;
                         break;
                     case OperandType.ShortInlineVar:
