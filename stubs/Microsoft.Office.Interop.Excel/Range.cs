@@ -115,7 +115,7 @@ namespace Microsoft.Office.Interop.Excel
             get
             {
                 List<double> heights = Enumerable.Range(Row, RowCount).Select(sheet.GetRowHeight).Distinct().Take(2).ToList();
-                return heights.Count == 1 ? (object)heights[0] : null;
+                return heights.Count == 1 ? heights[0] : null;
             }
             set
             {
