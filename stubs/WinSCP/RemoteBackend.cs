@@ -317,7 +317,7 @@ namespace WinSCP
                     Name = i.Name,
                     IsDirectory = i.Type == FtpObjectType.Directory,
                     Length = i.Size,
-                    LastWriteTimeUtc = i.Modified == DateTime.MinValue ? (DateTime?)null : i.Modified.ToUniversalTime(),
+                    LastWriteTimeUtc = i.Modified == DateTime.MinValue ? null : i.Modified.ToUniversalTime(),
                 })
                 .ToList();
         }
@@ -333,7 +333,7 @@ namespace WinSCP
             {
                 Name = RemotePath.GetName(path),
                 Length = client.GetFileSize(path),
-                LastWriteTimeUtc = modified == DateTime.MinValue ? (DateTime?)null : modified.ToUniversalTime(),
+                LastWriteTimeUtc = modified == DateTime.MinValue ? null : modified.ToUniversalTime(),
             };
         }
 
