@@ -111,8 +111,6 @@ namespace SCLDataTree
                 var genericElement = infoSource.SelectedElement as GenericElementVM;
                 if (genericElement is not null)
                 {
-                    // The cast assumes the group's iecInfo is a GenericElementGroupVM. Any other
-                    // type throws an InvalidCastException here.
                     sourceIED = genericElement.Group.iecInfo.ParentIED;
 
                     if (genericElement.Element is tDataSet)

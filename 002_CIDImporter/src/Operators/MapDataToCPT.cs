@@ -412,7 +412,6 @@ namespace CIDImporter.Operators
                     attribs.SingleOrDefault(att => att.Name == "ReportIdentifier").Value = rcb.Model.rptID;
                 }
 
-                // Assumes the RCB model is a control with trigger options.
                 attribs.SingleOrDefault(att => att.Name == "IntgPd").Value = rcb.Model.intgPd.ToString();
                 attribs.SingleOrDefault(att => att.Name == "Buffered").Value = rcb.Model.buffered ? "1" : "0";
             }

@@ -34,7 +34,7 @@ namespace CIDImporter.ViewModels
                 //For DAI
                 if (pathCount == 1)
                 {
-                    // When the view model has no tDOI, the tSDI is cast to tDOI to reach its DAIs.
+                    // When the view model has no tDOI, the DAIs are read from its tSDI (tSDI derives from tDOI).
                     tdai = (dovm.tDOI == null ? dovm.tSDI.DAI : dovm.tDOI.DAI).SingleOrDefault(dai => dai.name == paths[0]);
                 }
                 //For Path to DA
