@@ -57,5 +57,19 @@ namespace Cymemex.Common.ICFDataManager.Tests
             action.Pars.Add(new _Par { Id = "1", Valor = "x" });
             Assert.Empty(action.getAllChildren);
         }
+
+        [Fact]
+        public void AddSLDiagram_KeepsTheFirstDiagramOfAnHMIInItsList()
+        {
+            HMI hmi = new HMI();
+            Assert.Empty(hmi.getAllChildren);
+            SLDiagram sld = new SLDiagram(hmi);
+            hmi.addSLDiagram(sld);
+
+            Assert.Equal(new DataUnit[] { hmi.SLDList }, hmi.getAllChildren);
+            Assert.Equal(new[] { sld }, hmi.SLDList.SLDs);
+            Assert.Same(hmi.SLDList, sld.Parent);
+            Assert.True(hmi.IsIDInUse(sld.ID, "SLD"));
+        }
     }
 }

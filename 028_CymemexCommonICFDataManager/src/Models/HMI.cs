@@ -142,8 +142,7 @@ namespace Cymemex.Common.ICFDataManager.Models
 
         #region crtl Svgs y SLD
         /// <summary>
-        /// With no SLDList yet, the diagram is only parented to this HMI and is stored in no
-        /// collection, so IsIDInUse and GetSVGByID will not find it.
+        /// With no SLDList yet, the first diagram makes one under this HMI and is stored in it.
         /// </summary>
         public void addSLDiagram(SLDiagram sld)
         {
@@ -157,7 +156,10 @@ namespace Cymemex.Common.ICFDataManager.Models
             else 
             {
                 // first time
-                sld.Parent = this;
+                SLDList = new SLDsList();
+                SLDList.Parent = this;
+                ResetChildren();
+                addSLDiagram(sld);
             }            
         }
 

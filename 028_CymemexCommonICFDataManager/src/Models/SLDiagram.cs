@@ -32,6 +32,8 @@ namespace Cymemex.Common.ICFDataManager.Models
 		public int GetMaxSiblingtOrder()
 		{
 			int maxOrder = -1;
+			if ((this.Parent as HMI).SLDList == null)
+				return maxOrder;
 			foreach (SLDiagram sld in (this.Parent as HMI).SLDList.SLDs)
 			{
 				if (sld.Order > maxOrder)
