@@ -71,5 +71,18 @@ namespace Cymemex.Common.ICFDataManager.Tests
             Assert.Same(hmi.SLDList, sld.Parent);
             Assert.True(hmi.IsIDInUse(sld.ID, "SLD"));
         }
+
+        [Fact]
+        public void FillConvFuncInfoFilesetFormat_StoresTheParameterCountOfTheLine()
+        {
+            // id, DOI id, DAI name, table count, function, parameter count, then the parameters.
+            Setting.SettingInfoDM settingInfo = new Setting.SettingInfoDM();
+            settingInfo.AddDoi("D1", "setMag");
+            Setting.FillConvFuncInfoFilesetFormat(new[] { "S1", "D1", "setMag", "1", "1", "2", "10", "3" }, ref settingInfo, 4);
+
+            Assert.Equal("1", settingInfo.intdois[0].nFunConv);
+            Assert.Equal(2, settingInfo.intdois[0].nparamsFunConv);
+            Assert.Equal("10,3", settingInfo.intdois[0].paramFunconv);
+        }
     }
 }

@@ -240,9 +240,8 @@ namespace Cymemex.Common.ICFDataManager.Models
 
         /// <summary>
         /// This is the fileset layout, which has an extra count field after the function number:
-        /// index+1 is parsed as the parameter count and the parameters start at index+2. The loop
-        /// then increments that parsed count once per parameter. For example,
-        /// {"…","1","2","10","3"} gives a count of 2+2=4. intdois must hold at least one entry,
+        /// index+1 is parsed as the parameter count and the parameters start at index+2. For
+        /// example, {"…","1","2","10","3"} gives a count of 2. intdois must hold at least one entry,
         /// otherwise indexing [0] throws.
         /// </summary>
         public static void FillConvFuncInfoFilesetFormat(string[] dataInLine, ref SettingInfoDM settingInfo, int initIndex)
@@ -265,7 +264,6 @@ namespace Cymemex.Common.ICFDataManager.Models
                         {
                             settingInfo.intdois[0].paramFunconv = settingInfo.intdois[0].paramFunconv + "," + dataInLine[j];
                         }
-                        settingInfo.intdois[0].nparamsFunConv++;
                     }
                 }
             }
