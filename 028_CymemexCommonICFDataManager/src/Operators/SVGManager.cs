@@ -1825,11 +1825,11 @@ CentralConsoleAndErrorManager.ErrorDetails.Parameter, "ToSVGFile: parameters can
                         ebDefinition.onPos = "true";
                         ebDefinition.onSLD = "true";
                         break;
-                    case (int)OnLinkingSLD2Pos_Visibility.Pos_OnlyPosition:
+                    case (int)OnLinkingSLD2Pos_Visibility.Pos_OnlySLD:
                         ebDefinition.onPos = "false";
                         ebDefinition.onSLD = "true";
                         break;
-                    case (int)OnLinkingSLD2Pos_Visibility.Pos_OnlySLD:
+                    case (int)OnLinkingSLD2Pos_Visibility.Pos_OnlyPosition:
                         ebDefinition.onPos = "true";
                         ebDefinition.onSLD = "false";
                         break;
