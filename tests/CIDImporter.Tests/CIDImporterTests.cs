@@ -197,6 +197,22 @@ namespace CIDImporter.Tests
         }
 
         [Fact]
+        public void SubObjectsBelowTheFirstLevel_TakeTheirSDIFromTheInstance()
+        {
+            // Pos's type has a sub object "sub", whose type has a sub object "inner"; the file's instance of Pos holds both SDIs.
+            string cid = Cid.Replace(@"<DOType id=""DPC_T"" cdc=""DPC"">", @"<DOType id=""DPC_T"" cdc=""DPC""><SDO name=""sub"" type=""SUB_T"" />")
+                .Replace(@"<EnumType ", @"<DOType id=""SUB_T"" cdc=""SPS""><SDO name=""inner"" type=""INNER_T"" /></DOType>" +
+                    @"<DOType id=""INNER_T"" cdc=""SPS""><DA name=""d"" fc=""DC"" bType=""VisString255"" /></DOType><EnumType ")
+                .Replace(@"<DOI name=""Pos"">", @"<DOI name=""Pos""><SDI name=""sub""><SDI name=""inner"" desc=""Inner part""><DAI name=""d""><Val>Deep</Val></DAI></SDI></SDI>");
+            var dialog = new MainViewModel(Parse(cid), Controller(out _), false);
+            DOVM pos = dialog.IEDList.Single().LDevices.Single().LNodesWithRCB.Single().ReportControlBlocks.Single().DataSet.FCDAs.Single().PointedDO;
+
+            DOVM inner = pos.SDOs.Single().SDOs.Single();
+            Assert.Equal("Inner part", inner.Desc);
+            Assert.Equal("Deep", inner.GetDAIOrDAValueinPath("d"));
+        }
+
+        [Fact]
         public void ImportIntoAControllerThatLacksTheIEDsCounterGroup_MarksTheIEDInvalid()
         {
             IED controller = Controller(out _);

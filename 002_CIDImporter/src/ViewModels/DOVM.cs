@@ -114,7 +114,7 @@ namespace CIDImporter.ViewModels
         /// here after the children are built; children therefore see this node's FCDAPath as null
         /// while they are being constructed.
         /// </summary>
-        private DOVM(tDOType tDOType, DOVM parentDO, tSDO tSdo, tSDI tSdi) : this(tDOType, parentDO, parentDO.ParentIED, false)
+        private DOVM(tDOType tDOType, DOVM parentDO, tSDO tSdo, tSDI tSdi) : this(tDOType, parentDO, parentDO.ParentIED, false, null, tSdi)
         {
             tSDI = tSdi;
             Name = tSdo.name;
