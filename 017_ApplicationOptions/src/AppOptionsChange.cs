@@ -46,7 +46,7 @@ namespace ApplicationOptions
 
         public static void MuestraOpciones(string moduleCallerName)
         {
-            OpcionesClon = ApplicationOptionsManager.AppOptionsManager.CurOpciones;
+            OpcionesClon = ApplicationOptionsManager.AppOptionsManager.CurOpciones.CloneDataUnit(1).Single() as AppOptions;
 
             // When custom settings are enabled, the options are updated with the false flag before
             // the hierarchy is set.

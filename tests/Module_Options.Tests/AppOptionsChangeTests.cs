@@ -15,7 +15,7 @@ namespace Module_Options.Tests
     /// <summary>
     /// Saving the options (UpdateOptionsChanges, defaults, UpdateAndSaveOption, a language change) writes to
     /// GlobalVariables.AppLocalOptionsFile, and 029's GlobalVariables can't load under Mono: only the opening of the
-    /// options dialog runs here.
+    /// options dialog and its cancelling run here.
     /// </summary>
     public class AppOptionsChangeTests
     {
@@ -53,10 +53,23 @@ namespace Module_Options.Tests
             Assert.True(shown.IsModal);
             // The dialog's close comes back to the module under this caller name, which decides whether to save.
             Assert.Equal("Module_Options", shown.CallerModuleName);
-            Assert.Same(features, shown.SelectedElement);
-            // The options tree is linked before it is shown, so edits in the dialog reach the options' own attribs.
-            Assert.Same(general, language.Parent);
-            Assert.Same(features, general.Parent);
+            // The dialog shows a copy of the options in use, linked before it is shown, so edits in the dialog reach the
+            // copy's own attribs.
+            Features shownFeatures = Assert.IsType<Features>(shown.SelectedElement);
+            Assert.NotSame(features, shownFeatures);
+            Group shownGeneral = Assert.Single(shownFeatures.Groups);
+            Attrib shownLanguage = Assert.Single(shownGeneral.Attributes);
+            Assert.Equal("en", shownLanguage._value);
+            Assert.Same(shownGeneral, shownLanguage.Parent);
+            Assert.Same(shownFeatures, shownGeneral.Parent);
+
+            // The user changes the language in the dialog, then cancels it: the options in use stay as they were.
+            AppOptions inUse = AppOptionsManager.CurOpciones;
+            shownLanguage.Value = "es";
+            shown.ReturnValue = false;
+            eventAggregator.GetEvent<IEDFeaturesModuleWindowClose>().Publish(shown);
+            Assert.Same(inUse, AppOptionsManager.CurOpciones);
+            Assert.Equal("en", language._value);
         }
     }
 }
