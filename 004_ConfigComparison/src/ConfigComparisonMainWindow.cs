@@ -1252,8 +1252,8 @@ namespace ConfigComparison
                 ccLW.RefreshProgessBar();
 
                 // Copy of the switches of the first comparison
-                treeANodeColorSwitchesSync = new System.Collections.Generic.Dictionary<TreeNode, System.Collections.Generic.List<TreeNodeColorFragment>>(treeANodeColorSwitches);
-                treeBNodeColorSwitchesSync = new System.Collections.Generic.Dictionary<TreeNode, System.Collections.Generic.List<TreeNodeColorFragment>>(treeBNodeColorSwitches);
+                treeANodeColorSwitchesSync = treeANodeColorSwitches.ToDictionary(pair => pair.Key, pair => new System.Collections.Generic.List<TreeNodeColorFragment>(pair.Value));
+                treeBNodeColorSwitchesSync = treeBNodeColorSwitches.ToDictionary(pair => pair.Key, pair => new System.Collections.Generic.List<TreeNodeColorFragment>(pair.Value));
 
                 ccLW.Controls["panel1"].Controls["LabelLoadProgress"].Text = Cymemex.Common.ResourceLibrary.Translation.UITextLookupConverter.Traduccion("CompreTree") + " 2 - 1...";
 

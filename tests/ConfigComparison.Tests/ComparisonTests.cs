@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using static ConfigComparison.ConfigComparisonMainWindow;
@@ -133,6 +134,30 @@ namespace ConfigComparison.Tests
             Assert.Equal(new[] { EmptyNode, EmptyNode }, modB.Nodes.Cast<TreeNode>().Select(n => n.Tag));
             Assert.Equal(modA.Nodes.Cast<TreeNode>(),
                 ExportDiference.FilterListExportDiff(ExportDiference.DiffClasses.ExclusiveData, SCLnodo).Select(d => d.trA));
+        }
+
+        [Fact]
+        public void SyncPointComparisonKeepsOnlyTheMarksFromTheSyncPointOn()
+        {
+            string pathA = Path.Combine(folder, "A.xml"), pathB = Path.Combine(folder, "B.xml");
+            File.WriteAllText(pathA, ConfigA);
+            File.WriteAllText(pathB, ConfigB);
+            using (ConfigComparisonMainWindow window = new ConfigComparisonMainWindow())
+            {
+                typeof(ConfigComparisonMainWindow).GetField("mainFileConfigurationPath1", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window, pathA);
+                typeof(ConfigComparisonMainWindow).GetField("mainFileConfigurationPath2", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window, pathB);
+                // The sync point is LLN0, after XCBR1 (another lnType) and XSWI1 (only in A); its Mod.stVal differs.
+                window.selectedSyncFullPath = LDevice(Tree("Sync.xml", ConfigA)).Nodes[2].FullPath;
+
+                typeof(ConfigComparisonMainWindow).GetMethod("CompareConfigFilesSelectedNodeTree", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, null);
+
+                // From the sync point on only Mod.stVal differs, so each pass marks LLN0 and the nodes above it once.
+                TreeNode ldA = LDevice(window.treeViewConf1), ldB = LDevice(window.treeViewConf2);
+                Assert.Equal(2, window.treeANodeColorSwitches[ldA.Nodes[2]].Count);
+                Assert.Equal(2, window.treeANodeColorSwitches[ldA].Count);
+                Assert.Equal(2, window.treeBNodeColorSwitches[ldB.Nodes[2]].Count);
+                Assert.Equal(2, window.treeBNodeColorSwitches[ldB].Count);
+            }
         }
 
         [Fact]
