@@ -91,9 +91,9 @@ namespace GooseInTree
             }
             // Register this module in the container
             container.RegisterInstance<IModulePresentation>("GooseInTree", this);
-            // Both names map to this same module instance, so either tree's name resolves to this
-            // module's View.
-            container.RegisterInstance<IModulePresentation>("LNodesTree", this);
+            // The logical-nodes tree's name maps to a presentation whose View is the logical-nodes
+            // view.
+            container.RegisterInstance<IModulePresentation>("LNodesTree", new LNodesPresentation(this));
             // Register the view
             mainViewModel = new MainViewModel();
             // Both views share one MainViewModel, so selecting an IED in one tree also changes the
@@ -198,6 +198,24 @@ namespace GooseInTree
             // Clearing IEDs forces the tree to be rebuilt on the next load after the ICF data
             // changes.
             mainViewModel.IEDs = null;
+        }
+
+        /// <summary>
+        /// The presentation registered under "LNodesTree".
+        /// </summary>
+        private class LNodesPresentation : IModulePresentation
+        {
+            private readonly GooseInTreeModule module;
+
+            public LNodesPresentation(GooseInTreeModule module)
+            {
+                this.module = module;
+            }
+
+            public object View
+            {
+                get { return module.lnView; }
+            }
         }
     }
 }
