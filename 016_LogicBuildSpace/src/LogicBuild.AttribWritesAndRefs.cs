@@ -568,7 +568,7 @@ namespace LogicBuildSpace
                     elementoConEseAtributo._relatedElement = valorAtributo;
                     break;
                 case "@sclpath":
-                    elementoConEseAtributo._relatedElement = valorAtributo;
+                    elementoConEseAtributo._sclpath = valorAtributo;
                     break;
                 case "@showEdit":
                     elementoConEseAtributo.ShowEdit = valorAtributo;
