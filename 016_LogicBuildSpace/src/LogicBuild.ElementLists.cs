@@ -276,10 +276,9 @@ namespace LogicBuildSpace
                     }
                     else //Si estic seleccionant més d'una paraula clau he d'agafar els elements comuns
                     {
-                        // With several keys, a parent is kept when it matched more than one key,
-                        // not necessarily all of them. Example: keys A, B, C and a parent matching
-                        // only A and B is kept.
-                        samePropertiesList_onlyRepeated = samePropertiesList.GetDuplicates().ToList();
+                        // With several keys, a parent is kept once when it has a match for as many keys as given.
+                        // Example: keys A, B, C and a parent matching only A and B is dropped.
+                        samePropertiesList_onlyRepeated = samePropertiesList.GroupBy(el => el).Where(g => g.Count() >= ListaParam[0].Count()).Select(g => g.Key).ToList();
                     }
 
                 }
