@@ -135,9 +135,7 @@ namespace LogicBuildSpace
                         return;
                     }
 
-                    // This converts the incoming posLabelY, not tData.label_y, which is only
-                    // checked for emptiness.
-                    CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(posLabelY, Constants.cultureNeutral), tData.TextData, tData._FontFamily, tData._FontSize.ParseaNumero(), Brushes.White, ref y);
+                    CYMEMEX_HMI_Converters.ConvertTextYFromSVG2Console(Convert.ToDouble(tData.label_y, Constants.cultureNeutral), tData.TextData, tData._FontFamily, tData._FontSize.ParseaNumero(), Brushes.White, ref y);
                     posLabelY = CYMEMEX_HMI_Parse.GetDoubleAsString(y, 2);
                 }
             }
