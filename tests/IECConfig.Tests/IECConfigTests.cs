@@ -216,5 +216,14 @@ namespace IECConfig.Tests
             Assert.Equal("P1", subnets.Single(s => s.name == "LAN3").ConnectedAP.Single().apName);
             Assert.Equal("LAN3", Assert.Single(editor.ItemsList.Cast<PublisherConnectedAPsVM.PublisherConnectedAPVM>()).SubNetWork.name);
         }
+
+        [Fact]
+        public void CustomInternalAddresses_AcceptAPublishedAttributeOfAnyType()
+        {
+            // With the custom internal-address option the address is typed in, so no Signal resource exists.
+            var resources = new InternalResources("InternalResources", null, null, isCustomInternalResource: true);
+
+            Assert.True(resources.CheckTypeMatch("BOOLEAN"));
+        }
     }
 }

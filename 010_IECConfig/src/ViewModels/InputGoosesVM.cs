@@ -843,6 +843,8 @@ namespace IECConfig.ViewModels
 
         public bool CheckTypeMatch(string daType, string resourceintId = null)
         {
+            // A custom address is free text with no resource to match, as the validation skips it.
+            if (!IsInternalResource) return true;
             resourceintId = resourceintId ?? Signal.IntId;
             return CIDOperators.CheckTypeMatch(daType, resourceintId);
         }
