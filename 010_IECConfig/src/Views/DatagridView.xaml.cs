@@ -239,9 +239,10 @@ namespace IECConfig.Views
                         var column = dataGrid.Columns.SingleOrDefault(c => c.DisplayIndex.Equals(l));
                         if (column != null)
                         {
-                            // Looks up the row's attribute by the column header, since the headers
-                            // are the attribute Desc keys.
-                            var attrib = item.ChildrenDictionary[column.Header.ToString()] as IECAttributeVM;
+                            // Looks up the row's attribute along the column's path of Desc keys, e.g.
+                            // "ChildrenDictionary[A].ChildrenDictionary[B].Value" for a complex child.
+                            var keys = column.SortMemberPath.Split(new[] { "ChildrenDictionary[", "]." }, StringSplitOptions.RemoveEmptyEntries);
+                            var attrib = keys.Take(keys.Length - 1).Aggregate((IECDataViewModel)item, (vm, key) => vm?.ChildrenDictionary[key]) as IECAttributeVM;
                             if (attrib != null)
                             {
                                 attrib.Value = dataGrid.clipboardData[j][k];
