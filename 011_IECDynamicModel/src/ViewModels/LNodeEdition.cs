@@ -162,9 +162,7 @@ namespace IECDynamicModel.ViewModels
                     }
                     SelectedLNClass = selection;
                 }
-                // The lowercase name here matches no public property, so bindings to
-                // SelectedLNClassName receive no change notification from this call.
-                OnPropertyChanged("selectedLNClassName");
+                OnPropertyChanged("SelectedLNClassName");
                 OnPropertyChanged("SelectedInst");
             }
         }
