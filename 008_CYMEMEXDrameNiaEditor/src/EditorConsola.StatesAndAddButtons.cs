@@ -408,8 +408,9 @@ namespace CYMEMEX.DrameNia.Editor
         /// <summary>
         /// Pixel [0,0] is taken as the background colour. Every pixel with exactly that value
         /// becomes transparent white (alpha 0, RGB 255,255,255), which is 0x00FFFFFF.
+        /// The recoloured bitmap is returned.
         /// </summary>
-        private void SetAlpha(string location)
+        private BitmapSource SetAlpha(string location)
         {
             BitmapSource initial = new BitmapImage(new Uri(location));
 
@@ -436,7 +437,7 @@ namespace CYMEMEX.DrameNia.Editor
                 }
             }
 
-            initial = BitmapSource.Create(initial.PixelWidth, initial.PixelHeight, initial.DpiX, initial.DpiY,
+            return BitmapSource.Create(initial.PixelWidth, initial.PixelHeight, initial.DpiX, initial.DpiY,
                 initial.Format, initial.Palette, pixels, stride);
         }
 
