@@ -55,8 +55,8 @@ namespace CYMEMEX.DrameNia.Editor
                 if (hmiDataObjDef !=null && hmiDataObjDef.fixedX)
                 {
                     POS_X.IsEnabled = false;
-                    BUT_UP.IsEnabled = false;
-                    BUT_DN.IsEnabled = false;
+                    BUT_RG.IsEnabled = false;
+                    BUT_LF.IsEnabled = false;
                 }
                 else
                 {
