@@ -70,8 +70,8 @@ namespace CYMEMEX.DrameNia.Editor
                 if (hmiDataObjDef !=null && hmiDataObjDef.fixedY)
                 {
                     POS_Y.IsEnabled = false;
-                    BUT_RG.IsEnabled = false;
-                    BUT_LF.IsEnabled = false;
+                    BUT_UP.IsEnabled = false;
+                    BUT_DN.IsEnabled = false;
                 }
                 else
                 {
