@@ -426,6 +426,12 @@ namespace CYMEMEX.DrameNia.Editor
 		{
 			bool new_segment = false;
 
+			//	Guardo el punto inicial y el path del elemento para que cuando se produzca el MouseUp realize las operaciones necesarias de undo-redo
+			point_viejo = new Point(Canvas.GetLeft(this.e_d.elem), Canvas.GetTop(this.e_d.elem));
+			path_viejo = new Path();
+			CYMEMEX_Misc.ClonePath(this.e_d.elem as Path, path_viejo, false);
+			path_viejo.Tag = null;
+
 			//	Solo se puede mover las esquinas, los glifos que son de posición se ignora
 			if (tipo_glifo_ortoli != GlifoOrtoli.Esquina)
 			{
@@ -584,12 +590,6 @@ namespace CYMEMEX.DrameNia.Editor
 
 
 			TracerScreen.WriteLine("InicMovingGlifo, e_d.tipo_elem={0}", this.e_d.tipo_elem.ToString());
-
-			//	Guardo el punto inicial y el path del elemento para que cuando se produzca el MouseUp realize las operaciones necesarias de undo-redo
-			point_viejo = new Point(Canvas.GetLeft(this.e_d.elem), Canvas.GetTop(this.e_d.elem));
-			path_viejo = new Path();
-			CYMEMEX_Misc.ClonePath(this.e_d.elem as Path, path_viejo, false);
-			path_viejo.Tag = null;
 
 			return new_segment;
 		}
