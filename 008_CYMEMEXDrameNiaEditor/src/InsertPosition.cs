@@ -40,8 +40,8 @@ namespace CYMEMEX.DrameNia.Editor {
         }
 
         /// <summary>
-        /// A removal only marks the insertion page modified on Execute, and its UnExecute does
-        /// nothing, so undoing a removal does not restore any links.
+        /// A removal unlinks both pages on Execute, and its UnExecute links them both ways again,
+        /// so undoing a removal restores the links.
         /// </summary>
         public Int32 Execute() {
 
@@ -54,7 +54,10 @@ namespace CYMEMEX.DrameNia.Editor {
                 _InsertionPage.isModified = true;
                 _PosPage.isModified = true;
             } else {
+                PosMngr.RemovePositionFromLinkedList(_PosPage.pageID, _InsertionPage);
+                PosMngr.RemovePageFromLinkingList(_InsertionPage.pageID, _PosPage);
                 _InsertionPage.isModified = true;
+                _PosPage.isModified = true;
             }
 
             return _NumLevel;
@@ -64,6 +67,11 @@ namespace CYMEMEX.DrameNia.Editor {
             if (_FlgInsert) {
                 PosMngr.RemovePositionFromLinkedList(_PosPage.pageID, _InsertionPage);
                 PosMngr.RemovePageFromLinkingList(_InsertionPage.pageID, _PosPage);
+                _InsertionPage.isModified = true;
+                _PosPage.isModified = true;
+            } else {
+                PosMngr.AddPosition2LinkedList(_PosPage, _InsertionPage);
+                PosMngr.AddPage2LinkingList(_InsertionPage, _PosPage);
                 _InsertionPage.isModified = true;
                 _PosPage.isModified = true;
             }
