@@ -844,8 +844,8 @@ public static class CYMEMEX_HMI_ImgMngr
   }
 
   /// <summary>
-  /// The source is always decoded as PNG whatever its extension, then re-encoded in the format of
-  /// that extension. SVG is re-encoded as PNG only when includeSVG is set and is copied otherwise.
+  /// A raster source is decoded by its content, then re-encoded in the format of its extension. SVG
+  /// is rendered and encoded as PNG only when includeSVG is set and is copied otherwise.
   /// </summary>
   public static string ImagefileToPngfile(string srcFullFilename, string destPath, bool includeSVG)
   {
@@ -862,7 +862,7 @@ public static class CYMEMEX_HMI_ImgMngr
       }
       using (FileStream input = new FileStream(srcFullFilename, FileMode.Open, FileAccess.Read))
       {
-        BitmapSource bitmapSource = new PngBitmapDecoder(input, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad).Frames[0];
+        BitmapSource bitmapSource = Extension == "svg" ? null : BitmapDecoder.Create(input, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad).Frames[0];
         FileStream fileStream1 = null;
         destFile = destPath + "\\" + lowerName + "." + Extension;
         switch (Extension)
@@ -872,7 +872,7 @@ public static class CYMEMEX_HMI_ImgMngr
             {
               destFile = destPath + "\\" + lowerName + ".png";
               PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
-              pngBitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapSource));
+              pngBitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource) CYMEMEX_HMI_ImgMngr.AnyGraphFigureElement2BitmapSource(new AnyGraphFigure(SVG_Mngr.LoadSVGFile2AnyFig(CYMEMEX_Path.ExtractFilenameFromFullPath(srcFullFilename), CYMEMEX_Path.ExtractPathFromFullPath(srcFullFilename) + "\\")))));
               using (FileStream fileStream2 = new FileStream(destFile, FileMode.Create))
                 pngBitmapEncoder.Save(fileStream2);
               break;
