@@ -354,11 +354,6 @@ namespace ProfileInstaller
                             {
                                 doCopy = false;
                             }
-
-                            // This assignment runs whatever the timestamp check gives, so an
-                            // existing language resource file is never replaced by the plain copy
-                            // branch.
-                            doCopy = false;
                         }
                     }
 
