@@ -501,20 +501,19 @@ namespace FWToolWrapper
                         }
                     }
 
-                    // Info runs only when it is the sole operation. It requires -manifest, which
+                    // Info runs only when it is the sole operation. It requires -out, which
                     // is passed as info's output file.
                     if (!aborted && operation == Constants.INFO_MASK)
                     {
-                        if (in_file == null || manifest == null || CAfile == null)
+                        if (in_file == null || out_file == null || CAfile == null)
                         {
                             wstatus = -2;
                             aborted = true;
                         }
                         else
                         {
-                            // The manifest argument fills the out_file parameter of info, so the
-                            // XML with the extracted OIDs is written to the -manifest path.
-                            wstatus = info(quiet, in_file, manifest, policy, CAfile);
+                            // The XML with the extracted OIDs is written to the -out path.
+                            wstatus = info(quiet, in_file, out_file, policy, CAfile);
                         }
                     }
 
