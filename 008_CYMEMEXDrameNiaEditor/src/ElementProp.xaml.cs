@@ -583,6 +583,8 @@ namespace CYMEMEX.DrameNia.Editor
         {
             ResetToDefaultPosition();
             UpdatePosMsgAndSelector();
+            if (edLabel != null)
+                UpdateLabelPosMsgAndSelector();
             ValidatePositions();
         }
 
