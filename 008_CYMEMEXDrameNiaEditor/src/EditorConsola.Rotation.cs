@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -23,8 +24,8 @@ namespace CYMEMEX.DrameNia.Editor
         /// <summary>
         /// Turns one composite figure inside a group's surface by rebuilding its component list
         /// about the figure's own centre. The new figure replaces the old one through
-        /// GestionDibujos.ReplaceElem and is then added to drSurf. This overload does not touch the
-        /// selection, the undo history or the item list.
+        /// GestionDibujos.ReplaceElem and is then added to drSurf, which drops the old one. This
+        /// overload does not touch the selection, the undo history or the item list.
         /// </summary>
         private void GirarAnyGraphFigure(AnyGraphFigure anyGraphFig, double angRad, DrawingSurface drSurf,
                          Point rotCenter, Point offset)
@@ -160,6 +161,7 @@ namespace CYMEMEX.DrameNia.Editor
                 agfAngDeg = agfAngDeg + (180 * angRad / Math.PI);
                 newGraphFigure.AddRotDeg(agfAngDeg % 360);
                 drSurf.Children.Add(newGraphFigure);
+                drSurf.Children.Remove(anyGraphFig);
                 Canvas.SetLeft(newGraphFigure, posImg.X);
                 Canvas.SetTop(newGraphFigure, posImg.Y);
 
@@ -263,7 +265,8 @@ namespace CYMEMEX.DrameNia.Editor
                 if (angRad > 0) offsetG.Y -= group.Width; else offsetG.X -= group.Height;
                 Point offsetGiro = new Point(offsetG.X - posImage.X, offsetG.Y - posImage.Y);
 
-                foreach (UIElement child in dr.Children)
+                // A copy is walked, because a composite figure is replaced in dr.Children.
+                foreach (UIElement child in dr.Children.Cast<UIElement>().ToList())
                 {
                     if (child is Line)
                         GirarLinea(child as Line, angRad, dr, rotCenterOwn, offsetGiro);
@@ -274,7 +277,7 @@ namespace CYMEMEX.DrameNia.Editor
                     else if (child is ExtendedTextBlock)
                         GirarTexto(child as ExtendedTextBlock, angRad);
                     else if (child is AnyGraphFigure)
-                        GirarAnyGraphFigure(GetActivePage(), child as AnyGraphFigure, angRad);
+                        GirarAnyGraphFigure(child as AnyGraphFigure, angRad, dr, rotCenterOwn, offsetGiro);
                     else
                         GirarGrupo_o_Ied(child as FrameworkElement, angRad, rotCenterOwn, offsetGiro);
                 }
