@@ -327,6 +327,7 @@ namespace CYMEMEX.DrameNia.Editor
                     double newLabelY = double.Parse(LabelY.Text);
                     _editorGeneral.GetActivePage().SetLeft(edLabel, newLabelX);
                     _editorGeneral.GetActivePage().SetTop(edLabel, newLabelY);
+                    UpdateLabelPosMsgAndSelector();
                 }
                 UpdatePosMsgAndSelector();
             }
