@@ -700,10 +700,10 @@ namespace IECConfig.ViewModels
                                 switch (param[0])
                                 {
                                     case "m":
-                                        // int.Parse throws on a non-numeric or missing value after
-                                        // "m:", so a malformed intAddr in the file aborts
-                                        // construction.
-                                        Multiplier.SetInitialValue(int.Parse(param[1]));
+                                        // An empty or non-numeric value after "m:" (a cleared
+                                        // multiplier is saved as "m:") keeps the default of 1.
+                                        if (int.TryParse(param[1], out int multiplier))
+                                            Multiplier.SetInitialValue(multiplier);
                                         break;
                                     case "n":
                                         Not.SetInitialValue(true);
