@@ -225,5 +225,19 @@ namespace IECConfig.Tests
 
             Assert.True(resources.CheckTypeMatch("BOOLEAN"));
         }
+
+        [Fact]
+        public void SoESignal_AdditionalInfoThatDoesNotParseKeepsTheStoredMeasurements()
+        {
+            var signal = new Signal();
+            signal.Event.AdditionalInfo = new AdditionalInfo { Meas = new List<Meas> { new Meas(1), new Meas(2) } };
+            var row = new SignalVM(null, signal);
+            Assert.Equal("1,2", row.AdditionalInfo);
+
+            row.AdditionalInfo = "1,x";
+
+            Assert.Equal(new byte[] { 1, 2 }, signal.Event.AdditionalInfo.Meas.Select(m => m.Group));
+            Assert.Equal("1,2", row.AdditionalInfo);
+        }
     }
 }

@@ -139,17 +139,19 @@ namespace IECConfig.ViewModels
             {
                 try
                 {
-                    // Existing additional info is replaced before parsing, so an input that fails
-                    // to parse leaves it without measurements.
-                    soeEvent.AdditionalInfo = new AdditionalInfo();
-
+                    // Existing additional info is replaced only after parsing, so an input that
+                    // fails to parse leaves it and the cached ids unchanged.
                     if (string.IsNullOrEmpty(value))
+                    {
+                        soeEvent.AdditionalInfo = new AdditionalInfo();
                         GroupsIds.Clear();
+                    }
                     else
                     {
                         // Each comma-separated part must parse as a byte (0 to 255); spaces are
                         // accepted but an empty part throws.
                         GroupsIds = value.Split(',').Select(b=>byte.Parse(b)).ToList();
+                        soeEvent.AdditionalInfo = new AdditionalInfo();
                         soeEvent.AdditionalInfo.Meas = new List<Meas>();
                         GroupsIds.ForEach(gId=>soeEvent.AdditionalInfo.Meas.Add(new Meas(gId)));
                     }
