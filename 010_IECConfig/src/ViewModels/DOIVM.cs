@@ -208,7 +208,7 @@ namespace IECConfig.ViewModels
                             {
                                 foreach (var ln in ld.GetAllLNodes().Where(ln => ln.Log != null))
                                 {
-                                    ln.Log.ForEach(log => result.Add("@" + ld.inst + "/" + ln.GetPrefixlnClassInst() + "/LLN0." + log.name));
+                                    ln.Log.ForEach(log => result.Add("@" + ld.inst + "/" + ln.GetPrefixlnClassInst() + "." + log.name));
                                 }
                             }
 
