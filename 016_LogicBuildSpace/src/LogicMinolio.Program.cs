@@ -278,11 +278,11 @@ namespace LogicBuildSpace
                         else
                         {
                             // A counter with no output line: lines into the block are processed as
-                            // outputs and lines out of it as inputs. The continue below skips the
+                            // inputs and lines out of it as outputs. The continue below skips the
                             // common input and output path for every counter.
                             foreach (FBDline lin in lines.Where(lin => lin.IdTo == opID).OrderBy(elem => elem.PInto, new NaturalStringComparer()))
                             {
-                                if (ProcessOutput(lin, BinaryStream, null, BloqueInfos, true, IED_Actual, program.Name, OpId.ToString()) > 0)
+                                if ((ProcessInput(lin, BinaryStream, BloqueInfos, false, IED_Actual, program, OpId.ToString())) > 0)
                                 {
                                     isLogicOK = false;
                                 }
@@ -290,7 +290,7 @@ namespace LogicBuildSpace
 
                             foreach (FBDline lin in lines.Where(lin => lin.IdFrom == opID).OrderBy(elem => elem.PInFrom, new NaturalStringComparer()))
                             {
-                                if ((ProcessInput(lin, BinaryStream, BloqueInfos, false, IED_Actual, program, OpId.ToString())) > 0)
+                                if (ProcessOutput(lin, BinaryStream, null, BloqueInfos, true, IED_Actual, program.Name, OpId.ToString()) > 0)
                                 {
                                     isLogicOK = false;
                                 }
