@@ -694,7 +694,7 @@ namespace LogicBuildSpace
                 string[] LFieldsParent = TextOperators.ObtArrayStringAPartirDeCSVComillas(szFParentName1);
                 string[] LFieldsChild = TextOperators.ObtArrayStringAPartirDeCSVComillas(szFParentName2);
                 // definimos la relación
-                DataRelation oRelacion = new DataRelation(szRs, szParentName, szChildName, LFieldsParent, LFieldsChild, false);
+                DataRelation oRelacion = new DataRelation(szRs, LFieldsParent.Select(f => importDataSet.Tables[szParentName].Columns[f]).ToArray(), LFieldsChild.Select(f => importDataSet.Tables[szChildName].Columns[f]).ToArray(), false);
                 // la agregamos al DataSet
 
                 if (oRelacion != null)

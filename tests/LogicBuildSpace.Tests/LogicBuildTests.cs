@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Reflection;
 using Cymemex.Common.ICFDataManager.Models;
@@ -126,6 +127,17 @@ namespace LogicBuildSpace.Tests
             Assert.True(Write(bytes, "uint16:array", "array:OK"));
 
             Assert.Equal(new byte[] { 0x01, 0x80, 0x02, 0x00 }, bytes);
+        }
+
+        [Fact]
+        public void SetTablesRelation_RelatesTheTablesByTheNamedFields()
+        {
+            DataSet data = Field<DataSet>("importDataSet");
+            data.Tables.Add("Bays").Columns.Add("Bay");
+            data.Tables.Add("Signals").Columns.Add("Bay");
+
+            Assert.Equal("BaySignals", Call("HazSetTablesRelation", "SetTablesRelation(BaySignals,Bays,Signals,{Bay},{Bay})"));
+            Assert.Same(data.Tables["Signals"].Columns["Bay"], data.Relations["BaySignals"].ChildColumns.Single());
         }
     }
 }
