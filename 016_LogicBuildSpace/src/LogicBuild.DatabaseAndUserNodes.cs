@@ -688,7 +688,7 @@ namespace LogicBuildSpace
                 // The parent field list is taken between the first '{' and the first '}', and the
                 // child list from the next '{' to the end with its '}' blanked out. For example,
                 // "{A,B},{C,D}" gives "A,B" and "C,D".
-                string szFParentName1 = c4.Substring(c4.IndexOf('{', 0) + 1, (c4ini - 1)).Trim();
+                string szFParentName1 = c4.Substring(c4.IndexOf('{', 0) + 1, (c4ini - c4.IndexOf('{', 0) - 1)).Trim();
                 string szFParentName2 = c4.Substring(c5ini + 1).Replace('}', ' ').Trim();
 
                 string[] LFieldsParent = TextOperators.ObtArrayStringAPartirDeCSVComillas(szFParentName1);

@@ -139,5 +139,16 @@ namespace LogicBuildSpace.Tests
             Assert.Equal("BaySignals", Call("HazSetTablesRelation", "SetTablesRelation(BaySignals,Bays,Signals,{Bay},{Bay})"));
             Assert.Same(data.Tables["Signals"].Columns["Bay"], data.Relations["BaySignals"].ChildColumns.Single());
         }
+
+        [Fact]
+        public void SetTablesRelation_ReadsTheParentFieldsWhenASpaceComesBeforeTheBraces()
+        {
+            DataSet data = Field<DataSet>("importDataSet");
+            data.Tables.Add("Bays").Columns.AddRange(new[] { new DataColumn("Station"), new DataColumn("Bay") });
+            data.Tables.Add("Signals").Columns.AddRange(new[] { new DataColumn("Station"), new DataColumn("Bay") });
+
+            Assert.Equal("BaySignals", Call("HazSetTablesRelation", "SetTablesRelation(BaySignals,Bays,Signals, {Station,Bay},{Station,Bay})"));
+            Assert.Equal(new[] { "Station", "Bay" }, data.Relations["BaySignals"].ParentColumns.Select(c => c.ColumnName));
+        }
     }
 }
