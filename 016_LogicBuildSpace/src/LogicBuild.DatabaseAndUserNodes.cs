@@ -770,9 +770,8 @@ namespace LogicBuildSpace
                     }
                 }
             }
-            // If no row matches, an empty string is returned. The default-value parameter is read
-            // but never returned.
-            return szRs;
+            // If no row matches, the default-value parameter is returned.
+            return sDefaultValue;
         }
         #endregion
 
