@@ -1051,7 +1051,7 @@ namespace LogicBuildSpace
                 }
             }
 
-            CreateLocalVariablesForUnConnectedInputsOrOutputs(pouObject, coordX, coordY);
+            CreateLocalVariablesForUnConnectedInputsOrOutputs(pouObject, program.Name, coordX, coordY);
                 
             return pouObject;
         }
@@ -1175,7 +1175,7 @@ namespace LogicBuildSpace
             }
         }
 
-        private static void CreateLocalVariablesForUnConnectedInputsOrOutputs(Pou pouObject, int coordX, int coordY)
+        private static void CreateLocalVariablesForUnConnectedInputsOrOutputs(Pou pouObject, string programName, int coordX, int coordY)
         {
             string regType = "BOOL";
 
@@ -1183,11 +1183,11 @@ namespace LogicBuildSpace
             {
                 string pouName_and_varValue = UnConnection.Key;
                 List<PinInfo> PinInformation = UnConnection.Value;
-                // The key format is "program-register", so the text before the first '-' is the
+                // The key format is "program-register", so the text before the last '-' is the
                 // program name.
-                string pouName = pouName_and_varValue.Substring(0, pouName_and_varValue.IndexOf('-')).Trim();
+                string pouName = pouName_and_varValue.Substring(0, pouName_and_varValue.LastIndexOf('-')).Trim();
 
-                if (pouName.Equals(pouObject.Name.Trim()))
+                if (pouName.Equals(programName.Trim()))
                 {
                     foreach (var pinInfo in PinInformation)
                     {
@@ -1201,7 +1201,7 @@ namespace LogicBuildSpace
 
                         if (pouObject.vargroup == null)
                         {
-                            pouObject.vargroup = new VarGroup(pouName, "LOCAL");
+                            pouObject.vargroup = new VarGroup(pouObject.Name.Trim(), "LOCAL");
                         }
 
                         // Registers whose value starts with "RA" are declared REAL and all others

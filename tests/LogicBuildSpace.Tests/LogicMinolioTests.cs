@@ -1,7 +1,14 @@
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text;
 using Cymemex.Common.ICFDataManager.Models;
+using Cymemex.Common.ICFDataManager.Views;
+using Cymemex.Common.Infrastructure.DependencyInjection;
+using Cymemex.Common.ResourceLibrary.FileParsers;
+using Microsoft.Practices.Unity;
 using Xunit;
 
 namespace LogicBuildSpace.Tests
@@ -15,6 +22,18 @@ namespace LogicBuildSpace.Tests
         private const string AndRef = "%$.Resources.Dig.0.0xf00010%";
         private const string NotRef = "%$.Resources.Dig.0.0xf00011%";
         private const string OutRef = "%$.Resources.Dig.1.0xf00020%";
+
+        private class NoDialogs : IUIWindowDialogService
+        {
+            public bool? ShowDialog(DialogTypes type, string title, object datacontext) { return false; }
+            public void Show(DialogTypes type, string title, object datacontext) { }
+        }
+
+        static LogicMinolioTests()
+        {
+            // The shell registers its dialog service before any module runs; DataOperators resolves it when first used.
+            UnitySingleton.Container.RegisterInstance<IUIWindowDialogService>(new NoDialogs());
+        }
 
         private static ProgrammableLogic NewLogic()
         {
@@ -127,6 +146,28 @@ namespace LogicBuildSpace.Tests
             Assert.Equal(register.Id, output.IdFrom);
             Assert.Equal(VarBox(reader, OutRef).Id, output.IdTo);
             Assert.Contains(reader.vargroup.Vars, v => v.VarName == "RD_F001" && v.Type == "BOOL");
+        }
+
+        [Fact]
+        public void ImportFileLogicaCod_ReportsAnUnwrittenRegisterReadInAProgramWhoseNameHasAHyphen()
+        {
+            ProgrammableLogic logic = NewLogic();
+            var constants = new ResourceGroup { Id = "LogicalConstantsResGrp" };
+            constants.Groups.Add(new RsGroup { Id = "0" });
+            var logica = new ReferenceGroup { Id = "Logica" };
+            logica.ResourceGroups.Add(constants);
+            var resources = new Resources { Id = "Resources" };
+            resources.ReferenceGroups.Add(logica);
+            ((IED)logic.Parent).Resources = resources;
+            var fileCOD = new FileCOD();
+            typeof(FileCOD).GetField("codFile", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(fileCOD, new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes("# ----Trip-A----\nAND<[$,F001]>($,F002)\n"))));
+
+            var invalid = (List<string>)typeof(LogicBuild).Assembly.GetType("LogicBuildSpace.LogicCOD")
+                .GetMethod("ImportFileLogicaCod").Invoke(null, new object[] { logic, fileCOD });
+
+            Assert.Equal(new[] { "Trip-A : Invalid internal register - F001" }, invalid);
+            Assert.Null(logic.Programs.Pous);
         }
     }
 }
