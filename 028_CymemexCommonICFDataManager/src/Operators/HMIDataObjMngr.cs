@@ -1004,10 +1004,9 @@ namespace Cymemex.Common.ICFDataManager.Operators
 
                             if ((attrib != null) && (attrib is Attrib))
                             {
-                                // The referenced busbar is looked up from the IED of the SLD page,
-                                // so homeSLDSVG must be non-null when a tBUSBARREF has a linked
-                                // id.
-                                toolTipObj = DataOperators.GetReferencedElement((attrib as Attrib).Value.ToString(), homeSLDSVG.getIED(), false, true);
+                                // The referenced busbar is looked up from the IED of the position
+                                // page, which is the page being drawn here.
+                                toolTipObj = DataOperators.GetReferencedElement((attrib as Attrib).Value.ToString(), homePositionSVG.getIED(), false, true);
                                 if ((toolTipObj != null) && (toolTipObj is HMIDataObject))
                                 {
                                     Attrib repAttrib;
