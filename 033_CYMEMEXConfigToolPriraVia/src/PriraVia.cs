@@ -1611,7 +1611,7 @@ namespace CYMEMEX.ConfigTool.PriraVia
                         }
                         if (zpValue != null && zpValue != "null")
                         {
-                            convertedValue[0] = Convert.ToUInt16(zpValue);
+                            convertedValue = new UInt16[] { Convert.ToUInt16(zpValue) };
                         }
                         else
                         {

@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Cymemex.Common.ICFDataManager.Models;
+using Cymemex.Common.Infrastructure.DependencyInjection;
+using Microsoft.Practices.Prism.Events;
+using Microsoft.Practices.Unity;
+using Xunit;
+
+namespace CYMEMEX.ConfigTool.PriraVia.Tests
+{
+    /// <summary>
+    /// A private setting's CID value is turned into the settings editor's form (GetPrivateSettingsInfo ->
+    /// NormalizePrivateSettingValueFromCIDToZP -> ConvertValueCIDToZPFormat) before the exchange file is written. The
+    /// rest of the exchange reaches 029's Constants/GlobalVariables, which can't load under Mono; these members don't.
+    /// </summary>
+    public class PrivateSettingConversionTests
+    {
+        static PrivateSettingConversionTests()
+        {
+            // The module's build engine takes its event aggregator from the shared container, as in the program.
+            UnitySingleton.Container.RegisterInstance<IEventAggregator>(new EventAggregator());
+        }
+
+        private static string CidToZp(string cidValue, string funConv, string funParams, string storedZpValue)
+        {
+            Setting.SettingInfo info = new Setting.SettingInfo
+            {
+                acronym = "PRIV1",
+                dataType = "OCTET2",
+                zpDataType = "INT",
+                numTablas = 1,
+                nFunConv = funConv,
+                paramFunconv = funParams,
+                nparamsFunConv = (ushort)funParams.Split(',').Length,
+                ValuesInZplusFormat = new List<string> { storedZpValue },
+            };
+            MethodInfo normalize = typeof(PriraVia).GetMethod("NormalizePrivateSettingValueFromCIDToZP", BindingFlags.NonPublic | BindingFlags.Static);
+            return (string)normalize.Invoke(null, new object[] { cidValue, info, 0 });
+        }
+
+        [Fact]
+        public void BitMoveKeepsTheStoredEditorValueAndSetsTheMovedBit()
+        {
+            // Bit 3 of the CID octets goes to bit 0 of the editor value "4".
+            Assert.Equal("5", CidToZp("0800", "BITMOVE", "0,1,0,3", "4"));
+        }
+    }
+}
