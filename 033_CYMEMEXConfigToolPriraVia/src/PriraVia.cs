@@ -1441,6 +1441,10 @@ namespace CYMEMEX.ConfigTool.PriraVia
                             // none.
                             if (string.IsNullOrEmpty(data.nFunConv) == false && data.nFunConv != "0" && data.nFunConv.ToUpper() != "NULL")
                             {
+                                // Only the bit move takes the CID bytes and gives words; the other
+                                // functions take the CID text and give the editor's text.
+                                if (data.nFunConv != "BITMOVE")
+                                    return (string)ConvertValueCIDToZPFormat(data.nFunConv, sourceValue, data, ntable);
                                 value = (UInt16[])ConvertValueCIDToZPFormat(data.nFunConv, TypeConversions.OctetStringToByteArray(sourceValue), data,ntable);
                             }
                             else

@@ -44,5 +44,14 @@ namespace CYMEMEX.ConfigTool.PriraVia.Tests
             // Bit 3 of the CID octets goes to bit 0 of the editor value "4".
             Assert.Equal("5", CidToZp("0800", "BITMOVE", "0,1,0,3", "4"));
         }
+
+        [Fact]
+        public void EnumeratedAndWordMoveConversionsGiveTheEditorValue()
+        {
+            // CID "0B00" is the second entry of the table, "2" in the editor.
+            Assert.Equal("2", CidToZp("0B00", "CONVERSIONENUMERADA", "0,2,0A00,1,0B00,2", "null"));
+            // Word 1 of the CID (0x0B) goes to word 0 of the stored editor value.
+            Assert.Equal("112", CidToZp("0A0B", "WORDMOVE", "0,1,0,1", "0102"));
+        }
     }
 }
