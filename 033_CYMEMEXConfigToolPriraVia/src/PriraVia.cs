@@ -1670,7 +1670,7 @@ namespace CYMEMEX.ConfigTool.PriraVia
                             return null;
                         }
 
-                        if (zpValue != null )
+                        if (zpValue != null && zpValue != "null")
                         {
                             convertedValue = TypeConversions.OctetStringToHexUInt16Array(zpValue);
                         }

@@ -53,5 +53,12 @@ namespace CYMEMEX.ConfigTool.PriraVia.Tests
             // Word 1 of the CID (0x0B) goes to word 0 of the stored editor value.
             Assert.Equal("112", CidToZp("0A0B", "WORDMOVE", "0,1,0,1", "0102"));
         }
+
+        [Fact]
+        public void WordMoveWithoutAStoredEditorValueGivesTheMovedWord()
+        {
+            // Each table starts as "null" in GetPrivateSettingsInfo, so this is the first read of every table.
+            Assert.Equal("11", CidToZp("0A0B", "WORDMOVE", "0,1,0,1", "null"));
+        }
     }
 }
