@@ -296,8 +296,11 @@ namespace CYMEMEX.ConfigTool.PriraVia
                     SettingsFromCIDToZivercomPlus = string.Empty;
                     SettingsFromZivercomPlusToCID = string.Empty;
                 }
-                else if (protecSettings.externalFile == null && protecSettings.privateSettings==null)
+                else if (protecSettings.externalFile == null)
                 {
+                    // Private settings without an external file go with the model CSV's settings.
+                    if (protecSettings.privateSettings != null)
+                        GetPrivateSettingsInfo(ied, protecSettings, privateSettingsDicco);
                     CreateCSVExchangeFileFromCSVFile(ied, iecFolder);
 
                 }
