@@ -1357,7 +1357,11 @@ namespace CYMEMEX.ConfigTool.PriraVia
                             for (int i = 0; i < zpmac.Length; i++)
                             {
                                 string val = zpmac[i];
-                                converted.AppendFormat("{0:X2}", val);
+                                byte octet;
+                                if (byte.TryParse(val, System.Globalization.NumberStyles.HexNumber, null, out octet))
+                                    converted.AppendFormat("{0:X2}", octet);
+                                else
+                                    converted.Append(val);
                             }
                             return converted.ToString();
                         }

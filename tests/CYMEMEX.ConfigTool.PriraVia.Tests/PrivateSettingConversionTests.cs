@@ -60,5 +60,16 @@ namespace CYMEMEX.ConfigTool.PriraVia.Tests
             // Each table starts as "null" in GetPrivateSettingsInfo, so this is the first read of every table.
             Assert.Equal("11", CidToZp("0A0B", "WORDMOVE", "0,1,0,1", "null"));
         }
+
+        [Fact]
+        public void MacAddressComesBackFromTheEditorAsItWasSent()
+        {
+            Setting.SettingInfo info = new Setting.SettingInfo { acronym = "MAC1", dataType = "OCTET6", zpDataType = "MAC", numTablas = 1 };
+            string zp = (string)typeof(PriraVia).GetMethod("NormalizePrivateSettingValueFromCIDToZP", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { "001A2B3C4D0E", info, 0 });
+            string cid = (string)typeof(PriraVia).GetMethod("ConvertAndNormalizeValue", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { zp, info, 0 });
+            Assert.Equal("001A2B3C4D0E", cid);
+        }
     }
 }
