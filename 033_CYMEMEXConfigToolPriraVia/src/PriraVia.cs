@@ -1438,7 +1438,7 @@ namespace CYMEMEX.ConfigTool.PriraVia
                         {
                             
                             byte[] value = TypeConversions.OctetStringToByteArray(sourceValue);
-                            convertedAux.AppendFormat("{0:X}-{1:X}-{2:X}-{3:X}-{4:X}-{5:X}", value[0], value[1], value[2], value[3], value[4], value[5]);
+                            convertedAux.AppendFormat("{0:X2}-{1:X2}-{2:X2}-{3:X2}-{4:X2}-{5:X2}", value[0], value[1], value[2], value[3], value[4], value[5]);
                         }
                         break;
                     case "INT":

@@ -67,6 +67,7 @@ namespace CYMEMEX.ConfigTool.PriraVia.Tests
             Setting.SettingInfo info = new Setting.SettingInfo { acronym = "MAC1", dataType = "OCTET6", zpDataType = "MAC", numTablas = 1 };
             string zp = (string)typeof(PriraVia).GetMethod("NormalizePrivateSettingValueFromCIDToZP", BindingFlags.NonPublic | BindingFlags.Static)
                 .Invoke(null, new object[] { "001A2B3C4D0E", info, 0 });
+            Assert.Equal("00-1A-2B-3C-4D-0E", zp);
             string cid = (string)typeof(PriraVia).GetMethod("ConvertAndNormalizeValue", BindingFlags.NonPublic | BindingFlags.Static)
                 .Invoke(null, new object[] { zp, info, 0 });
             Assert.Equal("001A2B3C4D0E", cid);
